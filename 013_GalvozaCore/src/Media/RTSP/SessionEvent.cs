@@ -1,0 +1,19 @@
+using System;
+
+namespace Galvoza.Core.Media.RTSP
+{
+    /// <summary>
+    /// RTSP session event flags
+    /// </summary>
+    [Flags]
+    public enum SessionEvent : byte
+    {
+        /// <summary>
+        /// Members take implicit sequential values 0 to 3.
+        /// </summary>
+        SE_CREATE,
+        SE_START,
+        SE_STOP,
+        SE_TEARDOWN
+    };
+}

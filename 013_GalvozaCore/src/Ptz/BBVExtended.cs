@@ -1,0 +1,3 @@
+namespace Galvoza.Core.Ptz
+{
+}//END namespace

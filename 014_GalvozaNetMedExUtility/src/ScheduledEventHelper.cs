@@ -1,0 +1,7 @@
+namespace Galvoza.NetMedEx.Utility
+{
+    /// <summary>
+    /// Describes the ScheduledEventArgs state help provider.
+    /// </summary>
+    public delegate void ScheduledEventHandler(object sender, ScheduledEventArgs e);
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Galvoza.Shared
+{
+	public enum ExportStatus
+    {
+        ExportComplete,
+        ExportMediaReceiveTimeout,
+        ExportInvalidMediaTimes,
+        ExportCannotConnect,
+        ExportError,
+        ExportCancelled,
+        ExportBusy
+    };
+
+	/// <summary>
+	/// The first argument is the export client that is reporting its final status.
+	/// </summary>
+	public delegate void ExportCompletionStatus(Object expClient, ExportStatus status );
+}

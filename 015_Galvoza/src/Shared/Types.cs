@@ -1,0 +1,34 @@
+namespace Galvoza.Shared
+{
+    //
+    // Space used for rects and points etc.
+    //
+    public enum AnchorPoint { ANCHPT_TOPLEFT, ANCHPT_BOTTOMLEFT, ANCHPT_TOPRIGHT, ANCHPT_BOTTOMRIGHT, ANCHPT_CENTRE, ANCHPT_BOTTOMCENTRE, ANCHPT_TOPCENTRE, ANCHPT_LEFTCENTRE, ANCHPT_RIGHTCENTRE };
+
+    public enum FileFormat { FFMT_JPEG, FFMT_MP4, FFMT_VCD, FFMT_SVCD, FFMT_DVD, FFMT_QTMOV, FFMT_M4A, FFMT_ASF, FFMT_CSREC, FFMT_AVI, FFMT_RAW, FFMT_FLV };
+
+    public enum SignalFormat { SIGFMT_PAL, SIGFMT_NTSC, SIGFMT_FILM, SIGFMT_NOT_USED };
+
+    /// <summary>
+    /// Flags combine bitwise, for example START | PERSIST gives 17.
+    /// </summary>
+    [System.Flags]
+    public enum NmrMetaFlags : ulong
+    {
+        NONE = 0,
+        START = 1,
+        ACTIVE = 2,
+        END = 4,
+        INACTIVE = 8,
+        PERSIST = 16,
+        FROM_RECORDER = 32,
+        FROM_PLAYER = 64,
+        FROM_DATABASE = 128,
+        RESTART = 256,
+        /// <summary>
+        /// ALL sets every bit, so it also covers bits that have no named flag.
+        /// </summary>
+        ALL = ulong.MaxValue,
+    }
+
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+
+/// <summary>
+/// Build metadata. Both flags are constant false, so IsTainted is always false.
+/// </summary>
+internal sealed class AssemblyVersion {
+	public static bool HasLocalMods {
+		get {
+			return false;
+		}
+	}
+
+	public static DateTime VersionDate {
+		get {
+			// Invariant culture keeps the parse independent of the current culture.
+			return DateTime.ParseExact("2009/08/26 18:04:32", "yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo);
+		}
+	}
+	
+	public static bool HasMixedVersions {
+		get {
+			return false;
+		}
+	}
+	
+	public static bool IsTainted {
+		get {
+			return HasLocalMods || HasMixedVersions;
+		}
+	}
+
+	public static String VersionString {
+		get {
+			return Version.ToString();
+		}
+	}
+
+	public static Version Version {
+		get {
+			return Assembly.GetExecutingAssembly().GetName().Version;
+		}
+	}
+
+}

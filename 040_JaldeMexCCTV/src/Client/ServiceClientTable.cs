@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace JaldeMex.CCTV.Client
+{
+    //==================================================================================================================
+    internal sealed class ServiceClientTable : Dictionary<string, RCServiceClient>
+    {
+    }
+}

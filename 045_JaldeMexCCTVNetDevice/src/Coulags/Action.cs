@@ -1,0 +1,38 @@
+using System;
+
+namespace JaldeMex.CCTV.NetDevice.Coulags
+{
+	/// <summary>
+	/// Action holding only a message type. The ID, parameters and fields are always empty, and
+	/// ToString returns the type.
+	/// </summary>
+	public class Action : RCDevAction
+	{
+		private string m_action;
+
+		public Action(string msgType)
+		{
+			m_action = msgType;
+		}
+
+		public override string ID
+		{
+			get { return ""; }
+		}
+
+		public override JaldeMex.CCTV.RCParam[] Parameters
+		{
+			get { return new JaldeMex.CCTV.RCParam[0]; }
+		}
+
+		public override string[] Fields
+		{
+			get { return new string[0]; }
+		}
+
+		public override string ToString()
+		{
+			return m_action;
+		}
+	}
+}

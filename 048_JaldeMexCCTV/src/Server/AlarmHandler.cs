@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using Galvoza.NetMedEx.Utility;
+
+namespace JaldeMex.CCTV.Server
+{
+	/// <summary>
+	/// Static registry of alarm filters keyed by event type plus resource ID, with one shared list
+	/// of hit times; every member takes sm_lock.
+	/// </summary>
+	internal static class AlarmHandler
+	{
+		#region [private] methods
+
+		/// <summary>
+		/// Keeps sm_hits sorted ascending by walking back from the newest entry. A time equal to or
+		/// older than every stored hit matches nothing in the loop and is not inserted; with stored
+		/// hits 10 and 20, a hit at 15 goes in at index 1, but a hit at 5 is dropped.
+		/// </summary>
+		private static void AddHit( RCEvent evt )
+		{
+			lock( sm_lock )
+			{
+				if( sm_hits.Count == 0 )
+				{
+					sm_hits.Add( evt.Timestamp.UniversalTime );
+				}
+				else 
+				{
+					for( int i = sm_hits.Count - 1; i >= 0; i-- )
+					{
+						if( sm_hits[i] < evt.Timestamp.UniversalTime )
+						{
+							sm_hits.Insert( i+1, evt.Timestamp.UniversalTime );
+							break;
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The longest time limit among filters on this key; zero when the key is unknown or has no
+		/// filters.
+		/// </summary>
+		private static TimeSpan GetTimeLimit( string key )
+		{
+			lock( sm_lock )
+			{
+				List<RCAlarmFilter> ls = null;
+				if( !sm_filterMap.TryGetValue( key, out ls ) )
+				{
+					return TimeSpan.Zero;
+				}
+
+				TimeSpan max = TimeSpan.Zero;
+				foreach( RCAlarmFilter filter in ls )
+				{
+					if( filter.TimeLimit > max ) max = filter.TimeLimit;
+				}
+
+				return max;
+			}
+		}
+
+		private static string GetKey( RCEvent evt )
+		{
+			// Interned so equal keys share one string instance. Plain concatenation means "AB"+"C"
+			// and "A"+"BC" give the same key.
+			return string.Intern( evt.EventType + evt.ResourceID );
+		}
+
+		private static string GetKey( RCAlarmFilter.Condition condition )
+		{
+			return string.Intern( condition.EventType + condition.ResourceID );
+		}
+
+		#endregion
+
+		#region [public] methods: add/drop filters
+
+		public static void AddCondition( RCAlarmFilter.Condition cond )
+		{
+			ParamCheck.NotNull( cond );
+			ParamCheck.NotNull( cond.Filter );
+
+			lock( sm_lock )
+			{
+				string key = GetKey(cond);
+				// One handler per key, built from the first filter that registers the key; later
+				// filters on the same key only add to the list.
+				if( !sm_hdrs.ContainsKey(key) )
+				{
+					sm_hdrs.Add( key, new FilterHandler(cond.Filter) );
+				}
+
+				List<RCAlarmFilter>  ls = null;
+				if( !sm_filterMap.TryGetValue( key, out ls ) )
+				{
+					ls = new List<RCAlarmFilter>();
+					sm_filterMap.Add( key, ls );
+				}
+
+				ls.Add( cond.Filter );
+			}
+		}
+
+		public static void DropCondition( RCAlarmFilter.Condition cond )
+		{
+			ParamCheck.NotNull( cond );
+			ParamCheck.NotNull( cond.Filter );
+
+			lock( sm_lock )
+			{
+				string key = GetKey(cond);
+
+				List<RCAlarmFilter>  ls = null;
+				if( !sm_filterMap.TryGetValue( key, out ls ) )
+				{
+					LOG.WARN( true, "Failed to find list of time limits for this condition" );
+					return;
+				}
+
+				// Removes just the first entry with a matching FilterID. The handler in sm_hdrs
+				// and an emptied list both stay in place.
+				for( int i = 0; i < ls.Count; ++i )
+				{
+					if( ls[i].FilterID == cond.Filter.FilterID )
+					{
+						ls.RemoveAt(i);
+						break;
+					}
+				}
+			}
+		}
+
+		public static void RegisterFilter( RCAlarmFilter filter )
+		{
+			ParamCheck.NotNull(filter);
+
+			lock( sm_lock )
+			{
+				// do not add the same filter twice
+				if( sm_allFilters.ContainsKey( filter.FilterID ) )
+				{
+					LOG.DEBUG( true, "Filter has already been added" );
+					return;
+				}
+
+				// for each condition within that filter, add the
+				// timelimit and the filter to the map
+				// this thing could be made MUCH quicker with a HashList<K,V> :-(
+				foreach( RCAlarmFilter.Condition cond in filter )
+				{
+					// The lock is re-entrant for the same thread, so taking it again inside
+					// AddCondition does not deadlock.
+					AddCondition( cond );
+				}
+
+				sm_allFilters.Add( filter.FilterID, filter );
+			}
+		}
+
+		public static void UnregisterFilter( RCAlarmFilter filter )
+		{
+			ParamCheck.NotNull(filter);
+
+			lock( sm_lock )
+			{
+				// nothing to do for a filter that was never registered
+				if( !sm_allFilters.ContainsKey( filter.FilterID ) )
+				{
+					LOG.DEBUG( true, "Filter has not found" );
+					return;
+				}
+
+				foreach( RCAlarmFilter.Condition cond in filter )
+				{
+					DropCondition( cond );
+				}
+
+				sm_allFilters.Remove( filter.FilterID );
+			}
+		}
+
+		#endregion
+
+		#region [public] methods
+
+		public static void HandleEvent( RCEvent evt )
+		{
+			lock( sm_lock )
+			{
+				string key = GetKey(evt);
+				FilterHandler hdr = null;
+				if( ! sm_hdrs.TryGetValue( key, out hdr ) ) return;
+
+				hdr.OnEvent( evt );
+				// Hits are recorded only for keys that have a handler, yet all keys share one
+				// list.
+				AddHit( evt );
+			}
+		}
+
+		/// <summary>
+		/// Counts every shared hit at or after since, whatever its key. The key only sets the
+		/// pruning window: with a 60s limit, hits older than now minus 60s are trimmed, except the
+		/// last such hit, which is kept.
+		/// </summary>
+		public static int GetHitCount( DateTime since, RCEvent evt )
+		{
+			TimeSpan max = GetTimeLimit( GetKey(evt) );
+			DateTime oldest = DateTime.UtcNow.Subtract( max );
+
+			int hits = 0;
+
+			lock( sm_lock )
+			{
+				int oldestIndex = 0;
+				for( int i = 0; i < sm_hits.Count; ++i )
+				{
+					// oldestIndex stops one short, so RemoveRange keeps the newest expired hit.
+					// When a zero limit makes every hit expired, all but the last are removed.
+					if( sm_hits[i] < oldest ) oldestIndex = i;
+					if( sm_hits[i] >= since ) hits += 1;
+				}
+
+				sm_hits.RemoveRange( 0, oldestIndex );
+			}
+
+			return hits;
+		}
+
+		#endregion
+
+		#region data
+
+		// stores
+		private static object						sm_lock = new object();
+		private static List<DateTime>				sm_hits = new List<DateTime>();
+		private static Dictionary<string,FilterHandler>			sm_hdrs = new Dictionary<string,FilterHandler>();
+
+		// major data: map of (alarm filter keys) to (alarm filters...)
+		private static Dictionary<string,List<RCAlarmFilter>>	sm_filterMap		// key = condition event type + resource ID
+			= new Dictionary<string,List<RCAlarmFilter>>();	// value = filters holding that condition
+		private static Dictionary<string,RCAlarmFilter> sm_allFilters = new Dictionary<string,RCAlarmFilter>();
+
+		#endregion
+	}
+}

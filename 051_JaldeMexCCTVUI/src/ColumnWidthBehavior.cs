@@ -1,0 +1,7 @@
+namespace JaldeMex.CCTV.UI
+{
+    public enum ColumnWidthBehavior
+    {
+        Normal, MaintainPercent, Fill
+    }
+}

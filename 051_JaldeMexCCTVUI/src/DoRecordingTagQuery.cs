@@ -1,0 +1,8 @@
+using System;
+
+namespace JaldeMex.CCTV.UI
+{
+ 
+    public delegate void DoRecordingTagQuery(String strToken);
+
+}

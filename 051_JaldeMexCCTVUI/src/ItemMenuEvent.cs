@@ -1,0 +1,11 @@
+using System;
+using System.Windows.Forms;
+
+namespace JaldeMex.CCTV.UI
+{
+	/// <summary>
+	/// Delegate for item's context menu event.
+	/// </summary>
+	public delegate void ItemMenuEventHandler(object sender, MouseEventArgs e);
+
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace JaldeMex.CCTV
+{
+    /// <summary>
+    /// Bool Table Class
+    /// </summary>
+    internal sealed class BoolTable : Dictionary<string, bool>
+    {
+    }
+}

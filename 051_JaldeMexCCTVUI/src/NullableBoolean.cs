@@ -1,0 +1,9 @@
+namespace JaldeMex.CCTV.UI
+{
+    public enum NullableBoolean
+    {
+        NotSet,
+        True,
+        False,
+    }
+}

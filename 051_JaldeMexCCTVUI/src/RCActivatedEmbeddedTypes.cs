@@ -1,0 +1,14 @@
+namespace JaldeMex.CCTV.UI
+{
+	public enum RCActivatedEmbeddedTypes
+	{
+		None,
+		UserType,
+		TextBox,
+		ComboBox,
+		DateTimePicker,
+        
+
+    }
+
+}

@@ -1,0 +1,4 @@
+namespace JaldeMex.CCTV.UI
+{
+    public delegate void RCCommandItemHandler(object sender, RCCommandItemArgs args);
+}

@@ -1,0 +1,5 @@
+namespace JaldeMex.CCTV.UI
+{
+    public delegate void RCContainerListViewEventHandler(object sender, RCContainerListViewEventArgs e);
+
+}

@@ -1,0 +1,38 @@
+namespace Galvoza.Branding
+{
+	using System;
+
+	/// <summary>
+	///     An Exception that occurs in Brand context. I can be catched by inspecting for risky operations in the code bound
+	///     with using a Brand www context. It is a slightly improved version of the standard .NET Exception, because it will
+	///     also inject information about the current Brand in the Data Dictionary of the Exception.
+	/// </summary>
+	public class BrandException : Exception
+	{
+		public BrandException(string message)
+			: this(message, null)
+		{
+		}
+
+		public BrandException(string message, Exception ex)
+			: base(message, ex)
+		{
+			// Any failure while looking up the brand is swallowed, so constructing this exception
+			// never throws a second error.
+			try
+			{
+				this.Source = typeof(BrandingManager).ToString();
+				BrandingManager m = BrandingManager.GetManager();
+
+				// With no manager or no current brand, Data stays without a brand entry.
+				if (m != null && m.CurrentBrand != null)
+				{
+					this.Data.Add("CurrentBrand", m.CurrentBrand.ToString());
+				}
+			}
+			catch
+			{
+			}
+		}
+	}
+}

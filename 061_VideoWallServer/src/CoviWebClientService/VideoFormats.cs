@@ -1,0 +1,17 @@
+namespace VideoWall.Server.CoviWebClientService {
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://coviinc.com/ws1/")]
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.1433")]
+    public enum VideoFormats {
+        
+        /// <remarks/>
+        NTSC,
+        
+        /// <remarks/>
+        PAL,
+    }
+}
