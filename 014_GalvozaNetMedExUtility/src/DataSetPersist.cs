@@ -95,22 +95,15 @@ namespace Galvoza.NetMedEx.Utility
 			}
 			finally
 			{
-				try
+				// SimpleMutex does not let its holder take it again, so it is released before the
+				// repeat pass. Each queued call that arrived during the save adds at most one extra
+				// pass.
+				m_saving.Release();
+				if ( m_saveRequired )
 				{
-					// This re-runs while m_saving is still held, so another thread cannot start a
-					// save in between. Each queued call that arrived during the save adds at most
-					// one extra pass.
-					if ( m_saveRequired )
-					{
-						m_saveRequired = false;
-						PrivSave( state );
-					}
+					m_saveRequired = false;
+					PrivSave( state );
 				}
-				finally
-				{
-					m_saving.Release();
-				}
-
 			}
 		}
 

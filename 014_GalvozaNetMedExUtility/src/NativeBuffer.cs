@@ -89,7 +89,7 @@ namespace Galvoza.NetMedEx.Utility
 			ParamCheck.NotNull(buffer);
 			// The size may be smaller than the array, which limits Size and GetOffset to the front
 			// part of the array.
-			ParamCheck.WithinRange(size, buffer.Length);
+			ParamCheck.WithinRange(0, size, buffer.Length);
 			m_size = size;
 			// The pin keeps the array from moving while its address is exposed through Native, and
 			// it stays in place until the finalizer frees it.

@@ -5,11 +5,11 @@ namespace JaldeMex.CCTV
     /// Not intended for individuals to work with RCBroadStatus directly.  Individuals should utilize 
     /// Device or Recorder Broadcast[s] for availability. 
     /// </summary>
+    [System.Serializable]
     public class RCBroadStatus
     {
         /// <summary>
-        /// These are plain counters with no range check. Unlike the other types here, this class is
-        /// not marked Serializable.
+        /// These are plain counters with no range check.
         /// </summary>
         public int BroadcastCount
         {

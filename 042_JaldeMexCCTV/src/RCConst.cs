@@ -182,6 +182,13 @@ namespace JaldeMex.CCTV
 			public const string CustomEventRoot = Root + "." + "CustomEvent";
 
 			//
+			///<summary>Device events under the names drivers raise them by (RCDevConst.Events)</summary>
+			//
+			public const string MotionDetection = RCDevConst.Events.MotionDetection;
+			public const string VideoLost = RCDevConst.Events.VideoLost;
+			public const string VideoRestored = RCDevConst.Events.VideoRestored;
+
+			//
 			///<summary>Helper method to build valid strings for use in custom events</summary>
 			//
 			public static string CustomEventName(string name)
@@ -335,6 +342,111 @@ namespace JaldeMex.CCTV
 			/// lands in the built name.
 			/// </summary>
 			public const string Generic = "." + "Generic" + ".";
+		}
+
+		//
+		///<summary>The names the device drivers use for the device constants. Each has the
+		///value of the RCDevConst (or RCEvent) constant of the same meaning</summary>
+		//
+		[ RCLocalizable(false) ] public const string Devices_States_Connected = RCDevConst.States.Connected;
+		[ RCLocalizable(false) ] public const string Devices_States_Running = RCDevConst.States.Running;
+		[ RCLocalizable(false) ] public const string Devices_SubType_Camera = RCDevConst.SubTypes.Camera;
+
+		//
+		///<summary>Device comms events (RCDevConst.Events)</summary>
+		//
+		public static class General
+		{
+			public const string CommsLost = RCDevConst.Events.CommsLost;
+			public const string CommsRestored = RCDevConst.Events.CommsRestored;
+		}
+
+		//
+		///<summary>Live video events (RCDevConst.Events)</summary>
+		//
+		public static class LiveEvents
+		{
+			public const string MotionDetection = RCDevConst.Events.MotionDetection;
+			public const string StreamLost = RCDevConst.Events.StreamLost;
+			public const string VideoLost = RCDevConst.Events.VideoLost;
+			public const string VideoRestored = RCDevConst.Events.VideoRestored;
+		}
+
+		//
+		///<summary>The device events complex alarms are built from (RCDevConst.Events)</summary>
+		//
+		public static class MceEvent
+		{
+			public const string MotionDetection = RCDevConst.Events.MotionDetection;
+			public const string TriggerAlarm = RCDevConst.Events.TriggerAlarm;
+			public const string VideoLost = RCDevConst.Events.VideoLost;
+			public const string VideoRestored = RCDevConst.Events.VideoRestored;
+		}
+
+		//
+		///<summary>Device state names (RCDevConst.States)</summary>
+		//
+		public static class DevStates
+		{
+			public const string Connected = RCDevConst.States.Connected;
+			public const string Running = RCDevConst.States.Running;
+		}
+
+		//
+		///<summary>Device state names (RCDevConst.States)</summary>
+		//
+		public static class StateName
+		{
+			public const string StateConnected = RCDevConst.States.Connected;
+			public const string StateRunning = RCDevConst.States.Running;
+		}
+
+		//
+		///<summary>Device sub types (RCDevConst.SubTypes)</summary>
+		//
+		public static class DeviceSubType
+		{
+			public const string Alarm = RCDevConst.SubTypes.Alarm;
+			public const string Camera = RCDevConst.SubTypes.Camera;
+			public const string DVR = RCDevConst.SubTypes.DVR;
+			public const string Encoder = RCDevConst.SubTypes.Encoder;
+		}
+
+		//
+		///<summary>Device descriptions and serial params (RCDevConst.Descriptions, RCDevConst.Params)</summary>
+		//
+		public static class Devices
+		{
+			public const string EncoderDescription = RCDevConst.Descriptions.Encoder;
+			public const string InputDescription = RCDevConst.Descriptions.Input;
+			public const string SerialBaud = RCDevConst.Params.SerialBaud;
+			public const string SerialDataBits = RCDevConst.Params.SerialDataBits;
+			public const string SerialParity = RCDevConst.Params.SerialParity;
+			public const string SerialStopBits = RCDevConst.Params.SerialStopBits;
+		}
+
+		//
+		///<summary>Device params (RCDevConst.Params)</summary>
+		//
+		public static class Param
+		{
+			public const string ComplexAlarmLogic = RCDevConst.Params.ComplexAlarmLogic;
+			public const string DuplicateEvent = RCDevConst.Params.DuplicateEvent;
+			public const string EventState = RCDevConst.Params.EventState;
+
+			public static class Device
+			{
+				public const string ConfigUrl = RCDevConst.Params.ConfigUrl;
+			}
+		}
+
+		//
+		///<summary>Event fields for an unknown location or user (RCEvent)</summary>
+		//
+		public static class GalvoZaKeys
+		{
+			public const string UnknownLocation = RCEvent.UnknownLocation;
+			public const string UnknownUsername = RCEvent.UnknownUsername;
 		}
 	}
 }

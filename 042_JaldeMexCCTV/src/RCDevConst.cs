@@ -137,6 +137,7 @@ namespace JaldeMex.CCTV
 			///<summary>Param that identifies the the camera(s) (0 based index) that can be used
 			///to PTZ (if not set means none can)</summary>
 			public const string PtzEnabledIndexes = "PelviVel.Devices.Param.PtzEnabledIndexes.StringArray";
+			public const string PtzEnabledInputs = PtzEnabledIndexes;
 
 			///<summary>Param that identifies the camera device (on a complex device) that handles
 			///the camera associated with this device object</summary>
@@ -502,6 +503,16 @@ namespace JaldeMex.CCTV
 		}
 
 		//
+		///<summary>Values of the PTZ params: the protocol of a camera driven directly
+		///(Params.PtzProtocol) and the mark of an input with PTZ (Params.PtzEnabledIndexes)</summary>
+		//
+		public static class State
+		{
+			public const string Direct = "direct";
+			public const string Enabled = "Enabled";
+		}
+
+		//
 		///<summary>The list of standard device sub type ids</summary>
 		//
 		///<remarks>Sub Types allows device like cameras to be sub typed to things specific
@@ -554,6 +565,15 @@ namespace JaldeMex.CCTV
 		}
 
 		//
+		///<summary>Sub type names some drivers use (SubTypes)</summary>
+		//
+		public static class DevSubTypes
+		{
+			public const string CAMERA = SubTypes.Camera;
+			public const string ENCODER = SubTypes.Encoder;
+		}
+
+		//
 		///<summary>The list of standard device type ids</summary>
 		//
 		public static class Types
@@ -593,6 +613,15 @@ namespace JaldeMex.CCTV
 				public const string DisplayPlural = Display + RCConst.Plural;
 				public const string EventSourcePlural = EventSource + RCConst.Plural;
 			}
+		}
+
+		//
+		///<summary>Type names some drivers use (Types)</summary>
+		//
+		public static class DevTypes
+		{
+			public const string CAMERA = Types.Camera;
+			public const string PTZ = Types.PTZDevice;
 		}
 	}
 }

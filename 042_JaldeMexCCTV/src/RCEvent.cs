@@ -38,6 +38,16 @@ namespace JaldeMex.CCTV
         /// Use this variable when the source is unknown; either ID or IP of connecting device 
         /// </summary>
         public const string UnknownSource = "UnknownSource";
+
+        /// <summary>
+        /// Device event types, as RCDevConst.Events
+        /// </summary>
+        public const string CommsLost = RCDevConst.Events.CommsLost;
+        public const string CommsRestored = RCDevConst.Events.CommsRestored;
+        public const string MotionDetection = RCDevConst.Events.MotionDetection;
+        public const string TriggerAlarm = RCDevConst.Events.TriggerAlarm;
+        public const string VideoLost = RCDevConst.Events.VideoLost;
+        public const string VideoRestored = RCDevConst.Events.VideoRestored;
         #endregion
 
         /// <summary>
@@ -64,7 +74,7 @@ namespace JaldeMex.CCTV
                        string location, 
                        string username, 
                        string resourceID, 
-                       RCParam[] eventParams)
+                       params RCParam[] eventParams)
         {
             // Make timestamp asap
             m_timestamp = new RCTimestamp();
@@ -112,7 +122,7 @@ namespace JaldeMex.CCTV
             string location,
             string username,
             string resourceID,
-            RCParam[] eventParams)
+            params RCParam[] eventParams)
         {
             // Nothing is generated here. The ID and timestamp come from the caller and must be
             // present, so an event read back from storage keeps the time it actually occurred

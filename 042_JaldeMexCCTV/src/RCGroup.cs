@@ -49,7 +49,7 @@ namespace JaldeMex.CCTV
 	    {
             RCObject.ParamNotNullOrEmpty(groupID);
             RCObject.ParamNotNullOrEmpty(groupName);
-            RCObject.ParamWithinRange(0,privilege,MaxPrivilege+1);
+            ParamWithinRange(0,privilege,MaxPrivilege+1);
 
             if(resourceIDPerms == null)
             {

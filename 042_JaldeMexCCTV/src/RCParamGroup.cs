@@ -141,7 +141,7 @@ namespace JaldeMex.CCTV
         {
             // This name sits outside the group root, so the indexer setter rewrites it under the
             // group root.
-            RCParam nameParam = new RCParam("RapidCCTV.Param.ParamGroupName.String", name);
+            RCParam nameParam = new RCParam("PelviVel.Param.ParamGroupName.String", name);
             this[nameParam.FullName] = nameParam;
         }
 
@@ -164,7 +164,7 @@ namespace JaldeMex.CCTV
             {
                 // This lookup also goes through the override and is qualified the same way as in
                 // SetGroupNameParam.
-                RCParam r = this["RapidCCTV.Param.ParamGroupName.String"];
+                RCParam r = this["PelviVel.Param.ParamGroupName.String"];
                 if (r == null)
                 {
                     return null;

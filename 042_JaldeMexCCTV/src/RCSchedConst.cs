@@ -18,9 +18,11 @@ namespace JaldeMex.CCTV {
     }
 
     /// <summary>
-    /// Kind of schedule entry.
+    /// Kind of schedule entry. None is for recordings that no schedule made; SPOT is the
+    /// spelling some callers use for Spot.
     /// </summary>
     public enum RCSchedType {
-        Block, Event, Spot
+        Block, Event, Spot, None,
+        SPOT = Spot
     }
 }

@@ -240,10 +240,10 @@ namespace JaldeMex.CCTV.ZenviTix
 			FileInfo[] fil;
 			try
 			{
-				// This writes the trailing backslash back into Location, so the stored and
+				// This writes the trailing separator back into Location, so the stored and
 				// serialized path changes the first time the size is read.
-				if ( !Location.EndsWith( @"\" ) )
-					Location += @"\";
+				if ( !Location.EndsWith( Path.DirectorySeparatorChar.ToString() ) )
+					Location += Path.DirectorySeparatorChar;
 				dif = new DirectoryInfo( Location );
 				fil = dif.GetFiles();
 				foreach ( FileInfo fi in fil )

@@ -15,5 +15,5 @@ namespace JaldeMex.CCTV.ZenviTix
         Mp4 = 1,
     }
 
-    public delegate void UpdateJobProperties(ZenviTixJob job, Galvoza.Shared.NamedValueList recProps);
+    public delegate void UpdateJobProperties(ZenviTixJob job, NamedValueList recProps);
 }

@@ -15,7 +15,7 @@ namespace Galvoza.NetMedEx.Utility.Logging
 	{
 		public const string LOGGING_CONFIG_FILE_NAME = "logging.config";
 		private const string CAT_LOGGING = "Logging";
-		private const string CAT_SEP = ".";
+		internal const string CAT_SEP = ".";
 		private static Hashtable sm_loggers;
 
 		static LogController()

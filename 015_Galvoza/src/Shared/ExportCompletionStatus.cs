@@ -10,7 +10,8 @@ namespace Galvoza.Shared
         ExportCannotConnect,
         ExportError,
         ExportCancelled,
-        ExportBusy
+        ExportBusy,
+        Waiting
     };
 
 	/// <summary>

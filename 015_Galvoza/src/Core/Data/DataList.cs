@@ -16,7 +16,7 @@ namespace Galvoza.Core.Data
         /// </summary>
         private static object RoundTrip(object value)
         {
-            // DataValue is not shown here; every add, insert, set, search and removal goes through
+            // Every add, insert, set, search and removal goes through
             // this same round trip so that stored items and search keys compare in the same form.
             return DataValue.Deserialise(DataValue.Serialise(value));
         }
@@ -122,8 +122,7 @@ namespace Galvoza.Core.Data
                 {
                     throw new ArgumentNullException("Cannot store null values in list");
                 }
-                // An "empty" list may take its type from this value inside
-                // DataValue.TypesAreCompatible; that code is not shown here.
+                // An "empty" list takes any allowed value here; Add and Insert fix its type.
                 if (!DataValue.TypesAreCompatible(m_type, value))
                 {
                     throw new ArgumentException("Not compatible with list type");
@@ -154,6 +153,8 @@ namespace Galvoza.Core.Data
             {
                 throw new ArgumentException("Not compatible with list type");
             }
+            // An "empty" list takes its type from the first value stored.
+            m_type = DataValue.GetTypeName(value);
 			m_list.Insert(index, RoundTrip(value));
 		}
         /// <summary>
@@ -210,6 +211,7 @@ namespace Galvoza.Core.Data
             {
                 throw new ArgumentException("Not compatible with list type");
             }
+            m_type = DataValue.GetTypeName(value);
             // The returned index is the position assigned by the underlying ArrayList.
             return m_list.Add(RoundTrip(value));
         }

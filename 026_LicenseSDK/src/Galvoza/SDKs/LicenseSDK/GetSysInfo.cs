@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.Management;
 using System.Reflection;
 using System.Collections;
+using System.IO;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -64,6 +66,19 @@ namespace Galvoza.SDKs.LicenseSDK
 		internal static void GetCpuId(ArrayList list)
 		{
 			string cpuID = string.Empty;
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// No WMI under Mono (NotImplementedException): one id from /proc/cpuinfo, if it has one
+				foreach (string line in File.Exists("/proc/cpuinfo") ? File.ReadAllLines("/proc/cpuinfo") : new string[0])
+				{
+					if (line.StartsWith("model name"))
+					{
+						list.Add(new SysInfo("cpuid", line.Substring(line.IndexOf(':') + 1).Trim(), SysInfoType.LICENSE));
+						break;
+					}
+				}
+				return;
+			}
 			ManagementClass mc = new ManagementClass("Win32_Processor");
 			ManagementObjectCollection moc = mc.GetInstances();
 			
@@ -81,6 +96,16 @@ namespace Galvoza.SDKs.LicenseSDK
 		internal static void GetMacAddress(ArrayList list)
 		{
 			string adapterConf = string.Empty;
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// No WMI under Mono (NotImplementedException): the IP enabled adapters, MAC in WMI's form
+				foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
+				{
+					if (ni.Supports(NetworkInterfaceComponent.IPv4) && (adapterConf = BitConverter.ToString(ni.GetPhysicalAddress().GetAddressBytes()).Replace('-', ':')) != string.Empty)
+						list.Add(new SysInfo("mac", adapterConf, SysInfoType.LICENSE));
+				}
+				return;
+			}
 			ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
 			ManagementObjectCollection moc = mc.GetInstances();
 

@@ -1,0 +1,61 @@
+using System;
+
+namespace JaldeMex.CCTV
+{
+    /// <summary>
+    /// An uploaded set of map pages and the objects (devices, links...) placed on them.
+    /// </summary>
+    [Serializable]
+    public sealed class RCMapset : RCObject
+    {
+        string m_mapsetID;
+        string m_name;
+        string m_path;
+        RCMapObject[] m_mapObjects;
+
+        public RCMapset(string mapsetID, string name, string path, RCMapObject[] mapObjects)
+        {
+            RCObject.ParamNotNullOrEmpty(mapsetID);
+            RCObject.ParamNotNullOrEmpty(name);
+            m_mapsetID = mapsetID;
+            m_name = name;
+            m_path = path;
+            m_mapObjects = mapObjects == null ? new RCMapObject[0] : (RCMapObject[])mapObjects.Clone();
+        }
+
+        public string MapsetID
+        {
+            get
+            {
+                return m_mapsetID;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return m_name;
+            }
+        }
+
+        /// <summary>
+        /// Gets where the map pages are kept
+        /// </summary>
+        public string Path
+        {
+            get
+            {
+                return m_path;
+            }
+        }
+
+        public RCMapObject[] MapObjects
+        {
+            get
+            {
+                return (RCMapObject[])m_mapObjects.Clone();
+            }
+        }
+    }
+}
