@@ -22,12 +22,12 @@ namespace Galvoza.Branding
 			try
 			{
 				this.Source = typeof(BrandingManager).ToString();
-				BrandingManager m = BrandingManager.GetManager();
+				Brand b = BrandingManager.ExistingBrand;
 
 				// With no manager or no current brand, Data stays without a brand entry.
-				if (m != null && m.CurrentBrand != null)
+				if (b != null)
 				{
-					this.Data.Add("CurrentBrand", m.CurrentBrand.ToString());
+					this.Data.Add("CurrentBrand", b.ToString());
 				}
 			}
 			catch

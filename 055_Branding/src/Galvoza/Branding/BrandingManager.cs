@@ -130,7 +130,7 @@ namespace Galvoza.Branding
 
                 if (a != null)
                 {
-                    string codebase = a.CodeBase.Replace("file:///", "");
+                    string codebase = new Uri(a.CodeBase).LocalPath;
                     codebase = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(codebase));
                     LOG.DEBUG("Search for brand in " + codebase);
 
@@ -206,6 +206,19 @@ namespace Galvoza.Branding
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The brand of a manager that already exists, else null. Never creates a manager nor throws,
+        /// so BrandException can read it while the manager is being built.
+        /// </summary>
+        internal static Brand ExistingBrand
+        {
+            get
+            {
+                BrandingManager m = sm_manager;
+                return (m == null) ? null : m.m_currentBrand;
+            }
         }
 
         public Brand CurrentBrand
