@@ -20,7 +20,7 @@ namespace Galvoza.WebServer
 			SetMediaDescription(
 				new MediaDescription(MediaMajorType.VIDEO,
 										MediaMinorType.ASF,
-										MediaFamilyType.MULTIPLEXED,
+										MediaFamilyType.MFT_STANDARD,
 										ProfileType.NONE));
 		}
 		
@@ -36,7 +36,7 @@ namespace Galvoza.WebServer
 				m_processing = true;
 			}
 
-			if ((mPacket.Type & MediaPacket.DataType.MEDMASK) == MediaPacket.DataType.MEDVBUF)
+			if (mPacket.ProfileInformation.Description.MajorType == MediaMajorType.MMT_VIDEO)
 			{
 				//Check to see if there is a request pending or if this the first one,
 				//and then build a packet to send.
@@ -104,8 +104,8 @@ namespace Galvoza.WebServer
 		{
 			switch(ctrl)
 			{
-				// Both INITIATE and DISCONNECT tear the sink down.
-				case MediaSnkCtrl.INITIATE :
+				// Both STOPPED and DISCONNECT tear the sink down.
+				case MediaSnkCtrl.STOPPED :
 				case MediaSnkCtrl.DISCONNECT :
 					Dispose();
 					break;

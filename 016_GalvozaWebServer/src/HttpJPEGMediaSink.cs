@@ -19,7 +19,7 @@ namespace Galvoza.WebServer
 			SetMediaDescription(
 				new MediaDescription(MediaMajorType.VIDEO,
 										MediaMinorType.MJPEG,
-										MediaFamilyType.MJPEG,
+										MediaFamilyType.MFT_STANDARD,
 										ProfileType.NONE));
 		}
 
@@ -41,7 +41,7 @@ namespace Galvoza.WebServer
 			//AND we have media
 			//THEN
 			//  wake send the media
-			if ((mPacket.Type & MediaPacket.DataType.MEDMASK) == MediaPacket.DataType.MEDVBUF)
+			if (mPacket.ProfileInformation.Description.MajorType == MediaMajorType.MMT_VIDEO)
 			{
 				//Check to see if there is a request pending or if this the first one,
 				//and then build a packet to send.
@@ -102,7 +102,7 @@ namespace Galvoza.WebServer
 		{
 			switch(ctrl)
 			{
-				case MediaSnkCtrl.INITIATE :
+				case MediaSnkCtrl.STOPPED :
 				case MediaSnkCtrl.DISCONNECT :
 					Dispose();
 					break;

@@ -22,7 +22,7 @@ namespace Galvoza.WebServer
 			SetMediaDescription(
 				new MediaDescription(MediaMajorType.VIDEO,
 										MediaMinorType.MJPEG,
-										MediaFamilyType.MJPEG,
+										MediaFamilyType.MFT_STANDARD,
 										ProfileType.NONE));
 		}
 
@@ -38,7 +38,7 @@ namespace Galvoza.WebServer
 				m_processing = true;
 			}
 
-			if ((mPacket.Type & MediaPacket.DataType.MEDMASK) == MediaPacket.DataType.MEDVBUF)
+			if (mPacket.ProfileInformation.Description.MajorType == MediaMajorType.MMT_VIDEO)
 			{
 				//Check to see if there is a request pending or if this the first one,
 				//and then build a packet to send.
@@ -132,7 +132,7 @@ namespace Galvoza.WebServer
 		{
 			switch(ctrl)
 			{
-				case MediaSnkCtrl.INITIATE :
+				case MediaSnkCtrl.STOPPED :
 				case MediaSnkCtrl.DISCONNECT :
 					Dispose();
 					break;

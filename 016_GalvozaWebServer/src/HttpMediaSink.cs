@@ -72,7 +72,7 @@ namespace Galvoza.WebServer
 			{
 				if (m_site != null)
 				{
-					m_site.RemoveSink(SinkName);
+					m_site.RemoveSink(AsIMediaSink.SinkName);
 				}
 				
 				// Detach failures are swallowed so the base disposal still runs.

@@ -631,16 +631,15 @@ namespace Galvoza.Core.Media.Recording
 
         /// <summary>
         /// The metadata block always overwrites the region that starts at m_BaseOffset. It is
-        /// written whole, so nDataLen must not exceed int.MaxValue. The sample file is flushed as
-        /// well so that data and metadata reach disk together. m_sampleFile must be set by the time
-        /// this runs.
+        /// written whole, so nDataLen must not exceed int.MaxValue. The sample file is flushed by
+        /// SaveFile before this runs, on the recording thread that writes it (a flush from the
+        /// background write could lose samples written meanwhile), so m_sampleFile must be set.
         /// </summary>
         private void WriteToDisk(byte[] abData, long nDataLen)
         {
             this.m_BaseStream.Position = (long)this.m_BaseOffset;
             this.m_BaseStream.Write(abData, 0, (int)nDataLen);
             this.m_BaseStream.Flush();
-            this.m_sampleFile.Flush();
         }
         /// <summary>
         /// Writing the metadata is a two-phase step. FinishWrite serialises the atom tree into a
@@ -686,6 +685,7 @@ namespace Galvoza.Core.Media.Recording
                         // While recording continues, the write runs asynchronously and Flush or
                         // the next SaveFile collects it with EndInvoke. On stop it runs inline, so
                         // the file is complete once this returns.
+                        this.m_sampleFile.Flush();
                         if (!fStopRecording)
                             this.m_DiskWriteOp = this.m_DiskWriter.BeginInvoke(arrBytes, nLen, null, this);
                         else

@@ -2789,9 +2789,9 @@ namespace Galvoza.Core.Media.Recording
 					{
 						switch(mediaDesc.MinorType)
 						{
-							case MediaMinorType.MEDIA_TYPE_MPEG4:
-							case MediaMinorType.MEDIA_TYPE_BITMAP: 
-							case MediaMinorType.MEDIA_TYPE_JPEG:
+							case MediaMinorType.MMT_VIDEO_MPEG4:
+							case MediaMinorType.MMT_VIDEO_BITMAP: 
+							case MediaMinorType.MMT_VIDEO_JPEG:
 								m_fIFrameOnly = true;
 								break;
 

@@ -102,7 +102,7 @@ namespace Galvoza.Core.Media.Recording
                     m_frmMinorType = mdiaPacket.ProfileInformation.Description.MinorType;
 
                     // Check if its an I-Frame
-                    if ((mdiaPacket.Type & Session.PayloadType.IFrame) != 0)
+                    if ((mdiaPacket.Type & PacketType.PKT_KEYFRAME) != 0)
                         this.FrmType = FrameType.VIDEO_FRM_I;
 
                     // We're not getting the initial sample
@@ -133,7 +133,7 @@ namespace Galvoza.Core.Media.Recording
                 long dLen = 0;
                 do
                 {
-                    m_arrFrameData[m_nDataLength] = ((mdiaPacket.Type & Session.PayloadType.FrameStart) != 0) ?
+                    m_arrFrameData[m_nDataLength] = ((mdiaPacket.Type & PacketType.PKT_STARTOFFRAME) != 0) ?
                         (byte)0xFF : (byte)0x04;
                     m_arrFrameData[m_nDataLength + 1] = 0;
                     m_nDataLength += 2;
@@ -181,7 +181,7 @@ namespace Galvoza.Core.Media.Recording
                     m_frmMinorType = pkt.ProfileInformation.Description.MinorType;
 
                     // Check if its an I-Frame
-                    if ((pkt.Type & Session.PayloadType.IFrame) != 0)
+                    if ((pkt.Type & PacketType.PKT_KEYFRAME) != 0)
                         this.FrmType = FrameType.VIDEO_FRM_I;
 
                     // We're not getting the initial sample
@@ -205,13 +205,13 @@ namespace Galvoza.Core.Media.Recording
 
 
                 PktBlock.Code blockCode = (PktBlock.Code)0;
-                if ((pkt.Type & Session.PayloadType.FrameStart) != 0)
+                if ((pkt.Type & PacketType.PKT_STARTOFFRAME) != 0)
                 {
-                    blockCode = PktBlock.Code.VideoI;
+                    blockCode = PktBlock.Code.MediaData;
                 }
-                else if ((pkt.Type & Session.PayloadType.Audio) != 0)
+                else if ((pkt.Type & PacketType.Audio) != 0)
                 {
-                    blockCode = PktBlock.Code.Audio;
+                    blockCode = PktBlock.Code.AudioPayload;
                     // Use time from audio packet if we dont have one yet ...
                     if (m_nDuration == 0)
                         m_nDuration = BitConverter.ToUInt64(pkt.MediaData, (int)pkt.PayloadOffset);

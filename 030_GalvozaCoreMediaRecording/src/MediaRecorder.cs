@@ -122,8 +122,8 @@ namespace Galvoza.Core.Media.Recording
                 ChunkValue = 1;
             }
 
-			VideoType		= MediaMinorType.MINORTYPE_H264;
-			AudioType		= MediaMinorType.MINORTYPE_AMR;
+			VideoType		= MediaMinorType.MMT_VIDEO_H264;
+			AudioType		= MediaMinorType.MMT_AUDIO_AMR;
 
             m_nMetaChunkTime = 600;
 
@@ -498,44 +498,44 @@ namespace Galvoza.Core.Media.Recording
         }
 
 
-        if (description.MajorType == MediaMajorType.MEDIATYPE_UNDEF)
+        if (description.MajorType == MediaMajorType.MMT_UNKNOWN)
         {
             description.MajorType = MediaDescription.GetMajorType(description.MinorType);
         }
 
-        if (description.MajorType == MediaMajorType.MEDIATYPE_VIDEO)
+        if (description.MajorType == MediaMajorType.MMT_VIDEO)
         {
             m_RecordMode = RecordMode.V_RECORD;
 
             switch (description.MinorType)
             {
-                case MediaMinorType.MINORTYPE_JPEG:
-                case MediaMinorType.MINORTYPE_MJPG:
-                case MediaMinorType.MINORTYPE_MJPEGHB:
+                case MediaMinorType.MMT_VIDEO_JPEG:
+                case MediaMinorType.MMT_VIDEO_MJPEG:
+                case MediaMinorType.MMT_VIDEO_MJPEG_INTERLACED:
                     m_fIFrameOnly = true;
                     break;
-                case MediaMinorType.MINORTYPE_XANADUHW:                    
+                case MediaMinorType.MMT_VIDEO_DIGIMASTER:                    
                     if (description.FormatParameters != null && description.FormatParameters.Count > 0)
                     {
                         strConfig = (string)description.FormatParameters["digires"];
                     }
                     break;
-                case MediaMinorType.MINORTYPE_HIKVISION:
+                case MediaMinorType.MMT_VIDEO_HIK:
                 
                     if (description.FormatParameters != null && description.FormatParameters.Count > 0)
                     {
                         strConfig = (string)description.FormatParameters["hikdecconfig"];
                     }
                     break;
-                case MediaMinorType.MINORTYPE_ARECONT:
+                case MediaMinorType.MMT_VIDEO_H264:
                     
                     if (description.FormatParameters != null && description.FormatParameters.Count > 0)
                     {
                         strConfig = (string)description.FormatParameters["h264fmtp"];
                     }
                     break;
-                case MediaMinorType.MINORTYPE_H264:
-                case MediaMinorType.MINORTYPE_H265:
+                case MediaMinorType.MMT_VIDEO_MPEG4:
+                case MediaMinorType.MMT_VIDEO_MPEG4_FIELDMODE:
 
                     if (description.FormatParameters != null && description.FormatParameters.Count > 0)
                     {
@@ -590,7 +590,7 @@ namespace Galvoza.Core.Media.Recording
 
             if (m_mediaSource.SourceControl != null)
             {
-                if (m_mediaSource.SourceControl.IsCapable(MedSrcCaps.MEDSRC_PLAYFILE))
+                if (m_mediaSource.SourceControl.IsCapable(MedSrcCaps.CAN_SET_POS_ABS))
                 {
                     m_mediaSource.SourceControl.Start();
                 }
@@ -665,7 +665,7 @@ namespace Galvoza.Core.Media.Recording
                 fShuttingDown = true;
                 break;
 
-            case MediaSnkCtrl.PROFILE_CHANGED:
+            case MediaSnkCtrl.SET_UTC_STARTTIME:
                 if (objData is System.DateTime)
                 {
                     m_utcSourceStartTime = objData;
@@ -706,7 +706,7 @@ namespace Galvoza.Core.Media.Recording
         }
 
         IMediaSourceControl mcontrol = m_mediaSource.SourceControl;
-        if (!mcontrol.IsCapable(MedSrcCaps.KEYFRAME))
+        if (!mcontrol.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME))
         {
             return;
         }
@@ -798,14 +798,14 @@ namespace Galvoza.Core.Media.Recording
         // therefore never mixes streams into one frame.
         if (m_RecordMode == RecordMode.A_RECORD)
         {
-            if (mPacket.ProfileInformation.Description.MajorType != MediaMajorType.MEDIATYPE_AUDIO)
+            if (mPacket.ProfileInformation.Description.MajorType != MediaMajorType.MMT_AUDIO)
             {
                 return;
             }
         }
         else if (m_RecordMode == RecordMode.V_RECORD)
         {
-           if (mPacket.ProfileInformation.Description.MajorType != MediaMajorType.MEDIATYPE_VIDEO)
+           if (mPacket.ProfileInformation.Description.MajorType != MediaMajorType.MMT_VIDEO)
            {
                return;
            }
@@ -826,9 +826,9 @@ namespace Galvoza.Core.Media.Recording
                 // The first frame is opened only on a key packet marked START or END, or on any
                 // JPEG family packet since every JPEG frame stands alone. Other first packets are
                 // dropped, and later packets go through the key frame wait below.
-                if ((mPacket.Type & MediaPacketType.KEY) != 0)
+                if ((mPacket.Type & PacketType.PKT_KEYFRAME) != 0)
                 {
-                    if ((mPacket.Type & MediaPacketType.START) != 0 || (mPacket.Type & MediaPacketType.END) != 0)
+                    if ((mPacket.Type & PacketType.PKT_STARTOFFRAME) != 0 || (mPacket.Type & PacketType.PKT_ENDOFFRAME) != 0)
                     {
                         CurrentFrame = new MediaFrame(90000, m_useNewFormat);
                         ProcessMediaPacket(mPacket);
@@ -839,9 +839,9 @@ namespace Galvoza.Core.Media.Recording
                 {
                     switch (mPacket.ProfileInformation.Description.MinorType)
                     {
-                        case MediaMinorType.MINORTYPE_JPEG:
-                        case MediaMinorType.MINORTYPE_MJPG:
-                        case MediaMinorType.MINORTYPE_MJPEGHB:
+                        case MediaMinorType.MMT_VIDEO_JPEG:
+                        case MediaMinorType.MMT_VIDEO_MJPEG:
+                        case MediaMinorType.MMT_VIDEO_MJPEG_INTERLACED:
                             CurrentFrame = new MediaFrame(90000, m_useNewFormat);
                             ProcessMediaPacket(mPacket);
                             break;
@@ -854,7 +854,7 @@ namespace Galvoza.Core.Media.Recording
             {
                 // A frame is opened only at a frame boundary, meaning a new timestamp or a START
                 // or END flag. Packets that continue the first frame's timestamp are ignored.
-                if (StartTimestamp != mPacket.ProfileInformation.Timestamp || (mPacket.Type & MediaPacketType.START) != 0 || (mPacket.Type & MediaPacketType.END) != 0)
+                if (StartTimestamp != mPacket.ProfileInformation.Timestamp || (mPacket.Type & PacketType.PKT_STARTOFFRAME) != 0 || (mPacket.Type & PacketType.PKT_ENDOFFRAME) != 0)
                 {
                     if (m_fWaitForIFrame == false)
                     {
@@ -863,7 +863,7 @@ namespace Galvoza.Core.Media.Recording
                     }
                     else
                     {
-                        if ((mPacket.Type & MediaPacketType.KEY) != 0)
+                        if ((mPacket.Type & PacketType.PKT_KEYFRAME) != 0)
                         {
                             CurrentFrame = new MediaFrame(90000, m_useNewFormat);
                             nPacketSkipCount = 0;
@@ -901,7 +901,7 @@ namespace Galvoza.Core.Media.Recording
         // flag. The finished frame is held back one step so its duration can be set from the next
         // frame's timestamp before it is written. For example, frames at 3000 and 6000 give the
         // first a duration of 3000 ticks at 90000 per second.
-        if (CurrentFrame.Timestamp != mPacket.ProfileInformation.Timestamp || (mPacket.Type & MediaPacketType.START) != 0 || (mPacket.Type & MediaPacketType.END) != 0)
+        if (CurrentFrame.Timestamp != mPacket.ProfileInformation.Timestamp || (mPacket.Type & PacketType.PKT_STARTOFFRAME) != 0 || (mPacket.Type & PacketType.PKT_ENDOFFRAME) != 0)
         {
             try
             {

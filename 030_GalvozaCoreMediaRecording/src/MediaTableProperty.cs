@@ -216,7 +216,7 @@ namespace Galvoza.Core.Media.Recording
 
 				for (uint i = 0 ; i < nTotalCount ; i++)
 				{
-					if (mdiaFile.Position < m_ContainerAtom.EndPosition)
+					if ((ulong)mdiaFile.Position < m_ContainerAtom.EndPosition)
 						ReadEntry(mdiaFile,i,fStream) ;
 					else
 					{

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Galvoza.Core;
-using Galvoza.Core.Media.Utilities;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;
 

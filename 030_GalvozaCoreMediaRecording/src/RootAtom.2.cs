@@ -12,20 +12,31 @@ namespace Galvoza.Core.Media.Recording
 	public enum MediaPlayDir : uint
 	{
 		PLAY_FORWARD				= 0,
-		PLAY_BACKWARD				= 1
+		PLAY_BACKWARD				= 1,
+		Forward						= PLAY_FORWARD,
+		Reverse						= PLAY_BACKWARD
 	}
 
 	public enum MediaUnits : byte
 	{
 		SIZE_UNITNBR				= 0,
 		TIME_SECONDS				= 1,
-		SIZE_BYTES					= 2
+		SIZE_BYTES					= 2,
+		SAMPLE_COUNT				= SIZE_UNITNBR
 	}
 
 	public enum MediaSegmentationType : byte
 	{
 		SELFREF						= 0,
-		EXTERNAL					= 1
+		EXTERNAL					= 1,
+		/// <summary>
+		/// Samples sit in the file's own mdat.
+		/// </summary>
+		AV_SEGFILE_SEG				= SELFREF,
+		/// <summary>
+		/// Samples go to separate segment files.
+		/// </summary>
+		SEGT_TIME					= EXTERNAL
 	}
 
 	/// <summary>
@@ -47,5 +58,35 @@ namespace Galvoza.Core.Media.Recording
 		PRE_ALARM_BUFFER			= 1,
 		USER_PROTECTED				= 2,
 		EVENT_PROTECTED				= 4
+	}
+
+	/// <summary>
+	/// Flags of a url atom in the index's dref list.
+	/// </summary>
+	public enum MediaDRefFlags : uint
+	{
+		NO_FLAGS					= 0,
+		PRE_ALARM_SEGMENT			= 1
+	}
+
+	/// <summary>
+	/// Compression of a track's samples, stored in the tinf CompressionID column.
+	/// </summary>
+	public enum MediaCompressionType : uint
+	{
+		COMPRESSOR_BASELINE			= 0
+	}
+
+	/// <summary>
+	/// Bounds of the pre-alarm segment duration, in seconds.
+	/// </summary>
+	public sealed class PreAlarmLimits
+	{
+		private PreAlarmLimits()
+		{
+		}
+
+		public const uint ONE_MINUTE	= 60;
+		public const uint ONE_HOUR		= 3600;
 	}
 }

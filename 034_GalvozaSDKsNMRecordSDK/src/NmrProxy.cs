@@ -2,7 +2,6 @@ using System;
 
 using Galvoza.Core;
 using Galvoza.Core.Events;
-using Galvoza.Core.Collections;
 using Galvoza.Core.Data;
 
 namespace Galvoza.SDKs.NMRecordSDK

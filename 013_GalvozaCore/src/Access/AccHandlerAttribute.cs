@@ -1,9 +1,7 @@
 using System;
 
-using Galvoza.Core.Xml;
 using Galvoza.Core.Data;
 using Galvoza.Core.Logging;
-using Galvoza.Core.Logging.Events;
 
 namespace Galvoza.Core.Access
 { 

@@ -463,15 +463,15 @@ namespace Galvoza.Core.DataConn
 
                 m_handler = handler;
 
-                // The subclass hook runs before the worker thread starts, with the handler already
-                // set.
-                SubStartReceive();
-
                 m_rxThread = new Thread(QueueDataProc);
                 m_rxThread.Name = m_connName;
                 m_rxThread.Priority = ThreadPriority.AboveNormal;
 
                 m_rxThread.Start();
+
+                // The subclass hook runs once the worker thread has started, with the handler already
+                // set: a peer that closes at once makes FlushPendingData join this thread.
+                SubStartReceive();
             }//eof lock
         }//eof m
 

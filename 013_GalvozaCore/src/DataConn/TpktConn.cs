@@ -196,12 +196,14 @@ namespace Galvoza.Core.DataConn
 
         public override void Send(byte[] buffer, int offset, int count)
         {
-            Send(CreateTpktBuffer(buffer, offset, count));
+            byte[] tpktBuffer = CreateTpktBuffer(buffer, offset, count);
+            base.Send(tpktBuffer, 0, tpktBuffer.Length);
         }
 
         public override void SendTo(byte[] buffer, int offset, int count, System.Net.EndPoint dest)
         {
-            base.SendTo(CreateTpktBuffer(buffer, offset, count), dest);
+            byte[] tpktBuffer = CreateTpktBuffer(buffer, offset, count);
+            base.SendTo(tpktBuffer, 0, tpktBuffer.Length, dest);
         }
         #endregion
     }

@@ -3,7 +3,6 @@ using Galvoza.Core.Logging;
 using System.Net;
 using System.Net.Sockets;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.EMSAccess;
 
 
 namespace Galvoza.Core.DataConn

@@ -4,7 +4,6 @@ using Galvoza.Shared;
 using Galvoza.Shared.Events;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.Core;
-using Galvoza.Core.ExceptionHandling;
 using Galvoza.Core.Data;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Access;

@@ -1,4 +1,3 @@
-using Galvoza.Core.Collections;
 
 using log4net;
 

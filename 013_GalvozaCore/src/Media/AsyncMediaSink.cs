@@ -1,5 +1,4 @@
 using System;
-using Galvoza.Core.Net;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;
 

@@ -477,8 +477,8 @@ namespace Galvoza.Core.Media
 
             // Detect if the timestamp has changed and reset the hashing context
 			if( mPacket.ProfileInformation.Timestamp != m_lastTs ||
-				( mPacket.Type & PacketType.PKT_KEY ) > 0 ||
-                ( mPacket.Type & PacketType.PKT_INFO ) > 0 )
+				( mPacket.Type & PacketType.PKT_KEYFRAME ) > 0 ||
+                ( mPacket.Type & PacketType.PKT_RTPCTRL ) > 0 )
 			{
 				fChangedTs = true;
 			}

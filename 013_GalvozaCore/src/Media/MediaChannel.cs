@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Galvoza.Core;
 using Galvoza.Shared;
-using Galvoza.Shared.Media;
 
 namespace Galvoza.Core.Media
 {

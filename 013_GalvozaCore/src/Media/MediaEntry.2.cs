@@ -15,7 +15,8 @@ namespace Galvoza.Core.Media
         /// </summary>
         PFL_NONE = 0,
         PFL_RTP_AVP = 1,
-        PFL_RTP_CDSF = 2
+        PFL_RTP_CDSF = 2,
+        NONE = PFL_NONE
     }
 
     /// <summary>
@@ -27,7 +28,10 @@ namespace Galvoza.Core.Media
         MMT_VIDEO,
         MMT_AUDIO,
         MMT_MULTIPLEXED,
-        MMT_DATA
+        MMT_DATA,
+        VIDEO = MMT_VIDEO,
+        MAJOR_TYPE_VIDEO = MMT_VIDEO,
+        MAJOR_TYPE_AUDIO = MMT_AUDIO
     };
 
     /// <summary>
@@ -73,7 +77,11 @@ namespace Galvoza.Core.Media
         MMT_VIDEO_HIK,
         MMT_VIDEO_MPEG4_FIELDMODE,
         MMT_VIDEO_TRIPLEX_60D,
-        MMT_VIDEO_BLADE_MPEG4
+        MMT_VIDEO_BLADE_MPEG4,
+        ASF,
+        MMT_AUDIO_AMR,
+        MMT_VIDEO_BITMAP,
+        MJPEG = MMT_VIDEO_MJPEG
     };
 
     /// <summary>
@@ -110,7 +118,12 @@ namespace Galvoza.Core.Media
         MFT_LANRIRIX            =       26,
         MFT_RALDETOR               =       27,
         MFT_SYTATOR                =       28,
-        MFT_DRARENEX               =       29
+        MFT_DRARENEX               =       29,
+        /// <summary>
+        /// Caller spellings of "no particular family" (MultiSession, MPProgSource).
+        /// </summary>
+        MMFT_ANY                    =       MFT_UNKNOWN,
+        MFT_STANDARD                =       MFT_UNKNOWN
     }
 
     /// <summary>
@@ -127,7 +140,24 @@ namespace Galvoza.Core.Media
         PAUSED = 6,
         UNPAUSED = 7,
         SET_UTC_STARTTIME = 8,
-        NONE = 9
+        NONE = 9,
+        /// <summary>
+        /// Stream states the RTSP server session reports to its sinks (10 to 17) and the channel
+        /// commands of MediaChannel (18 to 21).
+        /// </summary>
+        CTRL_STREAM_INIT = 10,
+        CTRL_STREAM_REINIT = 11,
+        CTRL_STREAM_BUFFERING = 12,
+        CTRL_STREAM_TIMEOUT = 13,
+        CTRL_STREAM_BEGIN = 14,
+        CTRL_STREAM_PLAY = 15,
+        CTRL_STREAM_END = 16,
+        CTRL_STREAM_TIMED_BUFFERING = 17,
+        STOP_RECEIVE = 18,
+        STOP_TRANSMIT = 19,
+        DETACH = 20,
+        RESTART = 21,
+        DISCONNECT = SOURCE_SHUTDOWN
     }
 
     /// <summary>
@@ -175,7 +205,12 @@ namespace Galvoza.Core.Media
         /// <summary>
         /// The bit 0x10000 does not fit in 16 bits, so the type needs to be wider than ushort.
         /// </summary>
-        PKT_DONOTDISPLAY = 0x10000
+        PKT_DONOTDISPLAY = 0x10000,
+        /// <summary>
+        /// The payload is audio (set by the segment session; the recorder tags such blocks as
+        /// audio).
+        /// </summary>
+        Audio = 0x20000
     }
 
     /// <summary>

@@ -16,6 +16,7 @@ namespace Galvoza.Core.Media
             Watermark,
             HBOSD,
             DataLoss,
+            AudioPayload = 4,
         }
 
         /// <summary>
@@ -169,6 +170,23 @@ namespace Galvoza.Core.Media
         public const uint MILLISECONDS = 1000; 
         public const uint MICROSECONDS = 1000000;
         public const uint NANOSECONDS = 1000000000;
+
+        /// <summary>
+        /// Caller spellings of the time scales above.
+        /// </summary>
+        public const uint RESOLUTION_90kHz = RTP_CLOCK_FREQ_90Khz;
+        public const uint RESOLUTION_100NANOS = DATETIME_TICKS;
+        public const uint TIME_SCALE_MS = MILLISECONDS;
+        public const uint TIME_SCALE_RTP_90KHZ = RTP_CLOCK_FREQ_90Khz;
+
+        /// <summary>
+        /// Time scales as an enum, cast to uint for ConvertTime.
+        /// </summary>
+        public enum NumericRate : uint
+        {
+            MS = MILLISECONDS,
+            STANDARD_CLOCK = RTP_CLOCK_FREQ_90Khz
+        }
 
         #endregion
 

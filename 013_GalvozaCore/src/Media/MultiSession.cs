@@ -13,7 +13,7 @@ namespace Galvoza.Core.Media
 	/// this classs controls a set of media sources which must be synced to the master. It is not necessarily
     /// derived from Galvoza.Core.Media.BaseMedSrc
 	/// </summary>
-	public class MultiSession : BaseMedSrc, IMediaContainer
+	public class MultiSession : BaseMedSrc, IMediaContainer, IMediaSourceControl
 	{
         #region Protected Data
 

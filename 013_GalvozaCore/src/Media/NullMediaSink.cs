@@ -3,7 +3,6 @@ using System.Threading;
 using Galvoza.Core;
 using Galvoza.Core.Media;
 using Galvoza.Shared;
-using Galvoza.Shared.Media;
 
 namespace Galvoza.Core.Media
 {

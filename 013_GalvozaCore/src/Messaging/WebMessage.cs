@@ -13,6 +13,62 @@ namespace Galvoza.Core.Messaging
 {
 	public class WebMessage : IDisposable, IMessage
 	{
+		/// <summary>
+		/// Protocol version of RTSP messages (RTSP/1.0: major in the high 16 bits).
+		/// </summary>
+		public const uint RTSP_CHANNEL_ID = 0x00010000;
+
+		/// <summary>
+		/// Request options of the HTTP sources (068). They go in the protocol version argument of
+		/// the constructor, so KeepAlive | Post is written as HTTP/1.1.
+		/// </summary>
+		public enum Flags : uint
+		{
+			Post		= 0x00000000,
+			KeepAlive	= 0x00010001
+		}
+
+		/// <summary>
+		/// Header field ids used by the RTSP server, as <see cref="FieldType"/> values.
+		/// </summary>
+		public sealed class WebHeaderType
+		{
+			public const uint WHT_ACCEPT		= (uint)FieldType.FT_ACCEPT;
+			public const uint WHT_PUBLIC		= (uint)FieldType.FT_PUBLIC;
+			public const uint WHT_CACHE_CONTROL	= (uint)FieldType.FT_CACHE_CONTROL;
+			public const uint WHT_CONTENT_TYPE	= (uint)FieldType.FT_CONTENT_TYPE;
+			public const uint WHT_DATE			= (uint)FieldType.FT_DATE;
+			public const uint WHT_RANGE			= (uint)FieldType.FT_RANGE;
+			public const uint WHT_RTPINFO		= (uint)FieldType.FT_RTP_INFO;
+			public const uint WHT_SESSION		= (uint)FieldType.FT_SESSION;
+			public const uint WHT_SPEED			= (uint)FieldType.FT_SPEED;
+			public const uint WHT_TRANSPORT		= (uint)FieldType.FT_TRANSPORT;
+			public const uint WHT_USERAGENT		= (uint)FieldType.FT_USER_AGENT;
+			public const uint WHT_XHEADER		= (uint)FieldType.FT_XCONTROLOPTS;
+
+			private WebHeaderType()
+			{
+			}
+		}
+
+		/// <summary>
+		/// Method ids of the Method map, as <see cref="MethodType"/> values.
+		/// </summary>
+		public sealed class WebMsgMethodNames
+		{
+			public const ushort WM_OPTIONS			= (ushort)MethodType.MT_OPTIONS;
+			public const ushort WM_DESCRIBE			= (ushort)MethodType.MT_DESCRIBE;
+			public const ushort WM_SET_PARAMETER	= (ushort)MethodType.MT_SET_PARAMETER;
+			public const ushort WM_PLAY				= (ushort)MethodType.MT_PLAY;
+			public const ushort WM_PAUSE			= (ushort)MethodType.MT_PAUSE;
+			public const ushort WM_SETUP			= (ushort)MethodType.MT_SETUP;
+			public const ushort WM_TEARDOWN			= (ushort)MethodType.MT_TEARDOWN;
+
+			private WebMsgMethodNames()
+			{
+			}
+		}
+
 		private static StringMapper		m_StringMapper;
 		private static int				m_CSeq = 1;
 
@@ -482,7 +538,7 @@ namespace Galvoza.Core.Messaging
 		{
 			if (m_strUrlHost != null && m_strUrlHost != String.Empty)
 			{
-				if (m_nUrlType == (uint)WebMsgUrlType.HTTP)
+				if (m_nUrlType == (uint)WebMsgUrlType.HTTP || m_nUrlType == (uint)WebMsgUrlType.RTSP)
 				{
 					WriteBuf.WriteString(((WebMsgUrlType)m_nUrlType).ToString().ToLower(), TMBEOL.NONE);
 					WriteBuf.WriteString("://", TMBEOL.NONE);

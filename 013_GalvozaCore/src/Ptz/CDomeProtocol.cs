@@ -461,7 +461,7 @@ namespace Galvoza.Core.Ptz {
       pkt.FocusCommand = 1; // Manual
       pkt.FocusData = (byte) focus;
       pkt.IrisCommand = 1; // Manual
-      pkt.IrisData = DataZero;
+      pkt.IrisData = (byte) DataZero;
 
       SendPacket(pkt);
 
@@ -476,9 +476,9 @@ namespace Galvoza.Core.Ptz {
       pkt.ContentType = false;
       // Command 2 turns automatic mode on and 3 turns it off; 1 is the manual speed command.
       pkt.FocusCommand = auto ? (byte) 2 : (byte) 3;
-      pkt.FocusData = DataZero;
+      pkt.FocusData = (byte) DataZero;
       pkt.IrisCommand = 1; // Manual
-      pkt.IrisData = DataZero;
+      pkt.IrisData = (byte) DataZero;
 
       SendPacket(pkt);
 
@@ -492,7 +492,7 @@ namespace Galvoza.Core.Ptz {
       pkt.DestNodeAddress = m_destAddr;
       pkt.ContentType = false;
       pkt.FocusCommand = 1; // Manual
-      pkt.FocusData = DataZero;
+      pkt.FocusData = (byte) DataZero;
       pkt.IrisCommand = 1; // Manual
       pkt.IrisData = (byte) iris;
 
@@ -507,9 +507,9 @@ namespace Galvoza.Core.Ptz {
       pkt.DestNodeAddress = m_destAddr;
       pkt.ContentType = false;
       pkt.FocusCommand = 1; // Manual
-      pkt.FocusData = DataZero;
+      pkt.FocusData = (byte) DataZero;
       pkt.IrisCommand = auto ? (byte) 2 : (byte) 3;
-      pkt.IrisData = DataZero;
+      pkt.IrisData = (byte) DataZero;
 
       SendPacket(pkt);
 

@@ -109,7 +109,6 @@ namespace Galvoza.Core.Utilities
             }
             finally
             {
-                base.Dispose(isDisposing);
             }
         }
         #endregion

@@ -2,7 +2,6 @@
 
 using System;
 using System.Management;
-using Galvoza.Core.Exceptions;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Logging;
 

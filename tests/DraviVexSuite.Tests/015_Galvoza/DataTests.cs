@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Galvoza.Core.Data;
 using Xunit;
 
-namespace DraviVexSuite.Tests.Galvoza
+namespace DraviVexSuite.Tests.Shared
 {
     public class DataTests
     {

@@ -1,19 +1,14 @@
 using System;
 
-using Galvoza.NetMedEx.Media;
-using Galvoza.NetMedEx.Net;
-using NETMedEx.RTCP.CLI;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Mpeg2TS;
 using Galvoza.Core.Validate;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media.RTP;
 using Galvoza.Core.Media.RTSP;
-using Galvoza.Core.Protocols;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Logging;
-using NETMedEx.RTCP.Client;
 
 namespace Galvoza.Core.Media.MpegPS
 {
@@ -126,6 +121,77 @@ namespace Galvoza.Core.Media.MpegPS
             }
             else
                 m_nLastPTS = m_nPacketPTS;
+        }
+
+        /// <summary>
+        /// Scans an MPEG-2 video elementary stream payload for start codes (00 00 01 xx). A
+        /// sequence header sets m_fSeqFound and the picture size and frame rate, a sequence
+        /// extension its extension fields, a GOP header sets fGOPHeader, and a picture header
+        /// gives its coding type (1 I, 2 P, 3 B), which becomes the current frame type, stamped
+        /// with the packet DTS. Start codes split across packets are not seen.
+        /// </summary>
+        private void ParseMP2VideoES(byte[] abData, int nLength, bool fAligned, out bool fGOPHeader, out PictureCodingType pictType)
+        {
+            fGOPHeader = false;
+            pictType = PictureCodingType.PCT_UNKNOWN;
+
+            for (int n = 0; n + 3 < nLength; n++)
+            {
+                if ((abData[n] != 0) || (abData[n + 1] != 0) || (abData[n + 2] != 1))
+                    continue;
+
+                int nCode = 0x100 | abData[n + 3];
+                int nPos = n + 4;
+                switch (nCode)
+                {
+                    case SEQ_START_CODE:
+                        if (nPos + 4 > nLength)
+                            break;
+                        m_fSeqFound = true;
+                        m_nWidth = (abData[nPos] << 4) | (abData[nPos + 1] >> 4);
+                        m_nHeight = ((abData[nPos + 1] & 0x0F) << 8) | abData[nPos + 2];
+                        m_nAspectRatioCode = abData[nPos + 3] >> 4;
+                        int nRateCode = abData[nPos + 3] & 0x0F;
+                        if ((nRateCode > 0) && (nRateCode < anFrameRates.Length))
+                        {
+                            m_nFrameRate = anFrameRates[nRateCode];
+                            m_nFrameDuration90khz = (int)(90000 / m_nFrameRate);
+                        }
+                        break;
+                    case SEQ_EXT_CODE:
+                        if (nPos + 6 > nLength)
+                            break;
+                        m_nExtStartCodeID = abData[nPos] >> 4;
+                        // Only the sequence extension (ID 1) is read.
+                        if (m_nExtStartCodeID != 1)
+                            break;
+                        m_nProfileAndLevel = ((abData[nPos] & 0x0F) << 4) | (abData[nPos + 1] >> 4);
+                        m_nProgSeq = (abData[nPos + 1] >> 3) & 0x01;
+                        m_nChromaFormat = (abData[nPos + 1] >> 1) & 0x03;
+                        m_nWidthExt = ((abData[nPos + 1] & 0x01) << 1) | (abData[nPos + 2] >> 7);
+                        m_nHeightExt = (abData[nPos + 2] >> 5) & 0x03;
+                        m_nBitRateExt = ((abData[nPos + 2] & 0x1F) << 7) | (abData[nPos + 3] >> 1);
+                        m_nVbvBufferExt = abData[nPos + 4];
+                        m_nLowDelay = abData[nPos + 5] >> 7;
+                        m_nFRExtN = (abData[nPos + 5] >> 5) & 0x03;
+                        m_nFRExtD = abData[nPos + 5] & 0x1F;
+                        break;
+                    case GOP_START_CODE:
+                        fGOPHeader = true;
+                        break;
+                    case PICTURE_START_CODE:
+                        if (nPos + 2 > nLength)
+                            break;
+                        // 10 bits of temporal reference, then 3 bits of picture coding type.
+                        int nCodingType = (abData[nPos + 1] >> 3) & 0x07;
+                        if ((nCodingType >= 1) && (nCodingType <= 3))
+                            pictType = (PictureCodingType)nCodingType;
+                        m_nLastFrameType = pictType;
+                        m_nCurTimestamp = (ulong)m_nPacketDTS;
+                        break;
+                }
+                n += 3;
+            }
         }
         #endregion
 

@@ -79,7 +79,7 @@ namespace Galvoza.Core.Media.MpegPS
 		{
 			fRealign = false;
 
-			if (m_msgType == PSMsgType.PGST_HEADER)
+			if (m_msgType == PSMsgType.PGST_UNKNOWN)
 			{
 				if (nSize < MIN_HEADER_LEN)
 					return false;

@@ -618,7 +618,7 @@ namespace Galvoza.Core.Media.RTSP
 				//	============================
 				if (m_controlChannel.SessionSourceType != MediaSourceType.MST_LIVE)
 				{
-					bool fDropPacket = true;
+					bool fDropPacket = false;
 
 					m_tsLength = m_controlChannel.CalculateLength();
 					
@@ -644,7 +644,7 @@ namespace Galvoza.Core.Media.RTSP
 								break;
 						
 							case MediaMinorType.MMT_VIDEO_DIGIMASTER:
-								fDropPacket = ProcessDigiMediaStream(mPacket);
+								fDropPacket = !ProcessDigiMediaStream(mPacket);
 								break;
 						}
 

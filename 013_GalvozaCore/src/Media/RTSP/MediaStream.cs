@@ -243,6 +243,8 @@ namespace Galvoza.Core.Media.RTSP
                 ranGen = new Random(ranGen.Next());
                 m_nSeqSend = (ushort)(ranGen.Next() & 0xFFFF);
 
+                m_csfHeader.Version = 2;
+
                 if (m_MediaTransportParams != null)
                 {
                     if (fTeardown == true)

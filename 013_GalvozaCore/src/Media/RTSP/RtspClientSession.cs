@@ -11,7 +11,6 @@ using Galvoza.Core.DataConn;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media.RTP;
 using Galvoza.Core.Messaging;
-using Galvoza.Core.Messaging.Protocols.MIME;
 using Galvoza.Core.Utilities;
 using System.Runtime.CompilerServices;
 
@@ -401,7 +400,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private WebMessage CreateOptionsMsg()
 		{
-			WebMessage msg = new WebMessage(RtspMsgType.RMT_OPTIONS, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msg = new WebMessage((uint)MethodType.MT_OPTIONS, (uint)1, m_remoteEndPoint.ToString(),
 				"*",
 				WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
@@ -473,7 +472,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private WebMessage CreateDescribeMsg()
 		{
-			WebMessage msg = new WebMessage(RtspMsgType.RMT_DESCRIBE, (uint)1, m_remoteEndPoint.ToString(), m_strRequestURI,
+			WebMessage msg = new WebMessage((uint)MethodType.MT_DESCRIBE, (uint)1, m_remoteEndPoint.ToString(), m_strRequestURI,
 				WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
 			msg.AddHeaderField(HeaderFieldType.HFT_ACCEPT, "application/sdp");
@@ -541,7 +540,7 @@ namespace Galvoza.Core.Media.RTSP
 			try
 			{
 				cms.TransportParameters = new MediaTransportParams();
-				WebMessage msgReq = new WebMessage(RtspMsgType.RMT_SETUP, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+				WebMessage msgReq = new WebMessage((uint)MethodType.MT_SETUP, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 					cms.MediaControlURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
 				string strTransport = null;
@@ -558,7 +557,7 @@ namespace Galvoza.Core.Media.RTSP
 							&& (cms.MediaParams.MediaConnectionInfo.IsMulticast))
 						{
 							cms.TransportParameters.DestinationAddress = cms.MediaParams.MediaConnectionInfo.Address;
-							pp = new PortPair(cms.MediaParams.BasePort, cms.MediaParams.BasePort + 1);
+							pp = new PortPair(cms.MediaParams.BasePort, (uint)(cms.MediaParams.BasePort + 1));
 						}
 
 						IPAddress addrMcast = null;
@@ -675,7 +674,7 @@ namespace Galvoza.Core.Media.RTSP
 				throw (new InvalidOperationException("RtspClientSession: PAUSE operation is not supported by server"));
 			}
 
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_PAUSE, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PAUSE, (uint)1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -711,7 +710,7 @@ namespace Galvoza.Core.Media.RTSP
 		private bool ResumePlay()
 		{
 			MsgRspHandler rspHandler = new MsgRspHandler();
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -749,7 +748,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				return (true);
 			}
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SPEED, multiplier);
@@ -786,7 +785,7 @@ namespace Galvoza.Core.Media.RTSP
 		{
 			MsgRspHandler rspHandler = new MsgRspHandler();
 
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			TimeSpan total = ((IMediaSourceControl)this).TotalLength;
@@ -1140,7 +1139,7 @@ namespace Galvoza.Core.Media.RTSP
 				throw (new InvalidOperationException("RtspClientSession: SET_PARAMETER operation is not supported by server"));
 			}
 
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_SET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_SET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -1191,7 +1190,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				return (null);
 			}
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_GET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_GET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			if (m_SessionID != null)
 			{
@@ -1220,7 +1219,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private void KeepalivePlay()
 		{
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -1267,7 +1266,7 @@ namespace Galvoza.Core.Media.RTSP
 				return false;
 			}
 
-			WebMessage msgReq = new WebMessage(RtspMsgType.RMT_TEARDOWN, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_TEARDOWN, (uint)1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (fStop)
@@ -1603,7 +1602,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private MediaDescription ExtractMPEG4FormatParams(ClientMediaSession cms, Format fmt, MediaFamilyType mft)
 		{
-			MediaDescription newMediaDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, (m_fieldMode ? MediaMinorType.MMT_VIDEO_MPEG_MP4V : MediaMinorType.MMT_VIDEO_MPEG),
+			MediaDescription newMediaDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, (m_fieldMode ? MediaMinorType.MMT_VIDEO_MPEG4_FIELDMODE : MediaMinorType.MMT_VIDEO_MPEG4),
 				mft, ProfileType.PFL_RTP_CDSF);
 
 			if (fmt.FormatParamaters != null)
@@ -2550,14 +2549,14 @@ namespace Galvoza.Core.Media.RTSP
 							{
 								case MethodType.MT_SETUP:
 									{
-										ClientMediaSession cms = (ClientMediaSession)(m_medSrcs[reqMsg.UrlPath]);
-										if (cms == null)
+										ClientMediaSession setupCms = (ClientMediaSession)(m_medSrcs[reqMsg.UrlPath]);
+										if (setupCms == null)
 										{
 											return;
 										}
 										string strTransport = (string)rspMsg[HeaderFieldType.HFT_TRANSPORT];
 										string strSession = (string)rspMsg[HeaderFieldType.HFT_SESSION_ID];
-										ProcessSetupResponse(cms, strTransport, strSession);
+										ProcessSetupResponse(setupCms, strTransport, strSession);
 									}
 									break;
 								case MethodType.MT_DESCRIBE:

@@ -9,7 +9,6 @@ using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Messaging;
-using Galvoza.Core.Util;
 using Galvoza.Core.Data;
 using Galvoza.Core.Access;
 
@@ -455,7 +454,7 @@ namespace Galvoza.Core.Media.RTSP
             {
                 nParams = (MediaTransportParams)arrTransParams[nIndex];
 
-                if ((nParams.IsTCPSupported) && (nParams.TransportType == TransportType.TT_RTP))
+                if ((nParams.IsTCPSupported) && (nParams.TransportType == TransportProtocol.RTP))
                 {
                     nProto = ConnectionProtocol.TCP;
                     fFound = true;
@@ -469,7 +468,7 @@ namespace Galvoza.Core.Media.RTSP
                 {
                     nParams = (MediaTransportParams)arrTransParams[nIndex];
 
-                    if ((nParams.TransportType == TransportType.TT_RTP) && (!nParams.Multicast))
+                    if ((nParams.TransportType == TransportProtocol.RTP) && (!nParams.Multicast))
                     {
                         nProto = ConnectionProtocol.UDP;
                         fFound = true;
@@ -484,7 +483,7 @@ namespace Galvoza.Core.Media.RTSP
                 {
                     nParams = (MediaTransportParams)arrTransParams[nIndex];
 
-                    if ((nParams.TransportType == TransportType.TT_RTP) && (nParams.Multicast))
+                    if ((nParams.TransportType == TransportProtocol.RTP) && (nParams.Multicast))
                     {
                         nProto = ConnectionProtocol.UDPM;
                         fFound = true;
@@ -952,7 +951,7 @@ namespace Galvoza.Core.Media.RTSP
                             WebMessage.WebMsgMethodNames.WM_SET_PARAMETER)
                     );
             
-            rsp.AddHeaderField(WebMessage.WebHeaderType.WHT_ALLOW, strOptions.ToUpper());
+            rsp.AddHeaderField(WebMessage.WebHeaderType.WHT_PUBLIC, strOptions.ToUpper());
             m_msgTransport.SendMessage(rsp, false);
         }
 

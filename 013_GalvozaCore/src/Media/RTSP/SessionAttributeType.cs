@@ -59,6 +59,23 @@ namespace Galvoza.Core.Media.RTSP
 		/// SAT_ATTR_SOURCECAPS is last in the list; a new member added after it leaves all existing
 		/// values unchanged.
 		/// </summary>
-		SAT_ATTR_SOURCECAPS		// rtsp source capabilities attribute
+		SAT_ATTR_SOURCECAPS,	// rtsp source capabilities attribute
+
+		//	Names used by the media description, format and range encoders
+		SAT_ATTRIBUTE_CONTROL	= SAT_MEDIA_CONTROL,
+		SAT_ATTRIBUTE_PTIME		= SAT_ATTR_PACKET_TIME,
+		SAT_ATTRIBUTE_LANGUAGE	= SAT_ATTR_LANG,
+		SAT_ATTRIBUTE_QUALITY	= SAT_ATTR_QUALITY,
+		SAT_ATTRIBUTE_FRAMERATE	= SAT_ATTR_FRAMERATE,
+		SAT_ATTRIBUTE_SDPLANG	= SAT_ATTR_SDPLANG,
+		SAT_ATTRIBUTE_RECVONLY	= SAT_ATTR_RECVONLY,
+		SAT_ATTRIBUTE_SENDONLY	= SAT_ATTR_SENDONLY,
+		SAT_ATTRIBUTE_SENDRECV	= SAT_ATTR_SENDRECV,
+		SAT_ATTRIBUTE_ORIENT	= SAT_ATTR_ORIENT,
+		SAT_FMTPMAP				= SAT_ATTR_RTPMAP,
+		SAT_FMTP				= SAT_ATTR_FMTP,
+		SAT_RANGE_NPT			= SAT_ATTR_NPT,
+		SAT_RANGE_SMPTE			= SAT_ATTR_SMPTE,
+		SAT_RANGE_UTC			= SAT_ATTR_UTC
 	};
 }

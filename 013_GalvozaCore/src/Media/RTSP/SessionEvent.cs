@@ -14,6 +14,10 @@ namespace Galvoza.Core.Media.RTSP
         SE_CREATE,
         SE_START,
         SE_STOP,
-        SE_TEARDOWN
+        SE_TEARDOWN,
+        /// <summary>
+        /// Posted on network errors; the server drops the session as on a teardown.
+        /// </summary>
+        SE_ABORT = SE_TEARDOWN
     };
 }

@@ -125,7 +125,7 @@ namespace Galvoza.Core.Codecs
 
             switch (mediaDesc.MinorType)
             {
-                case MediaMinorType.MEDIASUBTYPE_DIGISENT:
+                case MediaMinorType.MMT_VIDEO_DIGIMASTER:
                     {
                         if (dictParams.Contains("digires"))
                         {
@@ -143,7 +143,7 @@ namespace Galvoza.Core.Codecs
                         }
                     }
                     break;
-                case MediaMinorType.MEDIASUBTYPE_HIKVISION:
+                case MediaMinorType.MMT_VIDEO_HIK:
                 {
                     if (dictParams.Contains("hikdecconfig"))
                     {
@@ -155,7 +155,7 @@ namespace Galvoza.Core.Codecs
                 }
                 break;
 
-                case MediaMinorType.MEDIASUBTYPE_H264:
+                case MediaMinorType.MMT_VIDEO_H264:
                 {
                     // profile-level-id
                     if (dictParams.Contains("h264profilelevelid"))
@@ -185,8 +185,8 @@ namespace Galvoza.Core.Codecs
                 }
                 break;
 
-                case MediaMinorType.MEDIASUBTYPE_MPEG4:
-                case MediaMinorType.MEDIASUBTYPE_DIVX:
+                case MediaMinorType.MMT_VIDEO_MPEG4:
+                case MediaMinorType.MMT_VIDEO_MSMPEG4V3:
                 {
                     if (dictParams.Contains("profilelevelid"))
                     {
@@ -224,9 +224,6 @@ namespace Galvoza.Core.Codecs
                 }
                 break;
 
-                case MediaMinorType.MEDIASUBTYPE_DIGIV2:
-                case MediaMinorType.MEDIASUBTYPE_WAVELET:
-                case MediaMinorType.MEDIASUBTYPE_WEBM:
                 default:
                     break;
             }

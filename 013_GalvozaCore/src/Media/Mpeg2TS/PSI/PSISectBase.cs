@@ -252,3 +252,86 @@ namespace Galvoza.Core.Media.Mpeg2TS.PSI
 		}
 	}
 }
+
+namespace Galvoza.Core.Media.Mpeg2TS.PSI
+{
+	using System ;
+	using System.IO ;
+	using System.Collections ;
+
+	/// <summary>
+	/// Program map section: the PCR PID and the elementary streams (type and PID) of one program.
+	/// </summary>
+	public sealed class ProgMap : ProgSectBase
+	{
+		private ushort m_pcrPID ;
+		private ArrayList m_streams = new ArrayList() ;
+
+		public
+			ProgMap(
+			Stream stream,
+			byte id) : base(stream, id)
+		{
+			// CRC32 at the end of this section,
+			// subtract 4 bytes from end position
+			long endPos = EndPos - 4 ;
+
+			m_pcrPID = GetValue(0, 13, ReadUInt16()) ;
+
+			// Program descriptors are skipped.
+			SkipBytes(GetValue(0, 12, ReadUInt16())) ;
+
+			// Each entry is 5 bytes plus its descriptors, which are skipped.
+			while (stream.Position < endPos)
+			{
+				byte streamType = ReadByte() ;
+				ushort pid = GetValue(0, 13, ReadUInt16()) ;
+				SkipBytes(GetValue(0, 12, ReadUInt16())) ;
+
+				m_streams.Add(new StreamInfo(streamType, pid)) ;
+			}
+
+			// Skips the CRC rather than checking it.
+			SkipBytes(4) ;
+		}
+
+		public ushort
+			PcrPID
+		{
+			get
+			{
+				return m_pcrPID ;
+			}
+		}
+
+		public int
+			StreamCount
+		{
+			get
+			{
+				return m_streams.Count ;
+			}
+		}
+
+		public StreamInfo
+			GetStream(int index)
+		{
+			return (StreamInfo)m_streams[index] ;
+		}
+
+		public sealed class StreamInfo
+		{
+			public readonly byte	StreamType ;
+			public readonly ushort	StreamPID ;
+
+			public
+				StreamInfo(
+				byte	type,
+				ushort	pid)
+			{
+				StreamType	= type ;
+				StreamPID	= pid ;
+			}
+		}
+	}
+}

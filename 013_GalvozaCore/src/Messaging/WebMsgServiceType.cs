@@ -1,0 +1,11 @@
+namespace Galvoza.Core.Messaging
+{
+	/// <summary>
+	/// Request methods of the HTTP client, as <see cref="MethodType"/> values.
+	/// </summary>
+	public enum WebMsgServiceType : uint
+	{
+		WSERV_GET	= (uint)MethodType.MT_GET,
+		WSERV_POST	= (uint)MethodType.MT_POST
+	}
+}

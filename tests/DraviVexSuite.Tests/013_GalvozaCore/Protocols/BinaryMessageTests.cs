@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Galvoza.Core.DataConn;
+using Galvoza.Core.Messaging;
+using Galvoza.Core.Utilities;
+using Xunit;
+
+namespace DraviVexSuite.Tests.Core
+{
+	/// <summary>
+	/// KT (TCP 1024) and IL (TCP 6100) DVR messages through MessageTransport, as the Rensavan,
+	/// Ixravel and Velmevex sessions use it: requests serialised onto the connection, replies
+	/// framed by the transport and read from Content.GetBuffer() at ContentOffset/ContentSize.
+	/// </summary>
+	public class BinaryMessageTests
+	{
+		/// <summary>
+		/// The session side: keeps every message the transport delivers, with its content.
+		/// </summary>
+		private sealed class Session : ITransportUser
+		{
+			public readonly List<KeyValuePair<IMessage, byte[]>> Received = new List<KeyValuePair<IMessage, byte[]>>();
+			public readonly AutoResetEvent Arrived = new AutoResetEvent(false);
+			private readonly Func<IMessage> m_factory;
+
+			public Session(Func<IMessage> factory)
+			{
+				m_factory = factory;
+			}
+
+			public IMessage CreateMessage()
+			{
+				return m_factory();
+			}
+
+			public void OnTransportMessage(MessageTransport transport, IMessage msg)
+			{
+				byte[] abContent = new byte[transport.ContentSize];
+				if (abContent.Length > 0)
+					Array.Copy(msg.Content.GetBuffer(), transport.ContentOffset, abContent, 0, abContent.Length);
+				lock (Received)
+				{
+					Received.Add(new KeyValuePair<IMessage, byte[]>(msg, abContent));
+				}
+				Arrived.Set();
+			}
+
+			public void OnTransportEvent(MessageTransport transport, TransportEvent ev)
+			{
+			}
+
+			public void WaitFor(int nCount)
+			{
+				for (int n = 0; n < 50 && Received.Count < nCount; n++)
+					Arrived.WaitOne(100);
+				Assert.Equal(nCount, Received.Count);
+			}
+		}
+
+		private static byte[] ReadExactly(NetworkStream stream, int nCount)
+		{
+			byte[] ab = new byte[nCount];
+			for (int nRead = 0; nRead < nCount; )
+			{
+				int n = stream.Read(ab, nRead, nCount - nRead);
+				Assert.True(n > 0, "connection closed");
+				nRead += n;
+			}
+			return ab;
+		}
+
+		/// <summary>
+		/// Connects a MessageTransport for the session to a device listener on 127.0.0.1.
+		/// </summary>
+		private static MessageTransport Connect(Session session, TcpListener device, out TcpClient deviceSide)
+		{
+			TcpConn conn = new TcpConn("DVR test");
+			conn.Connect(new NetNode(IPAddress.Loopback, ((IPEndPoint)device.LocalEndpoint).Port));
+			deviceSide = device.AcceptTcpClient();
+			deviceSide.ReceiveTimeout = 5000;
+			MessageTransport transport = new MessageTransport(conn, session);
+			transport.IsEnabled = true;
+			return transport;
+		}
+
+		[Fact]
+		public void KtConnectionRequestAndSplitReplies()
+		{
+			TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+			device.Start();
+			Session session = new Session(() => new KTMessage());
+			TcpClient deviceSide;
+			MessageTransport transport = Connect(session, device, out deviceSide);
+			try
+			{
+				KTConnectionRequest req = new KTConnectionRequest();
+				req.ConnectionType = KTConnectionType.LIVE_LOOKIN_HIGH_PRIORITY;
+				req.Password = new byte[] { 1, 2, 3, 4 };
+				transport.SendMessage(req, true);
+
+				NetworkStream stream = deviceSide.GetStream();
+				Assert.Equal(new byte[] { 0xFF, 0xFF, 0x05, 0x00, 0, 0, 0, 5, 12, 1, 2, 3, 4 }, ReadExactly(stream, 13));
+
+				// The connection reply, then a keep-alive reply whose header arrives in two parts.
+				byte[] abReply = { 0xFF, 0xFF, 0x69, 0x00, 0, 0, 0, 4, 1, 1, 3, 133,
+				                   0xFF, 0xFF, 0x74 };
+				stream.Write(abReply, 0, abReply.Length);
+				stream.Flush();
+				session.WaitFor(1);
+				Thread.Sleep(100);
+				byte[] abRest = { 0x11, 0, 0, 0, 2, 0xAB, 0xCD };
+				stream.Write(abRest, 0, abRest.Length);
+				session.WaitFor(2);
+
+				KTMessage first = (KTMessage)session.Received[0].Key;
+				Assert.Equal(KTMsgType.CONNECTION_REQUEST_REPLY, first.MessageType);
+				Assert.True(KTMessage.IsResponse(first));
+				byte[] abConn = session.Received[0].Value;
+				KTConnectionRequestReply reply = new KTConnectionRequestReply(abConn, 0, abConn.Length);
+				Assert.Equal(KTConnectionResult.ACCEPTED, reply.ConnectionResult);
+				Assert.Equal(KTConnectionStatus.MEDIUM_PRIORITY, reply.NormalConnectionStatus);
+				Assert.Equal(KTConnectionStatus.NOT_CONNECTED, reply.LiveLookInConnectionStatus);
+				Assert.Equal(KTUnitID.VSR16, reply.UnitID);
+
+				Assert.Equal(KTMsgType.KEEPALIVE_REPLY, ((KTMessage)session.Received[1].Key).MessageType);
+				Assert.Equal(new byte[] { 0xAB, 0xCD }, session.Received[1].Value);
+			}
+			finally
+			{
+				transport.Dispose();
+				deviceSide.Close();
+				device.Stop();
+			}
+		}
+
+		[Fact]
+		public void IlConnectRequestAndReply()
+		{
+			TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+			device.Start();
+			Session session = new Session(() => new ILMessage(ILProductVersion.UNKNOWN));
+			TcpClient deviceSide;
+			MessageTransport transport = Connect(session, device, out deviceSide);
+			try
+			{
+				transport.SendMessage(new ILConnectionRequest(0x01020304), true);
+
+				NetworkStream stream = deviceSide.GetStream();
+				Assert.Equal(new byte[] { 0x01, 0x01, 0x00, 0x04, 1, 2, 3, 4 }, ReadExactly(stream, 8));
+
+				// Response, no error, 8 bytes: key (network order), product and protocol versions.
+				byte[] abReply = { 0x02, 0x00, 0x00, 0x08, 0x0A, 0x0B, 0x0C, 0x0D, 0x07, 0x00, 0x02, 0x00 };
+				stream.Write(abReply, 0, abReply.Length);
+				session.WaitFor(1);
+
+				ILMessage msg = (ILMessage)session.Received[0].Key;
+				Assert.True(ILMessage.IsResponse(msg));
+				Assert.Equal(ILMsgError.NOERROR, msg.MessageError);
+				byte[] abConn = session.Received[0].Value;
+				ILConnectionRequestReply reply = new ILConnectionRequestReply(abConn, 0, abConn.Length);
+				Assert.Equal(0x0A0B0C0Du, reply.ConnectionKey);
+				Assert.Equal(ILProductVersion.HTL0812, reply.ProductVersion);
+				Assert.Equal((ushort)2, reply.ProtocolVersion);
+			}
+			finally
+			{
+				transport.Dispose();
+				deviceSide.Close();
+				device.Stop();
+			}
+		}
+	}
+}
