@@ -291,16 +291,16 @@ namespace JaldeMex.CCTV.Server.Store
 						column.DataType = typeof(string);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_CHARACTER:
-						column.DataType = typeof(char);
+						column.DataType = typeof(string);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_VARCHAR:
-						column.DataType = typeof(char);
+						column.DataType = typeof(string);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_NCHAR:
-						column.DataType = typeof(char);
+						column.DataType = typeof(string);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_NVARCHAR:
-						column.DataType = typeof(char);
+						column.DataType = typeof(string);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_REAL:
 						column.DataType = typeof(float);

@@ -319,7 +319,7 @@ namespace JaldeMex.CCTV.Server.Store
       }
 
       SetStatus(String.Format(
-        JaldeMex.CCTV.Server.Store.Properties.Resources.SetupFormStatusCreatingDatabasePattern,
+        JaldeMex.CCTV.Server.Store.Properties.Resources.SetupFormStatusCreatedDatabasePattern,
         name));
 
       return true;
@@ -401,7 +401,7 @@ namespace JaldeMex.CCTV.Server.Store
       }
 
       m_dbMgr.CommitTransaction();
-      SetStatus(JaldeMex.CCTV.Server.Store.Properties.Resources.SetupFormStatusCreatingTables);
+      SetStatus(JaldeMex.CCTV.Server.Store.Properties.Resources.SetupFormStatusCreatedTables);
 
       return true;
     }
@@ -651,8 +651,8 @@ namespace JaldeMex.CCTV.Server.Store
     #region private
     private const int MaxLoginTimeout = 20;
     private const string DefaultServerInstance = "SQLEXPRESS";
-    private const string Pattern_DbName = "##DBNAME##";
-    private const string Column_Version = "Value";
+    private const string Pattern_DbName = "<<db name>>";
+    private const string Column_Version = "VersionValue";
     private const string ServerInstanceSeparator = "\\";
 
     private IDatabaseMgr m_dbMgr;

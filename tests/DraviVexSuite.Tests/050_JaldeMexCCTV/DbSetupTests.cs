@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
+using JaldeMex.CCTV.Server.Store;
+using Xunit;
+
+namespace DraviVexSuite.Tests.StoreSetup
+{
+	/// <summary>
+	/// 050's database setup through the SQL-DMO stand-in, which keeps each database as the file of the
+	/// statements committed to it (SQLDMO/&lt;name&gt;.sql beside the assemblies, each statement followed by GO).
+	/// </summary>
+	public class DbSetupTests
+	{
+		private static readonly string sm_dir = Path.GetDirectoryName(typeof(RCDbSetup).Assembly.Location);
+		private static readonly string sm_settingsPath = Path.Combine(sm_dir, "env", RCDbSettings.ConfigName);
+
+		private static string Sql(string name)
+		{
+			return new ResourceManager("JaldeMex.CCTV.Server.Store.Properties.Resources",
+				typeof(RCDbSetup).Assembly).GetString(name);
+		}
+
+		private static string Batch(string sql)
+		{
+			return sql + Environment.NewLine + "GO" + Environment.NewLine;
+		}
+
+		private static string Record(string database)
+		{
+			return Path.Combine(sm_dir, "SQLDMO", database + ".sql");
+		}
+
+		private static string ConnectionOf(string database)
+		{
+			return "Database=" + database + ";Data Source=" + Environment.MachineName +
+				"\\SQLEXPRESS;Provider=SQLOLEDB;Integrated Security=sspi;Persist Security Info=false;";
+		}
+
+		[Fact]
+		public void Install_OkOnForm_CreatesDatabaseTablesAndSavesConnection()
+		{
+			string name = "Test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+			File.Delete(sm_settingsPath);
+			List<string> shown = new List<string>();
+			RCDbSetup setup = new RCDbSetup();
+			setup.DatabaseName = name;
+			Dictionary<string, string> state = new Dictionary<string, string>();
+			try
+			{
+				using (Timer user = ActAsUser(shown, true))
+				{
+					setup.Install(state);
+				}
+
+				Assert.Empty(shown);
+				Assert.EndsWith(Batch("create database '" + name + "';"), File.ReadAllText(Record("master")));
+				Assert.Equal(Batch(Sql("Sql_CreateAllTables")) + Batch(Sql("Sql_SetVersion")),
+					File.ReadAllText(Record(name)));
+				RCDbSettings saved = RCDbSettings.FromFile(sm_settingsPath);
+				Assert.Equal(ConnectionOf(name), saved.ConnectionString);
+				Assert.Equal(name, saved.DatabaseName);
+				Assert.Equal(ConnectionOf(name), state[RCDbSetup.ConnectionKey]);
+			}
+			finally
+			{
+				File.Delete(Record(name));
+				File.Delete(sm_settingsPath);
+			}
+		}
+
+		[Fact]
+		public void Install_Automatic_UpgradesDatabaseOfEarlierInstall()
+		{
+			// An earlier install: its database at the old version format, and the settings it saved.
+			string name = "Test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+			SQLDMO.SQLServer server = new SQLDMO.SQLServerClass();
+			server.ExecuteImmediate(Sql("Sql_CreateDatabase").Replace("<<db name>>", name),
+				SQLDMO.SQLDMO_EXEC_TYPE.SQLDMOExec_Default, 0);
+			string oldVersion = Sql("Sql_SetVersion").Replace("'0001'", "'1.0.0.2'");
+			server.Databases.Cast<SQLDMO.Database>().Single(db => db.Name == name)
+				.ExecuteImmediate(oldVersion, SQLDMO.SQLDMO_EXEC_TYPE.SQLDMOExec_Default, 0);
+			RCDbSettings earlier = new RCDbSettings();
+			earlier.ConnectionString = ConnectionOf(name);
+			earlier.DatabaseName = name;
+			earlier.Save(sm_settingsPath);
+
+			RCDbSetup setup = new RCDbSetup();
+			setup.DatabaseName = "Other";
+			setup.Automatic = true;
+			List<string> shown = new List<string>();
+			try
+			{
+				using (Timer user = ActAsUser(shown, false))
+				{
+					setup.Install(new Dictionary<string, string>());
+				}
+
+				Assert.Empty(shown);
+				// No tables created again: the update scripts from the stored version on, then the new version.
+				Assert.Equal(Batch(oldVersion) + Batch(Sql("Sql_UpdateTables0001")) + Batch(Sql("Sql_SetVersion")),
+					File.ReadAllText(Record(name)));
+				RCDbSettings saved = RCDbSettings.FromFile(sm_settingsPath);
+				Assert.Equal(ConnectionOf(name), saved.ConnectionString);
+				Assert.Equal(name, saved.DatabaseName);
+			}
+			finally
+			{
+				File.Delete(Record(name));
+				File.Delete(sm_settingsPath);
+			}
+		}
+
+		/// <summary>
+		/// Acts as the user: closes any message box, noting its caption; presses OK on the setup form once it
+		/// shows (when pressOk), and Cancel if the form is still open 10 s later. The buttons are pressed after
+		/// the tick, since Mono fires no tick while one runs (a message box opened by the press would block it).
+		/// </summary>
+		private static Timer ActAsUser(List<string> shown, bool pressOk)
+		{
+			Timer timer = new Timer();
+			int ticks = 0;
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+				{
+					if (!f.Visible)
+						continue;
+					if (!(f is RCDbSetupForm))
+					{
+						shown.Add(f.Text);
+						f.Close();
+					}
+					else if (++ticks == 1 && pressOk)
+						f.BeginInvoke(new MethodInvoker(f.AcceptButton.PerformClick));
+					else if (ticks == 200)
+						f.BeginInvoke(new MethodInvoker(f.CancelButton.PerformClick));
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+	}
+}
