@@ -174,7 +174,7 @@ namespace Galvoza.Rensavan
 			// stop the video stream.
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= KTVideoControlCommand.KT_STREAM_STOP;
+			kTStreamControl.VideoControlCommand	= KTVideoControlCommand.STOP;
 			kTStreamControl.StreamID			= m_nStreamID;
 			kTStreamControl.CommandData			= 0;			// 0 for stop
 			kTStreamControl.StartTime			= null;

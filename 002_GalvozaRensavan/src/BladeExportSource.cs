@@ -41,7 +41,7 @@ namespace Galvoza.Rensavan
 		protected bool m_fActive = true;
 
 		public BladeExportSource(string strSourceID, string strExportID, RensavanSession session, DateTime startTime, DateTime endTime, int nInputNumber, ISourceTable srcTable)
-			: base(strSourceID, new MediaDescription(MediaMajorType.Audio, MediaMinorType.PCMA_8KHZ, MediaFamilyType.Galvoza)) //placeholder - not used
+			: base(strSourceID, new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_G711_ALAW, MediaFamilyType.MFT_RENSAVAN_RECORD)) //placeholder - not used
 		{
 			// An infinite init timeout and disabled factory clean-up keep the source alive until
 			// the block thread finishes or the last sink detaches.
@@ -172,7 +172,7 @@ namespace Galvoza.Rensavan
                 KTMultiVolumeInfoRequest pVolumeInfoRequest = new KTMultiVolumeInfoRequest();
                 try
                 {
-                    if (!m_session.SendControlMessage(pVolumeInfoRequest, rspHandler, KTMsgType.KT_MULTIVOLUME_INFO_REQUEST))
+                    if (!m_session.SendControlMessage(pVolumeInfoRequest, rspHandler, KTMsgType.MULTI_VOLUME_INFO_REQ))
                     {
                         return false;
                     }
@@ -279,7 +279,7 @@ namespace Galvoza.Rensavan
                 MsgRspHandler rspHandler = new MsgRspHandler();
                 try
                 {
-                    if (!m_session.SendControlMessage(pVolMiniHeaderReq, rspHandler, KTMsgType.KT_BLADE_MINI_HEADER_BLOCK_DATA_REQUEST))
+                    if (!m_session.SendControlMessage(pVolMiniHeaderReq, rspHandler, KTMsgType.MULTI_VOLUME_MINIHEADER_REQ))
                     {
                         return false;
                     }
@@ -377,7 +377,7 @@ namespace Galvoza.Rensavan
 			{
 				// Published so Dispose can complete the request and unblock this thread.
 				m_curBlockRequest = rspHandler;
-				if (!m_session.SendControlMessage(pDataBlockReq, rspHandler, KTMsgType.KT_SEND_DATA_BLOCK_REQUEST))
+				if (!m_session.SendControlMessage(pDataBlockReq, rspHandler, KTMsgType.SEND_BLOCK_REQUEST))
 				{
 					return false;
 				}
@@ -402,7 +402,7 @@ namespace Galvoza.Rensavan
 				MediaPacket packet = new MediaPacket(profInfo, responseMsg.BlockData, (uint)responseMsg.BlockDataOffset, (uint)responseMsg.BlockDataLen);
 				/* bodge!  To be on the safe side, we should mark the outgoing media type as "Export", then the sink can choose to ignore/use it. Or assign a 
 				 * special Source type? */
-				packet.Type = PacketType.Export;
+				packet.Type = PacketType.PKT_DEFAULT;
 				SendMediaToSinks(packet);
 			}
 			finally

@@ -17,7 +17,7 @@ namespace Galvoza.Rensavan
 		/// this source.
 		/// </summary>
 		public BladeLiveVideoSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV, ProfileType.Video))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.MFT_RENSAVAN_LIVE | MediaFamilyType.MFT_UNKNOWN, ProfileType.Video))
 		{		
 			#region control interface
 			// this source has a live base control interface, because it doesn't support extended functionality like hardware keyframe
@@ -98,9 +98,9 @@ namespace Galvoza.Rensavan
 		protected override KTStreamType GetStreamType()
 		{				
 			if (m_mediaProtocol == ConnectionProtocol.TCP)
-				return KTStreamType.KT_LIVE_MPEG_TX_TCP;
+				return KTStreamType.CUSTOM_MP4PS_TCP_LIVE;
 
-			return KTStreamType.KT_LIVE_MPEG_TX;
+			return KTStreamType.CUSTOM_MP4PS_UDP_LIVE;
 		}
 	}
 }

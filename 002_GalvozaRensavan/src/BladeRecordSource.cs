@@ -40,17 +40,17 @@ namespace Galvoza.Rensavan
 		private bool		m_fForward = true;
 		private DateTime	m_currentPosition = DateTime.MinValue;
 		private static MedSrcCaps sm_caps = (MedSrcCaps.Pause |
-			MedSrcCaps.PlayBackwards |
-			MedSrcCaps.PlayForwards |
-			MedSrcCaps.Position |
-			MedSrcCaps.Seeking |
-			MedSrcCaps.Skip |
+			MedSrcCaps.CAN_SET_POS_REL |
+			MedSrcCaps.CAN_START |
+			MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS |
+			MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS |
+			MedSrcCaps.CAN_SET_POS_REL |
 			MedSrcCaps.Speed |
 			MedSrcCaps.Stop |
-			MedSrcCaps.Running);
+			MedSrcCaps.CAN_START);
 		/// <summary>
 		/// True until the first packet with a real timestamp; that packet fixes the start time and
-		/// raises StreamPaused once.
+		/// raises SET_UTC_STARTTIME once.
 		/// </summary>
 		private bool		m_fInitial = true;
 		/// <summary>
@@ -72,7 +72,7 @@ namespace Galvoza.Rensavan
 		/// marks an export, bounded by the end time.
 		/// </summary>
 		internal BladeRecordSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, DateTime startTime, DateTime endTime, bool fThrottled, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.Video))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.MFT_RENSAVAN_RECORD | MediaFamilyType.MFT_UNKNOWN, ProfileType.Video))
 		{
 			// if dateTime max, stream is open ended, else will bound throttling
 			if (DateTimeUtil.IsMaxDateTime(endTime))
@@ -97,7 +97,7 @@ namespace Galvoza.Rensavan
 			{
 				this.Description.AddFormatParameter("StreamThrottle", false);
 			} else
-				this.Description.MediaFamily = MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV;
+				this.Description.MediaFamily = MediaFamilyType.MFT_RENSAVAN_LIVE | MediaFamilyType.MFT_UNKNOWN;
 
 			this.SetControlInterface(this);
 		}
@@ -109,7 +109,7 @@ namespace Galvoza.Rensavan
 			if (m_mediaProtocol == ConnectionProtocol.TCP)
 				return KTStreamType.KT_PLAYBACK_VIDEO_TCP;
 
-			return KTStreamType.KT_PLAYBACK_VIDEO;
+			return KTStreamType.CUSTOM_MP4PS_UDP_PLAYBACK;
 		}
 
 		#region handle paused state
@@ -120,7 +120,7 @@ namespace Galvoza.Rensavan
 			
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= fPause ? KTVideoControlCommand.KT_STREAM_PAUSE : KTVideoControlCommand.KT_STREAM_UNPAUSE;
+			kTStreamControl.VideoControlCommand	= fPause ? KTVideoControlCommand.PAUSE : KTVideoControlCommand.UNPAUSE;
 			kTStreamControl.StreamID			= m_nStreamID;
 			kTStreamControl.CommandData			= 0;
 			kTStreamControl.StartTime			= null;
@@ -171,7 +171,7 @@ namespace Galvoza.Rensavan
 			// stop the video stream, and restart in single step mode
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= (fForward ? KTVideoControlCommand.KT_STREAM_SINGLESTEP_FORWARD : KTVideoControlCommand.KT_STREAM_SINGLESTEP_BACKWARD);
+			kTStreamControl.VideoControlCommand	= (fForward ? KTVideoControlCommand.SINGLE_STEP_FORWARD : KTVideoControlCommand.SINGLE_STEP_BACKWARDS);
 			kTStreamControl.StreamID			= m_nStreamID;
 			kTStreamControl.CommandData			= 0;
 			
@@ -190,7 +190,7 @@ namespace Galvoza.Rensavan
 			// Gives the recorder time to stop sending, since packets can keep arriving after a
 			// stop.
 			Thread.Sleep(1000);
-			ControlSinks(MediaSnkCtrl.Stopped, null);
+			ControlSinks(MediaSnkCtrl.STOPPED, null);
 
 			if (fForward)
 			{
@@ -279,7 +279,7 @@ namespace Galvoza.Rensavan
 			
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= fForward ? KTVideoControlCommand.KT_STREAM_PLAY_FORWARD : KTVideoControlCommand.KT_STREAM_PLAY_BACKWARD;
+			kTStreamControl.VideoControlCommand	= fForward ? KTVideoControlCommand.KT_STREAM_PLAY_FORWARD : KTVideoControlCommand.PLAY_BACKWARD;
 			kTStreamControl.StreamID			= m_nStreamID;
 
 			// use one as the offset value, to play at normal forward speed, don't have a negative
@@ -345,7 +345,7 @@ namespace Galvoza.Rensavan
 			// resync with playback
 			if (m_fFrameResync)
 			{
-				if (((mPacket.Type & PacketType.Frame) == 0) && ((mPacket.Type & PacketType.BeginFrame) == 0))
+				if (((mPacket.Type & PacketType.PKT_WHOLEFRAME) == 0) && ((mPacket.Type & PacketType.PKT_STARTOFFRAME) == 0))
 					return;
 
 				if ((mPacket.Type & PacketType.Key) == 0)
@@ -372,7 +372,7 @@ namespace Galvoza.Rensavan
 						m_endTime = dtCurrent.Add(timeSpan);		  //set the end time= current time + desired span.
 					}
 					// export node
-					ControlSinks(MediaSnkCtrl.StreamPaused, m_startTime.ToUniversalTime());
+					ControlSinks(MediaSnkCtrl.SET_UTC_STARTTIME, m_startTime.ToUniversalTime());
 						
 					m_fInitial = false;
 				}
@@ -392,7 +392,7 @@ namespace Galvoza.Rensavan
 			// so to keep things consistent we'll manually end the stream once past the end time - that way even if blade
 			// keeps sending, we don't continue to pass the packets on
 			if (!DateTimeUtil.IsMaxDateTime(m_endTime) && m_currentPosition >= m_endTime.AddMinutes(1))
-				mPacket.Type |= PacketType.Last;
+				mPacket.Type |= PacketType.PKT_SEG_LAST;
 
 			if (m_fValid)
 			{
@@ -432,7 +432,7 @@ namespace Galvoza.Rensavan
 		{			
 			m_fValid = true;
 			if(StartPlayback(true, m_nSpeed, new WelbevelDateTime(m_currentPosition.Ticks)))
-				this.ControlSinks(MediaSnkCtrl.Playing, null);
+				this.ControlSinks(MediaSnkCtrl.STARTED, null);
 		}
 
 		double IMediaSourceControl.MinSpeed
@@ -466,7 +466,7 @@ namespace Galvoza.Rensavan
 			get {return m_nSpeed;}
 			// Zero pauses. A nonzero speed unpauses if needed, and playback restarts only when the
 			// direction flips; a change of magnitude in the same direction sends nothing to the
-			// recorder. Sinks always get SpeedChanged.
+			// recorder. Sinks always get SPEED_CHANGED.
 			set 
 			{	
 				// resend speed over the wire
@@ -488,14 +488,14 @@ namespace Galvoza.Rensavan
 
 						if(fOldForward != m_fForward)
 						{
-							this.ControlSinks(MediaSnkCtrl.Stopped, null);					
+							this.ControlSinks(MediaSnkCtrl.STOPPED, null);					
 							StartPlayback(m_fForward, value, new WelbevelDateTime(m_currentPosition.Ticks));
 						}
 					}
 				}
 				finally
 				{
-					this.ControlSinks(MediaSnkCtrl.SpeedChanged, m_nSpeed);
+					this.ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_nSpeed);
 					m_fValid = true;
 				}
 			}
@@ -553,7 +553,7 @@ namespace Galvoza.Rensavan
 							m_evUnPaused.Reset();
 							
 							m_sessionState = BladeSessionState.PAUSED;
-							this.ControlSinks(MediaSnkCtrl.PlayPaused, null);
+							this.ControlSinks(MediaSnkCtrl.PAUSED, null);
 						}
 					}
 					else if (m_sessionState == BladeSessionState.PAUSED && !value)
@@ -569,7 +569,7 @@ namespace Galvoza.Rensavan
 						}
 						
 						m_sessionState = BladeSessionState.STREAMING;
-						this.ControlSinks(MediaSnkCtrl.PlayResumed, null);
+						this.ControlSinks(MediaSnkCtrl.UNPAUSED, null);
 					}
 				}
 			}
@@ -633,7 +633,7 @@ namespace Galvoza.Rensavan
 				finally
 				{
 					m_sessionState = BladeSessionState.STOPPED;
-					this.ControlSinks(MediaSnkCtrl.StreamStopped, null);
+					this.ControlSinks(MediaSnkCtrl.STOPPED, null);
 				}
 			}
 		}
@@ -698,7 +698,7 @@ namespace Galvoza.Rensavan
 				}
 				finally
 				{
-					this.ControlSinks(MediaSnkCtrl.PositionChanged, null);
+					this.ControlSinks(MediaSnkCtrl.POSITION_CHANGED, null);
 					m_fValid = true;
 				}
 			}

@@ -166,7 +166,7 @@ namespace Galvoza.Rensavan
                     switch (path[1].ToLower())
                     {
                         case "tcp":
-                            connProto = ConnectionProtocol.Tcp;
+                            connProto = ConnectionProtocol.TCP;
                             break;
                         case "udp":
                             connProto = ConnectionProtocol.Udp;

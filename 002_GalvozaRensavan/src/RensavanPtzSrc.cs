@@ -18,7 +18,7 @@ namespace Galvoza.Rensavan
 		protected ISourceTable m_srcTable;
 
         public RensavanPtzSrc(string strSourceID, string ptzID, RensavanSession session, ISourceTable srcTable) : 
-			base(strSourceID, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.Abstract, MediaFamilyType.Galvoza))
+			base(strSourceID, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.Abstract, MediaFamilyType.MFT_RENSAVAN_RECORD))
 		{
             InitTimeout = Timeout.Infinite;
             RxTimeout = Timeout.Infinite;

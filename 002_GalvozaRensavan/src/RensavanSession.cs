@@ -185,47 +185,47 @@ namespace Galvoza.Rensavan
 					// response itself, so each request kind must have its matching case here.
 					switch( (rspHandler.RequestMessage as KTMessage).MessageType )
 					{
-						case KTMsgType.KMT_ConnectionRequest:
+						case KTMsgType.CONNECTION_REQUEST:
 							KTConnectionRequestReply sMsgConnectionRequestReply = new KTConnectionRequestReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgConnectionRequestReply;
 
 							break;
 
-						case KTMsgType.KMT_Keepalive:
+						case KTMsgType.KEEPALIVE_MESSAGE:
 							rspHandler.ResponseMessage = ktMsg;
 							break;
 
-						case KTMsgType.KMT_OpenVideoStream:
+						case KTMsgType.OPEN_A_VIDEO_STREAM:
 							KTOpenVideoStreamReply sMsgOpenVideoStreamReply = new KTOpenVideoStreamReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgOpenVideoStreamReply;
 
 							break;
 
-						case KTMsgType.KMT_CameraTitleRequest:
+						case KTMsgType.CAMERA_TITLE_REQUEST:
 							KTCameraTitleRequestReply sMsgCameraTitleRequestReply = new KTCameraTitleRequestReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgCameraTitleRequestReply;
 
 							break;
 
-						case KTMsgType.KMT_MultiVolumeInformation:
+						case KTMsgType.MULTI_VOLUME_INFO_REQ:
 							KTMultiVolumeInformationReply sMsgMultiVolumeInformationReply = new KTMultiVolumeInformationReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgMultiVolumeInformationReply;
 
 							break;
 
-						case KTMsgType.KMT_MiniHeaderBlockDataReply:
+						case KTMsgType.MULTI_VOLUME_MINIHEADER_REQ:
 							KTBladeMiniHeaderBlockDataReply sMsgBladeMiniHeaderBlockDataReply = new KTBladeMiniHeaderBlockDataReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgBladeMiniHeaderBlockDataReply;
 
 							break;
 
-						case KTMsgType.KMT_VideoStreamControl:
+						case KTMsgType.VIDEO_STREAM_CONTROL:
 							KTVideoStreamControlReply sMsgVideoStreamControlReply = new KTVideoStreamControlReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgVideoStreamControlReply;
 
 							break;
 
-						case KTMsgType.KMT_VideoStreamSelect:
+						case KTMsgType.STREAM_SOURCE_SELECT:
 							KTVideoStreamSelectReply sMsgVideoStreamSelectReply = new KTVideoStreamSelectReply(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgVideoStreamSelectReply;
 
@@ -243,7 +243,7 @@ namespace Galvoza.Rensavan
 
 							break;
 
-						case KTMsgType.KMT_Picture:
+						case KTMsgType.SEND_BLOCK_REQUEST:
 							KTRawDataBlock sMsgRawDataBlock = new KTRawDataBlock(ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 							rspHandler.ResponseMessage = sMsgRawDataBlock;
 
@@ -416,7 +416,7 @@ namespace Galvoza.Rensavan
 			using( MsgRspHandler rspHandler = new MsgRspHandler() )
 			{
 				KTConnectionRequest cControlConnReqMsg = new KTConnectionRequest();
-				cControlConnReqMsg.ConnectionType = KTConnectionType.CT_Control;
+				cControlConnReqMsg.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 				// An accepted reply sets the unit type. A failed send, a missing reply or a
 				// refusal all return false, and the transport is left open.
 				if( SendControlMessage(cControlConnReqMsg, rspHandler, 0x6900) == false )
@@ -430,7 +430,7 @@ namespace Galvoza.Rensavan
 					return false;
 				}
 
-				if( cControlConnResMsg.ConnectionResult != KTConnectionResult.CR_Accepted )
+				if( cControlConnResMsg.ConnectionResult != KTConnectionResult.ACCEPTED )
 				{
 					return false;
 				}

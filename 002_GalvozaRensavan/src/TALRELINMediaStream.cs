@@ -73,11 +73,11 @@ namespace Galvoza.Rensavan
 			m_SrcSink = mediaSrc;
 			m_fRTPHeader = fRTP;
 			if (fVideo)
-				m_desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2Video, 
-					fRTP?MediaFamilyType.RTP:MediaFamilyType.RTPless, ProfileType.InvalidProf);
+				m_desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, 
+					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.InvalidProf);
 			else
-				m_desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MPEG2Audio, 
-					fRTP?MediaFamilyType.RTP:MediaFamilyType.RTPless, ProfileType.InvalidProf);
+				m_desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_MPEG2, 
+					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.InvalidProf);
 
 			m_msgTransport = new MessageTransport(netConn, this);
 			m_msgTransport.IsEnabled = true;
@@ -438,7 +438,7 @@ namespace Galvoza.Rensavan
 						nPacketType |= PacketType.PFrame;
 						break;
 					case PictureCodingType.BFrame:
-						nPacketType |= PacketType.BFrame;
+						nPacketType |= PacketType.PKT_BFRAME;
 						break;
 					default:
 						nPacketType |= PacketType.IFrame;

@@ -311,7 +311,7 @@ namespace Galvoza.Calder
 						fileFormat = FileFormat.MOV;
 						break;
 					case "m4a":
-						fileFormat = FileFormat.AAC;
+						fileFormat = FileFormat.FFMT_M4A;
 						break;
 					case "asf":
 						fileFormat = FileFormat.ASF;
@@ -320,7 +320,7 @@ namespace Galvoza.Calder
 						fileFormat = FileFormat.AVI;
 						break;
 					case "flv":
-						fileFormat = FileFormat.FLV;
+						fileFormat = FileFormat.FFMT_FLV;
 						break;
 
 					default:

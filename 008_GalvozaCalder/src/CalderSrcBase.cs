@@ -35,7 +35,7 @@ namespace Galvoza.Calder
 			: base( name, description )
 		{
 			m_conn               = new CambridgeFileReceiver(filePath);
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.FILE;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK;
 
 			m_conn.ReceiveComplete    += new EventHandler( OnReceiveComplete );
 			

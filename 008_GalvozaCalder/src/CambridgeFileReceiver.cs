@@ -90,7 +90,7 @@ namespace Galvoza.Calder
 					m_first = false;
 					ExtractFileHeaderInfo(stream);
 
-					if (m_encFormat == EncoderFormat.UNKNOWN)
+					if (m_encFormat == EncoderFormat.NONE)
 					{
 						throw new IOException("The file format is incompatible");
 					}

@@ -453,7 +453,7 @@ namespace Galvoza.Calder
 			{
 				return;
 			}
-			if((mPacket.Type&PacketType.Control)!=0)
+			if((mPacket.Type&PacketType.PKT_RTPCTRL)!=0)
 			{
 				return;
 			}

@@ -28,7 +28,7 @@ namespace Galvoza.Calder
 		/// source, which is passed in as refCounter.
 		/// </summary>
 		internal MPTSProgSource(string name, ushort mapPID, ISourceTable srcTable, bool fFileSource, IRefCounter refCounter)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2PS, MediaFamilyType.MPEG2, ProfileType.UNDEFINED))
+			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.MMT_MULTI_MPEG_TS_PROG, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED))
 		{
 			if(srcTable == null || refCounter == null)
 			{
@@ -129,19 +129,19 @@ namespace Galvoza.Calder
 							switch(info.StreamType)
 							{
 								case STREAM_TYPE_MPEG1_AUDIO:
-									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MP3, MediaFamilyType.MPEG2, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_MPEG1, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 								case STREAM_TYPE_MPEG2_AUDIO:
-									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.Aac, MediaFamilyType.MPEG2, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_AAC, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 								case STREAM_TYPE_MPEG1_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG1, MediaFamilyType.MPEG2, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG1_ES, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 								case STREAM_TYPE_MPEG2_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2, MediaFamilyType.MPEG2, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG2_ES, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 								case STREAM_TYPE_MPEG4_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG4, MediaFamilyType.MPEG2, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG4, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 							}
 							if(desc != (MediaDescription)null)

@@ -29,7 +29,7 @@ namespace Galvoza.Calder
 		/// <param name="remAddr">The remote address</param>
 		/// <param name="srcTable">Source table to register the sources</param>
 		public MPTSTransSource(string name, NetNode localAddr, NetNode remAddr, ISourceTable srcTable)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MPEG2, ProfileType.UNDEFINED), localAddr, remAddr)
+			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED), localAddr, remAddr)
 		{
 			if(srcTable == null)
 			{
@@ -47,7 +47,7 @@ namespace Galvoza.Calder
 		/// <param name="filePath">Path to the file having the transport stream</param>
 		/// <param name="srcTable">Source table to register the sources</param>
 		public MPTSTransSource(string name, string filePath, ISourceTable srcTable)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MPEG2, ProfileType.UNDEFINED), filePath)
+			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED), filePath)
 		{
 			if(srcTable == null)
 			{
@@ -125,7 +125,7 @@ namespace Galvoza.Calder
 							ulong timestamp = MediaTime.ConvertTime(MediaTime.GetAbsTimestamp(), MediaTime.RESOLUTION_100NANOS, MediaTime.RESOLUTION_90kHz);
 
 							MediaPacket mPacket = new MediaPacket(new SrcProfInfo(base.Description, timestamp, m_seqNum++, 0), tsPacket.Data, 0, (uint)tsPacket.Data.Length);
-							mPacket.Type = PacketType.Multiplexed;
+							mPacket.Type = PacketType.PKT_DEFAULT;
 							base.SendMediaToSinks(mPacket);
 							if(tsPacket.IsProgAssocTab && tsPacket.PStartFlag && tsPacket.HasPayload)
 							{

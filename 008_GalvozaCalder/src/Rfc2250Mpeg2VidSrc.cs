@@ -33,9 +33,9 @@ namespace Galvoza.Calder
 		
 		public Rfc2250Mpeg2VidSrc(string name, NetNode localAddr, NetNode remAddr) 
 			: base(name, new MediaDescription(MediaMajorType.VIDEO, 
-											  MediaMinorType.MPEG2, 
-											  MediaFamilyType.RTP,
-											  ProfileType.NETWORK), 
+											  MediaMinorType.MMT_VIDEO_MPEG2, 
+											  MediaFamilyType.MFT_CALDER,
+											  ProfileType.PFL_RTP_AVP), 
 				   localAddr, remAddr)
 		{
 			SetControlInterface(new BaseLiveSrcCtrl(null));
@@ -46,7 +46,7 @@ namespace Galvoza.Calder
 			try
 			{
 				//tell sinks to reset
-				ControlSinks(MediaSnkCtrl.RESET, null);
+				ControlSinks(MediaSnkCtrl.RESYNC, null);
 			}
 			catch(Exception e)
 			{
@@ -142,7 +142,7 @@ namespace Galvoza.Calder
 				switch(vidHeader.P)
 				{
 					case 0x01: //I-Frame
-						mediaPacket.Type = PacketType.VIDEO_KEY;
+						mediaPacket.Type = PacketType.PKT_KEYFRAME;
 						// Only after a P or B frame has cleared the initial flag does an I-frame
 						// open a group; a stream that starts with an I-frame waits for the next
 						// one.
@@ -183,7 +183,7 @@ namespace Galvoza.Calder
 						break;
 
 					case 0x02: //P-Q-Frame
-						mediaPacket.Type = PacketType.VIDEO;
+						mediaPacket.Type = PacketType.PKT_DEFAULT;
 						if(m_fInitialIFrame)
 						{
 							m_fInitialIFrame = false;
@@ -198,7 +198,7 @@ namespace Galvoza.Calder
 						break;
 
 					case 0x03: //B-Frame
-						mediaPacket.Type = PacketType.VIDEO_B;
+						mediaPacket.Type = PacketType.PKT_BFRAME;
 						if(m_fInitialIFrame)
 						{
 							m_fInitialIFrame = false;

@@ -106,7 +106,7 @@ namespace Galvoza.WebServer
 			{
 				// Both STOPPED and DISCONNECT tear the sink down.
 				case MediaSnkCtrl.STOPPED :
-				case MediaSnkCtrl.DISCONNECT :
+				case MediaSnkCtrl.SOURCE_SHUTDOWN :
 					Dispose();
 					break;
 			}

@@ -133,7 +133,7 @@ namespace Galvoza.WebServer
 			switch(ctrl)
 			{
 				case MediaSnkCtrl.STOPPED :
-				case MediaSnkCtrl.DISCONNECT :
+				case MediaSnkCtrl.SOURCE_SHUTDOWN :
 					Dispose();
 					break;
 			}

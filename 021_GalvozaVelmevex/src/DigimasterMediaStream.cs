@@ -36,9 +36,9 @@ namespace Galvoza.Velmevex
 			m_fVideo = fVideo;
 			m_SrcSink = mediaSession;
 			if (fVideo)
-				m_desc = new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.DIGIMASTER_VIDEO, MediaFamilyType.TS, ProfileType.NONE);
+				m_desc = new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_DIGIMASTER, MediaFamilyType.MFT_VELMEVEX, ProfileType.NONE);
 			else
-				m_desc = new MediaDescription(MediaMajorType.AUDIO, MediaMinorType.DIGIMASTER_AUDIO, MediaFamilyType.TS, ProfileType.NONE);
+				m_desc = new MediaDescription(MediaMajorType.AUDIO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_VELMEVEX, ProfileType.NONE);
 
 			// The transport is enabled last, so callbacks never see a half-built stream.
 			m_msgTransport = new MessageTransport(netConn, this);
@@ -57,7 +57,7 @@ namespace Galvoza.Velmevex
 			try
 			{
 				#region Create & Initialise packet
-				PacketType nType = PacketType.MEDIA_SAMPLE;
+				PacketType nType = PacketType.PKT_WHOLEFRAME;
 				if (m_fVideo)
 				{
 					// Calculate timestamp for video packets
@@ -69,16 +69,16 @@ namespace Galvoza.Velmevex
 							nType |= PacketType.KEYFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_RIFRAME:
-							nType |= PacketType.RECOVERY_KEYFRAME;
+							nType |= PacketType.PKT_KEYFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_PFRAME:
-							nType |= PacketType.PROGRESSIVE_FRAME;
+							nType |= PacketType.PKT_PFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_END:
-							nType |= PacketType.END_OF_FRAME;
+							nType |= PacketType.PKT_ENDOFFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_START:
-							nType |= PacketType.EXT_BEGIN_BOUNDARY;
+							nType |= PacketType.PKT_STARTOFFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_AUDIO:
 							// Audio frames on a video stream are dropped; the finally block still

@@ -89,11 +89,11 @@ namespace Galvoza.Velmevex
 			}
 			else if (zoom > 0)
 			{
-				SendMessage(ILPTZCommand.PTZ_ZOOM_IN, 5);
+				SendMessage(ILPTZCommand.PTZ_ZOOM_TELE, 5);
 			}
 			else if (zoom < 0)
 			{
-				SendMessage(ILPTZCommand.PTZ_ZOOM_OUT, 5);
+				SendMessage(ILPTZCommand.PTZ_ZOOM_WIDE, 5);
 			}
 			else
 			{
@@ -151,14 +151,14 @@ namespace Galvoza.Velmevex
 		[PtzControlAttribute("PTZ_IrisOpen")]
 		object IrisOpen(string control, object args)
 		{
-			SendMessage(ILPTZCommand.PTZ_OPEN_IRIS, 5);
+			SendMessage(ILPTZCommand.PTZ_IRIS_OPEN, 5);
 			return null;
 		}
 
 		[PtzControlAttribute("PTZ_IrisClose")]
 		object IrisClose(string control, object args)
 		{
-			SendMessage(ILPTZCommand.PTZ_CLOSE_IRIS, 5);
+			SendMessage(ILPTZCommand.PTZ_IRIS_CLOSE, 5);
 			return null;
 		}
 
@@ -209,7 +209,7 @@ namespace Galvoza.Velmevex
 			if ((nPreset < 0) || (nPreset >= PRESET_COUNT))
 				return false;
 
-			SendMessage(ILPTZCommand.PTZ_PRESET_SEEK, nPreset);
+			SendMessage(ILPTZCommand.PTZ_PRESET_RUN, nPreset);
 			return true;
 		}
 

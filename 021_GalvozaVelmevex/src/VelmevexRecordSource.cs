@@ -91,7 +91,7 @@ namespace Galvoza.Velmevex {
         void IMediaSourceControl.Start(double speed) {
             lock (SyncRoot) {
                 ((IMediaSourceControl)this).Speed = speed;
-                ControlSinks(MediaSnkCtrl.SnkReset, null);
+                ControlSinks(MediaSnkCtrl.RESYNC, null);
             }
         }
 
@@ -101,8 +101,8 @@ namespace Galvoza.Velmevex {
         /// </summary>
         void IMediaSourceControl.Start() {
             lock (SyncRoot) {
-                ControlSinks(MediaSnkCtrl.SnkReset, null);
-                ControlSinks(MediaSnkCtrl.SnkStart, null);
+                ControlSinks(MediaSnkCtrl.RESYNC, null);
+                ControlSinks(MediaSnkCtrl.STARTED, null);
                 // The session numbers inputs from zero, so camera 1 is sent as "0".
                 m_session.StartSource((m_nCameraNumber-1).ToString());
                 m_sessionState = VelmevexSessionState.STREAMING;
@@ -120,7 +120,7 @@ namespace Galvoza.Velmevex {
 
             // Only "absStartPositionUTC" returns a value. Any other name, or a source without the
             // Record capability, returns null.
-            if (((IMediaSourceControl)this).IsCapable(MedSrcCaps.Record) && IsValidParameter(name)) {
+            if (((IMediaSourceControl)this).IsCapable(MedSrcCaps.CAN_START) && IsValidParameter(name)) {
 
 				if (name == "absStartPositionUTC")
 				{
@@ -152,7 +152,7 @@ namespace Galvoza.Velmevex {
                 
                 // Direction comes from the sign of the speed, and zero counts as forward. A zero
                 // speed pauses playback and does not reposition.
-                ILDirection nDirection = (value < 0) ? ILDirection.Reverse : ILDirection.Forward;
+                ILDirection nDirection = (value < 0) ? ILDirection.BACKWARD : ILDirection.FORWARD;
 
                 lock (SyncRoot) {
                     try {
@@ -173,7 +173,7 @@ namespace Galvoza.Velmevex {
                         }
                     } finally {
                         // Notify sink
-                        ControlSinks(MediaSnkCtrl.SpeedChanged, (object)m_nSpeed);
+                        ControlSinks(MediaSnkCtrl.SPEED_CHANGED, (object)m_nSpeed);
                     }
                 }
             }
@@ -220,13 +220,13 @@ namespace Galvoza.Velmevex {
                             // Resetting the event blocks the dequeue thread before its next send,
                             // which holds packets in the queue while paused.
                             m_evUnPaused.Reset();
-                            ControlSinks(MediaSnkCtrl.SnkPaused, null);
+                            ControlSinks(MediaSnkCtrl.PAUSED, null);
                         }
                     } else if (m_sessionState == VelmevexSessionState.PAUSED) {
                         if (!value) {
                             m_sessionState = VelmevexSessionState.STREAMING;
                             m_evUnPaused.Set();
-                            ControlSinks(MediaSnkCtrl.SnkUnPaused, null);
+                            ControlSinks(MediaSnkCtrl.UNPAUSED, null);
                         }
                     }
                 }
@@ -276,7 +276,7 @@ namespace Galvoza.Velmevex {
         void IMediaSourceControl.Stop() {
 
             m_sessionState = VelmevexSessionState.STOPPED;
-            ControlSinks(MediaSnkCtrl.SnkStop, null);
+            ControlSinks(MediaSnkCtrl.STOPPED, null);
         }
 
         bool IMediaSourceControl.Running {
@@ -321,7 +321,7 @@ namespace Galvoza.Velmevex {
                     // Setting a position seeks to an offset from the start time, with no check
                     // against the end time.
                     m_session.GotoPos(m_startTime + value);
-                    ControlSinks(MediaSnkCtrl.SnkPositionChanged, null);
+                    ControlSinks(MediaSnkCtrl.POSITION_CHANGED, null);
                 }
             }
         }
@@ -361,7 +361,7 @@ namespace Galvoza.Velmevex {
                     // Frames within one second of the end time are tagged AfterEnd so the sinks
                     // can see that playback has finished.
                     if (!DateTimeUtil.IsMaxDateTime(m_endTime) && m_currentPosition >= m_endTime.AddSeconds(-1)) {
-                        oPacket.Type |= PacketType.AfterEnd;
+                        oPacket.Type |= PacketType.PKT_SEG_LAST;
                     }
                     oPacket.ProfileInformation.Description.AddFormatParameter(
                         "StreamThrottle", true);

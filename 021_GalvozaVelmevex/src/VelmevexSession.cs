@@ -218,7 +218,7 @@ namespace Galvoza.Velmevex
          UInt16 nDays = 30;
          DateTime dtTest;
          dtTest = DateTime.Now.Date.Subtract(TimeSpan.FromDays(nDays-1));
-         ILGetTimeLineHTR16Request multReq = new ILGetTimeLineHTR16Request(dtTest, ILTimelineResolution.DAY, nDays, nMask, true, 0xFF);
+         ILGetTimeLineHTR16Request multReq = new ILGetTimeLineHTR16Request(dtTest, ILTimelineResolution.SPLIT_DAY, nDays, nMask, true, 0xFF);
          if(!SendControlMessage(multReq, msgRspHandler))
             throw new Exception("Failed to send "+multReq.MessageType);
          // Check reply
@@ -573,16 +573,16 @@ namespace Galvoza.Velmevex
                   case ILMsgType.LOGIN:
                      msgRspHandler.ResponseMessage = new ILLoginRequestReply(Msg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                      break;                      
-                  case ILMsgType.GETTIMEZONE_REQUEST:
+                  case ILMsgType.GETTIMEZONE:
                      msgRspHandler.ResponseMessage = new ILGetTimezoneRequestReply(Msg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                      break;
-                  case ILMsgType.GETCURRENTTIME_REQUEST:
+                  case ILMsgType.GETCURRENTTIME:
                      msgRspHandler.ResponseMessage = new ILGetCurrentTimeRequestReply(Msg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                      break;                        
                   case ILMsgType.GETTIMELINE_HTR16:
                      msgRspHandler.ResponseMessage = new ILGetTimeLineRequestReply(Msg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                      break;
-                  case ILMsgType.GETALARMSTATUS_REQUEST:
+                  case ILMsgType.GETALARMSTATUS:
                      msgRspHandler.ResponseMessage = new ILGetAlarmStatusRequestReply(Msg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                      break;
                   // Reply types not listed here get an empty ILResponse, so callers cannot read
@@ -602,7 +602,7 @@ namespace Galvoza.Velmevex
             ILMsgType msgType = (Msg as ILMessage).MessageType;
             // Alarm pushes are left unanswered while no camera is attached. Every other request is
             // acknowledged.
-            if(msgType == ILMsgType.ALARMPUSH_REQUEST && (m_dictSources.Count == 0))
+            if(msgType == ILMsgType.SENDEVENT && (m_dictSources.Count == 0))
             {
                return;
             }

@@ -143,7 +143,7 @@ namespace Galvoza.Lorvalia
 				rand = new Random(rand.Next());
 				m_nSeqSend = (ushort)(rand.Next() & 0xFFFF);
 				m_rtpHeader.Version = 2;
-				m_medDesc = new MediaDescription(MediaMajorType.NONE, MediaMinorType.NONE, MediaFamilyType.RTP, ProfileType.DEFAULT);
+				m_medDesc = new MediaDescription(MediaMajorType.MMT_UNKNOWN, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_LORVALIA, ProfileType.DEFAULT);
 
 				IpConn conn = null;
 				// Now that we have a connection, create the data connection
@@ -379,10 +379,10 @@ namespace Galvoza.Lorvalia
 				case MediaMinorType.PCMU:
 					m_rtpHeader.PayLoadType = 0;
 					break;
-				case MediaMinorType.PCMA:
+				case MediaMinorType.MMT_AUDIO_G711_ALAW:
 					m_rtpHeader.PayLoadType = 8;
 					break;
-				case MediaMinorType.L16_16:
+				case MediaMinorType.MMT_AUDIO_PCM16:
 					m_rtpHeader.PayLoadType = 15;
 					break;
 			}

@@ -318,7 +318,7 @@ namespace Galvoza.Lorvalia
         [NetworkLayoutAttrib(typeof(RCP_MESS_TAG), "m_numeventtags")]
         private RCP_MESS_TAG[] m_eventtags;
 
-        [StringLayoutAttrib(StringEncoding.Ascii, LengthEncodingFormat.Undefined, false, "m_passlength")]
+        [StringLayoutAttrib(StringEncoding.ASCII, LengthEncodingFormat.NoEncoding, false, "m_passlength")]
         private string m_password;
 
         public RCP_REGISTER_TYPE RegistrationType

@@ -23,8 +23,8 @@ namespace Galvoza.Lorvalia
 		private sealed class LorvaliaPtzSource : BaseMedSrc
 		{
 			public LorvaliaPtzSource(string strName, LorvaliaPtzControl ctrl) : base(strName,
-						new MediaDescription((MediaMajorType)MediaMajorType.Metadata, (MediaMinorType)MediaMinorType.Ptz,
-											MediaFamilyType.Basic, ProfileType.None))
+						new MediaDescription((MediaMajorType)MediaMajorType.Metadata, (MediaMinorType)MediaMinorType.MMT_UNKNOWN,
+											MediaFamilyType.MFT_LORVALIA, ProfileType.None))
 			{
 				m_control	= ctrl;
 

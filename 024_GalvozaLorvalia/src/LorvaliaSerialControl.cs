@@ -362,7 +362,7 @@ namespace Galvoza.Lorvalia
                    break;
 
                 // relay switch/output
-                case MediaMinorType.CSFMT_84:
+                case MediaMinorType.MMT_DATA_BIO:
 
                    LorvaliaMessRelaySwitchReq relayAck = new LorvaliaMessRelaySwitchReq();
                    relayAck.DestinationEndPoint = m_dest;
@@ -479,8 +479,8 @@ namespace Galvoza.Lorvalia
             public LorvaliaSerialSource(string strName, LorvaliaSerialControl ctrl)
                 : base(strName, new MediaDescription(MediaMajorType.CSFMT_UnInterpreted,
                                                                     MediaMinorType.CSFMT_83,
-                                                                    MediaFamilyType.CSMF_Audio,
-                                                                    ProfileType.CSPF_None))
+                                                                    MediaFamilyType.MFT_LORVALIA,
+                                                                    ProfileType.PFL_NONE))
             {
                 m_control = ctrl;
 

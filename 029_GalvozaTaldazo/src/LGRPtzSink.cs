@@ -246,7 +246,7 @@ namespace Galvoza.Taldazo
         {
             // Only TaldazoPTZ media is accepted, which is why ImplSendMedia can assume the PTZ
             // payload layout.
-            return (MediaMajorType.TaldazoPTZ == desc.MajorType);
+            return (MediaMajorType.MMT_DATA == desc.MajorType);
         }
 
         /// <summary>

@@ -22,10 +22,10 @@ namespace Galvoza.Taldazo
         /// Capabilities reported by IsCapable and GetCapabilities. A requested set counts as
         /// supported only when every flag in it is in this mask.
         /// </summary>
-        static MedSrcCaps sm_caps = MedSrcCaps.Start | MedSrcCaps.Stop | MedSrcCaps.Speed |
-                                    MedSrcCaps.FrameBack | 
-                                    MedSrcCaps.AbsolutePosition | 
-                                    MedSrcCaps.Duration | MedSrcCaps.Pause;
+        static MedSrcCaps sm_caps = MedSrcCaps.CAN_START | MedSrcCaps.Stop | MedSrcCaps.Speed |
+                                    MedSrcCaps.CAN_SET_POS_REL | 
+                                    MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS | 
+                                    MedSrcCaps.CAN_GET_LENGTH | MedSrcCaps.Pause;
         
         internal TaldazoRecSrc(
             string strSourceID,
@@ -43,7 +43,7 @@ namespace Galvoza.Taldazo
             nCameraNumber,
             strUsername,
             strPassword,
-            new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.Galvoza, ProfileType.None),
+            new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_TALDAZO_RECORD, ProfileType.None),
             10)
         {
             m_startTimeUTC = startTimeUTC;
@@ -238,7 +238,7 @@ namespace Galvoza.Taldazo
                 {
                     m_startTimeUTC = m_currentPosition;
                 }
-                ControlSinks(MediaSnkCtrl.TimeChanged, m_startTimeUTC);
+                ControlSinks(MediaSnkCtrl.SET_UTC_STARTTIME, m_startTimeUTC);
                 m_fInitial = false;
             }
             
@@ -259,7 +259,7 @@ namespace Galvoza.Taldazo
                 imgPkt.ContentSize - imgPkt.HeaderLength + 4 - imgPkt.FooterLength);
             // The payload starts 4 bytes before the header end and the size is widened by the same
             // 4 bytes, so those 4 header bytes stay in front of the content.
-            mp.Type |= PacketType.Synced | PacketType.Valid | PacketType.Data | PacketType.SkipPacing;
+            mp.Type |= PacketType.PKT_DEFAULT | PacketType.PKT_DEFAULT | PacketType.Data | PacketType.PKT_DEFAULT;
 
             // A frame with no MCUs is marked as a key frame.
             if (imgPkt.MCUCount == 0)
@@ -271,7 +271,7 @@ namespace Galvoza.Taldazo
             // cleared.
             if (m_fResycTime)
             {
-                mp.Type |= PacketType.ResyncTime;
+                mp.Type |= PacketType.PKT_RESYNC;
                 m_fResycTime = false;
             }
 
@@ -284,7 +284,7 @@ namespace Galvoza.Taldazo
             // For a bounded clip, a frame at or past the end time is sent with Eos.
             if (!DateTimeUtil.IsMaxDateTime(m_endTimeUTC) && m_currentPosition >= m_endTimeUTC)
             {
-                mp.Type |= PacketType.Eos;
+                mp.Type |= PacketType.PKT_SEG_LAST;
             }
 
             SendMediaToSinks(mp);
@@ -355,7 +355,7 @@ namespace Galvoza.Taldazo
             lock (CommandLock)
             {
                 StartStream();
-                ControlSinks(MediaSnkCtrl.Start, null);
+                ControlSinks(MediaSnkCtrl.STARTED, null);
                 ((IMediaSourceControl)this).Speed = speed;
             }
         }
@@ -365,7 +365,7 @@ namespace Galvoza.Taldazo
             lock (CommandLock)
             {
                 StartStream();
-                ControlSinks(MediaSnkCtrl.Start, null);
+                ControlSinks(MediaSnkCtrl.STARTED, null);
             }
         }
 
@@ -433,7 +433,7 @@ namespace Galvoza.Taldazo
                             if (m_nSpeed <= 0)
                             {
                                 m_fValid = false;
-                                ControlSinks(MediaSnkCtrl.Flush, null);
+                                ControlSinks(MediaSnkCtrl.RESYNC, null);
                                 StopStream();
                                 StartStream();
                             }
@@ -443,7 +443,7 @@ namespace Galvoza.Taldazo
                             if (m_nSpeed >= 0)
                             {
                                 m_fValid = false;
-                                ControlSinks(MediaSnkCtrl.Flush, null);
+                                ControlSinks(MediaSnkCtrl.RESYNC, null);
                                 StopStream();
                                 StartStream();
                             }
@@ -457,7 +457,7 @@ namespace Galvoza.Taldazo
                     }
                     finally
                     {
-                        ControlSinks(MediaSnkCtrl.SpeedChanged, m_nSpeed);
+                        ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_nSpeed);
                     }
                 }
             }
@@ -515,13 +515,13 @@ namespace Galvoza.Taldazo
                         if (value)
                         {
                             StopStream();
-                            ControlSinks(MediaSnkCtrl.Paused, null);
+                            ControlSinks(MediaSnkCtrl.PAUSED, null);
                         }
                     }
                     else if ( m_sessionState == TaldazoSessionState.PAUSED && !value)
                     {
                         StartStream();
-                        ControlSinks(MediaSnkCtrl.Running, null);
+                        ControlSinks(MediaSnkCtrl.UNPAUSED, null);
                     }
                 }
             }
@@ -572,7 +572,7 @@ namespace Galvoza.Taldazo
                 m_posTime = m_currentPosition = m_startTimeUTC;
                 m_nLastTimeStamp = 0;
                 m_sessionState = TaldazoSessionState.STOPPED;
-                ControlSinks(MediaSnkCtrl.Stopped, null);
+                ControlSinks(MediaSnkCtrl.STOPPED, null);
             }        
         }
 
@@ -582,7 +582,7 @@ namespace Galvoza.Taldazo
             {
                 lock (CommandLock)
                 {
-                    return (m_sessionState != TaldazoSessionState.UNINITIALIZED &&
+                    return (m_sessionState != TaldazoSessionState.IDLE &&
                         m_sessionState != TaldazoSessionState.STOPPED &&
                         m_sessionState != TaldazoSessionState.CONNECTED);
                 }
@@ -688,7 +688,7 @@ namespace Galvoza.Taldazo
 						if (WaitForServerResponse(lmr, false) && lmr.MessageResponse != null &&
 							lmr.MessageResponse.ResultCode == Convert.ToUInt32(CMS_RESULTS.OK))
 						{
-							ControlSinks(MediaSnkCtrl.PosChanged, null);
+							ControlSinks(MediaSnkCtrl.POSITION_CHANGED, null);
 							m_fValid = true;
 						}
 					}

@@ -661,7 +661,7 @@ namespace Galvoza.Core.Media.Recording
                 }
                 break;
             
-            case MediaSnkCtrl.DISCONNECT :
+            case MediaSnkCtrl.SOURCE_SHUTDOWN :
                 fShuttingDown = true;
                 break;
 

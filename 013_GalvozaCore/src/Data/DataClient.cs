@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Galvoza.Core.Logging;
 using Galvoza.Core.SDK;
 
@@ -7,7 +8,7 @@ namespace Galvoza.Core.Data
 	/// <summary>
 	/// Wrapper around the GalvozaDataClientInterface
 	/// </summary>
-	public sealed class DataClient : IDataClient, IDisposable
+	public sealed class DataClient : IDataClient, IDisposable, IComponent
 	{
 		private InternalClient m_client = null;
 		private DataSink m_sink = null;
@@ -29,6 +30,18 @@ namespace Galvoza.Core.Data
 			m_sink = new DataSink(new DataEventHandler(DataHandler));
 
 			m_client.SetSink(m_sink);
+		}
+
+		/// <summary>
+		/// As DataClient(), added to the container, which then disposes it with its other
+		/// components. A null container leaves the client unowned.
+		/// </summary>
+		public DataClient(IContainer container) : this()
+		{
+			if (container != null)
+			{
+				container.Add(this);
+			}
 		}
 
 		//  -------------- IDataClient Interface ---------------
@@ -276,6 +289,28 @@ namespace Galvoza.Core.Data
 			System.GC.SuppressFinalize(this);
 
 			InternalDispose(true);
+
+			if (m_disposedEvent != null)
+				m_disposedEvent(this, EventArgs.Empty);
+		}
+
+		#endregion
+
+		#region IComponent
+
+		private ISite m_site;
+		private event EventHandler m_disposedEvent;
+
+		ISite IComponent.Site
+		{
+			get { return m_site; }
+			set { m_site = value; }
+		}
+
+		event EventHandler IComponent.Disposed
+		{
+			add { m_disposedEvent += value; }
+			remove { m_disposedEvent -= value; }
 		}
 
 		#endregion

@@ -25,7 +25,17 @@ namespace Galvoza.Core.DataConn
 		/// <summary>
 		/// Interpret the source as a TCP address of a dedicated streaming port where each connection streams
 		/// </summary>
-		DEDICATED_TCP = 3
+		DEDICATED_TCP = 3,
+
+		/// <summary>
+		/// Interpret the source as a UDP address the remote end chooses; the connection is opened towards it
+		/// </summary>
+		PassiveUDP = 4,
+
+		/// <summary>
+		/// Caller spelling of UDP
+		/// </summary>
+		Udp = UDP
 	};
 
 	/// <summary>

@@ -62,6 +62,12 @@ namespace Galvoza.Core.Media
                 }
 
 
+        /// <summary>
+        /// The name given at construction, the same as IMediaSink.SinkName.
+        /// </summary>
+        public string SinkName
+        { get { return m_name;} }
+
         #region IMedSink contract
         string IMediaSink.SinkName
         { get { return m_name;} }

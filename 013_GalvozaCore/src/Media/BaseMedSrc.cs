@@ -232,6 +232,33 @@ namespace Galvoza.Core.Media
 		}
 
 		//-----------------------------------------------------------------------
+		// ParseVideoES()
+		//
+		// Scans an MPEG-2 video elementary stream payload for a picture start
+		// code (00 00 01 00). fPictStart tells whether one was found, pictType
+		// is its coding type (1 I, 2 P, 3 B) or PCT_UNKNOWN. A start code split
+		// across payloads is not seen; fAligned is not used.
+		//-----------------------------------------------------------------------
+		protected void ParseVideoES( byte[] abData, int nLength, bool fAligned, out bool fPictStart, out PictureCodingType pictType )
+		{
+			fPictStart = false;
+			pictType = PictureCodingType.PCT_UNKNOWN;
+
+			for( int n = 0; n + 5 < nLength; n++ )
+			{
+				if( (abData[n] != 0) || (abData[n + 1] != 0) || (abData[n + 2] != 1) || (abData[n + 3] != 0) )
+					continue;
+
+				fPictStart = true;
+				// 10 bits of temporal reference, then 3 bits of picture coding type.
+				int nCodingType = (abData[n + 5] >> 3) & 0x07;
+				if( (nCodingType >= 1) && (nCodingType <= 3) )
+					pictType = (PictureCodingType)nCodingType;
+				break;
+			}
+		}
+
+		//-----------------------------------------------------------------------
 		// OnSinkAttach()
 		//
 		// Called whenever a sink is attached. A blank method but can be overridden

@@ -158,6 +158,14 @@ namespace Galvoza.Core.Media
 			m_mediaFamily = mediaFamily;
 		}
 
+		/// <summary>
+		/// A description without a profile, i.e. PFL_NONE.
+		/// </summary>
+		public MediaDescription(MediaMajorType majorType, MediaMinorType minorType, MediaFamilyType mediaFamily)
+			: this(majorType, minorType, mediaFamily, ProfileType.PFL_NONE)
+		{
+		}
+
 		public System.Collections.Hashtable FormatParameters
 		{
 			get

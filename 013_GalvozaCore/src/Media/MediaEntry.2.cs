@@ -16,7 +16,20 @@ namespace Galvoza.Core.Media
         PFL_NONE = 0,
         PFL_RTP_AVP = 1,
         PFL_RTP_CDSF = 2,
-        NONE = PFL_NONE
+        NONE = PFL_NONE,
+        /// <summary>
+        /// Access-layer spellings of "no particular profile".
+        /// </summary>
+        DEFAULT = PFL_NONE,
+        InvalidProf = PFL_NONE,
+        LowQPD = PFL_NONE,
+        Main = PFL_NONE,
+        None = PFL_NONE,
+        ProfileUnSpecified = PFL_NONE,
+        UNDEFINED = PFL_NONE,
+        Video = PFL_NONE,
+        psSingle = PFL_NONE,
+        valvitro = PFL_NONE
     }
 
     /// <summary>
@@ -31,7 +44,25 @@ namespace Galvoza.Core.Media
         MMT_DATA,
         VIDEO = MMT_VIDEO,
         MAJOR_TYPE_VIDEO = MMT_VIDEO,
-        MAJOR_TYPE_AUDIO = MMT_AUDIO
+        MAJOR_TYPE_AUDIO = MMT_AUDIO,
+        /// <summary>
+        /// Access-layer spellings of the types above; PTZ, serial, relay and other control
+        /// streams are data.
+        /// </summary>
+        Video = MMT_VIDEO,
+        MajorTypeVideo = MMT_VIDEO,
+        Audio = MMT_AUDIO,
+        AUDIO = MMT_AUDIO,
+        aud = MMT_AUDIO,
+        MuxStream = MMT_MULTIPLEXED,
+        Data = MMT_DATA,
+        CONTROL = MMT_DATA,
+        CSFMT_UnInterpreted = MMT_DATA,
+        MajorTypeControl = MMT_DATA,
+        Metadata = MMT_DATA,
+        PTZ = MMT_DATA,
+        sMT_Control = MMT_DATA,
+        Unknown = MMT_UNKNOWN
     };
 
     /// <summary>
@@ -81,7 +112,29 @@ namespace Galvoza.Core.Media
         ASF,
         MMT_AUDIO_AMR,
         MMT_VIDEO_BITMAP,
-        MJPEG = MMT_VIDEO_MJPEG
+        MJPEG = MMT_VIDEO_MJPEG,
+        /// <summary>
+        /// Access-layer spellings of the codecs above, each set explicitly so no codec value moves.
+        /// MPEG2v is the MPEG-4 video of the PS streams the Rensavan layer reads (VOP start codes);
+        /// AVC is the JPEG of the Valvitro layer.
+        /// </summary>
+        None = MMT_UNKNOWN,
+        Abstract = MMT_UNKNOWN,
+        TypePtzControl = MMT_UNKNOWN,
+        G711 = MMT_AUDIO_G711_ULAW,
+        PCMU = MMT_AUDIO_G711_ULAW,
+        ulaw = MMT_AUDIO_G711_ULAW,
+        H263 = MMT_VIDEO_H263,
+        H264 = MMT_VIDEO_H264,
+        JPEG = MMT_VIDEO_JPEG,
+        AVC = MMT_VIDEO_JPEG,
+        MPEG4 = MMT_VIDEO_MPEG4,
+        Mpeg4 = MMT_VIDEO_MPEG4,
+        MPEG2v = MMT_VIDEO_MPEG4,
+        Mpeg2 = MMT_VIDEO_MPEG2,
+        Mpeg2TS = MMT_MULTI_MPEG_TS,
+        CSFMT_83 = MMT_DATA_SERIAL,
+        BIO = MMT_DATA_BIO
     };
 
     /// <summary>
@@ -156,8 +209,7 @@ namespace Galvoza.Core.Media
         STOP_RECEIVE = 18,
         STOP_TRANSMIT = 19,
         DETACH = 20,
-        RESTART = 21,
-        DISCONNECT = SOURCE_SHUTDOWN
+        RESTART = 21
     }
 
     /// <summary>
@@ -210,7 +262,34 @@ namespace Galvoza.Core.Media
         /// The payload is audio (set by the segment session; the recorder tags such blocks as
         /// audio).
         /// </summary>
-        Audio = 0x20000
+        Audio = 0x20000,
+        /// <summary>
+        /// The stream format changed from this packet on; the file export sink drops such packets.
+        /// </summary>
+        FormatChange = 0x40000,
+        /// <summary>
+        /// Access-layer spellings of the flags above. MediaPacket is a whole frame in one packet.
+        /// </summary>
+        MEDIA_datATTR = PKT_DEFAULT,
+        MediaTime = PKT_DEFAULT,
+        Data = PKT_DEFAULT,
+        BLOCK_END = PKT_ENDOFFRAME,
+        END = PKT_ENDOFFRAME,
+        EndOfFrame = PKT_ENDOFFRAME,
+        MEDIA_iFRAME_datATTR = PKT_KEYFRAME,
+        MediaSync = PKT_KEYFRAME,
+        IFrame = PKT_KEYFRAME,
+        KEY = PKT_KEYFRAME,
+        Key = PKT_KEYFRAME,
+        KEYFRAME = PKT_KEYFRAME,
+        KEY_FRAME = PKT_KEYFRAME,
+        PFrame = PKT_PFRAME,
+        NON_KEY_FRAME = PKT_PFRAME,
+        NON_REFERENCE_FRAME = PKT_BFRAME,
+        BLOCK_START = PKT_STARTOFFRAME,
+        StartOfFrame = PKT_STARTOFFRAME,
+        FIRST_PICT_PKT = PKT_STARTOFFRAME,
+        MediaPacket = PKT_STARTOFFRAME | PKT_ENDOFFRAME | PKT_WHOLEFRAME
     }
 
     /// <summary>
@@ -224,7 +303,16 @@ namespace Galvoza.Core.Media
         PCT_UNKNOWN = 0,			// type unknown
         PCT_INTRA,					// I-frame
         PCT_PREDICTIVE,				// P-frame
-        PCT_BIDIRECTIONALY_PREDICTIVE// B-frame		
+        PCT_BIDIRECTIONALY_PREDICTIVE,// B-frame		
+        /// <summary>
+        /// Access-layer spellings of the I, P and B types.
+        /// </summary>
+        IFrame = PCT_INTRA,
+        INTRA = PCT_INTRA,
+        PFrame = PCT_PREDICTIVE,
+        PREDICTIVE = PCT_PREDICTIVE,
+        BFrame = PCT_BIDIRECTIONALY_PREDICTIVE,
+        BIDIRECTIONAL = PCT_BIDIRECTIONALY_PREDICTIVE
     }
 
     /// <summary>
@@ -333,7 +421,11 @@ namespace Galvoza.Core.Media
         /// </summary>
         STAT_CONTEXT_NETWORK = 0,
         STAT_CONTEXT_DISK = 1,
-        STAT_CONTEXT_CAPTUREDEVICE = 2
+        STAT_CONTEXT_CAPTUREDEVICE = 2,
+        /// <summary>
+        /// Access-layer spelling of a network (live) context.
+        /// </summary>
+        LIVE = STAT_CONTEXT_NETWORK
     }
 
     public enum STAT_COMPUTE_TYPE

@@ -43,6 +43,14 @@ namespace Galvoza.Core.Media
         }
 
         /// <summary>
+        /// Constructor specifying the description and timestamp only; the flags are 0.
+        /// </summary>
+        public SrcProfInfo(MediaDescription mdiaDesc, ulong nTimeStamp)
+            : this(mdiaDesc, nTimeStamp, 0)
+        {
+        }
+
+        /// <summary>
         /// Constructor specifying everything including sequence numbers (needed for video packets)
         /// </summary>
         public SrcProfInfo(MediaDescription mdiaDesc, ulong nTimeStamp, ushort nSequenceNbr, uint nFlags)
@@ -189,6 +197,17 @@ namespace Galvoza.Core.Media
             // Everything after the header counts as payload, so the offset must not exceed the
             // array length or the size wraps around.
             m_nDataSize = (uint)(mediaData.Length - nPayloadOffset);
+        }
+
+        /// <summary>
+        /// Constructs a new <see cref="MediaPacket"/> object whose payload is the whole buffer,
+        /// taking ownership of it.
+        /// </summary>
+        /// <param name="SourceInfo">Holds profile info containing RTPHeader.</param>
+        /// <param name="mediaData">Buffer.</param>
+        public MediaPacket(SrcProfInfo SourceInfo, byte[] mediaData)
+            : this(SourceInfo, mediaData, 0)
+        {
         }
 
         /// <summary>

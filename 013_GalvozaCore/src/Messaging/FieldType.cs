@@ -90,6 +90,18 @@ namespace Galvoza.Core.Messaging
 		/// FT_SET_COOKIE is 66, so FT_COOKIE is 67 and FT_XSESSIONCOOKIE is 68.
 		/// </summary>
 		FT_COOKIE,
-		FT_XSESSIONCOOKIE
+		FT_XSESSIONCOOKIE,
+		/// <summary>
+		/// Caller spellings of the headers above.
+		/// </summary>
+		Host = FT_HOST,
+		ID_Host = FT_HOST,
+		Connection = FT_CONNECTION,
+		ID_Connection = FT_CONNECTION,
+		ID_CacheControl = FT_CACHE_CONTROL,
+		ID_ContentType = FT_CONTENT_TYPE,
+		ID_Pragma = FT_PRAGMA,
+		ID_SessionCookie = FT_XSESSIONCOOKIE,
+		ID_UserAgent = FT_USER_AGENT
 	};
 }

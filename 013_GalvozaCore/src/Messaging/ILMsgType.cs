@@ -230,7 +230,15 @@ namespace Galvoza.Core.Messaging
 		PTZ_IRIS_OPEN=0x10,
 		PTZ_IRIS_CLOSE=0x11,
 		PTZ_AUTO_PEN=0x12,
-       PTZ_SEQUENCE=0x13
+       PTZ_SEQUENCE=0x13,
+		/// <summary>
+		/// Caller spellings of the moves and stop above.
+		/// </summary>
+		PTZ_PAN_LEFT	=PTZ_LEFT,
+		PTZ_PAN_RIGHT	=PTZ_RIGHT,
+		PTZ_TILT_UP		=PTZ_UP,
+		PTZ_TILT_DOWN	=PTZ_DOWN,
+		PTZ_STOP_ALL	=PTZ_STOP
 	}
 	public enum ILMsgError : byte
 	{
@@ -254,6 +262,12 @@ namespace Galvoza.Core.Messaging
 		ERROR_DISCONNECT_FAIL       =0x1C,
 		ERROR_LOCAL_SETUP			=0x1D,
 		ERROR_NOT_ENOUGH_MEMORY		=0x1E,
+		/// <summary>
+		/// NO_ERROR is a caller spelling of NOERROR. The unit's code for BUSY is not known here, so
+		/// it takes the next unused code.
+		/// </summary>
+		NO_ERROR			=NOERROR,
+		BUSY				=0x1F,
 	}
 	public enum ILProductVersion
 	{
@@ -275,6 +289,15 @@ namespace Galvoza.Core.Messaging
 		HTS1612 =0x0F,
 		HTM0412 =0x17,
 		HTM0812 =0x1B,
-		HTM1612 =0x19
+		HTM1612 =0x19,
+		/// <summary>
+		/// These models' codes are not known here, so they take the codes after the last
+		/// one above.
+		/// </summary>
+		DIGEYE_M5	=0x1C,
+		DIGEYE_M5_1	=0x1D,
+		DIGEYE_M5_2	=0x1E,
+		DIGEYE_M7	=0x1F,
+		DIGEYE_M7_1	=0x20
 	}
 }

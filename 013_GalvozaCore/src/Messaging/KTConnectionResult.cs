@@ -7,6 +7,10 @@ namespace Galvoza.Core.Messaging
     {
         REJECTED = 0,
         ACCEPTED = 1,
-        INVALID_PASSWORD = 2
+        INVALID_PASSWORD = 2,
+        /// <summary>
+        /// Caller spelling of ACCEPTED.
+        /// </summary>
+        Success = ACCEPTED
     }
 }

@@ -55,6 +55,17 @@ namespace Galvoza.Core.Messaging {
         KEEPALIVE_MESSAGE = 4113,
         KEEPALIVE_REPLY = 29713,
         SEND_BLOCK_REQUEST = 4099,
-        BLOCK_REPLY = 29699
+        BLOCK_REPLY = 29699,
+        /// <summary>
+        /// Caller spelling of the connection reply code.
+        /// </summary>
+        ConnectionReply = CONNECTION_REQUEST_REPLY,
+        /// <summary>
+        /// Pseudo-messages a session handles itself; they are never sent, so their codes lie
+        /// outside the unit's message codes.
+        /// </summary>
+        KMT_PRIVATE_SETALERT = 0xFF01,
+        KMT_PRIVATE_SETASYNCMESSAGE = 0xFF02,
+        KMT_PRIVATE_TIMEOUT = 0xFF03
     }
 }

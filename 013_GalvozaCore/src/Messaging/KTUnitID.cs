@@ -25,5 +25,9 @@ namespace Galvoza.Core.Messaging
         VSR16 = 133,
         SYMSAFE = 135,
         BLADE = 137,
+        /// <summary>
+        /// Caller spelling of the J2K wavelet unit.
+        /// </summary>
+        Ixravel200 = J2K,
     }
 }

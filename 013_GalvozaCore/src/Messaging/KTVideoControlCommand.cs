@@ -9,6 +9,10 @@ namespace Galvoza.Core.Messaging {
         PAUSE = 3,
         SINGLE_STEP_FORWARD = 4,
         SINGLE_STEP_BACKWARDS = 5,
-        UNPAUSE = 6
+        UNPAUSE = 6,
+        /// <summary>
+        /// Caller spelling of PLAY_FORWARD.
+        /// </summary>
+        KT_STREAM_PLAY_FORWARD = PLAY_FORWARD
     }
 }

@@ -5,9 +5,17 @@ namespace Galvoza.Shared
     //
     public enum AnchorPoint { ANCHPT_TOPLEFT, ANCHPT_BOTTOMLEFT, ANCHPT_TOPRIGHT, ANCHPT_BOTTOMRIGHT, ANCHPT_CENTRE, ANCHPT_BOTTOMCENTRE, ANCHPT_TOPCENTRE, ANCHPT_LEFTCENTRE, ANCHPT_RIGHTCENTRE };
 
-    public enum FileFormat { FFMT_JPEG, FFMT_MP4, FFMT_VCD, FFMT_SVCD, FFMT_DVD, FFMT_QTMOV, FFMT_M4A, FFMT_ASF, FFMT_CSREC, FFMT_AVI, FFMT_RAW, FFMT_FLV };
+    public enum FileFormat { FFMT_JPEG, FFMT_MP4, FFMT_VCD, FFMT_SVCD, FFMT_DVD, FFMT_QTMOV, FFMT_M4A, FFMT_ASF, FFMT_CSREC, FFMT_AVI, FFMT_RAW, FFMT_FLV,
+        /// <summary>
+        /// Caller spellings of the formats above.
+        /// </summary>
+        JPEG = FFMT_JPEG, MP4 = FFMT_MP4, VCD = FFMT_VCD, SVCD = FFMT_SVCD, DVD = FFMT_DVD, MOV = FFMT_QTMOV, ASF = FFMT_ASF, AVI = FFMT_AVI };
 
-    public enum SignalFormat { SIGFMT_PAL, SIGFMT_NTSC, SIGFMT_FILM, SIGFMT_NOT_USED };
+    public enum SignalFormat { SIGFMT_PAL, SIGFMT_NTSC, SIGFMT_FILM, SIGFMT_NOT_USED,
+        /// <summary>
+        /// Caller spelling: no signal format is forced.
+        /// </summary>
+        AUTO = SIGFMT_NOT_USED };
 
     /// <summary>
     /// Flags combine bitwise, for example START | PERSIST gives 17.

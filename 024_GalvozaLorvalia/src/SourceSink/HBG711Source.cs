@@ -38,7 +38,7 @@ namespace Galvoza.Lorvalia.SourceSink
     }
 
     public HBG711Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol, string username, string password) : 
-      base (name, new MediaDescription(MediaMajorType.Audio, MediaMinorType.G711, MediaFamilyType.Default, ProfileType.High),
+      base (name, new MediaDescription(MediaMajorType.Audio, MediaMinorType.G711, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
       sched, devAddr, endpoint, protocol, username, password)
     {
     }

@@ -39,7 +39,7 @@ namespace Galvoza.Lorvalia.SourceSink
 		public HBMpeg2Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol,
 								string username, string password)
 			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg2,
-												MediaFamilyType.Basic, ProfileType.Main),
+												MediaFamilyType.MFT_LORVALIA, ProfileType.Main),
 					sched, devAddr, endpoint, protocol, username, password)
 		{
 			if (endpoint != 0)
@@ -175,9 +175,9 @@ namespace Galvoza.Lorvalia.SourceSink
 
 						//Set the type of the packet
 						if (fVideoDataFound)
-							mediaPacket.Type	= PacketType.MediaVideoSynch;
+							mediaPacket.Type	= PacketType.PKT_RESYNC;
 						else
-							mediaPacket.Type	= PacketType.Parameters;
+							mediaPacket.Type	= PacketType.PKT_DEFAULT;
 
 						if (rtpDataHeader.IsEndOfFrame)
 						{
@@ -199,7 +199,7 @@ namespace Galvoza.Lorvalia.SourceSink
 						// to sinks.
 						SrcProfInfo inf = new SrcProfInfo(Description, (UInt64)m_mpeg2Timestamp, 0);
 						MediaPacket mPacket = new MediaPacket(inf, buffer, (uint)rtpDataHeader.MessageLength, (uint)count);
-						mPacket.Type |= PacketType.UserDefinedData;
+						mPacket.Type |= PacketType.PKT_DEFAULT;
 					}
 				}
 				catch(System.Exception e)

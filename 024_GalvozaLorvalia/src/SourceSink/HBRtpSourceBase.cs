@@ -249,7 +249,7 @@ namespace Galvoza.Lorvalia.SourceSink
     /// </summary>
     protected void PerformResync(long timestamp, ushort nSequenceNbr)
     {
-      ControlSinks(MediaSnkCtrl.FlushBuffers, null);
+      ControlSinks(MediaSnkCtrl.RESYNC, null);
       m_prevTimestamp = timestamp;
       m_prevSeqNum = nSequenceNbr;
     }
@@ -467,7 +467,7 @@ namespace Galvoza.Lorvalia.SourceSink
         {
           try
           {
-            ControlSinks(MediaSnkCtrl.FlushBuffers, null);
+            ControlSinks(MediaSnkCtrl.RESYNC, null);
           }
           catch
           {
@@ -623,7 +623,6 @@ namespace Galvoza.Lorvalia.SourceSink
           break;
 
         case MediaMinorType.H263:
-        case MediaMinorType.RTPH263:
           descriptor.MediaType = RCP_MEDIA.VIDEO; 
           descriptor.Encoding = RCP_MEDIA_ENCODING.H263; 
           break;

@@ -37,7 +37,7 @@ namespace Galvoza.Addiewell
 
 		private State m_state = State.FIND_START;
         
-        internal AddiewellFileSrc(string strName, ReadMode fileMode, double fps, string username, string password, string filePath, string fileFilter) : base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MJPEG_B, MediaFamilyType.PROGRESSIVE_MPEG))
+        internal AddiewellFileSrc(string strName, ReadMode fileMode, double fps, string username, string password, string filePath, string fileFilter) : base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MJPEG, MediaFamilyType.MFT_ADDIEWELL))
         {
             m_filePath = filePath;
             m_fileFilter = fileFilter;

@@ -72,7 +72,7 @@ namespace Galvoza.Addiewell
         #region Constructor & Destructor
 
         public AddiewellMedSrc(string strName, HTTP_TRANSFER_MODE nSourceType, bool fChannelReuse, NetNode remAddr, int nCamera, double nFPS, int nQuality, string strUserName, string strPassword, CodecModes mode)
-            :base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MJPEG, MediaFamilyType.PROGRESSIVE_MPEG, ProfileType.MAIN), nSourceType, fChannelReuse, remAddr, nCamera, nFPS, strUserName, strPassword)
+            :base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MJPEG, MediaFamilyType.MFT_ADDIEWELL, ProfileType.PFL_NONE), nSourceType, fChannelReuse, remAddr, nCamera, nFPS, strUserName, strPassword)
         {
             SetControlInterface(new BaseLiveSrcCtrl(new KeyframeRequestHandler(RequestKeyFrame)));
 

@@ -111,7 +111,7 @@ namespace Galvoza.Lanririx
             return;
         }
 
-        PacketType type = PacketType.None;
+        PacketType type = PacketType.PKT_DEFAULT;
 
         MediaDescription mediaDesc = null;
         foreach (HeaderField hf in httpMsg.HeaderList)
@@ -143,12 +143,12 @@ namespace Galvoza.Lanririx
                         if (data.Length > 35)
                             CheckAlarms((int)data[35]);
                         type = PacketType.MediaPacket | PacketType.MediaTime | PacketType.MediaSync;      // MJPEG packet type
-                        mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.Wallenkrieff, ProfileType.None);
+                        mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
                     }
 
                     break;
                 case MediaType.MPEG4:
-                    type = PacketType.MediaHeader;
+                    type = PacketType.PKT_DEFAULT;
 
                     MP4HeaderType headerType;
 
@@ -161,7 +161,7 @@ namespace Galvoza.Lanririx
                         // A video object layer header in the same packet marks it as codec
                         // initialization data.
                         if (headerType == MP4HeaderType.VideoObjectLayerStart)
-                            type = type | PacketType.MediaInit;
+                            type = type | PacketType.PKT_DEFAULT;
                     }
                     while ((headerType != MP4HeaderType.VOPStart) && (headerType != MP4HeaderType.Invalid));
 
@@ -174,8 +174,8 @@ namespace Galvoza.Lanririx
                         break;
                     }
 
-                    mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.Wallenkrieff, ProfileType.None);
-                    type = type | PacketType.MediaType | PacketType.MediaTime | PacketType.MediaPacket;
+                    mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+                    type = type | PacketType.PKT_DEFAULT | PacketType.MediaTime | PacketType.MediaPacket;
 
                     switch (GetMP4CodingType(data, offset))
                     {
@@ -198,7 +198,7 @@ namespace Galvoza.Lanririx
         // With audio enabled, anything not already described as video is sent as u-law audio.
         if (m_isAudioSrc && mediaDesc == null)
         {
-            mediaDesc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.Ulaw, MediaFamilyType.Wallenkrieff, ProfileType.None);
+            mediaDesc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
         }
 
         // Timestamps come from arrival time, not from the device stream.
@@ -233,7 +233,7 @@ namespace Galvoza.Lanririx
 
         List<WebHeaderField> hList = new List<WebHeaderField>();
 
-        hList.Add(new WebHeaderField(FieldType.CacheControl, "no-cache"));
+        hList.Add(new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"));
         hList.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 
         SendURIRequest(target, hList);

@@ -31,8 +31,8 @@ namespace Galvoza.Drarenex
         public DrarenexMediaSrc(string strName, NetNode remAddr, int nCamera,
                                  double nFPS, string strUserName, string strPassword,
                                  MediaType type)
-            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.vid, MediaMinorType.unknown, MediaFamilyType.Drarenex, ProfileType.valvitro) : new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.Drarenex, ProfileType.valvitro),
-                   HTTP_TRANSFER_MODE.NORMAL,
+            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro) : new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro),
+                   HTTP_TRANSFER_MODE.SERVER_PUSH,
                    true, remAddr, nCamera, nFPS, strUserName, strPassword)
         {
             m_mediaType = type;
@@ -115,7 +115,7 @@ namespace Galvoza.Drarenex
             }
 
             byte[] data = httpMsg.Content.GetBuffer();
-            PacketType packetType = PacketType.DATA;
+            PacketType packetType = PacketType.PKT_DEFAULT;
             MediaDescription format = null;
 
             // check for header vs data
@@ -123,11 +123,11 @@ namespace Galvoza.Drarenex
             {
                 // Video packets are marked as whole frames (BOF and EOF together), so each HTTP
                 // part is treated as one complete frame.
-                packetType = PacketType.EFDATA;
-                Description.MinorType = MediaMinorType.basicMpegIv;
+                packetType = PacketType.PKT_WHOLEFRAME;
+                Description.MinorType = MediaMinorType.MMT_VIDEO_MPEG4;
                 format = Description;
 
-                packetType |= PacketType.BOF | PacketType.EOF | PacketType.MPEG4I;
+                packetType |= PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_DEFAULT;
                 bool bIsBM4 = false;
                 foreach (HeaderField hf in httpMsg.HeaderList)
                 {
@@ -145,7 +145,7 @@ namespace Galvoza.Drarenex
                         }
                         else if (hf.Value.Contains("mpeg4 P frame"))
                         {
-                            packetType |= PacketType.PFRAME;
+                            packetType |= PacketType.PKT_PFRAME;
                         }
                         else if (hf.Value.Contains("mpeg4 user information"))
                         {
@@ -186,7 +186,7 @@ namespace Galvoza.Drarenex
             // audio, the video format is kept.
             if (m_isAudioSrc && format == null)
             {
-                format = new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.Drarenex, ProfileType.valvitro);
+                format = new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro);
             }
 
             ulong nCurTimestamp = base.Get90KHzTimestamp();
@@ -215,8 +215,8 @@ namespace Galvoza.Drarenex
             List<WebHeaderField> hList = new List<WebHeaderField>();
             // no-cache and Keep-Alive ask the camera for a continuous, uncached stream on one
             // connection.
-            hList.Add(new WebHeaderField(FieldType.PRAGMA, "no-cache"));
-            hList.Add(new WebHeaderField(FieldType.CONNECTION, "Keep-Alive"));
+            hList.Add(new WebHeaderField(FieldType.FT_PRAGMA, "no-cache"));
+            hList.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
             SendURIRequest(uri, hList);
         }
     }

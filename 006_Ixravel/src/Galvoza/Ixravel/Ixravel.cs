@@ -372,10 +372,10 @@ namespace Galvoza.Ixravel
             {
                 MsgRspHandler msgRsp = new MsgRspHandler();
                 KTConnectionRequest ctrlMsg = new KTConnectionRequest();
-                ctrlMsg.ConnectionType = KTConnectionType.SCALABLE_TS;
+                ctrlMsg.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
                 try
                 {
-                    if (!SendControlMessage(ctrlMsg, msgRsp, KTMsgType.CONN_REQ_RSP))
+                    if (!SendControlMessage(ctrlMsg, msgRsp, KTMsgType.CONNECTION_REQUEST_REPLY))
                     {
                         return false;
                     }
@@ -384,7 +384,7 @@ namespace Galvoza.Ixravel
                     {
                         return false;
                     }
-                    if (KTConnectionResult.SUCCESS != conReply.ConnectionResult)
+                    if (KTConnectionResult.ACCEPTED != conReply.ConnectionResult)
                     {
                         return false;
                     }
@@ -457,8 +457,8 @@ namespace Galvoza.Ixravel
 
         public IxravelPtzSource(string strName, IxravelPtzControl ctrl)
             : base(strName, new MediaDescription(MediaMajorType.sMT_Control, 
-                                                 MediaMinorType.xMT_NullMedia, 
-                                                 MediaFamilyType.sMFT_Ptz, 
+                                                 MediaMinorType.MMT_UNKNOWN, 
+                                                 MediaFamilyType.MFT_IXRAVEL, 
                                                  ProfileType.psSingle))
         {
             m_control = ctrl;
@@ -558,9 +558,9 @@ namespace Galvoza.Ixravel
             DateTime startTime, 
             DateTime endTime, 
             ISourceTable srcTable):
-            base(strSourceID, new MediaDescription(MediaMajorType.sMT_Video, 
-                                                   MediaMinorType.xMT_Mpeg2Ts,
-                                                   MediaFamilyType.sMFT_Ixravel,
+            base(strSourceID, new MediaDescription(MediaMajorType.MMT_VIDEO, 
+                                                   MediaMinorType.MMT_MULTI_MPEG_TS,
+                                                   MediaFamilyType.MFT_IXRAVEL,
                                                    ProfileType.psSingle))
         {
             InitTimeout = -1;
@@ -908,7 +908,7 @@ namespace Galvoza.Ixravel
                     (uint)massStorReply.BlockDataLen);
                 // Each block is passed to sinks as one exclusive packet, holding the block data
                 // from BlockDataOffset for BlockDataLen bytes.
-                mPacket.Type = PacketType.Exclusive;
+                mPacket.Type = PacketType.PKT_DEFAULT;
                 SendMediaToSinks(mPacket);
             }
             finally

@@ -30,7 +30,7 @@ namespace Galvoza.Ixravel
 
         public IxravelPtzSrc(string strSourceID, string ptzID, IxravelSession session, ISourceTable srcTable)
             : base(strSourceID, new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.TypePtzControl, 
-                MediaFamilyType.FamilyIxravel, ProfileType.ProfileUnSpecified))
+                MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified))
         {
             // A timeout of -1 is passed to the base class for both init and receive, as the
             // recorder streams also do for receive; control traffic arrives only when a command is

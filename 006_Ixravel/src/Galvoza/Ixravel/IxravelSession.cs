@@ -118,9 +118,9 @@ namespace Galvoza.Ixravel {
         private bool                        m_fExport = false;
 
         // Session capabilities
-        static private MedSrcCaps sm_caps = MedSrcCaps.ReversePlayback |
-                                            MedSrcCaps.FramePlayback |
-                                            MedSrcCaps.PlaySpeed;
+        static private MedSrcCaps sm_caps = MedSrcCaps.CAN_SET_POS_REL |
+                                            MedSrcCaps.CAN_START |
+                                            MedSrcCaps.CAN_SET_SPEED | MedSrcCaps.CAN_GET_SPEED;
 
         internal IxravelSession(IxravelSessionType nSessionType, NetNode remoteControlAddress, string strControlName) {
             m_remoteControlEndPoint = remoteControlAddress;
@@ -229,7 +229,7 @@ namespace Galvoza.Ixravel {
 
             // When the connection breaks, the session returns to CONNECTED and the request thread
             // is stopped.
-            if (evTransport == TransportEvent.Broken) {
+            if (evTransport == TransportEvent.TE_NETWORK_ERROR) {
                 StopImageStreaming();
             }
         }
@@ -258,18 +258,18 @@ namespace Galvoza.Ixravel {
 
                     switch ((pendingMessage.RequestMessage as KTMessage).MessageType) {
 
-                        case KTMsgType.ImageRequest:
+                        case KTMsgType.BANDWIDTH_SETTING_REQUEST:
                             pendingMessage.ResponseMessage = ktMsg;
                             break;
 
-                        case KTMsgType.CameratitleReq:
+                        case KTMsgType.CAMERA_TITLE_REQUEST:
                             pendingMessage.ResponseMessage =
                                 new KTCameraTitleRequestReply(ktMsg.Content.GetBuffer(),
                                                               m_msgTransport.ContentOffset,
                                                               (int)m_msgTransport.ContentSize);
                             break;
 
-                        case KTMsgType.ConnectionReq: {
+                        case KTMsgType.CONNECTION_REQUEST: {
                             pendingMessage.ResponseMessage =
                                 new KTConnectionRequestReply(ktMsg.Content.GetBuffer(),
                                                              m_msgTransport.ContentOffset,
@@ -277,8 +277,8 @@ namespace Galvoza.Ixravel {
                             break;
                         }
 
-                        case KTMsgType.Image2MBRequestEx:
-                        case KTMsgType.Image2MBData: {
+                        case KTMsgType.SEND_NEXT_WAVELET:
+                        case KTMsgType.SEND_PREV_WAVELET: {
                             pendingMessage.ResponseMessage =
                                 new KTMultiVolume2MBExMessage(m_nUnitType,
                                                               ktMsg.Content.GetBuffer(),
@@ -287,7 +287,7 @@ namespace Galvoza.Ixravel {
                             break;
                         }
 
-                        case KTMsgType.VolumeInfoReq: {
+                        case KTMsgType.MULTI_VOLUME_INFO_REQ: {
                             pendingMessage.ResponseMessage =
                                 new KTMultiVolumeInformationReply(ktMsg.Content.GetBuffer(),
                                                                   m_msgTransport.ContentOffset,
@@ -295,7 +295,7 @@ namespace Galvoza.Ixravel {
                             break;
                         }
 
-                        case KTMsgType.MiniBlockDataReply: {
+                        case KTMsgType.MULTI_VOLUME_MINIHEADER_REQ: {
                             pendingMessage.ResponseMessage =
                                 new KTMiniHeaderBlockDataReply(ktMsg.Content.GetBuffer(),
                                                                m_msgTransport.ContentOffset,
@@ -303,7 +303,7 @@ namespace Galvoza.Ixravel {
                             break;
                         }
 
-                        case KTMsgType.BlockData2MBMsgExReq: {
+                        case KTMsgType.MULTI_VOLUME_SEND_2MB_BLOCK: {
                             pendingMessage.ResponseMessage =
                                 new KTMultiVolume2MBMessage(ktMsg.Content.GetBuffer(),
                                                             m_msgTransport.ContentOffset,
@@ -380,7 +380,7 @@ namespace Galvoza.Ixravel {
                     }
 
                     // Tell sink of new start time
-                    SendControlToSourceSinks(MediaSnkCtrl.SetStartTime, m_startTime.ToUniversalTime());
+                    SendControlToSourceSinks(MediaSnkCtrl.SET_UTC_STARTTIME, m_startTime.ToUniversalTime());
                     m_fInitial = false;
                 }
 
@@ -415,7 +415,7 @@ namespace Galvoza.Ixravel {
 
             // The image payload starts after a header whose size depends on the codec. Any type
             // other than J2K is sliced with the ADV offset.
-            if(pBaseSrc.Description.MinorType == MediaMinorType.J2K) {
+            if(pBaseSrc.Description.MinorType == MediaMinorType.MMT_VIDEO_JPEG2000) {
                 unExtHeaderOffset = KTMultiVolume2MBExMessage.J2K_IMAGE_DATA_OFFSET;
             } else {
                 // Assume ADV
@@ -429,8 +429,8 @@ namespace Galvoza.Ixravel {
                                                  (uint)(imgMsg.BlockDataLen - unExtHeaderOffset),
                                                  null);
 
-            packet.Type |= PacketType.Independent | PacketType.EndOfFrame |
-                           PacketType.StartOfFrame| PacketType.Normal;
+            packet.Type |= PacketType.PKT_KEYFRAME | PacketType.EndOfFrame |
+                           PacketType.StartOfFrame| PacketType.PKT_DEFAULT;
 
             packet.AddMediaParameter("sigformat", imgMsg.VideoStandard);
             packet.AddMediaParameter("mediastarttime", m_startTime.ToUniversalTime());
@@ -449,7 +449,7 @@ namespace Galvoza.Ixravel {
                 // ends.
                 if (!DateTimeUtil.IsMaxDateTime(m_endTime) &&
                     m_currentPosition >= m_endTime.AddMinutes(1)) {
-                    packet.Type |= PacketType.EndOfStream;
+                    packet.Type |= PacketType.PKT_SEG_LAST;
                 }
 
                 try {
@@ -458,7 +458,7 @@ namespace Galvoza.Ixravel {
                 catch { }
 
                 // The sources are closed on a thread-pool thread and only once, guarded by
-                // m_fDisposing. The last packet, marked EndOfStream, is still delivered before
+                // m_fDisposing. The last packet, marked PKT_SEG_LAST, is still delivered before
                 // they close.
                 if (!DateTimeUtil.IsMaxDateTime(m_endTime) &&
                     m_currentPosition >= m_endTime.AddMinutes(1) &&
@@ -686,7 +686,7 @@ namespace Galvoza.Ixravel {
                         m_endTime         = dtEndTime;
                         m_currentPosition = m_startTime;
 
-                        SendControlToSourceSinks(MediaSnkCtrl.SetStartTime,
+                        SendControlToSourceSinks(MediaSnkCtrl.SET_UTC_STARTTIME,
                                                  m_startTime.ToUniversalTime());
                     }
 
@@ -729,7 +729,7 @@ namespace Galvoza.Ixravel {
 
             try {
                 // Send some message
-                if (!(SendControlMessage(r0, msgRsp, (int)KTMsgType.BroadcastConRequest))) {
+                if (!(SendControlMessage(r0, msgRsp, (int)KTMsgType.BANDWIDTH_SETTING_REPLY))) {
                     return false;
                 }
 
@@ -743,7 +743,7 @@ namespace Galvoza.Ixravel {
 
             // Update Image transmission size.
             KTSetImageQualityRequest r2 = new KTSetImageQualityRequest();
-            r2.ImageResolution = ImageSize.Full; // HALF_IMAGE or FULL_IMAGE
+            r2.ImageResolution = ImageSize.LARGE; // HALF_IMAGE or FULL_IMAGE
 
             try {
                 if (!SendControlMessage(r2)) {
@@ -915,7 +915,7 @@ namespace Galvoza.Ixravel {
         private bool ConnectToUnitInRecordMode() {
             MsgRspHandler msgRsp = new MsgRspHandler();
             KTConnectionRequest r0 = new KTConnectionRequest();
-            r0.ConnectionType = KTConnectionType.Playback;
+            r0.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 
             try {
                 bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.ConnectionReply);
@@ -949,7 +949,7 @@ namespace Galvoza.Ixravel {
         private bool ConnectToUnitInLiveMode() {
             MsgRspHandler msgRsp = new MsgRspHandler();
             KTConnectionRequest r0 = new KTConnectionRequest();
-            r0.ConnectionType = KTConnectionType.Control;
+            r0.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 
             try {
                 bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.ConnectionReply);
@@ -1118,7 +1118,7 @@ namespace Galvoza.Ixravel {
             try {
                 m_imgRequest = msgImgReq;
 
-                if(!SendControlMessage(imgMsg, msgImgReq, (int)KTMsgType.Image2MBResponseEx)) {
+                if(!SendControlMessage(imgMsg, msgImgReq, (int)KTMsgType.MULTI_VOLUME_DATA_2MB_EX)) {
                     return;
                 }
 
@@ -1247,7 +1247,7 @@ namespace Galvoza.Ixravel {
 
         void IMediaSourceControl.Start() {
             StartVideoStream();
-            SendControlToSourceSinks(MediaSnkCtrl.StartSession, null);
+            SendControlToSourceSinks(MediaSnkCtrl.STARTED, null);
         }
 
         double IMediaSourceControl.MinSpeed {
@@ -1317,7 +1317,7 @@ namespace Galvoza.Ixravel {
                         // Resync and the sink notification run even if changing the pause state
                         // throws, so the request pacing and the sinks always see the new speed.
                         m_fResync = true;
-                        SendControlToSourceSinks(MediaSnkCtrl.SetSpeed, m_nSpeed);
+                        SendControlToSourceSinks(MediaSnkCtrl.SPEED_CHANGED, m_nSpeed);
                     }
                 }
             }
@@ -1366,13 +1366,13 @@ namespace Galvoza.Ixravel {
                     if (m_sessionState != IxravelSessionState.PAUSED) {
                         if (value) {
                             PauseImageStreaming();
-                            SendControlToSourceSinks(MediaSnkCtrl.Pause, null);
+                            SendControlToSourceSinks(MediaSnkCtrl.PAUSED, null);
                         }
                     }
                     else {
                         if (!value) {
                             StartImageStreaming();
-                            SendControlToSourceSinks(MediaSnkCtrl.Resume, null);
+                            SendControlToSourceSinks(MediaSnkCtrl.UNPAUSED, null);
                         }
                     }
                 }
@@ -1408,7 +1408,7 @@ namespace Galvoza.Ixravel {
 
         void IMediaSourceControl.Stop() {
             StopImageStreaming();
-            SendControlToSourceSinks(MediaSnkCtrl.SinkStop, null);
+            SendControlToSourceSinks(MediaSnkCtrl.STOPPED, null);
         }
 
         bool IMediaSourceControl.Running {
@@ -1469,7 +1469,7 @@ namespace Galvoza.Ixravel {
                     // The flush reports m_currentPosition, which only updates when an image
                     // arrives. Unless the fetch above happened, it still holds the position from
                     // before the seek.
-                    SendControlToSourceSinks(MediaSnkCtrl.FlushWithPos, m_currentPosition - m_startTime);
+                    SendControlToSourceSinks(MediaSnkCtrl.POSITION_CHANGED, m_currentPosition - m_startTime);
                 }
             }
         }

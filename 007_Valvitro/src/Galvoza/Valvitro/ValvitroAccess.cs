@@ -58,7 +58,7 @@ namespace Galvoza.Valvitro
                     password = null;
                 }
 
-				mediaSrc = new ValvitroSrc(cmd.CommandTarget, HTTP_TRANSFER_MODE.LEG_QUERY, true, remAddr, -1, username, password, cgiString);
+				mediaSrc = new ValvitroSrc(cmd.CommandTarget, HTTP_TRANSFER_MODE.CLIENT_PULL, true, remAddr, -1, username, password, cgiString);
 
 				base.AddSource(cmd.AccessTarget, mediaSrc);
 			}
@@ -126,7 +126,7 @@ namespace Galvoza.Valvitro
                     password = null;
                 }
 
-				mediaSrc = new ValvitroSrc(cmd.CommandTarget, HTTP_TRANSFER_MODE.MJPEG_MP, true, remAddr, -1, username, password, cgiString);
+				mediaSrc = new ValvitroSrc(cmd.CommandTarget, HTTP_TRANSFER_MODE.SERVER_PUSH, true, remAddr, -1, username, password, cgiString);
 
 				base.AddSource(cmd.AccessTarget, mediaSrc);
 			}

@@ -38,7 +38,7 @@ namespace Galvoza.Dechmont
     												String			 	strUserName,
 								    						String				strPassword)
       : base(strName,
-						 new MediaDescription(MediaMajorType.RAWVIDEO, MediaMinorType.IMAGE_JPEG, MediaFamilyType.OCTET_STREAM, ProfileType.CUSTOM),
+						 new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_DECHMONT, ProfileType.PFL_NONE),
 						 nSourceType, fChannelReuse, 
 						 remAddr, nCamera, nFPS,
 						 strUserName, strPassword)
@@ -120,7 +120,7 @@ namespace Galvoza.Dechmont
 	    // The packet points into the message buffer at the content offset and size, so only the
 	    // frame bytes are sent on.
 	    MediaPacket		  			packet = new MediaPacket(srcInfo, buffer, (uint)msgTrans.ContentOffset, (uint)msgTrans.ContentSize, null);
-	    packet.Type = PacketType.JpegFrame;
+	    packet.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME;
 	    
 	    SendMediaToSinks(packet);
 		}

@@ -83,7 +83,7 @@ namespace Galvoza.Deerpark
 			m_dataReceiver.ReceiveComplete += new EventHandler(OnReceiveComplete);
 
 			//enable file stats support
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.MP4;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK;
 
 			//enable control interface
 			SetControlInterface(new BaseLiveSrcCtrl(null));
@@ -192,9 +192,9 @@ namespace Galvoza.Deerpark
 
 					case "vpinterlaced" :
 						m_fInterlaced = (pair[1] == "yes");
-						if(!m_fInterlaced && Description.MinorType == MediaMinorType.MJPEG_422)
+						if(!m_fInterlaced && Description.MinorType == MediaMinorType.MMT_VIDEO_MJPEG_INTERLACED)
 						{
-							Description.MinorType = MediaMinorType.MJPEG_420;
+							Description.MinorType = MediaMinorType.MMT_VIDEO_MJPEG;
 						}
 						break;
 

@@ -17,9 +17,9 @@ namespace Galvoza.Deerpark
 	/// </summary>
 	class EncodedFileSrc : BaseMedSrc , IMediaContainer
 	{
-		static readonly MediaDescription sm_medDesc = new MediaDescription(MediaMajorType.Container,
+		static readonly MediaDescription sm_medDesc = new MediaDescription(MediaMajorType.MMT_MULTIPLEXED,
 			MediaMinorType.None,
-			MediaFamilyType.Galvoza,
+			MediaFamilyType.MFT_DEERPARK,
 			ProfileType.LowQPD);
 
 		/// <summary>
@@ -62,7 +62,7 @@ namespace Galvoza.Deerpark
 			InitTimeout = -1;
 			RxTimeout = -1;
 			CleanUp = false;
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.SINK;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK;
 
 			m_pfnEncodedFrameRead	= new OnEncodedFrameRead(OnEncodedFrameRead);
 
@@ -170,7 +170,7 @@ namespace Galvoza.Deerpark
 
 			MediaDescription	medDesc		= new MediaDescription((MediaMajorType)nMajorType,
 				(MediaMinorType)nMinorType,
-				MediaFamilyType.Galvoza,
+				MediaFamilyType.MFT_DEERPARK,
 				ProfileType.LowQPD);
 
 			FileStreamSource	medSrc		= new FileStreamSource(strSrc, medDesc, new SinkDetached(this.SinkDetached), m_startTime);
@@ -276,11 +276,11 @@ namespace Galvoza.Deerpark
 			}
 			else if((wFlags & PKT_FLAG_B) != 0)
 			{
-				medPacket.Type |= PacketType.B;
+				medPacket.Type |= PacketType.PKT_BFRAME;
 			}
 			else if((wFlags & PKT_FLAG_P) != 0)
 			{
-				medPacket.Type |= PacketType.P;
+				medPacket.Type |= PacketType.PKT_PFRAME;
 			}
 
 			if((wFlags & PKT_FLAG_END) != 0)
@@ -290,12 +290,12 @@ namespace Galvoza.Deerpark
 
 			if((wFlags & PKT_FLAG_START) != 0)
 			{
-				medPacket.Type |= PacketType.START;
+				medPacket.Type |= PacketType.PKT_STARTOFFRAME;
 
 				// A packet flagged both START and END is also marked as configuration data.
 				if((wFlags & PKT_FLAG_END) != 0)
 				{
-					medPacket.Type |= PacketType.CONFIG;
+					medPacket.Type |= PacketType.PKT_WHOLEFRAME;
 				}
 			}
 

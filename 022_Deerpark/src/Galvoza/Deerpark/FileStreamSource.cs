@@ -98,7 +98,7 @@ namespace Galvoza.Deerpark
 			// The sink clock is set once, before the first packet only.
 			if(m_fInitial)
 			{
-				ControlSinks(MediaSnkCtrl.SET_CUR_TIME, m_startTimeUtc);
+				ControlSinks(MediaSnkCtrl.SET_UTC_STARTTIME, m_startTimeUtc);
 				m_fInitial = false;
 			}
 

@@ -62,7 +62,7 @@ namespace Galvoza.Mivitro
                                                    cameraInfo);
                 // A frame rate of -1 is passed on unchanged.
                 medSrc = new MivitroSrc(cmd.CommandTarget,
-                                            Core.Media.Http.HTTP_TRANSFER_MODE.JPEG,
+                                            Core.Media.Http.HTTP_TRANSFER_MODE.CLIENT_PULL,
                                             true,
                                             device,
                                             -1,
@@ -136,7 +136,7 @@ namespace Galvoza.Mivitro
                 string cgiString = string.Format("/mpjg/video.cgi?camera={0}",
                                                    cameraInfo);
                 medSrc = new MivitroSrc(cmd.CommandTarget,
-                                            Core.Media.Http.HTTP_TRANSFER_MODE.MJPEG,
+                                            Core.Media.Http.HTTP_TRANSFER_MODE.SERVER_PUSH,
                                             true,
                                             device,
                                             -1,

@@ -29,8 +29,8 @@ namespace Galvoza.Mivitro
                                string strUserName, string strPassword,
                                string cgiString, string camera)
             : base(strName,
-                    new MediaDescription(MediaMajorType.Video, MediaMinorType.RAW,
-                                          MediaFamilyType.RAW_JPEG, ProfileType.Low),
+                    new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_JPEG,
+                                          MediaFamilyType.MFT_MIVITRO, ProfileType.PFL_NONE),
                     nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
         {
             // Save vars
@@ -120,7 +120,7 @@ namespace Galvoza.Mivitro
                                              (uint)msgTrans.ContentOffset,
                                              (uint)msgTrans.ContentSize,
                                              null);
-            mp.Type = PacketType.RAW;
+            mp.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME;
 
             SendMediaToSinks(mp);
         }

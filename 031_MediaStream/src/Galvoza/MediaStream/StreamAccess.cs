@@ -502,13 +502,13 @@ namespace Galvoza.MediaStream
 						protType = ConnectionProtocol.TCP;
 						break;
 					case "DEDICATED_TCP":
-						protType = ConnectionProtocol.DedicatedTCP;
+						protType = ConnectionProtocol.DEDICATED_TCP;
 						break;
 					case "UDP":
 						protType = ConnectionProtocol.UDP;
 						break;
 					case "multicast":
-						protType = ConnectionProtocol.Multicast;
+						protType = ConnectionProtocol.UDPM;
 						break;
 				}
 
@@ -558,7 +558,7 @@ namespace Galvoza.MediaStream
 			if(src != null)
 			{
 				// Sources that can play back are not started here.
-				if(!src.IsCapable(MedSrcCaps.Playback))
+				if(!src.SourceControl.IsCapable(MedSrcCaps.CAN_START))
 					src.SourceControl.Start();
 			}
 

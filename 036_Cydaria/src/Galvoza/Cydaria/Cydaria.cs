@@ -88,7 +88,7 @@ namespace Galvoza.Cydaria
 			SrcProfInfo profInfo = new SrcProfInfo(ISrcThis.Description, ts, 0);
 			m_lastTS = ts;
 			MediaPacket pkt = new MediaPacket(profInfo, m_buffer, 0, (uint) m_length);
-			pkt.Type = PacketType.HeaderPacket | PacketType.KeyPacket;
+			pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME;
 			SendMediaToSinks(pkt);
 		}
 
@@ -319,7 +319,7 @@ namespace Galvoza.Cydaria
 		///Internal
 
 		internal OakBnkMedSrc(HttpWebResponse resp, string name)
-			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MJpeg, ProfileType.Main))
+			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_CYDARIA, ProfileType.Main))
 		{
 			m_stream = new BufferedStream(resp.GetResponseStream());
 			SetControlInterface(new BaseLiveSrcCtrl(null));

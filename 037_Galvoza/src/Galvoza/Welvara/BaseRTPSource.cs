@@ -38,7 +38,7 @@ namespace Galvoza.Welvara
 		protected bool m_startEndMarker = true;
 
 		public BaseRTPSource(string strSourceID, NetNode localAddr, NetNode remoteAddr, ConnectionProtocol connType) :
-			base(strSourceID, new MediaDescription(MediaMajorType.Unknown, MediaMinorType.Unknown, MediaFamilyType.RTP))
+			base(strSourceID, new MediaDescription(MediaMajorType.Unknown, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_WELVARA))
 
 		{
 			m_localEndPoint = localAddr;
@@ -155,7 +155,7 @@ namespace Galvoza.Welvara
 						break;
 					// parameterset
 					case 1:
-						mPacket.Type |= PacketType.ParamSet;
+						mPacket.Type |= PacketType.PKT_PFRAME;
 						break;
 					// PFrame
 					case 0x10:
@@ -189,7 +189,7 @@ namespace Galvoza.Welvara
 			if(m_startEndMarker)
 			{
 				m_startEndMarker = false;
-				pkt.Type |= PacketType.StartMark;
+				pkt.Type |= PacketType.PKT_STARTOFFRAME;
 
 				// Then we will mark any special packets
 				MarkKeyFrames(pkt);
@@ -201,7 +201,7 @@ namespace Galvoza.Welvara
 			if(s.IsEndOfFrame)
 			{
 				m_startEndMarker = true;
-				pkt.Type |= PacketType.EndMark;
+				pkt.Type |= PacketType.PKT_ENDOFFRAME;
 			}
 
 			// Send the data out.
@@ -250,7 +250,7 @@ namespace Galvoza.Welvara
             base(sourceID, localAddr, null, connType)
 		{
 			Description.MajorType = MediaMajorType.Video;
-			Description.MinorType = MediaMinorType.RTP_Mpeg4;
+			Description.MinorType = MediaMinorType.MMT_VIDEO_MPEG4;
 			
 			m_vidOut = new VideoOutput();
 			m_vidOut.Url =  m_vidOut.Url.Replace("localhost", controlAddr.Address.ToString());

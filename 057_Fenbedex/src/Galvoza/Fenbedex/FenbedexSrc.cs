@@ -33,7 +33,7 @@ namespace Galvoza.Fenbedex
             string strPassword,
             int camNum
             ):
-            base(strName, new MediaDescription(MediaMajorType.Image, MediaMinorType.Jpeg, MediaFamilyType.JFIF, ProfileType.Unknown), nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
+            base(strName, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_FENBEDEX, ProfileType.PFL_NONE), nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
         {
             m_camNum = camNum;
         }
@@ -101,7 +101,7 @@ namespace Galvoza.Fenbedex
 				null );
 
 			// Every frame is marked P, whether or not it starts a sequence.
-			frame.Type = PacketType.P;
+			frame.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME;
 			
 			SendMediaToSinks( frame );
 		}

@@ -346,7 +346,7 @@ namespace Galvoza.Uphall {
             #region Implemented Members
 
             protected override bool ImplCanHandle(MediaDescription desc) {
-                return (desc.MajorType==MediaMajorType.mmaBio);
+                return (desc.MajorType==MediaMajorType.MMT_DATA);
             }
 
             protected override void ImplControlSink(MediaSnkCtrl ctrl, object data) {

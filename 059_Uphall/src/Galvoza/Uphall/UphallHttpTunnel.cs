@@ -199,7 +199,7 @@ namespace Galvoza.Uphall {
             // A basic credential is built once and reused; digest is rebuilt on every request
             // because its value depends on the URI and nonce.
             if(m_strAuthorization==null || m_digest==true) {
-                m_strAuthorization = WebMessage.GenerateAuthorisation(m_digest ? WebAuthentication.webauthdigest : WebAuthentication.webauthbasic, method, m_realm, strURI, m_nonce, m_opaque, m_username, m_password);
+                m_strAuthorization = WebMessage.GenerateAuthorisation(m_digest ? WebAuthentication.AUTH_DIGEST : WebAuthentication.AUTH_BASIC, method, m_realm, strURI, m_nonce, m_opaque, m_username, m_password);
             }
         }
         private void GenerateAuthorisation(string strMethod, string strServAuth, string strURI) {
@@ -221,11 +221,11 @@ namespace Galvoza.Uphall {
 
                 uFlags |= 0x1;
 
-                WebMessage msg		= new WebMessage((uint)(data==null ? WebMethod.webmethodGET : WebMethod.webmethodPOST), 0, m_device.ToString(), strURI, WebMsgUrlType.webmsgurltypeRelative.ToString(), uFlags);
+                WebMessage msg		= new WebMessage((uint)(data==null ? WebMethod.webmethodGET : WebMethod.webmethodPOST), 0, m_device.ToString(), strURI, WebMsgUrlType.HTTP.ToString(), uFlags);
 
                 if(m_username!=null && m_password!=null) {
                     GenerateAuthorisation(msg.MethodName, strURI);
-                    msg.AddHeaderField((uint)FieldType.ID_Authorization, m_strAuthorization);
+                    msg.AddHeaderField((uint)FieldType.FT_AUTHORIZATION, m_strAuthorization);
                 }
 
                 if(fields!=null) {
@@ -283,7 +283,7 @@ namespace Galvoza.Uphall {
         private void GenerateRecvFields() {
             // Both header sets carry the same session cookie and tunnelled content type, which
             // binds the GET and POST legs together.
-            WebHeaderField[] fields = new WebHeaderField[]{ new WebHeaderField(FieldType.ID_IfUnmodifiedSince, "sun, 9 Jan 1972 00:00:00 GMT"),
+            WebHeaderField[] fields = new WebHeaderField[]{ new WebHeaderField(FieldType.FT_IF_UNMODIFIED_SINCE, "sun, 9 Jan 1972 00:00:00 GMT"),
 				                                            new WebHeaderField(FieldType.ID_SessionCookie, m_sessCookie),
 				                                            new WebHeaderField(FieldType.ID_ContentType, "application/x-vvtk-tunnelled"),
 				                                            new WebHeaderField(FieldType.ID_CacheControl, "no-cache"),

@@ -492,7 +492,7 @@ namespace Galvoza.Sytator
 					mt = MediaMinorType.MPEG4;
 					break;
 				case "h264":
-					mt = MediaMinorType.h264;
+					mt = MediaMinorType.MMT_VIDEO_H264;
 					break;
 				default:
 					return new AccResp(cmd,false,"Invalid media string specified!");

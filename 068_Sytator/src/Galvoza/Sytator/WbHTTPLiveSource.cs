@@ -25,7 +25,7 @@ namespace Galvoza.Sytator
         protected ISourceTable m_srcTable;
 
         public WbHTTPLiveSource(string strSourceID, int nCameraNumber, NetNode remoteAddress, MediaMinorType mediaType, ISourceTable SrcTable, string strUserName, string strPassword) :
-            base(strSourceID, new MediaDescription(MediaDescription.GetMajorType(mediaType), mediaType, MediaFamilyType.HTTP, ProfileType.default_profile))
+            base(strSourceID, new MediaDescription(MediaDescription.GetMajorType(mediaType), mediaType, MediaFamilyType.MFT_SYTATOR, ProfileType.PFL_NONE))
         {
             InitTimeout = -1;
             CleanUp = false;
@@ -89,7 +89,7 @@ namespace Galvoza.Sytator
                     case MediaMajorType.Audio:
                         sstreamreq = "audio";
                         break;
-                    case MediaMajorType.AudioVideo:
+                    case MediaMajorType.MMT_MULTIPLEXED:
                         sstreamreq = "video,audio";
                         break;
                     default:
@@ -106,7 +106,7 @@ namespace Galvoza.Sytator
                                         0,
                                         ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString(), 
                                         "/nvc-cgi/viewer/avstream.cgi",
-                                        WebMsgUrlType.AbsPath.ToString(),
+                                        WebMsgUrlType.HTTP.ToString(),
                                         nFlags);
                 outMessage.AddHeaderField((uint)WebMsgHeaderFieldType.From, ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString());
                 outMessage.AddHeaderField((uint)WebMsgHeaderFieldType.UserAgent, "CS HTTP Client (" + AssemblyVersion.Version.ToString() + ")");
@@ -209,9 +209,9 @@ namespace Galvoza.Sytator
                 (uint)TimeUnits.System_TimestampFrequency, (uint)TimeUnits.RTP_TimestampFrequency);
 
             MediaPacket newMedPacket = new MediaPacket(new SrcProfInfo(Description, ullRTPMediaTimestamp, 0, 0), msgTransport.ContentData, (uint)msgTransport.ContentOffset, msg.ContentSize);
-            newMedPacket.Type = PacketType.live;
-            if (whMsg.MediaFrameType == FrameType.JPEG || whMsg.MediaFrameType == FrameType.I || whMsg.MediaFrameType == FrameType.IPCAM_VIDEO_SYNC_FRAME)
-                newMedPacket.Type |= PacketType.key;
+            newMedPacket.Type = PacketType.PKT_DEFAULT;
+            if (whMsg.MediaFrameType == FrameType.JPEG || whMsg.MediaFrameType == FrameType.I || whMsg.MediaFrameType == FrameType.I)
+                newMedPacket.Type |= PacketType.PKT_KEYFRAME;
 
             newMedPacket.MediaParameters["absDateTime"] = utcTime;
             

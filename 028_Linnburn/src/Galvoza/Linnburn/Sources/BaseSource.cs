@@ -317,7 +317,7 @@ namespace Galvoza.Linnburn.Sources {
           = new MediaDescription(
              MediaMajorType.Video, 
              MediaMinorType.MJPEG,
-             MediaFamilyType.Undefined,
+             MediaFamilyType.MFT_LINNBURN,
              ProfileType.Main
           );
 
