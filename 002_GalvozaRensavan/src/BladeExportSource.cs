@@ -172,7 +172,7 @@ namespace Galvoza.Rensavan
                 KTMultiVolumeInfoRequest pVolumeInfoRequest = new KTMultiVolumeInfoRequest();
                 try
                 {
-                    if (!m_session.SendControlMessage(pVolumeInfoRequest, rspHandler, KTMsgType.MULTI_VOLUME_INFO_REQ))
+                    if (!m_session.SendControlMessage(pVolumeInfoRequest, rspHandler, (int)KTMsgType.MULTI_VOLUME_INFO_REQ))
                     {
                         return false;
                     }
@@ -279,7 +279,7 @@ namespace Galvoza.Rensavan
                 MsgRspHandler rspHandler = new MsgRspHandler();
                 try
                 {
-                    if (!m_session.SendControlMessage(pVolMiniHeaderReq, rspHandler, KTMsgType.MULTI_VOLUME_MINIHEADER_REQ))
+                    if (!m_session.SendControlMessage(pVolMiniHeaderReq, rspHandler, (int)KTMsgType.MULTI_VOLUME_MINIHEADER_REQ))
                     {
                         return false;
                     }
@@ -377,7 +377,7 @@ namespace Galvoza.Rensavan
 			{
 				// Published so Dispose can complete the request and unblock this thread.
 				m_curBlockRequest = rspHandler;
-				if (!m_session.SendControlMessage(pDataBlockReq, rspHandler, KTMsgType.SEND_BLOCK_REQUEST))
+				if (!m_session.SendControlMessage(pDataBlockReq, rspHandler, (int)KTMsgType.SEND_BLOCK_REQUEST))
 				{
 					return false;
 				}

@@ -95,6 +95,8 @@ namespace Galvoza.Rensavan
 			}
 		}
 
+		protected override bool LiveSource {get {return true;}}
+
 		protected override KTStreamType GetStreamType()
 		{				
 			if (m_mediaProtocol == ConnectionProtocol.TCP)

@@ -3,7 +3,6 @@ using System.Net;
 using Galvoza.Rensavan;
 using Galvoza.Core;
 using Galvoza.Core.Access;
-using Galvoza.Core.Configuration;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;

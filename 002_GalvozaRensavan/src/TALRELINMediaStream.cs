@@ -4,12 +4,8 @@ using Galvoza.Core;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Mpeg2TS;
-using Galvoza.Core.Media.Mpeg2ES;
 using Galvoza.Core.Media.MpegPS;
-using Galvoza.Core.Media.Rtp;
-using Galvoza.Core.Media.Rtcp;
 using Galvoza.Core.Media.RTSP;
-using Galvoza.Core.Streaming;
 using Galvoza.Core.Messaging;
 using Galvoza.NetMedEx.Utility;
 

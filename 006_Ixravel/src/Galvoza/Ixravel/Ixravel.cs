@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Galvoza.Core.Media;
 using System.Threading;
-using Galvoza.Core.Net;
 using Galvoza.Core.Messaging;
-using Galvoza.NetMedEx.Constants;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;
 using Galvoza.NetMedEx.Utility;
@@ -540,7 +538,7 @@ namespace Galvoza.Ixravel
         private DateTime m_endExportTime;
         private List<RecordVolumeInformation> m_aVolumeInfo;
         private SortedList<DateTime, BlockInfo> m_aDiskBlocks = new SortedList<DateTime, BlockInfo>();
-        private int m_nBlockIndex;
+        private int m_nBlockIndex = -1;
         private ulong  m_nCurTimestamp;
         private int m_refCount;
         private ISourceTable m_srcTable;
@@ -595,9 +593,9 @@ namespace Galvoza.Ixravel
         {
             try
             {
-                // m_nBlockIndex starts at 0 and is pre-incremented before the first test, so index
-                // 0 is never requested here; the first block sent is the second-earliest. The loop
-                // also stops as soon as Dispose clears m_fActive.
+                // m_nBlockIndex starts at -1 and is pre-incremented before the first test, so the
+                // first block requested is index 0. The loop also stops as soon as Dispose clears
+                // m_fActive.
                 while ((++m_nBlockIndex < m_aDiskBlocks.Count) && m_fActive)
                 {
                     RequestBlock();

@@ -6,7 +6,6 @@ using System.Threading;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media;
 
-using Galvoza.Utility.Packing;
 
 
 namespace Galvoza.Ixravel

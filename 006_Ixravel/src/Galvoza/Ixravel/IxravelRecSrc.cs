@@ -4,9 +4,7 @@ using System.Net.Sockets;
 
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media;
-using Galvoza.Core.Transport;
 
-using Galvoza.Utility.Packing;
 
 
 namespace Galvoza.Ixravel

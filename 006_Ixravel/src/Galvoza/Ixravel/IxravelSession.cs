@@ -8,8 +8,6 @@ using Galvoza.Core.Utilities;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.DataConn;
-using Galvoza.Core.Threads;
-using Galvoza.Core.Security;
 
 namespace Galvoza.Ixravel {
     // Lists the types of device sessions. Used to set the connection type

@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Text;
+using System.Threading;
+using DraviVexSuite.Tests.Fakes;
+using Galvoza.Core.Access;
+using Galvoza.Core.Media;
+using Galvoza.Core.Messaging;
+using Galvoza.Ixravel;
+using Xunit;
+
+namespace DraviVexSuite.Tests.Ixravel
+{
+	/// <summary>
+	/// Drives IxravelAccess against a fake wavelet recorder speaking KT on TCP (frame: FF FF,
+	/// u16 type, u32 length, big-endian, then content); images come as replies to image requests.
+	/// </summary>
+	public class IxravelTests
+	{
+		private static readonly DateTime KtEpoch = new DateTime(1960, 1, 1);
+		private static readonly byte[] Image = { 0xFF, 0x4F, 0xFF, 0x51, 0x00, 0x2F, 0x00, 0x00, 0x11, 0x22, 0xFF, 0xD9 };
+
+		/// <summary>The fake recorder: answers each KT request through fnReply and records it.</summary>
+		private sealed class KtRecorder : IDisposable
+		{
+			public readonly FakeTcpDevice Device;
+			private readonly List<KeyValuePair<int, byte[]>> m_requests = new List<KeyValuePair<int, byte[]>>();
+
+			public KtRecorder(Func<int, byte[], byte[]> fnReply)
+			{
+				Device = new FakeTcpDevice(ab =>
+				{
+					if (ab.Length < 8)
+						return (0, null);
+					int nLen = (ab[4] << 24) | (ab[5] << 16) | (ab[6] << 8) | ab[7];
+					if (ab.Length < 8 + nLen)
+						return (0, null);
+					int nType = (ab[2] << 8) | ab[3];
+					byte[] abContent = new byte[nLen];
+					Array.Copy(ab, 8, abContent, 0, nLen);
+					lock (m_requests)
+						m_requests.Add(new KeyValuePair<int, byte[]>(nType, abContent));
+					return (8 + nLen, fnReply(nType, abContent));
+				});
+			}
+
+			public int Count(int nType)
+			{
+				lock (m_requests)
+					return m_requests.FindAll(kv => kv.Key == nType).Count;
+			}
+
+			/// <summary>Content of the n-th (0-based) request of a type, waiting up to 5 s; null if none.</summary>
+			public byte[] Request(int nType, int n = 0)
+			{
+				for (int i = 0; i < 250; i++)
+				{
+					lock (m_requests)
+					{
+						List<byte[]> found = m_requests.FindAll(kv => kv.Key == nType).ConvertAll(kv => kv.Value);
+						if (found.Count > n)
+							return found[n];
+					}
+					Thread.Sleep(20);
+				}
+				return null;
+			}
+
+			public void Dispose()
+			{
+				Device.Dispose();
+			}
+		}
+
+		private sealed class Sink : BaseMedSink
+		{
+			public readonly BlockingCollection<MediaPacket> Packets = new BlockingCollection<MediaPacket>();
+			public Sink() : base("/test/ixravel/sink") { }
+			protected override bool ImplCanHandle(MediaDescription desc) { return true; }
+			protected override void ImplControlSink(MediaSnkCtrl ctrl, object data) { }
+			protected override void ImplSendMedia(MediaPacket mPacket) { Packets.Add(mPacket); }
+		}
+
+		private static byte[] Frame(int nType, params byte[] abContent)
+		{
+			byte[] ab = new byte[8 + abContent.Length];
+			ab[0] = ab[1] = 0xFF;
+			ab[2] = (byte)(nType >> 8);
+			ab[3] = (byte)nType;
+			ab[4] = (byte)(abContent.Length >> 24);
+			ab[5] = (byte)(abContent.Length >> 16);
+			ab[6] = (byte)(abContent.Length >> 8);
+			ab[7] = (byte)abContent.Length;
+			Array.Copy(abContent, 0, ab, 8, abContent.Length);
+			return ab;
+		}
+
+		private static byte[] Concat(params byte[][] parts)
+		{
+			MemoryStream ms = new MemoryStream();
+			foreach (byte[] p in parts)
+				ms.Write(p, 0, p.Length);
+			return ms.ToArray();
+		}
+
+		private static byte[] Be32(long n)
+		{
+			return new byte[] { (byte)(n >> 24), (byte)(n >> 16), (byte)(n >> 8), (byte)n };
+		}
+
+		private static byte[] KtTime(DateTime dt)
+		{
+			return Be32((long)(dt - KtEpoch).TotalSeconds);
+		}
+
+		/// <summary>
+		/// Default replies of a J2K unit: login accepted, bandwidth acknowledged, every image request
+		/// answered with an image of camera 1 stamped dtImage, camera titles.
+		/// </summary>
+		private static Func<int, byte[], byte[]> Unit(DateTime dtImage)
+		{
+			return (nType, abContent) =>
+			{
+				switch (nType)
+				{
+					case 1280: return Frame(26880, 1, 0, 0, 113);
+					case 7: return Frame(25607);
+					case 256:
+					case 257:
+						byte[] abHeader = new byte[46];
+						Array.Copy(KtTime(dtImage), 0, abHeader, 6, 4);
+						abHeader[29] = 1;	// camera number of a J2K unit
+						return Frame(25958, Concat(abHeader, Image));
+					case 1: return Frame(25601, Encoding.ASCII.GetBytes("Lobby\0\0\0Gate\0\0\0\0"));
+				}
+				return null;
+			};
+		}
+
+		private static IxravelAccess Connect(KtRecorder rec)
+		{
+			IxravelAccess acc = new IxravelAccess();
+			Assert.True(acc.SendCommand(new AccCmd("connect", "/" + rec.Device.Address + "/control/x")).Success);
+			return acc;
+		}
+
+		private static void Disconnect(IxravelAccess acc, KtRecorder rec)
+		{
+			acc.SendCommand(new AccCmd("disconnect", "/" + rec.Device.Address + "/control/x"));
+			rec.Dispose();
+		}
+
+		private static IMediaSource StartSource(IxravelAccess acc, string target, Sink sink)
+		{
+			Assert.True(acc.SendCommand(new AccCmd("start", target)).Success);
+			IMediaSource src = acc.GetMediaSource(target);
+			src.AttachMediaSink(sink);
+			Assert.True(acc.SendCommand(new AccCmd("startstream", target)).Success);
+			return src;
+		}
+
+		[Fact]
+		public void LiveSourceLogsInBothSessionsAndDeliversRequestedImages()
+		{
+			DateTime dtImage = new DateTime(2020, 5, 6, 7, 8, 9);
+			KtRecorder rec = new KtRecorder(Unit(dtImage));
+			IxravelAccess acc = Connect(rec);
+			try
+			{
+				Assert.Equal(2, rec.Device.Connections);		// control and live session
+				Assert.NotNull(rec.Request(1280, 1));
+				Assert.Equal(50, rec.Request(7, 1)[7]);		// maximum chunk size
+				Assert.Equal(new byte[] { 0 }, rec.Request(261, 1));	// full-size images
+
+				Sink sink = new Sink();
+				StartSource(acc, "/" + rec.Device.Address + "/video/source/j2k/1", sink);
+				Assert.Equal(new byte[] { 0x00, 0x02 }, rec.Request(260));	// camera mask: camera 1
+				Assert.Equal(new byte[] { 100, 0, 15 }, rec.Request(256));	// next image, multi-screen
+
+				MediaPacket packet;
+				Assert.True(sink.Packets.TryTake(out packet, 5000));
+				Assert.Equal(Image, packet.PayLoadDataCopy);
+				PacketType flags = PacketType.PKT_STARTOFFRAME | PacketType.PKT_KEYFRAME | PacketType.PKT_ENDOFFRAME;
+				Assert.Equal(flags, packet.Type & flags);
+				Assert.Equal(MediaMinorType.MMT_VIDEO_JPEG2000, packet.ProfileInformation.Description.MinorType);
+				Assert.Equal(MediaFamilyType.MFT_IXRAVEL, packet.ProfileInformation.Description.MediaFamily);
+				Assert.Equal(dtImage, packet.MediaParameters["absDateTime"]);
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+
+		[Fact]
+		public void RefusedLoginLeavesNoSessionForStreams()
+		{
+			KtRecorder rec = new KtRecorder((nType, ab) => nType == 1280 ? Frame(26880, 2, 0, 0, 113) : null);
+			IxravelAccess acc = new IxravelAccess();
+			try
+			{
+				Assert.False(acc.SendCommand(new AccCmd("connect", "/" + rec.Device.Address + "/control/x")).Success);
+				Assert.False(acc.SendCommand(new AccCmd("start", "/" + rec.Device.Address + "/video/source/j2k/1")).Success);
+			}
+			finally
+			{
+				rec.Dispose();
+			}
+		}
+
+		[Fact]
+		public void PlaybackControlRepositionsAndRequestsImagesBySpeedAndDirection()
+		{
+			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 0, 0);
+			DateTime dtImage = dtBegin.AddSeconds(5);
+			KtRecorder rec = new KtRecorder(Unit(dtImage));
+			IxravelAccess acc = Connect(rec);
+			try
+			{
+				Sink sink = new Sink();
+				IMediaSource src = StartSource(acc, "/" + rec.Device.Address + "/video/source/j2k/1/" + dtBegin.Ticks + "/rec1", sink);
+				IMediaSourceControl ctrl = src.SourceControl;
+				ctrl.Start();
+				Assert.Equal(KtTime(dtBegin), rec.Request(262, 0));		// read pointer to the begin time
+				MediaPacket packet;
+				Assert.True(sink.Packets.TryTake(out packet, 5000));
+				Assert.Equal(Image, packet.PayLoadDataCopy);
+				Assert.Equal(dtImage, packet.MediaParameters["absDateTime"]);
+
+				ctrl.Speed = -2;
+				Assert.Equal(new byte[] { 100, 1, 15 }, rec.Request(257));	// previous image, speed offset 1
+				ctrl.AbsPosition = TimeSpan.FromMinutes(10);
+				Assert.Equal(KtTime(dtBegin.AddMinutes(10)), rec.Request(262, 1));
+
+				ctrl.Paused = true;		// pausing stops the image requests
+				int nRequests = rec.Count(256) + rec.Count(257);
+				Thread.Sleep(1000);
+				Assert.Equal(nRequests, rec.Count(256) + rec.Count(257));
+				ctrl.Paused = false;
+				Assert.NotNull(rec.Request(257, rec.Count(257)));
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+
+		[Fact]
+		public void ExportSendsEveryBlockInTheSpan()
+		{
+			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 0, 0);
+			DateTime dtEnd = dtBegin.AddMinutes(1);
+			byte[] abBlockData = new byte[4096];
+			Func<int, byte[], byte[]> unit = Unit(dtBegin);
+			KtRecorder rec = new KtRecorder((nType, ab) =>
+			{
+				switch (nType)
+				{
+					case 2560:	// one volume: recorded blocks, start, end; then the unit type
+						return Frame(28160, Concat(Be32(2), KtTime(dtBegin.AddHours(-1)), KtTime(dtEnd.AddHours(1)), new byte[] { 113 }));
+					case 2564:
+						return Frame(25600, Concat(MiniHeader(7, dtBegin, dtBegin.AddSeconds(30)), MiniHeader(8, dtBegin.AddSeconds(30), dtEnd)));
+					case 2562:	// block number and volume; the reply carries the block number, flags, data
+						for (int i = 0; i < abBlockData.Length; i++)
+							abBlockData[i] = ab[3];
+						return Frame(25957, Concat(Be32(ab[3]), new byte[] { 0 }, abBlockData));
+				}
+				return unit(nType, ab);
+			});
+			IxravelAccess acc = Connect(rec);
+			try
+			{
+				Sink sink = new Sink();
+				StartSource(acc, "/" + rec.Device.Address + "/export/source/j2k/1/" + dtBegin.Ticks + "/" + dtEnd.Ticks + "/exp1", sink);
+				Assert.Equal(new byte[] { 0 }, rec.Request(2564));	// volume 0
+				for (int nBlock = 7; nBlock <= 8; nBlock++)
+				{
+					MediaPacket packet;
+					Assert.True(sink.Packets.TryTake(out packet, 5000), "block " + nBlock);
+					Assert.Equal(Concat(Be32(nBlock), new byte[] { 0 }), rec.Request(2562, nBlock - 7));
+					byte[] abPayload = packet.PayLoadDataCopy;
+					Assert.Equal(abBlockData.Length, abPayload.Length);
+					Assert.All(abPayload, b => Assert.Equal(nBlock, b));
+				}
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+
+		private static byte[] MiniHeader(int nBlock, DateTime dtStart, DateTime dtEnd)
+		{
+			return Concat(KtTime(dtEnd), KtTime(dtStart), KtTime(dtEnd), new byte[] { 0, 1 }, Be32(nBlock), new byte[14]);
+		}
+
+		[Fact]
+		public void CameraTitleRequestGetsItsReplyThroughTheControlSession()
+		{
+			KtRecorder rec = new KtRecorder(Unit(DateTime.Now));
+			IxravelAccess acc = Connect(rec);
+			try
+			{
+				ISessionControl ctl = acc.GetDeviceControl("/127.0.0.1/control");
+				using (MsgRspHandler rsp = new MsgRspHandler())
+				{
+					Assert.True(ctl.SendControlMessage(new KTCameraTitleRequest(), rsp, 0));
+					KTCameraTitleRequestReply titles = rsp.ResponseMessage as KTCameraTitleRequestReply;
+					Assert.NotNull(titles);
+					Assert.Contains("Lobby", Encoding.ASCII.GetString(titles.CameraTitles));
+				}
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+
+		[Fact]
+		public void PtzProxyPassesRawPtzMessagesWhilePtzNeedsTheLicensedRouter()
+		{
+			KtRecorder rec = new KtRecorder(Unit(DateTime.Now));
+			IxravelAccess acc = Connect(rec);
+			try
+			{
+				string proxy = "/" + rec.Device.Address + "/ptzProxy/source/1";
+				Assert.True(acc.SendCommand(new AccCmd("start", proxy)).Success);
+				Assert.Equal(true, acc.GetMediaSource(proxy).SourceControl.Control("ptzRawData", Frame(1792, 1, 0x20, 0x05)));
+				Assert.Equal(new byte[] { 1, 0x20, 0x05 }, rec.Request(1792));
+
+				Exception ex = Record.Exception(() => acc.SendCommand(new AccCmd("start", "/" + rec.Device.Address + "/ptz/source/1/proxy/host")));
+				while (ex != null && !(ex is LicenseException))
+					ex = ex.InnerException;
+				Assert.NotNull(ex);
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+	}
+}
