@@ -4,7 +4,6 @@ using System.Net;
 using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Logger;
 using System.Collections;
 
 namespace Galvoza.Velmevex {

@@ -1,10 +1,8 @@
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Logger;
 using Galvoza.Core.Messaging;
 using System.Timers;
-using Galvoza.Core.I18N;
 
 namespace Galvoza.Velmevex
 {
@@ -33,6 +31,14 @@ namespace Galvoza.Velmevex
     public enum DigimasterFlags : byte {
         FRAME_NOFLAGS  = 0,
         FRAME_FLAG_SORB= 2,
+    }
+
+    /// <summary>
+    /// Camera (channel) numbers in a frame header are zero based; the channel masks sent to the
+    /// recorder are 32 bits wide, so the highest is 31.
+    /// </summary>
+    public enum eChanID : byte {
+       CHANNEL_MAX = 31,
     }
 
     public enum DigimasterFrameType : byte {

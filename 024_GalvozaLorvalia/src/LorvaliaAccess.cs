@@ -5,6 +5,7 @@ using Galvoza.Core.Access;
 using Galvoza.Core.Media;
 using Galvoza.Core.Data;
 using Galvoza.Core.DataConn;
+using Galvoza.Lorvalia.SourceSink;
 
 namespace Galvoza.Lorvalia
 {

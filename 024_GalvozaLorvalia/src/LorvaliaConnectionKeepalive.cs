@@ -3,7 +3,6 @@ using Galvoza.Core.Media;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Messaging;
-using Galvoza.Core.Controllers;
 using Galvoza.NetMedEx.Utility;
 
 namespace Galvoza.Lorvalia

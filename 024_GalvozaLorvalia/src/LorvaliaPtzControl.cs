@@ -3,7 +3,6 @@ using System.Net;
 using Galvoza.Core;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Logging;
-using Galvoza.Core.Persistence;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Media;
 using Galvoza.NetMedEx.Utility;

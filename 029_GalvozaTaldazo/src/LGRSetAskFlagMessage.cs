@@ -27,7 +27,7 @@ namespace Galvoza.Taldazo
 			// this message as a set-ask-flag request.
 			m_nCCode = Convert.ToUInt32(CMS_COMMANDCODE.REQ_RSP_SYSTEM) + 3;
 			m_nCCode = m_nCCode;
-			m_nSigNumber = (UInt16)Galvoza.Taldazo.CMS_SIGCODE.SET_ASK_FLAG;
+			m_nSigNumber = (byte)Galvoza.Taldazo.CMS_SIGCODE.SET_ASK_FLAG;
 		}
 
 		public override byte[] Serialise(bool	fContent)

@@ -1,5 +1,4 @@
 using System;
-using Galvoza.Core.BaseClasses;
 using Galvoza.Core.Access;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Utilities;

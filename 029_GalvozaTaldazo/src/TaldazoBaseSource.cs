@@ -6,7 +6,6 @@ using Galvoza.Core.DataConn;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media;
-using Galvoza.Core.BaseClasses;
 
 namespace Galvoza.Taldazo
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.ComponentModel;
 
-using Galvoza.Core.Debug;
 using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
@@ -256,7 +255,7 @@ namespace Galvoza.Taldazo
                 spi,
                 imgPkt.Content.GetBuffer(), 
                 (uint)(m_msgTransport.ContentOffset + imgPkt.HeaderLength - 4),
-                imgPkt.ContentSize - imgPkt.HeaderLength + 4 - imgPkt.FooterLength);
+                imgPkt.ContentSize - imgPkt.HeaderLength + 4 - imgPkt.FooterLength, null);
             // The payload starts 4 bytes before the header end and the size is widened by the same
             // 4 bytes, so those 4 header bytes stay in front of the content.
             mp.Type |= PacketType.PKT_DEFAULT | PacketType.PKT_DEFAULT | PacketType.Data | PacketType.PKT_DEFAULT;

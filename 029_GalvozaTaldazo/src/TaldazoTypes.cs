@@ -82,6 +82,51 @@ namespace Galvoza.Taldazo
         GROUP1 = 0x00010000,
     }
 
+    /// <summary>
+    /// Command numbers (CCCommand, the low 16 bits of the code) of the requests a source sends;
+    /// pending requests are keyed by them and the responses carry the same number.
+    /// </summary>
+    public enum CMS_CCOMMAND : uint
+    {
+        CONNECT = (uint)CMS_MEDIACODE.CONNECT,
+        START = (uint)CMS_MEDIACODE.START_STREAM,
+        STEP = (uint)CMS_MEDIACODE.STEP_STREAM,
+        GOTO = (uint)CMS_MEDIACODE.GOTO_STREAM,
+        GET_TIMELINE = (uint)CMS_COMMANDCODE.REQ_RSP_DB,
+        GET_RECORDED_DAY = (uint)CMS_COMMANDCODE.REQ_RSP_DB + 1,
+    }
+
+    /// <summary>
+    /// Command numbers of the responses that drive the session state: LOGIN also answers the
+    /// connect, CONTROL the stream start, PLAY the goto and SETDIRECTION the step.
+    /// </summary>
+    public enum CCDM_COMMAND : uint
+    {
+        CCDM_COMMAND_LOGIN = (uint)CMS_COMMANDCODE.REQ_RSP_LOGIN,
+        CCDM_COMMAND_CONTROL = (uint)CMS_MEDIACODE.START_STREAM,
+        CCDM_COMMAND_STOP = (uint)CMS_MEDIACODE.STOP_STREAM,
+        CCDM_COMMAND_SETDIRECTION = (uint)CMS_MEDIACODE.STEP_STREAM,
+        CCDM_COMMAND_PLAY = (uint)CMS_MEDIACODE.GOTO_STREAM,
+        CCDM_COMMAND_GET_TIMELINE = (uint)CMS_COMMANDCODE.REQ_RSP_DB,
+        CCDM_COMMAND_GET_RECORDEDDAY = (uint)CMS_COMMANDCODE.REQ_RSP_DB + 1,
+    }
+
+    /// <summary>
+    /// Type byte of a control code (CCType).
+    /// </summary>
+    public enum CC_TYPE : uint
+    {
+        CCDM_TYPE_RESPONSE = (uint)CMS_COMMANDCODE.CCODE_TYPE_RSP,
+    }
+
+    /// <summary>
+    /// Signature byte that opens a message header.
+    /// </summary>
+    public enum CMS_SIGCODE : byte
+    {
+        SET_ASK_FLAG = 0xBF,
+    }
+
     [Flags]
     public enum CMS_VIDCOLORFMT : ushort
     {

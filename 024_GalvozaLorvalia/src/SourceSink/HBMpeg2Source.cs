@@ -175,7 +175,7 @@ namespace Galvoza.Lorvalia.SourceSink
 
 						//Set the type of the packet
 						if (fVideoDataFound)
-							mediaPacket.Type	= PacketType.PKT_RESYNC;
+							mediaPacket.Type	= PacketType.PKT_KEYFRAME;
 						else
 							mediaPacket.Type	= PacketType.PKT_DEFAULT;
 

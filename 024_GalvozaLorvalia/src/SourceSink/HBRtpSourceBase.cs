@@ -10,7 +10,6 @@ using Galvoza.Core.Logging;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Access;
-using Galvoza.Core.Configuration;
 
 namespace Galvoza.Lorvalia.SourceSink
 {
