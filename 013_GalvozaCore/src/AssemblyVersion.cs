@@ -2,6 +2,9 @@ using System;
 using System.Reflection;
 using System.Globalization;
 
+// The AllView PTZ packets and the other PTZ types that the client SDK (033) builds on are internal here.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Galvoza.SDKs.NMClientSDK")]
+
 internal sealed class AssemblyVersion
 {
     #region AssemblyVersion Public Properties

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Galvoza.Core.Data;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Logs;
+using Galvoza.Core.Ptz;
 using Galvoza.Shared;
 
 

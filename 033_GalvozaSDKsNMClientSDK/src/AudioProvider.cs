@@ -1,12 +1,10 @@
 using System;
 using System.ComponentModel;
 
-using Galvoza.Core.API;
 using Galvoza.Core.Data;
 using Galvoza.Core.SDK;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;
-using Galvoza.Core.Configuration;
  
 namespace Galvoza.SDKs.NMClientSDK
 {

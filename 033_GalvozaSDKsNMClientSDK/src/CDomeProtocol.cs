@@ -82,7 +82,7 @@ namespace Galvoza.SDKs.NMClientSDK
         /// Returns {pan, tilt, zoom} in degrees and zoom units. It returns zeros when no matching
         /// reply arrives within the request timeout.
         /// </summary>
-        [PtzControl(PtzCommands.PTZ_AbsoluteGetPosition)]
+        [PtzControl(PtzCommands.AbsoluteGetPosition)]
         private object GetPosition(string control, object args)
         {
             double gPan, gTilt, gZoom;
@@ -90,7 +90,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return new double[] { gPan, gTilt, gZoom };
         }
 
-        [PtzControl(PtzCommands.PTZ_AbsoluteSeekPosition)]
+        [PtzControl(PtzCommands.AbsoluteSeekPosition)]
         private object SeekPosition(string control, object args)
         {
             // Needs a double array with at least three entries; anything else returns false
@@ -104,7 +104,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return PrivSeekPosition(pan, tilt, zoom);
         }
 
-        [PtzControl(PtzCommands.PTZ_PresetGetCount)]
+        [PtzControl(PtzCommands.PresetGetCount)]
         private object GetPresetCount(string control, object args)
         {
             // A fixed count. The caller's preset indexes are offset by 8 on the wire, so the low
@@ -112,7 +112,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return 24;
         }
 
-        [PtzControl(PtzCommands.PTZ_PresetDefinePreset)]
+        [PtzControl(PtzCommands.PresetDefinePreset)]
         private object DefinePreset(string control, object args)
         {
             int preset = Convert.ToInt32(args);
@@ -133,7 +133,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return true;
         }
 
-        [PtzControl(PtzCommands.PTZ_PresetSeekPreset)]
+        [PtzControl(PtzCommands.PresetSeekPreset)]
         private object SeekPreset(string control, object args)
         {
             int preset = Convert.ToInt32(args);
@@ -144,13 +144,13 @@ namespace Galvoza.SDKs.NMClientSDK
             return true;
         }
 
-        [PtzControl(PtzCommands.PTZ_MimicGetCount)]
+        [PtzControl(PtzCommands.MimicGetCount)]
         private object MimicGetCount(string control, object args)
         {
             return 4;
         }
 
-        [PtzControl(PtzCommands.PTZ_MimicStartRecording)]
+        [PtzControl(PtzCommands.MimicStartRecording)]
         private object MimicDefineStart(string control, object args)
         {
             int mimic = Convert.ToInt32(args);
@@ -169,7 +169,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return null;
         }
 
-        [PtzControl(PtzCommands.PTZ_MimicStopRecording)]
+        [PtzControl(PtzCommands.MimicStopRecording)]
         private object MimicDefineStop(string control, object args)
         {
             int mimic = Convert.ToInt32(args);
@@ -186,7 +186,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return null;
         }
 
-        [PtzControl(PtzCommands.PTZ_MimicStartPlayback)]
+        [PtzControl(PtzCommands.MimicStartPlayback)]
         private object MimicPlaybackStart(string control, object args)
         {
             int mimic = Convert.ToInt32(args);
@@ -203,7 +203,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return null;
         }
 
-        [PtzControl(PtzCommands.PTZ_MimicStopPlayback)]
+        [PtzControl(PtzCommands.MimicStopPlayback)]
         private object MimicPlaybackStop(string control, object args)
         {
             int mimic = Convert.ToInt32(args);
@@ -220,7 +220,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return null;
         }
 
-        [PtzControl(PtzCommands.PTZ_MenuDisplayMenu)]
+        [PtzControl(PtzCommands.MenuDisplayMenu)]
         private object MenuDisplayMenu(string command, object args)
         {
             // Device preset 7 opens the dome menu. The caller-facing preset calls can never reach
@@ -229,10 +229,10 @@ namespace Galvoza.SDKs.NMClientSDK
             return null;
         }
 
-        [PtzControl(PtzCommands.PTZ_MenuMoveUp)]
-        [PtzControl(PtzCommands.PTZ_MenuMoveDown)]
-        [PtzControl(PtzCommands.PTZ_MenuMoveLeft)]
-        [PtzControl(PtzCommands.PTZ_MenuMoveRight)]
+        [PtzControl(PtzCommands.MenuMoveUp)]
+        [PtzControl(PtzCommands.MenuMoveDown)]
+        [PtzControl(PtzCommands.MenuMoveLeft)]
+        [PtzControl(PtzCommands.MenuMoveRight)]
         private object MenuMoveDirection(string command, object args)
         {
             // Menu navigation is done as a short burst of movement. A 5-degree speed on one axis,
@@ -240,16 +240,16 @@ namespace Galvoza.SDKs.NMClientSDK
             double gPan = 0, gTilt = 0, gZoom = 0;
             switch (command)
             {
-                case PtzCommands.PTZ_MenuMoveUp:
+                case PtzCommands.MenuMoveUp:
                     gTilt += MenuDirectionOffset;
                     break;
-                case PtzCommands.PTZ_MenuMoveDown:
+                case PtzCommands.MenuMoveDown:
                     gTilt -= MenuDirectionOffset;
                     break;
-                case PtzCommands.PTZ_MenuMoveLeft:
+                case PtzCommands.MenuMoveLeft:
                     gPan -= MenuDirectionOffset;
                     break;
-                case PtzCommands.PTZ_MenuMoveRight:
+                case PtzCommands.MenuMoveRight:
                     gPan += MenuDirectionOffset;
                     break;
                 default:

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Runtime.Remoting;
 
 using Galvoza.Core.SDK;
-using Galvoza.Core.Definitions;
 using Galvoza.Core.Media;
 using Galvoza.Core.Data;
 using Galvoza.Core.Logging;

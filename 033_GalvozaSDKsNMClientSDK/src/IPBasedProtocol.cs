@@ -33,7 +33,7 @@ namespace Galvoza.SDKs.NMClientSDK
         public override bool SetAddress(int address)
         {
             PTZXMLCommand cmd = new PTZXMLCommand();
-            cmd.Command = PTZXMLType.SETADDRESS;
+            cmd.Command = PTZXMLType.SetAddress;
             cmd.Address = address;
             SendCommand(cmd);
             // Always returns true because the command is sent without waiting for any
@@ -48,7 +48,7 @@ namespace Galvoza.SDKs.NMClientSDK
         public override bool SetDirection(double pan, double tilt, double zoom)
         {
             PTZXMLCommand cmd = new PTZXMLCommand();
-            cmd.Command = PTZXMLType.SETDIRECTION;
+            cmd.Command = PTZXMLType.SetDirection;
             cmd.Pan = pan;
             cmd.Tilt = tilt;
             cmd.Zoom = zoom;
@@ -90,7 +90,7 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             // create xml command
             PTZXMLCommand xmlcom = new PTZXMLCommand();
-            xmlcom.Command = PTZXMLType.CONTROL;
+            xmlcom.Command = PTZXMLType.Control;
             xmlcom.Control = control;
             xmlcom.Args = args;
 
@@ -142,14 +142,14 @@ namespace Galvoza.SDKs.NMClientSDK
 
         private void OnDataReceived(object sender, DataEventArgs e)
         {
-            // Data that cannot be parsed is still queued as a NONE command, so a waiting request
+            // Data that cannot be parsed is still queued as an Error command, so a waiting request
             // gets a reply slot instead of waiting for the timeout.
             PTZXMLCommand cmd = PTZXMLCommand.Deserialise(e.Data);
 
             if (cmd == null)
             {
                 cmd = new PTZXMLCommand();
-                cmd.Command = PTZXMLType.NONE;
+                cmd.Command = PTZXMLType.Error;
             }
 
             // queue things up

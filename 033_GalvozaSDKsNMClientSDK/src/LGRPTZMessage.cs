@@ -63,7 +63,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
 			try
 			{
-				return memStream.GetBuffer();
+				return memStream.ToArray();
 			}
 			finally
 			{

@@ -1,15 +1,10 @@
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Net.Sockets;
-using Microsoft.DirectX;
-using Microsoft.DirectX.DirectSound;
 using Galvoza.Core.Media;
-using Galvoza.Core.Plugins;
 using Galvoza.NetMedEx;
-using Galvoza.NetMedEx.Resources;
 using Galvoza.SDKs.NMClientSDK;
 using Galvoza.NetMedEx.Utility;
-using Codecs;
 using Galvoza.Shared;
 
 namespace Galvoza.SDKs.NMClientSDK {

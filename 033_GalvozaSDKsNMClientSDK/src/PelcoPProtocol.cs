@@ -82,13 +82,13 @@ namespace Galvoza.SDKs.NMClientSDK
             return true;
         }
 
-        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PTZ_PresetGetCount)]
+        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PresetGetCount)]
         private object GetPresetCount(string control, object args)
         {
             return 32;
         }
 
-        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PTZ_PresetDefinePreset)]
+        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PresetDefinePreset)]
         private object DefinePreset(string control, object args)
         {
             int preset = Convert.ToInt32(args);
@@ -104,7 +104,7 @@ namespace Galvoza.SDKs.NMClientSDK
             return true;
         }
 
-        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PTZ_PresetSeekPreset)]
+        [Galvoza.Shared.PtzControl(Galvoza.Shared.PtzCommands.PresetSeekPreset)]
         private object SeekPreset(string control, object args)
         {
             int preset = Convert.ToInt32(args);

@@ -1122,12 +1122,12 @@ namespace Galvoza.SDKs.NMClientSDK
       // session.
       nDiskReadThroughput =
         MediaStatsHandler.StatHandler.GlobalInputBitRate(
-        STAT_CONTEXT_TYPE.CONTEXT_FILE);
+        STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK);
       nDiskWriteThroughput =
         MediaStatsHandler.StatHandler.GlobalWriteThroughput;
       nNetInputBitrate =
         MediaStatsHandler.StatHandler.GlobalInputBitRate(
-        STAT_CONTEXT_TYPE.CONTEXT_NET);
+        STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK);
       nNetOutputBitrate =
         MediaStatsHandler.StatHandler.GlobalSendBitRate;
     }
@@ -1141,7 +1141,7 @@ namespace Galvoza.SDKs.NMClientSDK
          
         IStatHandler stats =
           MediaStatsHandler.GetStatHandler(
-          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.INPUT_STATS);
+          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.STAT_HANDLER_INPUT);
 
         if (stats != null)
         {
@@ -1153,7 +1153,7 @@ namespace Galvoza.SDKs.NMClientSDK
             // The concrete statistics type is chosen once, from the handler context seen on the
             // first read. A later source with a different context still uses that first type, so
             // the cast in the branch below can yield null.
-            if (iStats.HandlerContext == STAT_CONTEXT_TYPE.CONTEXT_NET)
+            if (iStats.HandlerContext == STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK)
               m_inputStats = new NetReceiveStatistics();
             else m_inputStats = new ReadStatistics();
           }
@@ -1163,7 +1163,7 @@ namespace Galvoza.SDKs.NMClientSDK
           m_inputStats.nBlocks = (ulong)iStats.ReadBlocks;
           m_inputStats.nAvgBlockTime = iStats.AvgBlockTime;
 
-          if (iStats.HandlerContext == STAT_CONTEXT_TYPE.CONTEXT_NET)
+          if (iStats.HandlerContext == STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK)
           {
             (m_inputStats as NetReceiveStatistics).nOutOfSequence =
               (ulong)iStats.OutOfSequencePackets;
@@ -1192,7 +1192,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
         IStatHandler stats =
           MediaStatsHandler.GetStatHandler(
-          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.DECODE_STATS);
+          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.STAT_HANDLER_DECODE);
 
         if (stats != null)
         {
@@ -1221,7 +1221,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
         IStatHandler stats =
           MediaStatsHandler.GetStatHandler(
-          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.MEDIA_RENDER_STATS);
+          ((IMediaSink)m_vidWindow).StatHandlers, STAT_HANDLER_TYPE.STAT_HANDLER_RENDER);
 
         if (stats != null)
         {
@@ -1543,12 +1543,12 @@ namespace Galvoza.SDKs.NMClientSDK
     #region DYNCODE IPTZCONTROLS
     bool Galvoza.Core.Ptz.IPTZControl.IsCapable
     {
-      get { return HasCapability(MedSrcCaps.Ptz); }
+      get { return HasCapability(MedSrcCaps.CAN_USE_PTZ_CONTROL); }
     }
 
     bool Galvoza.Core.Ptz.IPTZControl.SetAddress(int address)
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return false;
 
       // The source's Control result is cast straight to bool, so a source answering with a
@@ -1558,7 +1558,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     bool Galvoza.Core.Ptz.IPTZControl.SetSerialPort(int port)
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return false;
 
       return ((bool)ctrl.Control("PTZ_SetSerialPort", port));
@@ -1566,7 +1566,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     bool Galvoza.Core.Ptz.IPTZControl.SetProtocol(string type)
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return false;
 
       return ((bool)ctrl.Control("PTZ_SetProtocol", type));
@@ -1574,7 +1574,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     bool Galvoza.Core.Ptz.IPTZControl.SetDirection(double pan, double tilt, double zoom)
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return false;
 
       return ((bool)ctrl.Control("PTZ_SetDirection", new double[] { pan, tilt, zoom }));
@@ -1583,7 +1583,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     object Galvoza.Core.Ptz.IPTZControl.Control(string control, object args)
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return null;
 
       return ctrl.Control(control, args);
@@ -1591,7 +1591,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     string[] Galvoza.Core.Ptz.IPTZControl.ControlsSupported()
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       // Returns an empty array rather than null when PTZ is unavailable, so callers can enumerate
       // without a null check.
       if (ctrl == null) return new string[]{};
@@ -1606,7 +1606,7 @@ namespace Galvoza.SDKs.NMClientSDK
         // AreControlsSupported returns true when controls is null or when no PTZ control is
         // available; it returns false only when a listed control is null or absent. An empty array
         // also yields true.
-        IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+        IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
         if (ctrl != null)
         {
           System.Collections.Generic.List<string> ctrlslist = new System.Collections.Generic.List<string>(ctrl.ListControls());
@@ -1624,7 +1624,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
     string[] Galvoza.Core.Ptz.IPTZControl.ProtocolsSupported()
     {
-      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Ptz);
+      IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PTZ_CONTROL);
       if (ctrl == null) return new string[] { };
 
       // PTZ_GetProtocols is cast to string[], so a null reply is passed through to the caller.

@@ -29,12 +29,12 @@ namespace Galvoza.SDKs.NMClientSDK
         private IntPtr m_hWnd = IntPtr.Zero;
         
         private MediaMinorType m_medMinor = MediaMinorType.None;
-        private MediaFamilyType m_medFam = MediaFamilyType.None;
+        private MediaFamilyType m_medFam = MediaFamilyType.MFT_UNKNOWN;
         private ProfileType m_pktProfile = ProfileType.None;
         private Bitmap m_bmpOSD = null;
         private Image m_imgOSD = null;
         private Rectangle m_zoomRectangle = new Rectangle(0, 0, 0, 0);
-        private AnchorPoint m_nAnchorPoint = AnchorPoint.TopLeft;
+        private AnchorPoint m_nAnchorPoint = AnchorPoint.ANCHPT_TOPLEFT;
         private Point m_ptOffsetOSD = new Point(0, 0);
         private bool m_fScaleOSD = false;
         private Color m_background = Color.Black;
@@ -109,7 +109,7 @@ namespace Galvoza.SDKs.NMClientSDK
                         m_hWmPass = m_wmPass.GetHbitmap();
                     }
 
-                    CodecManager.SetOSDBitmap(m_decHandle, m_hWmPass, IntPtr.Zero, (int)AnchorPoint.TopRight, new UMPOINT( REQUEST_THRESHOLD, REQUEST_THRESHOLD ), false);
+                    CodecManager.SetOSDBitmap(m_decHandle, m_hWmPass, IntPtr.Zero, (int)AnchorPoint.ANCHPT_TOPRIGHT, new UMPOINT( REQUEST_THRESHOLD, REQUEST_THRESHOLD ), false);
                 }
             }
             else
@@ -126,7 +126,7 @@ namespace Galvoza.SDKs.NMClientSDK
                         m_hWmFail = m_wmFail.GetHbitmap();
                     }
 
-                    CodecManager.SetOSDBitmap(m_decHandle, m_hWmFail, IntPtr.Zero, (int)AnchorPoint.TopRight, new UMPOINT( REQUEST_THRESHOLD, REQUEST_THRESHOLD ), false);
+                    CodecManager.SetOSDBitmap(m_decHandle, m_hWmFail, IntPtr.Zero, (int)AnchorPoint.ANCHPT_TOPRIGHT, new UMPOINT( REQUEST_THRESHOLD, REQUEST_THRESHOLD ), false);
                 }
             }
 
@@ -165,7 +165,7 @@ namespace Galvoza.SDKs.NMClientSDK
             }
 
             IMediaSourceControl mediaSrcControl = m_mediaSource.SourceControl;
-            if ((null == mediaSrcControl) || (false == mediaSrcControl.IsCapable(MedSrcCaps.IFrame)))
+            if ((null == mediaSrcControl) || (false == mediaSrcControl.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME)))
             {
                 return;
             }
@@ -355,7 +355,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
             set
             {
-                this.SetOSDBitmap(value, AnchorPoint.TopLeft, new Point(0, 0), false);
+                this.SetOSDBitmap(value, AnchorPoint.ANCHPT_TOPLEFT, new Point(0, 0), false);
             }
         }
         
@@ -504,7 +504,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
         Boolean IMediaSink.CanHandle(MediaDescription desc)
         {
-            return ((desc.MajorType == MediaMajorType.Video) || (desc.MajorType == MediaMajorType.VideoFragment));
+            return ((desc.MajorType == MediaMajorType.Video) || (desc.MajorType == MediaMajorType.MMT_VIDEO));
         }
 
         IMediaSource IMediaSink.Source
@@ -517,7 +517,7 @@ namespace Galvoza.SDKs.NMClientSDK
             switch (ctrl)
             {
                 // Throttling decoders have their clock reset so timing restarts from the new flow.
-                case MediaSnkCtrl.ResetMedFlow:
+                case MediaSnkCtrl.POSITION_CHANGED:
                     // Media flow has been reset, reset the decoder time
                     if (m_decHandle > 0)
                     {
@@ -533,7 +533,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     break;
                 case MediaSnkCtrl.Flush:
                     break;
-                case MediaSnkCtrl.SpeedChange:
+                case MediaSnkCtrl.SPEED_CHANGED:
                     // Speed has changed, for the moment we reset the decoder
                     if (m_decHandle > 0)
                     {
@@ -554,7 +554,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
                     break;
 
-                case MediaSnkCtrl.Resync:
+                case MediaSnkCtrl.RESYNC:
                     // Resync the player (reset active timers)
                     if (m_decHandle > 0)
                     {
@@ -585,7 +585,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     }
                     break;
 
-                case MediaSnkCtrl.Play:
+                case MediaSnkCtrl.STARTED:
                     if (this.m_evPlayStart != null)
                     {
                         try
@@ -604,7 +604,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
                 // The window is cleared and the decoder resynced so no stale frame remains while
                 // paused.
-                case MediaSnkCtrl.Pause:
+                case MediaSnkCtrl.PAUSED:
                     // Resync and clear the window
                     if (m_decHandle > 0)
                     {
@@ -626,7 +626,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     m_fForceDecoderIFrame = true;
                     break;
 
-                case MediaSnkCtrl.Closed:
+                case MediaSnkCtrl.SOURCE_SHUTDOWN:
                     // Ok, we are closing..
                     if (m_decHandle > 0)
                     {
@@ -651,7 +651,7 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             lock (m_decLock)
             {
-                if (src.Description != null && src.Description.MajorType != MediaMajorType.Video && src.Description.MajorType != MediaMajorType.VideoFragment)
+                if (src.Description != null && src.Description.MajorType != MediaMajorType.Video && src.Description.MajorType != MediaMajorType.MMT_VIDEO)
                 {
                     throw new ArgumentException("Cannot attach non-video data");
                 }
@@ -663,7 +663,7 @@ namespace Galvoza.SDKs.NMClientSDK
                 m_mediaSource = src;
                 // Key-frame capability is read once here and used for the skip counting in
                 // ProcessMedia.
-                m_fIFrameCapabale = m_mediaSource.SourceControl == null ? false : m_mediaSource.SourceControl.IsCapable(MedSrcCaps.IFrame);
+                m_fIFrameCapabale = m_mediaSource.SourceControl == null ? false : m_mediaSource.SourceControl.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME);
 
                 if ( m_mediaSource.Description != null )
                 {
@@ -728,7 +728,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     {
                         // Flag 0x10000 is set for every render mode except D3D, and also if the
                         // check throws.
-                        if (m_renderMode != RenderMode.D3D)
+                        if (m_renderMode != RenderMode.Direct3D)
                         {
                             nCreateFlags |= 0x10000u;
                         }
@@ -870,7 +870,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
                     m_decHandle = -1;
                     m_medMinor  = MediaMinorType.None;
-                    m_medFam    = MediaFamilyType.None;
+                    m_medFam    = MediaFamilyType.MFT_UNKNOWN;
                     m_fCreateOnMedia = false;
 
                     // The watermark bitmap handles are zeroed so FlagWatermarkFail creates new
@@ -900,7 +900,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     return true;
                 }
                  
-                if (medDes.MajorType != MediaMajorType.Video && medDes.MajorType != MediaMajorType.VideoFragment)
+                if (medDes.MajorType != MediaMajorType.Video && medDes.MajorType != MediaMajorType.MMT_VIDEO)
                 {
                     LOG.WARN("Cannot process non-video data");
                     return false;
@@ -963,7 +963,7 @@ namespace Galvoza.SDKs.NMClientSDK
             // carries Start or Begin. The unsigned subtraction is only compared with zero, so
             // wraparound does not matter.
             bool bNewTSGroup = ( 0 != (pkt.ProfileInformation.Timestamp - m_currentTS) )
-                || (0 < (PacketType.Start & pkt.Type)) 
+                || (0 < (PacketType.PKT_STARTOFFRAME & pkt.Type)) 
                 || (0 != (PacketType.Begin & pkt.Type));                
 
             if (bNewTSGroup)
@@ -1035,9 +1035,9 @@ namespace Galvoza.SDKs.NMClientSDK
                     }
                 }
 
-                Boolean fStart = ((mPacket.Type & PacketType.Start) == PacketType.Start);
-                Boolean fEnd   = ((mPacket.Type & PacketType.End) == PacketType.End);
-                Boolean fFrame = ((mPacket.Type & PacketType.Frame) == PacketType.Frame);
+                Boolean fStart = ((mPacket.Type & PacketType.PKT_STARTOFFRAME) == PacketType.PKT_STARTOFFRAME);
+                Boolean fEnd   = ((mPacket.Type & PacketType.PKT_ENDOFFRAME) == PacketType.PKT_ENDOFFRAME);
+                Boolean fFrame = ((mPacket.Type & PacketType.PKT_WHOLEFRAME) == PacketType.PKT_WHOLEFRAME);
                 Boolean fBegin = ((mPacket.Type & PacketType.Begin) == PacketType.Begin);
 
                 // Ok, send normal data...
@@ -1069,7 +1069,7 @@ namespace Galvoza.SDKs.NMClientSDK
                             
                             if (m_fWaitForResyncPacket)
                             {
-                                if ( 0 != (mPacket.Type & PacketType.Resync))
+                                if ( 0 != (mPacket.Type & PacketType.PKT_RESYNC))
                                 {
                                     m_fWaitForResyncPacket = false;
                                 }
@@ -1092,7 +1092,7 @@ namespace Galvoza.SDKs.NMClientSDK
                                 // I get one and I get to render one.
 
                                 mPacket.Type          |= PacketType.ForceDecode;
-                                mPacket.Type          |= PacketType.Resync;
+                                mPacket.Type          |= PacketType.PKT_RESYNC;
 
                                 m_fForceDecoderIFrame  = false;
                             }
@@ -1105,7 +1105,7 @@ namespace Galvoza.SDKs.NMClientSDK
                                 mPacket.ProfileInformation.Timestamp,
                                 (uint)mPacket.Type,
                                 (float)dSpeed,
-                                (0 != (mPacket.Type & PacketType.Resync)),
+                                (0 != (mPacket.Type & PacketType.PKT_RESYNC)),
                                 decodeParams.DecoderParameters.ToArray(),
                                 decodeParams.DecoderParameters.Count,
                                 out statsRender,
@@ -1144,7 +1144,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
                     if (m_fWaitForResyncPacket)
                     {
-                        if ( 0 != (mPacket.Type & PacketType.Resync))
+                        if ( 0 != (mPacket.Type & PacketType.PKT_RESYNC))
                         {
                             m_fWaitForResyncPacket = false;
                         }
@@ -1170,7 +1170,7 @@ namespace Galvoza.SDKs.NMClientSDK
                         mPacket.ProfileInformation.Timestamp,
                         (uint)mPacket.Type,
                         (float)dSpeed,
-                        (0 != (mPacket.Type & PacketType.Resync)),
+                        (0 != (mPacket.Type & PacketType.PKT_RESYNC)),
                         decodeParams.DecoderParameters.ToArray(),
                         decodeParams.DecoderParameters.Count,
                         out statsRender,

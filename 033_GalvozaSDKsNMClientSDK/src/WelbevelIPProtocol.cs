@@ -93,13 +93,13 @@ namespace Galvoza.SDKs.NMClientSDK
 
                     if (zoom > 0)
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_ZOOM_IN;
-                        m_nNextStopCommand = KTPTZG.PTZ_ZOOM_IN_STOP;
+                        pkt.PTZCommand = KTPTZG.ZOOM_IN;
+                        m_nNextStopCommand = KTPTZG.STOP_ZOOMIN;
                     }
                     else
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_ZOOM_OUT;
-                        m_nNextStopCommand = KTPTZG.PTZ_ZOOM_OUT_STOP;
+                        pkt.PTZCommand = KTPTZG.ZOOM_OUT;
+                        m_nNextStopCommand = KTPTZG.STOP_ZOOM_OUT;
                     }
                     SendPacket(pkt);
                     // Holds the lock for 250 ms after each start, which spaces out successive
@@ -124,13 +124,13 @@ namespace Galvoza.SDKs.NMClientSDK
                     pkt.Speed = (byte) Math.Abs(nSpeed);
                     if (nSpeed > 0)
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_PAN_RIGHT;
-                        m_nNextStopCommand = KTPTZG.PTZ_PAN_RIGHT_STOP;
+                        pkt.PTZCommand = KTPTZG.START_RIGHT;
+                        m_nNextStopCommand = KTPTZG.STOP_RIGHT;
                     }
                     else
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_PAN_LEFT;
-                        m_nNextStopCommand = KTPTZG.PTZ_PAN_LEFT_STOP;
+                        pkt.PTZCommand = KTPTZG.START_LEFT;
+                        m_nNextStopCommand = KTPTZG.STOP_LEFT;
                     }
                     SendPacket(pkt);
                     System.Threading.Thread.Sleep(250);
@@ -146,13 +146,13 @@ namespace Galvoza.SDKs.NMClientSDK
                     pkt.Speed = (byte) Math.Abs(nSpeed);
                     if (nSpeed > 0)
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_TILT_UP;
-                        m_nNextStopCommand = KTPTZG.PTZ_TILT_UP_STOP;
+                        pkt.PTZCommand = KTPTZG.START_UP;
+                        m_nNextStopCommand = KTPTZG.STOP_UP;
                     }
                     else
                     {
-                        pkt.PTZCommand = KTPTZG.PTZ_TILT_DOWN;
-                        m_nNextStopCommand = KTPTZG.PTZ_TILT_DOWN_STOP;
+                        pkt.PTZCommand = KTPTZG.START_DOWN;
+                        m_nNextStopCommand = KTPTZG.STOP_DOWN;
                     }
                     SendPacket(pkt);
                     System.Threading.Thread.Sleep(250);
@@ -184,7 +184,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
             KTPTZMessage pkt = new KTPTZMessage();
 
-            pkt.PTZCommand = KTPTZG.PTZ_SET_PRESET;
+            pkt.PTZCommand = KTPTZG.STORE_PRESET;
             // The preset index is carried in the CameraNumber field.
             pkt.CameraNumber = (byte)index;
 
@@ -206,7 +206,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
             KTPTZMessage pkt = new KTPTZMessage();
 
-            pkt.PTZCommand = KTPTZG.PTZ_GOTO_PRESET;
+            pkt.PTZCommand = KTPTZG.GOTO_PRESET;
             pkt.CameraNumber = (byte)index;
             SendPacket(pkt);
 
@@ -221,14 +221,14 @@ namespace Galvoza.SDKs.NMClientSDK
         private object IrisOpen(string command, object args)
         {
             KTPTZMessage pkt = new KTPTZMessage();
-            pkt.PTZCommand = KTPTZG.FOCUSIRISOPEN;
+            pkt.PTZCommand = KTPTZG.IRIS_OPEN;
 
             // The stop command is recorded under the same lock as the send, so it pairs with the
             // command just issued.
             lock(SyncRoot)
             {
                 SendPacket(pkt);
-                m_nNextIrisStopCommand = KTPTZG.FOCUSIRISOPENSTOP;
+                m_nNextIrisStopCommand = KTPTZG.IRIS_OPEN_STOP;
             }
 
             pkt.Dispose();
@@ -240,12 +240,12 @@ namespace Galvoza.SDKs.NMClientSDK
         private object IrisClose(string command, object args)
         {
             KTPTZMessage pkt = new KTPTZMessage();
-            pkt.PTZCommand = KTPTZG.FOCUSIRISCLOSE;
+            pkt.PTZCommand = KTPTZG.IRIS_CLOSE;
 
             lock(SyncRoot)
             {
                 SendPacket(pkt);
-                m_nNextIrisStopCommand = KTPTZG.FOCUSIRISCLOSESTOP;
+                m_nNextIrisStopCommand = KTPTZG.IRIS_CLOSE_STOP;
             }
 
             pkt.Dispose();
@@ -278,11 +278,11 @@ namespace Galvoza.SDKs.NMClientSDK
         private object FocusNear(string command, object args)
         {
             KTPTZMessage pkt = new KTPTZMessage();
-            pkt.PTZCommand = KTPTZG.FOCUSNEAR;
+            pkt.PTZCommand = KTPTZG.FOCUS_NEAR;
             lock(SyncRoot)
             {
                 SendPacket(pkt);
-                m_nNextFocusStopCommand = KTPTZG.FOCUSNEARSTOP;
+                m_nNextFocusStopCommand = KTPTZG.FOCUS_NEAR_STOP;
             }
 
             pkt.Dispose();
@@ -294,12 +294,12 @@ namespace Galvoza.SDKs.NMClientSDK
         private object FocusFar(string command, object args)
         {
             KTPTZMessage pkt = new KTPTZMessage();
-            pkt.PTZCommand = KTPTZG.FOCUSFAR;
+            pkt.PTZCommand = KTPTZG.FOCUS_FAR;
 
             lock(SyncRoot)
             {
                 SendPacket(pkt);
-                m_nNextFocusStopCommand = KTPTZG.FOCUSFARSTOP;
+                m_nNextFocusStopCommand = KTPTZG.FOCUS_FAR_STOP;
             }
 
             pkt.Dispose();

@@ -209,7 +209,13 @@ namespace Galvoza.Core.Media
         STOP_RECEIVE = 18,
         STOP_TRANSMIT = 19,
         DETACH = 20,
-        RESTART = 21
+        RESTART = 21,
+        /// <summary>
+        /// Flush: the sink drops what it holds undecoded. RequestKeyFrame: the sink has a key frame
+        /// requested from its source (both handled by the client SDK's VideoControl).
+        /// </summary>
+        Flush = 22,
+        RequestKeyFrame = 23
     }
 
     /// <summary>
@@ -267,6 +273,12 @@ namespace Galvoza.Core.Media
         /// The stream format changed from this packet on; the file export sink drops such packets.
         /// </summary>
         FormatChange = 0x40000,
+        /// <summary>
+        /// The first packet of a new stream; a key frame that the decoder must decode and show
+        /// (both set by the client SDK's VideoControl).
+        /// </summary>
+        Begin = 0x80000,
+        ForceDecode = 0x100000,
         /// <summary>
         /// Access-layer spellings of the flags above. MediaPacket is a whole frame in one packet.
         /// </summary>
@@ -490,7 +502,21 @@ namespace Galvoza.Core.Media
         STATS_AUDIO_AVG_BUFFER_RENDER_TIME = 31,
 
         STATS_VIDEO_FRAME_RATE = 32,
-        STATS_AUDIO_SAMPLE_RATE = 33
+        STATS_AUDIO_SAMPLE_RATE = 33,
+
+        /// <summary>
+        /// The native decoder's and renderer's own counters, which the client SDK's VideoControl
+        /// copies out by name.
+        /// </summary>
+        STAT_PACKETS_FOR_PROCESSING = 34,
+        STAT_PACKETS_DISCARDED = 35,
+        STAT_PACKETS_PROCESSED = 36,
+        STAT_PACKETS_REPAIRED = 37,
+        STAT_BYTES_RECEIVED = 38,
+        STAT_BYTES_DISCARDED = 39,
+        STAT_RENDER_FRAMES_READY = 40,
+        STAT_RENDER_FRAMES_DROPPED = 41,
+        STAT_RENDERED_FRAMES_PER_SECOND = 42
     }
 
     /// <summary>

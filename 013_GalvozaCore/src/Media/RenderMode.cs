@@ -18,6 +18,11 @@ namespace Galvoza.Core.Media
 		/// <summary>
 		/// render using Direct3D through WPF
 		/// </summary>
-		Direct3D_WPF
+		Direct3D_WPF,
+
+		/// <summary>
+		/// the application draws the picture itself (VideoClient's default)
+		/// </summary>
+		ApplicationDraw
 	}
 }

@@ -26,6 +26,10 @@ namespace Galvoza.Core.Messaging {
         FOCUS_FAR = 55,
         FOCUS_FAR_STOP = 71,
         FOCUS_NEAR = 54,
-        FOCUS_NEAR_STOP = 70
+        FOCUS_NEAR_STOP = 70,
+        /// <summary>
+        /// Not a command: the client SDK's "no stop pending" mark (INIT, 0, is a real code).
+        /// </summary>
+        PTZ_BAD = 0xFF
     }
 }

@@ -1,0 +1,9 @@
+namespace Galvoza.SDKs.Shared
+{
+	/// <summary>
+	/// Marks a video client of the SDKs; VideoClient implements it.
+	/// </summary>
+	public interface IVideoClient
+	{
+	}
+}
