@@ -1,14 +1,10 @@
 using System;
 
 using Galvoza.Core.Logging;
-using Galvoza.Core.Graph;
 using Galvoza.Core.Media;
-using Galvoza.Core.Media.Codec;
 using Galvoza.Core.Media.RTP;
-using Galvoza.Core.Capabilities;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.DataConn;
-using Galvoza.Shared.Graphics;
 
 
 namespace Galvoza.Calder

@@ -8,7 +8,6 @@ using Galvoza.Core.Utilities;
 
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.RTP;
-using Galvoza.Core.Graph;
 
 namespace Galvoza.Calder
 {

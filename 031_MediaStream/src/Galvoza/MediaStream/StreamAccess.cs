@@ -177,13 +177,15 @@ namespace Galvoza.MediaStream
 		[AccHandler("stop", "/HTTP/*/*/Server/*")]
 		private AccResp OnStopHTTPServer(AccCmd cmd)
 		{
-			CSWebServer http = m_ServerTable[cmd.AccessTarget] as CSWebServer;
+			// Listen keys the server by protocol, host and endpoint, so the stop looks it up the same way.
+			string pathKey = new ResPath(cmd.AccessTarget).SubPath(0, 3);
+			CSWebServer http = m_ServerTable[pathKey] as CSWebServer;
 			if(http != null)
 				http.Dispose();
 			else
 				return new AccResp(cmd, false, "No Such HTTP Server");
 
-			m_ServerTable.RemoveEntry(cmd.AccessTarget);
+			m_ServerTable.RemoveEntry(pathKey);
 
 			return new AccResp (cmd);
 		}
@@ -204,7 +206,8 @@ namespace Galvoza.MediaStream
 			// "/".
 			if(path.HopCount >= 6)
 			{
-				webType = path[5];
+				// The physical path comes escaped, so a Unix path ("/srv/web") makes no empty hop.
+				webType = Uri.UnescapeDataString(path[5]);
 				if(path.HopCount >= 7)
 				{
 					realPath = path[6];

@@ -24,6 +24,7 @@ using Galvoza.Core.Media;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media.RTP;
 using Galvoza.Core.Media.RTSP;
+using Welvara;
 
 namespace Galvoza.Welvara
 {
@@ -264,7 +265,7 @@ namespace Galvoza.Welvara
 			m_localAddr = localAddr;
 
 			// setup controls for media source
-			SetControlInterface(new WelvaraPtzSrcCtrl(null, controlAddr));
+			SetControlInterface(new WelvaraPtzSrcCtrl(new KeyframeRequestHandler(RestartStreaming), controlAddr));
 		}
 
 		protected override void StartStreaming()

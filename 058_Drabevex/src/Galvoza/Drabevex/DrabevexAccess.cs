@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Adaptor;
 using Galvoza.Core.Access;
 
 namespace Galvoza.Drabevex {

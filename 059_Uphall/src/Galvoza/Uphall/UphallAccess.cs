@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Galvoza.Core.Access;
 using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
-using Galvoza.Core.FileIO;
 
 using Galvoza.Core.Media.RTSP;
 using Galvoza.Core.Utilities;

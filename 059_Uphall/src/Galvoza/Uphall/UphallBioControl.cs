@@ -1,6 +1,5 @@
 using Galvoza.Core;
 using Galvoza.Core.Media;
-using Galvoza.Shared.Interfaces;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Logging;

@@ -1,6 +1,5 @@
 using Galvoza.Core;
 using Galvoza.Core.Media;
-using Galvoza.Shared.Interfaces;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Logging;
@@ -221,7 +220,7 @@ namespace Galvoza.Uphall {
 
                 uFlags |= 0x1;
 
-                WebMessage msg		= new WebMessage((uint)(data==null ? WebMethod.webmethodGET : WebMethod.webmethodPOST), 0, m_device.ToString(), strURI, WebMsgUrlType.HTTP.ToString(), uFlags);
+                WebMessage msg		= new WebMessage((uint)(data==null ? MethodType.MT_GET : MethodType.MT_POST), 0, m_device.ToString(), strURI, WebMsgUrlType.HTTP.ToString(), uFlags);
 
                 if(m_username!=null && m_password!=null) {
                     GenerateAuthorisation(msg.MethodName, strURI);

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using Galvoza.Core.Ptz;
 using Galvoza.Core.Media;
-using Galvoza.Core.Languages;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
 using Galvoza.Shared;

@@ -549,10 +549,13 @@ namespace Galvoza.Daldalia {
             return 0;
         }
 		/// <summary>
-		/// RtlMoveMemory also handles overlapping source and destination ranges.
+		/// Copies through a managed buffer, so overlapping source and destination ranges are also handled.
 		/// </summary>
-		[DllImport("Kernel32.dll", EntryPoint="RtlMoveMemory")]
-		private static extern void CopyMemory (IntPtr Destination, IntPtr Source, int Length);
+		private static void CopyMemory (IntPtr Destination, IntPtr Source, int Length) {
+			byte[] abData = new byte[Length];
+			Marshal.Copy( Source, abData, 0, Length );
+			Marshal.Copy( abData, 0, Destination, Length );
+		}
 
         #endregion
     }

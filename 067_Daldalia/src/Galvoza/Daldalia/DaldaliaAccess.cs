@@ -11,16 +11,16 @@ namespace Galvoza.Daldalia {
     public delegate void OnMediaFrame (MediaPacket mPacket);
 
     /// <summary>
-    /// Summary description for DaldaliaAccess.
+    /// Summary description for WestwoodAccess.
     /// </summary>
-    public class DaldaliaAccess : AccLayerBase {
+    public class WestwoodAccess : AccLayerBase {
 
         #region API
 
         /// <summary>
         /// All handlers below are registered under this root path.
         /// </summary>
-        public DaldaliaAccess () : base( "/daldalia" )
+        public WestwoodAccess () : base( "/westwood" )
         {
             Core.Logging.LOG.INFO_SDK( "Initialising capture hardware" );
 

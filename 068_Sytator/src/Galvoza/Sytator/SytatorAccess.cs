@@ -6,10 +6,6 @@ using System.Collections;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media;
 using Galvoza.Core.Access;
-using Galvoza.Core.Access.XString;
-using Galvoza.Core.Communication;
-using Galvoza.Core.Devices;
-using Galvoza.Core.Media.MJPEG;
 using Galvoza.Core.Media.RTSP;
 namespace Galvoza.Sytator
 
@@ -317,6 +313,10 @@ namespace Galvoza.Sytator
 		[AccHandler("stop","/NVC/multicast/*/video/source/h264/*")]
 		[AccHandler("start","/NVE/multicast/*/video/source/mpeg4/*")]
 		[AccHandler("stop","/NVE/multicast/*/video/source/mpeg4/*")]
+		[AccHandler("start","/NVE/*/video/source/mjpeg/*")]
+		[AccHandler("stop","/NVE/*/video/source/mjpeg/*")]
+		[AccHandler("start","/NVE/*/video/source/mpeg4/*")]
+		[AccHandler("stop","/NVE/*/video/source/mpeg4/*")]
 		private AccResp StartRtspMediaStream (AccCmd cmd)
 		{
 			try
@@ -572,6 +572,8 @@ namespace Galvoza.Sytator
 		[AccHandler("startstream","/NVE/TCP/*/video/source/mpeg4/*")]
 		[AccHandler("startstream","/NVE/TCP/*/data/source/event/*")]
 		[AccHandler("startstream","/NVE/multicast/*/video/source/mpeg4/*")]
+		[AccHandler("startstream","/NVE/*/video/source/mjpeg/*")]
+		[AccHandler("startstream","/NVE/*/video/source/mpeg4/*")]
 		private AccResp StartMediaStreamRtsp(AccCmd cmd)
 		{
             		try

@@ -5,11 +5,9 @@ using System.Text;
 using Galvoza.Shared;
 using Galvoza.Core;
 using Galvoza.Core.Media;
-using Galvoza.Core.Pipeline;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Utilities.URL;
 
 namespace Galvoza.Sytator
 {
@@ -102,15 +100,15 @@ namespace Galvoza.Sytator
 
                 uint nFlags = ((uint)WebMessage.Flags.KeepAlive);
                 nFlags |= ((uint)WebMessage.Flags.Post);
-                WebMessage outMessage = new WebMessage((uint)WebMsgMethodType.GET, 
+                WebMessage outMessage = new WebMessage((uint)MethodType.MT_GET, 
                                         0,
                                         ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString(), 
                                         "/nvc-cgi/viewer/avstream.cgi",
                                         WebMsgUrlType.HTTP.ToString(),
                                         nFlags);
-                outMessage.AddHeaderField((uint)WebMsgHeaderFieldType.From, ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString());
-                outMessage.AddHeaderField((uint)WebMsgHeaderFieldType.UserAgent, "CS HTTP Client (" + AssemblyVersion.Version.ToString() + ")");
-                outMessage.AddHeaderField((uint)WebMsgHeaderFieldType.CacheControl, "no-cache");
+                outMessage.AddHeaderField((uint)FieldType.FT_FROM, ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString());
+                outMessage.AddHeaderField((uint)FieldType.FT_USER_AGENT, "CS HTTP Client (" + AssemblyVersion.Version.ToString() + ")");
+                outMessage.AddHeaderField((uint)FieldType.FT_CACHE_CONTROL, "no-cache");
               
                 byte[] bytes = Encoding.ASCII.GetBytes(values);
                 outMessage.Content.Write(bytes, 0, bytes.Length);
@@ -206,9 +204,9 @@ namespace Galvoza.Sytator
             //timestamp
             DateTime utcTime = (new DateTime(1970, 1, 1)).AddSeconds(whMsg.TimeStamp1).AddTicks(whMsg.TimeStamp2 * 10);
             ulong ullRTPMediaTimestamp = Galvoza.Core.Media.MediaTime.ConvertTime((ulong)utcTime.Ticks,
-                (uint)TimeUnits.System_TimestampFrequency, (uint)TimeUnits.RTP_TimestampFrequency);
+                MediaTime.DATETIME_TICKS, MediaTime.RTP_CLOCK_FREQ_90Khz);
 
-            MediaPacket newMedPacket = new MediaPacket(new SrcProfInfo(Description, ullRTPMediaTimestamp, 0, 0), msgTransport.ContentData, (uint)msgTransport.ContentOffset, msg.ContentSize);
+            MediaPacket newMedPacket = new MediaPacket(new SrcProfInfo(Description, ullRTPMediaTimestamp, 0, 0), msgTransport.ContentData, (uint)msgTransport.ContentOffset, msg.ContentSize, null);
             newMedPacket.Type = PacketType.PKT_DEFAULT;
             if (whMsg.MediaFrameType == FrameType.JPEG || whMsg.MediaFrameType == FrameType.I || whMsg.MediaFrameType == FrameType.I)
                 newMedPacket.Type |= PacketType.PKT_KEYFRAME;

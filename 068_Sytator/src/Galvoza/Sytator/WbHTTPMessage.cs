@@ -86,6 +86,7 @@ namespace Galvoza.Sytator
             m_nWidth = BitConverter.ToInt32(arrBytes, (int)nOffset); 
             nOffset+=4;
             m_nHeight = BitConverter.ToInt32(arrBytes, (int)nOffset);
+            nOffset+=4;
              
             m_nStreamType = (StreamType)arrBytes[nOffset++];
             m_nStreamSubType = (StreamSubType)arrBytes[nOffset++];
