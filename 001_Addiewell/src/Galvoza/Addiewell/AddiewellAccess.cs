@@ -1,6 +1,5 @@
 using Galvoza.Core.Access;
 using Galvoza.Core.Media;
-using Galvoza.Core.Media.Audio;
 using Galvoza.Core.Media.Http;
 using Galvoza.Core.Utilities;
 

@@ -1,7 +1,6 @@
 using System;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
-using Galvoza.Core.Media.Audio;
 using Galvoza.Core.Utilities;
 using System.IO;
 

@@ -1,7 +1,6 @@
 using System;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
-using Galvoza.Core.Media.Audio;
 using Galvoza.Core.Media.Http;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
@@ -229,7 +228,7 @@ namespace Galvoza.Addiewell
         /// <returns>True if packet should be sent. False if packet should be discarded.</returns>
         bool ProcessMxPEGPacket(MediaPacket mp)
         {
-            int index = 2;              //start at beginning of JFIF header
+            int index = (int)mp.PayloadOffset + 2;              //start at beginning of JFIF header
             string subtype;
 
             // verify this is really a JPEG

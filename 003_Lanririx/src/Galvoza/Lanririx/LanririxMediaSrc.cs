@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Galvoza.Core;
 using Galvoza.Core.Access;
-using Galvoza.Core.Config;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Ptz;

@@ -9,6 +9,7 @@ namespace Galvoza.Raldetor
     using Galvoza.Core.Ptz;
     using Galvoza.Core.Utilities;
     using Galvoza.Core.Access;
+    using Galvoza.Core.Media.RTSP;
 
     /// <summary>
     /// PTZ control that wraps protocol bytes into checksummed serial frames and pushes them over
@@ -126,7 +127,10 @@ namespace Galvoza.Raldetor
         }
         private void SendData(byte[] message)
         {
-            if (m_mChan != null)
+            // "ptzdata" is the RTSP data stream's own control; its SourceControl is the session's.
+            if (m_mChan is ClientMediaSession)
+                ((ClientMediaSession)m_mChan).Control("ptzdata", message);
+            else if (m_mChan != null)
                 m_mChan.SourceControl.Control("ptzdata", message);
         }
 
