@@ -40,5 +40,12 @@ namespace Galvoza.Core.Media
         Stop = CAN_STOP,
         Seek = CAN_USE_GENERIC_CONTROL,
         SourceCapabilityUserData = CAN_USE_GENERIC_CONTROL,
+        // Every CAN_* bit above
+        All = 0xFFFF,
+        // Access SDK spellings (reading the speed needs only AdjustSpeed)
+        StartStop = CAN_START | CAN_STOP,
+        PlayPause = CAN_PAUSE | CAN_UNPAUSE,
+        SetPosition = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
+        AdjustSpeed = CAN_GET_SPEED,
     }
 }

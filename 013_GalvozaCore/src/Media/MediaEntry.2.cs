@@ -112,6 +112,13 @@ namespace Galvoza.Core.Media
         ASF,
         MMT_AUDIO_AMR,
         MMT_VIDEO_BITMAP,
+        /// <summary>
+        /// Record server playback types: MPEG-4 part 10 without a stored config, H.264 baseline
+        /// (PSP), MPEG with timestamps (sent as already interlaced).
+        /// </summary>
+        Mpeg4Part10,
+        H264BaselinePSP,
+        MPGTimestamp,
         MJPEG = MMT_VIDEO_MJPEG,
         /// <summary>
         /// Access-layer spellings of the codecs above, each set explicitly so no codec value moves.
@@ -176,7 +183,11 @@ namespace Galvoza.Core.Media
         /// Caller spellings of "no particular family" (MultiSession, MPProgSource).
         /// </summary>
         MMFT_ANY                    =       MFT_UNKNOWN,
-        MFT_STANDARD                =       MFT_UNKNOWN
+        MFT_STANDARD                =       MFT_UNKNOWN,
+        /// <summary>
+        /// An audio stream played back by the record server (its decoder is created on media).
+        /// </summary>
+        Audio                       =       30
     }
 
     /// <summary>
@@ -215,7 +226,12 @@ namespace Galvoza.Core.Media
         /// requested from its source (both handled by the client SDK's VideoControl).
         /// </summary>
         Flush = 22,
-        RequestKeyFrame = 23
+        RequestKeyFrame = 23,
+        /// <summary>
+        /// The record server's segment export hands its recording info to the export sink as the
+        /// export ends.
+        /// </summary>
+        ExportCancel = 24
     }
 
     /// <summary>
@@ -301,7 +317,23 @@ namespace Galvoza.Core.Media
         BLOCK_START = PKT_STARTOFFRAME,
         StartOfFrame = PKT_STARTOFFRAME,
         FIRST_PICT_PKT = PKT_STARTOFFRAME,
-        MediaPacket = PKT_STARTOFFRAME | PKT_ENDOFFRAME | PKT_WHOLEFRAME
+        MediaPacket = PKT_STARTOFFRAME | PKT_ENDOFFRAME | PKT_WHOLEFRAME,
+        /// <summary>
+        /// Record server spellings (playback and segment sessions); Marker closes the frame for
+        /// the RTP engine, EndOfSlice is a packet holding a whole frame, EndOfMedia the segment's last.
+        /// MetaXml and MarkerThisNTP tag an inline XML metadata packet and its NTP time mark.
+        /// </summary>
+        Marker = PKT_ENDOFFRAME,
+        FrameStart = PKT_STARTOFFRAME,
+        PayloadStart = PKT_STARTOFFRAME,
+        Idr = PKT_KEYFRAME,
+        SyncSample = PKT_KEYFRAME,
+        Resync = PKT_RESYNC,
+        SkipIFrame = PKT_IFRAMEWAIT,
+        EndOfMedia = PKT_SEG_LAST,
+        EndOfSlice = PKT_WHOLEFRAME,
+        MetaXml = 0x200000,
+        MarkerThisNTP = 0x400000
     }
 
     /// <summary>

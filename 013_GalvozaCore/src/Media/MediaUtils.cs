@@ -17,6 +17,13 @@ namespace Galvoza.Core.Media
             HBOSD,
             DataLoss,
             AudioPayload = 4,
+            /// <summary>
+            /// Block kinds the record server's playback reads but nothing writes yet: a whole
+            /// frame, a redundant copy to skip, inline XML metadata.
+            /// </summary>
+            Frame = 5,
+            Redundant = 6,
+            InlineMetadata = 7,
         }
 
         /// <summary>

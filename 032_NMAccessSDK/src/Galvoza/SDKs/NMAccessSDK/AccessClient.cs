@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;
-using Galvoza.Core.TransportProtocols;
 using Galvoza.Core.Utilities;
 using Galvoza.Shared;
 using Galvoza.Core.Access;
@@ -197,7 +196,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 			{
 				// Speed changes require both the AdjustTime and AdjustSpeed capability flags,
 				// while reading speed needs only AdjustSpeed.
-				return (GetCtrl(MedSrcCaps.AdjustTime | MedSrcCaps.AdjustSpeed) != null);
+				return (GetCtrl(MedSrcCaps.Speed) != null);
 			}
 		}
 
@@ -205,7 +204,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				return (GetCtrl(MedSrcCaps.KeyFrame) != null);
+				return (GetCtrl(MedSrcCaps.CAN_REQUEST_KEYFRAME) != null);
 			}
 		}
 
@@ -275,7 +274,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.GetLength);
+				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_GET_LENGTH);
 				if (ctrl == null) return -1;
 				return ctrl.TotalLength.TotalMilliseconds;
 			}
@@ -292,7 +291,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 			}
 			set
 			{
-				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.AdjustTime | MedSrcCaps.AdjustSpeed);
+				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Speed);
 				if (ctrl == null) return;
 				//-------------
 				LOG.INFO_SDK("Setting speed to {0}", value);
@@ -329,7 +328,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 
 		public void RequestKeyFrame()
 		{
-			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.KeyFrame);
+			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_REQUEST_KEYFRAME);
 			if (ctrl == null) return;
 			LOG.DEBUG_SDK("Requesting key frame");
 
@@ -346,14 +345,14 @@ namespace Galvoza.SDKs.NMAccessSDK
 
 		public object GetParameter(string strParamName)
 		{
-			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.GetParameter);
+			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PARAMETERS);
 			if (ctrl == null) return null;
 			return ctrl.GetParameter(strParamName);
 		}
 
 		public bool IsParameterQuerySupported(string strParamName)
 		{
-			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.GetParameter);
+			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_PARAMETERS);
 			if (ctrl == null) return false;
 			foreach (string s in ctrl.ListParameters())
 			{
@@ -364,7 +363,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 
 		public object GenericControl(string controlName, object controlData)
 		{
-			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.Generic, controlName);
+			IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_USE_GENERIC_CONTROL, controlName);
 			if (ctrl == null) return null;
 			switch (controlName)
 			{
@@ -400,7 +399,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 
 		public bool IsGenericControlSupported(string controlName)
 		{
-			return GetCtrl(MedSrcCaps.Generic, controlName) != null;
+			return GetCtrl(MedSrcCaps.CAN_USE_GENERIC_CONTROL, controlName) != null;
 		}
 
 		#endregion
@@ -596,7 +595,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			switch (ctrl)
 			{
-				case MediaSnkCtrl.ControlSink_BeginSource:
+				case MediaSnkCtrl.RESYNC:
 					{
 						// NOTE: there used to be a MediaSnkCtrl.ControlSink_ResetTimestamp
 						// So that the media source could call into this method and indicate
@@ -604,14 +603,14 @@ namespace Galvoza.SDKs.NMAccessSDK
 						// (perhaps it will return in the future) and so we just sensefully default things here.
 						m_nLastTime = -1;
 					} break;
-				case MediaSnkCtrl.ControlSink_EndSource:
+				case MediaSnkCtrl.SOURCE_SHUTDOWN:
 					// Let's not bother!
 					break;
-				case MediaSnkCtrl.ControlSink_SourceBegin:
+				case MediaSnkCtrl.STARTED:
 					// Let's not bother!
 					break;
-				case MediaSnkCtrl.ControlSink_SourcePause:
-				case MediaSnkCtrl.ControlSink_SourceEnd:
+				case MediaSnkCtrl.PAUSED:
+				case MediaSnkCtrl.STOPPED:
 					// The receive timer stops while the source is paused or ended, so no timeout
 					// fires during that gap; the next packet recreates it.
 					if (m_rxPollTimer != null)
@@ -620,7 +619,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						m_rxPollTimer = null;
 					}
 					break;
-				case MediaSnkCtrl.ControlSink_SourceResume:
+				case MediaSnkCtrl.UNPAUSED:
 					if (OnSrcStartEvent != null)
 					{
 						try
@@ -630,7 +629,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						catch { }
 					}
 					break;
-				case MediaSnkCtrl.ControlSink_SourceReset:
+				case MediaSnkCtrl.SET_UTC_STARTTIME:
 					{
 						DateTime startTime = (DateTime)data;
 						// A reset start time is stored as local time, matching the local

@@ -5,7 +5,6 @@ using Galvoza.Core.Data;
 using Galvoza.Core.Media;
 using Galvoza.Core.Logging;
 using Galvoza.Shared;
-using Core.Access;
 
 namespace Galvoza.SDKs.NMAccessSDK
 {
@@ -83,7 +82,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		/// </summary>
 		public void CancelExport() 
 		{
-			CompleteExport(ExportStatus.EXPORT_STATUS_CANCELLED);
+			CompleteExport(ExportStatus.ExportCancelled);
 		}
 		//-----------------------------------------------------------------
 		void OnSourceClosed(object sender, SourceEventArgs evArgs)
@@ -95,15 +94,15 @@ namespace Galvoza.SDKs.NMAccessSDK
 			{
 				case AccessDispReason.InvalidMediaTime:
 					// The request was denied by the server
-					CompleteExport(ExportStatus.EXPORT_STATUS_DENIED);
+					CompleteExport(ExportStatus.ExportInvalidMediaTimes);
 					break;
 				case AccessDispReason.RxSrcComplete:
 					// We're happy!
-					CompleteExport(ExportStatus.EXPORT_STATUS_COMPLETED);
+					CompleteExport(ExportStatus.ExportComplete);
 					break;
 				case AccessDispReason.RxTimeout:
 					// Well, the media failed to load. Ugly...
-					CompleteExport(ExportStatus.EXPORT_STATUS_TIMEOUT);
+					CompleteExport(ExportStatus.ExportMediaReceiveTimeout);
 					break;
 				// A close the user asked for, and any unlisted reason, raises no completion event.
 				case AccessDispReason.UserDisposal:
@@ -183,28 +182,28 @@ namespace Galvoza.SDKs.NMAccessSDK
 				case FileFormat.JPEG:
 					strSinkName="jpeg";
 					break;
-				case FileFormat.MPEG4:
+				case FileFormat.FFMT_MP4:
 					strSinkName="mp4";
 					break;
-				case FileFormat.MPEG_VCD:
+				case FileFormat.FFMT_VCD:
 					strSinkName="vcd";
 					break;
-				case FileFormat.MPEG_SVCD:
+				case FileFormat.FFMT_SVCD:
 					strSinkName="svcd";
 					break;
-				case FileFormat.MPEG_DVD:
+				case FileFormat.FFMT_DVD:
 					strSinkName="dvd";
 					break;
-				case FileFormat.QUICKTIME:
+				case FileFormat.FFMT_QTMOV:
 					strSinkName="mov";
 					break;
-				case FileFormat.AUDIO_M4A:
+				case FileFormat.FFMT_M4A:
 					strSinkName="m4a";
 					break;
-				case FileFormat.WW_CSREC:
+				case FileFormat.FFMT_CSREC:
 					strSinkName="csrec";
 					break;
-				case FileFormat.RAW:
+				case FileFormat.FFMT_RAW:
 					fUseInternalSink=true;
 					break;
 			}
@@ -281,7 +280,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 			catch
 			{
 				// The export is reported as failed before the exception is rethrown to the caller.
-				CompleteExport(ExportStatus.EXPORT_STATUS_FAILED);
+				CompleteExport(ExportStatus.ExportCannotConnect);
 				Disconnect();
 				throw;
 			}
@@ -333,7 +332,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				catch 
 				{
 					LOG.ERROR_SDK("Failed to connect to target");
-					CompleteExport(ExportStatus.EXPORT_STATUS_FAILED);
+					CompleteExport(ExportStatus.ExportCannotConnect);
 					Disconnect();
 					throw;
 				}
@@ -396,7 +395,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 					{
 						// Server sinks are stopped by a command; the RAW sink is disposed to close
 						// its local file.
-						if( m_nFormat != FileFormat.RAW )
+						if( m_nFormat != FileFormat.FFMT_RAW )
 						{
 							AccCmd cmd = new AccCmd("stop", m_strSinkTarget);
 							try 

@@ -3,10 +3,8 @@ using System.Drawing.Imaging;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;
 using Galvoza.Core.Access;
-using Galvoza.Core.TransportProtocols;
 using Galvoza.Core.Recording;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.DataNugget;
 
 namespace Galvoza.SDKs.NMAccessSDK
 {

@@ -3,7 +3,6 @@ using Galvoza.Core;
 using Galvoza.Core.Data;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;
-using Galvoza.Core.Streaming;
 
 namespace Galvoza.SDKs.NMAccessSDK
 {

@@ -6,7 +6,6 @@ using Galvoza.Core.Data;
 using Galvoza.Core.Media;
 using Galvoza.Core.Logging;
 using Galvoza.Shared;
-using Core.Access;
 
 namespace Galvoza.SDKs.NMAccessSDK
 {
@@ -28,7 +27,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		string m_strName;
 		string m_strFileName;
 		bool m_fIFrameCapabale;
-		bool m_fWaitForIFrame;
+		bool m_fWaitForIFrame=true;
 		int m_nFrameSkipCount;
 		FileStream m_file;
 		internal event EventHandler OnStreamStopEvent;
@@ -100,14 +99,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			switch( ctrl ) 
 			{
-				case MediaSnkCtrl.SRCSTATUS_STACKED:
-				case MediaSnkCtrl.SRCSTATUS_SKIPPED:
-				case MediaSnkCtrl.SRCSTATUS_POSTSKIPPED:
-				case MediaSnkCtrl.SRCSTATUS_CLOSEWAIT:
-				case MediaSnkCtrl.STREAM_OPEN_ERROR:
-				case MediaSnkCtrl.SRCSTATUS_FLOW_CONSUMED:
-					break;
-				case MediaSnkCtrl.STREAM_STARTED:
+				case MediaSnkCtrl.STARTED:
 					if ( OnStreamStartEvent!=null ) 
 					{
 						try 
@@ -119,7 +111,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						} 
 					}
 					break;
-				case MediaSnkCtrl.STREAM_STOPPED:
+				case MediaSnkCtrl.STOPPED:
 					if ( OnStreamStopEvent!=null ) 
 					{
 						try 
@@ -131,7 +123,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						} 
 					}
 					break;
-				case MediaSnkCtrl.SRCSTATUS_CLOSED:
+				case MediaSnkCtrl.SOURCE_SHUTDOWN:
 					if ( OnSrcClosed!=null ) 
 					{
 						// Unlike the start and stop events, an exception thrown by this handler
@@ -152,7 +144,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				m_mediaSource=src;
 				// Read once at registration; RequestIFrame checks the capability again before it
 				// asks for a keyframe.
-				m_fIFrameCapabale = m_mediaSource.SourceControl!=null && m_mediaSource.SourceControl.IsCapable(MedSrcCaps.CAN_FORCE_KEYFRAME);
+				m_fIFrameCapabale = m_mediaSource.SourceControl!=null && m_mediaSource.SourceControl.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME);
 				// FileMode.Create truncates an existing file. The file is opened only once a
 				// source registers, so ProcessMedia fails on a null stream if packets arrive
 				// before that.
@@ -184,7 +176,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				if ( m_mediaSource==null ) 
 					return;
 				IMediaSourceControl control = m_mediaSource.SourceControl;
-				if ( control==null || !control.IsCapable(MedSrcCaps.CAN_FORCE_KEYFRAME) ) 
+				if ( control==null || !control.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME) ) 
 				{
 					LOG.WARN("Cannot request keyframe: control not capable");
 					return;
@@ -203,9 +195,9 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			// A packet counts as a usable start only when it carries a segment-start flag together
 			// with the IFRAME flag.
-			bool fPreferredSegmentStart = (mPacket.Type & MediaType.PREF_SEG_START)==MediaType.PREF_SEG_START;
-			bool fSegmentStart = (mPacket.Type & MediaType.SEG_START)==MediaType.SEG_START;
-			bool fIFrame = (mPacket.Type & MediaType.IFRAME)==MediaType.IFRAME;
+			bool fPreferredSegmentStart = (mPacket.Type & PacketType.PKT_WHOLEFRAME)==PacketType.PKT_WHOLEFRAME;
+			bool fSegmentStart = (mPacket.Type & PacketType.PKT_STARTOFFRAME)==PacketType.PKT_STARTOFFRAME;
+			bool fIFrame = (mPacket.Type & PacketType.PKT_KEYFRAME)==PacketType.PKT_KEYFRAME;
 			if ( m_fWaitForIFrame ) 
 			{
 				if ( fPreferredSegmentStart || fSegmentStart ) 
