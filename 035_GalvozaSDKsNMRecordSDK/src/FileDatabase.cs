@@ -10,9 +10,7 @@ using Galvoza.Shared.Data;
 
 using Galvoza.Core.Logging;
 using Galvoza.Core.Data;
-using Galvoza.Core.Config;
 
-using Core.WestwoodLib.AccessLoader;
 
 using Galvoza.NetMedEx.Utility;
 
@@ -261,7 +259,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					NmrRecSet.MetaDataRow mdrow = (NmrRecSet.MetaDataRow)row;
 					NmrMetaFlags flags = NMRClientLib.ConvertMFlags(mdrow.Flags);
 					
-					if (mdrow.TimeStamp < rec.StartTime && !flags.HasFlagBitSet(NmrMetaFlags.Persistent)) 
+					if (mdrow.TimeStamp < rec.StartTime && (flags & NmrMetaFlags.PERSIST) == 0) 
 					{
 						m_recs.MetaData.RemoveMetaDataRow(mdrow);
 					}
@@ -344,7 +342,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                     }
 
                     NmrMetaFlags flags = NMRClientLib.ConvertMFlags(mdRow1.Flags);
-					if ((flags & mdTypes) != NmrMetaFlags.None) 
+					if ((flags & mdTypes) != NmrMetaFlags.NONE) 
 					{
 						returnSet.MetaData.ImportRow(mdRow1);
 					}
@@ -404,7 +402,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				// The opening note is Information and Persistent, so later start-time resets never
 				// remove it.
 				m_recs.MetaData.AddMetaDataRow(rec, rec.CreationTime, 
-                    NMRClientLib.ConvertMFlags(NmrMetaFlags.Information | NmrMetaFlags.Persistent), meta);
+                    NMRClientLib.ConvertMFlags(NmrMetaFlags.START | NmrMetaFlags.Persistent), meta);
 
                 if (extData != null)
                 {
@@ -482,7 +480,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                 {
 
                     m_recs.MetaData.AddMetaDataRow(rec, endTime,
-                        NMRClientLib.ConvertMFlags(NmrMetaFlags.Control),
+                        NMRClientLib.ConvertMFlags(NmrMetaFlags.END),
                          meta);
 
                 }
@@ -716,7 +714,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		void INmrDatabase.AddMetaData(string recid, string metaData, bool persistent)
 		{
 			
-            NmrMetaFlags flags = NmrMetaFlags.General;
+            NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 
             if (persistent)
                 flags |= NmrMetaFlags.Persistent;

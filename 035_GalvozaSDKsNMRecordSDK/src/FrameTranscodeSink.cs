@@ -50,8 +50,8 @@ namespace Galvoza.SDKs.NMRecordSDK
             m_pfnFrameCallback = exportFrameCallback;
                      
 			// set default values ... this will be replaced by the setting on the device if specified
-			m_descOut = new MediaDescription(MediaMajorType.Video, MediaMinorType.H263, 
-				MediaFamilyType.MPEG, ProfileType.MPEG);
+			m_descOut = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_H263, 
+				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
 
 			foreach(DictionaryEntry entry in m_options)
 			{
@@ -235,11 +235,11 @@ namespace Galvoza.SDKs.NMRecordSDK
             }
 
             // handle flags
-            if ((wFlags & PKT_FLAG_KEY) != 0) frmPacket.Type |= PacketType.Media_Hdr;
-            else if ((wFlags & PKT_FLAG_B) != 0) frmPacket.Type |= PacketType.Media_Data;
-            else if ((wFlags & PKT_FLAG_P) != 0) frmPacket.Type |= PacketType.Media_P;
-            if ((wFlags & PKT_FLAG_END) != 0) frmPacket.Type |= PacketType.Media_RndPnt;
-            if ((wFlags & (PKT_FLAG_START)) != 0) frmPacket.Type |= PacketType.Media_Priority;
+            if ((wFlags & PKT_FLAG_KEY) != 0) frmPacket.Type |= PacketType.PKT_KEYFRAME;
+            else if ((wFlags & PKT_FLAG_B) != 0) frmPacket.Type |= PacketType.PKT_BFRAME;
+            else if ((wFlags & PKT_FLAG_P) != 0) frmPacket.Type |= PacketType.PKT_PFRAME;
+            if ((wFlags & PKT_FLAG_END) != 0) frmPacket.Type |= PacketType.PKT_ENDOFFRAME;
+            if ((wFlags & (PKT_FLAG_START)) != 0) frmPacket.Type |= PacketType.PKT_STARTOFFRAME;
 
             // calculate a duration based on the timestamp of the frame
             // we have and the difference from the previous frames timestamp
@@ -398,7 +398,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		{
 			switch(ctrl)
 			{
-				case MediaSnkCtrl.Snk_StartTime:
+				case MediaSnkCtrl.SET_UTC_STARTTIME:
                     if (data is DateTime)
                     {
                         m_startTime = (DateTime)data;
@@ -421,7 +421,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			int nEncInfoLen = 0;
 			
 			// drop iframes
-			if((mPacket.Type & PacketType.Media_Header) != 0)
+			if((mPacket.Type & PacketType.PKT_KEYFRAME) != 0)
 				return;
 
             bool fResult = CodecManager.TranscodeMediaData(m_transHandle,

@@ -1,14 +1,11 @@
 using System;
 using Galvoza.Core.Data;
 using Galvoza.Core.Media;
-using Galvoza.Core.Connectivity;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.IO;
 using Galvoza.Shared;
-using Galvoza.Shared.Media;
 using Galvoza.Core.Events;
-using Galvoza.Shared.Utilities;
 using Galvoza.Shared.Data;
+using Galvoza.Core.Validate;
 
 namespace Galvoza.SDKs.NMRecordSDK
 {
@@ -69,6 +66,14 @@ namespace Galvoza.SDKs.NMRecordSDK
         void UpdateOnRestart( string id );
         void AddMetaData( string id, string meta, NmrMetaFlags flags );
         string ImportRecording( NmrRecSet rec );
+    }
+
+    /// <summary>
+    /// The server object as the library holds it: the public server contract, its licence
+    /// information and disposal.
+    /// </summary>
+    interface IServerInternal : INmrServer, ICsLicInfo, IDisposable
+    {
     }
 
     delegate void OnSessionEnd( PlaySession sess );

@@ -3,11 +3,11 @@ using System.Collections;
 using System.Threading;
 using System.IO;
 using Galvoza.Core.Data;
-using Galvoza.Core.Common;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Recording;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Logging;
+using Galvoza.Shared.Data;
 
 namespace Galvoza.SDKs.NMRecordSDK
 {
@@ -89,7 +89,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			m_recid = recordId;
 			m_playID = playbackId;
 			m_inSTATS = new InputStats(m_playID);
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.PLAYBACK;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK;
 
 			// Clone the structure
 			if (extData != null)
@@ -155,20 +155,20 @@ namespace Galvoza.SDKs.NMRecordSDK
 					switch (m_mediaDesc.MinorType)
 					{
 						// The two MPEG-4 variants share the same config parameter during playback.
-						case MediaMinorType.MP4VisLibav: // For playback these codecs are exactly the same.
-						case MediaMinorType.MP4VisDivX:
+						case MediaMinorType.MMT_VIDEO_MPEG4: // For playback these codecs are exactly the same.
+						case MediaMinorType.MMT_VIDEO_MSMPEG4V3:
 						{
 							m_mediaDesc.AddFormatParameter("config", strConfig);
 							break;
 						}
-						case MediaMinorType.MJPEGCifAlStar:
+						case MediaMinorType.MMT_VIDEO_DIGIMASTER:
 						{
 							m_mediaDesc.AddFormatParameter("StreamThrottle", true);
 							m_mediaDesc.AddFormatParameter("digires", strConfig);
 							m_mediaDesc.AddFormatParameter("CreateOnMedia", true);
 							break;
 						}
-						case MediaMinorType.MJPEGCifHikDec:
+						case MediaMinorType.MMT_VIDEO_HIK:
 						{
 							m_mediaDesc.AddFormatParameter("StreamThrottle", true);
 							m_mediaDesc.AddFormatParameter("CreateOnMedia", true);
@@ -179,7 +179,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 			                break;
 						}
-						case MediaMinorType.h264Hi3515:
+						case MediaMinorType.MMT_VIDEO_H264:
 						{
 							// Add the SPS/PPS as a format parameter so the decoder can init encase we are starting mid-stream
 							m_mediaDesc.AddFormatParameter("h264fmtp", strConfig);
@@ -291,7 +291,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 					// Resync the NVS
 					if (m_mux != null)
-						m_mux.ControlSinks(MediaSnkCtrl.Reset, null);
+						m_mux.ControlSinks(MediaSnkCtrl.RESYNC, null);
 
 					if (dMultiplier < 0.0)
 					{
@@ -342,7 +342,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS with the new multiplier
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.NewRate, m_speed);
+					m_mux.ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_speed);
 
 				// Restart the pacing schedule so frames already sent at the old speed do not hold
 				// back or rush the new one.
@@ -389,7 +389,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 				
 				m_nStartTime = MediaTime.GetTimestamp();
 				m_nAccDuration = 0;
@@ -438,7 +438,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					RecAccess.FirePlayEvent("speedchange", m_strSourceName, b);
 
 					// Resync the MUXs
-					m_mux.ControlSinks(MediaSnkCtrl.NewRate, m_speed);
+					m_mux.ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_speed);
 				}
 
 				m_nCurrentPlaybackId = m_mdiaFile.GetSampleIdFromTime(m_trackId, m_currentTime, true);
@@ -500,7 +500,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				RecAccess.FirePlayEvent("resync", m_strSourceName, null);
 
 				// Resync the NVS
-				m_mux.ControlSinks(MediaSnkCtrl.Reset, null);
+				m_mux.ControlSinks(MediaSnkCtrl.RESYNC, null);
 				m_errorState = false;
 
 				return true;
@@ -520,7 +520,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					RecAccess.FirePlayEvent("speedchange", m_strSourceName, b);
 
 					// Resync the MUXs
-					m_mux.ControlSinks(MediaSnkCtrl.NewRate, m_speed);
+					m_mux.ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_speed);
 				}
 
 				return true;
@@ -996,7 +996,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							int nLastIdx = m_arrPackets.Count - 1;
 							MediaPacket mdaPkt  = (MediaPacket)m_arrPackets[nLastIdx];
-							mdaPkt.Type |= PacketType.Watermark;
+							mdaPkt.Type |= PacketType.PKT_WATERMARKED;
 							mdaPkt.Type |= PacketType.Marker;
 
 							mdaPkt.Watermark = pbWatermark.Data;
@@ -1013,7 +1013,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 						}
 						// Frame packets.
-						else if (eBlockType == PktBlock.Code.Slice || eBlockType == PktBlock.Code.Frame)
+						else if (eBlockType == PktBlock.Code.MediaData || eBlockType == PktBlock.Code.Frame)
 						{
 							SrcProfInfo nisFrmInfo = nisPktInfo;
 
@@ -1050,7 +1050,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 								// Frame blocks are built and flagged but not added to the send
 								// list.
 								if (dmpPkt.MediaParameters["mediastarttime"] == null)
-									dmpPkt.AddMediaParameter("mediastarttime", new DateTime(m_mdiaFile.CreationTime));
+									dmpPkt.AddMediaParameter("mediastarttime", new DateTime((long)m_mdiaFile.CreationTime));
 
 								dmpPkt.MediaParameters["absTime"] = m_currentTime + nDuration;
 
@@ -1083,7 +1083,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						// For interlacing.
 						if (m_fPreInterlaced)
 						{
-							mdaPkt.Type |= PacketType.Interlaced;
+							mdaPkt.Type |= PacketType.PKT_INTERLACED;
 						}
 
 						// Send the MediaPacket
@@ -1158,7 +1158,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 								dmpTpktPkt.Type |= PacketType.EndOfSlice;		// Need to reset the marker for the last packet
 
 							if (dmpTpktPkt.MediaParameters["mediastarttime"] == null)
-								dmpTpktPkt.AddMediaParameter("mediastarttime", new DateTime(m_mdiaFile.CreationTime));
+								dmpTpktPkt.AddMediaParameter("mediastarttime", new DateTime((long)m_mdiaFile.CreationTime));
 
 							dmpTpktPkt.MediaParameters["absTime"] = m_currentTime + nDuration;
 
@@ -1567,7 +1567,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						m_evUnPaused.Set();
 
 						// Set the start time before we send any I Frames
-						m_mux.ControlSinks(MediaSnkCtrl.StartMedia, null);
+						m_mux.ControlSinks(MediaSnkCtrl.STARTED, null);
 
 						RecAccess.FirePlayEvent("playbackstart", m_strSourceName, null);
 
@@ -1584,7 +1584,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						m_sessionState = SessionState.PBS_PLAYING;
 
 						// Unlock all of the sinks
-						m_mux.ControlSinks(MediaSnkCtrl.StartMedia, null);
+						m_mux.ControlSinks(MediaSnkCtrl.STARTED, null);
 
 						break;
 					}
@@ -1607,7 +1607,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				{
 					case "mediastarttime":
 					{
-						return new DateTime(m_mdiaFile.CreationTime);
+						return new DateTime((long)m_mdiaFile.CreationTime);
 					}
 					default:
 					{
@@ -1815,7 +1815,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							// Resync the NVS to the relative position
 							if (m_mux != null)
-								m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 
 							// Make sure we are so sending normal frames
 							PlaybackMode nOldPlayMode = m_nPlayMode;
@@ -1858,7 +1858,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 							
 				if (OnPlayFrame() == false)
 					return;
@@ -1870,7 +1870,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 
 				if (OnPlayFrame() == false)
 					return;
@@ -1909,7 +1909,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					SkipBackIFrame();
 
 					// speical case for MPEG4 DivX gmc since it generates B frame after an I
-					if (m_mediaDesc.MinorType == MediaMinorType.MP4VisFFmpeg || m_mediaDesc.MinorType == MediaMinorType.MP4VisLibphonon)
+					if (m_mediaDesc.MinorType == MediaMinorType.MMT_VIDEO_MPEG4)
 					{
 						GopAlign();
 						if (OnPlayFrame() == false)
@@ -1922,7 +1922,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					{
 						// Resync the NVS to the relative position
 						if (m_mux != null)
-							m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+							m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 
 						if (OnPlayFrame() == false)
 						{
@@ -1987,7 +1987,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							// Resync the NVS to the relative position
 							if (m_mux != null)
-								m_mux.ControlSinks(MediaSnkCtrl.Resync, ((IMediaSourceControl)m_iThis).AbsPosition);
+								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
 
 							// Make sure we are sending normal frames
 							PlaybackMode nOldPlayMode = m_nPlayMode;
@@ -2189,7 +2189,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 								m_nAccDuration = 0;
 								
 								// Pause all of the sinks
-								m_mux.ControlSinks(MediaSnkCtrl.PauseMedia, null);
+								m_mux.ControlSinks(MediaSnkCtrl.PAUSED, null);
 							}
 							break;
 						}
@@ -2211,7 +2211,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 									RecAccess.FirePlayEvent("speedchange", m_strSourceName, b);
 
 									// Set the new speed from a 0 to 1/-1
-									m_mux.ControlSinks(MediaSnkCtrl.NewRate, m_speed);
+									m_mux.ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_speed);
 								}
 
 								// If we are coming out of a reverse state make sure we get a resync
@@ -2237,7 +2237,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 								   m_fLastDirectionFwd = false;
 
 								// Unpause all of the sinks
-								m_mux.ControlSinks(MediaSnkCtrl.UnPauseMedia, null);
+								m_mux.ControlSinks(MediaSnkCtrl.UNPAUSED, null);
 
 								// Unlock the thread
 								m_evUnPaused.Set();
@@ -2343,7 +2343,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 							
 							// These stream types get two resync frames from the start of the file
 							// so sinks hold a decodable picture after stopping.
-							if (m_mediaDesc.MinorType == MediaMinorType.MP4VisFFmpeg || m_mediaDesc.MinorType == MediaMinorType.MP4VisLibphonon)
+							if (m_mediaDesc.MinorType == MediaMinorType.MMT_VIDEO_MPEG4)
 							{
 								m_nCurrentPlaybackId = m_mdiaFile.GetSampleIdFromTime(m_trackId, 0, true);
 								m_fResync = true;
@@ -2362,7 +2362,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							// Do not fire the stop media when we are dispoing of the instance
 							if (!m_fDisposing)
-								m_mux.ControlSinks(MediaSnkCtrl.FlushBuffer, null);
+								m_mux.ControlSinks(MediaSnkCtrl.Flush, null);
 
 							RecAccess.FirePlayEvent("playbackstop", m_strSourceName, null);
 						}
@@ -2402,7 +2402,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			if (((IMediaSourceControl)this).TotalLength > TimeSpan.Zero)
 				return MedSrcCaps.All;
 			else
-				return MedSrcCaps.GetCapsByRights;
+				return MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS;
 		}
 
 		int IMediaSourceControl.IFrameOffset

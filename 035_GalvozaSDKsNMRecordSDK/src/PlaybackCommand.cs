@@ -6,9 +6,7 @@ using Galvoza.Shared.Data;
 
 using Galvoza.Core.Logging;
 using Galvoza.Core.Data;
-using Galvoza.Core.Config;
 
-using Core.WestwoodLib.AccessLoader;
 
 using Galvoza.NetMedEx.Utility;
 

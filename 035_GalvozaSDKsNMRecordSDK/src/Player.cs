@@ -6,7 +6,6 @@ using Galvoza.Core.Data;
 using Galvoza.Core.Media;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Logging;
-using Galvoza.Core.Utilities.MetaData;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.Shared;
 using Galvoza.Shared.Data;
@@ -401,9 +400,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 
         void INmrPlayer.GetAggregateStats(out double nDiskReadThroughput, out double nDiskWriteThroughput, out double nNetInputBitrate, out double nNetOutputBitrate)
         {
-            nDiskReadThroughput = MediaStatsHandler.StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.SENDER);
+            nDiskReadThroughput = MediaStatsHandler.StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK);
             nDiskWriteThroughput = MediaStatsHandler.StatHandler.GlobalWriteThroughput;
-            nNetInputBitrate = MediaStatsHandler.StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.RECEIVER);
+            nNetInputBitrate = MediaStatsHandler.StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK);
             nNetOutputBitrate = MediaStatsHandler.StatHandler.GlobalSendBitRate;
         }
 
@@ -423,15 +422,15 @@ namespace Galvoza.SDKs.NMRecordSDK
 
             readStats = new ReadStatistics();
 
-            IStatHandler statHandler = MediaStatsHandler.GetStatHandler(p.StatHandlers, STAT_HANDLER_TYPE.INPUT);
+            IStatHandler statHandler = MediaStatsHandler.GetStatHandler(p.StatHandlers, STAT_HANDLER_TYPE.STAT_HANDLER_INPUT);
 
             if (statHandler != null)
             {
                 InputStats pStats = (InputStats)statHandler;
 
-                readStats.nPackets = pStats.ReadPackets;
-                readStats.nBytes = pStats.ReadBytes;
-                readStats.nBlocks = pStats.ReadBlocks;
+                readStats.nPackets = (ulong)pStats.ReadPackets;
+                readStats.nBytes = (ulong)pStats.ReadBytes;
+                readStats.nBlocks = (ulong)pStats.ReadBlocks;
                 // The bit rate is divided by 8, so this value is in bytes per second; for example,
                 // 8000 bits/s gives 1000.
                 readStats.nReadThroughput = pStats.InputBitRate / 8;
@@ -454,16 +453,16 @@ namespace Galvoza.SDKs.NMRecordSDK
             // still throw in this loop.
             foreach (IMediaSink g in p.Sinks)
             {
-                statHandler = MediaStatsHandler.GetStatHandler(g.StatHandlers, STAT_HANDLER_TYPE.OUTPUT);
+                statHandler = MediaStatsHandler.GetStatHandler(g.StatHandlers, STAT_HANDLER_TYPE.STAT_HANDLER_OUTPUT);
                 if (statHandler != null)
                 {
                     OutputStats osp = (OutputStats)statHandler;
                     aSendStats[count] = new NetSendStatistics();
                     aSendStats[count].nAvgBlockSendTime = osp.AverageSendTime;
                     aSendStats[count].nSendBitrate = osp.SendBitrate;
-                    aSendStats[count].nBlocks = osp.SendBlocks;
+                    aSendStats[count].nBlocks = (ulong)osp.SendBlocks;
                     aSendStats[count].nBytes = osp.SendBytes;
-                    aSendStats[count].nPackets = osp.SendPackets;
+                    aSendStats[count].nPackets = (ulong)osp.SendPackets;
                     count++;
                 }
             }
@@ -707,10 +706,10 @@ namespace Galvoza.SDKs.NMRecordSDK
             }
 
             // Add the meta to the current play list
-            NmrMetaFlags fl = NmrMetaFlags.PERSIST_TO_NMR;
+            NmrMetaFlags fl = NmrMetaFlags.PERSIST;
             if (persistent)
             {
-                fl |= NmrMetaFlags.PERSIST_TO_DB;
+                fl |= NmrMetaFlags.PERSIST;
             }
 
             // Metadata is stored against the recording behind the playback, not against the

@@ -16,13 +16,12 @@ using Galvoza.Core.Access;
 using Galvoza.Core.Data;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Media;
-using Galvoza.Core.Media.MediaStatsHandler;
+using static Galvoza.Core.Media.MediaStatsHandler;
 using Galvoza.Core.Media.Recording;
-using Galvoza.Core.Security;
 using Galvoza.Core.Utilities;
 using Galvoza.Shared;
 using Galvoza.Shared.Data;
-using Galvoza.LorneNia.Utility;
+using Galvoza.NetMedEx.Utility;
 
 namespace Galvoza.SDKs.NMRecordSDK
 {
@@ -141,7 +140,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		{
             string defMeta = "Completed on reload after unclean database shutdown";
             string dbFault = (string)Props.GetOrSet("dbFaultEndMeta", defMeta);
-			NmrRecSet activeRecs = m_db.GetSessionsByState(true, false, CreatorID, null, null, (NmrMetaFlags)(-1));
+			NmrRecSet activeRecs = m_db.GetSessionsByState(true, false, CreatorID, null, null, NmrMetaFlags.ALL);
 			if (activeRecs != null)
 			{
 				MediaFileContainer mfc;
@@ -363,7 +362,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			out double nNetInputBitrate, 
 			out double nNetOutputBitrate)
 		{
-			nDiskReadThroughput = StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.STAT_CONTEXT_FILE);
+			nDiskReadThroughput = StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK);
 			nDiskWriteThroughput = StatHandler.GlobalWriteThroughput;
 
 			nNetInputBitrate = StatHandler.GlobalInputBitRate(STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK);
@@ -464,7 +463,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		NmrRecSet INmrRecorder.GetActiveSessions()
 		{
 			return m_db.GetSessionsByState(true, false,
-										   null, null, null, (NmrMetaFlags)(-1));
+										   null, null, null, NmrMetaFlags.ALL);
 		}
 
 		private object GetExtParamValue(NmrRecSet.RecsRow rec, string name)
@@ -627,7 +626,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         }
                     }
 
-                    if (src.SourceControl != null && src.SourceControl.IsCapable(MedSrcCaps.CanStart) &&
+                    if (src.SourceControl != null && src.SourceControl.IsCapable(MedSrcCaps.CAN_START) &&
                             !src.SourceControl.Running)
                     {
                         LOG.INFO_SDK("Starting source for recording {0}", strRecID);
@@ -748,7 +747,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         }
                     }
 
-                    if (src.SourceControl != null && src.SourceControl.IsCapable(MedSrcCaps.CanStart) &&
+                    if (src.SourceControl != null && src.SourceControl.IsCapable(MedSrcCaps.CAN_START) &&
                             !src.SourceControl.Running)
                     {
                         LOG.INFO_SDK("Calling Start( ) on source control interface");
@@ -984,7 +983,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			LOG.INFO_SDK("Adding meta data {0} to RECORD {1}: persistent={2}", 
 				data, recid, persistent );
 
-			NmrMetaFlags flags = NmrMetaFlags.User;
+			NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 
 			if (persistent)
 				flags |= NmrMetaFlags.Persistent;
@@ -1028,7 +1027,7 @@ namespace Galvoza.SDKs.NMRecordSDK
             NmrRecSet recset = GetSingleRecInfo(id, true, false, out rinf);
 
             NmrRecSet metaSet = m_db.GetSessionMetaData(id, start.AddMinutes(-1), end.AddMinutes(1), null,
-                (NmrMetaFlags)(-1));
+                NmrMetaFlags.ALL);
 
             if (metaSet != null && metaSet.MetaData.Count > 0)
                 recset.MetaData.Merge(metaSet.MetaData);
@@ -1496,7 +1495,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                 switch (fileFormat)
                 {
-                    case FileFormat.asf:
+                    case FileFormat.ASF:
                         strFileFormat = "asf";
                         break;
 
@@ -1508,7 +1507,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         strFileFormat = "avi";
                         break;
 
-                    case FileFormat.Segment:
+                    case FileFormat.FFMT_CSREC:
                         break;
                 }
 
@@ -1746,7 +1745,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                                             string strExportID, NamedValue[] optEncodingParams)
 													
 		{
-            if (fileFormat == FileFormat.Segment)
+            if (fileFormat == FileFormat.FFMT_CSREC)
             {
                 ExportSegment(nSessionID, strFileName, startTime, endTime, progCallback, userParam, strExportID, optEncodingParams);
                 return; // special handling for segment 'fileformat'
@@ -1794,11 +1793,11 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				switch (fileFormat)
 				{
-                    case FileFormat.asf:
+                    case FileFormat.ASF:
 						strFileFormat = "asf";
 						break;
 
-					case FileFormat.Jpeg:
+					case FileFormat.JPEG:
 						strFileFormat = "jpeg";
 						break;
 
@@ -1822,7 +1821,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						strFileFormat = "mov";
 						break;
 
-					case FileFormat.M4A:
+					case FileFormat.FFMT_M4A:
 						strFileFormat = "m4a";
 						break;
 
@@ -1830,7 +1829,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						strFileFormat = "avi";
 						break;
 
-                    case FileFormat.Flash:
+                    case FileFormat.FFMT_FLV:
                         strFileFormat = "flv";
                         break;
 				}
@@ -1838,7 +1837,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + strFileName;
 				AccCmd startCmd = new AccCmd("start", sinkTarget);
 
-				if ( sigFormat != SignalFormat.NO_SIGNAL )
+				if ( sigFormat != SignalFormat.SIGFMT_NOT_USED )
 				{
 					startCmd.AddParam( "fileSignalFormat", (int)sigFormat );
 				}
@@ -2847,7 +2846,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			// write
 			if (!_recording.IsSegment)
 			{
-				m_db.AddMetaData(strRecID, recEndUtc.ToString("u"), NmrMetaFlags.Internal);
+				m_db.AddMetaData(strRecID, recEndUtc.ToString("u"), NmrMetaFlags.END | NmrMetaFlags.FROM_RECORDER);
 			}
 		}
 

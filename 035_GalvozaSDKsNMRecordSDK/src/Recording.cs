@@ -94,6 +94,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 			MedFileMgr.Instance.ManageMediaFile(m_recFile);
 
 			m_sinkName = sinkName;
+
+			if (m_keyFramePeriod > 0)
+				m_kfTimer = new Timer(new TimerCallback(OnKfTimer), null, m_keyFramePeriod, -1);
 		}
 
 		#endregion
@@ -383,7 +386,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			{
 				if (m_iThis.Source != null && m_iThis.Source.SourceControl != null)
 				{
-					if ((m_iThis.Source.SourceControl.IsCapable(MedSrcCaps.Ctrl_KeyFrame)))
+					if ((m_iThis.Source.SourceControl.IsCapable(MedSrcCaps.CAN_REQUEST_KEYFRAME)))
 					{
 						m_iThis.Source.SourceControl.KeyFrame();
 					}
@@ -456,7 +459,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				switch (ctrl)
 				{
-					case MediaSnkCtrl.Snk_SrcShutdown:
+					case MediaSnkCtrl.SOURCE_SHUTDOWN:
 						m_fShuttingDown = true;
 						LOG.INFO_SDK("Recording source for {0} has shutdown", m_recId);
 						// The event is raised on a pool thread, so handlers run outside this

@@ -11,7 +11,6 @@ namespace Galvoza.SDKs.NMRecordSDK
     using Galvoza.Core.Logging;
     using Galvoza.Core.Media;
     using Galvoza.Core.Media.Recording;
-    using Galvoza.Core.Media.Processing;
     using Galvoza.Shared;
 
     internal sealed class SegmentSession: IMediaSource, IDisposable
@@ -91,15 +90,15 @@ namespace Galvoza.SDKs.NMRecordSDK
                 {					
                     case MediaMinorType.Mpeg4Part10:	
                     case MediaMinorType.JPEG:
-                    case MediaMinorType.MJPG:
+                    case MediaMinorType.MMT_VIDEO_MJPEG:
                         break;
 
-                    case MediaMinorType.DvrMpeg4:
+                    case MediaMinorType.MMT_VIDEO_DIGIMASTER:
                         m_mediaDesc.AddFormatParameter(
                             "digires", config);
                         break;
 
-                    case MediaMinorType.Hikvision264:
+                    case MediaMinorType.MMT_VIDEO_HIK:
                         m_mediaDesc.AddFormatParameter(
                             "hikdecconfig", config);
                         break;
@@ -110,7 +109,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         break;
 
                     case MediaMinorType.Mpeg4:
-                    case MediaMinorType.AAC:
+                    case MediaMinorType.MMT_AUDIO_AAC:
                         m_mediaDesc.AddFormatParameter(
                             "config", config);
                         break;
@@ -120,7 +119,7 @@ namespace Galvoza.SDKs.NMRecordSDK
             }
 
             this.m_inSTATS = new InputStats(sourceName);
-            this.m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.SDK_SERVER;
+            this.m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_DISK;
         }
 
         /// <summary>
@@ -327,7 +326,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                             try
                             {
                                 m_sink.ControlSink(
-                                    MediaSnkCtrl.SetMediaStartTime,
+                                    MediaSnkCtrl.SET_UTC_STARTTIME,
                                     m_startTime.ToUniversalTime());
                             }
                             catch
@@ -502,7 +501,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         PktBlock watermark = PktBlock.GetBlock(buffer, iOffset);
                         iOffset += watermark.BlockLength;
                         MediaPacket MP = pMediaPackets[pMediaPackets.Count - 1] as MediaPacket;
-                        MP.Type |= PacketType.InlineWatermark;
+                        MP.Type |= PacketType.PKT_WATERMARKED;
                         MP.Type |= PacketType.EndOfFrame;
                         MP.Watermark = watermark.Data;
                     }
@@ -515,7 +514,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         pMediaPackets.Add(meta);
                         iOffset += inlineMeta.BlockLength;
                     }
-                    else if (outCode == PktBlock.Code.VideoPayload || outCode == PktBlock.Code.AudioPayload)
+                    else if (outCode == PktBlock.Code.MediaData || outCode == PktBlock.Code.AudioPayload)
                     {
                         SrcProfInfo tempInfo = startInfo;
                         tempInfo.SequenceNumber = (this.m_nSeqSend + 1 <= UInt16.MaxValue) ?

@@ -1834,7 +1834,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		{
 			// Convert the params into metaflags and call the internal method; all things
 			// into place by the API are set to Active:
-            NmrMetaFlags flags = NmrMetaFlags.Active;
+            NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 			if( persistent )
 				flags |= NmrMetaFlags.Persist;
 

@@ -9,13 +9,18 @@ namespace Galvoza.Shared
         /// <summary>
         /// Caller spellings of the formats above.
         /// </summary>
-        JPEG = FFMT_JPEG, MP4 = FFMT_MP4, VCD = FFMT_VCD, SVCD = FFMT_SVCD, DVD = FFMT_DVD, MOV = FFMT_QTMOV, ASF = FFMT_ASF, AVI = FFMT_AVI };
+        JPEG = FFMT_JPEG, MP4 = FFMT_MP4, VCD = FFMT_VCD, SVCD = FFMT_SVCD, DVD = FFMT_DVD, MOV = FFMT_QTMOV, ASF = FFMT_ASF, AVI = FFMT_AVI,
+        RawRTP = FFMT_RAW, JaldeMex = FFMT_CSREC };
 
     public enum SignalFormat { SIGFMT_PAL, SIGFMT_NTSC, SIGFMT_FILM, SIGFMT_NOT_USED,
         /// <summary>
         /// Caller spelling: no signal format is forced.
         /// </summary>
-        AUTO = SIGFMT_NOT_USED };
+        AUTO = SIGFMT_NOT_USED,
+        /// <summary>
+        /// Caller spelling (041): an export to any file, no signal format forced.
+        /// </summary>
+        AnyFile = SIGFMT_NOT_USED };
 
     /// <summary>
     /// Flags combine bitwise, for example START | PERSIST gives 17.
@@ -37,6 +42,15 @@ namespace Galvoza.Shared
         /// ALL sets every bit, so it also covers bits that have no named flag.
         /// </summary>
         ALL = ulong.MaxValue,
+        /// <summary>
+        /// Caller spellings (035): live notes are active, notes added after the end inactive,
+        /// re-start notes restart; the filter names take the bit of the same word.
+        /// </summary>
+        All = ALL, Persist = PERSIST, Persistent = PERSIST, LiveEvent = ACTIVE, AdminEvent = INACTIVE,
+        DataGap = RESTART, OperationalEvent = RESTART,
+        FlagStartFlt = START, FlagEndFlt = END, FlagActiveFlt = ACTIVE, FlagInactiveFlt = INACTIVE,
+        FlagPersistFlt = PERSIST, FlagRestartIntFlt = RESTART,
+        FlagDbFlt = FROM_DATABASE, FlagPlayerFlt = FROM_PLAYER, FlagRecorderFlt = FROM_RECORDER,
     }
 
 }
