@@ -1,7 +1,7 @@
 using System;
 
 using Galvoza.NetMedEx.Utility;
-using NetMedEx.Class;
+using JaldeMex.CCTV.Scheduler;
 
 
 namespace JaldeMex.CCTV

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using NetMedEx.Class;
 using System.IO;
 using Galvoza.NetMedEx.Utility;
 using JaldeMex.CCTV.Scheduler;
@@ -79,7 +78,7 @@ namespace JaldeMex.CCTV
 
         private static RCLogic PrivDeserialise(RCLogicNode root)
         {
-            if (root.Type == RCLogicType.FULLYTIMEDINPUT)
+            if (root.Type == RCLogicType.FULLYTIMEDINPUT || root.Type == RCLogicType.TIMEDINPUT)
             {
                 return new RCLogicTimedElement(root.Device, root.Event, root.LatchTime);
             }

@@ -131,7 +131,10 @@ namespace JaldeMex.CCTV.Discovery
             {
                 foreach (IRCDiscoverable ist in m_services)
                 {
-                    if (ist.ServiceID == msg.RecipientServiceID)
+                    // Pool members address the whole pool by its service type, and hear their own
+                    // multicast commands back.
+                    if (ist.ServiceID == msg.RecipientServiceID ||
+                        (ist.ServiceType == msg.RecipientServiceID && ist.ServiceID != msg.FromServiceID))
                     {
                         RCDiscoveryCmd cmd = new RCDiscoveryCmd(
                             msg.UtcTimestamp, msg.UtcOffset,
@@ -139,7 +142,7 @@ namespace JaldeMex.CCTV.Discovery
                             msg.RemoteAddress, msg.CommandID, msg.CommandData
                             );
 
-                        OneWayInvoke("PrivSendCommand", ist, cmd);
+                        OneWayInvoke("PrivSendCommand", new object[] { ist, cmd });
                         break;
                     }
                 }
@@ -171,7 +174,7 @@ namespace JaldeMex.CCTV.Discovery
                 {
                     foreach (RCDiscoveryHandler handler in m_handlers[info.ServiceType])
                     {
-                        OneWayInvoke("PrivSendIncoming", handler, info);
+                        OneWayInvoke("PrivSendIncoming", new object[] { handler, info });
                     }
                 }
             }
@@ -197,7 +200,7 @@ namespace JaldeMex.CCTV.Discovery
                 {
                     if (service.ServiceType == msg.ServiceType)
                     {
-                        OneWayInvoke("SendResponseMsg", service.ServiceType, service.ServiceID, service.ServiceData);
+                        OneWayInvoke("SendResponseMsg", new object[] { service.ServiceType, service.ServiceID, service.ServiceData });
                     }
                 }
             }
@@ -271,7 +274,7 @@ namespace JaldeMex.CCTV.Discovery
                 if (!m_services.Contains(service))
                 {
                     m_services.Add(service);
-                    OneWayInvoke("SendResponseMsg", service.ServiceType, service.ServiceID, service.ServiceData);
+                    OneWayInvoke("SendResponseMsg", new object[] { service.ServiceType, service.ServiceID, service.ServiceData });
                 }
             }
         }

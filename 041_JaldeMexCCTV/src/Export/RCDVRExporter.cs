@@ -393,7 +393,7 @@ namespace JaldeMex.CCTV.Export
 
 				// A cancel that arrives before this point has already set Cancelled, so Start is
 				// skipped.
-				if (m_expClient.CanStartAndStop && m_expStatus != ExportStatus.Cancelled)
+				if (m_expClient.CanStartAndStop && m_expStatus != ExportStatus.ExportCancelled)
 					m_expClient.Start();
 
 				// Waits with no timeout. Only OnExportFinished, CancelExportRecordingClip or
@@ -404,7 +404,7 @@ namespace JaldeMex.CCTV.Export
 			{
 				// Every failure, including one from the wait, reaches the caller as
 				// RCExportException with status Failed.
-				throw new RCExportException("Failed to create an export connection", exp, ExportStatus.Failed);
+				throw new RCExportException("Failed to create an export connection", exp, ExportStatus.ExportError);
 			}
 			finally
 			{
@@ -425,7 +425,7 @@ namespace JaldeMex.CCTV.Export
 		{
 			// The status is set before the event, so the thread released from WaitOne returns
 			// Cancelled.
-			m_expStatus = ExportStatus.Cancelled;
+			m_expStatus = ExportStatus.ExportCancelled;
 			m_expClient.CancelExport();
 
 			m_evComplete.Set();

@@ -1,0 +1,7 @@
+namespace JaldeMex.CCTV.Scheduler
+{
+	/// <summary>
+	/// Called when a scheduled entry falls due.
+	/// </summary>
+	public delegate void RCScheduleCallback(RCScheduleArgs args);
+}
