@@ -399,7 +399,7 @@ namespace Galvoza.Rensavan
 				m_nCurTimestamp += nDuration;
 				// Timestamps are cumulative across the export, not wall-clock times.
 				SrcProfInfo profInfo = new SrcProfInfo(Description, m_nCurTimestamp, 0, 0);
-				MediaPacket packet = new MediaPacket(profInfo, responseMsg.BlockData, (uint)responseMsg.BlockDataOffset, (uint)responseMsg.BlockDataLen);
+				MediaPacket packet = new MediaPacket(profInfo, responseMsg.BlockData, (uint)responseMsg.BlockDataOffset, (uint)responseMsg.BlockDataLen, null);
 				/* bodge!  To be on the safe side, we should mark the outgoing media type as "Export", then the sink can choose to ignore/use it. Or assign a 
 				 * special Source type? */
 				packet.Type = PacketType.PKT_DEFAULT;

@@ -49,7 +49,7 @@ namespace Galvoza.Core.Messaging {
             m_nFlags = abData[nOffset++];
             m_abBlockData = abData;
             m_nBlockDataOffset = nOffset;
-            m_nBlockDataLen = nDataLen;
+            m_nBlockDataLen = nDataLen - 5;
         }
 
     }

@@ -41,7 +41,7 @@ namespace Galvoza.Core.Messaging {
             nOffset += 4;
             m_abBlockData = abData;
             m_nBlockDataOffset = nOffset;
-            m_nBlockDataLen = nDataLen;
+            m_nBlockDataLen = nDataLen - 4;
         }
 
     }

@@ -827,7 +827,13 @@ namespace Galvoza.Core.Messaging
 						}
 
 						// process message application level
-						m_transportUser.OnTransportMessage(this, m_Message);
+						try
+						{
+							m_transportUser.OnTransportMessage(this, m_Message);
+						}
+						catch
+						{
+						}
 					}
 
 					m_abContent = null;

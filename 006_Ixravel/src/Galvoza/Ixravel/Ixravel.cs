@@ -903,7 +903,8 @@ namespace Galvoza.Ixravel
                     new SrcProfInfo(Description, m_nCurTimestamp, (ushort)0, 0), 
                     massStorReply.BlockData, 
                     (uint)massStorReply.BlockDataOffset, 
-                    (uint)massStorReply.BlockDataLen);
+                    (uint)massStorReply.BlockDataLen,
+                    null);
                 // Each block is passed to sinks as one exclusive packet, holding the block data
                 // from BlockDataOffset for BlockDataLen bytes.
                 mPacket.Type = PacketType.PKT_DEFAULT;

@@ -1043,7 +1043,7 @@ namespace Galvoza.Core.Media.RTSP
 						}
 						else
 						{
-							int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[(addStartCode) ? 0 : 3]);
+							int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[mPacket.PayloadOffset + ((addStartCode) ? 0 : 3)]);
 							if (nTestType == 7 || nTestType == 5 || nTestType == 8)
 							{
 								mPacket.Type |= PacketType.PKT_KEYFRAME;
@@ -1104,7 +1104,7 @@ namespace Galvoza.Core.Media.RTSP
 									}
 									else
 									{
-										int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[(addStartCode) ? 0 : 3]);
+										int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[mPacket.PayloadOffset + ((addStartCode) ? 0 : 3)]);
 										if (nTestType == 7 || nTestType == 5 || nTestType == 8)
 										{
 											pktType |= PacketType.PKT_KEYFRAME;
@@ -1247,7 +1247,7 @@ namespace Galvoza.Core.Media.RTSP
 							}
 							else
 							{
-								int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[(addStartCode) ? 0 : 3]);
+								int nTestType = Sys.GetValue(0, 5, mPacket.MediaData[mPacket.PayloadOffset + ((addStartCode) ? 0 : 3)]);
 								if (nTestType == 7 || nTestType == 5 || nTestType == 8)
 								{
 									mPacket.Type |= PacketType.PKT_KEYFRAME;

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Galvoza.Core.DataConn;
+using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
 using Xunit;
@@ -25,6 +26,8 @@ namespace DraviVexSuite.Tests.Core
 		{
 			public readonly List<KeyValuePair<IMessage, byte[]>> Received = new List<KeyValuePair<IMessage, byte[]>>();
 			public readonly AutoResetEvent Arrived = new AutoResetEvent(false);
+			/// <summary>Runs on each message while the transport's content offset and size hold.</summary>
+			public Action<MessageTransport, IMessage> OnMessage;
 			private readonly Func<IMessage> m_factory;
 
 			public Session(Func<IMessage> factory)
@@ -39,6 +42,8 @@ namespace DraviVexSuite.Tests.Core
 
 			public void OnTransportMessage(MessageTransport transport, IMessage msg)
 			{
+				if (OnMessage != null)
+					OnMessage(transport, msg);
 				byte[] abContent = new byte[transport.ContentSize];
 				if (abContent.Length > 0)
 					Array.Copy(msg.Content.GetBuffer(), transport.ContentOffset, abContent, 0, abContent.Length);
@@ -128,6 +133,58 @@ namespace DraviVexSuite.Tests.Core
 
 				Assert.Equal(KTMsgType.KEEPALIVE_REPLY, ((KTMessage)session.Received[1].Key).MessageType);
 				Assert.Equal(new byte[] { 0xAB, 0xCD }, session.Received[1].Value);
+			}
+			finally
+			{
+				transport.Dispose();
+				deviceSide.Close();
+				device.Stop();
+			}
+		}
+
+		[Fact]
+		public void KtBlockRepliesInOneReadGiveTheWholeBlock()
+		{
+			TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+			device.Start();
+			Session session = new Session(() => new KTMessage());
+			List<KeyValuePair<uint, byte[]>> blocks = new List<KeyValuePair<uint, byte[]>>();
+			// The replies are built as the Rensavan and Ixravel sessions build them; the packet holds
+			// the block data from BlockDataOffset for BlockDataLen bytes (the length constructor).
+			session.OnMessage = (trans, msg) =>
+			{
+				KTMessage ktMsg = (KTMessage)msg;
+				MediaPacket packet;
+				uint nBlock;
+				if (ktMsg.MessageType == KTMsgType.SEND_BLOCK_REQUEST)
+				{
+					KTRawDataBlock block = new KTRawDataBlock(ktMsg.Content.GetBuffer(), trans.ContentOffset, trans.ContentSize);
+					nBlock = block.BlockNumber;
+					packet = new MediaPacket(null, block.BlockData, (uint)block.BlockDataOffset, (uint)block.BlockDataLen, null);
+				}
+				else
+				{
+					KTMultiVolume2MBMessage block = new KTMultiVolume2MBMessage(ktMsg.Content.GetBuffer(), trans.ContentOffset, trans.ContentSize);
+					nBlock = block.BlockNumber;
+					packet = new MediaPacket(null, block.BlockData, (uint)block.BlockDataOffset, (uint)block.BlockDataLen, null);
+				}
+				blocks.Add(new KeyValuePair<uint, byte[]>(nBlock, packet.PayLoadDataCopy));
+			};
+			TcpClient deviceSide;
+			MessageTransport transport = Connect(session, device, out deviceSide);
+			try
+			{
+				// Both replies in one write, so their contents start inside the received buffer.
+				byte[] abReplies = { 0xFF, 0xFF, 0x10, 0x03, 0, 0, 0, 7, 0, 0, 0, 7, 0xA1, 0xA2, 0xA3,
+				                     0xFF, 0xFF, 0x0A, 0x02, 0, 0, 0, 8, 0, 0, 0, 8, 0x55, 0xB1, 0xB2, 0xB3 };
+				NetworkStream stream = deviceSide.GetStream();
+				stream.Write(abReplies, 0, abReplies.Length);
+				session.WaitFor(2);
+
+				Assert.Equal(7u, blocks[0].Key);
+				Assert.Equal(new byte[] { 0xA1, 0xA2, 0xA3 }, blocks[0].Value);
+				Assert.Equal(8u, blocks[1].Key);
+				Assert.Equal(new byte[] { 0xB1, 0xB2, 0xB3 }, blocks[1].Value);
 			}
 			finally
 			{

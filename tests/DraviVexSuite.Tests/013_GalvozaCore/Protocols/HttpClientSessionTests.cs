@@ -14,7 +14,8 @@ namespace DraviVexSuite.Tests.Core
 {
 	/// <summary>
 	/// HttpClientSession.GetResponse against a camera-like HTTP server on 127.0.0.1: Basic
-	/// credentials up front, and the Digest challenge answered on a new connection.
+	/// credentials up front, and the Digest challenge answered on a new connection; and the
+	/// parts of a server push.
 	/// </summary>
 	public class HttpClientSessionTests
 	{
@@ -184,6 +185,49 @@ namespace DraviVexSuite.Tests.Core
 					// The challenge is answered once; a second refusal returns null.
 					Assert.Null(http.GetResponse("/snap.jpg"));
 					Assert.Equal(2, cam.Requests.Count);
+				}
+				finally
+				{
+					http.Dispose();
+				}
+			}
+		}
+
+		[Fact]
+		public void PushPartsInTheReadOfTheHeadAreDelivered()
+		{
+			using (Camera cam = new Camera())
+			{
+				// The head and both parts in one write, so they reach the client in one read.
+				cam.Respond = head => "HTTP/1.1 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=myboundary\r\n\r\n" +
+					"--myboundary\r\nContent-Type: image/jpeg\r\nContent-Length: 5\r\n\r\npart0\r\n" +
+					"--myboundary\r\nContent-Type: image/jpeg\r\nContent-Length: 5\r\n\r\npart1\r\n";
+				List<string> parts = new List<string>();
+				AutoResetEvent arrived = new AutoResetEvent(false);
+				// Reads each message as the HTTP sources do; the head has no content, so this throws
+				// on it.
+				HttpClientSession http = new HttpClientSession(new NetNode(IPAddress.Loopback, cam.Port), (trans, ev, msg) =>
+				{
+					if (ev != TransportEvent.TE_MSG_DELIVERED)
+						return;
+					byte[] abData = msg.Content.GetBuffer();
+					lock (parts)
+					{
+						parts.Add(Encoding.ASCII.GetString(abData, trans.ContentOffset, trans.ContentSize));
+					}
+					arrived.Set();
+				}, true, null, null);
+				try
+				{
+					http.SendRequest("/push");
+					for (int n = 0; n < 50 && parts.Count < 2; n++)
+					{
+						arrived.WaitOne(100);
+					}
+					lock (parts)
+					{
+						Assert.Equal(new string[] { "part0", "part1" }, parts.ToArray());
+					}
 				}
 				finally
 				{

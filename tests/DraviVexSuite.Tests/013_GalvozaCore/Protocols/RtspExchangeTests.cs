@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using DraviVexSuite.Tests.Fakes;
 using Galvoza.Core.Access;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
@@ -16,7 +17,7 @@ namespace DraviVexSuite.Tests.Core
 {
 	/// <summary>
 	/// RtspClientSession against RtspServer on 127.0.0.1, as 031 StreamAccess starts the server
-	/// and the RTSP layers open their sources.
+	/// and the RTSP layers open their sources, and against an H.264 camera.
 	/// </summary>
 	public class RtspExchangeTests
 	{
@@ -153,11 +154,12 @@ namespace DraviVexSuite.Tests.Core
 		}
 
 		/// <summary>
-		/// Keeps the payload of every packet the client session delivers.
+		/// Keeps the payload and type of every packet the client session delivers.
 		/// </summary>
 		private sealed class CollectSink : IMediaSink
 		{
 			public readonly List<byte[]> Payloads = new List<byte[]>();
+			public readonly List<PacketType> Types = new List<PacketType>();
 			public readonly AutoResetEvent Received = new AutoResetEvent(false);
 			private IMediaSource m_src;
 
@@ -176,6 +178,7 @@ namespace DraviVexSuite.Tests.Core
 				lock (Payloads)
 				{
 					Payloads.Add(abPayload);
+					Types.Add(mPacket.Type);
 				}
 				Received.Set();
 			}
@@ -250,6 +253,42 @@ namespace DraviVexSuite.Tests.Core
 				listener.Dispose();
 				WaitNoSessions(server);
 				server.Dispose();
+			}
+		}
+
+		[Fact]
+		public void H264CameraIdrFramesAreKeyFrames()
+		{
+			using (FakeRtspCamera cam = FakeRtspCamera.H264())
+			{
+				cam.FrameCount = 2;
+				RtspClientSession client = new RtspClientSession(ConnectionProtocol.TCP, cam.Address, "/live",
+					"/mediastream/RTSP/TCP/" + cam.Address + "/live", "/test", null, null, null, null, false);
+				try
+				{
+					CollectSink sink = new CollectSink();
+					((IMediaContainer)client)[0].AttachMediaSink(sink);
+					((IMediaSourceControl)client).Start();
+					for (int n = 0; n < 50 && sink.Payloads.Count < 3; n++)
+					{
+						sink.Received.WaitOne(100);
+					}
+
+					// SPS, PPS and IDR, each behind a start code, all marked as key frame data.
+					lock (sink.Payloads)
+					{
+						Assert.True(sink.Payloads.Count >= 3);
+						Assert.Equal(0x65, sink.Payloads[2][3]);
+						for (int n = 0; n < 3; n++)
+						{
+							Assert.Equal(PacketType.PKT_KEYFRAME, sink.Types[n] & PacketType.PKT_KEYFRAME);
+						}
+					}
+				}
+				finally
+				{
+					client.Dispose();
+				}
 			}
 		}
 	}
