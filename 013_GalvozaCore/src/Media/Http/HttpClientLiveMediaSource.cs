@@ -154,6 +154,10 @@ namespace Galvoza.Core.Media.Http
 
 		protected override void StartStreaming()
 		{
+			// Set before the first request: its reply, which may come at once, checks it to
+			// request the next image.
+			m_fRunning = true;
+
 			switch (m_nTransferMode)
 			{
 				case HTTP_TRANSFER_MODE.CLIENT_PULL:
@@ -171,8 +175,6 @@ namespace Galvoza.Core.Media.Http
 					this.RequestImage();
 					break;
 			}
-
-			m_fRunning = true;
 		}
 
 		protected void StopStreaming()

@@ -3,10 +3,8 @@ using System.Runtime.CompilerServices;
 
 using Galvoza.Core;
 using Galvoza.Core.Access;
-using Galvoza.Core.Computing;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Http;
-using Galvoza.Core.Net;
 using Galvoza.Core.Logging;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Http;
-using Galvoza.Core.Net;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Messaging;
 

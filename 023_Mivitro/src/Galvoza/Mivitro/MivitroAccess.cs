@@ -2,8 +2,6 @@ using System;
 
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Media;
-using Galvoza.Core.Config;
-using Galvoza.Core.Log;
 using Galvoza.Core.Access;
 using Galvoza.Core.Ptz;
 

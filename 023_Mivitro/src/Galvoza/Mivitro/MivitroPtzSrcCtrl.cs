@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 
 using Galvoza.Shared;
-using Galvoza.Core.Log;
 using Galvoza.Core.Utilities;
 using Galvoza.Core.Ptz;
 using Galvoza.Core.Media;

@@ -4,7 +4,6 @@ using Galvoza.Core.Media;
 using Galvoza.Core.Media.Http;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;
-using Galvoza.Core.Log;
 using Galvoza.NetMedEx.Utility;
 
 namespace Galvoza.Mivitro
@@ -36,8 +35,9 @@ namespace Galvoza.Mivitro
             // Save vars
             m_cgiString = cgiString;
 
-            // Create ptz source control
-            m_ptzSourceControl = new MivitroPtzSrcCtrl(null, remAddr, strUserName,
+            // Create ptz source control; it gets a copy of the address because it moves its
+            // address to port 80, and the stream keeps the target's port.
+            m_ptzSourceControl = new MivitroPtzSrcCtrl(null, new NetNode(remAddr), strUserName,
                                                       strPassword, camera);
 
             // Register control

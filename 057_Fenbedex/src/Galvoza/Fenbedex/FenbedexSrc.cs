@@ -100,7 +100,7 @@ namespace Galvoza.Fenbedex
 				(uint) msgTrans.ContentSize,
 				null );
 
-			// Every frame is marked P, whether or not it starts a sequence.
+			// Every frame is a whole key frame.
 			frame.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME;
 			
 			SendMediaToSinks( frame );
