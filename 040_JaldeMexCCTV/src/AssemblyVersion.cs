@@ -2,6 +2,10 @@ using System;
 using System.Reflection;
 using System.Globalization;
 
+// The UI library (051) uses UserTable and the net device library (045) uses StringTable.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("JaldeMex.CCTV.UI")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("JaldeMex.CCTV.NetDevice")]
+
 static class AssemblyVersion
 {
     public static bool HasLocalMods

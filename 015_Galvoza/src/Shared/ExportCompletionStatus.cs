@@ -11,7 +11,10 @@ namespace Galvoza.Shared
         ExportError,
         ExportCancelled,
         ExportBusy,
-        Waiting
+        Waiting,
+        Success = ExportComplete,
+        Busy = ExportBusy,
+        Crashed = ExportError
     };
 
 	/// <summary>

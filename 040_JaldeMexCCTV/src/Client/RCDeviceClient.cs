@@ -78,7 +78,7 @@ namespace JaldeMex.CCTV.Client
         /// </summary>
         private RCDevClientEventArgs ArgsFromEvent(RCEvent evt)
         {
-            string strID = evt["RapidCCTV.Devices.Event.Param.DeviceID.String"].AsString;
+            string strID = evt["PelviVel.Devices.Event.Param.DeviceID.String"].AsString;
 
             return new RCDevClientEventArgs(strID);
         }
@@ -95,7 +95,7 @@ namespace JaldeMex.CCTV.Client
                 RCDevice srcDevice = this.GetDeviceInfo(exportRequest.RecorderID);
                 if (srcDevice != null)
                 {
-                    RCParam complexDevTypeParam = srcDevice.GetParam("RapidCCTV.Devices.Param.ComplexType.String");
+                    RCParam complexDevTypeParam = srcDevice.GetParam("PelviVel.Devices.Param.ComplexType.String");
                     if (complexDevTypeParam != null && (complexDevTypeParam.AsString == NVR_DEVICE_ID))
                     {
                         return true;
@@ -112,22 +112,22 @@ namespace JaldeMex.CCTV.Client
         {
             switch (evt.EventType)
             {
-                case "RapidCCTV.Devices.Event.DeviceAdded":
+                case "PelviVel.Devices.Event.DeviceAdded":
                     CallEventAsync(DeviceAddedEvent, ArgsFromEvent(evt));
                     break;
-                case "RapidCCTV.Devices.Event.DeviceRemoved":
+                case "PelviVel.Devices.Event.DeviceRemoved":
                     CallEventAsync(DeviceRemovedEvent, ArgsFromEvent(evt));
                     break;
-                case "RapidCCTV.Devices.Event.DeviceUpdated":
+                case "PelviVel.Devices.Event.DeviceUpdated":
                     CallEventAsync(DeviceUpdatedEvent, ArgsFromEvent(evt));
                     break;
-                case "RapidCCTV.Devices.Event.OutputUpdated":
+                case "PelviVel.Devices.Event.OutputUpdated":
                     CallEventAsync(OutputUpdatedEvent, ArgsFromEvent(evt));
                     break;
-                case "RapidCCTV.Devices.Event.CommsLost":
+                case "PelviVel.Devices.Event.CommsLost":
                     CallEventAsync(CommsLostEvent, ArgsFromEvent(evt));
                     break;
-                case "RapidCCTV.Devices.Event.CommsRestored":
+                case "PelviVel.Devices.Event.CommsRestored":
                     CallEventAsync(CommsRestoredEvent, ArgsFromEvent(evt));
                     break;
                 default:
@@ -174,14 +174,14 @@ namespace JaldeMex.CCTV.Client
             // Name and location are folded into one full name; caller parameters are applied
             // before the three fixed ones below, so those three override any caller value with the
             // same name.
-            var device = new RCDevice("RapidCCTV.Devices.Type.ComplexDevice", null, RCDevice.GetFullName(name, location), notes, null);
+            var device = new RCDevice("PelviVel.Devices.Type.ComplexDevice", null, RCDevice.GetFullName(name, location), notes, null);
             if (parameters != null)
                 foreach (RCParam p in parameters)
                     device[p.FullName] = p;
 
-            device.SetParam("RapidCCTV.Devices.Param.ComplexFriendlyType.String", friendlyType);
-            device.SetParam("RapidCCTV.Devices.Param.ComplexType.String", typeID);
-            device.SetParam("RapidCCTV.Devices.Param.NetworkAddress.String", address);
+            device.SetParam("PelviVel.Devices.Param.ComplexFriendlyType.String", friendlyType);
+            device.SetParam("PelviVel.Devices.Param.ComplexType.String", typeID);
+            device.SetParam("PelviVel.Devices.Param.NetworkAddress.String", address);
 
             return AddDevice(device);
         }
@@ -1025,16 +1025,16 @@ namespace JaldeMex.CCTV.Client
                 exportParams.AddRange(exportInfo.Params);
 
             if (strFolder != null)
-                exportParams.Add(new RCParam("RapidCCTV.Export.Param.ExportPath.String", strFolder));
+                exportParams.Add(new RCParam("PelviVel.Export.Param.ExportPath.String", strFolder));
             if (strExportName != null)
-                exportParams.Add(new RCParam("RapidCCTV.Export.Param.ExportName.String", strExportName));
+                exportParams.Add(new RCParam("PelviVel.Export.Param.ExportName.String", strExportName));
             if (strWatermark != null)
             {
-                exportParams.Add(new RCParam("RapidCCTV.Export.Param.Watermark.String", strWatermark));
+                exportParams.Add(new RCParam("PelviVel.Export.Param.Watermark.String", strWatermark));
             }
 
             if (exportInfo.ExportURI != null)
-                exportParams.Add(new RCParam("RapidCCTV.Export.Param.ExportTarget.String", exportInfo.ExportURI));
+                exportParams.Add(new RCParam("PelviVel.Export.Param.ExportTarget.String", exportInfo.ExportURI));
 
             try
             {
@@ -1044,7 +1044,7 @@ namespace JaldeMex.CCTV.Client
                 exportStatus = recExport.ExportRecordingClip(request, exportInfo, progressHandler, progUsrParam, exportParams.ToArray());
 
                 DeviceActivity(request.Device == null ? "Unknown" : request.Device.DeviceID,
-                               "RapidCCTV.Devices.Activities.RecordingExport",
+                               "PelviVel.Devices.Activities.RecordingExport",
                                String.Format("Export {0} from {1} to {2}", request.DeviceName, request.StartUtc.ToString(), request.EndUtc.ToString()));
             }
             catch (ActiveExportException e)
@@ -1800,10 +1800,10 @@ namespace JaldeMex.CCTV.Client
                 {
                     switch (exportParams[ndx].FullName)
                     {
-                        case "RapidCCTV.Export.Param.ExportPath.String":
+                        case "PelviVel.Export.Param.ExportPath.String":
                             strOutputFolder = exportParams[ndx].AsString;
                             break;
-                        case "RapidCCTV.Export.Param.ExportName.String":
+                        case "PelviVel.Export.Param.ExportName.String":
                             strOutputFile = exportParams[ndx].AsString;
                             break;
                     }

@@ -10,7 +10,6 @@ namespace JaldeMex.CCTV.Client
 
 	using JaldeMex.CCTV.Utility;
 
-	using Galvoza.Core.Utility;
 	using Galvoza.NetMedEx.Utility;
 
 	#endregion

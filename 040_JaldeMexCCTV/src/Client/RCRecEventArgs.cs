@@ -5,7 +5,6 @@ namespace JaldeMex.CCTV.Client
 	using System;
 	using System.Security;
 
-	using Galvoza.Core.LOG;
 	using Galvoza.Core.Events;
 	using Galvoza.Core.Utilities;
 	using Galvoza.NetMedEx.Utility;

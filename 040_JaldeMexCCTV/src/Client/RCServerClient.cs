@@ -5,11 +5,9 @@ using System.Reflection;
 using System.ComponentModel;
 using System.Security;
 
-using NetMediaServiceClient;
 
 using Galvoza.Core.Access;
 using Galvoza.NetMedEx.Utility;
-using Galvoza.NetMedEx.Utility.Session;
 using Galvoza.NetMedEx.Utility.Logging;
 
 using JaldeMex.CCTV.Scheduler;

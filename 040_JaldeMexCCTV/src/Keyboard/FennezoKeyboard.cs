@@ -149,12 +149,12 @@ namespace JaldeMex.CCTV.Keyboard
 
             GenerateKeys();
 
-			string portName = GetStringParam("RapidCCTV.Devices.Param.SerialPort.String");
+			string portName = GetStringParam("PelviVel.Devices.Param.SerialPort.String");
 			if(portName == null)
 				portName = "COM1";
 
 			int baud = 9600; // Default.
-			RCParam serialBaudParam = GetParam("RapidCCTV.Devices.Param.SerialBaud.Integer");
+			RCParam serialBaudParam = GetParam("PelviVel.Devices.Param.SerialBaud.Integer");
 			if (serialBaudParam != null) {
 				baud = serialBaudParam.AsInt32;
 			}

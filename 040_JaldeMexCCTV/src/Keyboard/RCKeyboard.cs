@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Galvoza.Core.Utilities;
 using Galvoza.NetMedEx.Utility;
-using JaldeMex.CCTV.Authenticate;
 using JaldeMex.CCTV.Client;
 
 namespace JaldeMex.CCTV.Keyboard
