@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Serialization;
 using System.Configuration;
-using VideoWall.Service.Interfaces;
 
 namespace VideoWall.Web.Quorum
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Web.UI.WebControls;
-using VideoWall.Service.Interfaces;
 
 namespace VideoWall.Web.Quorum
 {

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.SessionState;
-using VideoWall.Service.Interfaces;
 
 namespace VideoWall.Web.Quorum
 {
@@ -51,7 +50,7 @@ namespace VideoWall.Web.Quorum
                         // The module is found by its interface type. The cast throws if the
                         // returned object does not implement IMPDControl, and that failure is
                         // reported as the generic message.
-                        mod = (IMPDControl)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDControl));
+                        mod = (IMPDControl)ServerWrapper.Instance.GetModule(typeof(IMPDControl));
                     }
                 }
                 catch
@@ -71,7 +70,7 @@ namespace VideoWall.Web.Quorum
                 {
                     lock (sm_lock)
                     {
-                        mod = (IMPDLayout)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDLayout));
+                        mod = (IMPDLayout)ServerWrapper.Instance.GetModule(typeof(IMPDLayout));
                     }
                 }
                 catch
@@ -91,7 +90,7 @@ namespace VideoWall.Web.Quorum
                 {
                     lock (sm_lock)
                     {
-                        mod = (IMPDPing)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDPing));
+                        mod = (IMPDPing)ServerWrapper.Instance.GetModule(typeof(IMPDPing));
                     }
                 }
                 catch
@@ -111,7 +110,7 @@ namespace VideoWall.Web.Quorum
                 {
                     lock (sm_lock)
                     {
-                        mod = (IMPDVidosSupport)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDVidosSupport));
+                        mod = (IMPDVidosSupport)ServerWrapper.Instance.GetModule(typeof(IMPDVidosSupport));
                     }
                 }
                 catch
@@ -131,7 +130,7 @@ namespace VideoWall.Web.Quorum
                 {
                     lock (sm_lock)
                     {
-                        mod = (IMPDEventDrivenSupport)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDEventDrivenSupport));
+                        mod = (IMPDEventDrivenSupport)ServerWrapper.Instance.GetModule(typeof(IMPDEventDrivenSupport));
                     }
                 }
                 catch
@@ -151,7 +150,7 @@ namespace VideoWall.Web.Quorum
                 {
                     lock (sm_lock)
                     {
-                        mod = (IMPDDevice)ServerWrapper.Instance.GetModule(typeof(VideoWall.Service.Interfaces.IMPDDevice));
+                        mod = (IMPDDevice)ServerWrapper.Instance.GetModule(typeof(IMPDDevice));
                     }
                 }
                 catch

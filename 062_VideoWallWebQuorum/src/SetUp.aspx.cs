@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI.WebControls;
-using VideoWall.Service.Interfaces;
 
 namespace VideoWall.Web.Quorum
 {

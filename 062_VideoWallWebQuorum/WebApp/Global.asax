@@ -1,0 +1,1 @@
+<%@ Application Inherits="VideoWall.Web.Quorum.Global" Language="C#" %>
