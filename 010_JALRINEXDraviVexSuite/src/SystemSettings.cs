@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
@@ -30,7 +31,7 @@ namespace JALRINEX.DraviVexSuite
             dict[Const.Params.PTZTimeout] = 10;
             // Resolved on the machine that runs this method, so a server seeded from another host
             // stores that host's path.
-            dict[Const.Params.SnapshotLocation] = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\PRIVAZA";
+            dict[Const.Params.SnapshotLocation] = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIVAZA");
             dict[Const.Params.MaxCPUUsage] = 80;
             dict[Const.Params.PlaybackOffsetTime] = 120;
             dict[Const.Params.ShowWatermark] = true;
@@ -60,7 +61,7 @@ namespace JALRINEX.DraviVexSuite
             RCDeviceQuery deviceQuery = new RCDeviceQuery();
             RCParam setting = null;
 
-            deviceQuery.DeviceTypes = new string[] { "RapidCCTV.Devices.Type.Client" };
+            deviceQuery.DeviceTypes = new string[] { "PelviVel.Devices.Type.Client" };
             RCDevice[] clientTypes = DeviceClient.QueryDevices(deviceQuery);
             foreach(RCDevice client in clientTypes)
             {
@@ -68,7 +69,7 @@ namespace JALRINEX.DraviVexSuite
                 // leaves the inner loop, so a later matching client overwrites an earlier result,
                 // including with null.
                 foreach(IPAddress ip in Dns.GetHostAddresses(""))
-                    if(client["RapidCCTV.Devices.Param.NetworkAddress.String"].AsString == ip.ToString())
+                    if(client["PelviVel.Devices.Param.NetworkAddress.String"].AsString == ip.ToString())
                     {
                         setting = client[paramName];
                         break;
@@ -77,7 +78,7 @@ namespace JALRINEX.DraviVexSuite
 
             if (setting == null)
             {
-                deviceQuery.DeviceTypes = new string[] { "RapidCCTV.Devices.Type.Server" };
+                deviceQuery.DeviceTypes = new string[] { "PelviVel.Devices.Type.Server" };
                 RCDevice[] serverTypes = DeviceClient.QueryDevices(deviceQuery);
                 if (serverTypes.Length > 0)
                 {
