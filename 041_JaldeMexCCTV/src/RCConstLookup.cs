@@ -334,5 +334,59 @@ namespace JaldeMex.CCTV
 			// Still unable to do localize, return original string at least
 			return constantValue;
 		}
+
+		#region Device constant names used by the net-device drivers
+
+		/// <summary>
+		/// Device state names (RCDevConst.States).
+		/// </summary>
+		public static class StateNames
+		{
+			public const string Connected = RCDevConst.States.Connected;
+			public const string Running = RCDevConst.States.Running;
+		}
+
+		/// <summary>
+		/// Device event names (RCDevConst.Events).
+		/// </summary>
+		public static class DeviceEventNames
+		{
+			public const string CommsLost = RCDevConst.Events.CommsLost;
+			public const string CommsRestored = RCDevConst.Events.CommsRestored;
+			public const string MotionDetection = RCDevConst.Events.MotionDetection;
+			public const string MotionStopped = RCDevConst.Events.MotionStopped;
+			public const string TriggerAlarm = RCDevConst.Events.TriggerAlarm;
+			public const string VideoLost = RCDevConst.Events.VideoLost;
+			public const string VideoRestored = RCDevConst.Events.VideoRestored;
+		}
+
+		/// <summary>
+		/// Device parameter names (RCDevConst.Params).
+		/// </summary>
+		public static class ParameterNames
+		{
+			public const string ConfigUrl = RCDevConst.Params.ConfigUrl;
+			public const string Username = RCDevConst.Params.LoginName;
+			public const string Password = RCDevConst.Params.LoginPass;
+		}
+
+		/// <summary>
+		/// Device type names (RCDevConst.Types).
+		/// </summary>
+		public static class DeviceTypeNames
+		{
+			public const string Camera = RCDevConst.Types.Camera;
+		}
+
+		/// <summary>
+		/// Device descriptions (RCDevConst.Descriptions).
+		/// </summary>
+		public static class Descriptions
+		{
+			public const string Encoder = RCDevConst.Descriptions.Encoder;
+			public const string Input = RCDevConst.Descriptions.Input;
+		}
+
+		#endregion
 	}
 }

@@ -6,7 +6,7 @@ namespace JaldeMex.CCTV
     /// An uploaded set of map pages and the objects (devices, links...) placed on them.
     /// </summary>
     [Serializable]
-    public sealed class RCMapset : RCObject
+    public sealed class RCMapset : RCObject, IRCResource
     {
         string m_mapsetID;
         string m_name;
@@ -49,6 +49,28 @@ namespace JaldeMex.CCTV
                 return m_path;
             }
         }
+
+        #region IRCResource Members
+
+        /// <summary>
+        /// A mapset is leased by no one: any number of viewers show it at once.
+        /// </summary>
+        string IRCResource.ResourceID
+        {
+            get { return m_mapsetID; }
+        }
+
+        int IRCResource.MaxLeaseCount
+        {
+            get { return int.MaxValue; }
+        }
+
+        bool IRCResource.RequiresLease
+        {
+            get { return false; }
+        }
+
+        #endregion
 
         public RCMapObject[] MapObjects
         {

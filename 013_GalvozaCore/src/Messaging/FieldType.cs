@@ -102,6 +102,16 @@ namespace Galvoza.Core.Messaging
 		ID_ContentType = FT_CONTENT_TYPE,
 		ID_Pragma = FT_PRAGMA,
 		ID_SessionCookie = FT_XSESSIONCOOKIE,
-		ID_UserAgent = FT_USER_AGENT
+		ID_UserAgent = FT_USER_AGENT,
+		host = FT_HOST,
+		useragent = FT_USER_AGENT,
+		authorization = FT_AUTHORIZATION,
+		cookie = FT_COOKIE,
+		cachecontrol = FT_CACHE_CONTROL,
+		connection = FT_CONNECTION,
+		contentlength = FT_CONTENT_LENGTH,
+		contenttype = FT_CONTENT_TYPE,
+		expires = FT_EXPIRES,
+		pragma = FT_PRAGMA
 	};
 }

@@ -60,6 +60,22 @@ namespace Galvoza.Core.Messaging
 		CHANGETIMEZONE	=0x6E,
 		CHANGENOVIDEOSTATUS	=0x6F,
 		CHANGEDATETIMEFORMAT	=0x70,
+
+		/// <summary>
+		/// Caller spellings (net-device drivers). SEND_HTR8x_STATUS_REQUEST, the recorder's
+		/// periodic status message, is taken as KEEPALIVE: unverified against a unit.
+		/// </summary>
+		CONNECT_DV_REQUEST		=CONNECT,
+		DVLOGIN_REQUEST			=LOGIN,
+		GET_DV_CURRENT_TIME_REQUEST	=GETCURRENTTIME,
+		GET_HTR8x_EVENT_LOG_REQUEST	=GETEVENTLOG,
+		GET_HTR8x_TIMEZONE_REQUEST	=GETTIMEZONE,
+		GET_HTR8x_TIMELINE_HTR16_REQUEST	=GETTIMELINE_HTR16,
+		GET_ALARM_STATUS_REQUEST	=GETALARMSTATUS,
+		SET_ALARM_STATUS_REQUEST	=SETALARMSTATUS,
+		SEND_HTR8x_EVENT_HTR16_REQUEST	=SENDEVENT,
+		ALARM_STATUS_CHANGED_REQUEST	=CHANGEALARM,
+		SEND_HTR8x_STATUS_REQUEST	=KEEPALIVE,
 	}
 	/// <summary>
 	/// In each of these HTR16 parameter enums, OFF is 0, ON is 1 and NR is 2.
@@ -97,7 +113,15 @@ namespace Galvoza.Core.Messaging
       /// </summary>
       LOG_VIDEO_MOTION_DETECTION_ON = 0x04,
       LOG_VIDEO_MOTION_DETECTION_OFF = 0x08,
-      LOG_VIDEO_MOTION_DETECTION_START = 0x10
+      LOG_VIDEO_MOTION_DETECTION_START = 0x10,
+      /// <summary>
+      /// Caller spellings (net-device drivers); the record bits have no member above and take
+      /// the next free bits.
+      /// </summary>
+      MOTION_START = LOG_VIDEO_MOTION_DETECTION_ON,
+      MOTION_STOP = LOG_VIDEO_MOTION_DETECTION_OFF,
+      RECORD_START = 0x20,
+      RECORD_STOP = 0x40
 	}
 	public enum ILEventLogAlarmType
 	{
@@ -107,7 +131,16 @@ namespace Galvoza.Core.Messaging
       LOG_ALARM_OUT_START = 0x0001,
       LOG_ALARM_OUT_STOP = 0x0002,
       LOG_ALARM_IN_START = 0x0004,
-      LOG_ALARM_IN_STOP = 0x0008
+      LOG_ALARM_IN_STOP = 0x0008,
+      /// <summary>
+      /// Caller spellings (net-device drivers); video loss and motion have no member above and
+      /// take the next free bits.
+      /// </summary>
+      SENSOR_IN = LOG_ALARM_IN_START,
+      SENSOR_OUT = LOG_ALARM_OUT_START,
+      VIDEO_LOSS = 0x0010,
+      MOTION_START = 0x0020,
+      MOTION_STOP = 0x0040
 	}
 	public enum ILEventLogHDDType
 	{
@@ -147,7 +180,12 @@ namespace Galvoza.Core.Messaging
 		LOG_SYSTEM_VIDEO_SIGNAL_OUT		= 0x00000800,
 		LOG_SYSTEM_PANIC_RECORD_START	= 0x00001000,
 		LOG_SYSTEM_PANIC_RECORD_STOP	= 0x00002000,
-        LOG_SYSTEM_SCHEDULED_ARCHIVE    = 0x00004000
+        LOG_SYSTEM_SCHEDULED_ARCHIVE    = 0x00004000,
+		/// <summary>
+		/// Caller spellings (net-device drivers).
+		/// </summary>
+		VIDEO_GOOD	= LOG_SYSTEM_VIDEO_SIGNAL_IN,
+		VIDEO_FAIL	= LOG_SYSTEM_VIDEO_SIGNAL_OUT
 	}
 	public enum ILEventLogRecordType
 	{
@@ -204,7 +242,20 @@ namespace Galvoza.Core.Messaging
 		HDD_OW            = 0x16,
 		RECORD_STARTED    = 0x17,
 		RECORD_STOPPED    = 0x18,
-		NR              = 0x19
+		NR              = 0x19,
+		/// <summary>
+		/// Caller spellings (net-device drivers). The three disk errors have no member above and
+		/// take the codes after NR.
+		/// </summary>
+		MONTION_DETECTION	= MOTION_DETECTION,
+		TRIGGER_ALARM_IN	= SENSOR_INPUT,
+		RECORD_START		= RECORD_STARTED,
+		RECORD_END			= RECORD_STOPPED,
+		POWER_ON			= SYSTEM_STARTED,
+		POWER_OFF			= SYSTEM_SHUTDOWN,
+		HDD_F_ERR			= 0x1A,
+		HDD_W_ERR			= 0x1B,
+		HDD_DELETE			= 0x1C
 	}
 	public enum ILPTZCommand : byte
 	{
@@ -268,6 +319,7 @@ namespace Galvoza.Core.Messaging
 		/// </summary>
 		NO_ERROR			=NOERROR,
 		BUSY				=0x1F,
+		DV_NO_ERROR			=NOERROR,
 	}
 	public enum ILProductVersion
 	{
@@ -298,6 +350,17 @@ namespace Galvoza.Core.Messaging
 		DIGEYE_M5_1	=0x1D,
 		DIGEYE_M5_2	=0x1E,
 		DIGEYE_M7	=0x1F,
-		DIGEYE_M7_1	=0x20
+		DIGEYE_M7_1	=0x20,
+		/// <summary>
+		/// Caller spellings (net-device drivers), by channel count; which suffix is which model
+		/// is unverified against a unit.
+		/// </summary>
+		HTR16	=HTR1648,
+		HTR8	=HTR0824,
+		HTL4E	=HTL0412,
+		HTL8E	=HTL0812,
+		HTL16c	=HTL1612,
+		HTL16D	=HTL1624,
+		HTL16E	=HTL1624
 	}
 }

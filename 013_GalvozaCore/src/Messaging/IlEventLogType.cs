@@ -9,6 +9,22 @@ namespace Galvoza.Core.Messaging {
         LOG_ALARM = 4,
         LOG_VIDEO = 8,
         LOG_RECORD = 16,
-        LOG_SCHEDULE = 32
+        LOG_SCHEDULE = 32,
+        /// <summary>
+        /// Caller spellings (net-device drivers). The last six have no member above and take
+        /// the next free bits.
+        /// </summary>
+        SYSTEM = LOG_SYSTEM,
+        HDD = LOG_HDD,
+        SENSOR = LOG_ALARM,
+        VIDEO = LOG_VIDEO,
+        RECORD = LOG_RECORD,
+        SCHEDULE = LOG_SCHEDULE,
+        CAM_PTZ = 64,
+        STATUS = 128,
+        BEEP = 256,
+        USER = 512,
+        NETWORK = 1024,
+        OTHERS = 2048
     }
 }

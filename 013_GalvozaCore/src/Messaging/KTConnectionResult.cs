@@ -11,6 +11,8 @@ namespace Galvoza.Core.Messaging
         /// <summary>
         /// Caller spelling of ACCEPTED.
         /// </summary>
-        Success = ACCEPTED
+        Success = ACCEPTED,
+        AC_ACCEPT = ACCEPTED,
+        KT_CONNECTION_ACCEPTED = ACCEPTED
     }
 }

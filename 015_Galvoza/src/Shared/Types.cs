@@ -3,14 +3,23 @@ namespace Galvoza.Shared
     //
     // Space used for rects and points etc.
     //
-    public enum AnchorPoint { ANCHPT_TOPLEFT, ANCHPT_BOTTOMLEFT, ANCHPT_TOPRIGHT, ANCHPT_BOTTOMRIGHT, ANCHPT_CENTRE, ANCHPT_BOTTOMCENTRE, ANCHPT_TOPCENTRE, ANCHPT_LEFTCENTRE, ANCHPT_RIGHTCENTRE };
+    public enum AnchorPoint { ANCHPT_TOPLEFT, ANCHPT_BOTTOMLEFT, ANCHPT_TOPRIGHT, ANCHPT_BOTTOMRIGHT, ANCHPT_CENTRE, ANCHPT_BOTTOMCENTRE, ANCHPT_TOPCENTRE, ANCHPT_LEFTCENTRE, ANCHPT_RIGHTCENTRE,
+        /// <summary>
+        /// Caller spellings of the anchors above.
+        /// </summary>
+        TopLeft = ANCHPT_TOPLEFT, BottomLeft = ANCHPT_BOTTOMLEFT, TopRight = ANCHPT_TOPRIGHT, BottomRight = ANCHPT_BOTTOMRIGHT, Centre = ANCHPT_CENTRE,
+        BottomCentre = ANCHPT_BOTTOMCENTRE, TopCentre = ANCHPT_TOPCENTRE, LeftCentre = ANCHPT_LEFTCENTRE, RightCentre = ANCHPT_RIGHTCENTRE };
 
     public enum FileFormat { FFMT_JPEG, FFMT_MP4, FFMT_VCD, FFMT_SVCD, FFMT_DVD, FFMT_QTMOV, FFMT_M4A, FFMT_ASF, FFMT_CSREC, FFMT_AVI, FFMT_RAW, FFMT_FLV,
         /// <summary>
         /// Caller spellings of the formats above.
         /// </summary>
         JPEG = FFMT_JPEG, MP4 = FFMT_MP4, VCD = FFMT_VCD, SVCD = FFMT_SVCD, DVD = FFMT_DVD, MOV = FFMT_QTMOV, ASF = FFMT_ASF, AVI = FFMT_AVI,
-        RawRTP = FFMT_RAW, JaldeMex = FFMT_CSREC };
+        RawRTP = FFMT_RAW, JaldeMex = FFMT_CSREC,
+        /// <summary>
+        /// Caller spelling (047): the recorder's own segment format, exported as is.
+        /// </summary>
+        Proprietary = FFMT_CSREC };
 
     public enum SignalFormat { SIGFMT_PAL, SIGFMT_NTSC, SIGFMT_FILM, SIGFMT_NOT_USED,
         /// <summary>
@@ -20,7 +29,11 @@ namespace Galvoza.Shared
         /// <summary>
         /// Caller spelling (041): an export to any file, no signal format forced.
         /// </summary>
-        AnyFile = SIGFMT_NOT_USED };
+        AnyFile = SIGFMT_NOT_USED,
+        /// <summary>
+        /// Caller spelling (047): a native video export, no signal format forced.
+        /// </summary>
+        Video = SIGFMT_NOT_USED };
 
     /// <summary>
     /// Flags combine bitwise, for example START | PERSIST gives 17.
@@ -51,6 +64,11 @@ namespace Galvoza.Shared
         FlagStartFlt = START, FlagEndFlt = END, FlagActiveFlt = ACTIVE, FlagInactiveFlt = INACTIVE,
         FlagPersistFlt = PERSIST, FlagRestartIntFlt = RESTART,
         FlagDbFlt = FROM_DATABASE, FlagPlayerFlt = FROM_PLAYER, FlagRecorderFlt = FROM_RECORDER,
+        /// <summary>
+        /// Caller spelling (047): the note-type mask of its clip and tag queries, matching notes of
+        /// every type (the databases keep a note when it shares a bit with the mask).
+        /// </summary>
+        WholeWord = ALL,
     }
 
 }
