@@ -13,7 +13,7 @@ public abstract class RCCustomEventServiceBase : RCDeviceEventSourceBase, IRCCus
     /// Initializes a new instance of the <c>RCCustomEventServiceBase</c> class.
     /// </summary>
     protected RCCustomEventServiceBase()
-        : base(typeof(IRCCustomEventService), RCConst.Devices_Type_EventSource)
+        : base(typeof(IRCCustomEventService), RCDevConst.Types.EventSource)
     {
     }
 

@@ -1,7 +1,6 @@
 using System;
 
 using JaldeMex.CCTV.Layout;
-using JaldeMex.CCTV.Layout.LayoutManipulation;
 using Galvoza.NetMedEx.Utility;
 
 namespace JaldeMex.CCTV.NetDevice

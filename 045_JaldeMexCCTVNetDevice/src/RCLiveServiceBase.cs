@@ -12,7 +12,7 @@ public abstract class RCLiveServiceBase : RCDeviceEventSourceBase, IRCLiveServic
     /// Initializes a new instance of the <c>RCLiveServiceBase</c> class.
     /// </summary>
     protected RCLiveServiceBase()
-        : base(typeof(IRCLiveService), RCConst.Devices_Type_Camera)
+        : base(typeof(IRCLiveService), RCDevConst.Types.Camera)
     {
     }
 
@@ -26,17 +26,17 @@ public abstract class RCLiveServiceBase : RCDeviceEventSourceBase, IRCLiveServic
     {
         // Credentials are added only when the device has them set, so a device without a username
         // or password contributes no entry.
-        RCParam p = Device.GetParam(RCConst.Devices_Param_Username_String);
+        RCParam p = Device.GetParam(RCDevConst.Params.LoginName);
         if (p != null)
         {
             list.Add(p);
         }
-        p = Device.GetParam(RCConst.Devices_Param_Password_String);
+        p = Device.GetParam(RCDevConst.Params.LoginPass);
         if (p != null)
         {
             list.Add(p);
         }
-        p = Device.GetParam(RCConst.Devices_Param_PtzEnabledIndexes_StringArray);
+        p = Device.GetParam(RCDevConst.Params.PtzEnabledIndexes);
         if (p != null)
         {
             // Is there a PTZ service with this index?
@@ -51,7 +51,7 @@ public abstract class RCLiveServiceBase : RCDeviceEventSourceBase, IRCLiveServic
                 IRCDeviceSource source = Device.GetService(typeof(IRCPtzService)) as IRCDeviceSource;
                 if (source != null)
                 {
-                    list.Add(new RCParam(RCConst.Devices_Param_AssociatedPtzUnit_String, source.GetDeviceID(index)));
+                    list.Add(new RCParam(RCDevConst.Params.AssociatedPtzUnit, source.GetDeviceID(index)));
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace JaldeMex.CCTV.NetDevice
     /// <summary>
     /// Base class for service implementations.
     /// </summary>
-    public abstract class RCNetServiceBase : Galvoza.NetMedEx.Utility.BaseAsync, JaldeMex.CCTV.IRCNetDevService
+    public abstract class RCNetServiceBase : global::Galvoza.NetMedEx.Utility.BaseAsync, JaldeMex.CCTV.IRCNetDevService
     {
         private RCNetDeviceBase m_device;
         private RCNetServiceProxy m_proxy;

@@ -15,7 +15,7 @@ public abstract class RCOutputServiceBase : RCDeviceSourceBase, IRCOutputService
     /// This is a protected type to ensure nothing other than the base device will extend its scope
     /// </remarks>
     protected RCOutputServiceBase()
-        : base(typeof(IRCOutputService), RCConst.Devices_Type_Output)
+        : base(typeof(IRCOutputService), RCDevConst.Types.Output)
     {
     }
 

@@ -52,16 +52,16 @@ namespace JaldeMex.CCTV.NetDevice
 
 		protected override void GetDeviceParams(int index, List<RCParam> list, bool isNew) 
 		{
-			RCParam param = Device.GetParam(RCDevConst.Params.Username);
+			RCParam param = Device.GetParam(RCDevConst.Params.LoginName);
 			if (param != null)
 				list.Add(param);
 
-			param = Device.GetParam(RCDevConst.Params.Password);
+			param = Device.GetParam(RCDevConst.Params.LoginPass);
 			if (param != null)
 				list.Add(param);
 
 			// Each PTZ device allows a single lease.
-			param = new RCParam(RCDevConst.Params.MaxLeaseCount, 1);
+			param = new RCParam(RCConst.CoreParams.MaxLeaseCount, 1);
 			if (param != null)
 				list.Add(param);
 

@@ -44,12 +44,12 @@ public abstract class RCStateServiceBase : RCNetServiceBase, IRCStateService
     /// <summary>
     /// Starts the state management
     /// </summary>
-    public abstract void Start();
+    public virtual void Start() { }
 
     /// <summary>
     /// Stops the state management
     /// </summary>
-    public abstract void Stop();
+    public virtual void Stop() { }
 
     #endregion
 }

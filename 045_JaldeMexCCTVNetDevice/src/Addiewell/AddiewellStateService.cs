@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Galvoza.Core.Diag;
 
 namespace JaldeMex.CCTV.NetDevice.Addiewell {
     /// <summary>

@@ -23,7 +23,7 @@ internal sealed class CamusteelCustomService : RCCustomEventServiceBase
         // from this identifier.
         return new string[]
         {
-            "RapidCCTV.Event.CustomEvent"
+            "PelviVel.Event.CustomEvent"
         };
     }
 

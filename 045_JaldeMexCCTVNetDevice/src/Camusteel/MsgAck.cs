@@ -2,6 +2,8 @@ using System.Text;
 
 namespace JaldeMex.CCTV.NetDevice.Camusteel
 {
+	using JaldeMex.CCTV.NetDevice.Coulags;
+
 	[CamusteelMsgAttribute("ACK")]
 	[CamusteelMsgAttribute("NACK")]
 	public class MsgAck : MsgBase

@@ -7,6 +7,8 @@ using System.IO.Ports;
 
 namespace JaldeMex.CCTV.NetDevice.Camusteel
 {
+	using JaldeMex.CCTV.NetDevice.Coulags;
+
 	[CamusteelMsgAttribute("TRANSPARENT")]
 	[CamusteelMsgAttribute("WATCHDOG_ACK")]
 	[CamusteelMsgAttribute("WATCHDOG")]
@@ -196,7 +198,7 @@ namespace JaldeMex.CCTV.NetDevice.Camusteel
 
 		public Alarm Alarm
 		{
-			get { return new Alarm(m_fields); }
+			get { return new Alarm(Serialise()); }
 		}
 
 		public Indication Indication

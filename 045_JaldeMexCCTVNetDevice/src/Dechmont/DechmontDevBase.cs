@@ -47,7 +47,7 @@ namespace JaldeMex.CCTV.NetDevice.Dechmont
                     // CommsLost is raised only when the state changes, not on every failed check.
                     if (m_stateSvc.GetState(RCConst.DevStates.Connected)) {
                         m_stateSvc.SetState(RCConst.DevStates.Connected, false);
-                        RaiseEvent(DeviceID, RCConst.CoreEvents.CommsLost);
+                        RaiseEvent(DeviceID, RCDevConst.Events.CommsLost);
                     }
 
                     return false;
@@ -57,7 +57,7 @@ namespace JaldeMex.CCTV.NetDevice.Dechmont
             // Didn't exit if not connected - we are fine
             if (!m_stateSvc.GetState(RCConst.DevStates.Connected)) {
                 m_stateSvc.SetState(RCConst.DevStates.Connected, true);
-                RaiseEvent(DeviceID, RCConst.CoreEvents.CommsRestored);
+                RaiseEvent(DeviceID, RCDevConst.Events.CommsRestored);
             }
 
             return true;

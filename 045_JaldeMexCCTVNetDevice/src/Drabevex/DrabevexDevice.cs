@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Galvoza.Core.DataConn;
-using Galvoza.Core.Diag;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.RTSP;
 using Galvoza.Core.Media.RTP;

@@ -28,7 +28,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
         /// how the system identifies this device type.
         /// </summary>
         public const string DevTypeID = "37C4FC6BFEB54280A003D94A1F588E3C";
-        public const string DevSubType = "RapidCCTV.Devices.SubType.DVR";
+        public const string DevSubType = "PelviVel.Devices.SubType.DVR";
         public const int DefaultPollMS = 1000;
 
         #region Members
@@ -152,7 +152,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
             HttpClientSession hcs = null;
             string paramTarget = string.Format("/ad_variable.cgi?variable={0}&type=http", paramName);
             try {
-                hcs = new HttpClientSession(new NetNode(NetworkAddress + ":80"), null, false, Username, Password);
+                hcs = new HttpClientSession(new NetNode(NetworkPort != -1 ? FullNetworkAddress : NetworkAddress + ":80"), null, false, Username, Password);
                 WebMsgResponse msgResp = hcs.GetResponse(paramTarget);
 
                 // Any failed request or non-200 response throws, which the constructor treats as a
@@ -183,6 +183,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
                 while (!IsDisposed && !IsDisposing) {
                     try {
                         m_lastPollUtc = DateTime.UtcNow;
+                        FireLiveEvents();
                     }
                     catch (ThreadAbortException) {
                         // The thread has been explicitly killed - do any necessary cleanup and quit
@@ -220,7 +221,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
             string historicTarget = string.Format("/events.cgi?mode=read&format=csv&time={0}&range={1}", startTime, timeRange);
             List<HHAlarm> alarms = null;
             try {
-                hcs = new HttpClientSession(new NetNode(NetworkAddress + ":80"), null, false, Username, Password);
+                hcs = new HttpClientSession(new NetNode(NetworkPort != -1 ? FullNetworkAddress : NetworkAddress + ":80"), null, false, Username, Password);
                 WebMsgResponse msgResp = hcs.GetResponse(historicTarget);
 
                 if (msgResp == null || msgResp.WebResponse == null || msgResp.WebResponse.StatusCode != (uint)HttpStatusCode.OK || msgResp.WebResponse.Content == null)
@@ -241,7 +242,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
             // newest one may be returned again, and the ID check below skips them.
             string pollTarget = string.Format("/events.cgi?mode=read&format=csv&time={0}", m_lastTimestamp);
             try {
-                hcs = new HttpClientSession(new NetNode(NetworkAddress + ":80"), null, false, Username, Password);
+                hcs = new HttpClientSession(new NetNode(NetworkPort != -1 ? FullNetworkAddress : NetworkAddress + ":80"), null, false, Username, Password);
                 WebMsgResponse msgResp = hcs.GetResponse(pollTarget);
 
                 if (msgResp == null || msgResp.WebResponse == null || msgResp.WebResponse.StatusCode != (uint) HttpStatusCode.OK || msgResp.WebResponse.Content == null)
@@ -372,7 +373,7 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
                 return;
             }
 
-            string devEvent = RCConst.CoreEvents.TriggerAlarm;
+            string devEvent = RCDevConst.Events.TriggerAlarm;
             if (!m_trigSvc.CanRaiseEvent(alarm.Input, devEvent)) {
                 LOG.INFO(true, "Ignoring alarm {0} for input {1}", devEvent, alarm.Input);
                 return;

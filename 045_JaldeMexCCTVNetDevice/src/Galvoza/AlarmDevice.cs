@@ -1,6 +1,5 @@
 using System;
 using JaldeMex.CCTV;
-using JaldeMex.CCTV.Data;
 using System.Timers;
 
 namespace JaldeMex.CCTV.NetDevice.Galvoza
@@ -115,7 +114,7 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
 					RCConst.MceEvent.TriggerAlarm,
 					RCConst.MceEvent.VideoLost,
 					RCConst.MceEvent.VideoRestored,
-					RCConst.CoreEvents.CustomEvent
+					RCConst.CoreEvents.CustomEventRoot
 				}; }
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using JaldeMex.CCTV.Data;
 
 namespace JaldeMex.CCTV.NetDevice.Galvoza
 {

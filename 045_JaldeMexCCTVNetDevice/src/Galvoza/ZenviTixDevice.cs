@@ -524,14 +524,14 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
                 switch (nvrRec.JobUserData)
                 {
                     case SpotRecUserData:
-                        recType = RCSchedType.SpotRec;
+                        recType = RCSchedType.Spot;
                         break;
                     case EventRecUserData:
-                        recType = RCSchedType.EventSched;
+                        recType = RCSchedType.Event;
                         jobID = nvrRec.JobID;
                         break;
                     default:
-                        recType = RCSchedType.Linear;
+                        recType = RCSchedType.Block;
                         jobID = nvrRec.JobID;
                         break;
                 }

@@ -103,8 +103,8 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 				// Enable the transport
 				m_msgTransport.IsEnabled = true;
 
-				// Request connection
-				return RequestConnection();
+				// Request connection, then ask for the async alarm messages
+				return RequestConnection() && RegisterForEvents();
 			}
 			catch (Exception)
 			{
@@ -130,7 +130,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 				try
 				{
 					// Send request
-					if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.KTIP_CONNECTION_REQUEST))
+					if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.CONNECTION_REQUEST_REPLY))
 						return false;
 
 					// Ensure message type received
@@ -279,7 +279,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 
 			try
 			{
-				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.KTIP_SET_ASYNC_MESSAGE_MASK))
+				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.SET_ASYNC_MESSAGE_MASK_REPLY))
 					return false;
 
 				// Ensure message type received
@@ -322,23 +322,23 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 				{
 					// Each reply is parsed from the transport's current content offset and size,
 					// so this must run before the transport reads the next message.
-					case KTMsgType.KTIP_GET_MINI_H_FOR_VOL_B:
+					case KTMsgType.MULTI_VOLUME_MINIHEADER_REPLY:
 						KTMiniHeaderBlockDataReply mh = new KTMiniHeaderBlockDataReply(ktmsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 						msgRsp.ResponseMessage = mh;
 						break;
-					case KTMsgType.KTIP_CAMERA_TITLE_REQ:
+					case KTMsgType.CAMERA_TITLE_REPLY:
 						KTCameraTitleRequestReply ct = new KTCameraTitleRequestReply(ktmsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 						msgRsp.ResponseMessage = ct;
 						break;
-					case KTMsgType.KTIP_CONNECTION_REQUEST:
+					case KTMsgType.CONNECTION_REQUEST_REPLY:
 						KTConnectionRequestReply cr = new KTConnectionRequestReply(ktmsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 						msgRsp.ResponseMessage = cr;
 						break;
-					case KTMsgType.KTIP_REQ_MULTI_VOL_INFO:
+					case KTMsgType.MULTI_VOLUME_INFO_REPLY:
 						KTMultiVolumeInformationReply mi = new KTMultiVolumeInformationReply(ktmsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 						msgRsp.ResponseMessage = mi;
 						break;
-					case KTMsgType.KTIP_SET_ASYNC_MESSAGE_MASK:
+					case KTMsgType.SET_ASYNC_MESSAGE_MASK_REPLY:
 						KTSetAsyncMessageReply am = new KTSetAsyncMessageReply();
 						msgRsp.ResponseMessage = am;
 						break;
@@ -394,7 +394,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 
 				try
 				{
-					if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.KTIP_CAMERA_TITLE_REQ))
+					if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.CAMERA_TITLE_REPLY))
 						return false;
 
 					// Ensure message type received
@@ -434,7 +434,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 			MsgRspHandler					rspHandler = new MsgRspHandler();
 			try
 			{
-				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.KTIP_GET_MINI_H_FOR_VOL_B))
+				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.MULTI_VOLUME_MINIHEADER_REPLY))
 					return false;
 
 				// Ensure message type received
@@ -467,7 +467,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 			KTMultiVolumeInfoRequest		ctrlMsg = new KTMultiVolumeInfoRequest();
 			try
 			{
-				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.KTIP_REQ_MULTI_VOL_INFO))
+				if(!SendControlMessage(ctrlMsg, rspHandler, KTMsgType.MULTI_VOLUME_INFO_REPLY))
 					return false;
 
 				// Ensure message type received

@@ -12,7 +12,6 @@ using Galvoza.Core.Data;
 
 using JaldeMex.CCTV.NetDevice;
 
-using NetMedEx.Chardonnay;
 
 namespace JaldeMex.CCTV.NetDevice.Lanririx
 {

@@ -6,7 +6,6 @@ using Galvoza.Core.Data;
 
 using JaldeMex.CCTV.NetDevice;
 
-using NetMedEx.Chardonnay;
 namespace JaldeMex.CCTV.NetDevice.Lanririx
 {
     /// <summary>
@@ -18,7 +17,7 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
     [RCDevConfigNetworkAddress(2)]
     [RCDevConfigUsername(0, false)]
     [RCDevConfigPassword(1, false)]
-    [RCDevConfigCodec(3, new string[] { RCConstLookup.VideoCodecs.MPEG4, RCConstLookup.VideoCodecs.Mjpeg })]
+    [RCDevConfigCodec(3, new string[] { "MPEG4", "MJPEG" })]
     internal sealed class LanririxDevice : LanririxDevBase
     {
         public const string DevTypeID = "795A6F061FEE4b8bA188BAED6EB3679C";
@@ -43,7 +42,7 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
             // " 01".
             return string.Format("{0}/{1}/{2} {3:00}",
                  FullName, RCConstLookup.GetLocalizedPlural(RCConstLookup.DeviceTypeNames.Camera),
-                 RCConstLookup.GetLocalized(RCConstLookup.DeviceDescName.Input),
+                 RCConstLookup.GetLocalized(RCConstLookup.Descriptions.Input),
                  index + 1);
         }
 

@@ -1,4 +1,3 @@
-using NetMedEx.Chardonnay;
 
 namespace JaldeMex.CCTV.NetDevice.Lanririx
 {

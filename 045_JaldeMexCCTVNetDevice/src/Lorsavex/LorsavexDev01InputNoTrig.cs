@@ -14,7 +14,7 @@ namespace JaldeMex.CCTV.NetDevice.Lorsavex
 		public const string DevTypeID = "E1A7A9C9CA53493790D6D1D944B944DC";
 
 		#region RCDevice Types
-		public const string DevSubType = RCDevTypeConst.Encoder;
+		public const string DevSubType = RCDevConst.SubTypes.Encoder;
 		#endregion
 
 		#region Device Installation

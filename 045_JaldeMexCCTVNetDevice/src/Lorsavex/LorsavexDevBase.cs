@@ -77,7 +77,7 @@ namespace JaldeMex.CCTV.NetDevice.Lorsavex
 		/// </summary>
 		private void OnBioTriggerEvent( object sender, global::Galvoza.Shared.Events.EventListenerArgs args )
 		{
-			string evt = RCConst.TrigEvents.TriggerAlarm;
+			string evt = RCDevConst.Events.TriggerAlarm;
 			for( int index = 0; index < m_trigSvc.Count; ++index )
 			{
 				if( m_trigSvc.TriggerTarget( index ) == args.Source )
@@ -117,18 +117,18 @@ namespace JaldeMex.CCTV.NetDevice.Lorsavex
 			}
 			catch( Exception )
 			{
-				if( m_stateSvc.GetState( RCConst.States.Connected ) )
+				if( m_stateSvc.GetState( RCDevConst.States.Connected ) )
 				{
-					m_stateSvc.SetState( RCConst.States.Connected, false );
+					m_stateSvc.SetState( RCDevConst.States.Connected, false );
 					this.RaiseEvent( DeviceID, RCConst.General.CommsLost );
 				}
 				if( response != null ) response.Close();
 				return false;
 			}
 			if( response != null ) response.Close();
-			if( !m_stateSvc.GetState( RCConst.States.Connected ) )
+			if( !m_stateSvc.GetState( RCDevConst.States.Connected ) )
 			{
-				m_stateSvc.SetState( RCConst.States.Connected, true );
+				m_stateSvc.SetState( RCDevConst.States.Connected, true );
 				RaiseEvent( DeviceID, RCConst.General.CommsRestored );
 			}
 			return true;

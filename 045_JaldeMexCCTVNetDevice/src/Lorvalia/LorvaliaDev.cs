@@ -179,7 +179,7 @@ namespace JaldeMex.CCTV.NetDevice.Lorvalia
 		public const string DevTypeID = "27BA14D72EAC408c90D67BE33F8BBD3C";
 
 		#region RCDevice Types
-		public const string DevSubType = RCDevTypeConst.Encoder;
+		public const string DevSubType = RCDevConst.SubTypes.Encoder;
 		#endregion
 
 		#region Device Installation

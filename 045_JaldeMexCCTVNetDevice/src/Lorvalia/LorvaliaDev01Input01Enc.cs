@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using JaldeMex.CCTV.Data;
 
 namespace JaldeMex.CCTV.NetDevice.Lorvalia
 {

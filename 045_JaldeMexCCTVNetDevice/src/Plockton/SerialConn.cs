@@ -2,7 +2,7 @@ namespace JaldeMex.CCTV.NetDevice.Plockton
 {
 	using System.Text;
 	using System;
-	using Galvoza.Core.DataConn;
+	using global::Galvoza.Core.DataConn;
 	using System.IO.Ports;
 
     /// <summary>

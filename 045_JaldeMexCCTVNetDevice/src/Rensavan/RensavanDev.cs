@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Net;
 using Galvoza.Core.DataConn;
-using Galvoza.Core.Diag;
 using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
 using Galvoza.Core.Utilities;

@@ -170,7 +170,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
                                 return;
                             }
 
-                            RaiseEvent( "PelviVel.Devices.Event.TriggerAlarm", i );
+                            RaiseEvent( m_trigSvc.GetDeviceID( i ), "PelviVel.Devices.Event.TriggerAlarm" );
                         }
                     }
                     break;
@@ -203,7 +203,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				EVENT_MULTICAST ) as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
 
 			// And on the port we are listening on
 			opWebRequest = 
@@ -212,14 +212,14 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				EVENT_PORT ) as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
       
 			// Enable multicast for the device
 			opWebRequest = WebRequest.Create( "http://" + NetworkAddress + 
 				"/nvc-cgi/admin/param.cgi?action=update&group=Event.Notify.multicast&enable=yes" ) as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
 
 			// Enable multicasting of trigger events
 			opWebRequest = 
@@ -227,7 +227,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				"/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.di&multicast=yes") as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
 
 			// Enable multicasting of video events
 			opWebRequest = 
@@ -235,7 +235,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				"/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.video&multicast=yes") as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
 
 			// Enable multicasting of motion events
 			opWebRequest = 
@@ -243,7 +243,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				"/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.md&multicast=yes") as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
 
 			// Disable multicasting of health events
 			opWebRequest = 
@@ -251,7 +251,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 				"/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.health&multicast=no") as HttpWebRequest;
 			opWebRequest.KeepAlive = false;
 			opWebRequest.Credentials = new NetworkCredential( Username, Password );
-			opWebRequest.GetResponse();
+			opWebRequest.GetResponse().Close();
         }
 
 		private void RaiseEvent( string strEvType, int nStreamNo )

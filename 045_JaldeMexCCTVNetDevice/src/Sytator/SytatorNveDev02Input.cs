@@ -15,7 +15,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 	{
 		// Members
 		public const string DevTypeID = "E052FF600EE740f49E41CCD91D313530";
-        public const string DevSubType  = "RapidCCTV.Devices.SubType.Camera";
+        public const string DevSubType  = "PelviVel.Devices.SubType.Camera";
 		// The PTZ service is built after the base constructor, using the same input and encoder
 		// counts.
 		public const int VideoInputs = 2;

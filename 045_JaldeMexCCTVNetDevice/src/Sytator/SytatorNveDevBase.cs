@@ -7,7 +7,6 @@ using System.IO;
 using Galvoza.Core;
 using Galvoza.Core.Data;
 using JaldeMex.CCTV.NetDevice;
-using NetMedEx.Chardonnay;
 
 namespace JaldeMex.CCTV.NetDevice.Sytator
 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Galvoza.Taldazo;
 
 
 namespace JaldeMex.CCTV.NetDevice.Taldazo

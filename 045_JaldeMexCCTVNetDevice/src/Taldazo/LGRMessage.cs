@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Galvoza.Core.Messaging;
+using Galvoza.Taldazo;
 
 namespace JaldeMex.CCTV.NetDevice.Taldazo
 {
@@ -84,7 +85,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
 			{
 				return false;
 			}
-			if(LGRMsgType.LGR_NOTDEFINED == m_msgType)
+			if(LGRMsgType.LGR_UNKNOWN == m_msgType)
 			{
 				if(0xbf != arrBytes[nOffset] && 0xcf != arrBytes[nOffset])
 				{

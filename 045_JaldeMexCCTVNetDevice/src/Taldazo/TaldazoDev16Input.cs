@@ -4,14 +4,15 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
     using System.Threading;
     using System.Collections;
 
-    using Galvoza.Core;
-    using Galvoza.Core.DataConn;
-    using Galvoza.Core.Messaging;
-    using Galvoza.Core.Utilities;
+    using global::Galvoza.Core;
+    using global::Galvoza.Core.DataConn;
+    using global::Galvoza.Core.Messaging;
+    using global::Galvoza.Core.Utilities;
 
     using JaldeMex.CCTV;
 
-    using Galvoza.Shared;
+    using global::Galvoza.Shared;
+    using global::Galvoza.Taldazo;
 
     /// <summary>
     /// This provides the functionality to manage a single 16x input device from Taldazo.
@@ -73,7 +74,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
         /// </summary>
         private Hashtable m_PendingRequests = Hashtable.Synchronized(new Hashtable());
         private MessageTransport m_msgTransport;
-        private NDGUID m_sessionPassport;
+        private global::Galvoza.Taldazo.NDGUID m_sessionPassport;
         private TaldazoSessionState m_sessionState;
         private NetNode m_remoteEndPoint, m_localEndPoint;
         private LGRServerInfoRespMessage m_lastSrvInfo;

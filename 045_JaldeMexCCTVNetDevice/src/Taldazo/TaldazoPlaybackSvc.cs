@@ -142,7 +142,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
             // BitConverter uses the machine's byte order, so the UTime is built from the raw
             // 64-bit value in that order.
             byte[] aFileTimeBytes = BitConverter.GetBytes(nUTime);
-            Galvoza.Core.Messaging.UTime uTime = new Galvoza.Core.Messaging.UTime(aFileTimeBytes);
+            global::Galvoza.Core.Messaging.UTime uTime = new global::Galvoza.Core.Messaging.UTime(aFileTimeBytes);
             return uTime.ActualDateTime;
         }
 
@@ -300,8 +300,8 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
                     for (int nIndex = 0; nIndex < camItems[0].TIItems.Length; nIndex++)
                     {
                         TIITEM tiItem = camItems[0].TIItems[nIndex];
-                        Galvoza.Core.Messaging.UTime startUTime = new Galvoza.Core.Messaging.UTime(BitConverter.GetBytes(tiItem.StartTime));
-                        Galvoza.Core.Messaging.UTime endUTime = new Galvoza.Core.Messaging.UTime(BitConverter.GetBytes(tiItem.EndTime));
+                        global::Galvoza.Core.Messaging.UTime startUTime = new global::Galvoza.Core.Messaging.UTime(BitConverter.GetBytes(tiItem.StartTime));
+                        global::Galvoza.Core.Messaging.UTime endUTime = new global::Galvoza.Core.Messaging.UTime(BitConverter.GetBytes(tiItem.EndTime));
                         LOG.DEBUG(false, "EventStartTime {0} EventEndTime {1}", startUTime.ActualDateTime.ToString(), endUTime.ActualDateTime.ToString());
                      
                         for (int nEventIndex = 0; nEventIndex < tiItem.EventCount; nEventIndex++)

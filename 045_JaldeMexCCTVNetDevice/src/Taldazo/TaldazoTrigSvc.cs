@@ -1,4 +1,3 @@
-using JaldeMex.CCTV.NetDevInterface;
 
 namespace JaldeMex.CCTV.NetDevice.Taldazo
 {

@@ -59,7 +59,7 @@ internal sealed class UphallDev01Input : UphallDevBase
     {
         // The setup page link is built from NetworkAddress as it stands when the constructor runs.
         // A later change to the address does not rebuild it.
-        JaldeMex.CCTV.RCParam param = new JaldeMex.CCTV.RCParam(JaldeMex.CCTV.RCConst.Devices_Param_ConfigUrl_String, String.Format("http://{0}/setup/config.html", NetworkAddress));
+        JaldeMex.CCTV.RCParam param = new JaldeMex.CCTV.RCParam(JaldeMex.CCTV.RCDevConst.Params.ConfigUrl, String.Format("http://{0}/setup/config.html", NetworkAddress));
         SetParam(param);
     }
 }

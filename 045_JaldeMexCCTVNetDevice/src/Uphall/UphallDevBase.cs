@@ -163,10 +163,10 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
 
                 // HTTP framing is enabled and redirects are not followed, so a redirect reply
                 // reaches OnSendEvent unchanged.
-                uint tcpProtOptions = (uint)TcpProtocolOptions.Http; //enable HTTP
-                tcpProtOptions |= (uint)TcpProtocolOptions.NoRedir; //disable follow redirection
+                uint tcpProtOptions = 0x1; //enable HTTP
+                tcpProtOptions |= 0x10000; //disable follow redirection
 
-                WebMessage channelMsg = new WebMessage((uint)WebMethod.Post, 0, this.m_node.ToString(), "/cgi-bin/admin/ctrlevent.cgi?channel=0", WebMsgUrlType.Absolute.ToString(), tcpProtOptions);
+                WebMessage channelMsg = new WebMessage((uint)MethodType.MT_POST, 0, this.m_node.ToString(), "/cgi-bin/admin/ctrlevent.cgi?channel=0", WebMsgUrlType.HTTP.ToString(), tcpProtOptions);
                 channelMsg.AddHeaderField((uint)FieldType.host, this.m_node.ToString());
                 channelMsg.AddHeaderField((uint)FieldType.useragent, "CS HTTP Client (" + AssemblyVersion.Version + ")");
                 if (this.m_sendFields != null)
@@ -180,7 +180,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 // non-null.
                 if ((this.Username != null) && (this.Password != null))
                 {
-                    string authString = WebMessage.GenerateAuthorisation(WebAuthentication.Basic, channelMsg.MethodName, null, "/cgi-bin/admin/ctrlevent.cgi?channel=0", null, null, this.Username, this.Password);
+                    string authString = WebMessage.GenerateAuthorisation(WebAuthentication.AUTH_BASIC, channelMsg.MethodName, null, "/cgi-bin/admin/ctrlevent.cgi?channel=0", null, null, this.Username, this.Password);
                     channelMsg.AddHeaderField((uint)FieldType.authorization, authString);
                 }
 

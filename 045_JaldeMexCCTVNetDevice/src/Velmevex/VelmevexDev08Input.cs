@@ -1,11 +1,8 @@
-using NetMedEx.Chardonnay;
 
 using Galvoza;
 using Galvoza.Core;
 using Galvoza.Shared;
 using Galvoza.Core.Data;
-using Galvoza.Shared.Request;
-using Galvoza.Shared.ManagementServices.DioMgr;
 
 
 

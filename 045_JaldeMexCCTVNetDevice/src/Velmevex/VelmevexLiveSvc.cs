@@ -49,10 +49,10 @@ internal class VelmevexLiveSvc : RCLiveServiceBase
         // Every input offers the same four events, whatever the index.
         return new string[]
         {
-            RCConst.Devices_Event_MotionDetection,
-            RCConst.Devices_Event_MotionStopped,
-            RCConst.Devices_Event_VideoLost,
-            RCConst.Devices_Event_VideoRestored
+            RCDevConst.Events.MotionDetection,
+            RCDevConst.Events.MotionStopped,
+            RCDevConst.Events.VideoLost,
+            RCDevConst.Events.VideoRestored
         };
     }
 

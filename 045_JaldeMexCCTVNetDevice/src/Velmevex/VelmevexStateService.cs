@@ -11,8 +11,8 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
 
 		public VelmevexStateService()
 		{
-			m_stateMap[RCConst.States.Connected] = false;
-			m_stateMap[RCConst.States.Running] = false;
+			m_stateMap[RCDevConst.States.Connected] = false;
+			m_stateMap[RCDevConst.States.Running] = false;
 		}
 
 		public override void SetState( string stateName, bool state )

@@ -1,4 +1,3 @@
-using JaldeMex.CCTV.Data;
 
 namespace JaldeMex.CCTV.NetDevice.Welvara
 {

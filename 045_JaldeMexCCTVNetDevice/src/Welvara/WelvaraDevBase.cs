@@ -8,7 +8,7 @@ namespace JaldeMex.CCTV.NetDevice.Welvara
 	internal abstract class WelvaraDevBase : RCNetDeviceBase
 	{
 		#region RCDevice Types
-		public const string DevSubType = RCDevTypeConst.Camera;
+		public const string DevSubType = RCDevConst.SubTypes.Camera;
 		#endregion
 
 		private WelvaraLiveService m_liveSvc;
@@ -48,17 +48,17 @@ namespace JaldeMex.CCTV.NetDevice.Welvara
 				reply = m_ping.Send( NetworkAddress );
 				if( reply.Status != IPStatus.Success )
 				{
-					if( m_stateSvc.GetState( RCConst.States.Connected ) )
+					if( m_stateSvc.GetState( RCDevConst.States.Connected ) )
 					{
-						m_stateSvc.SetState( RCConst.States.Connected, false );
+						m_stateSvc.SetState( RCDevConst.States.Connected, false );
 						RaiseEvent( DeviceID, RCConst.General.CommsLost );
 					}
 					return false;
 				}
 			}
-			if( !m_stateSvc.GetState( RCConst.States.Connected ) )
+			if( !m_stateSvc.GetState( RCDevConst.States.Connected ) )
 			{
-				m_stateSvc.SetState( RCConst.States.Connected, true );
+				m_stateSvc.SetState( RCDevConst.States.Connected, true );
 				RaiseEvent( DeviceID, RCConst.General.CommsRestored );
 			}
 			return true;

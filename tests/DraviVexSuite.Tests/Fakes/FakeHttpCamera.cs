@@ -27,6 +27,9 @@ namespace DraviVexSuite.Tests.Fakes
 				m_strAuth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(strUser + ":" + strPassword));
 		}
 
+		/// <summary>Closes each connection after its first reply, as HTTP/1.0 servers do.</summary>
+		public bool CloseAfterReply { get; set; }
+
 		/// <summary>Push parts sent so far, over all connections.</summary>
 		public int PartsSent { get { return m_nPartsSent; } }
 
@@ -112,6 +115,8 @@ namespace DraviVexSuite.Tests.Fakes
 					Write(stream, "HTTP/1.1 404 Not Found", "text/plain", new byte[0]);
 				else
 					reply(stream);
+				if (CloseAfterReply)
+					break;
 			}
 		}
 

@@ -185,12 +185,18 @@ namespace JaldeMex.CCTV
 		/// </summary>
 		public RCDevConfigUsernameAttribute(int tabIndex, bool required)
 			: base(RCConstLookup.GetLocalized("PelviVel.Devices.Param.Username.String") + " :", tabIndex, "PelviVel.Devices.Param.Username.String", required) { }
+
+		public RCDevConfigUsernameAttribute(int tabIndex)
+			: this(tabIndex, false) { }
 	}
 		
 	public class RCDevConfigPasswordAttribute : RCDevConfigAttribute
 	{
 		public RCDevConfigPasswordAttribute(int tabIndex, bool required)
 			: base(RCConstLookup.GetLocalized("PelviVel.Devices.Param.Password.String") + ":", tabIndex, "PelviVel.Devices.Param.Password.String", required) { }
+
+		public RCDevConfigPasswordAttribute(int tabIndex)
+			: this(tabIndex, false) { }
 	}
 		
 	public class RCDevConfigNetworkAddressAttribute : RCDevConfigAttribute
