@@ -1,12 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net.Sockets;
-using Galvoza.Core.AccessLoader.Guts;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.NetMedEx.Utility.Logging;
-using PelviVel.Interface.Server;
-using PelviVel.SAL;
 
 namespace JaldeMex.CCTV
 {

@@ -406,18 +406,18 @@ namespace JaldeMex.CCTV.Server
             {
                 try
                 {
-                    // Turns URL slashes into Windows separators. For example, "/img/a.png" becomes
-                    // "\img\a.png".
-                    string file = m_url.Replace('/', '\\');
-                    if (file.Equals("\\"))
+                    // Turns URL slashes into the platform's separators. For example, "/img/a.png"
+                    // becomes "\img\a.png" on Windows.
+                    string file = m_url.Replace('/', Path.DirectorySeparatorChar);
+                    if (file.Equals(Path.DirectorySeparatorChar.ToString()))
                     {
-                        if (File.Exists(m_docRoot + "\\index.html"))
+                        if (File.Exists(m_docRoot + Path.DirectorySeparatorChar + "index.html"))
                         {
-                            file = "\\index.html";
+                            file = Path.DirectorySeparatorChar + "index.html";
                         }
-                        else if (File.Exists(m_docRoot + "\\index.htm"))
+                        else if (File.Exists(m_docRoot + Path.DirectorySeparatorChar + "index.htm"))
                         {
-                            file = "\\index.htm";
+                            file = Path.DirectorySeparatorChar + "index.htm";
                         }
                     }
 
@@ -431,7 +431,7 @@ namespace JaldeMex.CCTV.Server
                     {
                         // Drops the leading separator so Path.Combine does not treat the path as
                         // rooted and discard m_docRoot.
-                        int pos = file.IndexOf('\\');
+                        int pos = file.IndexOf(Path.DirectorySeparatorChar);
                         if (pos >= 0)
                         {
                             file = file.Substring(pos + 1);

@@ -319,6 +319,7 @@ namespace JaldeMex.CCTV.Server
                 DefVal("PelviVel.Mapping.Param.HttpKeepAliveThreshold.Integer", 128).AsInt32,
                 DefVal("PelviVel.Mapping.Param.HttpMaxRequests.Integer", 512).AsInt32,
                 DefVal("PelviVel.Mapping.Param.HttpRxTimeout.TimeSpan", TimeSpan.FromSeconds(10.0)).AsTimeSpan);
+            m_webServer.ValidatingHeaders += OnValidatingHeaders;
         }
 
         #endregion

@@ -27,7 +27,7 @@ namespace JaldeMex.CCTV.Server
         public const string MapIndexPage = "index.htm";
 		public const string MapPageSuffix = ".htm";
 		public const string MapPagePattern = "*.htm";
-        public const string XPathQueryPattern = "//{0}:body//{0}:object[starts-with(@classid,{1})][{0}:param[@name='ObjectID']]";
+        public const string XPathQueryPattern = "//{0}:body//{0}:object[starts-with(@classid,'{1}')][{0}:param[@name='ObjectID']]";
 
         private static readonly string MapControlDllName = Path.GetFileName(typeof(RCMapApplet).Assembly.Location);
         private static readonly string MapAlarmTypeName = typeof(RCMapAlarm).FullName;

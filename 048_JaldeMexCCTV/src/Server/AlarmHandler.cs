@@ -150,7 +150,7 @@ namespace JaldeMex.CCTV.Server
 				// for each condition within that filter, add the
 				// timelimit and the filter to the map
 				// this thing could be made MUCH quicker with a HashList<K,V> :-(
-				foreach( RCAlarmFilter.Condition cond in filter )
+				foreach( RCAlarmFilter.Condition cond in filter.Conditions )
 				{
 					// The lock is re-entrant for the same thread, so taking it again inside
 					// AddCondition does not deadlock.
@@ -174,7 +174,7 @@ namespace JaldeMex.CCTV.Server
 					return;
 				}
 
-				foreach( RCAlarmFilter.Condition cond in filter )
+				foreach( RCAlarmFilter.Condition cond in filter.Conditions )
 				{
 					DropCondition( cond );
 				}

@@ -10,15 +10,11 @@ namespace JaldeMex.CCTV.Server
     private DateTime m_lastFiredUtc = DateTime.MinValue;
 
     /// <summary>
-    /// Registers each condition with AlarmHandler before the filter is stored, so hit counts can be
-    /// asked for these conditions.
+    /// Created by AlarmHandler.AddCondition; AlarmHandler.RegisterFilter adds each of the filter's conditions.
     /// </summary>
     public FilterHandler(RCAlarmFilter filter)
     {
       ParamCheck.NotNull(filter);
-
-      foreach (RCAlarmFilter.Condition cond in filter.Conditions)
-        AlarmHandler.AddCondition(cond);
 
       m_filter = filter;
     }

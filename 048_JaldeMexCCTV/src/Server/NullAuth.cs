@@ -1,6 +1,4 @@
 using System;
-using PelviVel.Common;
-using PelviVel.Activation;
 
 namespace JaldeMex.CCTV.Server
 {

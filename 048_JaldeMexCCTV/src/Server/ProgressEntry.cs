@@ -3,10 +3,7 @@ using Galvoza.NetMedEx.Utility;
 using Galvoza.NetMedEx.Utility.Logging;
 
 using Galvoza.Shared;
-using Galvoza.Core.AccessLoader.DataLayer;
 
-using PelviVel.Privileges.DataLayer;
-using PelviVel.SAL;
 
 namespace JaldeMex.CCTV.Server
 {

@@ -2,12 +2,9 @@ namespace JaldeMex.CCTV.Server {
 	using System;
 	using System.Collections.Generic;
 	
-	using Galvoza.NetMedEx.Net;
 	using Galvoza.NetMedEx.Utility;
 	
 	using JaldeMex.CCTV.NetDevice;
-	using JaldeMex.CCTV.Server.Interface;
-	using JaldeMex.CCTV.Server.Reactor;
 
 	/// <summary>
 	/// Arbitrator that places recordings on the recorder with the lowest Load. It also acts as the

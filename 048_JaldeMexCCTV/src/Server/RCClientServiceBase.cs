@@ -8,8 +8,8 @@ using Galvoza.NetMedEx.Utility;
 
 namespace JaldeMex.CCTV.Server
 {
-    [RCEvent("RapidCCTV.Event.ServiceHosted")]
-    [RCEvent("RapidCCTV.Event.ServiceShutdown")]
+    [RCEvent("PelviVel.Event.ServiceHosted")]
+    [RCEvent("PelviVel.Event.ServiceShutdown")]
     public abstract class RCClientServiceBase : RCServerService, IRCClientService
     {
         /// <summary>
@@ -29,7 +29,7 @@ namespace JaldeMex.CCTV.Server
                 {
                     // The shutdown event is raised only on explicit disposal, not from a
                     // finalizer, and base disposal runs even if raising it throws.
-                    RaiseEvent("RapidCCTV.Event.ServiceShutdown", "UniversalResource");
+                    RaiseEvent("PelviVel.Event.ServiceShutdown", "UniversalResource");
                 }
             }
             finally
@@ -294,7 +294,7 @@ namespace JaldeMex.CCTV.Server
         {
             get
             {
-                return HasPermission("RapidCCTV.Permission.Administration");
+                return HasPermission("PelviVel.Permission.Administration");
             }
         }
 
@@ -377,7 +377,7 @@ namespace JaldeMex.CCTV.Server
 
                 m_host = host;
 
-                RaiseEvent("RapidCCTV.Event.ServiceHosted", "UniversalResource");
+                RaiseEvent("PelviVel.Event.ServiceHosted", "UniversalResource");
                 OnHosted();
             }
         }
@@ -399,7 +399,7 @@ namespace JaldeMex.CCTV.Server
             return null;
         }
 
-        [RCPermission("RapidCCTV.Permission.CanGetServiceParams")]
+        [RCPermission("PelviVel.Permission.CanGetServiceParams")]
         RCParam[] IRCClientService.ListParams(string token)
         {
             using (Authenticate(token))
@@ -408,7 +408,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Permission.CanSetServiceParams")]
+        [RCPermission("PelviVel.Permission.CanSetServiceParams")]
         void IRCClientService.SetParams(string token, RCParam[] values)
         {
             // Null entries and parameters the host does not recognise are skipped with a warning,
@@ -440,7 +440,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Permission.CanGetServiceParams")]
+        [RCPermission("PelviVel.Permission.CanGetServiceParams")]
         RCParam[] IRCClientService.GetParams(string token, string[] names)
         {
             ParamCheck.NotNull(names);
@@ -471,14 +471,14 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Permission.NoneRequired")]
+        [RCPermission("PelviVel.Permission.NoneRequired")]
         RCServiceInfo IRCClientService.GetServiceInfo()
         {
             base.CheckDisposed();  // No sync lock required here
             return m_info;
         }
 
-        [RCPermission("RapidCCTV.Permission.NoneRequired")]
+        [RCPermission("PelviVel.Permission.NoneRequired")]
         string[] IRCClientService.GetMinReqPerms(string token, string serviceType, string methodName)
         {
             using (Authenticate(token))
@@ -497,7 +497,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Permission.NoneRequired")]
+        [RCPermission("PelviVel.Permission.NoneRequired")]
         RCProgress IRCClientService.GetProgress(string progressID)
         {
             using (SyncRoot.Enter())

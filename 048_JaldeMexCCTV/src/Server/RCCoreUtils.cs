@@ -4,7 +4,6 @@ namespace JaldeMex.CCTV.Server {
 
 	using Galvoza.NetMedEx.Utility;
 
-	using JaldeMex.CCTV.Server.Lib;
 
 	/// <summary>
 	/// Some utilities for the core component of Rapid CCTV.
@@ -97,7 +96,7 @@ namespace JaldeMex.CCTV.Server {
 
 			if(uniquifier.Count < 1) {
 				// no permission attributes found, so require administration
-				return new string[]{"RapidCCTV.Permission.Administration"};
+				return new string[]{"PelviVel.Permission.Administration"};
 			}
 			
 			string[] tags = new string[uniquifier.Count];

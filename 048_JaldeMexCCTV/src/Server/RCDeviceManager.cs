@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Galvoza.LorneNia.Utility;
+using Galvoza.NetMedEx.Utility;
 using JaldeMex.CCTV.NetDevice;
 using JaldeMex.CCTV.Server.Store;
 
@@ -337,7 +337,7 @@ namespace JaldeMex.CCTV.Server
 			// Merge in any events that device wants to add to the event manager
 			if (newDevice.EventSink != null)
 			{
-				RCEventManager.EventManager.AddSink(newDevice.EventSink);
+				((IRCServerEventManager)RCEventManager.EventManager).AddSink(newDevice.EventSink);
 			}
 
 			//
@@ -459,7 +459,7 @@ namespace JaldeMex.CCTV.Server
 			// Merge in any events that device wants to add to the event manager
 			if (newDevice.EventSink != null)
 			{
-				RCEventManager.EventManager.AddSink(newDevice.EventSink);
+				((IRCServerEventManager)RCEventManager.EventManager).AddSink(newDevice.EventSink);
 			}
 
 			//

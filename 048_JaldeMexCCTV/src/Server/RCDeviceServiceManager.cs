@@ -53,7 +53,7 @@ namespace JaldeMex.CCTV.Server
 	/// </summary>
 	public class RCDeviceServiceManager : RCClientServiceBase, IRCDeviceServiceManager, IRCClientService
 	{
-		private static RCServiceInfo sm_info = new RCServiceInfo( "RapidCCTV.DeviceServices", new Type[]{ typeof( IRCDeviceServiceManager ) } );
+		private static RCServiceInfo sm_info = new RCServiceInfo( "PelviVel.DeviceServices", new Type[]{ typeof( IRCDeviceServiceManager ) } );
 
 		#region internal properties
 
@@ -110,7 +110,7 @@ namespace JaldeMex.CCTV.Server
 
 		#region IRCDeviceServiceManager Members
 
-		[RCPermission("RapidCCTV.Permission.NoneRequired")]
+		[RCPermission("PelviVel.Permission.NoneRequired")]
 		IRCNetServiceProxy IRCDeviceServiceManager.GetDeviceService(
 			string token, 
 			string deviceID, Type serviceType )
@@ -150,7 +150,7 @@ namespace JaldeMex.CCTV.Server
 			return null;
 		}
 
-		[RCPermission("RapidCCTV.Permission.NoneRequired")]
+		[RCPermission("PelviVel.Permission.NoneRequired")]
 		IRCNetServiceProxy[] IRCDeviceServiceManager.ListDeviceServices( string token, 
 			string deviceID )
 		{

@@ -16,9 +16,9 @@ using JaldeMex.CCTV.Server.Store;
 
 namespace JaldeMex.CCTV.Server
 {
-    [RCEvent("RapidCCTV.Event.ServerShutdown")]
-    [RCEvent("RapidCCTV.Event.LeaseLost", CanRaiseAlarm=false, PropagateToClient=true)]
-    [RCEvent("RapidCCTV.Event.ServerStarted")]
+    [RCEvent("PelviVel.Event.ServerShutdown")]
+    [RCEvent("PelviVel.Event.LeaseLost", CanRaiseAlarm=false, PropagateToClient=true)]
+    [RCEvent("PelviVel.Event.ServerStarted")]
     public class RCServerBase : BaseAsyncMarshalByRef, IRCServer
     {
         //--------------------------------------------
@@ -156,7 +156,7 @@ namespace JaldeMex.CCTV.Server
 
             // The started event is raised only after every service has been hosted and registered
             // as a sink.
-            RaiseEvent( "RapidCCTV.Event.ServerStarted", "RapidCCTV", CurrentUserName, "UniversalResource" );
+            RaiseEvent( "PelviVel.Event.ServerStarted", "RapidCCTV", CurrentUserName, "UniversalResource" );
 
             //---------------------------------------------------
             m_statusThread = new Thread( new ThreadStart( StatusThreadEntry ) );
@@ -203,7 +203,7 @@ namespace JaldeMex.CCTV.Server
             // an empty list instead.
             if( foundNoneRequired == false && perms.Length == 0 )
             {
-                perms = new string[] { "RapidCCTV.Permission.Administration" };
+                perms = new string[] { "PelviVel.Permission.Administration" };
             }
 
             return m_auth.Authenticate( token, perms );
@@ -229,7 +229,7 @@ namespace JaldeMex.CCTV.Server
                 foreach( RCPermissionAttribute attr in attrs ) {
                     // NoneRequired is only a marker and is never handed to the authenticator as a
                     // permission.
-                    if( attr.Permission == "RapidCCTV.Permission.NoneRequired" ) {
+                    if( attr.Permission == "PelviVel.Permission.NoneRequired" ) {
                         foundNoneRequired = true;
                         continue;
                     }
@@ -329,8 +329,8 @@ namespace JaldeMex.CCTV.Server
 
                         // The LeaseLost event is raised before the entry is removed, while the
                         // lock is still held.
-                        RaiseEvent( "RapidCCTV.Event.LeaseLost", "RapidCCTV", CurrentUserName, "UniversalResource",
-                                    new RCParam( "RapidCCTV.Event.Param.LeaseID.String", leaseID ) );
+                        RaiseEvent( "PelviVel.Event.LeaseLost", "RapidCCTV", CurrentUserName, "UniversalResource",
+                                    new RCParam( "PelviVel.Event.Param.LeaseID.String", leaseID ) );
 
                         m_leases.Remove( leaseID );
                     }
@@ -632,7 +632,7 @@ namespace JaldeMex.CCTV.Server
 
                         // The shutdown event is raised first, while CheckDisposed still passes and
                         // the event manager can still be reached.
-                        RaiseEvent( "RapidCCTV.Event.ServerShutdown", "RapidCCTV", CurrentUserName, "UniversalResource" );
+                        RaiseEvent( "PelviVel.Event.ServerShutdown", "RapidCCTV", CurrentUserName, "UniversalResource" );
 
                         RCNetDevMgr.Shutdown();
 
@@ -695,7 +695,7 @@ namespace JaldeMex.CCTV.Server
         /// Logout needs only a valid token. Errors during logout are logged and not thrown to the
         /// client.
         /// </summary>
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         void IRCServer.Logout( string token )
         {
             using( Authenticate( token ) ) {
@@ -723,7 +723,7 @@ namespace JaldeMex.CCTV.Server
             return m_auth.GetAuthInfo( username, sessionID );
         }
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         string[] IRCServer.ListServices( string token )
         {
             using( Authenticate( token ) ) {
@@ -737,7 +737,7 @@ namespace JaldeMex.CCTV.Server
 
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         IRCClientService IRCServer.GetService( string token, string type )
         {
             ParamCheck.NotNullOrEmpty( type );
@@ -754,7 +754,7 @@ namespace JaldeMex.CCTV.Server
         }
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         RCServerInfo IRCServer.GetServerInfo()
         {
             CheckDisposed();
@@ -762,7 +762,7 @@ namespace JaldeMex.CCTV.Server
         }
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         RCEvent[] IRCServer.PollEvents( string token, ref string cookie, out RCTimestamp timestamp )
         {
             using( Authenticate( token ) ) {
@@ -791,7 +791,7 @@ namespace JaldeMex.CCTV.Server
 
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         bool IRCServer.CanAccessResource( string token, string resourceID )
         {
             using( Authenticate( token ) ) {
@@ -800,7 +800,7 @@ namespace JaldeMex.CCTV.Server
         }
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         RCParam IRCServer.GetUserParam( string token, string paramName )
         {
             using( Authenticate( token ) ) {
@@ -810,7 +810,7 @@ namespace JaldeMex.CCTV.Server
         }
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.NoneRequired" )]
+        [RCPermissionAttribute( "PelviVel.Permission.NoneRequired" )]
         void IRCServer.SetUserParam( string token, RCParam param )
         {
             using( Authenticate( token ) ) {
@@ -822,7 +822,7 @@ namespace JaldeMex.CCTV.Server
 
 
         //--- Lease management ------------------------------------------------
-        [RCPermissionAttribute( "RapidCCTV.Permission.CanLeaseResources" )]
+        [RCPermissionAttribute( "PelviVel.Permission.CanLeaseResources" )]
         RCLease IRCServer.GetResourceLease( string token, string resourceID )
         {
             using( Authenticate( token ) ) {
@@ -904,8 +904,8 @@ namespace JaldeMex.CCTV.Server
                                     // longer be renewed by its holder.
                                     bumpInfo.Request( CurrentUserSessionID );
 
-                                    RaiseEvent( "RapidCCTV.Event.LeaseLost", "RapidCCTV", CurrentUserName, "UniversalResource",
-                                                new RCParam( "RapidCCTV.Event.Param.LeaseID.String", bumpInfo.Lease.LeaseID ) );
+                                    RaiseEvent( "PelviVel.Event.LeaseLost", "RapidCCTV", CurrentUserName, "UniversalResource",
+                                                new RCParam( "PelviVel.Event.Param.LeaseID.String", bumpInfo.Lease.LeaseID ) );
                                 }
                             }
                         }
@@ -937,7 +937,7 @@ namespace JaldeMex.CCTV.Server
 
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.CanLeaseResources" )]
+        [RCPermissionAttribute( "PelviVel.Permission.CanLeaseResources" )]
         RCLease IRCServer.RenewLease( string token, string leaseID )
         {
             using( Authenticate( token ) ) {
@@ -978,7 +978,7 @@ namespace JaldeMex.CCTV.Server
 
 
 
-        [RCPermissionAttribute( "RapidCCTV.Permission.CanLeaseResources" )]
+        [RCPermissionAttribute( "PelviVel.Permission.CanLeaseResources" )]
         void IRCServer.DropResourceLease( string token, string leaseID )
         {
             using( Authenticate( token ) ) {

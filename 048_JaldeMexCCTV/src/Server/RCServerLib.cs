@@ -487,13 +487,13 @@ namespace JaldeMex.CCTV.Server
 			string serverType = string.Empty;
 			switch (type)
 			{
-				case RCWebServerType.RCWebServerPage:
+				case RCWebServerType.ASPNET:
 					serverType = "ASPNET";
 					break;
-				case RCWebServerType.RCWebServerMedia:
+				case RCWebServerType.MEDIA:
 					serverType = "MEDIA";
 					break;
-				case RCWebServerType.RCWebServerHTML:
+				case RCWebServerType.HTML:
 					serverType = "HTML";
 					break;
 

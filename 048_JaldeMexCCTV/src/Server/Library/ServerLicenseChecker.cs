@@ -4,7 +4,6 @@ namespace JaldeMex.CCTV.Server.Library {
    
    using JaldeMex.CCTV;
    using JaldeMex.CCTV.NetDevice;
-   using JaldeMex.CCTV.NetDevice.Library;
 
    /// <summary>
    /// For use by the RapidCCTV.Server assembly.

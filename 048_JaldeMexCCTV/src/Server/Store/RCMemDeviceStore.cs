@@ -1,7 +1,6 @@
 namespace JaldeMex.CCTV.Server.Store {
 	using System;
 	using System.Collections.Generic;
-	using Galvoza.NetMedEx.Net;
 	
 	using JaldeMex.CCTV;
 	

@@ -11,6 +11,8 @@ using JaldeMex.CCTV.Server.Store;
 
 namespace JaldeMex.CCTV.Server
 {
+	using Scheduler = Galvoza.NetMedEx.Utility.Scheduler;
+
 	#region RecJobEntry class
 
 	//-------------------------------------------------------------------
@@ -284,13 +286,13 @@ namespace JaldeMex.CCTV.Server
 		{
 			switch (dateTime.DayOfWeek)
 			{
-				case DayOfWeek.Monday:		return RCDays.Monday;
-				case DayOfWeek.Tuesday:		return RCDays.Tuesday;
-				case DayOfWeek.Wednesday:	return RCDays.Wednesday;
-				case DayOfWeek.Thursday:	return RCDays.Thursday;
-				case DayOfWeek.Friday:		return RCDays.Friday;
-				case DayOfWeek.Saturday:	return RCDays.Saturday;
-				case DayOfWeek.Sunday:		return RCDays.Sunday;
+				case DayOfWeek.Monday:		return RCDays.MONDAY;
+				case DayOfWeek.Tuesday:		return RCDays.TUESDAY;
+				case DayOfWeek.Wednesday:	return RCDays.WEDNESDAY;
+				case DayOfWeek.Thursday:	return RCDays.THURSDAY;
+				case DayOfWeek.Friday:		return RCDays.FRIDAY;
+				case DayOfWeek.Saturday:	return RCDays.SATURDAY;
+				case DayOfWeek.Sunday:		return RCDays.SUNDAY;
 				default:					throw new ArgumentException("Invalid DateTime specified");
 			}
 		}
@@ -434,7 +436,7 @@ namespace JaldeMex.CCTV.Server
 				// Tag time ticks fill two fields; the clip ID is returned so callers know which
 				// recording was tagged.
 				string tag = string.Format("[{0}][{1}][{2}][{3}][{4}]{5}",
-					"PelviVel_TAG RECORDING", tagTime.Ticks,
+					RCRecorder.RecTagToken, tagTime.Ticks,
 					tagTime.Ticks, userID, tagType, tagData);
 				// Returns null and logs a warning instead of throwing when no clip is open.
 				if (!IsRecording)

@@ -19,22 +19,27 @@ using JaldeMex.CCTV.Server.Store;
 
 namespace JaldeMex.CCTV.Server
 {
+    using Scheduler = Galvoza.NetMedEx.Utility.Scheduler;
+
     [RCEvent(new string[] {
-        "RapidCCTV.Recording.Event.RCRecPlay.Closed",
-        "RapidCCTV.Recording.Event.RCRecPlay.Created",
-        "RapidCCTV.Recording.Event.RCRecPlay.Started",
-        "RapidCCTV.Recording.Event.RCRecPlay.Stopped" })]
+        "PelviVel.Recording.Event.RCRecPlay.Closed",
+        "PelviVel.Recording.Event.RCRecPlay.Created",
+        "PelviVel.Recording.Event.RCRecPlay.Started",
+        "PelviVel.Recording.Event.RCRecPlay.Stopped" })]
     [RCEvent(new string[] {
-        "RapidCCTV.Recording.Event.RCRecording.Created",
-        "RapidCCTV.Recording.Event.RCRecording.Deleted",
-        "RapidCCTV.Recording.Event.RCRecording.Finished",
-        "RapidCCTV.Recording.Event.RCRecording.StartChange",
-        "RapidCCTV.Recording.Event.RCRecording.Started",
-        "RapidCCTV.Recording.Event.RCRecording.Stopped",
-        "RapidCCTV.Recording.Event.RCRecording.RecordingTagged",
-        "RapidCCTV.Recording.Event.RCRecJob.Created",
-        "RapidCCTV.Recording.Event.RCRecJob.Finished",
-        "RapidCCTV.Recording.Event.RCRecJob.Started" }, PropagateToClient = true)]
+        "PelviVel.Recording.Event.RCRecording.Created",
+        "PelviVel.Recording.Event.RCRecording.Deleted",
+        "PelviVel.Recording.Event.RCRecording.Finished",
+        "PelviVel.Recording.Event.RCRecording.StartChange",
+        "PelviVel.Recording.Event.RCRecording.Started",
+        "PelviVel.Recording.Event.RCRecording.Stopped",
+        "PelviVel.Recording.Event.RCRecording.RecordingTagged",
+        "PelviVel.Recording.Event.RCRecording.SourceShutdown",
+        "PelviVel.Recording.Event.DiskSpaceLow",
+        "PelviVel.Recording.Event.DiskSpaceCritical",
+        "PelviVel.Recording.Event.RCRecJob.Created",
+        "PelviVel.Recording.Event.RCRecJob.Finished",
+        "PelviVel.Recording.Event.RCRecJob.Started" }, PropagateToClient = true)]
     public class RCRecorder : RCClientServiceBase, IRCRecorder, IRCServerEventSink
     {
         const long MB_DIV = (1024 * 1024);
@@ -73,25 +78,25 @@ namespace JaldeMex.CCTV.Server
 
         void SetDefaultValues()
         {
-            DefVal("RapidCCTV.Recording.Param.SdkConfigFile.String", Path.Combine("config", "RecordSDKConfig.xml"));
-            DefVal("RapidCCTV.Recording.Param.SchedulerResolution.TimeSpan", TimeSpan.FromMilliseconds(250));
-            DefVal("RapidCCTV.Recording.Param.CleanupPeriod.TimeSpan", TimeSpan.FromMinutes(1));
-            DefVal("RapidCCTV.Recording.Param.JobRestartRetryPeriod.TimeSpan", TimeSpan.FromSeconds(10));
-            DefVal("RapidCCTV.Recording.Param.DiskSpaceCheckPeriod.TimeSpan", TimeSpan.FromSeconds(30));
-            DefVal("RapidCCTV.Recording.Param.LowDiskSpaceLevel.Integer", 1024 * 1024 * 1024);
-            DefVal("RapidCCTV.Recording.Param.CriticalDiskSpaceLevel.Integer", 256 * 1024 * 1024);
-            DefVal("RapidCCTV.Recording.Param.RecordingDirectory.String", System.IO.Path.Combine(System.Environment.CurrentDirectory, "RecordingData"));
-            DefVal("RapidCCTV.Recording.Param.DbConnectionString.String", string.Empty);
-            DefVal("RapidCCTV.Recording.Param.TranscodeEnabled.Bool", true);
-            DefVal("RapidCCTV.Recording.Param.RTSPEnabled.Bool", true);
+            DefVal("PelviVel.Recording.Param.SdkConfigFile.String", Path.Combine("config", "RecordSDKConfig.xml"));
+            DefVal("PelviVel.Recording.Param.SchedulerResolution.TimeSpan", TimeSpan.FromMilliseconds(250));
+            DefVal("PelviVel.Recording.Param.CleanupPeriod.TimeSpan", TimeSpan.FromMinutes(1));
+            DefVal("PelviVel.Recording.Param.JobRestartRetryPeriod.TimeSpan", TimeSpan.FromSeconds(10));
+            DefVal("PelviVel.Recording.Param.DiskSpaceCheckPeriod.TimeSpan", TimeSpan.FromSeconds(30));
+            DefVal("PelviVel.Recording.Param.LowDiskSpaceLevel.Integer", 1024 * 1024 * 1024);
+            DefVal("PelviVel.Recording.Param.CriticalDiskSpaceLevel.Integer", 256 * 1024 * 1024);
+            DefVal("PelviVel.Recording.Param.RecordingDirectory.String", System.IO.Path.Combine(System.Environment.CurrentDirectory, "RecordingData"));
+            DefVal("PelviVel.Recording.Param.DbConnectionString.String", string.Empty);
+            DefVal("PelviVel.Recording.Param.TranscodeEnabled.Bool", true);
+            DefVal("PelviVel.Recording.Param.RTSPEnabled.Bool", true);
         }
 
         void CheckDiskSpace(object sender, ScheduledEventArgs e)
         {
             LOG.DEBUG(true, "Checking Disk Space");
             long freeBytes = GetAvailableDiskSpace();
-            long criticalBytes = GetParam("RapidCCTV.Recording.Param.CriticalDiskSpaceLevel.Integer").AsInt64;
-            long warnBytes = GetParam("RapidCCTV.Recording.Param.LowDiskSpaceLevel.Integer").AsInt64;
+            long criticalBytes = GetParam("PelviVel.Recording.Param.CriticalDiskSpaceLevel.Integer").AsInt64;
+            long warnBytes = GetParam("PelviVel.Recording.Param.LowDiskSpaceLevel.Integer").AsInt64;
 
             LOG.DEBUG(true, "Recording directory has {0}MB left before low level", (freeBytes - warnBytes) / MB_DIV);
             LOG.DEBUG(true, "Recording directory has {0}MB left before critical level", (freeBytes - criticalBytes) / MB_DIV);
@@ -232,7 +237,7 @@ namespace JaldeMex.CCTV.Server
         {
             foreach (NmrRecSet.ExtDataRow extData in rec.GetExtDataRows())
             {
-                if (extData.Name == "RapidCCTV_Record_DeviceID")
+                if (extData.Name == RecJobEntry.ExtData_DeviceID)
                 {
                     return extData.Value;
                 }
@@ -244,7 +249,7 @@ namespace JaldeMex.CCTV.Server
         {
             foreach (NmrRecSet.ExtDataRow extData in rec.GetExtDataRows())
             {
-                if (extData.Name == "RapidCCTV_Record_JobID")
+                if (extData.Name == RecJobEntry.ExtData_JobID)
                 {
                     return extData.Value;
                 }
@@ -256,7 +261,7 @@ namespace JaldeMex.CCTV.Server
         {
             foreach (NmrRecSet.ExtDataRow extData in rec.GetExtDataRows())
             {
-                if (extData.Name == "RapidCCTV_Record_UserData")
+                if (extData.Name == RecJobEntry.ExtData_UserData)
                 {
                     return extData.Value;
                 }
@@ -332,7 +337,7 @@ namespace JaldeMex.CCTV.Server
         {
             switch (param.FullName)
             {
-                case "RapidCCTV.Recording.Param.RecordingDirectory.String":
+                case "PelviVel.Recording.Param.RecordingDirectory.String":
                     {
                         // Attempt to create recording directory
                         ParamCheck.CanCreateWritableDirectory(param.AsString);
@@ -351,23 +356,23 @@ namespace JaldeMex.CCTV.Server
             GalvozaLicenseProvider.RapidRecordInit();
 
             NMRServerLib.Initialise(
-                GetParam("RapidCCTV.Recording.Param.SdkConfigFile.String").AsString,
-                GetParam("RapidCCTV.Recording.Param.RTSPEnabled.Bool").AsBoolean,
+                GetParam("PelviVel.Recording.Param.SdkConfigFile.String").AsString,
+                GetParam("PelviVel.Recording.Param.RTSPEnabled.Bool").AsBoolean,
                 IsUsingSqlDatabase ?
                 DbConnectionString : null,
-                GetParam("RapidCCTV.Recording.Param.TranscodeEnabled.Bool").AsBoolean);
+                GetParam("PelviVel.Recording.Param.TranscodeEnabled.Bool").AsBoolean);
             m_server = NMRServerLib.GetServerInterface();
             m_recorder = m_server.GetRecorder();
             m_player = m_server.GetPlayer();
             m_database = m_server.GetDatabase();
 
             m_scheduler = new Scheduler(
-                GetParam("RapidCCTV.Recording.Param.SchedulerResolution.TimeSpan").AsTimeSpan);
+                GetParam("PelviVel.Recording.Param.SchedulerResolution.TimeSpan").AsTimeSpan);
 
             NmrEventHandler handler = new NmrEventHandler(this, m_server);
 
             //  Schedule periodic disk space check
-            TimeSpan diskSpaceCheckInterval = GetParam("RapidCCTV.Recording.Param.DiskSpaceCheckPeriod.TimeSpan").AsTimeSpan;
+            TimeSpan diskSpaceCheckInterval = GetParam("PelviVel.Recording.Param.DiskSpaceCheckPeriod.TimeSpan").AsTimeSpan;
             m_scheduler.SchedulePeriodicEvent(diskSpaceCheckInterval, diskSpaceCheckInterval,
                 new ScheduledEventHandler(CheckDiskSpace), null);
 
@@ -418,8 +423,8 @@ namespace JaldeMex.CCTV.Server
                 CheckDisposed();
 
                 ArrayList extParams = new ArrayList();
-                extParams.Add(new RCParam("RapidCCTV.Recording.Event.Param.RecordingID.String", recID));
-                extParams.Add(new RCParam("RapidCCTV.Recording.Event.Param.RecordJobID.String", jobID));
+                extParams.Add(new RCParam("PelviVel.Recording.Event.Param.RecordingID.String", recID));
+                extParams.Add(new RCParam("PelviVel.Recording.Event.Param.RecordJobID.String", jobID));
                 if (eventParams != null)
                 {
                     extParams.AddRange(eventParams);
@@ -427,7 +432,7 @@ namespace JaldeMex.CCTV.Server
 
                 RaiseEvent(eventType, deviceID, (RCParam[])extParams.ToArray(typeof(RCParam)));
 
-                if (eventType == "RapidCCTV.Recording.Event.RCRecording.SourceShutdown")
+                if (eventType == "PelviVel.Recording.Event.RCRecording.SourceShutdown")
                 {
                     RecJobEntry entry = m_jobs[jobID] as RecJobEntry;
                     entry.HandleSourceClosed();
@@ -463,7 +468,7 @@ namespace JaldeMex.CCTV.Server
         {
             get
             {
-                return GetParam("RapidCCTV.Recording.Param.RecordingDirectory.String").AsString;
+                return GetParam("PelviVel.Recording.Param.RecordingDirectory.String").AsString;
             }
         }
 
@@ -471,7 +476,7 @@ namespace JaldeMex.CCTV.Server
         {
             get
             {
-                return GetParam("RapidCCTV.Recording.Param.TranscodeEnabled.Bool").AsBoolean;
+                return GetParam("PelviVel.Recording.Param.TranscodeEnabled.Bool").AsBoolean;
             }
         }
 
@@ -479,7 +484,7 @@ namespace JaldeMex.CCTV.Server
         {
             get
             {
-                RCParam connStringParam = GetParam("RapidCCTV.Recording.Param.DbConnectionString.String");
+                RCParam connStringParam = GetParam("PelviVel.Recording.Param.DbConnectionString.String");
                 if (connStringParam != null)
                 {
                     return connStringParam.AsString;
@@ -535,18 +540,18 @@ namespace JaldeMex.CCTV.Server
 
         #region IRCRecorder Members
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanCreateJobs")]
+        [RCPermission("PelviVel.Recording.Permission.CanCreateJobs")]
         bool IRCRecorder.CanRecordDevice(string token, string deviceID)
         {
             ParamCheck.NotNullOrEmpty(deviceID);
 
             using (Authenticate(token))
             {
-                return HasPermission("RapidCCTV.Recording.Permission.CanCreateJobs") && CanAccess(deviceID);
+                return HasPermission("PelviVel.Recording.Permission.CanCreateJobs") && CanAccess(deviceID);
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanCreateJobs")]
+        [RCPermission("PelviVel.Recording.Permission.CanCreateJobs")]
         string IRCRecorder.CreateJob(string token, RCRecJob job)
         {
             ParamCheck.NotNull(job);
@@ -594,7 +599,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanStopJobs")]
+        [RCPermission("PelviVel.Recording.Permission.CanStopJobs")]
         void IRCRecorder.FinishJob(string token, string jobID)
         {
             ParamCheck.NotNullOrEmpty(jobID);
@@ -621,7 +626,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadJobInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadJobInfo")]
         RCRecJob[] IRCRecorder.QueryJobs(string token, RCRecJobQuery query)
         {
             using (Authenticate(token))
@@ -647,7 +652,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadJobInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadJobInfo")]
         RCRecJob IRCRecorder.GetJobInfo(string token, string jobID)
         {
             using (Authenticate(token))
@@ -660,7 +665,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadClipInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadClipInfo")]
         RCRecClip IRCRecorder.GetClipInfo(string token, string clipID)
         {
             ParamCheck.NotNullOrEmpty(clipID);
@@ -698,7 +703,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadClipInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadClipInfo")]
         RCRecClip[] IRCRecorder.QueryClips(string token, RCRecClipQuery query)
         {
             using (Authenticate(token))
@@ -788,7 +793,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanDeleteClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanDeleteClips")]
         void IRCRecorder.DeleteClips(string token, string[] clipIDs)
         {
             ParamCheck.NotNull(clipIDs);
@@ -809,7 +814,7 @@ namespace JaldeMex.CCTV.Server
 
                         m_recorder.DeleteSession(clipIDs[i]);
 
-                        RaiseRecEvent("RapidCCTV.Recording.Event.RCRecording.Deleted", clip.Device.DeviceID, clip.ClipID, clip.JobID);
+                        RaiseRecEvent("PelviVel.Recording.Event.RCRecording.Deleted", clip.Device.DeviceID, clip.ClipID, clip.JobID);
                     }
                     catch (Exception e)
                     {
@@ -819,7 +824,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanExportClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanExportClips")]
         void IRCRecorder.ExportClip(string token, string clipID, string uncPath, string progressID)
         {
             using (Authenticate(token))
@@ -859,7 +864,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanPlayClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanPlayClips")]
         RCRecPlay IRCRecorder.CreatePlayback(string token, string clipID)
         {
             ParamCheck.NotNullOrEmpty(clipID);
@@ -877,13 +882,13 @@ namespace JaldeMex.CCTV.Server
                 NmrPlaySet playSet = m_player.CreateSessionEx(clipID, false, null, null, extParams);
 
                 RCRecPlay rec = PlayFromPlaySet(playSet.Plays[0], clip);
-                RaisePlayEvent("RapidCCTV.Recording.Event.RCRecPlay.Created", rec.PlayID);
+                RaisePlayEvent("PelviVel.Recording.Event.RCRecPlay.Created", rec.PlayID);
 
                 return rec;
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadPlayInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadPlayInfo")]
         RCRecPlay IRCRecorder.GetPlaybackInfo(string token, string playID)
         {
             ParamCheck.NotNullOrEmpty(playID);
@@ -900,7 +905,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanReadPlayInfo")]
+        [RCPermission("PelviVel.Recording.Permission.CanReadPlayInfo")]
         RCRecPlay[] IRCRecorder.ListPlaybacks(string token, string recIDFilter)
         {
             using (Authenticate(token))
@@ -936,7 +941,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanPlayClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanPlayClips")]
         void IRCRecorder.ClosePlayback(string token, string playID)
         {
             ParamCheck.NotNullOrEmpty(playID);
@@ -959,7 +964,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanTagPlayback")]
+        [RCPermission("PelviVel.Recording.Permission.CanTagPlayback")]
         void IRCRecorder.TagPlayback(string token, string playbackID, string tagType, string tagData, DateTime tagTimeUTC)
         {
             DateTime createTimeUTC = DateTime.UtcNow;
@@ -988,13 +993,13 @@ namespace JaldeMex.CCTV.Server
                 m_player.AddMetaData(play.PlayID, newEntry, true);
 
                 // Tag the recording event we are playing back
-                RaiseRecEvent("RapidCCTV.Recording.Event.RCRecording.RecordingTagged", play.Clip.ClipID,
-                    new RCParam("RapidCCTV.Recording.Event.Param.RecordingTagType.String", tagType),
-                    new RCParam("RapidCCTV.Recording.Event.Param.RecordingTagData.String", tagData));
+                RaiseRecEvent("PelviVel.Recording.Event.RCRecording.RecordingTagged", play.Clip.ClipID,
+                    new RCParam("PelviVel.Recording.Event.Param.RecordingTagType.String", tagType),
+                    new RCParam("PelviVel.Recording.Event.Param.RecordingTagData.String", tagData));
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanTagRecording")]
+        [RCPermission("PelviVel.Recording.Permission.CanTagRecording")]
         bool IRCRecorder.TagRecording(string token, string jobID, string tagType, string tagData)
         {
             DateTime createTimeUTC = DateTime.UtcNow;
@@ -1021,16 +1026,16 @@ namespace JaldeMex.CCTV.Server
                         return false;
                     }
 
-                    RaiseRecEvent("RapidCCTV.Recording.Event.RCRecording.RecordingTagged", clipID,
-                        new RCParam("RapidCCTV.Recording.Event.Param.RecordingTagType.String", tagType),
-                        new RCParam("RapidCCTV.Recording.Event.Param.RecordingTagData.String", tagData));
+                    RaiseRecEvent("PelviVel.Recording.Event.RCRecording.RecordingTagged", clipID,
+                        new RCParam("PelviVel.Recording.Event.Param.RecordingTagType.String", tagType),
+                        new RCParam("PelviVel.Recording.Event.Param.RecordingTagData.String", tagData));
                 }
 
                 return true;
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanGetStatus")]
+        [RCPermission("PelviVel.Recording.Permission.CanGetStatus")]
         RCRecStatus IRCRecorder.GetStatus(string token)
         {
             using (Authenticate(token))
@@ -1042,7 +1047,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanQueryTags")]
+        [RCPermission("PelviVel.Recording.Permission.CanQueryTags")]
         RCRecTag[] IRCRecorder.QueryTags(string token, RCRecTagQuery query)
         {
             using (Authenticate(token))
@@ -1133,7 +1138,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanImportClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanImportClips")]
         string IRCRecorder.ImportClip(string token, string uncpath, string progressID)
         {
             using (Authenticate(token))
@@ -1149,7 +1154,7 @@ namespace JaldeMex.CCTV.Server
                     progress = new ProgressUpdateHandler(OnProgressUpdate);
                 }
 
-                string destDir = GetParam("RapidCCTV.Recording.Param.RecordingDirectory.String").AsString;
+                string destDir = GetParam("PelviVel.Recording.Param.RecordingDirectory.String").AsString;
                 try
                 {
                     // Import the clip
@@ -1169,7 +1174,7 @@ namespace JaldeMex.CCTV.Server
             }
         }
 
-        [RCPermission("RapidCCTV.Recording.Permission.CanExportClips")]
+        [RCPermission("PelviVel.Recording.Permission.CanExportClips")]
         void IRCRecorder.ExportPartialClip(string token, string clipID, DateTime startUTC, DateTime endUTC, string uncPath, string progressID)
         {
             using (Authenticate(token))
@@ -1232,9 +1237,9 @@ namespace JaldeMex.CCTV.Server
                 // If a source device was removed, we need to stop recording on that source
                 switch (evt.EventType)
                 {
-                    case "RapidCCTV.Devices.Event.DeviceRemoved":
+                    case "PelviVel.Devices.Event.DeviceRemoved":
                         // Get device ID
-                        RCParam deviceParam = evt["RapidCCTV.Devices.Event.Param.DeviceID.String"];
+                        RCParam deviceParam = evt["PelviVel.Devices.Event.Param.DeviceID.String"];
                         if (deviceParam == null)
                         {
                             LOG.WARN(true, "RCDevice removal event has no device ID");
@@ -1272,7 +1277,7 @@ namespace JaldeMex.CCTV.Server
         {
             get
             {
-                return new string[] { "RapidCCTV.Devices.Event.DeviceRemoved" };
+                return new string[] { "PelviVel.Devices.Event.DeviceRemoved" };
             }
         }
 

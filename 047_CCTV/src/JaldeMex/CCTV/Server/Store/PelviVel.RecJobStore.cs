@@ -3,8 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Server.Store;
 using Galvoza.NetMedEx;
-using Galvoza.NetMedEx.Data;
-using Galvoza.NetMedEx.Data.Stores;
 using Galvoza.NetMedEx.Utility;
 
 namespace JaldeMex.CCTV.Server.Store

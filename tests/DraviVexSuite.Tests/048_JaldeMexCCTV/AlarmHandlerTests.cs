@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Threading;
+using JaldeMex.CCTV;
+using JaldeMex.CCTV.Server;
+using Xunit;
+
+namespace DraviVexSuite.Tests.Server
+{
+    /// <summary>
+    /// The server's alarm filter rules (AlarmHandler and FilterHandler are internal, so they are
+    /// reached by reflection): a filter fires when the hits counted within its time limit lie
+    /// between a condition's minimum and maximum.
+    /// </summary>
+    public class AlarmHandlerTests
+    {
+        private static readonly Type sm_handler =
+            typeof(RCEventManager).Assembly.GetType("JaldeMex.CCTV.Server.AlarmHandler", true);
+
+        private static object Call(string method, params object[] args)
+        {
+            try
+            {
+                return sm_handler.GetMethod(method, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        private static DateTime LastFired(string key)
+        {
+            IDictionary handlers = (IDictionary)sm_handler.GetField("sm_hdrs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object handler = handlers[key];
+            return (DateTime)handler.GetType().GetProperty("LastFiredUtc").GetValue(handler, null);
+        }
+
+        private static RCEvent Motion(string resourceID, int secondsAgo)
+        {
+            return new RCEvent(Guid.NewGuid().ToString("N"), new RCTimestamp(DateTime.UtcNow.AddSeconds(-secondsAgo), TimeSpan.Zero),
+                "Test.Event.Motion", "Test.Source", "Test.Location", "tester", resourceID);
+        }
+
+        [Fact]
+        public void Filter_FiresWhileHitCountWithinConditionRange()
+        {
+            string cam = "cam-" + Guid.NewGuid().ToString("N");
+            RCAlarmFilter filter = new RCAlarmFilter(
+                new RCAlarmFilter.Condition[] { new RCAlarmFilter.Condition(cam, "Test.Event.Motion", 2, 3) },
+                null, TimeSpan.FromMinutes(1), TimeSpan.Zero, "Test.Alarm.Intruder");
+            Call("RegisterFilter", filter);
+            Call("RegisterFilter", filter);
+            string key = "Test.Event.Motion" + cam;
+
+            // Hits are counted before the event's own hit is added.
+            Call("HandleEvent", Motion(cam, 50));
+            Call("HandleEvent", Motion(cam, 40));
+            Assert.Equal(DateTime.MinValue, LastFired(key));
+            Call("HandleEvent", Motion(cam, 30));
+            DateTime fired = LastFired(key);
+            Assert.NotEqual(DateTime.MinValue, fired);
+            Thread.Sleep(20);
+            Call("HandleEvent", Motion(cam, 20));
+            Assert.True(LastFired(key) > fired);
+            fired = LastFired(key);
+
+            // Past the maximum it stays quiet; other resources have no handler and leave no hit.
+            Thread.Sleep(20);
+            Call("HandleEvent", Motion(cam, 10));
+            Assert.Equal(fired, LastFired(key));
+            Call("HandleEvent", Motion("cam-other", 5));
+            Assert.Equal(5, (int)Call("GetHitCount", DateTime.UtcNow.AddMinutes(-1), Motion(cam, 0)));
+
+            Call("UnregisterFilter", filter);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using JaldeMex.CCTV;
+using JaldeMex.CCTV.Server;
+using JaldeMex.CCTV.Server.Store;
+using Xunit;
+
+namespace DraviVexSuite.Tests.Server
+{
+    /// <summary>
+    /// The authentication RCUserManager hands the server: a login with the password hashed with a
+    /// one-time cookie, and tokens checked for the permissions a call's [RCPermission] list names.
+    /// </summary>
+    public class UserAuthTests : IDisposable
+    {
+        private readonly string m_dir = StoreFiles.NewDir();
+        private readonly RCXmlUserStore m_store;
+        private readonly RCUserAuth m_auth;
+        private readonly List<string> m_events = new List<string>();
+
+        public UserAuthTests()
+        {
+            m_store = new RCXmlUserStore(Path.Combine(m_dir, "users.xml"));
+            IRCUserStore users = m_store;
+            users.AddGroup(new RCGroup("ops", "Operators", 4000, new string[] { "cam1" }, new string[] { "Test.Permission.View" }));
+            users.AddGroup(new RCGroup("admins", "Administrators", 9000, new string[0], new string[] { RCConst.CorePerms.Admin }));
+            users.AddUser(new RCUser("u-op", "op", "Operator", true, null));
+            users.AddUser(new RCUser("u-boss", "boss", "Boss", true, null));
+            users.AddUsersToGroup(new string[] { "u-op" }, "ops", true);
+            users.AddUsersToGroup(new string[] { "u-boss" }, "admins", true);
+            users.SetPassword("u-op", RCPassHasher.HashPassword(RCPassHasher.SecureHash, "pw-op"));
+            users.SetPassword("u-boss", RCPassHasher.HashPassword(RCPassHasher.SecureHash, "pw-boss"));
+
+            m_auth = new RCUserAuth(m_store, new RCMemLoginStore(),
+                delegate(string eventType, string resourceID, RCParam[] eventParams) { m_events.Add(eventType); });
+        }
+
+        public void Dispose()
+        {
+            m_store.Close();
+            Directory.Delete(m_dir, true);
+        }
+
+        private RCUserInfo LogIn(string username, string password, string sessionID)
+        {
+            RCAuthInfo info = m_auth.GetAuthInfo(username, sessionID);
+            return m_auth.Login(new RCLogin(info, username, password, sessionID));
+        }
+
+        [Fact]
+        public void Login_WithCookieHashedPassword_GivesToken()
+        {
+            RCAuthInfo info = m_auth.GetAuthInfo("op", "s1");
+            Assert.Equal(RCPassHasher.SecureHash, info.HashAlgorithm);
+            RCUserInfo op = m_auth.Login(new RCLogin(info, "op", "pw-op", "s1"));
+
+            Assert.Equal("u-op", op.UserID);
+            Assert.Equal("s1", op.SessionID);
+            Assert.True(op.HasPermissions("Test.Permission.View"));
+            Assert.Contains(RCUserConst.Events.UserLogin, m_events);
+            using (m_auth.Authenticate(op.Token, new string[0]))
+            {
+                Assert.Equal("op", m_auth.AuthUser.User.Username);
+            }
+        }
+
+        [Fact]
+        public void Login_Refused_RaisesSecurityFailure()
+        {
+            Assert.Throws<SecurityException>(() => LogIn("op", "wrong", "s1"));
+            Assert.Equal(new string[] { RCUserConst.Events.SecurityFailure }, m_events.ToArray());
+            Assert.Throws<SecurityException>(() => LogIn("nobody", "pw-op", "s1"));
+
+            // A cookie serves one attempt, and only the session it was given to.
+            RCAuthInfo info = m_auth.GetAuthInfo("op", "s1");
+            m_auth.Login(new RCLogin(info, "op", "pw-op", "s1"));
+            Assert.Throws<SecurityException>(() => m_auth.Login(new RCLogin(info, "op", "pw-op", "s1")));
+            info = m_auth.GetAuthInfo("op", "s1");
+            Assert.Throws<SecurityException>(() => m_auth.Login(new RCLogin(info, "op", "pw-op", "s2")));
+        }
+
+        [Fact]
+        public void Authenticate_ChecksTokenAgainstPermissions()
+        {
+            string op = LogIn("op", "pw-op", "s1").Token;
+            string boss = LogIn("boss", "pw-boss", "s2").Token;
+
+            // NoneRequired hands an empty list: any valid token passes.
+            using (m_auth.Authenticate(op, new string[0]))
+            {
+                Assert.True(m_auth.AuthUser.CanAccess("cam1"));
+                Assert.False(m_auth.AuthUser.CanAccess("cam2"));
+                Assert.True(m_auth.AuthUser.CanAccess(RCEvent.UniversalResource));
+            }
+            Assert.Null(m_auth.AuthUser);
+            m_auth.Authenticate(op, new string[] { "Test.Permission.View" }).Dispose();
+            Assert.Throws<SecurityException>(() => m_auth.Authenticate(op, new string[] { "Test.Permission.View", "Test.Permission.Delete" }));
+
+            // Administration passes every permission and every resource.
+            using (m_auth.Authenticate(boss, new string[] { "Test.Permission.Delete" }))
+            {
+                Assert.True(m_auth.AuthUser.CanAccess("cam2"));
+                Assert.Equal(9000, m_auth.AuthUser.UserPrivilege);
+            }
+
+            Assert.Throws<SecurityException>(() => m_auth.Authenticate("no-such-token", new string[0]));
+            m_auth.Logout(op);
+            Assert.Throws<SecurityException>(() => m_auth.Authenticate(op, new string[0]));
+        }
+    }
+}
