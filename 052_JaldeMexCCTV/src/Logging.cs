@@ -4,8 +4,8 @@ using System.Runtime.CompilerServices;
 
 using JaldeMex.Activate;
 
-using Galvoza.LorneNia.Utility.Logging;
-using Galvoza.LorneNia.Utility;
+using Galvoza.NetMedEx.Utility.Logging;
+using Galvoza.NetMedEx.Utility;
 
 
 namespace JaldeMex.CCTV

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Galvoza.NetMedEx.Utility;
 
 using JaldeMex.CCTV.Client;
-using JaldeMex.CCTV.Recorders;
 
 namespace JaldeMex.CCTV.UI
 {
@@ -233,7 +232,7 @@ namespace JaldeMex.CCTV.UI
                     foreach (RCDevRec rec in records)
                     {
                         // Recordings are grouped by device. The first recording for a device
-                        // attaches a new copy-drag operation to it, and later recordings for the
+                        // attaches a new playback drag operation to it, and later recordings for the
                         // same device are added to that operation as extra targets.
                         if (deviceMap.ContainsKey(rec.Device.DeviceID) == false)
                         {
@@ -242,7 +241,7 @@ namespace JaldeMex.CCTV.UI
 
                             // create new drag object
                             RCDevice device = rec.Device;
-                            RCDragOperation drag = new RCDragOperation( RCDragOperation.DragOp.Copy );
+                            RCDragOperation drag = new RCDragOperation( RCDragOperation.DragOp.Playback );
                             drag.AddTarget(new RCDragTarget(rec));
 
                             //attach drag to device
@@ -283,10 +282,10 @@ namespace JaldeMex.CCTV.UI
 						// kept, one whose subtype is in the filter is kept, and any other is
 						// recorded for removal. For example, with filter {"A"}, a complex device X
 						// of subtype "B" is dropped.
-						if (device.DeviceType == "RapidCCTV.Devices.Type.ComplexDevice")
+						if (device.DeviceType == "PelviVel.Devices.Type.ComplexDevice")
 						{
 							// need to exclude SubType.
-							string subtype = device.GetStringValue("RapidCCTV.Devices.Param.SubType.String", null);
+							string subtype = device.GetStringValue("PelviVel.Devices.Param.SubType.String", null);
 							if (string.IsNullOrEmpty(subtype))
 							{
 								LOG.WARN(true, "Complex Device {0} does not contain a subtype.", device.FullName);
@@ -313,7 +312,7 @@ namespace JaldeMex.CCTV.UI
 						// The second pass keeps non-complex devices unless their container was
 						// rejected. Continuing the example, a camera with ContainerID X is
 						// dropped, while a device with no container is kept.
-						if (device.DeviceType != "RapidCCTV.Devices.Type.ComplexDevice")
+						if (device.DeviceType != "PelviVel.Devices.Type.ComplexDevice")
 						{
 							if (device.ContainerID != null)
 							{
@@ -669,16 +668,16 @@ namespace JaldeMex.CCTV.UI
 
 			// create device
 			RCDevice device = new RCDevice(
-				"RapidCCTV.Devices.Type.ComplexDevice",
+				"PelviVel.Devices.Type.ComplexDevice",
 				null,
 				RCDevice.GetFullName(name, location),
 				notes,
 				null);
 
 			// set type details
-			device.SetParam("RapidCCTV.Devices.Param.ComplexFriendlyType.String", friendlyType);
-			device.SetParam("RapidCCTV.Devices.Param.ComplexType.String", typeID);
-			device.SetParam("RapidCCTV.Devices.Param.NetworkAddress.String", address);
+			device.SetParam("PelviVel.Devices.Param.ComplexFriendlyType.String", friendlyType);
+			device.SetParam("PelviVel.Devices.Param.ComplexType.String", typeID);
+			device.SetParam("PelviVel.Devices.Param.NetworkAddress.String", address);
 
 			// create on server
 			return DeviceClient.BeginAddDevice(device, callback, asyncState);

@@ -481,7 +481,7 @@ namespace JaldeMex.CCTV.UI
                 {
                     m_image = m_bgImages.GetImage("error");
                     m_connectionState = ConnectionState.Connected;
-                    DisplayMessageBox(string.Format(Resources.DisplayPaneDisconnectDisplayFailPattern, ex.ToString()));
+                    DisplayMessageBox(string.Format(Resources.DisplayPaneDisconnectDisplayFailPattern, m_index, ex.ToString()));
                 }
                 finally
                 {

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 
-using JaldeMex.CCTV.Common;
 using JaldeMex.CCTV.Layout;
 using JaldeMex.CCTV.NetDevice;
 using JaldeMex.CCTV.Client;
@@ -496,7 +495,7 @@ namespace JaldeMex.CCTV.UI
                 catch (RCDisplayServiceBase.NetworkException x)
                 {
                     LOG.ERROR(true, "Error attempting to get layout for: {0}: {1}", m_displayDevice.FullName, x.ToString());
-                    string message = string.Format(Properties.Resources.DisplayPanelConnectFailPattern, m_displayDevice.FullName);
+                    string message = string.Format(Properties.Resources.DisplayPanelConnectFailPattern, m_displayDevice.FullName, x.Message);
                     // Unlike the periodic refresh, a failure to read the layout on connect or
                     // after a menu change is shown to the user.
                     DisplayMessageBox(message);
@@ -505,13 +504,13 @@ namespace JaldeMex.CCTV.UI
                 {
                         
                     LOG.ERROR(true, "Error attempting to get layout for: {0}: {1}", m_displayDevice.FullName, x.ToString());
-                    string message = string.Format(Properties.Resources.DisplayPanelGetLayoutFailPattern, m_displayDevice.FullName);
+                    string message = string.Format(Properties.Resources.DisplayPanelGetLayoutFailPattern, m_displayDevice.FullName, x.Message);
                     DisplayMessageBox(message);
                 }
                 catch (System.Exception x)
                 {
                     LOG.ERROR(true, "Error attempting to get layout for: {0}: {1}", m_displayDevice.FullName, x.ToString());
-                    string message = string.Format(Properties.Resources.DisplayPanelGetLayoutFailPattern, m_displayDevice.FullName);
+                    string message = string.Format(Properties.Resources.DisplayPanelGetLayoutFailPattern, m_displayDevice.FullName, x.Message);
                     DisplayMessageBox(message);
                 }
             }

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using Galvoza.NetMedEx.Utility;
-using mshtml;
 
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
@@ -171,7 +170,8 @@ namespace JaldeMex.CCTV.UI
             // element id, so script-driven applets reach the handler created for that id.
             foreach (HtmlElement obj in objs)
             {
-                HTMLObjectElement proxy = obj.DomElement as HTMLObjectElement;
+                // The element's members are reached late bound through its IDispatch.
+                dynamic proxy = obj.DomElement;
                 RCMapApplet target = proxy.@object as RCMapApplet;
                 if (target != null)
                 {

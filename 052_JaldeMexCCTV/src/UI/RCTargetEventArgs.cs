@@ -1,6 +1,6 @@
 using System;
 
-using Galvoza.LorneNia.Utility;
+using Galvoza.NetMedEx.Utility;
 
 using JaldeMex.CCTV;
 

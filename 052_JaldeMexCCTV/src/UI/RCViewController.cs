@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using JaldeMex.CCTV;
 using Galvoza.Core;
 using Galvoza.NetMedEx.Utility;
-using JaldeMex.CCTV.Net;
-using DortaZa.Common.Types;
 
 namespace JaldeMex.CCTV.UI
 {
@@ -1119,9 +1117,9 @@ namespace JaldeMex.CCTV.UI
         {
             if (view < m_viewPorts[viewPort].ViewPort.ViewCount)
             {
-                // Runs the same Replace control operation a drag would, so the device takes over
+                // Runs the same live control operation a drag would, so the device takes over
                 // the view.
-                RCDragOperation op = new RCDragOperation(RCDragOperation.DragOp.Replace);
+                RCDragOperation op = new RCDragOperation(RCDragOperation.DragOp.Live);
                 op.AddTarget(new RCDragTarget(device));
 
                 RCOperationControlEventArgs args = new RCOperationControlEventArgs(RCOperation.Control, op);

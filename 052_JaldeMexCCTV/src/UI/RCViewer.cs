@@ -12,11 +12,7 @@ using Galvoza.Core.Ptz;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.Shared;
 using Galvoza.SDKs.NMClientSDK;
-using Galvoza.DortaZa.Common;
 using Galvoza.Core;
-using Galvoza.Core.Error;
-using Galvoza.Core.Interfaces;
-using JaldeMex.Core.ExceptionHandling;
 
 using System.Reflection;
 
@@ -669,7 +665,7 @@ namespace JaldeMex.CCTV.UI
                 // catch below disconnects.
                 if (play == null ||
                     Playback == null ||
-                    play.Target != m_target.Target ||
+                    ((IRCTarget)play).Target != m_target.Target ||
                     play.PlayID != Playback.PlayID ||
                     play.Clip.ClipID != Playback.Clip.ClipID)
                 {
@@ -2359,7 +2355,7 @@ namespace JaldeMex.CCTV.UI
         /// </summary>
         public void AsyncDisconnect()
         {
-            OneWayInvoke("Disconnect");
+            OneWayInvoke("Disconnect", new object[0]);
         }
 
         public IAsyncResult BeginDisconnect(AsyncCallback callback, object asyncState)
@@ -2935,12 +2931,12 @@ namespace JaldeMex.CCTV.UI
         {
             get
             {
-                return m_videoClient.RenderMode == RenderMode.UseDirect3D;
+                return m_videoClient.RenderMode == RenderMode.Direct3D;
             }
             set
             {
                 m_videoClient.RenderMode = value ? 
-                    RenderMode.UseDirect3D : RenderMode.UseDirectDraw;
+                    RenderMode.Direct3D : RenderMode.DirectDraw;
             }
         }
 

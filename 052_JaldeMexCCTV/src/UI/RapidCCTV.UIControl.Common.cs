@@ -5,17 +5,14 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-using Galvoza.Core.Configuration;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.SDKs.NMClientSDK;
 
 using JaldeMex.CCTV.Client;
 using JaldeMex.CCTV.Devices;
-using JaldeMex.CCTV.Recorders;
 using JaldeMex.CCTV.Activation;
 
 using JaldeMex.Activate;
-using JaldeMex.Controls;
 using Galvoza.Core.Validate;
 
 namespace JaldeMex.CCTV.UI

@@ -1,6 +1,5 @@
 using System;
 using Galvoza.NetMedEx.Utility;
-using Galvoza.NetMedEx.Transport;
 
 
 namespace JaldeMex.CCTV.UI

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Windows;
 using System.Windows.Forms;
 using Rectangle=System.Drawing.Rectangle;
 
