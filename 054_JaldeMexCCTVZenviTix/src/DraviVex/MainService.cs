@@ -183,6 +183,9 @@ namespace JaldeMex.CCTV.ZenviTix.DraviVex
       try { EventLog.WriteEntry(LOG_CAT, "Watchdog timeout has fired! : " + args.Info, EventLogEntryType.Error); }
       catch { }
 
+      // Mono has no service controller: GetServices throws there, on the watchdog's thread.
+      try
+      {
       ServiceController[] sc = ServiceController.GetServices();
       for (int i = 0; i < sc.Length; i++)
       {
@@ -191,6 +194,8 @@ namespace JaldeMex.CCTV.ZenviTix.DraviVex
           sc[i].Close();
         }
       }
+      }
+      catch (NotImplementedException) { }
     }
 
     private void LoadAndRunEncoder()
@@ -441,6 +446,8 @@ namespace JaldeMex.CCTV.ZenviTix.DraviVex
         }
         try { EventLog.WriteEntry(LOG_CAT, "Recorder failed to start: " + ex.Message, EventLogEntryType.Error); }
         catch { }
+        // The event log is not kept everywhere (Mono writes it nowhere): the service log has it too.
+        RCLog.ERROR(LOG_CAT, "Recorder failed to start: {0}", ex.Message);
 
         if (m_server != null)
         {
