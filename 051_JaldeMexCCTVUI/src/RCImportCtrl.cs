@@ -209,7 +209,7 @@ namespace JaldeMex.CCTV.UI {
 
       ShowImportReport();
       this.UseWaitCursor = false;
-      CallEventAsync(this.ImportDoneEvent);
+      CallEventAsync(ImportDoneEvent);
    }
 
     Object Deserialize(String file, Type type) {

@@ -8,10 +8,7 @@ using System.Xml.Serialization;
 
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
-using JaldeMex.CCTV.UI.Common;
 
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 
 namespace JaldeMex.CCTV.UI
 {

@@ -7,7 +7,7 @@ namespace JaldeMex.CCTV.UI {
 	using System.Threading;
 	using System.Drawing.Drawing2D;
 
-	using Galvoza.LorneNia.Utility;
+	using Galvoza.NetMedEx.Utility;
 
 	using JaldeMex.CCTV.Client;
 
@@ -92,8 +92,8 @@ namespace JaldeMex.CCTV.UI {
 		#region Notifications
 
 		/// <summary>
-		/// Events from other viewers are ignored. Open, move, draw, pause and start actions all
-		/// keep polling running, while close, stop and any other action stop it.
+		/// Events from other viewers are ignored. Connect, play, resume, pause, position and step
+		/// actions keep polling running, while disconnect, stop and any other action stop it.
 		/// </summary>
 		private void PlaybackNotificationHandler(object viewer, PlaybackInfoEventArgs playbackArgs) {
 			if (this.InvokeRequired) {
@@ -104,22 +104,21 @@ namespace JaldeMex.CCTV.UI {
 			try {
 				if (viewer != null && viewer == this.Viewer) {
 					switch (playbackArgs.Action) {
-						case ViewerPlaybackAction.ClosePlayback:
+						case PlayAction.Disconnect:
 							this.QueryTimerStop();
 							break;
-						case ViewerPlaybackAction.StopPlayback:
+						case PlayAction.Stop:
 							QueryTimerStop();
 							break;
 
-						case ViewerPlaybackAction.BeginPlayback:
-						case ViewerPlaybackAction.BeginDrawing:
-						case ViewerPlaybackAction.EndDrawing:
-						case ViewerPlaybackAction.PausePlayback:
-						case ViewerPlaybackAction.StartPlayback:
-						case ViewerPlaybackAction.BeginMove:
-						case ViewerPlaybackAction.EndMove:
-						case ViewerPlaybackAction.BeginOpen:
-						case ViewerPlaybackAction.BeginStop :
+						case PlayAction.Connect:
+						case PlayAction.Play:
+						case PlayAction.Resume:
+						case PlayAction.Pause:
+						case PlayAction.PositionAbsolute:
+						case PlayAction.PositionRelative:
+						case PlayAction.StepForward:
+						case PlayAction.StepBackward:
 							this.QueryTimerStart();
 							break;
 

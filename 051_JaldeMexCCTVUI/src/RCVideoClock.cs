@@ -168,32 +168,27 @@ namespace JaldeMex.CCTV.UI
                 {
                     switch (playbackArgs.Action)
                     {
-                        // Forward leaves the timer as it is, running or stopped.
-                        case PlaybackAction.Forward:
-                            break;
-
-                        case PlaybackAction.Stop:
+                        case PlayAction.Stop:
+                        case PlayAction.Disconnect:
 
                             StopUpdateTimer();
                             break;
 
                         // Every one of these actions can move the playback position, so the clock
                         // keeps ticking to follow it.
-                        case PlaybackAction.SetBlockSize:
-                        case PlaybackAction.SeekBegin:
-                        case PlaybackAction.RemoveSeekRange:
-                        case PlaybackAction.SeekEnd:
-                        case PlaybackAction.Pause:
-                        case PlaybackAction.Play:
-                        case PlaybackAction.Rewind:
-                        case PlaybackAction.StepBackwardsBlock:
-                        case PlaybackAction.StepForwardBlock:
+                        case PlayAction.Connect:
+                        case PlayAction.Play:
+                        case PlayAction.Resume:
+                        case PlayAction.Pause:
+                        case PlayAction.PositionAbsolute:
+                        case PlayAction.PositionRelative:
+                        case PlayAction.StepForward:
+                        case PlayAction.StepBackward:
                             StartUpdateTimer();
                             break;
 
-                        // SetSpeed and any action not listed here stop the timer, so the label
+                        // Speed and any action not listed here stop the timer, so the label
                         // keeps its last text until a listed action restarts it.
-                        case PlaybackAction.SetSpeed:
                         default:
                             StopUpdateTimer();
                             break;

@@ -31,7 +31,7 @@ namespace JaldeMex.CCTV.UI.AuditTrail
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(RCAuditTrailListSelector));
             this.panel1 = new System.Windows.Forms.Panel();
             this.panel3 = new System.Windows.Forms.Panel();
-            this.m_rcAuditTrailListView = new JaldeMex.CCTV.UI.AuditTrail.RCAuditTrailListView();
+            this.m_rcAuditTrailListView = new JaldeMex.CCTV.UI.RCAuditTrailListView();
             this.panel2 = new System.Windows.Forms.Panel();
             this.m_btnGetQueryCount = new System.Windows.Forms.Button();
             this.m_btnRefresh = new System.Windows.Forms.Button();
