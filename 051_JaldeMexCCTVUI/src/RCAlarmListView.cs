@@ -108,9 +108,9 @@ namespace JaldeMex.CCTV.UI
 			resources.ApplyResources(this.m_listView, "m_listView");
 			this.m_listView.FullRowSelect = true;
 			this.m_listView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("m_listView.Groups"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("m_listView.Groups1"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("m_listView.Groups2")))});
+            new System.Windows.Forms.ListViewGroup("Unacknowledged", "Unacknowledged") { Tag = "Unacknowledged" },
+            new System.Windows.Forms.ListViewGroup("Acknowledged", "Acknowledged") { Tag = "Acknowledged" },
+            new System.Windows.Forms.ListViewGroup("Handled", "Handled") { Tag = "Handled" }});
 			this.m_listView.HideSelection = false;
 			this.m_listView.Name = "m_listView";
 			this.m_listView.UseCompatibleStateImageBehavior = false;

@@ -44,12 +44,12 @@ namespace JaldeMex.CCTV.UI
             this.m_colName});
             resources.ApplyResources(this.m_listView, "m_listView");
             this.m_listView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("m_listView.Groups"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("m_listView.Groups1")))});
+            new System.Windows.Forms.ListViewGroup("Group 1"),
+            new System.Windows.Forms.ListViewGroup("Group 2")});
             this.m_listView.Items.AddRange(new System.Windows.Forms.ListViewItem[] {
-            ((System.Windows.Forms.ListViewItem)(resources.GetObject("m_listView.Items"))),
-            ((System.Windows.Forms.ListViewItem)(resources.GetObject("m_listView.Items1"))),
-            ((System.Windows.Forms.ListViewItem)(resources.GetObject("m_listView.Items2")))});
+            new System.Windows.Forms.ListViewItem("Item 1"),
+            new System.Windows.Forms.ListViewItem("Item 2"),
+            new System.Windows.Forms.ListViewItem("Item 3")});
             this.m_listView.Name = "m_listView";
             this.m_listView.Sorting = System.Windows.Forms.SortOrder.Ascending;
             this.m_listView.UseCompatibleStateImageBehavior = false;
