@@ -721,7 +721,7 @@ namespace JaldeMex.CCTV.UI {
         dialog.Filter = String.Format(Resources.ImportXMLFilter, "*.xml", "*.*");
         dialog.Title = Resources.ImportSelectDevFileMsg;
         if(dialog.ShowDialog() == DialogResult.OK) {
-          m_initialDir = dialog.FileName.Substring(0, dialog.FileName.LastIndexOf("\\"));
+          m_initialDir = Path.GetDirectoryName(dialog.FileName);
           m_textDevices.Text = dialog.FileName;
         }
        } catch {
@@ -737,7 +737,7 @@ namespace JaldeMex.CCTV.UI {
       dialog.Filter = String.Format(Resources.ImportXMLFilter, "*.xml", "*.*");
       dialog.Title = Resources.ImportSelectUsersFileMsg;
       if(dialog.ShowDialog() == DialogResult.OK) {
-        m_initialDir = dialog.FileName.Substring(0, dialog.FileName.LastIndexOf("\\"));
+        m_initialDir = Path.GetDirectoryName(dialog.FileName);
         m_textUsers.Text = dialog.FileName;
       }
     }
