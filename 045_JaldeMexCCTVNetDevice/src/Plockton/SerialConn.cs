@@ -178,6 +178,28 @@ namespace JaldeMex.CCTV.NetDevice.Plockton
                 LOG.ERROR(true, "Exception when receiving data on port: {0}: {1}", ConnectionName, ex.ToString());
             }
         }
+
+        /// <summary>
+        /// Hands what the port holds to the DataReceived handler until the port is closed.
+        /// </summary>
+        private void PollPort(object port)
+        {
+            SerialPort serialPort = (SerialPort)port;
+            try
+            {
+                while (serialPort.IsOpen)
+                {
+                    if (serialPort.BytesToRead > 0)
+                        m_port_DataReceived(serialPort, null);
+                    else
+                        System.Threading.Thread.Sleep(20);
+                }
+            }
+            catch (Exception)
+            {
+                // The port was closed or went away: polling ends with it.
+            }
+        }
         #endregion
         #region BaseConn Overrides
 
@@ -219,6 +241,9 @@ namespace JaldeMex.CCTV.NetDevice.Plockton
             {
                 this.InitializePort();
                 m_port.Open();
+                // Mono never raises SerialPort.DataReceived, so there the port is polled instead.
+                if (Type.GetType("Mono.Runtime") != null)
+                    new System.Threading.Thread(PollPort) { IsBackground = true }.Start(m_port);
                 base.SubStartReceive();
             }
             catch (ConnectionException ce)

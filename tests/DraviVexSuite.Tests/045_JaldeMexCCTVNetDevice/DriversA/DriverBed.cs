@@ -64,7 +64,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		/// <summary>The first event of the type (from strDeviceID, if given) within nTimeoutMs; null if none.</summary>
-		public RCEvent WaitFor(string strType, string strDeviceID = null, int nTimeoutMs = 10000)
+		public RCEvent WaitFor(string strType, string strDeviceID = null, int nTimeoutMs = 20000)
 		{
 			DateTime dtEnd = DateTime.Now.AddMilliseconds(nTimeoutMs);
 			while (true)

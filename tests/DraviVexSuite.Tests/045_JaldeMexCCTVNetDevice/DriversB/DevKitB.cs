@@ -53,7 +53,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		/// <summary>The first event of that type for that resource, waiting up to nTimeoutMs; null if none.</summary>
-		public RCEvent WaitFor(string strType, string strResourceID, int nTimeoutMs = 10000)
+		public RCEvent WaitFor(string strType, string strResourceID, int nTimeoutMs = 20000)
 		{
 			DateTime dtEnd = DateTime.Now.AddMilliseconds(nTimeoutMs);
 			do

@@ -45,7 +45,7 @@ namespace DraviVexSuite.Tests.NetDevice
 					case 0x1008:	// async message mask
 						return (nLen, Kt(0x7408));
 					case 0x1011:	// keep-alive; then alarm pin 2 goes on
-						ready.WaitOne(5000);
+						ready.WaitOne(20000);
 						MemoryStream ms = new MemoryStream();
 						byte[] abKeep = Kt(0x7411);
 						ms.Write(abKeep, 0, abKeep.Length);

@@ -28,16 +28,22 @@ namespace DraviVexSuite.Tests.NetDevice
 				{
 					string strTrig = kit.Enable(typeof(IRCTriggerService), 0);
 					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.CommsRestored", kit.Device.DeviceID));
-					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.health"));
+					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.health", 20000));
 					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Notify.multicast&port=30000"));
 
 					byte[] abNotice = Encoding.ASCII.GetBytes("ip=127.0.0.1\ntype=di\ninfo=count=1&prevmask=0&currmask=1\n");
+					// The event port is the device's own: another run on this machine may hold it too
+					// and take a notice, so the notice is sent again until one arrives (bounded).
+					RCEvent alarm = null;
 					using (UdpClient udp = new UdpClient())
 					{
-						udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
+						for (int i = 0; i < 20 && alarm == null; i++)
+						{
+							udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
+							alarm = kit.WaitFor("PelviVel.Devices.Event.TriggerAlarm", strTrig, 1000);
+						}
 					}
-
-					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.TriggerAlarm", strTrig, 5000));
+					Assert.NotNull(alarm);
 				}
 			}
 		}

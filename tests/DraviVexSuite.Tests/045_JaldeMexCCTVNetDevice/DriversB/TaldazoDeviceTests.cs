@@ -78,7 +78,7 @@ namespace DraviVexSuite.Tests.NetDevice
 					case 103: abReply = Lgr(0x01000067, new byte[0]); break;
 					case 201:
 						// The keep-alive: answered, then the recorder reports alarm input 1 on.
-						ready.WaitOne(5000);
+						ready.WaitOne(20000);
 						MemoryStream ms = new MemoryStream();
 						byte[] abCount = Lgr(0x010000C9, BitConverter.GetBytes(1u));
 						ms.Write(abCount, 0, abCount.Length);

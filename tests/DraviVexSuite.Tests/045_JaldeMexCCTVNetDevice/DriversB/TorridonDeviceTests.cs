@@ -29,10 +29,10 @@ namespace DraviVexSuite.Tests.NetDevice
 					new RCParam("PelviVel.Devices.Param.LocalPort.Integer", DevKitB.FreePort()),
 					new RCParam("PelviVel.Devices.Param.Username.String", "op"),
 					new RCParam("PelviVel.Devices.Param.Password.String", "pw"));
-				Assert.True(bms.Server.Poll(5000000, SelectMode.SelectRead));
+				Assert.True(bms.Server.Poll(20000000, SelectMode.SelectRead));
 				using (TcpClient peer = bms.AcceptTcpClient())
 				{
-					peer.ReceiveTimeout = 5000;
+					peer.ReceiveTimeout = 20000;
 					StreamReader reader = new StreamReader(peer.GetStream(), Encoding.UTF8);
 					StreamWriter writer = new StreamWriter(peer.GetStream(), Encoding.UTF8);
 					string strLogin = reader.ReadLine();

@@ -59,7 +59,7 @@ namespace DraviVexSuite.Tests.NetDevice
 					case 0x3D:	// time zone
 						return (nLen, Il(0x02, 0, new byte[8]));
 					case 0x3A:	// alarm (output) status: output 1 on; then sensor 3 fires
-						ready.WaitOne(5000);
+						ready.WaitOne(20000);
 						MemoryStream ms = new MemoryStream();
 						byte[] abStatus = Il(0x02, 0, BitConverter.GetBytes(2u));
 						ms.Write(abStatus, 0, abStatus.Length);

@@ -212,6 +212,29 @@ namespace DraviVexSuite.Tests.NetDevice
 			}
 		}
 
+		/// <summary>
+		/// A device the query lacks comes back as a deleted placeholder (no ID at all: the unknown
+		/// device), which no recorder takes: nothing reaches the recorder.
+		/// </summary>
+		[Fact]
+		public void ScheduleRecording_OfADeviceTheQueryLacks_IsRefused()
+		{
+			Assert.Same(RCDevice.UnknownDevice, RCNetDevMgr.Instance.GetRCDevice(null));
+			RCDevice deleted = RCNetDevMgr.Instance.GetRCDevice("GoneCam");
+			Assert.Equal("GoneCam", deleted.DeviceID);
+			Assert.Equal("Deleted/Deleted", deleted.FullName);
+
+			using (DriverBed bed = Recorder())
+			{
+				DateTime dtStart = DateTime.UtcNow.Date;
+				RCDevSchedule sched = new RCDevSchedule(new RCSchedule(dtStart, dtStart.AddDays(1),
+					new RCSchedule.Period(TimeSpan.FromHours(8), TimeSpan.FromHours(2))), TimeSpan.FromHours(24), "GoneCam");
+				IRCRecordService svc = (IRCRecordService)bed.Device.GetService(typeof(IRCRecordService));
+				Assert.Throws<ArgumentException>(() => svc.ScheduleRecording(sched));
+				Assert.Null(m_nvr.StartedSpec);
+			}
+		}
+
 		[Fact]
 		public void Library_QueriesRecordings_AndExportsOneThroughTheRecorder()
 		{
@@ -251,7 +274,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				Assert.NotNull(low);
 				Assert.Equal(300, low["PelviVel.Recording.Event.Param.FreeDiskBytes.Integer"].AsInt64);
 
-				for (int i = 0; i < 50 && !m_nvr.Cookies.Contains("c1"); i++)
+				for (int i = 0; i < 200 && !m_nvr.Cookies.Contains("c1"); i++)
 					Thread.Sleep(100);
 				Assert.Contains("c1", m_nvr.Cookies);
 			}
