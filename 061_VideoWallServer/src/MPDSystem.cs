@@ -3,7 +3,6 @@ using System.Threading;
 using System.Collections.Generic;
 using Galvoza.NetMedEx.Utility;
 
-using VideoWall.Interface;
 
 namespace VideoWall.Server
 {

@@ -16,7 +16,6 @@ using Galvoza.Core.Utilities;
 using Galvoza.WebServer;
 using VideoWall.Server.Properties;
 using JaldeMex.CCTV.Layout;
-using JaldeMex.CCTV.Controls;
 
 namespace VideoWall.Server
 {

@@ -239,7 +239,7 @@ namespace VideoWall.Server
       try
       {
         // The web root is resolved from the executable's own folder, not the working directory.
-        RCServerLib.CreateWebServer(RCWebServerType.LocalHttpServer,
+        RCServerLib.CreateWebServer(RCWebServerType.ASPNET,
           webAppDir,
           null);
 

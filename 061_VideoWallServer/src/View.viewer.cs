@@ -389,7 +389,7 @@ namespace VideoWall.Server
 					{
 						// Once the period has run out, the overlay is applied again on every image
 						// change.
-						m_viewer.SetOSDBitmap(DemoImage, Galvoza.Shared.AnchorPoint.Center, 0, 0, true);
+						m_viewer.SetOSDBitmap(DemoImage, Galvoza.Shared.AnchorPoint.Centre, 0, 0, true);
 					}
 				}
 			}
@@ -564,15 +564,15 @@ namespace VideoWall.Server
 			MPDViewState state;
 			if (m_viewer.IsConnecting)
 			{
-				state = MPDViewState.CONNECTING;
+				state = MPDViewState.Connecting;
 			}
 			else if (m_viewer.IsConnected)
 			{
-				state = MPDViewState.CONNECTED;
+				state = MPDViewState.Connected;
 			}
 			else
 			{
-				state = MPDViewState.DISCONNECTED;
+				state = MPDViewState.Disconnected;
 			}
 			// Without capture, the status carries no snapshot.
 			return new MPDViewStatus(index, state, m_device, capture ? GetSnapshot() : null);

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using PelviVel.Interface;
 
 namespace VideoWall.Server
 {

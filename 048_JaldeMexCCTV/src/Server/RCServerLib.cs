@@ -502,8 +502,8 @@ namespace JaldeMex.CCTV.Server
 			}
 
 			// For example, Page type, physical path "C:\web" and virtual path "/cam" give
-			// ".../Server/ASPNET/C:\web/cam".
-			string op = string.Format("/mediastream/HTTP/TCP/0.0.0.0:80/Server/{0}/{1}{2}", serverType, physicalPath, virtualPath);
+			// ".../Server/ASPNET/C%3A%5Cweb/cam"; escaped, a Unix path ("/srv/web") stays one hop.
+			string op = string.Format("/mediastream/HTTP/TCP/0.0.0.0:80/Server/{0}/{1}{2}", serverType, Uri.EscapeDataString(physicalPath), virtualPath);
 			AccResp resp = router.SendCommand("listen", op);
 			if (resp.Success)
 			{

@@ -1,6 +1,4 @@
 using System;
-using VideoWall.Interface;
-using RapidCCTV.ServerCore;
 
 namespace VideoWall.Server.Modules
 {

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
-using VideoWall.Interface;
 using VideoWall.Server.Modules;
 
 using Galvoza.SDKs.NMClientSDK;

@@ -133,7 +133,7 @@ namespace VideoWall.Server.Modules
             cmd.AddParam("devicegateway", gateway);
             cmd.AddParam("devicemac", NetUtility.GetMACAddress());
 
-            MPDLayout layout = Layout.GetLayout();
+            MPDLayout layout = Modules.Layout.GetLayout();
             cmd.AddParam("vidoslayouts", VidosLayout.GetLayoutKeys());
             cmd.AddParam("vidoslayout", VidosLayout.FindLayout(layout));
         }
@@ -160,7 +160,7 @@ namespace VideoWall.Server.Modules
                     case "layout":
                         {
                             int layout = vidosEvent.Layout;
-                            Layout.SetLayout(new MPDLayout(layout, layout));
+                            Modules.Layout.SetLayout(new MPDLayout(layout, layout));
                         }
                         break;
                     case "connect":
@@ -179,13 +179,13 @@ namespace VideoWall.Server.Modules
 
                             MPDDevice dev = new MPDDevice("VIDOS", "VIDOS Device", Guid.NewGuid().ToString(), url, "", param.ToArray());
 
-                            Control.Connect(index, dev, true);
+                            Modules.Control.Connect(index, dev, true);
                         }
                         break;
                     case "disconnect":
                         {
                             int index = vidosEvent.Tile;
-                            Control.Disconnect(index);
+                            Modules.Control.Disconnect(index);
                         }
                         break;
                     default:
