@@ -378,8 +378,8 @@ namespace VideoWall.Server
     static void CreateInternetShortcut(string rootUrl)
     {
       // WebConfig.url is written next to the entry assembly and overwritten on each start.
-      string url = string.Format(@"{0}\WebConfig.url",
-        System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location));
+      string url = System.IO.Path.Combine(
+        System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "WebConfig.url");
 
       System.IO.TextWriter writer = new System.IO.StreamWriter(
         url,

@@ -14,12 +14,16 @@ namespace VideoWall.Web.Quorum
             get { return this.MainForm; }
         }
 
-        protected void Page_Load(object sender, EventArgs e)
+        protected void Page_Init(object sender, EventArgs e)
         {
             // The master's ID is fixed, which keeps the client IDs generated for controls nested
-            // under it predictable.
+            // under it predictable. Set before the posted data is matched to the controls by
+            // those IDs (Mono keeps a naming table that a later change of ID leaves stale).
             this.ID = "id_";
+        }
 
+        protected void Page_Load(object sender, EventArgs e)
+        {
             // make sure everything is correct....
             foreach (Control ctrl in SideMenu.Controls)
             {
