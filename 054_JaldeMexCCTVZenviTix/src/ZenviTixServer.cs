@@ -111,7 +111,7 @@ namespace JaldeMex.CCTV.ZenviTix
     #region Initialisation
 
     /// <summary>
-    /// Checks the recorder licence and initialises the server library.
+    /// Checks the server and recording licences and initialises the server library.
     /// </summary>
     /// <param name="customerID">customer the licence is issued to</param>
     /// <param name="licensePath">licence file</param>
@@ -119,7 +119,7 @@ namespace JaldeMex.CCTV.ZenviTix
     /// <returns>false when the licence is refused</returns>
     public static bool Initialise(String customerID, String licensePath, out String error)
     {
-      if (!RCServerLib.Initialise(customerID, licensePath, out error))
+      if (!RCServerLib.Initialise(customerID, licensePath, out error, "RapidCCTV.Recording"))
       {
         RCLog.ERROR(LOG_CAT, "Licence {0} refused: {1}", licensePath, error);
         return false;

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.IO;
+using System.Transactions;
 
 using Mono.Data.Sqlite;
 
@@ -103,7 +104,13 @@ namespace JaldeMex.CCTV.ZenviTix.Store
       {
         cnn = new SqlConnection(m_cnnString);
       }
-      cnn.Open();
+      // Each statement stands alone, outside any ambient transaction. On Mono, opening a WCF
+      // ServiceHost leaves a completed TransactionScope on the thread that opened it, and an
+      // open that reads Transaction.Current on that thread throws.
+      using (new TransactionScope(TransactionScopeOption.Suppress))
+      {
+        cnn.Open();
+      }
       return cnn;
     }
 
