@@ -10,7 +10,6 @@ using JALRINEX.DraviVexSuite.ClientUI.Properties;
 using JaldeMex.CCTV.UI;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Utility;
-using JaldeMex.CCTV.VideoCore;
 using JaldeMex.CCTV.Client;
 using System.Reflection;
 using System.Timers;
@@ -2635,6 +2634,19 @@ namespace JALRINEX.DraviVexSuite.ClientUI
                         break;
                     }
             }
+        }
+
+        /// <summary>
+        /// 
+        /// Can the operation be done? Only what Process handles: a live drag
+        /// 
+        /// </summary>
+        bool IRCView.CanProcess(RCOperationEventArgs e, out bool visualRequired)
+        {
+            visualRequired = false;
+            RCOperationControlEventArgs opCtrlArgs = e as RCOperationControlEventArgs;
+            RCDragOperation rcOperation = (opCtrlArgs != null) ? opCtrlArgs.ControlState as RCDragOperation : null;
+            return e.Operation == RCOperation.Control && rcOperation != null && rcOperation.IsLive;
         }
 
         /// <summary>

@@ -114,6 +114,8 @@ namespace JALRINEX.DraviVexSuite.ClientUI
         }
         #endregion
     }
+    public delegate void RecSelectedEventHandler(object sender, RecSelectedEventArgs e);
+
     /// <summary>
     /// Carries the chosen recording, which is null if the menu entry was added with null.
     /// </summary>
