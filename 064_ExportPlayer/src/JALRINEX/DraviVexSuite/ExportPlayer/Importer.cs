@@ -34,9 +34,9 @@ namespace JALRINEX.DraviVexSuite.ExportPlayer {
             RCMemConfigStore configStore = new RCMemConfigStore();
             // Both the SDK config file and the recording directory point inside recordingDir, so
             // everything the server writes lands in the folder the caller owns.
-            configStore.SetParam("RapidCCTV.Recording.Param.SdkConfigFile.String",
+            ((IRCConfigStore)configStore).SetParam(RCRecConst.Params.SdkConfigFile,
                 Path.Combine(recordingDir, "RecordSDKConfig.xml"));
-            configStore.SetParam("RapidCCTV.Recording.Param.RecordingDirectory.String",
+            ((IRCConfigStore)configStore).SetParam(RCRecConst.Params.RecordingDirectory,
                 recordingDir);
             RCDeviceManager devManager = new RCDeviceManager(new RCMemDeviceStore());
 
