@@ -149,6 +149,20 @@ namespace DraviVexSuite.Tests.RecordServer
 			return recid;
 		}
 
+		/// <summary>
+		/// The recording's row once its end time is in: the file's end reaches the database from the thread pool.
+		/// </summary>
+		private static NmrRecSet.RecsRow Finished(IRecDbInternal db, string recid)
+		{
+			NmrRecSet.RecsRow rec = db.GetSessionInfo(recid).Recs[0];
+			for (int i = 0; i < 200 && !rec.HasFinished; i++)
+			{
+				Thread.Sleep(50);
+				rec = db.GetSessionInfo(recid).Recs[0];
+			}
+			return rec;
+		}
+
 		#endregion
 
 		[Fact]
@@ -269,7 +283,7 @@ namespace DraviVexSuite.Tests.RecordServer
 
 			// 60 frames: the recorder holds the last two back
 			string recid = Record(recorder, 60);
-			NmrRecSet.RecsRow rec = db.GetSessionInfo(recid).Recs[0];
+			NmrRecSet.RecsRow rec = Finished(db, recid);
 			Assert.True(rec.HasStarted);
 			Assert.True(rec.HasFinished);
 			Assert.Equal("/test/video/source/1", rec.Source);
@@ -328,8 +342,8 @@ namespace DraviVexSuite.Tests.RecordServer
 			DateTime recStart = rec.StartTime;
 			Task<string> seg = Task.Run(() => ((INmrRecorder)recorder).CreateSegment(recid, recStart.AddSeconds(0.5), recStart.AddSeconds(1.5)));
 			Assert.True(seg.Wait(20000));
+			NmrRecSet.RecsRow segRec = Finished(db, seg.Result);
 			NmrRecSet segSet = db.GetSessionInfo(seg.Result);
-			NmrRecSet.RecsRow segRec = segSet.Recs[0];
 			Assert.True(segRec.HasFinished);
 			Assert.Equal(recid, segSet.ExtData.FindByNameRecID("recSegRecID", seg.Result).Value);
 			Assert.Equal("/test/video/source/1", segRec.Source);
