@@ -45,7 +45,7 @@ namespace JALRINEX.DraviVexSuite.ClientUI
         /// The same string is used to register the type and is returned by ViewType, so the two
         /// always agree.
         /// </summary>
-        private const String VIEW_TYPE = "RapidCCTV.Views.Type.LocalVideo";
+        private const String VIEW_TYPE = "PelviVel.Views.Type.LocalVideo";
 
         // ----------------------------------------------------------------
         // Private members
@@ -613,13 +613,13 @@ namespace JALRINEX.DraviVexSuite.ClientUI
                 serviceAction = "JALRINEX.DraviVexSuite2.AuthActions.PlayBack";
                 captionText = Resources.ViewerMsgDontHavePermission;
                 parameters = (e.Target as RCDevPlayback).Recording.Device.DeviceID;
-                stateRequired = "RapidCCTV.AppStates.Playback";
+                stateRequired = "PelviVel.AppStates.Playback";
             }
             else
             {
                 serviceAction = "JALRINEX.DraviVexSuite2.AuthActions.LiveVideo";
                 captionText = Resources.ViewerMsgVideoTooBusy;
-                stateRequired = "RapidCCTV.AppStates.LiveVideo";
+                stateRequired = "PelviVel.AppStates.LiveVideo";
             }
 
             //Have we got the correct ApplicationState?
@@ -1143,7 +1143,7 @@ namespace JALRINEX.DraviVexSuite.ClientUI
             if (m_rcViewer.IsDevice)
             {
                 // This part should really be in the PtzTranslator Class
-                m_ptzId = m_rcViewer.Device.GetStringValue("RapidCCTV.Devices.Param.AssociatedPtzUnit.String", null);
+                m_ptzId = m_rcViewer.Device.GetStringValue("PelviVel.Devices.Param.AssociatedPtzUnit.String", null);
                 // The PTZ id is only known once a device is connected, so the timeout set by
                 // SetClient is worked out again here.
                 PtzInitInterval();
@@ -2208,8 +2208,8 @@ namespace JALRINEX.DraviVexSuite.ClientUI
 
                 // Either permission allows the query. Without both, m_recordings stays null and
                 // playback is not offered.
-                if (DevClient.User.HasPermissions("RapidCCTV.Permission.Administration") ||
-                    DevClient.User.HasPermissions("RapidCCTV.Devices.Permission.CanQueryRecordings"))
+                if (DevClient.User.HasPermissions("PelviVel.Permission.Administration") ||
+                    DevClient.User.HasPermissions("PelviVel.Devices.Permission.CanQueryRecordings"))
                 {
 
                     //Fill out the queries
@@ -2217,7 +2217,7 @@ namespace JALRINEX.DraviVexSuite.ClientUI
                     RCDevRecQuery order = new RCDevRecQuery();
 
                     // The query is limited to cameras, and to the device currently shown.
-                    filter.DeviceTypes = new string[] { "RapidCCTV.Devices.Type.Camera" };
+                    filter.DeviceTypes = new string[] { "PelviVel.Devices.Type.Camera" };
 
                     filter.DeviceList = new String[] { this.Viewer.Device.DeviceID };
 

@@ -193,7 +193,7 @@ namespace JALRINEX.DraviVexSuite.Manager
         {
             get
             {
-                return "RapidCCTV.Views.Type.Unknown";
+                return "PelviVel.Views.Type.Unknown";
             }
         }
 

@@ -11,7 +11,6 @@ using JALRINEX.DraviVexSuite.Manager.Dialogs;
 using JALRINEX.DraviVexSuite.Manager.Properties;
 using JALRINEX.DraviVexSuite.Manager.Views;
 using JALRINEX.DraviVexSuite.ClientUI;
-using JALRINEX.DraviVexSuite.Server;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.UI;
 using JaldeMex.CCTV.Client;
@@ -139,20 +138,20 @@ namespace JALRINEX.DraviVexSuite.Manager {
             m_curVidLayout = new VPLayout("Unused", RCLayouts.GetUniformLayout(3, 1));
             m_lastVidLayout = m_layouts[(int)Layouts.OneUp];
 
-            RCMultiViewPort vidViewPort = new RCMultiViewPort("RapidCCTV.Views.Type.LocalVideo", m_layouts);
+            RCMultiViewPort vidViewPort = new RCMultiViewPort("PelviVel.Views.Type.LocalVideo", m_layouts);
             vidViewPort.Comparison = CompareViewers;
             m_viewCtrl.RegisterViewPort(VPSpot, vidViewPort, m_viewSplit.Panel1);
             m_viewCtrl.RegisterViewPort(VPFull, vidViewPort, m_fullPanel);
             m_viewCtrl.RegisterViewPort(VPControls, m_fullViewPort, m_fullPanel);
-            RCViewPort configViewPort = new RCViewPort("RapidCCTV.Views.Type.Custom.Config");
+            RCViewPort configViewPort = new RCViewPort("PelviVel.Views.Type.Custom.Config");
             m_viewCtrl.RegisterViewPort(VPConfig, configViewPort, m_fullPanel);
 
 
             m_deviceTree.RootName = Resources.MainFormDevTreeRootName;
             m_deviceTree.FilterDeviceTypes = new string[] {
-                    "RapidCCTV.Devices.Type.Camera",
-                    "RapidCCTV.Devices.Type.Display",
-                    "RapidCCTV.Devices.Type.Output"
+                    "PelviVel.Devices.Type.Camera",
+                    "PelviVel.Devices.Type.Display",
+                    "PelviVel.Devices.Type.Output"
                 };
 
             UpdateStatusStrip();
@@ -308,7 +307,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
                 case "JALRINEX.DraviVexSuite2.AuthActions.LiveVideo":
                     fSuccess = m_allowConnection;
                     break;
-                case "RapidCCTV.Views.AuthActionsSyncPlayback":
+                case "PelviVel.Views.AuthActionsSyncPlayback":
                     fSuccess = m_fSyncPlayback;
                     break;
                 default:
@@ -326,10 +325,10 @@ namespace JALRINEX.DraviVexSuite.Manager {
                 RCGroupQuery grpquery = new RCGroupQuery();
                 grpquery.UserID = Program.UserClient.User.UserID;
                 RCGroup group = Program.UserClient.QueryGroups(grpquery)[0];
-                if (Program.Client.User.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" }) ||
-                    group.HasResourcePermission(strDeviceID, "RapidCCTV.Devices.Permission.CanCreatePlaybacks"))
+                if (Program.Client.User.HasPermissions(new string[] { "PelviVel.Permission.Administration" }) ||
+                    group.HasResourcePermission(strDeviceID, "PelviVel.Devices.Permission.CanCreatePlaybacks"))
                     return true;
-                else if (Program.Client.User.HasPermissions(new string[] { "RapidCCTV.Users.Permission.CanViewWithSupervision" }))
+                else if (Program.Client.User.HasPermissions(new string[] { "PelviVel.Users.Permission.CanViewWithSupervision" }))
                 {
                     ViewerAuthenticationDlg dlg = new ViewerAuthenticationDlg(Program.Client);
                     DialogResult result = dlg.ShowDialog();
@@ -474,7 +473,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
             switch (view)
             {
                 case View.Video:
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "RapidCCTV.Views.Type.LocalVideo", m_curVidLayout);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.LocalVideo", m_curVidLayout);
                     if (m_firstVideoView == true) {
                         m_firstVideoView = false;
                         GetSavedViews();
@@ -483,16 +482,16 @@ namespace JALRINEX.DraviVexSuite.Manager {
                     break;
 
                 case View.Map:
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "RapidCCTV.Views.Type.Map", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Map", m_layouts[0]);
                     ShowTimeLine(true);
                     break;
 
                 case View.Config:
-                    m_viewCtrl.DockViewPortWithView(VPConfig, "RapidCCTV.Views.Type.Custom.Config", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPConfig, "PelviVel.Views.Type.Custom.Config", m_layouts[0]);
                     ShowTimeLine(true);
                     break;
                 case View.Recordings:
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "RapidCCTV.Views.Type.Custom.Recordings", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Custom.Recordings", m_layouts[0]);
                     ShowTimeLine(false);
                     break;
             }
@@ -701,7 +700,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
         /// 
         /// </summary>
         private void OnViewSelected( object sender, ViewPortEventArgs e) {
-            if (e.View.ViewType == "RapidCCTV.Views.Type.LocalVideo" && e.View is DraviVexViewer) {
+            if (e.View.ViewType == "PelviVel.Views.Type.LocalVideo" && e.View is DraviVexViewer) {
                 DraviVexViewer view = e.View as DraviVexViewer;
                 if (m_curVidView != view) {
                     SelectView(view);
@@ -789,7 +788,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
         /// 
         /// </summary>
         private void OnToolButtonVideoClick( object sender, EventArgs e) {
-            Program.Client.AppState.AddState("RapidCCTV.AppStates.LiveVideo");
+            Program.Client.AppState.AddState("PelviVel.AppStates.LiveVideo");
             m_deviceTree.PlaybackMode = false;
             m_deviceTree.RefreshDevices();
 
@@ -805,8 +804,8 @@ namespace JALRINEX.DraviVexSuite.Manager {
                 m_viewCtrl.StopAllVideo();
             }
 
-            Program.Client.AppState.AddState("RapidCCTV.AppStates.Playback");
-            Program.Client.AppState.RemoveState("RapidCCTV.AppStates.LiveVideo");
+            Program.Client.AppState.AddState("PelviVel.AppStates.Playback");
+            Program.Client.AppState.RemoveState("PelviVel.AppStates.LiveVideo");
             m_deviceTree.PlaybackMode = true;
             m_deviceTree.RefreshDevices();
 
@@ -858,7 +857,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
                         }
                         else
                         {
-                            if (user.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" }))
+                            if (user.HasPermissions(new string[] { "PelviVel.Permission.Administration" }))
                             {
                                 CancelEventArgs args = new CancelEventArgs();
                                 Application.Exit(args);
@@ -891,7 +890,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
         private void OnToolButtonFullClick(object sender, EventArgs e)
         {
             ToggleToolButtons(sender as RCHoverButton);
-            m_viewCtrl.DockViewPortWithView(VPFull, "RapidCCTV.Views.Type.LocalVideo", m_curVidLayout);
+            m_viewCtrl.DockViewPortWithView(VPFull, "PelviVel.Views.Type.LocalVideo", m_curVidLayout);
         }
 
         private void OnMonitorTimer(object sender, EventArgs e)
@@ -994,31 +993,31 @@ namespace JALRINEX.DraviVexSuite.Manager {
         {
             m_deviceTree.ImageListContainer = components;
             m_deviceTree.ImageListItems = new List<RCImageListItem>(new RCImageListItem[] {
-                new RCImageListItem("RapidCCTV.Devices.Images.Group", Resources.devices_group),
-                new RCImageListItem("RapidCCTV.Devices.Images.GroupSelected", Resources.devices_group_selected),
-                new RCImageListItem("RapidCCTV.Devices.Images.Camera", Resources.devices_camera),
-                new RCImageListItem("RapidCCTV.Devices.Images.CameraCommsLost", Resources.devices_camera_commslost),
-                new RCImageListItem("RapidCCTV.Devices.Images.CameraSelected", Resources.devices_camera_selected),
-                new RCImageListItem("RapidCCTV.Devices.Images.CameraCommsLostSelected", Resources.devices_camera_commslost),
-                new RCImageListItem("RapidCCTV.Devices.Images.Trigger", Resources.devices_eventsource),
-                new RCImageListItem("RapidCCTV.Devices.Images.TriggerSelected", Resources.devices_eventsource_selected),
-                new RCImageListItem("RapidCCTV.Devices.Images.ComplexDevice", Resources.devices_other),
-                new RCImageListItem("RapidCCTV.Devices.Images.ComplexDevice", Resources.devices_selected),
-                new RCImageListItem("RapidCCTV.Devices.Images.Ptz", Resources.devices_ptz),
-                new RCImageListItem("RapidCCTV.Devices.Images.Monitor", Resources.devices_monitor),
-                new RCImageListItem("RapidCCTV.Devices.Images.Unknown", Resources.application_server),
-                new RCImageListItem("RapidCCTV.Devices.Images.TreeRoot", Resources.devices_root),
-                new RCImageListItem("RapidCCTV.Devices.Images.Output", Resources.outputicon),
-                new RCImageListItem("RapidCCTV.Devices.Images.OutputSet", Resources.outputseticon),
-                new RCImageListItem("RapidCCTV.Devices.Images.OutputCommsLost", Resources.outputcommslosticon)
+                new RCImageListItem("PelviVel.Devices.Images.Group", Resources.devices_group),
+                new RCImageListItem("PelviVel.Devices.Images.GroupSelected", Resources.devices_group_selected),
+                new RCImageListItem("PelviVel.Devices.Images.Camera", Resources.devices_camera),
+                new RCImageListItem("PelviVel.Devices.Images.CameraCommsLost", Resources.devices_camera_commslost),
+                new RCImageListItem("PelviVel.Devices.Images.CameraSelected", Resources.devices_camera_selected),
+                new RCImageListItem("PelviVel.Devices.Images.CameraCommsLostSelected", Resources.devices_camera_commslost),
+                new RCImageListItem("PelviVel.Devices.Images.Trigger", Resources.devices_eventsource),
+                new RCImageListItem("PelviVel.Devices.Images.TriggerSelected", Resources.devices_eventsource_selected),
+                new RCImageListItem("PelviVel.Devices.Images.ComplexDevice", Resources.devices_other),
+                new RCImageListItem("PelviVel.Devices.Images.ComplexDevice", Resources.devices_selected),
+                new RCImageListItem("PelviVel.Devices.Images.Ptz", Resources.devices_ptz),
+                new RCImageListItem("PelviVel.Devices.Images.Monitor", Resources.devices_monitor),
+                new RCImageListItem("PelviVel.Devices.Images.Unknown", Resources.application_server),
+                new RCImageListItem("PelviVel.Devices.Images.TreeRoot", Resources.devices_root),
+                new RCImageListItem("PelviVel.Devices.Images.Output", Resources.outputicon),
+                new RCImageListItem("PelviVel.Devices.Images.OutputSet", Resources.outputseticon),
+                new RCImageListItem("PelviVel.Devices.Images.OutputCommsLost", Resources.outputcommslosticon)
             });
             m_deviceTree.ShowCommsLostInAllChildren = true;
             m_deviceTree.SetClient(Program.Client);
             m_alarmStack.SetClient(Program.Client);
 
             // Always add live + playback state
-            Program.Client.AppState.AddState("RapidCCTV.AppStates.LiveVideo");
-            Program.Client.AppState.AddState("RapidCCTV.AppStates.Playback");
+            Program.Client.AppState.AddState("PelviVel.AppStates.LiveVideo");
+            Program.Client.AppState.AddState("PelviVel.AppStates.Playback");
 
             m_splitDevTreeMainView.SplitterDistance = Settings.Default.MainFormLeftPanelWidth;
             m_splitDevTreeAlarms.SplitterDistance = Settings.Default.MainFormLeftTopPanelHeight;
@@ -1036,7 +1035,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
             View v = (View)m_persistedLayout.View;
             
             if (v == View.Config && 
-                !Program.UserClient.User.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" }))
+                !Program.UserClient.User.HasPermissions(new string[] { "PelviVel.Permission.Administration" }))
                 v = View.Video;
 
             ShowView(View.Video);
@@ -1066,8 +1065,8 @@ namespace JALRINEX.DraviVexSuite.Manager {
                 "JALRINEX.DraviVexSuite2.Param.InactivityTimeout.Integer").AsDouble;
             m_inactivityMonitor.Reactivated += OnInactivityReactivated;
             // only operator and alarm users will poll alarms
-            if (!Program.UserClient.User.HasPermissions(new string[] { "RapidCCTV.Alarms.Permission.CanPollAlarms" }))
-                if (!Program.UserClient.User.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" }))
+            if (!Program.UserClient.User.HasPermissions(new string[] { "PelviVel.Alarms.Permission.CanPollAlarms" }))
+                if (!Program.UserClient.User.HasPermissions(new string[] { "PelviVel.Permission.Administration" }))
                     m_splitDevTreeAlarms.Panel2Collapsed = true;
 
             //disabled buttons in DraviVex Lite
@@ -1160,7 +1159,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
                     ToggleToolButtons(View.Video);
 
                     m_viewCtrl.DockViewPort(VPControls);
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "RapidCCTV.Views.Type.LocalVideo", m_curVidLayout);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.LocalVideo", m_curVidLayout);
                 }
             }
 
@@ -1199,7 +1198,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
         {
             ToolStripDropDownItem menuItemClicked = (sender as ToolStripDropDownItem);
             RCDevice device = menuItemClicked.Owner.Tag as RCDevice;
-            if (device != null && device.DeviceType == "RapidCCTV.Devices.Type.Output")
+            if (device != null && device.DeviceType == "PelviVel.Devices.Type.Output")
             {
                 try
                 {
@@ -1228,7 +1227,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
         {
             //show context menu when an output device is right clicked
             RCDevice device = e.Target as RCDevice;
-            if (device != null && device.DeviceType == "RapidCCTV.Devices.Type.Output")
+            if (device != null && device.DeviceType == "PelviVel.Devices.Type.Output")
             {
                 m_treeContextMenu.Tag = device;
                 m_treeContextMenu.Show(Control.MousePosition);

@@ -12,7 +12,14 @@ namespace Galvoza.Shared
         ExportCancelled,
         ExportBusy,
         Waiting,
+        INVALIDARGS,
+        NODATA,
+        NOENCODER,
+        NOSPACE,
         Success = ExportComplete,
+        OK = ExportComplete,
+        USERTERMINATED = ExportCancelled,
+        ERROR = ExportError,
         Busy = ExportBusy,
         Crashed = ExportError
     };

@@ -133,6 +133,9 @@ namespace JaldeMex.CCTV.Client
 		{ this.EndInvoke("SetCurrentProfile", asyncResult); }
 
 		// UpdateProfile
+		public RCParamGroup[] ListProfiles()
+		{ return this.Service.ListProfiles(Token); }
+
 		public bool CanUpdateProfile { get { return this.CanCallMethod("UpdateProfile"); } }
 		public IAsyncResult BeginUpdateProfile(RCParamGroup profile, AsyncCallback callback, object asyncState)
 		{ return this.BeginInvoke("UpdateProfile", new object[] { profile }, callback, asyncState); }

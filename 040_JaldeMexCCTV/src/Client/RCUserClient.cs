@@ -179,6 +179,12 @@ namespace JaldeMex.CCTV.Client
 		public void EndSetUserPassword(IAsyncResult asyncResult)
 		{ this.EndInvoke("SetUserPassword", asyncResult); }
 
+		// AuthenticateUser: checks another user's credentials without logging in; null when refused.
+		public RCUserInfo AuthenticateUser(string username, string password)
+		{
+			return this.Service.AuthenticateUser(username, password);
+		}
+
 		// AddGroup
 		public bool CanAddGroup { get { return this.CanCallMethod("AddGroup"); } }
 		public IAsyncResult BeginAddGroup(RCGroup group, AsyncCallback callback, object asyncState)

@@ -414,7 +414,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 // so camera alarms can be dragged without extra setup.
                 if (m_assocCam == null)
                 {
-                    if ((m_device != null) && (m_device.DeviceType == "RapidCCTV.Devices.Type.Camera"))
+                    if ((m_device != null) && (m_device.DeviceType == "PelviVel.Devices.Type.Camera"))
                     {
                         return m_device;
                     }
@@ -431,7 +431,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             set
             {
                 // Assigning null throws NullReferenceException here rather than ArgumentException.
-                if (value.DeviceType != "RapidCCTV.Devices.Type.Camera")
+                if (value.DeviceType != "PelviVel.Devices.Type.Camera")
                 {
                     throw new ArgumentException("Must be assigned to a camera device", "AssocCamera");
                 }
@@ -895,15 +895,15 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                         // performed, but with no allowed effect.
                         if (Program.Client.AppState.HasLive())
                         {
-                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.OPERATION_LIVE);
+                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.Live);
                         }
                         else if (Program.Client.AppState.HasPlayback())
                         {
-                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.OPERATION_PLAYBACK);
+                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.Playback);
                         }
                         else
                         {
-                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.OPERATION_INVALID);
+                            assocDrag = new RCDragOperation(RCDragOperation.DragOp.None);
                             effects = DragDropEffects.None;
                         }
 

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using JaldeMex.Common.Collections;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
 using JaldeMex.CCTV.UI;
 using JaldeMex.CCTV.UI.Alarms;
 
-using JaldeMex.Shared.Server;
 using JALRINEX.DraviVexSuite.Manager.Dialogs;
 
 namespace JALRINEX.DraviVexSuite.Manager.Controls
@@ -25,7 +23,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 m_device = dev;
                 // Cameras show their full name, which includes the location. Other devices show
                 // their short name.
-                if (dev.DeviceType == "RapidCCTV.Devices.Type.Camera")
+                if (dev.DeviceType == "PelviVel.Devices.Type.Camera")
                     m_displayName = dev.FullName;
                 else
                     m_displayName = dev.Name;
@@ -66,7 +64,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         {
             InitializeComponent();
 
-            m_alarmPicker.FilterDeviceTypes = new string[] { "RapidCCTV.Devices.Type.EventSource", "RapidCCTV.Devices.Type.Camera", "RapidCCTV.Devices.Type.Trigger" };
+            m_alarmPicker.FilterDeviceTypes = new string[] { "PelviVel.Devices.Type.EventSource", "PelviVel.Devices.Type.Camera", "PelviVel.Devices.Type.Trigger" };
             // The values are used both as tree node names and as the test for whether a node is a
             // gate.
             m_dictLogicNames[RCLogicType.AND] = "AND";
@@ -82,7 +80,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         private void OnDeviceChanges(object sender, RCDevClientEventArgs e)
         {
             RCDeviceQuery query = new RCDeviceQuery();
-            query.DeviceTypes = new string[] { "RapidCCTV.Devices.Type.Camera" };
+            query.DeviceTypes = new string[] { "PelviVel.Devices.Type.Camera" };
             Program.DeviceClient.BeginQueryDevices(query, OnQueryCamerasComplete, null);
         }
         private void OnQueryCamerasComplete(IAsyncResult asyncResult)
@@ -129,7 +127,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             if (m_alarmList.SelectedDevices == null || m_alarmList.SelectedDevices.Length == 0 )
                 return;
             RCDevice dev = m_alarmList.SelectedDevices[0];
-            string devId = dev.GetStringValue ("RapidCCTV.Devices.Param.AssociatedCamera.String", null );
+            string devId = dev.GetStringValue ("PelviVel.Devices.Param.AssociatedCamera.String", null );
             if (devId == null || devId == string.Empty )
                 return;
             int indx = -1;
@@ -280,11 +278,11 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             RCLogicOperator operation = (RCLogicOperator)DoLogicWoodwork(m_logicTree.TopNode);
 
             List<RCParam> cp = new List<RCParam>();
-            cp.Add(new RCParam("RapidCCTV.Devices.Param.ComplexAlarmLogic.String", operation.Serialise()));
+            cp.Add(new RCParam("PelviVel.Devices.Param.ComplexAlarmLogic.String", operation.Serialise()));
 
             AssocDev chk = m_comboAssocDev.SelectedItem as AssocDev;
             if (chk != null && chk.IsDevice)
-                cp.Add(new RCParam("RapidCCTV.Devices.Param.AssociatedCamera.String", chk.Device.DeviceID));
+                cp.Add(new RCParam("PelviVel.Devices.Param.AssociatedCamera.String", chk.Device.DeviceID));
 
             // Dispose comes after Serialise, once the logic has been turned into a string inside
             // cp[0]. Nothing after this point uses the operator object.
@@ -295,7 +293,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             {
                 // An existing alarm is matched by its name as it was when loaded. A new alarm sets
                 // m_strOrigName to empty, so it normally falls through to the add path below.
-                if (dev.DeviceType == "RapidCCTV.Devices.Type.ComplexDevice" && dev.Name == m_strOrigName)
+                if (dev.DeviceType == "PelviVel.Devices.Type.ComplexDevice" && dev.Name == m_strOrigName)
                 {
                     update = true;
                     // The new full name is the typed location, a slash, then the stored name. For
@@ -304,9 +302,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                     RCDevice newDev = new RCDevice(dev, (m_txtLocation.Text.Length > 0? m_txtLocation.Text + "/" : "") + dev.Name, dev.Description);
                     // cp[0] is always the logic parameter. cp[1] exists only when a camera was
                     // chosen, and the same test guards its use here.
-                    newDev["RapidCCTV.Devices.Param.ComplexAlarmLogic.String"] = cp[0];
+                    newDev["PelviVel.Devices.Param.ComplexAlarmLogic.String"] = cp[0];
                     if (chk != null && chk.IsDevice)
-                        newDev["RapidCCTV.Devices.Param.AssociatedCamera.String"] = cp[1];
+                        newDev["PelviVel.Devices.Param.AssociatedCamera.String"] = cp[1];
                     // The original device is passed as async state so that OnDeviceUpdated can
                     // compare its old location.
                     m_alarmList.DeviceClient.BeginUpdateDevice(newDev, OnDeviceUpdated, dev);
@@ -425,7 +423,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
             if (dev != null)
             {
-                RCParam param = dev["RapidCCTV.Devices.Param.ComplexAlarmLogic.String"];
+                RCParam param = dev["PelviVel.Devices.Param.ComplexAlarmLogic.String"];
                 if (!param.IsNull)
                 {
                     // The deserialised logic is disposed once it has been copied into tree nodes.
@@ -747,7 +745,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 string[] bits = node.Name.Split(new char[] { ';' });
                 // A custom event becomes a plain element. Every other event becomes a timed
                 // element.
-                if (bits[1] == "RapidCCTV.Event.CustomEvent")
+                if (bits[1] == "PelviVel.Event.CustomEvent")
                     return new RCLogicElement(bits[0], bits[1]);
                 else
                     return new RCLogicTimedElement(bits[0], bits[1]);

@@ -116,8 +116,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
             // dravivex alarms only
             m_astrEventstoAdd.AddRange(new string[] { RCConst.CoreEvents.CustomEventName("ComplexAlarm"),
-                "RapidCCTV.Recording.Event.DiskSpaceCritical",
-                "RapidCCTV.Recording.Event.DiskSpaceLow" });
+                "PelviVel.Recording.Event.DiskSpaceCritical",
+                "PelviVel.Recording.Event.DiskSpaceLow" });
         }
 
         #endregion
@@ -167,7 +167,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             string deviceId = null;
             // An explicit device id parameter wins; otherwise the event's resource is used unless
             // it is the catch-all "UniversalResource".
-            RCParam param = button.Alarm.Event["RapidCCTV.Devices.Event.Param.DeviceID.String"];
+            RCParam param = button.Alarm.Event["PelviVel.Devices.Event.Param.DeviceID.String"];
 
             if (param != null)
             {
@@ -568,7 +568,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                         isSecondRecursion = true;
                     }
 
-                    if (dev.DeviceType == "RapidCCTV.Devices.Type.Camera")
+                    if (dev.DeviceType == "PelviVel.Devices.Type.Camera")
                     {
                         button.AssocCamera = dev;
                     }
@@ -581,7 +581,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                             throw new InvalidOperationException("Second recursion attempt");
                         }
 
-                        RCParam param = dev["RapidCCTV.Devices.Param.AssociatedCamera.String"];
+                        RCParam param = dev["PelviVel.Devices.Param.AssociatedCamera.String"];
 
                         if (param == null || string.IsNullOrEmpty(param.AsString))
                         {

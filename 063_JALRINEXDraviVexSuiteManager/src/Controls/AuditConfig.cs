@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
 using JaldeMex.CCTV.UI;
-using JaldeMex.Net;
 
 namespace JALRINEX.DraviVexSuite.Manager.Controls
 {
@@ -114,7 +113,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             m_buttonRefresh.Enabled = enable;
             // Clear requires the query controls to be enabled, this page to be enabled, and either
             // an admin user or the clear-audit permission.
-            m_btnClearAudit.Enabled = (enable && this.Enabled && (Program.IsAdminUser || Program.UserClient.User.HasPermissions("RapidCCTV.Audit.Permission.CanClearAuditTable")));
+            m_btnClearAudit.Enabled = (enable && this.Enabled && (Program.IsAdminUser || Program.UserClient.User.HasPermissions("PelviVel.Audit.Permission.CanClearAuditTable")));
             m_btnExport.Enabled = enable;
             // Cancel is the inverse of the other buttons, so it is usable only while an operation
             // is running.

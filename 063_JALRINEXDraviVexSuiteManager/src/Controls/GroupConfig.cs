@@ -338,7 +338,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 				ShowMapset();
                 // Groups with the Administration permission cannot be edited, copied or deleted
                 // from this page, whatever the signed-in user's rights.
-                if (m_SelectedGroup.HasPermission("RapidCCTV.Permission.Administration"))
+                if (m_SelectedGroup.HasPermission("PelviVel.Permission.Administration"))
                 {
                     m_btnEdit.Enabled = m_btnCopy.Enabled = m_btnDelete.Enabled = false;
                 }
@@ -537,7 +537,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 				DeviceListItem dev = (DeviceListItem)m_deviceList.Items[i];
 				// A group with the Administration permission shows every device as checked, even
 				// those not in its ResourceIDs.
-				if (hash.ContainsKey(dev.ID) || m_SelectedGroup.HasPermission("RapidCCTV.Permission.Administration")) {
+				if (hash.ContainsKey(dev.ID) || m_SelectedGroup.HasPermission("PelviVel.Permission.Administration")) {
 					m_deviceList.SetItemChecked(i, true);
 				} else {
 					m_deviceList.SetItemChecked(i, false);
@@ -586,7 +586,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
 			// Full administrators and map configurators see "all mapsets" whatever their
 			// ResourceIDs say.
-			if (m_SelectedGroup.HasPermission("RapidCCTV.Permission.Administration") || GroupHasMapAdminPersmissions(m_SelectedGroup)) {
+			if (m_SelectedGroup.HasPermission("PelviVel.Permission.Administration") || GroupHasMapAdminPersmissions(m_SelectedGroup)) {
 				m_mapsetCombo.SelectedIndex = m_mapsetCombo.Items.IndexOf(Resources.GroupConfigAllMapsets);
 				return;
 			}

@@ -109,9 +109,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             RCGroup group = Program.UserClient.QueryGroups(query)[0]; //Shouldn't be null here, because user must be part of a group to log in
             // Export stays disabled while any export is in progress, because only one export is
             // tracked at a time.
-            m_btnExport.Enabled = (DevClient.CanExportRecordings || group.HasResourcePermission(rec.Device.DeviceID, "RapidCCTV.Devices.Permission.CanExportRecordings")) && rec.IsExportable && (m_exportingRecID == null);
+            m_btnExport.Enabled = (DevClient.CanExportRecordings || group.HasResourcePermission(rec.Device.DeviceID, "PelviVel.Devices.Permission.CanExportRecordings")) && rec.IsExportable && (m_exportingRecID == null);
             // Stop only applies to a spot recording that is still running.
-            m_btnStop.Visible = (DevClient.CanSpotRecord || group.HasResourcePermission(rec.Device.DeviceID, "RapidCCTV.Devices.Permission.CanSpotRecord")) && fOngoing && rec.ScheduleType == RCSchedType.SPOT;
+            m_btnStop.Visible = (DevClient.CanSpotRecord || group.HasResourcePermission(rec.Device.DeviceID, "PelviVel.Devices.Permission.CanSpotRecord")) && fOngoing && rec.ScheduleType == RCSchedType.SPOT;
         }
 
         private void OnExportButtonClick(object sender, EventArgs e)
@@ -585,12 +585,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 {
                     switch (args.Device.DeviceType)
                     {
-                        case "RapidCCTV.Devices.Type.ComplexDevice":
+                        case "PelviVel.Devices.Type.ComplexDevice":
                             recQuery.RecorderIDs = new string[] { args.Device.DeviceID };
                             SetStatus(string.Format(Resources.RecordQueryRecorderSpecificPattern, args.Device.Name));
                             break;
 
-                        case "RapidCCTV.Devices.Type.Camera":
+                        case "PelviVel.Devices.Type.Camera":
                             deviceQuery.DeviceList = new string[] { args.Device.DeviceID };
                             SetStatus(string.Format(Resources.RecordQueryCameraSpecificPattern, args.Device.Name));
                             break;

@@ -1,4 +1,3 @@
-using JaldeMex.Common.Messages;
 namespace JALRINEX.DraviVexSuite.Manager.Controls
 {
     partial class SystemConfig

@@ -7,15 +7,9 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 
-using RapidCCTV;
-using RapidCCTV.Devices.CameraDevice;
-using JaldeMex.Common;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.UI;
-using JaldeMex.CCTV.Event;
-using JaldeMex.CCTV.PTZ;
 
-using Galvoza.Shared.Utilities;
 using JALRINEX.DraviVexSuite.Manager.Dialogs;
 using JaldeMex.CCTV.Client;
 using JALRINEX.DraviVexSuite.Manager.Properties;
@@ -61,7 +55,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 // The server, and any device that has a container, can never be deleted from this
                 // page.
                 return SelectedDevice != null 
-                    && SelectedDevice.DeviceType != "RapidCCTV.Devices.Type.Server" 
+                    && SelectedDevice.DeviceType != "PelviVel.Devices.Type.Server" 
                     && string.IsNullOrEmpty(SelectedDevice.ContainerID) 
                     && Program.DeviceClient.CanRemoveDevices;
             }
@@ -71,7 +65,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         {
             get 
             {
-                return SelectedDevice != null && SelectedDevice.DeviceType == "RapidCCTV.Devices.Type.Client";
+                return SelectedDevice != null && SelectedDevice.DeviceType == "PelviVel.Devices.Type.Client";
             }
         }
 
@@ -84,7 +78,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 // Takes the first server the query returns, so the page assumes at least one
                 // server device exists once logged in. Outside the designer and before login this
                 // stays null, and the reset and add-setting handlers would then fail.
-                m_devServer = Program.DeviceClient.QueryDevices(new RCDeviceQuery() { DeviceTypes = new string[] { "RapidCCTV.Devices.Type.Server" } })[0];
+                m_devServer = Program.DeviceClient.QueryDevices(new RCDeviceQuery() { DeviceTypes = new string[] { "PelviVel.Devices.Type.Server" } })[0];
             }
         }
 
@@ -117,7 +111,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                             // The temporary client only gathers the entered values. The device
                             // sent to the server is built from it below, once the name and address
                             // are known.
-                            RCDevice newclient = new RCDevice("RapidCCTV.Devices.Type.Client", "", "Temp Client", "");
+                            RCDevice newclient = new RCDevice("PelviVel.Devices.Type.Client", "", "Temp Client", "");
 
                             foreach (RCDevParamConfigCtrl ctrl in m_flDevParams .Controls)
                             {
@@ -141,13 +135,13 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                             // to the network address. The entered device name is passed to the
                             // constructor separately.
                             deviceName = string.Format(Resources.SysConfigClientDeviceName, 
-                                newclient["RapidCCTV.Devices.Param.NetworkAddress.String"].AsString);
+                                newclient["PelviVel.Devices.Param.NetworkAddress.String"].AsString);
                             device = new RCDevice(newclient, // now we have the client with the correct params
-                                newclient["RapidCCTV.Devices.Param.DeviceName.String"].AsString, deviceName);
+                                newclient["PelviVel.Devices.Param.DeviceName.String"].AsString, deviceName);
 
                             // The device name has already been used to build the device, so it is
                             // dropped before the parameter set is stored.
-                            device.RemoveParam("RapidCCTV.Devices.Param.DeviceName.String"); // not required for the device table
+                            device.RemoveParam("PelviVel.Devices.Param.DeviceName.String"); // not required for the device table
                         }
                         catch (Exception ex)
                         {
@@ -269,8 +263,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // parameters, and any other type drops back to Default with an empty list.
             switch (SelectedDevice.DeviceType)
             {
-                case "RapidCCTV.Devices.Type.Server":
-                case "RapidCCTV.Devices.Type.Client":
+                case "PelviVel.Devices.Type.Server":
+                case "PelviVel.Devices.Type.Client":
                     {
                         SetState(State.Selected);
                         // Get the device properties
@@ -302,8 +296,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         private void OnAddClientClick(object sender, EventArgs e)
         {
             SetState(State.AddDevice);
-            RCParam param = new RCParam("RapidCCTV.Devices.Param.DeviceName.String", "");
-            RCParam param2 = new RCParam("RapidCCTV.Devices.Param.NetworkAddress.String", "");
+            RCParam param = new RCParam("PelviVel.Devices.Param.DeviceName.String", "");
+            RCParam param2 = new RCParam("PelviVel.Devices.Param.NetworkAddress.String", "");
             m_flDevParams.Controls.Clear();
             m_flDevParams.Controls.Add(MakeParamControl(param));
             m_flDevParams.Controls.Add(MakeParamControl(param2));
@@ -334,7 +328,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             SetState(State.DeleteDevice);
             // The confirmation text reads the network address parameter, so the selected device
             // has to carry that parameter or the indexer lookup here decides what happens.
-            string message = string.Format(Resources.SysConfigMsgDeleteSettings, SelectedDevice.Name, SelectedDevice["RapidCCTV.Devices.Param.NetworkAddress.String"].AsString);
+            string message = string.Format(Resources.SysConfigMsgDeleteSettings, SelectedDevice.Name, SelectedDevice["PelviVel.Devices.Param.NetworkAddress.String"].AsString);
 
             if (MessageBox.Show(this, message, Resources.SysConfigCaptionDeleteClient, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
@@ -386,7 +380,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // Filter the types of devices it can display
             m_devTree.FilterDeviceTypes = new string[] 
             {
-                "RapidCCTV.Devices.Type.Server", "RapidCCTV.Devices.Type.Client"
+                "PelviVel.Devices.Type.Server", "PelviVel.Devices.Type.Client"
             };            
         }
         #endregion
@@ -532,7 +526,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
                     // Reset needs the administration permission, which is separate from the device
                     // update and remove rights that CanEdit and CanDelete check.
-                    m_btnReset.Enabled = Program.UserClient.User.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" });
+                    m_btnReset.Enabled = Program.UserClient.User.HasPermissions(new string[] { "PelviVel.Permission.Administration" });
                     break;
 
                 case State.Selected:
@@ -544,7 +538,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                     m_btnCancel.Enabled = false;
                     m_btnApply.Enabled = false;
 
-                    m_btnReset.Enabled = Program.UserClient.User.HasPermissions(new string[] { "RapidCCTV.Permission.Administration" });
+                    m_btnReset.Enabled = Program.UserClient.User.HasPermissions(new string[] { "PelviVel.Permission.Administration" });
                     break;
 
                 case State.AddDevice:

@@ -238,11 +238,11 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 // leaves the user without them.
                 if (dlg.PasswordExpiryPeriod > TimeSpan.Zero && dlg.PasswordWarningPeriod > TimeSpan.Zero)
                 {
-                    newUser.SetParam("RapidCCTV.Users.Param.PasswordExpiry.TimeSpan", dlg.PasswordExpiryPeriod);
-                    newUser.SetParam("RapidCCTV.Users.Param.PasswordWarning.TimeSpan", dlg.PasswordWarningPeriod);
+                    newUser.SetParam("PelviVel.Users.Param.PasswordExpiry.TimeSpan", dlg.PasswordExpiryPeriod);
+                    newUser.SetParam("PelviVel.Users.Param.PasswordWarning.TimeSpan", dlg.PasswordWarningPeriod);
                     // Creation time starts at DateTime.MinValue and the history as an empty
                     // string.
-                    newUser.SetParam("RapidCCTV.Users.Param.PasswordCreation.DateTime", DateTime.MinValue);
+                    newUser.SetParam("PelviVel.Users.Param.PasswordCreation.DateTime", DateTime.MinValue);
                     newUser.SetParam("JALRINEX.DraviVexSuite2.Param.PasswordHistory.String", "");
 
                 }
@@ -271,8 +271,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
                     if (dlg.PasswordExpiryPeriod > TimeSpan.Zero && dlg.PasswordWarningPeriod > TimeSpan.Zero)
                     {
-                        updatedUser.SetParam("RapidCCTV.Users.Param.PasswordExpiry.TimeSpan", dlg.PasswordExpiryPeriod);
-                        updatedUser.SetParam("RapidCCTV.Users.Param.PasswordWarning.TimeSpan", dlg.PasswordWarningPeriod);
+                        updatedUser.SetParam("PelviVel.Users.Param.PasswordExpiry.TimeSpan", dlg.PasswordExpiryPeriod);
+                        updatedUser.SetParam("PelviVel.Users.Param.PasswordWarning.TimeSpan", dlg.PasswordWarningPeriod);
                     }
                     // Passes both the old and the new group so the user can be moved from one
                     // group to the other.

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Client;
 using JaldeMex.CCTV.UI;
-using JaldeMex.UI.Control;
 
 
 namespace JALRINEX.DraviVexSuite.Manager.Dialogs
@@ -59,7 +58,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     m_devType = value;
                     // Switching back to a basic type drops the complex ID, so IsComplex and the
                     // basic type never disagree.
-                    if (m_devType != "RapidCCTV.Devices.Type.ComplexDevice")
+                    if (m_devType != "PelviVel.Devices.Type.ComplexDevice")
                         m_complexDevType = null;
                 }
             }
@@ -74,7 +73,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     m_complexDevType = value;
                     // The complex ID implies the basic type, so the two are always set together
                     // here.
-                    m_devType = "RapidCCTV.Devices.Type.ComplexDevice";
+                    m_devType = "PelviVel.Devices.Type.ComplexDevice";
                 }
             }
 
@@ -190,7 +189,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             {
                 m_device = dev;
                 // Cameras are listed by their full name and every other type by its short name.
-                if (dev.DeviceType == "RapidCCTV.Devices.Type.Camera")
+                if (dev.DeviceType == "PelviVel.Devices.Type.Camera")
                     m_displayName = dev.FullName;
                 else
                     m_displayName = dev.Name;
@@ -822,7 +821,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             string s;
             switch (devType)
             {
-                case "RapidCCTV.Devices.Type.Camera":
+                case "PelviVel.Devices.Type.Camera":
                     s = Properties.Resources.DeviceConfigAssocCameraNone;
                     break;
                 default:
@@ -844,7 +843,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             string s;
             switch (devType)
             {
-                case "RapidCCTV.Devices.Type.Camera":
+                case "PelviVel.Devices.Type.Camera":
                     s = Properties.Resources.DeviceConfigAssocCameraDeleted;
                     break;
                 default:
@@ -926,22 +925,22 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             string[] netSplit = netAddress.Split(':');
             if (netSplit.Length > 0)
             {
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.NetworkAddress.String", netSplit[0]));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.NetworkAddress.String", netSplit[0]));
                 if (netSplit.Length > 1)
-                    paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.NetworkPort.Integer", (long)Convert.ToInt32(netSplit[1])));
+                    paramsToSet.Add(new RCParam("PelviVel.Devices.Param.NetworkPort.Integer", (long)Convert.ToInt32(netSplit[1])));
             }
 
             // Empty credential fields add nothing to the parameter list.
             if (m_txtUsername.TextLength > 0)
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.Username.String", m_txtUsername.Text));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.Username.String", m_txtUsername.Text));
             if (m_txtPassword.TextLength > 0)
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.Password.String", m_txtPassword.Text));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.Password.String", m_txtPassword.Text));
 
             // These cannot be null (nor the empty string)
             if (!string.IsNullOrEmpty((string)m_codecCombo.SelectedItem))
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.Codec.String", m_codecCombo.SelectedItem));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.Codec.String", m_codecCombo.SelectedItem));
             if (!string.IsNullOrEmpty((string)m_transportCombo.SelectedItem))
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.Transport.String", m_transportCombo.SelectedItem));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.Transport.String", m_transportCombo.SelectedItem));
 
             DeviceType dt = m_comboDevType.SelectedItem as DeviceType;
             string devType;
@@ -955,13 +954,13 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             }
             else if (dt.IsComplex == true)
             {
-                devType = "RapidCCTV.Devices.Type.ComplexDevice";
+                devType = "PelviVel.Devices.Type.ComplexDevice";
                 target = null;
                 // Add the complex type param, to let us know which complex device to instantiate
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.ComplexType.String", dt.ComplexDeviceType));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.ComplexType.String", dt.ComplexDeviceType));
                 // The friendly name is what SelectType tries first when the device is reopened.
                 // This matters because some entries share a complex type ID.
-                paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.ComplexFriendlyType.String", dt.DisplayName));
+                paramsToSet.Add(new RCParam("PelviVel.Devices.Param.ComplexFriendlyType.String", dt.DisplayName));
             }
             else
             {
@@ -970,7 +969,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
                 // Add the inputID, if used
                 if (dt.HasInputs == true)
-                    paramsToSet.Add(RCParam.FromStringPair("RapidCCTV.Devices.Param.InputID.Integer", m_txtInputID.Text));
+                    paramsToSet.Add(RCParam.FromStringPair("PelviVel.Devices.Param.InputID.Integer", m_txtInputID.Text));
 
                 // Read back by SelectType as one of its friendly-name parameters.
                 paramsToSet.Add(new RCParam("JALRINEX.DraviVexSuite2.Devices.DeviceTypeName.String", dt.DisplayName));
@@ -995,8 +994,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 string assocNoneString = null;
                 switch (devType)
                 {
-                    case "RapidCCTV.Devices.Type.Trigger":
-                        assocParamType = "RapidCCTV.Devices.Param.AssociatedCamera.String";
+                    case "PelviVel.Devices.Type.Trigger":
+                        assocParamType = "PelviVel.Devices.Param.AssociatedCamera.String";
                         assocNoneString = Properties.Resources.DeviceConfigAssocCameraNone;
                         AssocDev ad = m_comboAssocDev.SelectedItem as AssocDev;
                         // Only the "none" placeholder removes the association. A "deleted"
@@ -1006,23 +1005,23 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                         else if (ad.IsDevice)
                             paramsToSet.Add(new RCParam(assocParamType, ad.Device.DeviceID));
                         break;
-                    case "RapidCCTV.Devices.Type.Camera":
+                    case "PelviVel.Devices.Type.Camera":
                         // A camera's combo is bound to PTZ protocols, so SelectedValue is the
                         // protocol value here.
                         if ((string)m_comboAssocDev.SelectedValue == BlankPtzProtocol)
                         {
                             outAssocCam = EnablePtz(false, outDev);
-                            paramsToRemove.Add("RapidCCTV.Devices.Param.PtzAddress.Integer");
-                            paramsToRemove.Add("RapidCCTV.Devices.Param.PtzProtocol.String");
-                            paramsToRemove.Add("RapidCCTV.Devices.Param.AssociatedPtzUnit.String");
+                            paramsToRemove.Add("PelviVel.Devices.Param.PtzAddress.Integer");
+                            paramsToRemove.Add("PelviVel.Devices.Param.PtzProtocol.String");
+                            paramsToRemove.Add("PelviVel.Devices.Param.AssociatedPtzUnit.String");
                         }
                         else
                         {
                             outAssocCam = EnablePtz(true, outDev);
                             // The address box is only checked for being non-empty, so non-numeric
                             // text makes Convert.ToInt32 throw here.
-                            paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.PtzAddress.Integer", (long)Convert.ToInt32(m_tbPtzAddress.Text)));
-                            paramsToSet.Add(new RCParam("RapidCCTV.Devices.Param.PtzProtocol.String", m_comboAssocDev.SelectedValue));
+                            paramsToSet.Add(new RCParam("PelviVel.Devices.Param.PtzAddress.Integer", (long)Convert.ToInt32(m_tbPtzAddress.Text)));
+                            paramsToSet.Add(new RCParam("PelviVel.Devices.Param.PtzProtocol.String", m_comboAssocDev.SelectedValue));
                         }
                         // The container's PTZ enable array is sent to the server right away. This
                         // does not wait for the caller to apply the returned device.
@@ -1071,15 +1070,15 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
         private RCDevice EnablePtz(bool enable, RCDevice dev)
         {
             RCDevice assoc = DevClient.GetDeviceInfo(dev.ContainerID);
-            RCParam param = assoc.GetParam("RapidCCTV.Devices.Param.PtzEnabledIndexes.StringArray");
+            RCParam param = assoc.GetParam("PelviVel.Devices.Param.PtzEnabledIndexes.StringArray");
             if (param != null)
             {
                 List<string> enables = new List<string>(param.AsStringArray);
                 // don't do any operations if no index has been stored yet
-                if (dev.GetIntegerValue("RapidCCTV.Devices.Param.Index.Integer", 0) < enables.Count)
+                if (dev.GetIntegerValue("PelviVel.Devices.Param.Index.Integer", 0) < enables.Count)
                 {
-                    enables[(int)dev.GetIntegerValue("RapidCCTV.Devices.Param.Index.Integer", 0)] = (enable ? "Enabled" : "");
-                    assoc.SetParam("RapidCCTV.Devices.Param.PtzEnabledIndexes.StringArray", enables);
+                    enables[(int)dev.GetIntegerValue("PelviVel.Devices.Param.Index.Integer", 0)] = (enable ? "Enabled" : "");
+                    assoc.SetParam("PelviVel.Devices.Param.PtzEnabledIndexes.StringArray", enables);
                 }
             }
 
@@ -1103,8 +1102,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             if (m_origDevice == null)
                 return;
 
-            protocol = m_origDevice.GetStringValue("RapidCCTV.Devices.Param.PtzProtocol.String", (string)null);
-            ptzAddress = (int)m_origDevice.GetIntegerValue("RapidCCTV.Devices.Param.PtzAddress.Integer", BlankPtzAddress);
+            protocol = m_origDevice.GetStringValue("PelviVel.Devices.Param.PtzProtocol.String", (string)null);
+            ptzAddress = (int)m_origDevice.GetIntegerValue("PelviVel.Devices.Param.PtzAddress.Integer", BlankPtzAddress);
         }
 
         /// <summary>
@@ -1171,8 +1170,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 else
                     return false;
 
-                ptzIndex = (int)m_origDevice.GetIntegerValue("RapidCCTV.Devices.Param.Index.Integer", 0);
-                param = cam.GetParam("RapidCCTV.Devices.Param.PtzEnabledIndexes.StringArray");
+                ptzIndex = (int)m_origDevice.GetIntegerValue("PelviVel.Devices.Param.Index.Integer", 0);
+                param = cam.GetParam("PelviVel.Devices.Param.PtzEnabledIndexes.StringArray");
 
                 if (param != null)
                 {
@@ -1243,7 +1242,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
         {
             switch (assocDevType)
             {
-                case "RapidCCTV.Devices.Type.PTZDevice":
+                case "PelviVel.Devices.Type.PTZDevice":
                     if (PtzPopulateDetails())
                     {
                         m_grpAssocDev.Text = Properties.Resources.DeviceConfigLabelAssocPtz;
@@ -1254,7 +1253,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     }
                     m_grpAssocDev.Visible = false;
                     return;
-                case "RapidCCTV.Devices.Type.Camera":
+                case "PelviVel.Devices.Type.Camera":
                     m_grpAssocDev.Text = Properties.Resources.DeviceConfigLabelAssocCamera;
                     m_toolTip.SetToolTip(m_comboAssocDev, Properties.Resources.DeviceConfigTooltipAssocCamera);
                     PtzEnableDetails(false);
@@ -1293,8 +1292,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // Only camera associations carry an ID here; other types stay on "none".
             switch (assocDevType)
             {
-                case "RapidCCTV.Devices.Type.Camera":
-                    assDevId = m_origDevice.GetStringValue("RapidCCTV.Devices.Param.AssociatedCamera.String", null);
+                case "PelviVel.Devices.Type.Camera":
+                    assDevId = m_origDevice.GetStringValue("PelviVel.Devices.Param.AssociatedCamera.String", null);
                     break;
             }
 
@@ -1435,7 +1434,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
             foreach (RCDevConfParam devParam in cp)
             {
-                if (devParam.DefaultParam.FullName == "RapidCCTV.Devices.Param.Codec.String")
+                if (devParam.DefaultParam.FullName == "PelviVel.Devices.Param.Codec.String")
                 {
                     m_codecCombo.DataSource = devParam.Options;
 
@@ -1447,7 +1446,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
                     m_codecCombo.Visible = m_labelCodecTpt.Visible = true;
                 }
-                else if (devParam.DefaultParam.FullName == "RapidCCTV.Devices.Param.Transport.String")
+                else if (devParam.DefaultParam.FullName == "PelviVel.Devices.Param.Transport.String")
                 {
                     m_transportCombo.DataSource = devParam.Options;
 
@@ -1483,7 +1482,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             m_txtInputID.Text = null;
 
             // Credentials stay editable only for complex devices.
-            m_labelUsername.Enabled = m_txtUsername.Enabled = (device.DeviceType == "RapidCCTV.Devices.Type.ComplexDevice");
+            m_labelUsername.Enabled = m_txtUsername.Enabled = (device.DeviceType == "PelviVel.Devices.Type.ComplexDevice");
             m_txtUsername.Text = null;
             m_labelPassword.Enabled = m_txtPassword.Enabled = m_labelUsername.Enabled;
             m_txtPassword.Text = null;
@@ -1502,7 +1501,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // Dynamic display of codec/transport options - allow all new ones but dont alow change of existing ones
 
             // Codec
-            RCParam pcComplex = device.GetParam("RapidCCTV.Devices.Param.ComplexType.String");
+            RCParam pcComplex = device.GetParam("PelviVel.Devices.Param.ComplexType.String");
             if (pcComplex != null && !string.IsNullOrEmpty(pcComplex.AsString))
             {
                 RCDevConfParam[] cp = RCDevConfigAttribute.RCDevConfigParams(pcComplex.AsString);
@@ -1514,10 +1513,10 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 m_transportCombo.SelectedItem = null;
                 foreach (RCDevConfParam devParam in cp)
                 {
-                    if (devParam.DefaultParam.FullName == "RapidCCTV.Devices.Param.Codec.String")
+                    if (devParam.DefaultParam.FullName == "PelviVel.Devices.Param.Codec.String")
                     {
                         m_codecCombo.DataSource = devParam.Options;
-                        string s = device.GetStringValue("RapidCCTV.Devices.Param.Codec.String", null);
+                        string s = device.GetStringValue("PelviVel.Devices.Param.Codec.String", null);
                         // Prefers the device's stored codec, then the declared default, then the
                         // first option. Transport below follows the same order.
                         if (!string.IsNullOrEmpty(s))
@@ -1527,10 +1526,10 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                         else if (devParam.Options.Length > 0)
                             m_codecCombo.SelectedItem = devParam.Options[0];
                     }
-                    else if (devParam.DefaultParam.FullName == "RapidCCTV.Devices.Param.Transport.String")
+                    else if (devParam.DefaultParam.FullName == "PelviVel.Devices.Param.Transport.String")
                     {
                         m_transportCombo.DataSource = devParam.Options;
-                        string s = device.GetStringValue("RapidCCTV.Devices.Param.Transport.String", null);
+                        string s = device.GetStringValue("PelviVel.Devices.Param.Transport.String", null);
                         if (!string.IsNullOrEmpty(s))
                             m_transportCombo.SelectedItem = s;
                         else if (devParam.DefaultParam.IsNull == false)
@@ -1543,14 +1542,14 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             m_txtFullName.Text = device.FullName;
             m_txtDescription.Text = device.Description;
             {
-                string netAddress = device.GetStringValue("RapidCCTV.Devices.Param.NetworkAddress.String", "");
+                string netAddress = device.GetStringValue("PelviVel.Devices.Param.NetworkAddress.String", "");
 
-                long netPort = device.GetIntegerValue("RapidCCTV.Devices.Param.NetworkPort.Integer", -1);
+                long netPort = device.GetIntegerValue("PelviVel.Devices.Param.NetworkPort.Integer", -1);
                 if (netPort != -1)
                     netAddress += ":" + netPort;
                 m_txtNetworkAddress.Text = netAddress;
 
-                long inputID = device.GetIntegerValue("RapidCCTV.Devices.Param.InputID.Integer", -1);
+                long inputID = device.GetIntegerValue("PelviVel.Devices.Param.InputID.Integer", -1);
                 // The input field is shown only when the device stores a non-negative input ID.
                 if (inputID >= 0)
                 {
@@ -1559,9 +1558,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     m_txtInputID.Visible = true;
                 }
 
-                string user = device.GetStringValue("RapidCCTV.Devices.Param.Username.String", (string)null);
+                string user = device.GetStringValue("PelviVel.Devices.Param.Username.String", (string)null);
                 m_txtUsername.Text = user;
-                string pass = device.GetStringValue("RapidCCTV.Devices.Param.Password.String", (string)null);
+                string pass = device.GetStringValue("PelviVel.Devices.Param.Password.String", (string)null);
                 m_txtPassword.Text = pass;
 
                 if (device.HasEvents == true)
@@ -1574,27 +1573,27 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
                 switch (device.DeviceType)
                 {
-                    case "RapidCCTV.Devices.Type.ComplexDevice":
+                    case "PelviVel.Devices.Type.ComplexDevice":
                         m_grpSubDevices.Visible = true;
                         PopulateSubDevices(device);
                         break;
-                    case "RapidCCTV.Devices.Type.Camera":
+                    case "PelviVel.Devices.Type.Camera":
                         m_btnOK.Image = Properties.Resources.devices_camera_edit;
                         this.Icon = Properties.Resources.icon_camera;
                         m_grpAssocDev.Visible = true;
-                        PopulateAssocDevice("RapidCCTV.Devices.Type.PTZDevice");
+                        PopulateAssocDevice("PelviVel.Devices.Type.PTZDevice");
                         break;
-                    case "RapidCCTV.Devices.Type.Trigger":
+                    case "PelviVel.Devices.Type.Trigger":
                         m_btnOK.Image = Properties.Resources.devices_alarm_edit;
                         this.Icon = Properties.Resources.icon_alarm;
                         m_grpAssocDev.Visible = true;
-                        PopulateAssocDevice("RapidCCTV.Devices.Type.Camera");
+                        PopulateAssocDevice("PelviVel.Devices.Type.Camera");
                         break;
-                    case "RapidCCTV.Devices.Type.PTZDevice":
+                    case "PelviVel.Devices.Type.PTZDevice":
                         m_btnOK.Image = Properties.Resources.devices_ptz;
                         this.Icon = Properties.Resources.icon_device;
                         break;
-                    case "RapidCCTV.Devices.Type.Display":
+                    case "PelviVel.Devices.Type.Display":
                         m_btnOK.Image = Properties.Resources.devices_monitor;
                         this.Icon = Properties.Resources.icon_device;
                         break;
@@ -1614,8 +1613,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             if (selDone == false)
             {
                 string[] attrToTry = new string[] {
-          "RapidCCTV.Devices.Param.ComplexFriendlyType.String",
-          "RapidCCTV.Devices.Param.ContainerType.String",
+          "PelviVel.Devices.Param.ComplexFriendlyType.String",
+          "PelviVel.Devices.Param.ContainerType.String",
           "JALRINEX.DraviVexSuite2.Devices.DeviceTypeName.String",
           CameraTypeNameParam
         };
@@ -1635,9 +1634,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // Next, attempt selection by complex type
             if (selDone == false)
             {
-                RCParam param = device["RapidCCTV.Devices.Param.ComplexType.String"];
+                RCParam param = device["PelviVel.Devices.Param.ComplexType.String"];
                 if (param == null && ParentDevice != null)
-                    param = ParentDevice["RapidCCTV.Devices.Param.ComplexType.String"];
+                    param = ParentDevice["PelviVel.Devices.Param.ComplexType.String"];
                 if (param != null)
                 {
                     selDone = SelectTypeByComplexType(param.AsString);
@@ -1689,8 +1688,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
         private bool SelectTypeByTarget(RCDevice device)
         {
-            string netAddress = device.GetStringValue("RapidCCTV.Devices.Param.NetworkAddress.String", null);
-            long inputID = device.GetIntegerValue("RapidCCTV.Devices.Param.InputID.Integer", 0);
+            string netAddress = device.GetStringValue("PelviVel.Devices.Param.NetworkAddress.String", null);
+            long inputID = device.GetIntegerValue("PelviVel.Devices.Param.InputID.Integer", 0);
 
             foreach (DeviceType dt in m_comboDevType.Items)
             {
@@ -1719,9 +1718,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             {
                 foreach (string s in allEvents)
                 {
-                    if (!s.Equals("RapidCCTV.Devices.Event.MotionDetection") &&
-                        !s.Equals("RapidCCTV.Devices.Event.MotionStopped") &&
-                        !s.Equals("RapidCCTV.Devices.Event.TriggerAlarm"))
+                    if (!s.Equals("PelviVel.Devices.Event.MotionDetection") &&
+                        !s.Equals("PelviVel.Devices.Event.MotionStopped") &&
+                        !s.Equals("PelviVel.Devices.Event.TriggerAlarm"))
                     {
                         allList.Remove(s);
                         if (checkedList.Contains(s))

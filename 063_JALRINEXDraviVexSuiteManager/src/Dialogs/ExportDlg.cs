@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.ComponentModel;
-using JALRINEX.DraviVexSuite.Interface;
 
 namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 {

@@ -116,21 +116,21 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
         // The rapid permission IDs required for a normal group, that will perform all functions except admin tasks.
         string[] FixedPermissions = new string[] 
         {
-         "RapidCCTV.Permission.CanGetServiceParams",
-         "RapidCCTV.Permission.CanLeaseResources",
-         "RapidCCTV.Devices.Permission.CanQueryDevices",
-         "RapidCCTV.Devices.Permission.CanGetDeviceInfo",
-         "RapidCCTV.Devices.Permission.CanQueryRecordings",
-         "RapidCCTV.Devices.Permission.CanQueryRecordingTags",
-         "RapidCCTV.Devices.Permission.CanCreatePlaybacks",
-         "RapidCCTV.Devices.Permission.CanSpotRecord",
-         "RapidCCTV.Users.Permission.CanModifyPassword",
-         "RapidCCTV.Users.Permission.CanQueryUsers",
-         "RapidCCTV.Users.Permission.CanModifyUserData",
-         "RapidCCTV.Users.Permission.CanQueryGroups",
-         "RapidCCTV.Audit.Permission.CanGetProfiles",
-         "RapidCCTV.Alarms.Permission.CanPollAlarms",
-         "RapidCCTV.Mapping.Permission.CanUseMaps"
+         "PelviVel.Permission.CanGetServiceParams",
+         "PelviVel.Permission.CanLeaseResources",
+         "PelviVel.Devices.Permission.CanQueryDevices",
+         "PelviVel.Devices.Permission.CanGetDeviceInfo",
+         "PelviVel.Devices.Permission.CanQueryRecordings",
+         "PelviVel.Devices.Permission.CanQueryRecordingTags",
+         "PelviVel.Devices.Permission.CanCreatePlaybacks",
+         "PelviVel.Devices.Permission.CanSpotRecord",
+         "PelviVel.Users.Permission.CanModifyPassword",
+         "PelviVel.Users.Permission.CanQueryUsers",
+         "PelviVel.Users.Permission.CanModifyUserData",
+         "PelviVel.Users.Permission.CanQueryGroups",
+         "PelviVel.Audit.Permission.CanGetProfiles",
+         "PelviVel.Alarms.Permission.CanPollAlarms",
+         "PelviVel.Mapping.Permission.CanUseMaps"
         };
         #endregion
 		#region initialization
@@ -159,12 +159,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 // A new group starts with a single-space name, which OnLoad treats as "no name
                 // yet", and with every general and configuration box checked by ShowPermissions.
                 m_group = new RCGroup(" ", 5000, new string [] {}, new string[] {
-                                "RapidCCTV.Alarms.Permission.CanAcknowledgeAlarms",
-                                "RapidCCTV.Alarms.Permission.CanCloseAlarms",
-                                "RapidCCTV.Devices.Permission.CanExportRecordings",
-                                "RapidCCTV.Devices.Permission.CanDeleteRecordings",
-                                "RapidCCTV.Users.Permission.CanSuperviseViewing",
-                                "RapidCCTV.Users.Permission.CanViewWithSupervision",
+                                "PelviVel.Alarms.Permission.CanAcknowledgeAlarms",
+                                "PelviVel.Alarms.Permission.CanCloseAlarms",
+                                "PelviVel.Devices.Permission.CanExportRecordings",
+                                "PelviVel.Devices.Permission.CanDeleteRecordings",
+                                "PelviVel.Users.Permission.CanSuperviseViewing",
+                                "PelviVel.Users.Permission.CanViewWithSupervision",
                                 "JALRINEX.DraviVexSuite2.Perm.UserConfig",
                                 "JALRINEX.DraviVexSuite2.Perm.DeviceConfig",
                                 "JALRINEX.DraviVexSuite2.Perm.AlarmsConfig",
@@ -185,27 +185,27 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             m_dictResourceIDPerms = m_group.ResourceIDPermissions;
 
             // Populate our dictionary with the ways our app displays permission names
-            m_dictFriendlyPermissionNames.Add("RapidCCTV.Devices.Permission.CanCreatePlaybacks", Properties.Resources.GroupConfigLabelPlayback);
-            m_dictFriendlyPermissionNames.Add("RapidCCTV.Devices.Permission.CanExportRecordings", Properties.Resources.GroupConfigLabelExport);
-            m_dictFriendlyPermissionNames.Add("RapidCCTV.Devices.Permission.CanSpotRecord", Properties.Resources.GroupConfigLabelSpotRecord);
+            m_dictFriendlyPermissionNames.Add("PelviVel.Devices.Permission.CanCreatePlaybacks", Properties.Resources.GroupConfigLabelPlayback);
+            m_dictFriendlyPermissionNames.Add("PelviVel.Devices.Permission.CanExportRecordings", Properties.Resources.GroupConfigLabelExport);
+            m_dictFriendlyPermissionNames.Add("PelviVel.Devices.Permission.CanSpotRecord", Properties.Resources.GroupConfigLabelSpotRecord);
 
             // Each Tag holds the permission IDs granted when that box is checked, with the first
             // one being the ID ShowPermissions matches on. GetSelectedPermissions reads the Tag of
             // every box in both group boxes, so a box without a string[] Tag makes AddRange or the
             // foreach throw.
-            m_cbAckAlarms.Tag = new string[]{"RapidCCTV.Alarms.Permission.CanAcknowledgeAlarms"};
-            m_cbCloseAlarms.Tag = new string[] { "RapidCCTV.Alarms.Permission.CanCloseAlarms" };
-            m_cbBackupExport.Tag = new string[] { "RapidCCTV.Devices.Permission.CanExportRecordings" };
-            m_cbSuperviseViewing.Tag = new string[] { "RapidCCTV.Users.Permission.CanSuperviseViewing" };
-            m_cbViewSupervised.Tag = new string[] { "RapidCCTV.Users.Permission.CanViewWithSupervision" };
-            m_cbDeleteRecordings.Tag = new string[] { "RapidCCTV.Devices.Permission.CanDeleteRecordings" };
-            m_cbUserConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.UserConfig", "RapidCCTV.Users.Permission.CanModifyGroupData" };
-            m_cbDeviceConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.DeviceConfig", "RapidCCTV.Devices.Permission.CanAddDevice", "RapidCCTV.Devices.Permission.CanRemoveDevices", "RapidCCTV.Devices.Permission.CanUpdateDevice", "RapidCCTV.Users.Permission.CanModifyGroupData" };
+            m_cbAckAlarms.Tag = new string[]{"PelviVel.Alarms.Permission.CanAcknowledgeAlarms"};
+            m_cbCloseAlarms.Tag = new string[] { "PelviVel.Alarms.Permission.CanCloseAlarms" };
+            m_cbBackupExport.Tag = new string[] { "PelviVel.Devices.Permission.CanExportRecordings" };
+            m_cbSuperviseViewing.Tag = new string[] { "PelviVel.Users.Permission.CanSuperviseViewing" };
+            m_cbViewSupervised.Tag = new string[] { "PelviVel.Users.Permission.CanViewWithSupervision" };
+            m_cbDeleteRecordings.Tag = new string[] { "PelviVel.Devices.Permission.CanDeleteRecordings" };
+            m_cbUserConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.UserConfig", "PelviVel.Users.Permission.CanModifyGroupData" };
+            m_cbDeviceConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.DeviceConfig", "PelviVel.Devices.Permission.CanAddDevice", "PelviVel.Devices.Permission.CanRemoveDevices", "PelviVel.Devices.Permission.CanUpdateDevice", "PelviVel.Users.Permission.CanModifyGroupData" };
             m_cbAlarmConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.AlarmsConfig" };
-            m_cbRecSchedule.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.RecordScheduling", "RapidCCTV.Devices.Permission.CanScheduleRecord" };
-            m_cbAuditTrail.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.AuditTrail", "RapidCCTV.Audit.Permission.CanQueryEntries", "RapidCCTV.Audit.Permission.CanGetAuditableEvents", "RapidCCTV.Audit.Permission.CanSetProfiles", "RapidCCTV.Audit.Permission.CanGetQueryCount" };
-            m_cbSysSettings.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.SystemConfig", "RapidCCTV.Devices.Permission.CanAddDevice", "RapidCCTV.Devices.Permission.CanRemoveDevices", "RapidCCTV.Devices.Permission.CanUpdateDevice", "RapidCCTV.Users.Permission.CanModifyGroupData"};
-            m_cbMapConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.MapConfig", "RapidCCTV.Mapping.Permission.CanDeleteMapset", "RapidCCTV.Mapping.Permission.CanDownloadMap", "RapidCCTV.Mapping.Permission.CanUpdateMapset", "RapidCCTV.Mapping.Permission.CanUploadMap", "RapidCCTV.Users.Permission.CanModifyGroupData" };
+            m_cbRecSchedule.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.RecordScheduling", "PelviVel.Devices.Permission.CanScheduleRecord" };
+            m_cbAuditTrail.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.AuditTrail", "PelviVel.Audit.Permission.CanQueryEntries", "PelviVel.Audit.Permission.CanGetAuditableEvents", "PelviVel.Audit.Permission.CanSetProfiles", "PelviVel.Audit.Permission.CanGetQueryCount" };
+            m_cbSysSettings.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.SystemConfig", "PelviVel.Devices.Permission.CanAddDevice", "PelviVel.Devices.Permission.CanRemoveDevices", "PelviVel.Devices.Permission.CanUpdateDevice", "PelviVel.Users.Permission.CanModifyGroupData"};
+            m_cbMapConfig.Tag = new string[] { "JALRINEX.DraviVexSuite2.Perm.MapConfig", "PelviVel.Mapping.Permission.CanDeleteMapset", "PelviVel.Mapping.Permission.CanDownloadMap", "PelviVel.Mapping.Permission.CanUpdateMapset", "PelviVel.Mapping.Permission.CanUploadMap", "PelviVel.Users.Permission.CanModifyGroupData" };
             m_cbCloseApp.Tag = new string[] {"JALRINEX.DraviVexSuite2.Perm.CloseApp"};
 		}
 
@@ -300,22 +300,22 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 // adds are ignored on load. A new case is needed whenever a checkbox is added.
                 switch (perm)
                 {
-                    case "RapidCCTV.Alarms.Permission.CanAcknowledgeAlarms":
+                    case "PelviVel.Alarms.Permission.CanAcknowledgeAlarms":
                         m_cbAckAlarms.Checked = true;
                         break;
-                    case "RapidCCTV.Alarms.Permission.CanCloseAlarms":
+                    case "PelviVel.Alarms.Permission.CanCloseAlarms":
                         m_cbCloseAlarms.Checked = true;
                         break;
-                    case "RapidCCTV.Devices.Permission.CanExportRecordings":
+                    case "PelviVel.Devices.Permission.CanExportRecordings":
                         m_cbBackupExport.Checked = true;
                         break;
-                    case "RapidCCTV.Devices.Permission.CanDeleteRecordings":
+                    case "PelviVel.Devices.Permission.CanDeleteRecordings":
                         m_cbDeleteRecordings.Checked = true;
                         break;
-                    case "RapidCCTV.Users.Permission.CanSuperviseViewing":
+                    case "PelviVel.Users.Permission.CanSuperviseViewing":
                         m_cbSuperviseViewing.Checked = true;
                         break;
-                    case "RapidCCTV.Users.Permission.CanViewWithSupervision":
+                    case "PelviVel.Users.Permission.CanViewWithSupervision":
                         m_cbViewSupervised.Checked = true;
                         break;
                     case "JALRINEX.DraviVexSuite2.Perm.UserConfig":
@@ -405,7 +405,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     {
                         foreach (RCDevice device in m_knownDevices)
                         {
-                            if (device.DeviceType == "RapidCCTV.Devices.Type.Client" || device.DeviceType == "RapidCCTV.Devices.Type.Server")
+                            if (device.DeviceType == "PelviVel.Devices.Type.Client" || device.DeviceType == "PelviVel.Devices.Type.Server")
                             {
                                 if (!m_dictResourceIDPerms.ContainsKey(device.DeviceID))
                                 {
@@ -657,10 +657,10 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             }
 
             // Cameras and outputs have associations, and therefore are special when it comes to linking up permissions.
-            if (currDevice.DeviceType.Equals("RapidCCTV.Devices.Type.Camera"))
+            if (currDevice.DeviceType.Equals("PelviVel.Devices.Type.Camera"))
             {
                 // Link the camera permissions by providing rights to the PTZ interface.
-                RCParam pPtzUnit = currDevice["RapidCCTV.Devices.Param.AssociatedPtzUnit.String"];
+                RCParam pPtzUnit = currDevice["PelviVel.Devices.Param.AssociatedPtzUnit.String"];
                 if (pPtzUnit != null)
                 {
                     // Checking a camera also checks its PTZ unit, and checking an output also
@@ -670,9 +670,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     AutoCheckItem(pPtzUnit.AsString, e.NewValue);
                 }
             }
-            else if (currDevice.DeviceType.Equals("RapidCCTV.Devices.Type.Output"))
+            else if (currDevice.DeviceType.Equals("PelviVel.Devices.Type.Output"))
             {
-                RCParam pAssoc = currDevice["RapidCCTV.Devices.Param.AssociatedCamera.String"];
+                RCParam pAssoc = currDevice["PelviVel.Devices.Param.AssociatedCamera.String"];
                 if (pAssoc != null)
                 {
                     AutoCheckItem(pAssoc.AsString, e.NewValue);
@@ -714,12 +714,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                    }
                 }
                  
-                if (currDevice.DeviceType == "RapidCCTV.Devices.Type.Camera" && currDevice["RapidCCTV.Devices.Param.AssociatedPtzUnit.String"] != null)
+                if (currDevice.DeviceType == "PelviVel.Devices.Type.Camera" && currDevice["PelviVel.Devices.Param.AssociatedPtzUnit.String"] != null)
                 {
                         // The PTZ row has no permission ID. It is checked when the camera's PTZ
                         // unit is among the group's resources.
                         i = m_lbPerms.Items.Add("PTZ");
-                        if (m_dictResourceIDPerms.ContainsKey(currDevice["RapidCCTV.Devices.Param.AssociatedPtzUnit.String"].AsString))
+                        if (m_dictResourceIDPerms.ContainsKey(currDevice["PelviVel.Devices.Param.AssociatedPtzUnit.String"].AsString))
                         {
                             m_lbPerms.SetItemChecked(i, true);
                         }
@@ -769,11 +769,11 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             }
 
             // Cameras and outputs have associations, and therefore are special when it comes to linking up permissions.
-            if (((string)m_lbPerms.SelectedItem) == "PTZ" && (currDevice["RapidCCTV.Devices.Param.AssociatedPtzUnit.String"] != null))
+            if (((string)m_lbPerms.SelectedItem) == "PTZ" && (currDevice["PelviVel.Devices.Param.AssociatedPtzUnit.String"] != null))
             {
                 // The PTZ row toggles the PTZ unit in the device list instead of storing a
                 // permission on the camera.
-                AutoCheckItem(currDevice["RapidCCTV.Devices.Param.AssociatedPtzUnit.String"].AsString, e.NewValue);
+                AutoCheckItem(currDevice["PelviVel.Devices.Param.AssociatedPtzUnit.String"].AsString, e.NewValue);
             }
             else
             {
@@ -831,8 +831,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
         {
             switch (p)
             {
-                case "RapidCCTV.Devices.Type.Camera":
-                    return new string[]{ "RapidCCTV.Devices.Permission.CanCreatePlaybacks", "RapidCCTV.Devices.Permission.CanExportRecordings", "RapidCCTV.Devices.Permission.CanSpotRecord" };
+                case "PelviVel.Devices.Type.Camera":
+                    return new string[]{ "PelviVel.Devices.Permission.CanCreatePlaybacks", "PelviVel.Devices.Permission.CanExportRecordings", "PelviVel.Devices.Permission.CanSpotRecord" };
                 default:
                     return new string[]{ };
             }

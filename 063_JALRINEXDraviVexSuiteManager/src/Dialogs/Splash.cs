@@ -8,7 +8,6 @@ using JaldeMex.CCTV.Utility;
 using JaldeMex.CCTV.Client;
 
 using JALRINEX.DraviVexSuite.ClientUI;
-using JALRINEX.DraviVexSuite.Server;
 using JALRINEX.DraviVexSuite.Manager.Dialogs;
 
 
@@ -61,7 +60,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 RCUser[]    users = UserClient(client).QueryUsers(new RCUserQuery(new string[] {client.User.UserID}));
                 if (users.Length > 0)
                 {
-                RCParam     expiryParam = users[0]["RapidCCTV.Users.Param.PasswordCreation.DateTime"];
+                RCParam     expiryParam = users[0]["PelviVel.Users.Param.PasswordCreation.DateTime"];
                     if (expiryParam != null)
                     {
                     DateTime    lastWritten = expiryParam.AsDateTime;
@@ -71,7 +70,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                             // Time to change Password
                             if (ChangePassword(client, users))
                             {
-                                users[0].SetParam("RapidCCTV.Users.Param.PasswordCreation.DateTime", DateTime.Now);
+                                users[0].SetParam("PelviVel.Users.Param.PasswordCreation.DateTime", DateTime.Now);
                                 UserClient(client).UpdateUser(users[0]);
                             } 
                             else 
@@ -81,7 +80,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                         } 
                         else 
                         {
-                            expiryParam = users[0]["RapidCCTV.Users.Param.PasswordExpiry.TimeSpan"];
+                            expiryParam = users[0]["PelviVel.Users.Param.PasswordExpiry.TimeSpan"];
                             if (expiryParam != null)
                             {
                             TimeSpan    expiry = expiryParam.AsTimeSpan;

@@ -406,7 +406,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             RCParam param;
             // A missing parameter leaves the field blank and disabled instead of showing the
             // system default.
-            param = user["RapidCCTV.Users.Param.PasswordExpiry.TimeSpan"];
+            param = user["PelviVel.Users.Param.PasswordExpiry.TimeSpan"];
             if(param != null)
             {
                 m_ctrlPasswordExpiry.Text = param.AsTimeSpan.TotalDays.ToString();
@@ -416,7 +416,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 m_ctrlPasswordExpiry.Text = "";
                 m_ctrlPasswordExpiry.Enabled = false;
             }
-            param = user["RapidCCTV.Users.Param.PasswordWarning.TimeSpan"];
+            param = user["PelviVel.Users.Param.PasswordWarning.TimeSpan"];
             if(param!= null)
             {
                 m_ctrlPasswordWarning.Text = param.AsTimeSpan.TotalDays.ToString();

@@ -33,13 +33,13 @@ namespace JALRINEX.DraviVexSuite.Manager.Views
         private RCViewController m_viewCtrl;
         private UserGroupConfig m_userGroupConfig;
         private TableLayoutPanel tableLayoutPanel1;
-        private const string VIEW_TYPE = "RapidCCTV.Views.Type.Custom.Config";
+        private const string VIEW_TYPE = "PelviVel.Views.Type.Custom.Config";
 
         public ConfigView()
         {
             this.InitializeComponent();
             this.m_viewCtrl = RCViewController.GetInstance();
-            this.m_configView = new RCViewPort("RapidCCTV.Views.Type.Unknown") { Name = "configRCViewPort" };
+            this.m_configView = new RCViewPort("PelviVel.Views.Type.Unknown") { Name = "configRCViewPort" };
             this.m_viewCtrl.RegisterViewPort("ConfigView.ViewPort", this.m_configView, this.m_configDisplay);
             this.UpdateButtonState(this.m_btnDevice);
         }
@@ -354,7 +354,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Views
         public static void Register()
         {
             // The type key must match ViewType, so that the controller can create this view.
-            RCViewController.GetInstance().RegisterViewType("RapidCCTV.Views.Type.Custom.Config", typeof(ConfigView), true);
+            RCViewController.GetInstance().RegisterViewType("PelviVel.Views.Type.Custom.Config", typeof(ConfigView), true);
         }
 
         public override void Show()
@@ -395,7 +395,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Views
         {
             get
             {
-                return "RapidCCTV.Views.Type.Custom.Config";
+                return "PelviVel.Views.Type.Custom.Config";
             }
         }
 

@@ -9,7 +9,7 @@ using JALRINEX.DraviVexSuite.Manager.Dialogs;
 
 namespace JALRINEX.DraviVexSuite.Manager.Views {
 	public partial class MapView : BasePage {
-		private const string VIEW_TYPE = "RapidCCTV.Views.Type.Map";
+		private const string VIEW_TYPE = "PelviVel.Views.Type.Map";
 
 		private List<VideoForm> m_videoForms = new List<VideoForm>();
 
