@@ -97,7 +97,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // 
             // m_imgListAlarms
             // 
-            this.m_imgListAlarms.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_imgListAlarms.ImageStream")));
+            this.m_imgListAlarms.Images.AddStrip((System.Drawing.Image)resources.GetObject("m_imgListAlarms.ImageStream"));
             this.m_imgListAlarms.TransparentColor = System.Drawing.Color.Transparent;
             this.m_imgListAlarms.Images.SetKeyName(0, "alarm_closed.png");
             this.m_imgListAlarms.Images.SetKeyName(1, "alarm_acked.png");
@@ -209,7 +209,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // 
             // m_imgListLogic
             // 
-            this.m_imgListLogic.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_imgListLogic.ImageStream")));
+            this.m_imgListLogic.Images.AddStrip((System.Drawing.Image)resources.GetObject("m_imgListLogic.ImageStream"));
             this.m_imgListLogic.TransparentColor = System.Drawing.Color.Transparent;
             this.m_imgListLogic.Images.SetKeyName(0, "complex_alarm_AND.png");
             this.m_imgListLogic.Images.SetKeyName(1, "complex_alarm_OR.png");

@@ -151,7 +151,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // 
             // il16x16
             // 
-            this.il16x16.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("il16x16.ImageStream")));
+            this.il16x16.Images.AddStrip((System.Drawing.Image)resources.GetObject("il16x16.ImageStream"));
             this.il16x16.TransparentColor = System.Drawing.Color.Transparent;
             this.il16x16.Images.SetKeyName(0, "group");
             this.il16x16.Images.SetKeyName(1, "camera");

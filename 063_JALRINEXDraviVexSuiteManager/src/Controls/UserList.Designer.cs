@@ -50,7 +50,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls {
 			// 
 			// m_imageList
 			// 
-			this.m_imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_imageList.ImageStream")));
+			this.m_imageList.Images.AddStrip((System.Drawing.Image)resources.GetObject("m_imageList.ImageStream"));
 			this.m_imageList.TransparentColor = System.Drawing.Color.Transparent;
 			this.m_imageList.Images.SetKeyName(0, "user");
 			// 

@@ -109,7 +109,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Views
             this.m_recSchedule.BackColor = Color.FromArgb(0xad, 0xb7, 0xc2);
             this.m_recSchedule.IsPageVisible = true;
             this.m_recSchedule.Name = "m_recSchedule";
-            this.m_imageList.ImageStream = (ImageListStreamer) resources.GetObject("m_imageList.ImageStream");
+            this.m_imageList.Images.AddStrip((System.Drawing.Image)resources.GetObject("m_imageList.ImageStream"));
             this.m_imageList.TransparentColor = Color.Transparent;
             this.m_imageList.Images.SetKeyName(0, "devices");
             this.m_imageList.Images.SetKeyName(1, "maps");
