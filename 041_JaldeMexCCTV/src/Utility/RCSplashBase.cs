@@ -16,16 +16,16 @@ namespace JaldeMex.CCTV.Utility
 
         /// <summary>
         /// Creates a form of the given type on a new STA thread and runs its message loop there;
-        /// returns once the form's handle exists.
+        /// returns once the form is shown.
         /// </summary>
         public static void ShowSplash(Type formType)
         {
-            using (ManualResetEvent created = new ManualResetEvent(false))
+            using (ManualResetEvent shown = new ManualResetEvent(false))
             {
                 sm_thread = new Thread(delegate()
                 {
                     RCSplashBase form = (RCSplashBase)Activator.CreateInstance(formType);
-                    form.HandleCreated += delegate { created.Set(); };
+                    form.Shown += delegate { shown.Set(); };
                     sm_splash = form;
                     Application.Run(form);
                 });
@@ -33,7 +33,7 @@ namespace JaldeMex.CCTV.Utility
                 sm_thread.IsBackground = true;
                 sm_thread.Name = "Splash";
                 sm_thread.Start();
-                created.WaitOne();
+                shown.WaitOne();
             }
         }
 

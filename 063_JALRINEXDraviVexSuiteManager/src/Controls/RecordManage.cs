@@ -379,7 +379,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             {
                 // The export path is a folder, so GetDirectoryName opens its parent; quotes keep
                 // paths with spaces as one argument.
-                System.Diagnostics.Process.Start("explorer",
+                System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? "xdg-open" : "explorer",
                     "\"" + Path.GetDirectoryName(m_txtExportPath.Text) + "\"");
 
 

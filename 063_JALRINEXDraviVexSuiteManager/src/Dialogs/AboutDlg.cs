@@ -26,9 +26,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs {
 			this.Icon = Resources.icon_main;
 
 			m_strLogPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			m_strRecorderLogPath = m_strLogPath + @"\Recorder";
-			m_strLogPath += @"\logging.config";
-			m_strRecorderLogPath += @"\logging.config";
+			m_strRecorderLogPath = Path.Combine(m_strLogPath, "Recorder");
+			m_strLogPath = Path.Combine(m_strLogPath, "logging.config");
+			m_strRecorderLogPath = Path.Combine(m_strRecorderLogPath, "logging.config");
 			// Logging is on exactly when logging.config exists; the ".disabled" copy is the saved
 			// config used to turn it back on.
 			m_strLogDisabledPath = m_strLogPath + ".disabled";
@@ -55,9 +55,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs {
 			if((e.Control == true) && (e.KeyCode.ToString()=="L") && Program.IsAdminUser) {
 
 				string strLogPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				string strRecorderLogPath = strLogPath + @"\Recorder";
-				strLogPath += @"\log-roll-text.txt";
-				strRecorderLogPath += @"\log-roll-text.txt";
+				string strRecorderLogPath = Path.Combine(strLogPath, "Recorder");
+				strLogPath = Path.Combine(strLogPath, "log-roll-text.txt");
+				strRecorderLogPath = Path.Combine(strRecorderLogPath, "log-roll-text.txt");
 
 				m_infoBox.Text = "";
 
@@ -238,7 +238,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs {
 
 					// The client's saved config is also copied into the Recorder folder, but only
 					// when that folder exists, since File.Copy cannot create directories.
-					if(Directory.Exists(m_strRecorderLogPath.Remove(m_strRecorderLogPath.LastIndexOf('\\')))) {
+					if(Directory.Exists(Path.GetDirectoryName(m_strRecorderLogPath))) {
 						File.Copy(m_strLogDisabledPath,m_strRecorderLogPath);
 					}
 

@@ -241,7 +241,12 @@ namespace DraviVexSuite.Tests.Client
 			return device.DeviceID;
 		}
 
-		public RCDevice[] QueryDevices(string token, RCDeviceQuery query) { m_server.Check(token); return Devices; }
+		/// <summary>The devices of the query's types (all when it names none).</summary>
+		public RCDevice[] QueryDevices(string token, RCDeviceQuery query)
+		{
+			m_server.Check(token);
+			return Array.FindAll(Devices, d => query.DeviceTypes == null || Array.IndexOf(query.DeviceTypes, d.DeviceType) >= 0);
+		}
 
 		public RCDevice GetDeviceInfo(string token, string deviceID)
 		{
@@ -333,8 +338,21 @@ namespace DraviVexSuite.Tests.Client
 			LastPassword = userID + "|" + oldPassCrypt + "|" + newPassCrypt;
 		}
 
-		public RCUser[] QueryUsers(string token, RCUserQuery query) { throw new NotImplementedException(); }
-		public RCGroup[] QueryGroups(string token, RCGroupQuery query) { throw new NotImplementedException(); }
+		private readonly List<RCUser> m_users = new List<RCUser>();
+		private readonly List<RCGroup> m_groups = new List<RCGroup>();
+
+		public void Put(RCUser user) { lock (m_users) { m_users.RemoveAll(u => u.UserID == user.UserID); m_users.Add(user); } }
+		public void Put(RCGroup group) { lock (m_groups) m_groups.Add(group); }
+		public RCUser GetUser(string userID) { lock (m_users) return m_users.Find(u => u.UserID == userID); }
+
+		/// <summary>The users the query names (all when it names none).</summary>
+		public RCUser[] QueryUsers(string token, RCUserQuery query)
+		{
+			m_server.Check(token);
+			lock (m_users) return m_users.FindAll(u => query.UserIDs == null || Array.IndexOf(query.UserIDs, u.UserID) >= 0).ToArray();
+		}
+
+		public RCGroup[] QueryGroups(string token, RCGroupQuery query) { m_server.Check(token); lock (m_groups) return m_groups.ToArray(); }
 		public void DeleteUser(string token, string userID) { throw new NotImplementedException(); }
 		public void DeleteGroup(string token, string groupID) { throw new NotImplementedException(); }
 		public RCUser AddUser(string token, RCUser user, string groupID) { throw new NotImplementedException(); }
@@ -344,7 +362,7 @@ namespace DraviVexSuite.Tests.Client
 		public void RemoveResourcesFromGroup(string token, string[] resourceIDs, string groupID) { throw new NotImplementedException(); }
 		public void SetGroupPermissions(string token, string[] permissions, string groupID) { throw new NotImplementedException(); }
 		public RCGroup AddGroup(string token, RCGroup group) { throw new NotImplementedException(); }
-		public RCUser UpdateUser(string token, RCUser updatedUser) { throw new NotImplementedException(); }
+		public RCUser UpdateUser(string token, RCUser updatedUser) { m_server.Check(token); Put(updatedUser); return updatedUser; }
 		public RCGroup UpdateGroup(string token, RCGroup updatedGroup) { throw new NotImplementedException(); }
 		public RCGroup GetGroup(string token, string groupID) { throw new NotImplementedException(); }
 		public RCUserInfo AuthenticateUser(string username, string password) { throw new NotImplementedException(); }
@@ -401,7 +419,7 @@ namespace DraviVexSuite.Tests.Client
 		public byte[] DownloadMapset(string token, string mapsetID) { throw new NotImplementedException(); }
 		public void CancelUpload(string token, string cookie) { throw new NotImplementedException(); }
 		public void DeleteMapset(string token, string mapsetID) { throw new NotImplementedException(); }
-		public RCMapset[] ListMapsets(string token) { throw new NotImplementedException(); }
+		public RCMapset[] ListMapsets(string token) { m_server.Check(token); return new RCMapset[0]; }
 		public RCMapset GetMapset(string token, string mapsetID) { throw new NotImplementedException(); }
 	}
 }

@@ -22,6 +22,8 @@ namespace DraviVexSuite.Tests.CCTVUI
 		{
 			if (type == typeof(NVRBackupConfigDlg))
 				return new NVRBackupConfigDlg(new RCRecPartition[0], new BackupDialogTests.RecordingProxy(), "nvr1");
+			if (type == typeof(RCImportExportDialog))
+				return new RCImportExportDialog(null);
 			if (type == typeof(RCImportExportProgressDialog))
 				return new RCImportExportProgressDialog(10, "Importing", "Importing");
 			if (type == typeof(RCExportPkgTaskCtrl))
@@ -52,7 +54,7 @@ namespace DraviVexSuite.Tests.CCTVUI
 			List<string> refused = new List<string>();
 			foreach (Type type in types)
 			{
-				if (typeof(RCBaseControl).IsAssignableFrom(type) || type == typeof(RCAuditTrailListSelector))
+				if (typeof(RCBaseControl).IsAssignableFrom(type) || type == typeof(RCAuditTrailListSelector) || type == typeof(RCImportExportDialog))
 				{
 					Assert.Throws<LicenseException>(() => Create(type));
 					refused.Add(type.Name);
