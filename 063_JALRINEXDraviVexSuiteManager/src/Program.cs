@@ -155,8 +155,12 @@ namespace JALRINEX.DraviVexSuite.Manager
                 }
                 IsDraviVexFull = RCUILib.GetLicenseParam(ChannelLimitParam) == null;
 
+                // Without discovery the login still offers the local server and typed addresses.
                 if (IsDraviVexFull)
-                    RCDiscovery.Initialise();
+                {
+                    try { RCDiscovery.Initialise(); }
+                    catch (Exception ex) { RCLog.WARN("Program", "Server discovery unavailable: {0}", ex.Message); }
+                }
 
                 ChannelServices.RegisterChannel(new TcpClientChannel(), false);
                 Client = new RCServerClient();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using JaldeMex.CCTV.Activation;
@@ -33,6 +34,12 @@ namespace DraviVexSuite.Tests.Manager
 
 			ManagerSession.OnForm(licence, f => f.Close());
 			Assert.True(main.Join(20000), "the start did not end");
+			// Main's handlers for unhandled exceptions stay with the process; they are taken off
+			// again so the other tests see their exceptions.
+			Application.ThreadException -= (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler),
+				typeof(Program).GetMethod("OnThreadException", BindingFlags.NonPublic | BindingFlags.Static));
+			AppDomain.CurrentDomain.UnhandledException -= (UnhandledExceptionEventHandler)Delegate.CreateDelegate(typeof(UnhandledExceptionEventHandler),
+				typeof(Program).GetMethod("OnUnhandledException", BindingFlags.NonPublic | BindingFlags.Static));
 			Assert.Null(failure);
 			Assert.Null(Program.Client);
 			Assert.DoesNotContain(Application.OpenForms.Cast<Form>().ToArray(), f => f is MainForm || f is LoginDlg);
