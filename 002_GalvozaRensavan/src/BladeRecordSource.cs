@@ -40,14 +40,14 @@ namespace Galvoza.Rensavan
 		private bool		m_fForward = true;
 		private DateTime	m_currentPosition = DateTime.MinValue;
 		private static MedSrcCaps sm_caps = (MedSrcCaps.Pause |
-			MedSrcCaps.CAN_SET_POS_REL |
-			MedSrcCaps.CAN_START |
-			MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS |
-			MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS |
-			MedSrcCaps.CAN_SET_POS_REL |
+			MedSrcCaps.PlayBackwards |
+			MedSrcCaps.PlayForwards |
+			MedSrcCaps.Position |
+			MedSrcCaps.Seeking |
+			MedSrcCaps.Skip |
 			MedSrcCaps.Speed |
 			MedSrcCaps.Stop |
-			MedSrcCaps.CAN_START);
+			MedSrcCaps.Running);
 		/// <summary>
 		/// True until the first packet with a real timestamp; that packet fixes the start time and
 		/// raises SET_UTC_STARTTIME once.
@@ -72,7 +72,7 @@ namespace Galvoza.Rensavan
 		/// marks an export, bounded by the end time.
 		/// </summary>
 		internal BladeRecordSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, DateTime startTime, DateTime endTime, bool fThrottled, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.MFT_RENSAVAN_RECORD | MediaFamilyType.MFT_UNKNOWN, ProfileType.Video))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.Video))
 		{
 			// if dateTime max, stream is open ended, else will bound throttling
 			if (DateTimeUtil.IsMaxDateTime(endTime))
@@ -97,7 +97,7 @@ namespace Galvoza.Rensavan
 			{
 				this.Description.AddFormatParameter("StreamThrottle", false);
 			} else
-				this.Description.MediaFamily = MediaFamilyType.MFT_RENSAVAN_LIVE | MediaFamilyType.MFT_UNKNOWN;
+				this.Description.MediaFamily = MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV;
 
 			this.SetControlInterface(this);
 		}

@@ -258,7 +258,7 @@ namespace Galvoza.Taldazo
                 imgPkt.ContentSize - imgPkt.HeaderLength + 4 - imgPkt.FooterLength, null);
             // The payload starts 4 bytes before the header end and the size is widened by the same
             // 4 bytes, so those 4 header bytes stay in front of the content.
-            mp.Type |= PacketType.PKT_DEFAULT | PacketType.PKT_DEFAULT | PacketType.Data | PacketType.PKT_DEFAULT;
+            mp.Type |= PacketType.Synced | PacketType.Valid | PacketType.Data | PacketType.SkipPacing;
 
             // A frame with no MCUs is marked as a key frame.
             if (imgPkt.MCUCount == 0)

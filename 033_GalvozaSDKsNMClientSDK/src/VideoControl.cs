@@ -504,7 +504,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
         Boolean IMediaSink.CanHandle(MediaDescription desc)
         {
-            return ((desc.MajorType == MediaMajorType.Video) || (desc.MajorType == MediaMajorType.MMT_VIDEO));
+            return ((desc.MajorType == MediaMajorType.Video) || (desc.MajorType == MediaMajorType.VideoFragment));
         }
 
         IMediaSource IMediaSink.Source
@@ -651,7 +651,7 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             lock (m_decLock)
             {
-                if (src.Description != null && src.Description.MajorType != MediaMajorType.Video && src.Description.MajorType != MediaMajorType.MMT_VIDEO)
+                if (src.Description != null && src.Description.MajorType != MediaMajorType.Video && src.Description.MajorType != MediaMajorType.VideoFragment)
                 {
                     throw new ArgumentException("Cannot attach non-video data");
                 }
@@ -900,7 +900,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     return true;
                 }
                  
-                if (medDes.MajorType != MediaMajorType.Video && medDes.MajorType != MediaMajorType.MMT_VIDEO)
+                if (medDes.MajorType != MediaMajorType.Video && medDes.MajorType != MediaMajorType.VideoFragment)
                 {
                     LOG.WARN("Cannot process non-video data");
                     return false;

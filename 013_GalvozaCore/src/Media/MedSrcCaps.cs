@@ -47,5 +47,12 @@ namespace Galvoza.Core.Media
         PlayPause = CAN_PAUSE | CAN_UNPAUSE,
         SetPosition = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
         AdjustSpeed = CAN_GET_SPEED,
+        // Rensavan record source spellings
+        PlayForwards = CAN_START,
+        Running = CAN_START,
+        PlayBackwards = CAN_SET_POS_REL,
+        Skip = CAN_SET_POS_REL,
+        Position = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
+        Seeking = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
     }
 }

@@ -62,7 +62,11 @@ namespace Galvoza.Core.Media
         Metadata = MMT_DATA,
         PTZ = MMT_DATA,
         sMT_Control = MMT_DATA,
-        Unknown = MMT_UNKNOWN
+        Unknown = MMT_UNKNOWN,
+        /// <summary>
+        /// The client SDK's video sinks take a video fragment as video.
+        /// </summary>
+        VideoFragment = MMT_VIDEO
     };
 
     /// <summary>
@@ -184,6 +188,13 @@ namespace Galvoza.Core.Media
         /// </summary>
         MMFT_ANY                    =       MFT_UNKNOWN,
         MFT_STANDARD                =       MFT_UNKNOWN,
+        /// <summary>
+        /// Rensavan layer spellings: its live and record streams, with RawMPEGV ORed in as no
+        /// family of its own.
+        /// </summary>
+        LiveMPEGV                   =       MFT_RENSAVAN_LIVE,
+        RecordMPEGV                 =       MFT_RENSAVAN_RECORD,
+        RawMPEGV                    =       MFT_UNKNOWN,
         /// <summary>
         /// An audio stream played back by the record server (its decoder is created on media).
         /// </summary>
@@ -318,6 +329,23 @@ namespace Galvoza.Core.Media
         StartOfFrame = PKT_STARTOFFRAME,
         FIRST_PICT_PKT = PKT_STARTOFFRAME,
         MediaPacket = PKT_STARTOFFRAME | PKT_ENDOFFRAME | PKT_WHOLEFRAME,
+        BOF = PKT_STARTOFFRAME,
+        EOF = PKT_ENDOFFRAME,
+        Independent = PKT_KEYFRAME,
+        /// <summary>
+        /// Access-layer spellings that set no flag of their own (the sources OR them in beside
+        /// the frame flags).
+        /// </summary>
+        None = PKT_DEFAULT,
+        Normal = PKT_DEFAULT,
+        MediaHeader = PKT_DEFAULT,
+        MediaInit = PKT_DEFAULT,
+        MediaType = PKT_DEFAULT,
+        MPEG4I = PKT_DEFAULT,
+        Synced = PKT_DEFAULT,
+        Valid = PKT_DEFAULT,
+        SkipPacing = PKT_DEFAULT,
+        UserDefinedData = PKT_DEFAULT,
         /// <summary>
         /// Record server spellings (playback and segment sessions); Marker closes the frame for
         /// the RTP engine, EndOfSlice is a packet holding a whole frame, EndOfMedia the segment's last.

@@ -199,7 +199,7 @@ namespace Galvoza.Lorvalia.SourceSink
 						// to sinks.
 						SrcProfInfo inf = new SrcProfInfo(Description, (UInt64)m_mpeg2Timestamp, 0);
 						MediaPacket mPacket = new MediaPacket(inf, buffer, (uint)rtpDataHeader.MessageLength, (uint)count);
-						mPacket.Type |= PacketType.PKT_DEFAULT;
+						mPacket.Type |= PacketType.UserDefinedData;
 					}
 				}
 				catch(System.Exception e)

@@ -110,7 +110,7 @@ namespace Galvoza.Lanririx
             return;
         }
 
-        PacketType type = PacketType.PKT_DEFAULT;
+        PacketType type = PacketType.None;
 
         MediaDescription mediaDesc = null;
         foreach (HeaderField hf in httpMsg.HeaderList)
@@ -147,7 +147,7 @@ namespace Galvoza.Lanririx
 
                     break;
                 case MediaType.MPEG4:
-                    type = PacketType.PKT_DEFAULT;
+                    type = PacketType.MediaHeader;
 
                     MP4HeaderType headerType;
 
@@ -160,7 +160,7 @@ namespace Galvoza.Lanririx
                         // A video object layer header in the same packet marks it as codec
                         // initialization data.
                         if (headerType == MP4HeaderType.VideoObjectLayerStart)
-                            type = type | PacketType.PKT_DEFAULT;
+                            type = type | PacketType.MediaInit;
                     }
                     while ((headerType != MP4HeaderType.VOPStart) && (headerType != MP4HeaderType.Invalid));
 
@@ -174,7 +174,7 @@ namespace Galvoza.Lanririx
                     }
 
                     mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
-                    type = type | PacketType.PKT_DEFAULT | PacketType.MediaTime | PacketType.MediaPacket;
+                    type = type | PacketType.MediaType | PacketType.MediaTime | PacketType.MediaPacket;
 
                     switch (GetMP4CodingType(data, offset))
                     {

@@ -127,7 +127,7 @@ namespace Galvoza.Drarenex
                 Description.MinorType = MediaMinorType.MMT_VIDEO_MPEG4;
                 format = Description;
 
-                packetType |= PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.PKT_DEFAULT;
+                packetType |= PacketType.BOF | PacketType.EOF | PacketType.MPEG4I;
                 bool bIsBM4 = false;
                 foreach (HeaderField hf in httpMsg.HeaderList)
                 {

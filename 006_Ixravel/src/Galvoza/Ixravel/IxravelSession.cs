@@ -427,8 +427,8 @@ namespace Galvoza.Ixravel {
                                                  (uint)(imgMsg.BlockDataLen - unExtHeaderOffset),
                                                  null);
 
-            packet.Type |= PacketType.PKT_KEYFRAME | PacketType.EndOfFrame |
-                           PacketType.StartOfFrame| PacketType.PKT_DEFAULT;
+            packet.Type |= PacketType.Independent | PacketType.EndOfFrame |
+                           PacketType.StartOfFrame| PacketType.Normal;
 
             packet.AddMediaParameter("sigformat", imgMsg.VideoStandard);
             packet.AddMediaParameter("mediastarttime", m_startTime.ToUniversalTime());

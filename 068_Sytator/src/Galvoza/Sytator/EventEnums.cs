@@ -11,6 +11,7 @@ namespace Galvoza.Sytator
 		P=3,
 		B=4,
 		A=5,
+		IPCAM_VIDEO_SYNC_FRAME=I,
 	}
 	public enum StreamType : byte
 	{

@@ -208,7 +208,7 @@ namespace Galvoza.Sytator
 
             MediaPacket newMedPacket = new MediaPacket(new SrcProfInfo(Description, ullRTPMediaTimestamp, 0, 0), msgTransport.ContentData, (uint)msgTransport.ContentOffset, msg.ContentSize, null);
             newMedPacket.Type = PacketType.PKT_DEFAULT;
-            if (whMsg.MediaFrameType == FrameType.JPEG || whMsg.MediaFrameType == FrameType.I || whMsg.MediaFrameType == FrameType.I)
+            if (whMsg.MediaFrameType == FrameType.JPEG || whMsg.MediaFrameType == FrameType.I || whMsg.MediaFrameType == FrameType.IPCAM_VIDEO_SYNC_FRAME)
                 newMedPacket.Type |= PacketType.PKT_KEYFRAME;
 
             newMedPacket.MediaParameters["absDateTime"] = utcTime;
