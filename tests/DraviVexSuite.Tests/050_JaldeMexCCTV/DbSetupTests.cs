@@ -114,10 +114,55 @@ namespace DraviVexSuite.Tests.StoreSetup
 			}
 		}
 
+		[Fact]
+		public void Install_AutomaticRunFails_FallsBackToTheDialog()
+		{
+			File.Delete(sm_settingsPath);
+			RCDbSetup setup = new RCDbSetup();
+			setup.DatabaseName = "bad name!";
+			setup.Automatic = true;
+			List<string> shown = new List<string>();
+			using (Timer user = ActAsUser(shown, false))
+			{
+				// The run without the form rejects the name; the user cancels the dialog shown after it.
+				Assert.Equal("User cancelled database setup",
+					Assert.Throws<Exception>(() => setup.Install(new Dictionary<string, string>())).Message);
+			}
+			// Only the name error: the dialog answered its Cancel button.
+			Assert.Single(shown);
+			Assert.False(File.Exists(sm_settingsPath));
+		}
+
+		[Fact]
+		public void Scripts_HoldOnlyCompleteStatements()
+		{
+			foreach (string name in new[] { "Sql_CreateDatabase", "Sql_CreateAllTables", "Sql_GetVersion", "Sql_SetVersion", "Sql_UpdateTables0001" })
+			{
+				// Each statement ends with ';' outside quotes, brackets and parentheses, and nothing follows the last.
+				string sql = Sql(name);
+				int depth = 0, end = 0;
+				bool quoted = false;
+				for (int i = 0; i < sql.Length; i++)
+				{
+					char c = sql[i];
+					if (c == '\'')
+						quoted = !quoted;
+					else if (!quoted && (c == '(' || c == '['))
+						depth++;
+					else if (!quoted && (c == ')' || c == ']'))
+						depth--;
+					else if (!quoted && depth == 0 && c == ';')
+						end = i + 1;
+				}
+				Assert.True(depth == 0 && !quoted && end > 0 && sql.Substring(end).Trim().Length == 0, name);
+			}
+		}
+
 		/// <summary>
 		/// Acts as the user: closes any message box, noting its caption; presses OK on the setup form once it
-		/// shows (when pressOk), and Cancel if the form is still open 10 s later. The buttons are pressed after
-		/// the tick, since Mono fires no tick while one runs (a message box opened by the press would block it).
+		/// shows (Cancel unless pressOk), and, if the form is still open 10 s later, notes that and cancels it.
+		/// The buttons are pressed after the tick, since Mono fires no tick while one runs (a message box opened
+		/// by the press would block it).
 		/// </summary>
 		private static Timer ActAsUser(List<string> shown, bool pressOk)
 		{
@@ -137,8 +182,13 @@ namespace DraviVexSuite.Tests.StoreSetup
 					}
 					else if (++ticks == 1 && pressOk)
 						f.BeginInvoke(new MethodInvoker(f.AcceptButton.PerformClick));
-					else if (ticks == 200)
+					else if (ticks == 1)
 						f.BeginInvoke(new MethodInvoker(f.CancelButton.PerformClick));
+					else if (ticks == 200)
+					{
+						shown.Add("setup form left open");
+						f.BeginInvoke(new MethodInvoker(() => f.DialogResult = DialogResult.Cancel));
+					}
 				}
 			};
 			timer.Start();

@@ -52,14 +52,16 @@ namespace JaldeMex.CCTV.Server.Store
 
     /// <summary>
     /// Runs setup with the current settings without showing the dialog by calling the load and
-    /// closing handlers directly. It always returns OK, even if setup failed.
+    /// closing handlers directly. It returns OK when setup ran, and Cancel when it failed (the
+    /// closing handler then cancels the close).
     /// </summary>
     public DialogResult RunWithoutShowing()
     {
       this.OnLoad(new EventArgs());
       this.DialogResult = DialogResult.OK;
-      this.OnClosing(new System.ComponentModel.CancelEventArgs(false));
-      return DialogResult.OK;
+      System.ComponentModel.CancelEventArgs closing = new System.ComponentModel.CancelEventArgs(false);
+      this.OnClosing(closing);
+      return closing.Cancel ? DialogResult.Cancel : DialogResult.OK;
     }
     #endregion
 
@@ -87,6 +89,9 @@ namespace JaldeMex.CCTV.Server.Store
     protected override void OnLoad(EventArgs e)
     {
       base.OnLoad(e);
+      // Mono's Form.OnLoad lists the form as open, and ShowDialog disables every open form, so the
+      // dialog shown after RunWithoutShowing failed would come up disabled.
+      this.Enabled = true;
 
       bool dbInit = m_dbMgr.Initialise();
       m_txtLocalServer.Text = Environment.MachineName;
