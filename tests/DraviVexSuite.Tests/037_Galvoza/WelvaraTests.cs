@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using DraviVexSuite.Tests.Fakes;
 using Galvoza.Core.Access;
 using Galvoza.Core.Media;
+using Galvoza.Core.Ptz;
 using Galvoza.Welvara;
 using Xunit;
 
@@ -10,7 +11,8 @@ namespace DraviVexSuite.Tests.Welvara
 {
 	/// <summary>
 	/// WelvaraAccess against a camera stand-in (WelvaraCamera: SOAP control on 127.0.0.1:49152,
-	/// MPEG-4 over RTP/UDP): the live stream, its PTZ control and a camera offering no stream.
+	/// MPEG-4 over RTP/UDP): the live stream, its PTZ control, the PTZ sink and a camera offering no
+	/// stream.
 	/// </summary>
 	public class WelvaraTests
 	{
@@ -73,6 +75,30 @@ namespace DraviVexSuite.Tests.Welvara
 					((IDisposable)src).Dispose();
 				}
 				Assert.Contains(">session-1</sessionId>", cam.WaitForCall("Disconnect").BodyText);
+			}
+		}
+
+		[Fact]
+		public void PtzSinkStartsAndTurnsDirectionCommandsIntoSetVelocity()
+		{
+			using (WelvaraCamera cam = new WelvaraCamera())
+			{
+				WelvaraAccess acc = new WelvaraAccess();
+				const string PTZ = "/127.0.0.1/ptz/sink/0";
+				Assert.True(acc.SendCommand(new AccCmd("start", PTZ)).Success);
+				IMediaSink sink = acc.GetMediaSink(PTZ);
+				MediaDescription desc = new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_WELVARA);
+				Assert.True(sink.CanHandle(desc));
+				// The command as the client's IP PTZ protocol sends it.
+				PTZXMLCommand cmd = new PTZXMLCommand();
+				cmd.Command = PTZXMLType.SetDirection;
+				cmd.Pan = 5;
+				cmd.Tilt = -3;
+				cmd.Zoom = 1;
+				sink.SendMedia(new MediaPacket(new SrcProfInfo(desc, 0), cmd.Serialise()));
+				AssertCall(cam.WaitForCall("SetVelocity"), "/control/PositioningControl-1", "<x>5</x>", "<y>-3</y>", "<z>1</z>");
+				Assert.True(acc.SendCommand(new AccCmd("stop", PTZ)).Success);
+				Assert.Null(acc.GetMediaSink(PTZ));
 			}
 		}
 

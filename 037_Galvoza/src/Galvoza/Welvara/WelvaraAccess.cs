@@ -9,7 +9,8 @@ namespace Galvoza.Welvara
 {
 	/// <summary>
 	/// Access layer of the Welvara IP cameras: /welvara/&lt;camera&gt;/video/source/mpeg4/&lt;n&gt;
-	/// is the camera's MPEG-4 stream (a WelvaraSource); its PTZ is served by the source's control.
+	/// is the camera's MPEG-4 stream (a WelvaraSource), whose control serves its PTZ;
+	/// /welvara/&lt;camera&gt;/ptz/sink/&lt;n&gt; takes PTZ commands for it (a WelvaraPtzSink).
 	/// </summary>
 	public class WelvaraAccess : AccLayerBase
 	{
@@ -73,6 +74,39 @@ namespace Galvoza.Welvara
 			}
 
 			return new AccResp(cmd, true);
+		}
+
+		/// <summary>
+		/// start registers the camera's PTZ sink (a WelvaraPtzSink); stop disposes it and takes it
+		/// out of the table.
+		/// </summary>
+		[AccHandler("start", "/*/ptz/sink/*")]
+		[AccHandler("stop", "/*/ptz/sink/*")]
+		private AccResp OnStartPTZ(AccCmd cmd)
+		{
+			lock (SyncRoot)
+			{
+				IMediaSink sink = GetSink(cmd.AccessTarget);
+				if (cmd.Name == "stop")
+				{
+					if (sink == null)
+					{
+						return new AccResp(cmd, false, "Stop command failed.");
+					}
+					((IDisposable)sink).Dispose();
+					RemoveSink(cmd.AccessTarget);
+					return new AccResp(cmd, true, "Stop command sucessful.");
+				}
+				if (sink != null)
+				{
+					return new AccResp(cmd);
+				}
+
+				ResPath path = new ResPath(cmd.AccessTarget);
+				AddSink(cmd.AccessTarget, new WelvaraPtzSink(cmd.CommandTarget, new NetNode(path[0])));
+			}
+
+			return new AccResp(cmd, true, "Start command sucessful.");
 		}
 
 		[AccHandler("startstream", "/*/video/source/mpeg4/*")]
