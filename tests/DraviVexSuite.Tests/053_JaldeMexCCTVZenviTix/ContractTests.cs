@@ -138,7 +138,8 @@ namespace DraviVexSuite.Tests.ZenviTix
             Assert.Equal("ExportType", Assert.ThrowsAny<ArgumentException>(() => new ZenviTixExportRequest { Segment = seg, ExportType = (ZenviTixExportType)7 }.CheckIsValid()).ParamName);
             Assert.Equal("Segment", Assert.ThrowsAny<ArgumentException>(() => new ZenviTixExportRequest().CheckIsValid()).ParamName);
             Assert.Equal("Segment", Assert.ThrowsAny<ArgumentException>(() => new ZenviTixArchiveRequest().CheckIsValid()).ParamName);
-            Assert.ThrowsAny<ArgumentException>(() => new ZenviTixArchiveRequest { Segment = new ZenviTixSegment { StartUtc = sm_monday } }.CheckIsValid());
+            // The messages reach the NVR service's callers, so none is blank.
+            Assert.NotEmpty(Assert.ThrowsAny<ArgumentException>(() => new ZenviTixArchiveRequest { Segment = new ZenviTixSegment { StartUtc = sm_monday } }.CheckIsValid()).Message);
             Assert.ThrowsAny<ArgumentException>(() => new ZenviTixSegment { RecID = "r", StartUtc = sm_monday.AddTicks(1), EndUtc = sm_monday }.CheckIsValid());
 
             new ZenviTixTagQuery { CategoryQuery = "^RecEvent$", RecIDs = new[] { "rec1" } }.CheckIsValid();
