@@ -219,7 +219,9 @@ namespace JaldeMex.CCTV.Server
                 string[] pathParts = url.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
                 if (pathParts.Length > 0)
                 {
-                    RCMapset[] maps = m_mapStore.GetMapsetsByName(pathParts[0], true);
+                    // The first part is the mapset's folder: its Path, as the viewer builds the URL.
+                    RCMapset[] maps = Array.FindAll(m_mapStore.ListMapsets(),
+                        map => string.Equals(map.Path, pathParts[0], StringComparison.OrdinalIgnoreCase));
 
                     // NOTE : If the path is valid then find the mapset at that path
                     if (maps.Length == 0)

@@ -60,17 +60,18 @@ namespace DraviVexSuite.Tests.Server
             mgr.ClientPoll(ref cookie);
             mgr.RaiseEvent(alarm, "Test.Source", "Test.Location", "tester", RCEvent.UniversalResource, new RCParam[0]);
             mgr.RaiseEvent(shown, "Test.Source", "Test.Location", "tester", RCEvent.UniversalResource, new RCParam[0]);
+            mgr.RaiseEvent(root + ".Unregistered", "Test.Source", "Test.Location", "tester", RCEvent.UniversalResource, new RCParam[0]);
 
-            // Only the propagated type reaches a polling client, once.
+            // Only the propagated type reaches a polling client, once; an unregistered type never does.
             RCEvent[] polled = mgr.ClientPoll(ref cookie);
             Assert.Equal(new string[] { shown }, Array.ConvertAll(polled, e => e.EventType));
             Assert.Empty(mgr.ClientPoll(ref cookie));
 
-            for (int i = 0; i < 100 && (allSink.Count < 2 || prefixSink.Count < 1); i++)
+            for (int i = 0; i < 100 && (allSink.Count < 3 || prefixSink.Count < 1); i++)
                 Thread.Sleep(50);
             Thread.Sleep(100);
             allSink.Received.Sort();
-            Assert.Equal(new string[] { alarm, shown }, allSink.Received.ToArray());
+            Assert.Equal(new string[] { alarm, shown, root + ".Unregistered" }, allSink.Received.ToArray());
             Assert.Equal(new string[] { shown }, prefixSink.Received.ToArray());
         }
     }

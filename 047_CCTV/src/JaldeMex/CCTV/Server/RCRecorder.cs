@@ -47,7 +47,7 @@ namespace JaldeMex.CCTV.Server
         internal const string PlayTagToken = TagToken + " PLAYBACK";
         internal const string RecTagToken = TagToken + " RECORDING";
 
-        static readonly RCServiceInfo sm_info = new RCServiceInfo("RapidCCTV.Recording", typeof(IRCRecorder));
+        static readonly RCServiceInfo sm_info = new RCServiceInfo("PelviVel.Recording", typeof(IRCRecorder));
 
         INmrServer m_server;
         INmrRecorder m_recorder;
