@@ -194,8 +194,8 @@ namespace Galvoza.Linnburn.Sources {
                 byte[] byt = new byte[1];
                 for(int inx = 0; inx < boundaryBytes.Length; inx++) {
                     if(str.Read(byt, 0, 1) != 1) {
-                        matched = false;
-                        break;
+                        // the camera closed the stream: no boundary will come
+                        throw new EndOfStreamException("Linnburn: End of stream while looking for the boundary");
                     }
                     if(byt[0] != boundaryBytes[inx]) {
                         matched = false;
