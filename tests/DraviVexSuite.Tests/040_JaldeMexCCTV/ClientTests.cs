@@ -207,7 +207,8 @@ namespace DraviVexSuite.Tests.Client
 				string leaseID = s.Client.GetResourceLease(new TestResource("cam1"),
 					(id, res) => lost = id, (id, res) => ++asked == 1);
 
-				Assert.True(WaitFor(() => lost != null));
+				// the holder hears of the loss before the client drops the lease on the server
+				Assert.True(WaitFor(() => lost != null && s.Server.Drops > 0));
 				Assert.Equal(leaseID, lost);
 				Assert.Equal(2, asked);
 				Assert.Equal(1, s.Server.Renewals);
