@@ -68,6 +68,8 @@ namespace DraviVexSuite.Tests.Client
 		public TestAlarmManager AlarmManager { get; private set; }
 		public TestUserManager UserManager { get; private set; }
 		public TestMapService MapService { get; private set; }
+		/// <summary>The device services the server offers, when a test gives them.</summary>
+		public IRCDeviceServiceManager DeviceServices { get; set; }
 
 		/// <summary>How far the server clock runs behind the client's.</summary>
 		public TimeSpan ClockSkew { get; set; }
@@ -94,8 +96,11 @@ namespace DraviVexSuite.Tests.Client
 		public string[] ListServices(string token)
 		{
 			Check(token);
-			return new string[] { typeof(IRCDeviceManager).FullName, typeof(IRCAlarmManager).FullName,
+			List<string> services = new List<string> { typeof(IRCDeviceManager).FullName, typeof(IRCAlarmManager).FullName,
 				typeof(IRCUserManager).FullName, typeof(IRCMapService).FullName };
+			if (DeviceServices != null)
+				services.Add(typeof(IRCDeviceServiceManager).FullName);
+			return services.ToArray();
 		}
 
 		public IRCClientService GetService(string token, string type)
@@ -105,6 +110,7 @@ namespace DraviVexSuite.Tests.Client
 			if (type == typeof(IRCAlarmManager).FullName) return AlarmManager;
 			if (type == typeof(IRCUserManager).FullName) return UserManager;
 			if (type == typeof(IRCMapService).FullName) return MapService;
+			if (type == typeof(IRCDeviceServiceManager).FullName) return DeviceServices;
 			return null;
 		}
 

@@ -27,7 +27,7 @@ namespace DraviVexSuite.Tests.CCTVUI
 			}
 
 			public IRCNetDevice Device { get { return null; } }
-			public Type ServiceType { get { return null; } }
+			public Type ServiceType { get; set; }
 			public RCParam GetServiceParam(string paramName) { return null; }
 		}
 

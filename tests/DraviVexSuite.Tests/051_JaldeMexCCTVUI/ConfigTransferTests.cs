@@ -66,7 +66,7 @@ namespace DraviVexSuite.Tests.CCTVUI
 		/// A client session as the program makes one, up to the licence check of the media router at the end
 		/// of its constructor, which refuses; the test goes on behind it.
 		/// </summary>
-		private static RCServerClient NewClient()
+		internal static RCServerClient NewClient()
 		{
 			RCServerClient client = (RCServerClient)FormatterServices.GetUninitializedObject(typeof(RCServerClient));
 			ConstructorInfo ctor = typeof(RCServerClient).GetConstructor(new Type[] { typeof(string) });

@@ -74,6 +74,7 @@ namespace DraviVexSuite.Tests.CCTVUI
 			Assert.Contains("NVRBackupConfigDlg", opened);
 			Assert.Contains("RCExportTaskDescDialog", opened);
 			Assert.Contains("RCVideoClock", opened);
+			Assert.Contains("ZenviTixConfigCtrl", opened);
 			Assert.Contains("RCExportCtrl", refused);
 			Assert.Contains("RCAuditTrailListView", refused);
 			Assert.Contains("RCAuditTrailListSelector", refused);
