@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DraviVexSuite.Tests.Fakes;
+using static DraviVexSuite.Tests.Fakes.FakeKtRecorder;
 using Galvoza.Core.Access;
 using Galvoza.Core.Media;
 using Galvoza.Core.Messaging;
@@ -22,53 +23,6 @@ namespace DraviVexSuite.Tests.Rensavan
 	/// </summary>
 	public class RensavanTests
 	{
-		private static readonly DateTime KtEpoch = new DateTime(1960, 1, 1);
-
-		/// <summary>The fake recorder: answers each KT request through fnReply and records it.</summary>
-		private sealed class KtRecorder : IDisposable
-		{
-			public readonly FakeTcpDevice Device;
-			private readonly List<KeyValuePair<int, byte[]>> m_requests = new List<KeyValuePair<int, byte[]>>();
-
-			public KtRecorder(Func<int, byte[], byte[]> fnReply)
-			{
-				Device = new FakeTcpDevice(ab =>
-				{
-					if (ab.Length < 8)
-						return (0, null);
-					int nLen = (ab[4] << 24) | (ab[5] << 16) | (ab[6] << 8) | ab[7];
-					if (ab.Length < 8 + nLen)
-						return (0, null);
-					int nType = (ab[2] << 8) | ab[3];
-					byte[] abContent = new byte[nLen];
-					Array.Copy(ab, 8, abContent, 0, nLen);
-					lock (m_requests)
-						m_requests.Add(new KeyValuePair<int, byte[]>(nType, abContent));
-					return (8 + nLen, fnReply(nType, abContent));
-				});
-			}
-
-			/// <summary>Content of the n-th (0-based) request of a type, waiting up to 5 s; null if none.</summary>
-			public byte[] Request(int nType, int n = 0)
-			{
-				for (int i = 0; i < 250; i++)
-				{
-					lock (m_requests)
-					{
-						List<byte[]> found = m_requests.FindAll(kv => kv.Key == nType).ConvertAll(kv => kv.Value);
-						if (found.Count > n)
-							return found[n];
-					}
-					Thread.Sleep(20);
-				}
-				return null;
-			}
-
-			public void Dispose()
-			{
-				Device.Dispose();
-			}
-		}
 
 		private sealed class Sink : BaseMedSink
 		{
@@ -77,38 +31,6 @@ namespace DraviVexSuite.Tests.Rensavan
 			protected override bool ImplCanHandle(MediaDescription desc) { return true; }
 			protected override void ImplControlSink(MediaSnkCtrl ctrl, object data) { }
 			protected override void ImplSendMedia(MediaPacket mPacket) { Packets.Add(mPacket); }
-		}
-
-		private static byte[] Frame(int nType, params byte[] abContent)
-		{
-			byte[] ab = new byte[8 + abContent.Length];
-			ab[0] = ab[1] = 0xFF;
-			ab[2] = (byte)(nType >> 8);
-			ab[3] = (byte)nType;
-			ab[4] = (byte)(abContent.Length >> 24);
-			ab[5] = (byte)(abContent.Length >> 16);
-			ab[6] = (byte)(abContent.Length >> 8);
-			ab[7] = (byte)abContent.Length;
-			Array.Copy(abContent, 0, ab, 8, abContent.Length);
-			return ab;
-		}
-
-		private static byte[] Concat(params byte[][] parts)
-		{
-			MemoryStream ms = new MemoryStream();
-			foreach (byte[] p in parts)
-				ms.Write(p, 0, p.Length);
-			return ms.ToArray();
-		}
-
-		private static byte[] Be32(long n)
-		{
-			return new byte[] { (byte)(n >> 24), (byte)(n >> 16), (byte)(n >> 8), (byte)n };
-		}
-
-		private static byte[] KtTime(DateTime dt)
-		{
-			return Be32((long)(dt - KtEpoch).TotalSeconds);
 		}
 
 		/// <summary>Default replies: login accepted by a Blade, stream 7 opened, controls acknowledged.</summary>
@@ -158,14 +80,14 @@ namespace DraviVexSuite.Tests.Rensavan
 			}
 		}
 
-		private static RensavanAccess Connect(KtRecorder rec)
+		private static RensavanAccess Connect(FakeKtRecorder rec)
 		{
 			RensavanAccess acc = new RensavanAccess();
 			Assert.True(acc.SendCommand(new AccCmd("connect", "/" + rec.Device.Address + "/control/x")).Success);
 			return acc;
 		}
 
-		private static void Disconnect(RensavanAccess acc, KtRecorder rec)
+		private static void Disconnect(RensavanAccess acc, FakeKtRecorder rec)
 		{
 			acc.SendCommand(new AccCmd("disconnect", "/" + rec.Device.Address + "/control/x"));
 			rec.Dispose();
@@ -174,7 +96,7 @@ namespace DraviVexSuite.Tests.Rensavan
 		[Fact]
 		public void LiveStreamLogsInOpensUdpStreamAndDeliversRtpFrames()
 		{
-			KtRecorder rec = new KtRecorder(Reply);
+			FakeKtRecorder rec = new FakeKtRecorder(Reply);
 			RensavanAccess acc = Connect(rec);
 			try
 			{
@@ -209,7 +131,7 @@ namespace DraviVexSuite.Tests.Rensavan
 		[Fact]
 		public void RefusedLoginLeavesNoSessionForStreams()
 		{
-			KtRecorder rec = new KtRecorder((nType, ab) => nType == 1280 ? Frame(26880, 2, 0, 0, 137) : null);
+			FakeKtRecorder rec = new FakeKtRecorder((nType, ab) => nType == 1280 ? Frame(26880, 2, 0, 0, 137) : null);
 			RensavanAccess acc = new RensavanAccess();
 			try
 			{
@@ -227,7 +149,7 @@ namespace DraviVexSuite.Tests.Rensavan
 		{
 			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 8, 9);
 			DateTime dtFrame = dtBegin.AddSeconds(5);
-			KtRecorder rec = new KtRecorder(Reply);
+			FakeKtRecorder rec = new FakeKtRecorder(Reply);
 			RensavanAccess acc = Connect(rec);
 			try
 			{
@@ -272,7 +194,7 @@ namespace DraviVexSuite.Tests.Rensavan
 			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 0, 0);
 			DateTime dtEnd = dtBegin.AddMinutes(1);
 			byte[] abBlockData = new byte[4096];
-			KtRecorder rec = new KtRecorder((nType, ab) =>
+			FakeKtRecorder rec = new FakeKtRecorder((nType, ab) =>
 			{
 				switch (nType)
 				{
@@ -325,7 +247,7 @@ namespace DraviVexSuite.Tests.Rensavan
 		[Fact]
 		public void CameraTitleRequestGetsItsReplyThroughTheControlSession()
 		{
-			KtRecorder rec = new KtRecorder(Reply);
+			FakeKtRecorder rec = new FakeKtRecorder(Reply);
 			RensavanAccess acc = Connect(rec);
 			try
 			{
@@ -347,7 +269,7 @@ namespace DraviVexSuite.Tests.Rensavan
 		[Fact]
 		public void PtzProxyPassesRawPtzMessagesWhilePtzNeedsTheLicensedRouter()
 		{
-			KtRecorder rec = new KtRecorder(Reply);
+			FakeKtRecorder rec = new FakeKtRecorder(Reply);
 			RensavanAccess acc = Connect(rec);
 			try
 			{

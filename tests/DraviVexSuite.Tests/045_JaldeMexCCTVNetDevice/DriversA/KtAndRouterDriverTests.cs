@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Text;
 using DraviVexSuite.Tests.Fakes;
+using static DraviVexSuite.Tests.Fakes.FakeKtRecorder;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.NetDevice;
 using Xunit;
@@ -16,28 +17,6 @@ namespace DraviVexSuite.Tests.NetDevice
 	/// </summary>
 	public class KtAndRouterDriverTests
 	{
-		private static byte[] Frame(int nType, params byte[] abContent)
-		{
-			byte[] ab = new byte[8 + abContent.Length];
-			ab[0] = ab[1] = 0xFF;
-			ab[2] = (byte)(nType >> 8);
-			ab[3] = (byte)nType;
-			ab[4] = (byte)(abContent.Length >> 24);
-			ab[5] = (byte)(abContent.Length >> 16);
-			ab[6] = (byte)(abContent.Length >> 8);
-			ab[7] = (byte)abContent.Length;
-			Array.Copy(abContent, 0, ab, 8, abContent.Length);
-			return ab;
-		}
-
-		private static byte[] Concat(byte[] ab1, byte[] ab2)
-		{
-			byte[] ab = new byte[ab1.Length + ab2.Length];
-			ab1.CopyTo(ab, 0);
-			ab2.CopyTo(ab, ab1.Length);
-			return ab;
-		}
-
 		/// <summary>
 		/// A recorder that accepts the control connection and the async message mask; once armed, its
 		/// answer to the keep-alive (camera titles) is followed by an async VSR message: one alarm
