@@ -173,7 +173,7 @@ namespace DraviVexSuite.Tests.Deerpark
 				codec.Join();
 
 				onFrame.Invoke(src, new object[] { 0, null, 0UL, 0UL, 32u, 0, new byte[0], 0, 0 });
-				for (int n = 0; n < 100 && acc.GetMediaSource(container) != null; n++)
+				for (int n = 0; n < 100 && (acc.GetMediaSource(container) != null || acc.GetMediaSource(container + "/video/source/0") != null); n++)
 					Thread.Sleep(50);
 				Assert.Null(acc.GetMediaSource(container));
 				Assert.Null(acc.GetMediaSource(container + "/video/source/0"));
