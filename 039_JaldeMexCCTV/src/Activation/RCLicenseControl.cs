@@ -296,8 +296,8 @@ namespace JaldeMex.CCTV.Activation
             }
             catch (Exception ex)
             {
-                // ex.ToString() includes the stack trace, which reaches only the log callback; the
-                // user sees just the resource caption.
+                // ex.ToString() includes the stack trace, which reaches the log callback and the
+                // error box alike.
                 ReportError(Error.Activation, @"Activation Failed due to exception while calling RCActivator: {0}", ex.ToString());
                 return; // not successful
             }
@@ -341,8 +341,8 @@ namespace JaldeMex.CCTV.Activation
         }
 
         /// <summary>
-        /// The detailed text goes only to the log callback. The message box shows a fixed caption
-        /// chosen by error type.
+        /// The detailed text goes to the log callback, and into the message box's text chosen by
+        /// error type.
         /// </summary>
         private void ReportError(Error type, string error)
         {
@@ -367,15 +367,15 @@ namespace JaldeMex.CCTV.Activation
                 {
                     switch (type)
                     {
-                        case Error.Activation: errorCaption = Resources.LicenseFormActivateActivateFailureMsg; break;
-                        case Error.Format: errorCaption = Resources.LicenseFormActivateFormatFailureMsg; break;
+                        case Error.Activation: errorCaption = String.Format(Resources.LicenseFormActivateActivateFailureMsg, error); break;
+                        case Error.Format: errorCaption = String.Format(Resources.LicenseFormActivateFormatFailureMsg, error); break;
                         // Reached only by values outside the two named members.
-                        default: errorCaption = Resources.LicenseFormActivateFailureMsg; break;
+                        default: errorCaption = String.Format(Resources.LicenseFormActivateFailureMsg, "\n\n", error + "\n\n"); break;
                     }
                 }
                 catch
                 {
-                    errorCaption = Resources.LicenseFormActivateActivateFailureMsg;
+                    errorCaption = String.Format(Resources.LicenseFormActivateActivateFailureMsg, error);
                 }
 
                 MessageBox.Show(this, errorCaption, Resources.LicenseFormActivateFailureCaption,

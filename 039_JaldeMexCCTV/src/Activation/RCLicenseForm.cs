@@ -122,11 +122,10 @@ namespace JaldeMex.CCTV.Activation
                 m_buttonActivate.Enabled = true;
                 m_textActivation.Enabled = true;
                 string message = Resources.LicenseFormActivateFailureMsg;
-                // The innermost exception is found but not used; the message shown is always the
-                // fixed failure resource.
+                // The innermost exception's message is the one shown.
                 while (ex.InnerException != null)
                     ex = ex.InnerException;
-                MessageBox.Show(this, message, Resources.LicenseFormActivateFailureCaption,
+                MessageBox.Show(this, String.Format(message, "\n\n", ex.Message + "\n\n"), Resources.LicenseFormActivateFailureCaption,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }

@@ -492,8 +492,8 @@ namespace JaldeMex.CCTV.Activation
 
         /// <summary>
         /// Every early return in the activate and relicense handlers leaves the wait cursor set, so
-        /// this reset is what restores it on failure. The host callback gets the detailed text, but
-        /// the message box shows only a localized resource chosen by type.
+        /// this reset is what restores it on failure. The host callback gets the detailed text, and
+        /// the message box shows it in a localized resource chosen by type.
         /// </summary>
         private void ReportError(Error type, string error)
         {
@@ -524,13 +524,13 @@ namespace JaldeMex.CCTV.Activation
                     switch (type)
                     {
                         case Error.Activation:
-                            msg = Properties.Resources.LicenseFormActivateActivateFailureMsg;
+                            msg = String.Format(Properties.Resources.LicenseFormActivateActivateFailureMsg, error);
                             break;
                         case Error.Format:
-                            msg = Properties.Resources.LicenseFormActivateFormatFailureMsg;
+                            msg = String.Format(Properties.Resources.LicenseFormActivateFormatFailureMsg, error);
                             break;
                         default:
-                            msg = Properties.Resources.LicenseFormActivateFailureMsg;
+                            msg = String.Format(Properties.Resources.LicenseFormActivateFailureMsg, "\n\n", error + "\n\n");
                             break;
                     }
                 }
@@ -538,7 +538,7 @@ namespace JaldeMex.CCTV.Activation
                 {
                     // Falls back to the activation failure text if reading the chosen resource
                     // throws.
-                    msg = Properties.Resources.LicenseFormActivateActivateFailureMsg;
+                    msg = String.Format(Properties.Resources.LicenseFormActivateActivateFailureMsg, error);
                 }
 
                 MessageBox.Show(

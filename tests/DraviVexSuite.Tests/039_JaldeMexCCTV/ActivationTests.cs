@@ -171,13 +171,34 @@ namespace DraviVexSuite.Tests.Activation
 			return errors.ToArray();
 		}
 
-		/// <summary>Activates through RCLicenseForm; returns the captions of the message boxes it showed,
-		/// whether Activate is enabled again and whether the licence file was written.</summary>
-		public string[] LicenseForm(string key, string licensePath)
+		/// <summary>Activates each key through the licence form's and the upgrade form's controls, their error
+		/// boxes shown; returns the texts of the boxes.</summary>
+		public string[] ErrorBoxes(string customerID, string[] keys)
+		{
+			List<string> shown = new List<string>();
+			foreach (Form form in new Form[] { new RCBrandableLicenseForm(customerID), new RCBrandableLicenseUpgradeForm(customerID) })
+			using (form)
+			using (System.Windows.Forms.Timer closer = CloseDialogsOf(form, shown, true))
+			{
+				form.Show();
+				Application.DoEvents();
+				foreach (string key in keys)
+				{
+					Find<TextBox>(form, "m_textActivation").Text = key;
+					Find<Button>(form, "m_buttonActivate").PerformClick();
+				}
+				form.Close();
+			}
+			return shown.ToArray();
+		}
+
+		/// <summary>Activates through RCLicenseForm; returns the captions (or texts) of the message boxes it
+		/// showed, whether Activate is enabled again and whether the licence file was written.</summary>
+		public string[] LicenseForm(string key, string licensePath, bool messages = false)
 		{
 			List<string> shown = new List<string>();
 			using (RCLicenseForm form = new RCLicenseForm(null, licensePath))
-			using (System.Windows.Forms.Timer closer = CloseDialogsOf(form, shown))
+			using (System.Windows.Forms.Timer closer = CloseDialogsOf(form, shown, messages))
 			{
 				form.Show();
 				Application.DoEvents();
@@ -219,9 +240,12 @@ namespace DraviVexSuite.Tests.Activation
 			return (T)parent.Controls.Find(name, true).Single();
 		}
 
-		/// <summary>Closes every other form (the message boxes) as soon as it opens, noting its caption.</summary>
-		private static System.Windows.Forms.Timer CloseDialogsOf(Form owner, List<string> shown)
+		/// <summary>Closes every other form (the message boxes) as soon as it opens, noting its caption, or its
+		/// text (Mono's message box form keeps it in msgbox_text).</summary>
+		private static System.Windows.Forms.Timer CloseDialogsOf(Form owner, List<string> shown, bool messages = false)
 		{
+			FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+				.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate
@@ -230,7 +254,7 @@ namespace DraviVexSuite.Tests.Activation
 				{
 					if (f != owner && f.Visible)
 					{
-						shown.Add(f.Text);
+						shown.Add(messages ? (string)text.GetValue(f) : f.Text);
 						f.Close();
 					}
 				}
@@ -345,6 +369,26 @@ namespace DraviVexSuite.Tests.Activation
 			string[] shown = m_server.Run(p => p.LicenseForm("ABCD-1234", path));
 
 			Assert.Equal(new[] { "Activation Failed", "enabled True", "written False" }, shown);
+		}
+
+		[Fact]
+		public void LicenseErrorBoxes_ShowTheReportedError()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "PelviVelLicense.ral");
+
+			// The licence form's and the upgrade form's controls, each with a badly formed key and a refused one.
+			string[] shown = m_server.Run(p => p.ErrorBoxes(NewCustomer(), new[] { "not a key!", "ABCD-1234" }))
+				.Concat(m_server.Run(p => p.LicenseForm("ABCD-1234", path, true)).Take(1)).ToArray();
+
+			Assert.Equal(5, shown.Length);
+			Assert.All(shown, text => Assert.DoesNotContain("{", text));
+			Assert.StartsWith("Activation response received, but there was a formatting error.", shown[0]);
+			Assert.Contains("Activation Failed: Wrong format or no key entered", shown[0]);
+			Assert.Contains("Activation Failed: Wrong format or no key entered", shown[2]);
+			Assert.Contains("Activation refused", shown[1]);
+			Assert.Contains("Activation refused", shown[3]);
+			Assert.StartsWith("An error occurred when trying to activate your license", shown[4]);
+			Assert.Contains("Activation refused", shown[4]);
 		}
 
 		[Fact]
