@@ -402,7 +402,7 @@ namespace JaldeMex.CCTV.Activation
             // here. In that case nothing is passed to the save calls.
             if (String.IsNullOrEmpty(m_licenseKey.Text) || !RCActivationLib.MatchLicense(m_licenseKey.Text))
             {
-                MessageBox.Show(this, Resources.OfflineLicFormCopyFailMsg + "\n" + Resources.OfflineLicFormEnterKeyMsg,
+                MessageBox.Show(this, String.Format(Resources.OfflineLicFormCopyFailMsg, "\n", Resources.OfflineLicFormEnterKeyMsg),
                     Resources.OfflineLicFormCopyFailCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
@@ -438,7 +438,7 @@ namespace JaldeMex.CCTV.Activation
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, Resources.OfflineLicFormCopyFailMsg + "\n" + ex.Message,
+                MessageBox.Show(this, String.Format(Resources.OfflineLicFormCopyFailMsg, "\n", ex.Message),
                     Resources.OfflineLicFormCopyFailCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }

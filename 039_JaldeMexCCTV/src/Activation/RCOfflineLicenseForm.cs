@@ -182,7 +182,7 @@ namespace JaldeMex.CCTV.Activation
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, Resources.OfflineLicFormCopyFailMsg + "\n" + ex.Message,
+                MessageBox.Show(this, String.Format(Resources.OfflineLicFormCopyFailMsg, "\n", ex.Message),
                     Resources.OfflineLicFormCopyFailCaption,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }

@@ -217,8 +217,9 @@ namespace DraviVexSuite.Tests.Activation
 			return shown.ToArray();
 		}
 
-		/// <summary>Saves the activation request through the offline form; returns the captions of the
-		/// message boxes it showed and whether the request file was written.</summary>
+		/// <summary>Saves the activation request, then copies a licence in without a key, through the offline form;
+		/// returns the captions of the message boxes the save showed, whether the request file was written, and
+		/// the text of the copy's box.</summary>
 		public string[] OfflineRequest(string customerID, string dataPath)
 		{
 			List<string> shown = new List<string>();
@@ -230,6 +231,8 @@ namespace DraviVexSuite.Tests.Activation
 				Application.DoEvents();
 				Find<Button>(form, "m_buttonSaveData").PerformClick();
 				shown.Add("written " + File.Exists(dataPath));
+				closer.Tag = true; // texts from here on
+				Find<Button>(form, "m_buttonCopyLicense").PerformClick();
 				form.Close();
 			}
 			return shown.ToArray();
@@ -254,7 +257,7 @@ namespace DraviVexSuite.Tests.Activation
 				{
 					if (f != owner && f.Visible)
 					{
-						shown.Add(messages ? (string)text.GetValue(f) : f.Text);
+						shown.Add(messages || timer.Tag != null ? (string)text.GetValue(f) : f.Text);
 						f.Close();
 					}
 				}
@@ -398,7 +401,9 @@ namespace DraviVexSuite.Tests.Activation
 
 			string[] shown = m_server.Run(p => p.OfflineRequest(NewCustomer(), path));
 
-			Assert.Equal(new[] { "License Data Save Failed", "written False" }, shown);
+			Assert.Equal(new[] { "License Data Save Failed", "written False" }, shown.Take(2));
+			// Copying the licence in without a key: the failure pattern shows the key's instruction.
+			Assert.StartsWith("An error occurred attempting to copy the license file.\nEnter this data", shown[2]);
 		}
 	}
 }
