@@ -301,13 +301,24 @@ namespace JaldeMex.CCTV.ZenviTix
       lock (m_lock)
       {
         ZenviTixJob job = GetJob(jobID);
+        ZenviTixJobSpec oldSpec = job.JobSpec;
+        ReleasePartition(job);
+        job.JobSpec = spec;
+        try
+        {
+          AssignPartition(job);
+        }
+        catch
+        {
+          // A refused update leaves the job as it was, on its partition.
+          job.JobSpec = oldSpec;
+          AssignPartition(job);
+          throw;
+        }
         if (job.RecID != null)
         {
           StopRecording(job);
         }
-        ReleasePartition(job);
-        job.JobSpec = spec;
-        AssignPartition(job);
         if (spec.IsPersistent)
         {
           m_jobStore.Save(job);

@@ -109,6 +109,31 @@ namespace DraviVexSuite.Tests.ZenviTixNvr
         }
 
         [Fact]
+        public void UpdateJob_ToAGroupWithNoPartition_IsRefused_AndLeavesTheJobAsItWas()
+        {
+            IZenviTixServer nvr = Start();
+            nvr.AddPartition(new ZenviTixPartition { Name = "Disk 1", Location = Dir("Disk1"),
+                OperationMode = ZenviTixPartition.Mode.Overwrite, Size = 1000m, Group = "G1" });
+            ZenviTixJob job = nvr.StartJob(Tomorrow("G1"));
+            DateTime start = job.JobSpec.Schedule.StartUtc;
+
+            ZenviTixJobSpec moved = Tomorrow("G9");
+            moved.Schedule.StartUtc = start.AddDays(5);
+            moved.Schedule.EndUtc = start.AddDays(6);
+            Assert.Throws<ArgumentException>(() => nvr.UpdateJob(job.JobID, moved));
+
+            // Listed, on its partition, and after a restart from the store: the job as it was.
+            ZenviTixJob listed = Assert.Single(nvr.ListJobs());
+            Assert.Equal(start, listed.JobSpec.Schedule.StartUtc);
+            Assert.Equal(nvr.ListPartitions()[0].PartitionID, listed.JobSpec.Partition.PartitionID);
+            Assert.Contains(listed, nvr.ListPartitions()[0].ListJobs());
+            Stop((ZenviTixServer)nvr);
+            ZenviTixJob stored = Assert.Single(((IZenviTixServer)Start()).ListJobs());
+            Assert.Equal(start, stored.JobSpec.Schedule.StartUtc);
+            Assert.Equal(listed.JobSpec.Partition.PartitionID, stored.JobSpec.Partition.PartitionID);
+        }
+
+        [Fact]
         public void PollEvents_GivesEachEventOnce_ByCookie_AndWarnsOfAFullProtectedPartition()
         {
             // A protected partition with no room left, stored before the service starts.
