@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Transactions;
 
+using JaldeMex.CCTV.Server.Store;
 using Mono.Data.Sqlite;
 
 namespace JaldeMex.CCTV.ZenviTix.Store
@@ -102,7 +103,8 @@ namespace JaldeMex.CCTV.ZenviTix.Store
       }
       else
       {
-        cnn = new SqlConnection(m_cnnString);
+        // SqlClient refuses the OLE DB Provider token that 050's setup writes for SQL-DMO.
+        cnn = new SqlConnection(RCConnString.RemoveToken(m_cnnString, RCConnString.TokenProvider));
       }
       // Each statement stands alone, outside any ambient transaction. On Mono, opening a WCF
       // ServiceHost leaves a completed TransactionScope on the thread that opened it, and an

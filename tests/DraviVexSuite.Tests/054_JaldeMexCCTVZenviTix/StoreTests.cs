@@ -1,6 +1,9 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using JaldeMex.CCTV.ZenviTix;
 using JaldeMex.CCTV.ZenviTix.Store;
 using Xunit;
@@ -99,6 +102,27 @@ namespace DraviVexSuite.Tests.ZenviTixNvr
             Assert.Equal(ZenviTixPartition.Mode.Protect, part.OperationMode);
             Assert.Equal(2048.5m, part.Size);
             Assert.Equal("G1,G2", part.Group);
+        }
+
+        [Fact]
+        public void Store_OpensTheSqlServerStringAs050Writes()
+        {
+            // As 050's setup writes it (Provider=SQLOLEDB for SQL-DMO), naming a port where no SQL Server
+            // answers: the one connection is closed at once.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.BeginAcceptSocket(ar => listener.EndAcceptSocket(ar).Close(), null);
+            string cnn = "Database=nvr;Data Source=127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port +
+                ";Provider=SQLOLEDB;Integrated Security=sspi;Persist Security Info=false;";
+            try
+            {
+                // Only reaching the server fails, not the string's keywords.
+                Assert.IsType<SqlException>(Record.Exception(() => new ZenviTixPartStore(cnn)));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]
