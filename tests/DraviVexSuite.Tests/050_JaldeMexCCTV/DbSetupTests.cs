@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using JaldeMex.CCTV.Server.Store;
 using Xunit;
@@ -134,7 +135,7 @@ namespace DraviVexSuite.Tests.StoreSetup
 		}
 
 		[Fact]
-		public void Scripts_HoldOnlyCompleteStatements()
+		public void Scripts_HoldOnlyCompleteStatements_AndCreateTheTablesTheVersionScriptsUse()
 		{
 			foreach (string name in new[] { "Sql_CreateDatabase", "Sql_CreateAllTables", "Sql_GetVersion", "Sql_SetVersion", "Sql_UpdateTables0001" })
 			{
@@ -156,6 +157,11 @@ namespace DraviVexSuite.Tests.StoreSetup
 				}
 				Assert.True(depth == 0 && !quoted && end > 0 && sql.Substring(end).Trim().Length == 0, name);
 			}
+
+			// A fresh install runs Sql_SetVersion right after Sql_CreateAllTables: every table the version
+			// scripts read and write is created there.
+			foreach (Match table in Regex.Matches(Sql("Sql_GetVersion") + Sql("Sql_SetVersion"), @"\b(?:from|into|update)\s+\[?(\w+)", RegexOptions.IgnoreCase))
+				Assert.Matches(new Regex(@"create\s+table\s+\[?" + table.Groups[1].Value + @"\b", RegexOptions.IgnoreCase), Sql("Sql_CreateAllTables"));
 		}
 
 		/// <summary>
