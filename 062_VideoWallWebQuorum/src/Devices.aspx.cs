@@ -118,7 +118,8 @@ namespace VideoWall.Web.Quorum
                 }
                 else
                 {
-                    UpdateParamDisplay();
+                    // The rows are built anew for each request, so their controls belong to this page.
+                    UpdateParamTableAndDisplay(SelectedPlatform);
                 }
             }
             catch (PlatformStoreException err)

@@ -90,6 +90,11 @@ namespace DraviVexSuite.Tests.WallServer
 			// The two module classes and the settings are internal; built and read as Program and MainForm do.
 			Activator.CreateInstance(wall.GetType("VideoWall.Server.Modules.VidosModule"), mpd);
 			Activator.CreateInstance(wall.GetType("VideoWall.Server.Modules.EventDrivenModule"), mpd);
+			// The wall form registers itself as the device and layout module; it stays behind the client library's
+			// licence, so a stand-in on the wall's own device store takes its place.
+			WallForm form = new WallForm(mpd.GetDeviceStore());
+			mpd.RegisterModuleType(typeof(IMPDDevice), form);
+			mpd.RegisterModuleType(typeof(IMPDLayout), form);
 			Type settings = wall.GetType("VideoWall.Server.Properties.Settings");
 			object appName = settings.GetProperty("AppName").GetValue(settings.GetProperty("Default").GetValue(null));
 			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
@@ -103,6 +108,60 @@ namespace DraviVexSuite.Tests.WallServer
 			foreach (IChannel channel in ChannelServices.RegisteredChannels)
 				ChannelServices.UnregisterChannel(channel);
 		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// Stands in for the wall form's device and layout members: devices go to and from the wall's DeviceStore as the
+	/// form's IMPDDevice members take them (its internal members bound as delegates, so its refusals reach the caller
+	/// as they are); the current layout is the first of two.
+	/// </summary>
+	public sealed class WallForm : MarshalByRefObject, IMPDDevice, IMPDLayout
+	{
+		private readonly DeviceStore m_store;
+		private readonly Action<MPDDevice> m_add;
+		private readonly MPDLayout[] m_layouts = { new MPDLayout(1, 1), new MPDLayout(2, 2) };
+
+		public WallForm(DeviceStore store)
+		{
+			m_store = store;
+			m_add = (Action<MPDDevice>)Delegate.CreateDelegate(typeof(Action<MPDDevice>), store,
+				typeof(DeviceStore).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic));
+		}
+
+		public string Name { get { return "Wall"; } }
+		public string Description { get { return "wall form"; } }
+		public void Start() { }
+		public void Stop() { }
+		public bool Started { get { return true; } }
+
+		public void AddDevice(MPDDevice device) { m_add(device); }
+		public void RemoveDevice(string id) { m_store.Remove(id); }
+		public List<MPDDevice> ListDevices()
+		{
+			return ((MPDDevice[])typeof(DeviceStore).GetProperty("Devices", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(m_store)).ToList();
+		}
+		public MPDDevice GetDevice(string target) { throw new NotImplementedException(); }
+		public MPDDevice GetDeviceFromID(string id) { throw new NotImplementedException(); }
+
+		public MPDLayout[] GetLayouts() { return m_layouts; }
+		public MPDLayout GetLayout() { return m_layouts[0]; }
+		public MPDLayout GetLayout(string name) { throw new NotImplementedException(); }
+		public System.Drawing.Rectangle[] GetScreens() { throw new NotImplementedException(); }
+		public void SetLayouts(MPDLayout[] layouts) { throw new NotImplementedException(); }
+		public void SetLayout(MPDLayout layout) { throw new NotImplementedException(); }
+		public void SetLayout(string name) { throw new NotImplementedException(); }
+		public MPDDevice GetCurrentDevice(int view) { throw new NotImplementedException(); }
+		public int GetVacantView() { throw new NotImplementedException(); }
+		public int GetTotalViews() { throw new NotImplementedException(); }
+		public int GetActiveViews() { throw new NotImplementedException(); }
+		public byte[] GetSnapshot(int view) { throw new NotImplementedException(); }
+		public int FindViewContaining(MPDDevice device) { throw new NotImplementedException(); }
 
 		public override object InitializeLifetimeService()
 		{
@@ -136,7 +195,17 @@ namespace DraviVexSuite.Tests.WallServer
 				using (Stream s = req.GetRequestStream())
 					s.Write(data, 0, data.Length);
 			}
-			using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+			HttpWebResponse answer;
+			try
+			{
+				answer = (HttpWebResponse)req.GetResponse();
+			}
+			catch (WebException ex) when (ex.Response != null)
+			{
+				// An error page is read too, so a failed assertion shows it.
+				answer = (HttpWebResponse)ex.Response;
+			}
+			using (HttpWebResponse resp = answer)
 			using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
 			{
 				string text = reader.ReadToEnd();
@@ -211,6 +280,40 @@ namespace DraviVexSuite.Tests.WallServer
 				motion.Stop();
 			}
 		}
+
+		[Fact]
+		public void DevicesPage_AddsTwoDevices_ShowsARefusal_AndDeletesOne_InOneSession()
+		{
+			SiteSession site = new SiteSession(m_wall.Web.Port);
+			IMPDDevice wall = (IMPDDevice)m_wall.System.GetModule(typeof(IMPDDevice));
+			string page = site.Send("/Devices.aspx");
+			string platform = Regex.Match(page, "<select name=\"([^\"]*)\"").Groups[1].Value;
+			// Choosing the platform posts back and shows its fields (Address, Stream, Name, Description, Username,
+			// Password); Add posts them.
+			Func<string[], string> add = values =>
+			{
+				page = site.PostBack("/Devices.aspx", page, "__EVENTTARGET", platform, platform, "RTSP Camera");
+				List<string> fields = new List<string> { platform, "RTSP Camera", SiteSession.Input(page, "value=\"Add\"")["name"], "Add" };
+				for (int i = 0; i < values.Length; i++)
+					fields.AddRange(new[] { SiteSession.Input(page, "InputParam" + i + "\"")["name"], values[i] });
+				return page = site.PostBack("/Devices.aspx", page, fields.ToArray());
+			};
+
+			add(new[] { "127.0.0.1", "1", "Gate", "gate camera", "viewer", "secret1" });
+			add(new[] { "127.0.0.2", "1", "Door", "door camera", "", "" });
+			Assert.Contains("<span class=\"device_name\">Gate</span>", page);
+			Assert.Contains("<span class=\"device_name\">Door</span>", page);
+			Assert.Contains("This device already exists", add(new[] { "127.0.0.1", "1", "Gate 2", "", "viewer", "secret1" }));
+
+			// Each device's Delete link posts back to the page.
+			string delete = Regex.Match(page, "Gate</span>.*?__doPostBack\\((?:'|&#39;)([^'&]*)", RegexOptions.Singleline).Groups[1].Value;
+			page = site.PostBack("/Devices.aspx", page, "__EVENTTARGET", delete);
+			Assert.DoesNotContain("<span class=\"device_name\">Gate</span>", page);
+			MPDDevice door = wall.ListDevices().Single();
+			Assert.Equal("/mediastream/RTSP/TCP/127.0.0.2/video/source/1", door.Target);
+			Assert.Equal("door camera", door.Description);
+		}
+
 	}
 
 	public class WallStoreTests : IDisposable
