@@ -28,20 +28,24 @@ namespace VideoWall.Web.Quorum
                 // Ignore - Be swift
             }
 
-            // Get the "Keep aspect status"
-            AspectRatioEnabled.Checked = layout.KeepAspect;
-            AspectRatioDisabled.Checked = !layout.KeepAspect;
+            // On a postback the posted values stay, for the Save buttons to read.
+            if (!IsPostBack)
+            {
+                // Get the "Keep aspect status"
+                AspectRatioEnabled.Checked = layout.KeepAspect;
+                AspectRatioDisabled.Checked = !layout.KeepAspect;
 
-            // Get the global layout options
-            IMPDSystem setting = MPDServer.Settings;
-            // bool.Parse throws on any stored value other than "true" or "false" in any letter
-            // case.
-            bool autoLayout = bool.Parse(setting.GetValue("AutomaticLayout", "false"));
-            AutoLayoutEnabled.Checked = autoLayout;
-            AutoLayoutDisabled.Checked = !autoLayout;
+                // Get the global layout options
+                IMPDSystem setting = MPDServer.Settings;
+                // bool.Parse throws on any stored value other than "true" or "false" in any letter
+                // case.
+                bool autoLayout = bool.Parse(setting.GetValue("AutomaticLayout", "false"));
+                AutoLayoutEnabled.Checked = autoLayout;
+                AutoLayoutDisabled.Checked = !autoLayout;
 
-            string strTimeout = setting.GetValue("LayoutChangeTimeout", "60");
-            AutoLayoutTimeout.Text = strTimeout;
+                string strTimeout = setting.GetValue("LayoutChangeTimeout", "60");
+                AutoLayoutTimeout.Text = strTimeout;
+            }
 
             // Go for it...
             ScreenLayoutTable.Rows.Clear();

@@ -314,6 +314,22 @@ namespace DraviVexSuite.Tests.WallServer
 			Assert.Equal("door camera", door.Description);
 		}
 
+		[Fact]
+		public void LayoutPage_SaveButtonsStoreThePostedValues()
+		{
+			SiteSession site = new SiteSession(m_wall.Web.Port);
+			string page = site.Send("/Layout.aspx");
+			Dictionary<string, string> aspect = SiteSession.Input(page, "_AspectRatioEnabled\"");
+			Dictionary<string, string> auto = SiteSession.Input(page, "_AutoLayoutEnabled\"");
+			string timeout = SiteSession.Input(page, "_AutoLayoutTimeout\"")["name"];
+			string[] posted = { aspect["name"], aspect["value"], auto["name"], auto["value"], timeout, "30" };
+
+			site.PostBack("/Layout.aspx", page, posted.Concat(new[] { SiteSession.Input(page, "_SaveAspect\"")["name"], "Save" }).ToArray());
+			Assert.Equal("True", m_wall.System.GetValue("ControlLayoutAspectRatio:Matrix:1x1", null));
+			site.PostBack("/Layout.aspx", page, posted.Concat(new[] { SiteSession.Input(page, "_SaveGlobal\"")["name"], "Save" }).ToArray());
+			Assert.Equal("True", m_wall.System.GetValue("AutomaticLayout", null));
+			Assert.Equal("30", m_wall.System.GetValue("LayoutChangeTimeout", null));
+		}
 	}
 
 	public class WallStoreTests : IDisposable
