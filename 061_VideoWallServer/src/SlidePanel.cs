@@ -34,6 +34,8 @@ namespace VideoWall.Server {
 			// The body first, so the docked header takes the top and the body the rest.
 			base.Controls.Add(m_body);
 			base.Controls.Add(m_button);
+			// Auto-sized, so the flow menu's auto-size rows take GetPreferredSize's height.
+			AutoSize			= true;
 		}
 
 		/// <summary>The header's caption.</summary>

@@ -415,6 +415,9 @@ namespace DraviVexSuite.Tests.WallServer
 
 				help.Expanded = true;
 				Assert.Equal(1, menu.Selected);
+				// A collapsed section's row holds its header alone (and its margins); the open one takes the rest.
+				int[] rows = menu.Controls.OfType<TableLayoutPanel>().Single().GetRowHeights();
+				Assert.Equal(new[] { header.Height + cameras.Margin.Vertical, menu.Height - header.Height - cameras.Margin.Vertical }, rows);
 				header.PerformClick();
 				Assert.True(cameras.Expanded);
 				Assert.False(help.Expanded);
