@@ -87,7 +87,7 @@ namespace JaldeMex.CCTV.Server
 
             try
             {
-                Directory.Delete(m_dirname);
+                Directory.Delete(m_dirname, true);
             }
             catch (Exception e)
             {

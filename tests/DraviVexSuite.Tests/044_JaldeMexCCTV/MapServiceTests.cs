@@ -95,5 +95,38 @@ namespace DraviVexSuite.Tests.Mapping
                 store.Close();
             }
         }
+
+        [Fact]
+        public void MapService_RefusedUpload_LeavesNoFolder()
+        {
+            RCXmlMapStore store = new RCXmlMapStore(Path.Combine(m_dir, "maps.xml"));
+            RCMapService service = HostedServer.Service<RCMapService>(store);
+            HostedServer.Set(service, "m_mapStore", store);
+            try
+            {
+                using (HostedServer s = new HostedServer(new string[0], service))
+                {
+                    IRCConfigStore config = s.Config;
+                    config.SetParam(new RCParam("PelviVel.Mapping.Param.HttpAddr.String", "127.0.0.1"));
+                    config.SetParam(new RCParam("PelviVel.Mapping.Param.HttpPort.Integer", 0));
+                    Assert.Null(s.Host());
+                    IRCMapService maps = service;
+                    string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
+
+                    // Extracted, then refused for want of an index page: the extracted files go too.
+                    byte[] zip = MapsetFiles.Zip("plan.htm", MapsetFiles.Page("Site", ""));
+                    string cookie = maps.StartMapsetUpload(boss, "Site Plan", null);
+                    maps.UploadChunk(boss, cookie, 0, zip);
+                    ArgumentException refused = Assert.Throws<ArgumentException>(() =>
+                        maps.CompleteMapsetUpload(boss, cookie, Convert.ToBase64String(new SHA1Managed().ComputeHash(zip)), null));
+                    Assert.Equal("Mapset has no 'index.htm' page", refused.Message);
+                    Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(m_dir, "mapsetData")));
+                }
+            }
+            finally
+            {
+                store.Close();
+            }
+        }
     }
 }
