@@ -48,6 +48,17 @@ namespace JaldeMex.CCTV.Server
 			if (m_raiseEvent != null) m_raiseEvent(eventType, RCEvent.RestrictedResource, eventParams);
 		}
 
+		/// <summary>
+		/// Raises the event with the given user as the call's user, whom the event is filed under.
+		/// </summary>
+		private void RaiseEvent(RCUserInfo user, string eventType, params RCParam[] eventParams)
+		{
+			using (new AuthScope(new StoreUser(this, user)))
+			{
+				RaiseEvent(eventType, eventParams);
+			}
+		}
+
 		private RCUserInfo MakeUserInfo(RCUser user, string token, string sessionID)
 		{
 			return new RCUserInfo(user.Username, user.FullName, token, user.UserID, sessionID, m_users.GetUserPerms(user.UserID));
@@ -60,7 +71,9 @@ namespace JaldeMex.CCTV.Server
 		private SecurityException LoginRefused(string username, string sessionID, string reason)
 		{
 			LOG.WARN(true, "Login of '{0}' refused: {1}", username, reason);
-			RaiseEvent(RCUserConst.Events.SecurityFailure,
+			// Filed under the name tried, by a user of that name only, made as NullAuth makes its own.
+			string tried = string.IsNullOrEmpty(username) ? RCEvent.UnknownUsername : username;
+			RaiseEvent(new RCUserInfo(tried, tried, tried, tried, tried, null), RCUserConst.Events.SecurityFailure,
 				new RCParam(RCUserConst.EventParams.Username, username),
 				new RCParam(RCUserConst.EventParams.SessionID, sessionID));
 			return new SecurityException("Invalid username or password");
@@ -74,11 +87,12 @@ namespace JaldeMex.CCTV.Server
 			string token = Guid.NewGuid().ToString("N");
 			m_logins.SetSecurityToken(user.UserID, sessionID, token);
 
-			RaiseEvent(RCUserConst.Events.UserLogin,
+			RCUserInfo info = MakeUserInfo(user, token, sessionID);
+			RaiseEvent(info, RCUserConst.Events.UserLogin,
 				new RCParam(RCUserConst.EventParams.Username, user.Username),
 				new RCParam(RCUserConst.EventParams.UserID, user.UserID),
 				new RCParam(RCUserConst.EventParams.SessionID, sessionID));
-			return MakeUserInfo(user, token, sessionID);
+			return info;
 		}
 
 		#endregion

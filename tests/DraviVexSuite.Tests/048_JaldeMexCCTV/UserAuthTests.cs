@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security;
+using System.Threading;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.Server;
 using JaldeMex.CCTV.Server.Store;
@@ -108,6 +109,40 @@ namespace DraviVexSuite.Tests.Server
             Assert.Throws<SecurityException>(() => m_auth.Authenticate("no-such-token", new string[0]));
             m_auth.Logout(op);
             Assert.Throws<SecurityException>(() => m_auth.Authenticate(op, new string[0]));
+        }
+
+        [Fact]
+        public void AuditTrail_FilesLoginsUnderTheUserWhoTried()
+        {
+            // RCUserManager as DraviVexServer hosts it, the server's authentication, beside an audit trailer.
+            RCMemLoginStore logins = new RCMemLoginStore();
+            RCUserManager users = HostedServer.Service<RCUserManager>(new RCMemUserStore(), logins);
+            RCXmlAuditStore auditStore = new RCXmlAuditStore(Path.Combine(m_dir, "audit.xml"));
+            RCAuditTrailer trailer = HostedServer.Service<RCAuditTrailer>(auditStore);
+            HostedServer.Set(trailer, "m_store", auditStore);
+            using (HostedServer s = new HostedServer(new string[0], users, trailer))
+            {
+                // What the rest of RCUserManager's constructor does, over the server's user store.
+                RCXmlUserStore store = (RCXmlUserStore)HostedServer.Get(s, "m_users");
+                HostedServer.Set(users, "m_users", store);
+                HostedServer.Set(users, "m_auth", new RCUserAuth(store, logins,
+                    (RCAuthEventHandler)Delegate.CreateDelegate(typeof(RCAuthEventHandler), users, "RaiseEvent")));
+                HostedServer.Set(s.Server, "m_auth", users);
+                Assert.Null(s.Host());
+
+                HostedServer.Login(s.Server, "op", HostedServer.OpPassword);
+                Assert.Throws<SecurityException>(() => HostedServer.Login(s.Server, "op", "wrong"));
+                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
+
+                RCAuditQuery byOp = new RCAuditQuery();
+                byOp.Username = "op";
+                IRCAuditTrail audit = trailer;
+                List<string> filed = new List<string>();
+                for (int i = 0; i < 100 && filed.Count < 2; i++, Thread.Sleep(50))
+                    filed = new List<RCEvent>(audit.QueryEntries(boss, byOp)).ConvertAll(e => e.EventType);
+                Assert.Contains(RCUserConst.Events.UserLogin, filed);
+                Assert.Contains(RCUserConst.Events.SecurityFailure, filed);
+            }
         }
     }
 }
