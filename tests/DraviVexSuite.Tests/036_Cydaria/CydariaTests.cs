@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using DraviVexSuite.Tests.Fakes;
 using DraviVexSuite.Tests.HttpLayers;
 using Galvoza.Core.Access;
@@ -94,6 +96,32 @@ namespace DraviVexSuite.Tests.Cydaria
 						"/axis-cgi/admin/param.cgi?action=list&group=Properties.API.HTTP.Version",
 						"/axis-cgi/com/ptz.cgi?camera=2&continuouspantiltmove=100,-20&continuouszoommove=30",
 						"/axis-cgi/com/ptzconfig.cgi?camera=2&osdmenu=open" }, Array.ConvertAll(ptz.Requests, r => r.Path));
+				}
+				finally
+				{
+					((IDisposable)src).Dispose();
+				}
+			}
+		}
+
+		[Fact]
+		public void StreamClosedMidFrameByTheCameraEndsTheReaderThread()
+		{
+			using (FakeHttpCamera cam = Camera("cam01"))
+			{
+				// The part's second Content-Length (the one the reader keeps) announces more bytes than the camera sends before it closes.
+				cam.AddPush("/axis-cgi/mjpg/video.cgi", n => (TestMedia.Jpeg, "image/jpeg", new string[] { "Content-Length: 100000" }), 1);
+				CydariaAccess access = new CydariaAccess();
+				string strTarget = "/" + cam.Address + "/video/source/0";
+				Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
+				IMediaSource src = access.GetMediaSource(strTarget);
+				try
+				{
+					Thread thread = (Thread)src.GetType().GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(src);
+					for (int i = 0; i < 250 && cam.PartsSent == 0; i++)
+						Thread.Sleep(20);
+					cam.Dispose();
+					Assert.True(thread.Join(TimeSpan.FromSeconds(5)));
 				}
 				finally
 				{

@@ -190,8 +190,10 @@ namespace Galvoza.Cydaria
 							{
 								for (int i=0; i<boundary.Length; i++)
 								{
-									m_stream.Read(buf, 0, 1);
-									if (buf[0] != boundary[i])
+									// the camera closed the stream: no boundary will come
+									if (m_stream.Read(buf, 0, 1) == 0)
+										m_running = false;
+									if (!m_running || buf[0] != boundary[i])
 									{
 										confirmed = false;
 										break;
@@ -267,6 +269,8 @@ namespace Galvoza.Cydaria
 										m_buffer = grown;
 									}
 									int read = m_stream.Read(m_buffer, lenRead, m_buffer.Length - lenRead);
+									if (read == 0)
+										throw new EndOfStreamException("Cydaria: End of stream while reading the frame");
 									lenRead += read;
 								}
 							}
@@ -325,6 +329,7 @@ namespace Galvoza.Cydaria
 			SetControlInterface(new BaseLiveSrcCtrl(null));
 
 			m_thread = new Thread(ReaderThread);
+			m_thread.IsBackground = true;
 			m_thread.Start();
 		}
 
