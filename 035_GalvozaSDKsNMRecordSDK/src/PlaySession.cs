@@ -1551,7 +1551,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 						OnChangeMultiplier(multiplier);
 						m_nStartPlaybackId = m_nCurrentPlaybackId = m_mdiaFile.GetSampleIdFromTime(m_trackId, 0, true);
 
-						// Start our playback thread
+						// Start our playback thread, once a thread that stopped itself has left
+						if (m_playbackThread != null)
+							m_playbackThread.Join();
 						m_evStop.Reset();
 						m_nStartTime = MediaTime.GetTimestamp();
 						m_nAccDuration = 0;
