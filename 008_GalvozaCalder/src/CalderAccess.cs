@@ -282,7 +282,7 @@ namespace Galvoza.Calder
 				}					
 
 				string strFormat = target[2];
-				string strOutFile = target[3];
+				string strOutFile = Uri.UnescapeDataString(target[3]);
 
 				FileFormat fileFormat = FileFormat.DVD;
 

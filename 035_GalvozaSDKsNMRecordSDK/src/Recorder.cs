@@ -1057,7 +1057,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         false, rinf.Source, callback, userParam,
                         true, !rinf.HasFinished);
 
-                sinkTarget = "/westwood/fileexport/sink/csrec/" + file;
+                sinkTarget = "/westwood/fileexport/sink/csrec/" + Uri.EscapeDataString(file);
                 AccCmd startCmd = new AccCmd("start", sinkTarget);
 
                 if (options != null)
@@ -1511,7 +1511,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         break;
                 }
 
-                sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + strFileName;
+                sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + Uri.EscapeDataString(strFileName);
                 startCmd = new AccCmd("start", sinkTarget);
                 startCmd.AddParam("fileSignalFormat", (int)sigFormat);
 
@@ -1834,7 +1834,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         break;
 				}
 
-				sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + strFileName;
+				sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + Uri.EscapeDataString(strFileName);
 				AccCmd startCmd = new AccCmd("start", sinkTarget);
 
 				if ( sigFormat != SignalFormat.SIGFMT_NOT_USED )

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using DraviVexSuite.Tests.Fakes;
 using Galvoza.Core.Data;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Recording;
@@ -369,6 +370,26 @@ namespace DraviVexSuite.Tests.RecordServer
 			finally
 			{
 				container.Close();
+			}
+		}
+
+		[Fact]
+		public void ExportToAnAbsolutePathCreatesTheFileThroughEachSink()
+		{
+			using (RecordServerRig rig = new RecordServerRig())
+			{
+				string recid = rig.Record(30);
+				NmrRecSet.RecsRow rec = rig.Database.GetSessionInfo(recid).Recs[0];
+
+				// csrec through /westwood, mp4 through /calder; each path is a folder of the user's choosing
+				foreach (FileFormat format in new[] { FileFormat.FFMT_CSREC, FileFormat.MP4 })
+				{
+					string file = Path.Combine(m_dir, "exports", "clip." + format);
+					Directory.CreateDirectory(Path.GetDirectoryName(file));
+					rig.Recorder.ExportSession(recid, file, rec.StartTime, rec.EndTime, null, null,
+						format, SignalFormat.SIGFMT_NOT_USED, "export-" + format, null);
+					Assert.True(File.Exists(file) && new FileInfo(file).Length > 0, file);
+				}
 			}
 		}
 	}

@@ -73,7 +73,7 @@ namespace Galvoza.Daldalia {
             }
 
             string sType = resPath[2];
-            string sFile = resPath[3];
+            string sFile = Uri.UnescapeDataString(resPath[3]);
 
             switch ( sType.ToLower() ) {
                 case "csrec":

@@ -212,9 +212,9 @@ namespace Galvoza.SDKs.NMAccessSDK
 				// csrec goes under a different target root; every other format uses
 				// "/calder/fileexport/sink/<name>/<path>".
 				if( strSinkName != "csrec" )
-					m_strSinkTarget = "/calder/fileexport/sink/"+strSinkName+"/"+m_strFilePath;
+					m_strSinkTarget = "/calder/fileexport/sink/"+strSinkName+"/"+Uri.EscapeDataString(m_strFilePath);
 				else
-					m_strSinkTarget = "/westwood/fileexport/sink/csrec/"+m_strFilePath;
+					m_strSinkTarget = "/westwood/fileexport/sink/csrec/"+Uri.EscapeDataString(m_strFilePath);
 				// The start command goes out before the sink is looked up. A failed send is only
 				// logged; a missing sink then throws below.
 				AccCmd cmd = new AccCmd("start", m_strSinkTarget);

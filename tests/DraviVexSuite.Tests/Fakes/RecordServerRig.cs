@@ -1,0 +1,97 @@
+// Test helper: the record server's recorder (035) over its file database in a temporary folder, as its Server
+// object builds them, and the access router holding the file export layers (067 /westwood for csrec, 008 /calder
+// for the other formats). The router's licence is refused here, so the router is built past its constructor
+// (the check), with the fields its initialisers set, and is shut down again on Dispose.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using Galvoza.Calder;
+using Galvoza.Core.Access;
+using Galvoza.Core.Data;
+using Galvoza.Core.Media;
+using Galvoza.Daldalia;
+using Galvoza.NetMedEx.Utility;
+using Galvoza.SDKs.NMRecordSDK;
+using Galvoza.Shared;
+
+namespace DraviVexSuite.Tests.Fakes
+{
+	internal sealed class RecordServerRig : IDisposable
+	{
+		private const string NS = "Galvoza.SDKs.NMRecordSDK.";
+		private const BindingFlags ALL = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "rig035-" + Guid.NewGuid().ToString("N"));
+		public readonly IRecDbInternal Database;
+		public readonly INmrRecorder Recorder;
+		private readonly IDisposable m_player;
+
+		private class VideoSource : BaseMedSrc
+		{
+			public VideoSource(MediaDescription desc) : base("/test/video/source/1", desc) { }
+
+			public void Push(MediaPacket packet) { SendMediaToSinks(packet); }
+		}
+
+		public RecordServerRig()
+		{
+			AccRouter router = (AccRouter)FormatterServices.GetUninitializedObject(typeof(AccRouter));
+			typeof(AccRouter).GetField("m_layers", ALL).SetValue(router, new Hashtable());
+			typeof(AccRouter).GetField("m_assems", ALL).SetValue(router, new List<string>());
+			typeof(AccRouter).GetField("m_lock", ALL).SetValue(router, new object());
+			router.RegisterAccessLayer(new WestwoodAccess());
+			router.RegisterAccessLayer(new CalderAccess());
+			typeof(AccRouter).GetField("sm_instance", ALL).SetValue(null, router);
+
+			Directory.CreateDirectory(Dir);
+			PropertyTable props = new PropertyTable();
+			props.GetOrSet("recFileStore", Path.Combine(Dir, "Recordings"));
+			props.GetOrSet("recNoThrottle", true);
+			Database = (IRecDbInternal)New("FileDatabase", props, Dir, new SafeLock());
+			m_player = (IDisposable)New("Player", props, Dir, Database, 8, new SafeLock());
+			Recorder = (INmrRecorder)New("Recorder", props, Dir, Database, 8, m_player, new SafeLock());
+		}
+
+		private static object New(string type, params object[] args)
+		{
+			return Activator.CreateInstance(typeof(NMRServerLib).Assembly.GetType(NS + type, true), ALL, null, args, null);
+		}
+
+		/// <summary>Records nFrames H.264 frames, a key frame every fifth, and waits for the recording's end.</summary>
+		public string Record(int nFrames)
+		{
+			string recid = Guid.NewGuid().ToString("N");
+			Type tRecorder = Recorder.GetType().GetInterface(NS + "IRecorderInternal");
+			IMediaSink sink = (IMediaSink)tRecorder.GetMethod("CreateRecordingSink").Invoke(Recorder,
+				new object[] { recid, null, "video", "/test/video/source/1", null, false });
+			MediaDescription desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H264,
+				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
+			VideoSource source = new VideoSource(desc);
+			source.AttachMediaSink(sink);
+			for (int n = 0; n < nFrames; n++)
+			{
+				MediaPacket pkt = new MediaPacket(new SrcProfInfo(desc, 900000 + (ulong)n * 3600, 0), new byte[100], 0, 100);
+				pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | (n % 5 == 0 ? PacketType.PKT_KEYFRAME : 0);
+				source.Push(pkt);
+			}
+			tRecorder.GetMethod("StopRecordingSink").Invoke(Recorder, new object[] { recid, null });
+			source.DetachMediaSink(sink);
+			for (int i = 0; i < 200 && !Database.GetSessionInfo(recid).Recs[0].HasFinished; i++)
+				Thread.Sleep(50);
+			return recid;
+		}
+
+		public void Dispose()
+		{
+			((IDisposable)Recorder).Dispose();
+			m_player.Dispose();
+			Database.Dispose();
+			AccRouter.Shutdown();
+			try { Directory.Delete(Dir, true); } catch { }
+		}
+	}
+}
