@@ -1026,7 +1026,8 @@ namespace Galvoza.SDKs.NMRecordSDK
             NmrRecSet.RecsRow rinf = null;
             NmrRecSet recset = GetSingleRecInfo(id, true, false, out rinf);
 
-            NmrRecSet metaSet = m_db.GetSessionMetaData(id, start.AddMinutes(-1), end.AddMinutes(1), null,
+            NmrRecSet metaSet = m_db.GetSessionMetaData(id, start == DateTime.MinValue ? start : start.AddMinutes(-1),
+                end == DateTime.MaxValue ? end : end.AddMinutes(1), null,
                 NmrMetaFlags.ALL);
 
             if (metaSet != null && metaSet.MetaData.Count > 0)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using DraviVexSuite.Tests.Fakes;
 using DraviVexSuite.Tests.Server;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.SDKs.NMRecordSDK;
@@ -140,6 +141,27 @@ namespace DraviVexSuite.Tests.Recorder
                 Assert.Equal(new string[] { RCRecConst.Events.DiskSpaceLow, RCRecConst.Events.DiskSpaceCritical }, events.Select(e => e.EventType));
                 Assert.Equal(Path.Combine(s.Dir, "RecordingData"), events[0][RCRecConst.EventParams.DiskEventDir].AsString);
                 Assert.True(events[1][RCRecConst.EventParams.FreeDiskBytes].AsInt64 > 0);
+            }
+        }
+
+        [Fact]
+        public void ExportClip_OfAWholeClip_ReachesTheCsrecSink()
+        {
+            using (RecordServerRig rig = new RecordServerRig())
+            using (HostedServer s = new HostedServer(new string[0], m_recorder))
+            {
+                Host(s);
+                // The record server's recorder and database, as NMRServerLib would hand them out.
+                HostedServer.Set(m_recorder, "m_recorder", rig.Recorder);
+                HostedServer.Set(m_recorder, "m_database", rig.Database);
+                string clip = rig.Record(30);
+                string file = Path.Combine(rig.Dir, "exports", "clip.rex");
+
+                IRCRecorder recorder = m_recorder;
+                // A progress ID, as the client passes its poller's.
+                recorder.ExportClip(HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token, clip, file, "export-1");
+
+                Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
             }
         }
     }
