@@ -16,7 +16,6 @@ using Galvoza.Core.Media;
 using Galvoza.Daldalia;
 using Galvoza.NetMedEx.Utility;
 using Galvoza.SDKs.NMRecordSDK;
-using Galvoza.Shared;
 
 namespace DraviVexSuite.Tests.Fakes
 {
