@@ -1026,7 +1026,8 @@ namespace Galvoza.SDKs.NMRecordSDK
             NmrRecSet.RecsRow rinf = null;
             NmrRecSet recset = GetSingleRecInfo(id, true, false, out rinf);
 
-            NmrRecSet metaSet = m_db.GetSessionMetaData(id, start.AddMinutes(-1), end.AddMinutes(1), null,
+            NmrRecSet metaSet = m_db.GetSessionMetaData(id, start == DateTime.MinValue ? start : start.AddMinutes(-1),
+                end == DateTime.MaxValue ? end : end.AddMinutes(1), null,
                 NmrMetaFlags.ALL);
 
             if (metaSet != null && metaSet.MetaData.Count > 0)
@@ -1057,7 +1058,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         false, rinf.Source, callback, userParam,
                         true, !rinf.HasFinished);
 
-                sinkTarget = "/westwood/fileexport/sink/csrec/" + file;
+                sinkTarget = "/westwood/fileexport/sink/csrec/" + Uri.EscapeDataString(file);
                 AccCmd startCmd = new AccCmd("start", sinkTarget);
 
                 if (options != null)
@@ -1511,7 +1512,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         break;
                 }
 
-                sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + strFileName;
+                sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + Uri.EscapeDataString(strFileName);
                 startCmd = new AccCmd("start", sinkTarget);
                 startCmd.AddParam("fileSignalFormat", (int)sigFormat);
 
@@ -1834,7 +1835,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         break;
 				}
 
-				sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + strFileName;
+				sinkTarget = "/calder/fileexport/sink/" + strFileFormat + "/" + Uri.EscapeDataString(strFileName);
 				AccCmd startCmd = new AccCmd("start", sinkTarget);
 
 				if ( sigFormat != SignalFormat.SIGFMT_NOT_USED )
