@@ -126,7 +126,7 @@ namespace DraviVexSuite.Tests.RecordServer
 		/// Records nFrames H.264 frames (frame n at n * FRAME_TICKS, its number in the first payload
 		/// bytes) into a new recording sink of the recorder, the way a started source feeds it.
 		/// </summary>
-		private static string Record(object recorder, int nFrames)
+		private static string Record(object recorder, IRecDbInternal db, int nFrames)
 		{
 			string recid = Guid.NewGuid().ToString("N");
 			IMediaSink sink = (IMediaSink)Call(recorder, "IRecorderInternal", "CreateRecordingSink",
@@ -144,6 +144,9 @@ namespace DraviVexSuite.Tests.RecordServer
 				pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | (n % GOP == 0 ? PacketType.PKT_KEYFRAME : 0);
 				source.Push(pkt);
 			}
+			// the start reaches the database from the thread pool, and only while the recording runs
+			for (int i = 0; i < 100 && !db.GetSessionInfo(recid).Recs[0].HasStarted; i++)
+				Thread.Sleep(50);
 
 			Call(recorder, "IRecorderInternal", "StopRecordingSink", recid, null);
 			source.DetachMediaSink(sink);
@@ -283,7 +286,7 @@ namespace DraviVexSuite.Tests.RecordServer
 			m_owned.Add((IDisposable)recorder);
 
 			// 60 frames: the recorder holds the last two back
-			string recid = Record(recorder, 60);
+			string recid = Record(recorder, db, 60);
 			NmrRecSet.RecsRow rec = Finished(db, recid);
 			Assert.True(rec.HasStarted);
 			Assert.True(rec.HasFinished);

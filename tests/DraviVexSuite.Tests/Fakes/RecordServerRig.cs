@@ -77,6 +77,9 @@ namespace DraviVexSuite.Tests.Fakes
 				pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | (n % 5 == 0 ? PacketType.PKT_KEYFRAME : 0);
 				source.Push(pkt);
 			}
+			// the start reaches the database from the thread pool, and only while the recording runs
+			for (int i = 0; i < 100 && !Database.GetSessionInfo(recid).Recs[0].HasStarted; i++)
+				Thread.Sleep(50);
 			tRecorder.GetMethod("StopRecordingSink").Invoke(Recorder, new object[] { recid, null });
 			source.DetachMediaSink(sink);
 			for (int i = 0; i < 200 && !Database.GetSessionInfo(recid).Recs[0].HasFinished; i++)
