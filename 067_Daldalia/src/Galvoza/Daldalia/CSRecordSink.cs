@@ -1,23 +1,26 @@
 using System;
 using System.Collections;
+using System.Data;
+using System.IO;
+using System.Text;
 
 using Galvoza.Core.Access;
-using Galvoza.Core.Codecs;
 using Galvoza.Core.Media;
-using Galvoza.Shared;
+using Galvoza.Core.Media.Recording;
 
 namespace Galvoza.Daldalia {
     /// <summary>
-    /// Writes the media of its source into a csrec file through the CodecManager. The file is
-    /// created when the source registers and closed when it unregisters or the sink is disposed.
+    /// Records the media of its source (a segment of a recording) into a temporary recording, and
+    /// writes it with the recording information it is handed at the end of the export into the
+    /// file, in the form that the record server imports (as its ExportSessionToStream writes a
+    /// session). The temporary recording is removed when the sink is disposed.
     /// </summary>
     internal class CSRecordSink : BaseMedSink {
         #region Member variables
 
         private string              m_strFileName;
-        private int                 m_nSignalFormat = (int)SignalFormat.AUTO;
-        private MediaDescription    m_descIn;
-        private int                 m_nEncodedFile = -1;
+        private MediaRecorder       m_recorder;
+        private MediaFileContainer  m_recFile;
 
         #endregion
 
@@ -28,15 +31,9 @@ namespace Galvoza.Daldalia {
         /// </summary>
         /// <param name="strTarget">Sink name (the access target)</param>
         /// <param name="strFileName">File to write</param>
-        /// <param name="options">Parameters of the start command (AccParam); fileSignalFormat is used</param>
+        /// <param name="options">Parameters of the start command (AccParam); none is used by the recording</param>
         public CSRecordSink (string strTarget, string strFileName, ICollection options) : base(strTarget) {
             m_strFileName = strFileName;
-
-            if (options != null) {
-                foreach (AccParam param in options) {
-                    if (param.Name == "fileSignalFormat") m_nSignalFormat = Convert.ToInt32(param.Value);
-                }
-            }
         }
 
         #endregion
@@ -45,32 +42,12 @@ namespace Galvoza.Daldalia {
 
         protected override void OnSourceRegister () {
             base.OnSourceRegister();
-            m_descIn = AsIMediaSink.Source.Description;
 
-            SessionParamBuilder sessionParms = new SessionParamBuilder();
-            try {
-                if (m_nSignalFormat != (int)SignalFormat.AUTO) {
-                    sessionParms.AddEncodeParam("SignalFormat", BitConverter.GetBytes(m_nSignalFormat), 4);
-                }
-                sessionParms.AddMediaSpecificDecodeParams(m_descIn, m_descIn.FormatParameters);
-
-                m_nEncodedFile = CodecManager.CreateEncodedFile((int)m_descIn.MediaFamily, (int)m_descIn.MinorType, (int)m_descIn.MajorType,
-                    (int)FileFormat.FFMT_CSREC, 0, 0,
-                    sessionParms.DecoderParameters.ToArray(), sessionParms.DecoderParameters.Count,
-                    sessionParms.EncoderParameters.ToArray(), sessionParms.EncoderParameters.Count,
-                    1, m_strFileName, null, IntPtr.Zero);
-                if (m_nEncodedFile < 0) {
-                    throw new InvalidOperationException("CSRecordSink - Failed to create file " + m_strFileName);
-                }
-
-                // The codec information that Start returns is not needed by the file.
-                IntPtr pCodecInfo;
-                int nInfoLen;
-                CodecManager.Start(m_nEncodedFile, 0, out pCodecInfo, out nInfoLen);
-            }
-            finally {
-                sessionParms.Dispose();
-            }
+            // As the record server records a segment: one chunk, no throttle
+            m_recorder = new MediaRecorder(UInt64.MaxValue, UInt32.MaxValue, UInt32.MaxValue, 0, 0,
+                Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rec"), SinkName, null, true, true, null, false, false);
+            m_recFile = m_recorder.CreateRecorder();
+            m_recorder.RegisterSource(AsIMediaSink.Source);
         }
 
         protected override void OnSourceUnregister () {
@@ -82,7 +59,17 @@ namespace Galvoza.Daldalia {
             return true;
         }
 
+        /// <summary>
+        /// The recorder takes the controls; at the end of the export the recording is written
+        /// with the recording information (NmrRecSet) handed with ExportCancel
+        /// </summary>
         protected override void ImplControlSink (MediaSnkCtrl ctrl, object data) {
+            lock (SyncRoot) {
+                if (m_recorder == null) return;
+
+                m_recorder.ControlSink(ctrl, data);
+                if (ctrl == MediaSnkCtrl.ExportCancel && data is DataSet) WriteExport((DataSet)data);
+            }
         }
 
         /// <summary>
@@ -92,26 +79,7 @@ namespace Galvoza.Daldalia {
             if ((mPacket.Type & (PacketType.FormatChange | PacketType.PKT_RTPCTRL)) != 0) return;
 
             lock (SyncRoot) {
-                if (m_nEncodedFile < 0) return;
-
-                SessionParamBuilder decodeParms = new SessionParamBuilder();
-                try {
-                    decodeParms.AddMediaDecodeParams(mPacket.MediaParameters);
-
-                    IntPtr pOut, pInfo;
-                    int nOutLen, nInfoLen;
-                    uint wFlags;
-                    ulong nTimestamp;
-                    if (!CodecManager.TranscodeMediaDataEx(m_nEncodedFile, mPacket.MediaData, (int)mPacket.PayloadOffset, (int)mPacket.PayLoadLength,
-                            1, mPacket.ProfileInformation.Timestamp, (uint)mPacket.Type,
-                            decodeParms.DecoderParameters.ToArray(), decodeParms.DecoderParameters.Count,
-                            out pOut, out nOutLen, out wFlags, out nTimestamp, out pInfo, out nInfoLen)) {
-                        Core.Logging.LOG.ERROR_SDK("CSRecordSink - Failed to write to {0}", m_strFileName);
-                    }
-                }
-                finally {
-                    decodeParms.Dispose();
-                }
+                if (m_recorder != null) m_recorder.SendMedia(mPacket);
             }
         }
 
@@ -121,11 +89,61 @@ namespace Galvoza.Daldalia {
             }
             finally {
                 lock (SyncRoot) {
-                    if (m_nEncodedFile >= 0) {
-                        CodecManager.DisposeMediaNode(m_nEncodedFile);
-                        m_nEncodedFile = -1;
+                    if (m_recorder != null) {
+                        m_recorder.Dispose();
+                        m_recorder = null;
+
+                        ArrayList files = m_recFile.MediaFileNames;
+                        files.Add(m_recFile.IndexFileName);
+                        m_recFile.Close();
+                        foreach (string file in files) File.Delete(file);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Writes the recording with its information as the record server's ExportSessionToStream
+        /// writes a session: "CS08", the total size, the file count, the information's XML, each
+        /// file (the index file first) by name and size, and "END ".
+        /// </summary>
+        private void WriteExport (DataSet recset) {
+            m_recorder.StopRecording();
+
+            recset.Tables["Recs"].Rows[0]["Location"] = m_recFile.IndexFileName;
+            StringWriter str = new StringWriter();
+            recset.WriteXml(str);
+            string strRecInf = str.ToString();
+
+            ArrayList files = m_recFile.MediaFileNames;
+            files.Insert(0, m_recFile.IndexFileName);
+
+            long totalSz = 8 + Encoding.UTF8.GetByteCount(strRecInf) + 4 + 8 + 4 + 8;
+            foreach (string file in files) {
+                totalSz += new FileInfo(file).Length + Encoding.UTF8.GetByteCount(file) + 16;
+            }
+
+            using (FileStream output = File.Create(m_strFileName)) {
+                output.Write(Encoding.ASCII.GetBytes("CS08"), 0, 4);
+                output.Write(BitConverter.GetBytes(totalSz), 0, 8);
+                output.Write(BitConverter.GetBytes((long)files.Count), 0, 8);
+
+                byte[] data = Encoding.UTF8.GetBytes(strRecInf);
+                output.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
+                output.Write(data, 0, data.Length);
+
+                foreach (string file in files) {
+                    data = Encoding.UTF8.GetBytes(Path.GetFileName(file));
+                    output.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
+                    output.Write(data, 0, data.Length);
+
+                    using (FileStream fr = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+                        output.Write(BitConverter.GetBytes(fr.Length), 0, 8);
+                        fr.CopyTo(output);
+                    }
+                }
+
+                output.Write(Encoding.ASCII.GetBytes("END "), 0, 4);
             }
         }
 
