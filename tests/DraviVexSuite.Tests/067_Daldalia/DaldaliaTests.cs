@@ -37,7 +37,7 @@ namespace DraviVexSuite.Tests.Daldalia
 		}
 
 		[Fact]
-		public void CsrecExportOfARecordingsWindowImportsAndPlaysItsFrames()
+		public void CsrecExportsOfARecordingsWindowImportAndPlayItsFrames()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "daldalia-" + Guid.NewGuid().ToString("N"));
 			string importDir = Path.Combine(dir, "Imported");
@@ -67,32 +67,37 @@ namespace DraviVexSuite.Tests.Daldalia
 				DateTime recStart = new DateTime((long)file.CreationTime).ToLocalTime();
 				file.Close();
 
-				// The sink driven as the recorder's ExportSegment drives the one the router hands it,
-				// here for 0.5 s to 1.5 s of the recording.
+				// The sink driven as the recorder's ExportSegment drives the one the router hands it, which
+				// hands the recording's information at the end, and as 032's ExportClient drives it, which
+				// hands none; here for 0.5 s to 1.5 s of the recording.
 				WestwoodAccess access = new WestwoodAccess();
-				Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
-				IMediaSink sink = access.GetMediaSink(strTarget);
-				IMediaSource src = (IMediaSource)RecordServerParts.New("SegmentSession", rec.Location, recStart.AddSeconds(0.5),
-					recStart.AddSeconds(1.5), false, rec.Source, null, null, true, !rec.HasFinished);
-				src.AttachMediaSink(sink);
-				RecordServerParts.Call(src, "SegmentSession", "StartStreaming");
-				sink.ControlSink(MediaSnkCtrl.ExportCancel, recset);
-				src.DetachMediaSink(sink);
-				((IDisposable)src).Dispose();
-				Assert.True(access.SendCommand(new AccCmd("stop", strTarget)).Success);
+				foreach (NmrRecSet handed in new NmrRecSet[] { db.GetRecordingInfo(recid, false, true), null })
+				{
+					File.Delete(strFile);
+					Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
+					IMediaSink sink = access.GetMediaSink(strTarget);
+					IMediaSource src = (IMediaSource)RecordServerParts.New("SegmentSession", rec.Location, recStart.AddSeconds(0.5),
+						recStart.AddSeconds(1.5), false, rec.Source, null, null, true, !rec.HasFinished);
+					src.AttachMediaSink(sink);
+					RecordServerParts.Call(src, "SegmentSession", "StartStreaming");
+					if (handed != null) sink.ControlSink(MediaSnkCtrl.ExportCancel, handed);
+					src.DetachMediaSink(sink);
+					((IDisposable)src).Dispose();
+					Assert.True(access.SendCommand(new AccCmd("stop", strTarget)).Success);
 
-				// Imported as 047's ImportClip imports a clip, and played back.
-				string newId = ((INmrRecorder)recorder).ImportSession(strFile, importDir, null, null);
-				IMediaSource play = (IMediaSource)RecordServerParts.Call(player, "IPlayerInternal", "CreatePlaybackSource", newId, "play1", null);
-				RecordServerParts.FrameSink frames = new RecordServerParts.FrameSink();
-				play.AttachMediaSink(frames);
-				play.SourceControl.Start();
-				for (int i = 0; i < 200 && !play.SourceControl.Stopped; i++)
-					Thread.Sleep(50);
-				RecordServerParts.Call(player, "IPlayerInternal", "StopPlaybackSource", "play1");
+					// Imported as 047's ImportClip imports a clip, and played back.
+					string newId = ((INmrRecorder)recorder).ImportSession(strFile, importDir, null, null);
+					IMediaSource play = (IMediaSource)RecordServerParts.Call(player, "IPlayerInternal", "CreatePlaybackSource", newId, newId, null);
+					RecordServerParts.FrameSink frames = new RecordServerParts.FrameSink();
+					play.AttachMediaSink(frames);
+					play.SourceControl.Start();
+					for (int i = 0; i < 200 && !play.SourceControl.Stopped; i++)
+						Thread.Sleep(50);
+					RecordServerParts.Call(player, "IPlayerInternal", "StopPlaybackSource", newId);
 
-				// From the key frame before 0.5 s (frame 10) to 1.5 s, less the two frames a recorder holds back.
-				Assert.Equal(Enumerable.Range(10, 26).Select(n => new KeyValuePair<int, int>(n, 100 + n)), frames.Frames);
+					// From the key frame before 0.5 s (frame 10) to 1.5 s, less the two frames a recorder holds back.
+					Assert.Equal(Enumerable.Range(10, 26).Select(n => new KeyValuePair<int, int>(n, 100 + n)), frames.Frames);
+				}
 			}
 			finally
 			{

@@ -1,19 +1,18 @@
 using System;
 using System.Collections;
-using System.Data;
 using System.IO;
 using System.Text;
 
 using Galvoza.Core.Access;
 using Galvoza.Core.Media;
 using Galvoza.Core.Media.Recording;
+using Galvoza.Shared.Data;
 
 namespace Galvoza.Daldalia {
     /// <summary>
-    /// Records the media of its source (a segment of a recording) into a temporary recording, and
-    /// writes it with the recording information it is handed at the end of the export into the
-    /// file, in the form that the record server imports (as its ExportSessionToStream writes a
-    /// session). The temporary recording is removed when the sink is disposed.
+    /// Records the media of its source into a temporary recording and, when the sink is disposed,
+    /// writes it with its recording information into the file, in the form that the record server
+    /// imports (as its ExportSessionToStream writes a session), and removes the temporary recording.
     /// </summary>
     internal class CSRecordSink : BaseMedSink {
         #region Member variables
@@ -21,6 +20,7 @@ namespace Galvoza.Daldalia {
         private string              m_strFileName;
         private MediaRecorder       m_recorder;
         private MediaFileContainer  m_recFile;
+        private NmrRecSet           m_recset;
 
         #endregion
 
@@ -60,15 +60,15 @@ namespace Galvoza.Daldalia {
         }
 
         /// <summary>
-        /// The recorder takes the controls; at the end of the export the recording is written
-        /// with the recording information (NmrRecSet) handed with ExportCancel
+        /// The recorder takes the controls; the recording information that the record server's
+        /// ExportSegment hands with ExportCancel at the end of the export is kept for the file
         /// </summary>
         protected override void ImplControlSink (MediaSnkCtrl ctrl, object data) {
             lock (SyncRoot) {
                 if (m_recorder == null) return;
 
                 m_recorder.ControlSink(ctrl, data);
-                if (ctrl == MediaSnkCtrl.ExportCancel && data is DataSet) WriteExport((DataSet)data);
+                if (ctrl == MediaSnkCtrl.ExportCancel) m_recset = data as NmrRecSet;
             }
         }
 
@@ -90,13 +90,18 @@ namespace Galvoza.Daldalia {
             finally {
                 lock (SyncRoot) {
                     if (m_recorder != null) {
-                        m_recorder.Dispose();
-                        m_recorder = null;
+                        try {
+                            if (disposing) WriteExport();
+                        }
+                        finally {
+                            m_recorder.Dispose();
+                            m_recorder = null;
 
-                        ArrayList files = m_recFile.MediaFileNames;
-                        files.Add(m_recFile.IndexFileName);
-                        m_recFile.Close();
-                        foreach (string file in files) File.Delete(file);
+                            ArrayList files = m_recFile.MediaFileNames;
+                            files.Add(m_recFile.IndexFileName);
+                            m_recFile.Close();
+                            foreach (string file in files) File.Delete(file);
+                        }
                     }
                 }
             }
@@ -107,12 +112,19 @@ namespace Galvoza.Daldalia {
         /// writes a session: "CS08", the total size, the file count, the information's XML, each
         /// file (the index file first) by name and size, and "END ".
         /// </summary>
-        private void WriteExport (DataSet recset) {
+        private void WriteExport () {
             m_recorder.StopRecording();
 
-            recset.Tables["Recs"].Rows[0]["Location"] = m_recFile.IndexFileName;
+            // An export that hands no recording information (ExportClient's) gets one of what was recorded
+            if (m_recset == null) {
+                DateTime start = new DateTime((long)m_recFile.CreationTime).ToLocalTime();
+                m_recset = new NmrRecSet();
+                m_recset.Recs.AddRecsRow(Guid.NewGuid().ToString("N"), m_recFile.IndexFileName, start, start,
+                    new DateTime((long)m_recFile.EndTime).ToLocalTime(), true, true, m_recorder.Source.SourceName);
+            }
+            m_recset.Recs[0].Location = m_recFile.IndexFileName;
             StringWriter str = new StringWriter();
-            recset.WriteXml(str);
+            m_recset.WriteXml(str);
             string strRecInf = str.ToString();
 
             ArrayList files = m_recFile.MediaFileNames;
