@@ -14,6 +14,7 @@ namespace JaldeMex.CCTV.NetDevice.Coulags
 	{
 		#region ClientException
 
+		[Serializable]
 		public class ClientException : Exception
 		{
 			public ClientException() { }

@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 using System.Text;
 using JaldeMex.CCTV;
 using JaldeMex.CCTV.NetDevice;
@@ -53,6 +57,42 @@ namespace DraviVexSuite.Tests.NetDevice
 				"PelviVel.Devices.Param.SerialDelimiterSOM.String", "#"));
 			TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => DriverBed.Create(CoulagsGuid, "serial"));
 			Assert.IsType<ArgumentException>(ex.InnerException);
+		}
+
+		/// <summary>Opens a Coulags panel for a client over remoting, as the server does.</summary>
+		public sealed class PanelHost : MarshalByRefObject
+		{
+			public void Open(string strPort)
+			{
+				DriverBed.Create(CoulagsGuid, "serial", "PelviVel.Devices.Param.SerialPort.String", strPort);
+			}
+		}
+
+		[Fact]
+		public void Coulags_OpenFailureOnAMissingPort_CrossesRemotingWithItsMessage()
+		{
+			Hashtable props = new Hashtable();
+			props["name"] = "coulags-test-" + Guid.NewGuid().ToString("N");
+			props["port"] = 0;
+			props["bindTo"] = "127.0.0.1";
+			props["machineName"] = "127.0.0.1";
+			TcpChannel channel = new TcpChannel(props, null, null);
+			ChannelServices.RegisterChannel(channel, false);
+			PanelHost host = new PanelHost();
+			try
+			{
+				string strUri = "panel-" + Guid.NewGuid().ToString("N");
+				RemotingServices.Marshal(host, strUri);
+				PanelHost panel = (PanelHost)Activator.GetObject(typeof(PanelHost), channel.GetUrlsForUri(strUri)[0]);
+				TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => panel.Open("/dev/ttyNoSuchPort"));
+				Assert.Equal("Could not initialize device: /dev/ttyNoSuchPort: Reason: Unexpected exception while opening port:/dev/ttyNoSuchPort",
+					ex.InnerException.Message);
+			}
+			finally
+			{
+				RemotingServices.Disconnect(host);
+				ChannelServices.UnregisterChannel(channel);
+			}
 		}
 
 		private static SerialMsgFactory CamusteelFactory()
