@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using DraviVexSuite.Tests.Fakes;
@@ -14,6 +13,7 @@ using Galvoza.SDKs.NMRecordSDK;
 using Galvoza.Shared;
 using Galvoza.Shared.Data;
 using Xunit;
+using static DraviVexSuite.Tests.Fakes.RecordServerRig;
 
 namespace DraviVexSuite.Tests.RecordServer
 {
@@ -24,12 +24,10 @@ namespace DraviVexSuite.Tests.RecordServer
 	/// </summary>
 	public class RecordServerTests : IDisposable
 	{
-		private const string NS = "Galvoza.SDKs.NMRecordSDK.";
-		// 25 frames per second at 90 kHz, a key frame every GOP frames
+		// RecordServerRig.Record's frames: 25 a second at 90 kHz, a key frame every GOP frames
 		private const ulong FRAME_TICKS = 3600;
 		private const int GOP = 5;
 
-		private static readonly Assembly sm_asm = typeof(NMRServerLib).Assembly;
 		private readonly string m_dir;
 		private readonly List<IDisposable> m_owned = new List<IDisposable>();
 
@@ -50,42 +48,11 @@ namespace DraviVexSuite.Tests.RecordServer
 
 		#region helpers
 
-		private static object New(string type, params object[] args)
-		{
-			return Activator.CreateInstance(sm_asm.GetType(NS + type, true),
-				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
-		}
-
-		/// <summary>A member of one of the server's internal interfaces or classes.</summary>
-		private static object Call(object target, string type, string method, params object[] args)
-		{
-			// the overload whose parameters take the arguments
-			MethodInfo mi = sm_asm.GetType(NS + type, true).GetMethods(
-				BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-				.Single(m => m.Name == method && m.GetParameters().Length == args.Length
-					&& m.GetParameters().Zip(args, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)).All(ok => ok));
-			try
-			{
-				return mi.Invoke(target, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException;
-			}
-		}
-
 		private IRecDbInternal NewFileDatabase(IPropertyTable props)
 		{
 			IRecDbInternal db = (IRecDbInternal)New("FileDatabase", props, m_dir, new SafeLock());
 			m_owned.Add(db);
 			return db;
-		}
-
-		private class VideoSource : BaseMedSrc
-		{
-			public VideoSource(MediaDescription desc) : base("/test/video/source/1", desc) { }
-
-			public void Push(MediaPacket packet) { SendMediaToSinks(packet); }
 		}
 
 		/// <summary>Keeps the frame number (first payload bytes) and flags of each packet, and the controls.</summary>
@@ -120,37 +87,6 @@ namespace DraviVexSuite.Tests.RecordServer
 					Thread.Sleep(50);
 				return cond();
 			}
-		}
-
-		/// <summary>
-		/// Records nFrames H.264 frames (frame n at n * FRAME_TICKS, its number in the first payload
-		/// bytes) into a new recording sink of the recorder, the way a started source feeds it.
-		/// </summary>
-		private static string Record(object recorder, IRecDbInternal db, int nFrames)
-		{
-			string recid = Guid.NewGuid().ToString("N");
-			IMediaSink sink = (IMediaSink)Call(recorder, "IRecorderInternal", "CreateRecordingSink",
-				recid, null, "video", "/test/video/source/1", null, false);
-
-			MediaDescription desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H264,
-				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
-			VideoSource source = new VideoSource(desc);
-			source.AttachMediaSink(sink);
-			for (int n = 0; n < nFrames; n++)
-			{
-				byte[] ab = new byte[100 + n];
-				BitConverter.GetBytes(n).CopyTo(ab, 0);
-				MediaPacket pkt = new MediaPacket(new SrcProfInfo(desc, 900000 + (ulong)n * FRAME_TICKS, 0), ab, 0, (uint)ab.Length);
-				pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | (n % GOP == 0 ? PacketType.PKT_KEYFRAME : 0);
-				source.Push(pkt);
-			}
-			// the start reaches the database from the thread pool, and only while the recording runs
-			for (int i = 0; i < 100 && !db.GetSessionInfo(recid).Recs[0].HasStarted; i++)
-				Thread.Sleep(50);
-
-			Call(recorder, "IRecorderInternal", "StopRecordingSink", recid, null);
-			source.DetachMediaSink(sink);
-			return recid;
 		}
 
 		/// <summary>

@@ -1,11 +1,13 @@
 // Test helper: the record server's recorder (035) over its file database in a temporary folder, as its Server
 // object builds them, and the access router holding the file export layers (067 /westwood for csrec, 008 /calder
 // for the other formats). The router's licence is refused here, so the router is built past its constructor
-// (the check), with the fields its initialisers set, and is shut down again on Dispose.
+// (the check), with the fields its initialisers set, and is shut down again on Dispose. Its static members build,
+// call and feed the record server's internal parts for the tests that build them themselves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -27,7 +29,7 @@ namespace DraviVexSuite.Tests.Fakes
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "rig035-" + Guid.NewGuid().ToString("N"));
 		public readonly IRecDbInternal Database;
 		public readonly INmrRecorder Recorder;
-		private readonly IDisposable m_player;
+		public readonly IDisposable Player;
 
 		private class VideoSource : BaseMedSrc
 		{
@@ -51,46 +53,93 @@ namespace DraviVexSuite.Tests.Fakes
 			props.GetOrSet("recFileStore", Path.Combine(Dir, "Recordings"));
 			props.GetOrSet("recNoThrottle", true);
 			Database = (IRecDbInternal)New("FileDatabase", props, Dir, new SafeLock());
-			m_player = (IDisposable)New("Player", props, Dir, Database, 8, new SafeLock());
-			Recorder = (INmrRecorder)New("Recorder", props, Dir, Database, 8, m_player, new SafeLock());
+			Player = (IDisposable)New("Player", props, Dir, Database, 8, new SafeLock());
+			Recorder = (INmrRecorder)New("Recorder", props, Dir, Database, 8, Player, new SafeLock());
 		}
 
-		private static object New(string type, params object[] args)
+		public static object New(string type, params object[] args)
 		{
 			return Activator.CreateInstance(typeof(NMRServerLib).Assembly.GetType(NS + type, true), ALL, null, args, null);
 		}
 
-		/// <summary>Records nFrames H.264 frames, a key frame every fifth, and waits for the recording's end.</summary>
-		public string Record(int nFrames)
+		/// <summary>A member of one of the server's internal interfaces or classes.</summary>
+		public static object Call(object target, string type, string method, params object[] args)
+		{
+			// the overload whose parameters take the arguments
+			MethodInfo mi = typeof(NMRServerLib).Assembly.GetType(NS + type, true).GetMethods(ALL)
+				.Single(m => m.Name == method && m.GetParameters().Length == args.Length
+					&& m.GetParameters().Zip(args, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)).All(ok => ok));
+			try
+			{
+				return mi.Invoke(target, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+
+		/// <summary>
+		/// Records nFrames H.264 frames, 25 a second with a key frame every fifth, frame n's number in
+		/// its first payload bytes and 100 + n bytes long, into a new recording sink of the recorder,
+		/// the way a started source feeds it.
+		/// </summary>
+		public static string Record(object recorder, IRecDbInternal db, int nFrames)
 		{
 			string recid = Guid.NewGuid().ToString("N");
-			Type tRecorder = Recorder.GetType().GetInterface(NS + "IRecorderInternal");
-			IMediaSink sink = (IMediaSink)tRecorder.GetMethod("CreateRecordingSink").Invoke(Recorder,
-				new object[] { recid, null, "video", "/test/video/source/1", null, false });
+			IMediaSink sink = (IMediaSink)Call(recorder, "IRecorderInternal", "CreateRecordingSink",
+				recid, null, "video", "/test/video/source/1", null, false);
 			MediaDescription desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H264,
 				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
 			VideoSource source = new VideoSource(desc);
 			source.AttachMediaSink(sink);
 			for (int n = 0; n < nFrames; n++)
 			{
-				MediaPacket pkt = new MediaPacket(new SrcProfInfo(desc, 900000 + (ulong)n * 3600, 0), new byte[100], 0, 100);
+				byte[] ab = new byte[100 + n];
+				BitConverter.GetBytes(n).CopyTo(ab, 0);
+				MediaPacket pkt = new MediaPacket(new SrcProfInfo(desc, 900000 + (ulong)n * 3600, 0), ab, 0, (uint)ab.Length);
 				pkt.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | (n % 5 == 0 ? PacketType.PKT_KEYFRAME : 0);
 				source.Push(pkt);
 			}
 			// the start reaches the database from the thread pool, and only while the recording runs
-			for (int i = 0; i < 100 && !Database.GetSessionInfo(recid).Recs[0].HasStarted; i++)
+			for (int i = 0; i < 100 && !db.GetSessionInfo(recid).Recs[0].HasStarted; i++)
 				Thread.Sleep(50);
-			tRecorder.GetMethod("StopRecordingSink").Invoke(Recorder, new object[] { recid, null });
+			Call(recorder, "IRecorderInternal", "StopRecordingSink", recid, null);
 			source.DetachMediaSink(sink);
+			return recid;
+		}
+
+		/// <summary>Records nFrames frames, as the static Record does, and waits for the recording's end.</summary>
+		public string Record(int nFrames)
+		{
+			string recid = Record(Recorder, Database, nFrames);
 			for (int i = 0; i < 200 && !Database.GetSessionInfo(recid).Recs[0].HasFinished; i++)
 				Thread.Sleep(50);
 			return recid;
 		}
 
+		/// <summary>Keeps each played frame's number (first payload bytes) and length.</summary>
+		public sealed class FrameSink : BaseMedSink
+		{
+			public readonly List<KeyValuePair<int, int>> Frames = new List<KeyValuePair<int, int>>();
+
+			public FrameSink() : base("/test/frame/sink") { }
+
+			protected override bool ImplCanHandle(MediaDescription desc) { return true; }
+
+			protected override void ImplControlSink(MediaSnkCtrl ctrl, object data) { }
+
+			protected override void ImplSendMedia(MediaPacket p)
+			{
+				byte[] ab = p.PayLoadDataCopy;
+				lock (Frames) Frames.Add(new KeyValuePair<int, int>(BitConverter.ToInt32(ab, 0), ab.Length));
+			}
+		}
+
 		public void Dispose()
 		{
 			((IDisposable)Recorder).Dispose();
-			m_player.Dispose();
+			Player.Dispose();
 			Database.Dispose();
 			AccRouter.Shutdown();
 			try { Directory.Delete(Dir, true); } catch { }
