@@ -69,7 +69,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		[Fact]
-		public void Coulags_OpenFailureOnAMissingPort_CrossesRemotingWithItsMessage()
+		public void Coulags_OpenFailureOfItsPort_CrossesRemotingWithItsMessage()
 		{
 			Hashtable props = new Hashtable();
 			props["name"] = "coulags-test-" + Guid.NewGuid().ToString("N");
@@ -84,8 +84,10 @@ namespace DraviVexSuite.Tests.NetDevice
 				string strUri = "panel-" + Guid.NewGuid().ToString("N");
 				RemotingServices.Marshal(host, strUri);
 				PanelHost panel = (PanelHost)Activator.GetObject(typeof(PanelHost), channel.GetUrlsForUri(strUri)[0]);
-				TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => panel.Open("/dev/ttyNoSuchPort"));
-				Assert.Equal("Could not initialize device: /dev/ttyNoSuchPort: Reason: Unexpected exception while opening port:/dev/ttyNoSuchPort",
+				// /dev/null is no serial line, so its open fails (a port that is missing made later tests of the
+				// run fail at random under Mono)
+				TargetInvocationException ex = Assert.Throws<TargetInvocationException>(() => panel.Open("/dev/null"));
+				Assert.Equal("Could not initialize device: /dev/null: Reason: Unexpected exception while opening port:/dev/null",
 					ex.InnerException.Message);
 			}
 			finally
