@@ -104,13 +104,18 @@ namespace DraviVexSuite.Tests.Cydaria
 			}
 		}
 
-		[Fact]
-		public void StreamClosedMidFrameByTheCameraEndsTheReaderThread()
+		[Theory]
+		[InlineData("Content-Length: 100000")]
+		[InlineData("Content-Length: 0")]
+		public void StreamClosedMidFrameByTheCameraEndsTheReaderThread(string strLength)
 		{
 			using (FakeHttpCamera cam = Camera("cam01"))
 			{
-				// The part's second Content-Length (the one the reader keeps) announces more bytes than the camera sends before it closes.
-				cam.AddPush("/axis-cgi/mjpg/video.cgi", n => (TestMedia.Jpeg, "image/jpeg", new string[] { "Content-Length: 100000" }), 1);
+				// The part's second Content-Length (the one the reader keeps) announces more bytes than the camera sends
+				// before it closes, or none (0), when the reader looks for the JPEG's end, which the half frame lacks.
+				byte[] abHalf = new byte[TestMedia.Jpeg.Length / 2];
+				Array.Copy(TestMedia.Jpeg, abHalf, abHalf.Length);
+				cam.AddPush("/axis-cgi/mjpg/video.cgi", n => (abHalf, "image/jpeg", new string[] { strLength }), 1);
 				CydariaAccess access = new CydariaAccess();
 				string strTarget = "/" + cam.Address + "/video/source/0";
 				Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);

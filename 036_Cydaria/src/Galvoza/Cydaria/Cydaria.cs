@@ -111,6 +111,9 @@ namespace Galvoza.Cydaria
 				int read = m_stream.Read(m_buffer, m_length, 1);
 				if (read == 1)
 					break;
+				// the camera closed the stream: the frame will not end
+				if (read == 0)
+					m_running = false;
 			}
 			byte ret = m_buffer[m_length];
 			m_length++;
@@ -125,6 +128,8 @@ namespace Galvoza.Cydaria
 			while (m_running && read < count)
 			{
 				thisRead = m_stream.Read(m_buffer, m_length, count - read);
+				if (thisRead == 0)
+					m_running = false;
 				m_length += thisRead;
 				read += thisRead;
 			}
