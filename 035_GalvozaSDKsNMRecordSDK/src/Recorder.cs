@@ -2276,6 +2276,14 @@ namespace Galvoza.SDKs.NMRecordSDK
                     {
                         fw.Close();
                     }
+
+                    // The index and the segments' meta files name their files after the recording: renamed, so
+                    // are the names in them (an ID of the same length keeps their layout)
+                    if (tmpID != tmpRow.RecID && !filename.EndsWith(".bin"))
+                    {
+                        Encoding bytes = Encoding.GetEncoding(28591);
+                        File.WriteAllText(filename, bytes.GetString(File.ReadAllBytes(filename)).Replace(tmpID, tmpRow.RecID), bytes);
+                    }
                     /*
                     * IF PATH OK, INSERT INTO DB
                     */

@@ -313,7 +313,7 @@ namespace DraviVexSuite.Tests.RecordServer
 		}
 
 		[Fact]
-		public void ExportToAnAbsolutePathCreatesTheFileThroughEachSink()
+		public void ExportToAnAbsolutePathCreatesTheFileThroughEachSinkAndFailsInAMissingFolder()
 		{
 			using (RecordServerRig rig = new RecordServerRig())
 			{
@@ -328,6 +328,10 @@ namespace DraviVexSuite.Tests.RecordServer
 					rig.Recorder.ExportSession(recid, file, rec.StartTime, rec.EndTime, null, null,
 						format, SignalFormat.SIGFMT_NOT_USED, "export-" + format, null);
 					Assert.True(File.Exists(file) && new FileInfo(file).Length > 0, file);
+
+					file = Path.Combine(m_dir, "missing", "clip." + format);
+					Assert.Throws<InvalidOperationException>(() => rig.Recorder.ExportSession(recid, file, rec.StartTime, rec.EndTime,
+						null, null, format, SignalFormat.SIGFMT_NOT_USED, "missing-" + format, null));
 				}
 			}
 		}

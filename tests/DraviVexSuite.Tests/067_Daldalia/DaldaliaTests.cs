@@ -70,8 +70,10 @@ namespace DraviVexSuite.Tests.Daldalia
 					((IDisposable)src).Dispose();
 					Assert.True(access.SendCommand(new AccCmd("stop", strTarget)).Success);
 
-					// Imported as 047's ImportClip imports a clip, and played back.
+					// Imported twice as 047's ImportClip imports a clip; the second import plays once the first is deleted.
+					string first = rig.Recorder.ImportSession(strFile, importDir, null, null);
 					string newId = rig.Recorder.ImportSession(strFile, importDir, null, null);
+					rig.Recorder.DeleteSession(first);
 					IMediaSource play = (IMediaSource)RecordServerRig.Call(rig.Player, "IPlayerInternal", "CreatePlaybackSource", newId, newId, null);
 					RecordServerRig.FrameSink frames = new RecordServerRig.FrameSink();
 					play.AttachMediaSink(frames);
@@ -80,8 +82,8 @@ namespace DraviVexSuite.Tests.Daldalia
 						Thread.Sleep(50);
 					RecordServerRig.Call(rig.Player, "IPlayerInternal", "StopPlaybackSource", newId);
 
-					// From the key frame before 0.5 s (frame 10) to 1.5 s, less the two frames a recorder holds back.
-					Assert.Equal(Enumerable.Range(10, 26).Select(n => new KeyValuePair<int, int>(n, 100 + n)), frames.Frames);
+					// From the key frame before 0.5 s (frame 10) to 1.5 s.
+					Assert.Equal(Enumerable.Range(10, 28).Select(n => new KeyValuePair<int, int>(n, 100 + n)), frames.Frames);
 				}
 				File.Delete(strFile);
 			}

@@ -13,11 +13,14 @@ namespace Galvoza.Daldalia {
     /// Records the media of its source into a temporary recording and, when the sink is disposed,
     /// writes it with its recording information into the file, in the form that the record server
     /// imports (as its ExportSessionToStream writes a session), and removes the temporary recording.
+    /// The file is created with the sink, so an export that can't write it fails at its start.
     /// </summary>
     internal class CSRecordSink : BaseMedSink {
         #region Member variables
 
-        private string              m_strFileName;
+        private FileStream          m_output;
+        private string              m_strRecID = Guid.NewGuid().ToString("N");
+        private MediaPacket         m_last;
         private MediaRecorder       m_recorder;
         private MediaFileContainer  m_recFile;
         private NmrRecSet           m_recset;
@@ -33,7 +36,7 @@ namespace Galvoza.Daldalia {
         /// <param name="strFileName">File to write</param>
         /// <param name="options">Parameters of the start command (AccParam); none is used by the recording</param>
         public CSRecordSink (string strTarget, string strFileName, ICollection options) : base(strTarget) {
-            m_strFileName = strFileName;
+            m_output = File.Create(strFileName);
         }
 
         #endregion
@@ -45,7 +48,7 @@ namespace Galvoza.Daldalia {
 
             // As the record server records a segment: one chunk, no throttle
             m_recorder = new MediaRecorder(UInt64.MaxValue, UInt32.MaxValue, UInt32.MaxValue, 0, 0,
-                Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rec"), SinkName, null, true, true, null, false, false);
+                Path.Combine(Path.GetTempPath(), m_strRecID + ".rec"), SinkName, null, true, true, null, false, false);
             m_recFile = m_recorder.CreateRecorder();
             m_recorder.RegisterSource(AsIMediaSink.Source);
         }
@@ -80,6 +83,7 @@ namespace Galvoza.Daldalia {
 
             lock (SyncRoot) {
                 if (m_recorder != null) m_recorder.SendMedia(mPacket);
+                m_last = mPacket;
             }
         }
 
@@ -103,6 +107,7 @@ namespace Galvoza.Daldalia {
                             foreach (string file in files) File.Delete(file);
                         }
                     }
+                    m_output.Close();
                 }
             }
         }
@@ -113,16 +118,25 @@ namespace Galvoza.Daldalia {
         /// file (the index file first) by name and size, and "END ".
         /// </summary>
         private void WriteExport () {
+            // The recorder writes a frame once the next begins: two empty frames after the last write the last two
+            for (ulong n = 1; m_last != null && n <= 2; n++) {
+                SrcProfInfo info = m_last.ProfileInformation;
+                MediaPacket end = new MediaPacket(new SrcProfInfo(info.Description, info.Timestamp + n * info.PacketFrameDuration), new byte[0]);
+                end.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME;
+                m_recorder.SendMedia(end);
+            }
             m_recorder.StopRecording();
 
             // An export that hands no recording information (ExportClient's) gets one of what was recorded
             if (m_recset == null) {
                 DateTime start = new DateTime((long)m_recFile.CreationTime).ToLocalTime();
                 m_recset = new NmrRecSet();
-                m_recset.Recs.AddRecsRow(Guid.NewGuid().ToString("N"), m_recFile.IndexFileName, start, start,
+                m_recset.Recs.AddRecsRow(m_strRecID, m_recFile.IndexFileName, start, start,
                     new DateTime((long)m_recFile.EndTime).ToLocalTime(), true, true, m_recorder.Source.SourceName);
             }
             m_recset.Recs[0].Location = m_recFile.IndexFileName;
+            // The export is a recording of its own, named as its files are, which an import renames together
+            m_recset.Recs[0].RecID = m_strRecID;
             StringWriter str = new StringWriter();
             m_recset.WriteXml(str);
             string strRecInf = str.ToString();
@@ -135,7 +149,7 @@ namespace Galvoza.Daldalia {
                 totalSz += new FileInfo(file).Length + Encoding.UTF8.GetByteCount(file) + 16;
             }
 
-            using (FileStream output = File.Create(m_strFileName)) {
+            using (FileStream output = m_output) {
                 output.Write(Encoding.ASCII.GetBytes("CS08"), 0, 4);
                 output.Write(BitConverter.GetBytes(totalSz), 0, 8);
                 output.Write(BitConverter.GetBytes((long)files.Count), 0, 8);
