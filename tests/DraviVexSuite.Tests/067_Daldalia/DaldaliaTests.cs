@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using DraviVexSuite.Tests.Fakes;
 using Galvoza.Core.Access;
@@ -87,6 +89,18 @@ namespace DraviVexSuite.Tests.Daldalia
 				}
 				File.Delete(strFile);
 			}
+		}
+
+		[Fact]
+		public void ACsrecSinkWhoseFileCantBeCreatedDisposesWithoutThrowing()
+		{
+			// A start into a missing folder: the sink's constructor throws, and its finalizer disposes it.
+			// Built on an object of its own here, so that the dispose is seen (the test host swallows a finalizer's exception).
+			Type type = typeof(WestwoodAccess).Assembly.GetType("Galvoza.Daldalia.CSRecordSink");
+			object sink = FormatterServices.GetUninitializedObject(type);
+			Assert.Throws<TargetInvocationException>(() => type.GetConstructors()[0].Invoke(sink,
+				new object[] { "/fileexport/sink/csrec/clip", Path.Combine("missing-" + Guid.NewGuid(), "clip.csrec"), null }));
+			((IDisposable)sink).Dispose();
 		}
 	}
 }

@@ -107,7 +107,8 @@ namespace Galvoza.Daldalia {
                             foreach (string file in files) File.Delete(file);
                         }
                     }
-                    m_output.Close();
+                    // A sink whose file could not be created is finalized with none to close
+                    if (m_output != null) m_output.Close();
                 }
             }
         }
