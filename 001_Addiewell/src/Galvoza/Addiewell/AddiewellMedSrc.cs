@@ -329,6 +329,8 @@ namespace Galvoza.Addiewell
                     strURI += "mxpeg_cyclic=8";
 
                     SendURIRequest(strURI);
+
+                    m_keyFrameState = KeyFrameState.IDLE;
                 }
             }
         }
