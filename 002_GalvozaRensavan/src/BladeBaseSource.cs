@@ -92,12 +92,28 @@ namespace Galvoza.Rensavan
 			string strName = this.SourceName;
 			ushort usPort = 0;
 
+			if (m_mdiaStream != null)
+			{
+				m_mdiaStream.Dispose();
+				m_mdiaStream = null;
+			}
+
 			// in local testing cases, used this.sourceName for both end
 			switch (m_mediaProtocol)
 			{
 				case ConnectionProtocol.TCP:
 					networkConn = new TcpConn(m_localMediaEndPoint, strName, null);
-					((TcpConn)networkConn).Connect(new NetNode(((IPEndPoint)m_remoteControlEndPoint).Address, DEF_MEDTCP_PORT));
+					try
+					{
+						((TcpConn)networkConn).Connect(new NetNode(((IPEndPoint)m_remoteControlEndPoint).Address, DEF_MEDTCP_PORT));
+					}
+					catch
+					{
+						IDisposable connDisposable = networkConn as IDisposable;
+						if (connDisposable != null)
+							connDisposable.Dispose();
+						throw;
+					}
 					break;
 				case ConnectionProtocol.UDP:
 					networkConn = new UdpConn(m_localMediaEndPoint, strName);
