@@ -227,6 +227,10 @@ namespace Galvoza.Rensavan
                 {
                     /* if the volume does not contain any data within range simply set the range to the last valid block */
                     /* fix start and end export times to begin and end of unit */
+                    if (m_aVolumeInfo.Count == 0)
+                    {
+                        return true;
+                    }
                     DateTime startTime = DateTime.MaxValue;
                     DateTime endTime = DateTime.MinValue;
                     // Example: a 10-minute request that lies after the last recording becomes the
@@ -263,10 +267,14 @@ namespace Galvoza.Rensavan
                     }
                     // Span wholly before the recorded range: slide it forward to begin at the
                     // earliest recorded time.
-                    if (m_endExportTime < startTime)
+                    else if (m_endExportTime < startTime)
                     {
                         m_startExportTime = startTime;
                         m_endExportTime = m_startExportTime.Add(duration);
+                    }
+                    else
+                    {
+                        return true;
                     }
                 }
             } while (volCandidates.Count == 0);

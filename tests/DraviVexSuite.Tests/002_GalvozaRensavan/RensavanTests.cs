@@ -238,6 +238,37 @@ namespace DraviVexSuite.Tests.Rensavan
 			}
 		}
 
+		[Fact]
+		public void ExportOfASpanBetweenTwoVolumesEndsWithoutData()
+		{
+			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 0, 0);
+			DateTime dtEnd = dtBegin.AddMinutes(1);
+			FakeKtRecorder rec = new FakeKtRecorder((nType, ab) =>
+			{
+				if (nType == 2560)	// two volumes, one before and one after the span
+					return Frame(28160, Concat(Be32(3), KtTime(dtBegin.AddHours(-2)), KtTime(dtBegin.AddHours(-1)),
+						Be32(3), KtTime(dtEnd.AddHours(1)), KtTime(dtEnd.AddHours(2)), new byte[] { 137 }));
+				return Reply(nType, ab);
+			});
+			RensavanAccess acc = Connect(rec);
+			bool fDone = false;
+			try
+			{
+				string target = "/" + rec.Device.Address + "/tcp/export/source/mpeg4/2/" + dtBegin.Ticks + "/" + dtEnd.Ticks + "/exp1";
+				Assert.True(acc.SendCommand(new AccCmd("start", target)).Success);
+				acc.GetMediaSource(target).AttachMediaSink(new Sink());
+				System.Threading.Tasks.Task<AccResp> start = System.Threading.Tasks.Task.Run(() => acc.SendCommand(new AccCmd("startstream", target)));
+				fDone = start.Wait(10000);
+				Assert.True(fDone, "the export start did not return");
+				Assert.False(start.Result.Success);
+			}
+			finally
+			{
+				if (fDone)
+					Disconnect(acc, rec);
+			}
+		}
+
 		private static byte[] BladeMiniHeader(int nBlock, int nInput, DateTime dtStart, DateTime dtEnd)
 		{
 			return Concat(KtTime(dtEnd), KtTime(dtStart), KtTime(dtEnd), new byte[] { 0, 1 }, Be32(nBlock),
