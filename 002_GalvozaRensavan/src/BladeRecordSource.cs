@@ -221,6 +221,7 @@ namespace Galvoza.Rensavan
 			{
 				cmdReply.Dispose();
 				m_evUnPaused.Reset();
+				m_sessionState = BladeSessionState.PAUSED;
 			}
 
 			return true;
@@ -738,6 +739,7 @@ namespace Galvoza.Rensavan
 						if (fDisposing)
 						{
 							m_fIsDisposing = true;
+							m_evUnPaused.Set();
 							m_evUnPaused.Close();
 						}
 					}
