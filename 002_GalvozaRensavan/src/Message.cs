@@ -391,7 +391,7 @@ namespace Galvoza.Rensavan
             }
 
             if (arrBytes[nStart + nOffset] != 0xff
-                && arrBytes[nStart + nOffset + 1] != 0xff)
+                || arrBytes[nStart + nOffset + 1] != 0xff)
             {
                 fRealign = true;
                 return false;
