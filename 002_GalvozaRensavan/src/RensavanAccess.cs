@@ -148,7 +148,7 @@ namespace Galvoza.Rensavan
             IMediaSource src = null;
 
             var path = new ResPath(cmd.AccessTarget);
-            var end = (path.HopCount == 6) ? LIVE : CONTROL;
+            var end = (path.HopCount == 6 || (path.HopCount == 7 && path[3] == "video")) ? LIVE : CONTROL;
 
             lock (SyncRoot)
             {
