@@ -50,8 +50,8 @@ namespace Galvoza.Rensavan
 			}
 			protected override void OnSinkDetach()
 			{
-				m_control.ReleaseRef();
 				base.OnSinkDetach();
+				m_control.ReleaseRef();
 			}
 			public void SendPtzData(byte[] data, int nOffset, int nSize)
 			{
@@ -369,12 +369,13 @@ namespace Galvoza.Rensavan
             // write the raw command into the ptz proxy
             try
             {
-                // Send errors are only logged, so callers never learn that a command was dropped.
+                // Send errors are logged and passed on to the caller.
                 GetMediaSrcProxy.SourceControl.Control("ptzRawData", abData);
             }
             catch (Exception excp)
             {
                 LOG.ERROR("Error sending Ptz Data", excp);
+                throw;
             }
 		}
 		
