@@ -345,7 +345,10 @@ namespace Galvoza.Rensavan
 						}
 					}
 					else // No B-frames -> DTS==PTS
+					{
 						m_nPacketDTS = m_nPacketPTS;
+						m_nLastPTS   = m_nPacketPTS;
+					}
 					return;
 				} 
 			}
