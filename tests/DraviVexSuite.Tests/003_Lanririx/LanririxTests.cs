@@ -91,6 +91,31 @@ namespace DraviVexSuite.Tests.Lanririx
 		}
 
 		[Fact]
+		public void Mpeg4StartOnAnMjpegSourceSwitchesItToMpeg4()
+		{
+			byte[] abIVop = { 0, 0, 1, 0xB6, 0x00, 0x11, 0x22, 0x33 };
+			using (FakeHttpCamera cam = new FakeHttpCamera())
+			{
+				cam.AddMjpeg("/ipcam/mjpeg.cgi");
+				cam.AddPush("/ipcam/mpeg4.cgi", n => (abIVop, "video/mpeg4", null));
+				LanririxAccess acc = new LanririxAccess();
+				Sink sink = new Sink();
+				Start(acc, "/" + cam.Address + "/video/source/mjpeg/0", sink);
+				Assert.True(sink.Frames.TryTake(out var frame, 5000));
+
+				Assert.True(acc.SendCommand(new AccCmd("start", "/" + cam.Address + "/video/source/mpeg4/0")).Success);
+				// frames of the old MJPEG connection may still be queued
+				System.DateTime dtEnd = System.DateTime.UtcNow.AddSeconds(5);
+				do
+				{
+					Assert.True(System.DateTime.UtcNow < dtEnd, "no MPEG-4 frame arrived");
+					Assert.True(sink.Frames.TryTake(out frame, 5000));
+				} while (frame.desc.MinorType != MediaMinorType.MMT_VIDEO_MPEG4);
+				Assert.Equal(abIVop, frame.data);
+			}
+		}
+
+		[Fact]
 		public void UlawSourceDeliversAudioFromTheMpeg4Stream()
 		{
 			byte[] abUlaw = { 0xFF, 0x7F, 0x00, 0x80, 0x55, 0xD5 };

@@ -57,7 +57,10 @@ namespace Galvoza.Lanririx
         if ((type != m_mediaType) && (type != MediaType.MJPEG))
         {
             if (type == MediaType.MPEG4)
+            {
                 m_isVideoSrc = true;
+                m_mediaType = type;
+            }
             if (type == MediaType.ULAW)
                 m_isAudioSrc = true;
 
@@ -139,8 +142,8 @@ namespace Galvoza.Lanririx
                     {
                         // Byte 35 of a JPEG frame is read as the alarm bitmask, so frames of 35
                         // bytes or fewer skip this check.
-                        if (data.Length > 35)
-                            CheckAlarms((int)data[35]);
+                        if (data.Length > offset + 35)
+                            CheckAlarms((int)data[offset + 35]);
                         type = PacketType.MediaPacket | PacketType.MediaTime | PacketType.MediaSync;      // MJPEG packet type
                         mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
                     }

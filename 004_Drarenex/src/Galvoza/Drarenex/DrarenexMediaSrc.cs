@@ -68,6 +68,7 @@ namespace Galvoza.Drarenex
                 if (type == MediaType.MPEG4)
                 {
                     m_isVideoSrc = true;
+                    m_mediaType = type;
                 }
                 if (type == MediaType.ULAW)
                 {
