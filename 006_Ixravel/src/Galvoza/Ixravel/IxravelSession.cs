@@ -394,6 +394,11 @@ namespace Galvoza.Ixravel {
                 }
 
                 TimeSpan fromStart = (m_currentPosition - m_startTime);
+
+                // Images stamped before the start time are placed at the start of the media clock.
+                if (fromStart < TimeSpan.Zero) {
+                    fromStart = TimeSpan.Zero;
+                }
                 // The offset from the start time is converted from 100 ns ticks to the 90 kHz
                 // media clock: 1 second, which is 10,000,000 ticks, becomes 90,000.
                 packetTime = MediaTime.ConvertTime((ulong)fromStart.Ticks, 10000000, 90000);
@@ -1181,6 +1186,9 @@ namespace Galvoza.Ixravel {
 
             }
             catch (ThreadAbortException) {  }
+            catch (Exception exReq) {
+                LOG.WARN(string.Format("Ixravel image request thread ended:{0}", exReq.Message));
+            }
         }
 
         ~IxravelSession() {
