@@ -467,7 +467,7 @@ namespace Galvoza.Calder
 			NetNode localIp = null;
 			NetNode mcastIp = null;
 
-			BaseMedSrc source = GetSourceRef(cmd.CommandTarget);
+			BaseMedSrc source = GetSourceRef(cmd.AccessTarget);
 			if (source != null)
 			{
 				return new AccResp(cmd);
@@ -527,7 +527,7 @@ namespace Galvoza.Calder
 				return new AccResp(cmd, true, "No action performed");
 			}
 
-			BaseMedSrc source = GetSourceRef(cmd.CommandTarget);
+			BaseMedSrc source = GetSourceRef(cmd.AccessTarget);
 			if (source != null)
 			{
 				return new AccResp(cmd);
