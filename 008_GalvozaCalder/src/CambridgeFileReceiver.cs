@@ -80,7 +80,7 @@ namespace Galvoza.Calder
 
 			if (m_encFormat != EncoderFormat.G711) 
 			{
-				stream = new MemoryStream(fileData, false);
+				stream = new MemoryStream(fileData, 0, count, false);
 			}
 
 			try
@@ -121,22 +121,14 @@ namespace Galvoza.Calder
 						}
 						else
 						{
-							if (stream.Position >= 376)
-							{
-								stream.Position -= 376;
-							}
-							else
-							{
-								stream.Position = 0;
-							}
-
-							nCount = stream.Read(m_pkt, 0, MPTS_PKTLEN);
-							for(int i = 1 ; i < MPTS_PKTLEN ; i++)
+							int avail = m_pktOffset + nCount;
+							m_pktOffset = 0;
+							for(int i = 1 ; i < avail ; i++)
 							{
 								if(m_pkt[i] == 0x47)
 								{	
-									Array.Copy(m_pkt, i, m_pkt, 0, MPTS_PKTLEN - i);
-									m_pktOffset = MPTS_PKTLEN - i;
+									Array.Copy(m_pkt, i, m_pkt, 0, avail - i);
+									m_pktOffset = avail - i;
 									break;
 								}
 							}

@@ -173,6 +173,34 @@ namespace DraviVexSuite.Tests.Calder
 		}
 
 		[Fact]
+		public void TransportStreamFileGoesOnPastAPacketWithoutSyncByte()
+		{
+			string file = "calder-" + Guid.NewGuid().ToString("N") + ".mpg";
+			byte[] head = Encoding.ASCII.GetBytes("vpenc=mpeg\ndata_offset=64\n\n".PadRight(64, ' '));
+			MemoryStream ms = new MemoryStream();
+			ms.Write(head, 0, 64);
+			ms.Write(Pat, 0, 188);
+			ms.Write(Pmt, 0, 188);
+			ms.Write(new byte[188], 0, 188);		// a packet that lost its sync byte
+			for (int n = 0; n < 3; n++)
+				ms.Write(VideoPes(n, 3600L * n), 0, 188);
+			File.WriteAllBytes(file, ms.ToArray());
+			try
+			{
+				CalderAccess acc = new CalderAccess();
+				string target = "/h222Transport/file/" + file + "/program/source/1/video/source/257";
+				Assert.True(acc.SendCommand(Cmd("start", target)).Success);
+				Sink sink = new Sink();
+				acc.GetMediaSource(target).AttachMediaSink(sink);
+				Assert.Equal(new byte[] { 0, 0, 1, 0 }, new ArraySegment<byte>(sink.Next().data, 0, 4));
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void MjpegFileDeliversEachFrameOfTheFile()
 		{
 			string file = "calder-" + Guid.NewGuid().ToString("N") + ".mjp";
