@@ -201,6 +201,7 @@ namespace Galvoza.Calder
                 else
                 {
                     m_nPacketDTS = m_nPacketPTS;
+                    m_nLastPTS = m_nPacketPTS;
                 }
             }
             else

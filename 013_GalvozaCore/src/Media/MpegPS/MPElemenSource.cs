@@ -114,7 +114,10 @@ namespace Galvoza.Core.Media.MpegPS
                         }
                     }
                     else
+                    {
                         m_nPacketDTS = m_nPacketPTS;
+                        m_nLastPTS = m_nPacketPTS;
+                    }
                 }
                 else
                     m_nLastPTS = m_nPacketPTS;
