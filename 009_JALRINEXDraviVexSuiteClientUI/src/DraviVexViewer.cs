@@ -1174,6 +1174,8 @@ namespace JALRINEX.DraviVexSuite.ClientUI
                 // Comms flags start fresh for each connection. The matching unsubscribe happens in
                 // PrivOnCommsRestored.
                 m_commsAreLost = false;
+                DevClient.CommsRestored -= new RCDevClientEventHandler(PrivOnCommsRestored);
+                DevClient.CommsLost -= new RCDevClientEventHandler(PrivOnCommsLost);
                 DevClient.CommsRestored += new RCDevClientEventHandler(PrivOnCommsRestored);
                 DevClient.CommsLost += new RCDevClientEventHandler(PrivOnCommsLost);
             }
