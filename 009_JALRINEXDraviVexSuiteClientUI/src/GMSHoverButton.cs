@@ -21,6 +21,7 @@ namespace JALRINEX.DraviVexSuite.ClientUI
         private int m_spacer;
         private bool m_checked;
         private ImageLayout m_layout;
+        private Bitmap m_built;
 
         protected override void Dispose(bool disposing)
         {
@@ -160,20 +161,31 @@ namespace JALRINEX.DraviVexSuite.ClientUI
             get { return m_image.BackgroundImage; }
             set
             {
+                if (value == null)
+                    return;
                 Bitmap normbit = new Bitmap(value);
                 Image left = normbit.Clone(new Rectangle(0, 0, 4, normbit.Height), normbit.PixelFormat);
                 Image middle = normbit.Clone(new Rectangle(5, 0, 2, normbit.Height), normbit.PixelFormat);
                 Image end = normbit.Clone(new Rectangle(8, 0, 4, normbit.Height), normbit.PixelFormat);
                 Bitmap newbit = new Bitmap(Width, Height);
                 Graphics g = Graphics.FromImage(newbit);
-                for (int x = 0; x <= Width; x += normbit.Width)
+                for (int x = 0; x <= Width; x += middle.Width)
                 {
                     g.DrawImage(middle, x, 0, middle.Width, Height);
                 }
                 // The caps are drawn after the middle so they cover it at both ends.
                 g.DrawImage(left, 0, 0, left.Width, Height);
                 g.DrawImage(end, Width - end.Width, 0, end.Width, Height);
+                g.Dispose();
+                left.Dispose();
+                middle.Dispose();
+                end.Dispose();
+                normbit.Dispose();
+                Bitmap old = m_built;
+                m_built = newbit;
                 m_image.BackgroundImage = newbit;
+                if (old != null)
+                    old.Dispose();
             }
         }
 

@@ -64,6 +64,26 @@ namespace DraviVexSuite.Tests.ClientUI
 		}
 
 		[Fact]
+		public void HoverButton_PointerEntersBeforeItsHoverPicture_AndTheMiddleFillsTheWidth()
+		{
+			using (GMSHoverButton button = new GMSHoverButton())
+			using (Bitmap picture = new Bitmap(12, 10))
+			{
+				using (Graphics g = Graphics.FromImage(picture))
+					g.Clear(Color.Red);
+				button.Size = new Size(60, 10);
+				button.ImageNormal = picture;
+				Control inner = button.Controls[0];
+				// No hover picture is set yet: the pointer entering must not throw.
+				typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(inner, new object[] { EventArgs.Empty });
+				Bitmap drawn = (Bitmap)inner.BackgroundImage;
+				for (int x = 0; x < 60; x++)
+					Assert.Equal(Color.Red.ToArgb(), drawn.GetPixel(x, 5).ToArgb());
+			}
+		}
+
+		[Fact]
 		public void Viewer_ReadsItsDemoOverlay_ByTheNameItAsksFor()
 		{
 			// DraviVexViewer's demo timeout overlays this image on every view.
