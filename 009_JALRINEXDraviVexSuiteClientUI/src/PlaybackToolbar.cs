@@ -230,11 +230,11 @@ namespace JALRINEX.DraviVexSuite.ClientUI
                 if (disposing && (components != null))
                 {
                     components.Dispose();
-
-                    // Detach from the viewer so it stops calling into a disposed toolbar.
-                    if (m_viewer != null)
-                        m_viewer.StateChanged -= OnStateChanged;
                 }
+
+                // Detach from the viewer so it stops calling into a disposed toolbar.
+                if (disposing && m_viewer != null)
+                    m_viewer.StateChanged -= OnStateChanged;
             }
             finally
             {
