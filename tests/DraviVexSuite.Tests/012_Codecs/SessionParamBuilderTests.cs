@@ -63,7 +63,7 @@ namespace DraviVexSuite.Tests.Codecs
 			{
 				b.AddMediaSpecificDecodeParams(Video(minor), p);
 
-				Assert.Equal(new[] { "H264SequenceParamSet", "FrameRateDen", "FrameRateNum", "MP4ConfigurationData" },
+				Assert.Equal(new[] { "ProfileLevelID", "FrameRateDen", "FrameRateNum", "MP4ConfigurationData" },
 					b.DecoderParameters.ConvertAll(i => i.strInfoTag).ToArray());
 				DecoderInfo[] a = b.DecoderParameters.ToArray();
 				Assert.Equal(new byte[] { 0x03, 0x01 }, Data(a[0].abData, a[0].nDataLen));

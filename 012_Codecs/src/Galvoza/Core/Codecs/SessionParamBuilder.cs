@@ -195,7 +195,7 @@ namespace Galvoza.Core.Codecs
                         ushort usPLI = (ushort)dictParams["profilelevelid"];
                         byte[] abc = BitConverter.GetBytes(usPLI);
                         // Two bytes, the ushort in little-endian order.
-                        AddDecodeParam("H264SequenceParamSet", abc, 2);
+                        AddDecodeParam("ProfileLevelID", abc, 2);
                     }
 
                     if (dictParams.Contains("videotimebaseden"))
