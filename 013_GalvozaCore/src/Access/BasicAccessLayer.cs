@@ -31,19 +31,16 @@ namespace Galvoza.Core.Access {
                throw new ArgumentException("Invalid method param type", "mi");
             this.method = mi;
             this.eventTarget = eventTarget;
-            // The argument array is reused on every call, so Invoke is not safe for concurrent
-            // calls on one handler.
-            this.methodParams = new object[1];
          }
 
          public AccResp Invoke(AccCmd command) {
-            methodParams[0] = command;
-            return (AccResp)method.Invoke(eventTarget, methodParams);
+            // Builds its own argument array on every call, so concurrent calls on one
+            // handler do not share arguments.
+            return (AccResp)method.Invoke(eventTarget, new object[] { command });
          }
 
          private object eventTarget;
          private MethodInfo method;
-         private object[] methodParams;
       }
       #endregion
       #region local data
@@ -188,7 +185,7 @@ namespace Galvoza.Core.Access {
          // Climbs toward the root, preferring a sibling handler named after the command, so the
          // nearest ancestor handler catches commands on unmatched deeper paths.
          while(hdlNode.Value == null && hdlNode != hdlNode.Root)  {
-            if (hdlNode.Parent.Contains(cmd.Name))
+            if (hdlNode.Parent.Contains(cmd.Name) && hdlNode.Parent[cmd.Name] != hdlNode)
                hdlNode = hdlNode.Parent[cmd.Name];
             else
                hdlNode = hdlNode.Parent;
