@@ -53,7 +53,17 @@ namespace Galvoza.Core.Data
         private void FlagSave()
         {
             // queue a save in 1 second
-            m_timer.Change(1000, Timeout.Infinite);
+            Timer timer = m_timer;
+            if (timer != null)
+            {
+                try
+                {
+                    timer.Change(1000, Timeout.Infinite);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
         }
 
         /// <summary>
@@ -95,9 +105,8 @@ namespace Galvoza.Core.Data
         {
             lock (this.SyncRoot)
             {
-                // Clear arms the save timer, but Load holds the lock, so the save waits until
-                // loading has finished.
-                this.Clear();
+                // The base table is filled directly, so loading does not arm the save timer.
+                base.Clear();
 
                 XmlTextReader textReader = new XmlTextReader(m_filepath);
                 textReader.DtdProcessing = DtdProcessing.Prohibit;
@@ -155,7 +164,7 @@ namespace Galvoza.Core.Data
                             }
 
                             // add the item
-                            this.Add(name, DC.FromString(value, type));
+                            base.Add(name, DC.FromString(value, type));
                         }
 
                         reader.ReadEndElement();

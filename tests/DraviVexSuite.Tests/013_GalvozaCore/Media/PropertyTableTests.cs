@@ -41,5 +41,23 @@ namespace DraviVexSuite.Tests.Core
 					Directory.Delete(dir, true);
 			}
 		}
+
+		[Fact]
+		public void MalformedFileIsLeftAsItWas()
+		{
+			string path = Path.GetTempFileName();
+			string xml = "<PropertyTable><Property name=\"Port\" type=\"int32\" value=\"8554\" /><Property name=\"Name\" value=\"x\" /></PropertyTable>";
+			File.WriteAllText(path, xml);
+			try
+			{
+				Assert.ThrowsAny<Exception>(() => new PersistentTable(path));
+				System.Threading.Thread.Sleep(2500);
+				Assert.Equal(xml, File.ReadAllText(path));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }
