@@ -136,8 +136,9 @@ namespace Galvoza.Core.Data
 
         public void Clear()
         {
-            // Clears the whole underlying table, including entries outside this scope.
-            m_table.Clear();
+            // Removes only the entries in this scope from the underlying table.
+            foreach (object key in GetEntries().Keys)
+                m_table.Remove(GetKey(key));
         }
 
         public ICollection Values
@@ -167,9 +168,8 @@ namespace Galvoza.Core.Data
 
         public int Count
         {
-            // Counts every entry in the underlying table, not just the scoped ones, so it can
-            // differ from Keys.Count.
-            get { return m_table.Count; }
+            // Counts only the scoped entries, matching Keys.Count.
+            get { return GetEntries().Count; }
         }
 
         public void CopyTo(Array array, int index)

@@ -59,5 +59,17 @@ namespace DraviVexSuite.Tests.Core
 				File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void ScopedTableClearsOnlyItsScope()
+		{
+			PropertyTable table = new PropertyTable();
+			table["Port"] = 8554;
+			IPropertyTable scoped = table.GetScopedTable("rtsp");
+			scoped["Timeout"] = 30;
+			scoped.Clear();
+			Assert.Equal(0, scoped.Count);
+			Assert.Equal(8554, table["Port"]);
+		}
 	}
 }
