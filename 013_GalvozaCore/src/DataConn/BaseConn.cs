@@ -306,7 +306,7 @@ namespace Galvoza.Core.DataConn
             // cleanup queue if buffer to large
             if (m_handler == null)
             {
-                while (m_bufferedData + count > RxBufferLength)
+                while (m_bufferedData > 0 && m_bufferedData + count > RxBufferLength)
                 {
                     // no data handler, so make sure queue doesn't overrun
                     LOG.WARN_EX("Buffer is full, no handler, dropping data");

@@ -49,6 +49,22 @@ namespace DraviVexSuite.Tests.Core
 			}
 		}
 
+		/// <summary>A connection whose subclass queues chunks itself, with a small receive buffer cap.</summary>
+		private sealed class SmallBufferConn : BaseConn
+		{
+			public SmallBufferConn() : base("small buffer") { }
+
+			public override int RxBufferLength
+			{
+				get { return 16; }
+			}
+
+			public void Push(byte[] data)
+			{
+				QueueData(data, data.Length, null);
+			}
+		}
+
 		/// <summary>A listener on 127.0.0.1 and a client connected to it; returns the accepted side.</summary>
 		private static TcpConn Connect(TcpConnListener listener, TcpConn client)
 		{
@@ -188,6 +204,23 @@ namespace DraviVexSuite.Tests.Core
 			{
 				File.Delete(path);
 			}
+		}
+
+		[Fact]
+		public void ChunkOverBufferCapIsQueuedWithoutHandler()
+		{
+			SmallBufferConn conn = new SmallBufferConn();
+			byte[] chunk = new byte[100];
+			new Random(3).NextBytes(chunk);
+			Thread pusher = new Thread(delegate() { conn.Push(chunk); });
+			pusher.IsBackground = true;
+			pusher.Start();
+			Assert.True(pusher.Join(Wait), "queueing a large chunk hung");
+
+			Rx rx = new Rx();
+			conn.StartReceive(rx.OnData);
+			Assert.Equal(chunk, rx.Take());
+			conn.Close();
 		}
 	}
 }
