@@ -107,11 +107,11 @@ namespace Galvoza.Core.DataConn
             {
                 nRead = m_file.EndRead (ar);
 
-                // With repeat on, a zero-length read rewinds and still queues a zero-byte chunk
-                // before reading again from the start.
+                // With repeat on and a non-empty file, a zero-length read rewinds and still queues
+                // a zero-byte chunk before reading again from the start.
                 if (nRead == 0)
                 {
-                    if (m_repeat)
+                    if (m_repeat && m_file.Length > 0)
                     {
                         m_file.Seek (0, SeekOrigin.Begin);
                     }

@@ -222,5 +222,25 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal(chunk, rx.Take());
 			conn.Close();
 		}
+
+		[Fact]
+		public void FileConnRepeatingEmptyFileEnds()
+		{
+			string path = Path.GetTempFileName();
+			try
+			{
+				FileConn conn = new FileConn(path, true, 4096);
+				ManualResetEvent done = new ManualResetEvent(false);
+				conn.ReceiveComplete += delegate { done.Set(); };
+				conn.StartReceive(delegate(byte[] buffer, int count, DateTime utc) { });
+				bool ended = done.WaitOne(Wait);
+				conn.Close();
+				Assert.True(ended, "empty repeating file never ended");
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }
