@@ -81,7 +81,19 @@ namespace Galvoza.Core.DataConn
             // The receive callback blocks until the whole chunk fits, rechecking every second.
             while (this.SpaceAvailable < count)
             {
-                m_spaceAvailable.WaitOne(1000, true);
+                System.Threading.AutoResetEvent spaceAvailable = m_spaceAvailable;
+                if (spaceAvailable == null)
+                {
+                    return;
+                }
+                try
+                {
+                    spaceAvailable.WaitOne(1000, true);
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
             }
             lock (SyncRoot)
             {
@@ -100,7 +112,7 @@ namespace Galvoza.Core.DataConn
                     m_head = count-a;
                 }
                 m_available += count;
-                if (count > 0)
+                if (count > 0 && m_dataAvailable != null)
                 {
                     // Manual reset: stays signalled until a read empties the buffer.
                     m_dataAvailable.Set();
