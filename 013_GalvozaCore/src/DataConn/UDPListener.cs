@@ -14,11 +14,13 @@ namespace Galvoza.Core.DataConn
     {
         private NetNode m_locAddr;
         private NetNode m_remoteAddr;
+        private RxDataHandler m_callback;
 
         public UDPListener(NetNode locAddr, NetNode remAddr, RxDataHandler callback)
         {
             m_locAddr = locAddr;
             m_remoteAddr = remAddr;
+            m_callback = callback;
 
             KeyValuePair<NetNode, NetNode> connPair = new KeyValuePair<NetNode, NetNode>(locAddr, remAddr);
 
@@ -129,13 +131,27 @@ namespace Galvoza.Core.DataConn
         }//eof m
 
         /// <summary>
-        /// Close never removes this listener's handler from the callback table, so handlers for the
-        /// pair stay registered after the last user leaves.
+        /// Close removes this listener's handler from the callback table and releases its use of
+        /// the shared socket.
         /// </summary>
         public void Close()
         {
             lock (sm_syncRoot)
             {
+                KeyValuePair<NetNode, NetNode> connPair = new KeyValuePair<NetNode, NetNode>(m_locAddr, m_remoteAddr);
+                if (sm_callbacks.ContainsKey(connPair))
+                {
+                    List<RxDataHandler> callbacks = sm_callbacks[connPair];
+                    lock (callbacks)
+                    {
+                        callbacks.Remove(m_callback);
+                        if (callbacks.Count == 0)
+                        {
+                            sm_callbacks.Remove(connPair);
+                        }//eof m
+                    }//eof lock
+                }//eof m
+
                 if (sm_connectionUsers.ContainsKey(m_locAddr))
                 {
                     sm_connectionUsers[m_locAddr] = sm_connectionUsers[m_locAddr] - 1;
@@ -179,12 +195,17 @@ namespace Galvoza.Core.DataConn
                 return;
             }//eof m
 
-            // Handlers run while their list is locked, which keeps a concurrent registration from
-            // changing the list during the loop; one handler's exception is logged and the rest
-            // still run.
+            // Handlers run on a copy taken while their list is locked, which keeps a concurrent
+            // registration from changing the list during the loop; one handler's exception is
+            // logged and the rest still run.
+            List<RxDataHandler> snapshot = null;
             lock (callbacks)
             {
-                foreach (RxDataHandler callback in callbacks)
+                snapshot = new List<RxDataHandler>(callbacks);
+            }//eof lock
+
+            {
+                foreach (RxDataHandler callback in snapshot)
                 {
                     try
                     {
