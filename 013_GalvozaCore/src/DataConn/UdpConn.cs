@@ -236,7 +236,7 @@ namespace Galvoza.Core.DataConn
 					object opt = Socket.GetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface);
 					// The interface option is an IPv4 address held as an integer; 0 means no
 					// interface was chosen, reported as null.
-					long lint = Convert.ToInt64(opt);
+					long lint = unchecked((uint)Convert.ToInt32(opt));
 					if (lint == 0)
 						return null;
 					return new IPAddress(lint);
