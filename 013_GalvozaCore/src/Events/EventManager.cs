@@ -60,7 +60,14 @@ namespace Galvoza.Core.Events
                     foreach (DictionaryEntry de in m_delegates)
                     {
                         ConnectHandler ch = de.Value as ConnectHandler;
-                        ch.EndInvoke(de.Key as IAsyncResult);
+                        try
+                        {
+                            ch.EndInvoke(de.Key as IAsyncResult);
+                        }
+                        catch (Exception ex)
+                        {
+                            LOG.INFO_SDK("Pending connect ended with exception during Shutdown : " + ex.Message);
+                        }
                     }
                     m_delegates.Clear();
                     m_delegates = null;
@@ -372,17 +379,31 @@ namespace Galvoza.Core.Events
             //if we're already connected to the target, addref 
             //and return
             EventSource source = null;
+            bool isNew = false;
             using (SyncRoot.Enter())
             {
-                // Lookup and insert are done in separate lock scopes, so two concurrent connects
-                // to a new target can both reach Add, and the second throws on the duplicate key.
+                // Lookup, addref and insert share one lock scope, so concurrent connects to a new
+                // target open only one source.
                 source = (EventSource)m_sources[target];
+                if (source != null)
+                {
+                    // An existing entry counts as a connection even while its connect is still
+                    // pending.
+                    source.AddRef();
+                }
+                else
+                {
+                    //at this point we indicate that we're trying to connect by adding
+                    //it to our list of services
+                    // Added before connecting, so a concurrent connect to the same target addrefs this
+                    // source instead of opening another.
+                    source = new EventSource(target);
+                    m_sources.Add(source.Target, source);
+                    isNew = true;
+                }
             }
-            if (source != null)
+            if (!isNew)
             {
-                // An existing entry counts as a connection even while its connect is still
-                // pending.
-                source.AddRef();
                 if (source.IsConnected)
                 {
                     LOG.INFO_SDK("Using current connection - Command succeeded");
@@ -392,15 +413,6 @@ namespace Galvoza.Core.Events
                     LOG.INFO_SDK("Using current connection - Pending connection");
                 }
                 return;
-            }
-            //at this point we indicate that we're trying to connect by adding
-            //it to our list of services
-            source = new EventSource(target);
-            using (SyncRoot.Enter())
-            {
-                // Added before connecting, so a concurrent connect to the same target addrefs this
-                // source instead of opening another.
-                m_sources.Add(source.Target, source);
             }
             if (source != null)
             {
@@ -428,25 +440,33 @@ namespace Galvoza.Core.Events
         {
             LOG.INFO_SDK("Disconnecting from {0}", target);
             EventSource source = null;
+            bool refRemoved = false;
             using (SyncRoot.Enter())
             {
                 source = (EventSource)m_sources[target];
+                if (source != null)
+                {
+                    // With more than one reference, only the count is lowered and the connection stays
+                    // open.
+                    if (source.Count > 1)
+                    {
+                        source.RemoveRef();
+                        refRemoved = true;
+                    }
+                    else
+                    {
+                        m_sources.Remove(target);
+                    }
+                }
             }
             if (source == null)
             {
                 throw new System.ApplicationException("No connection to disconnect!");
             }
-            // With more than one reference, only the count is lowered and the connection stays
-            // open.
-            if (source.Count > 1)
+            if (refRemoved)
             {
                 LOG.INFO_SDK("Removing reference - Command succeeded");
-                source.RemoveRef();
                 return;
-            }
-            using (SyncRoot.Enter())
-            {
-                m_sources.Remove(target);
             }
 
             if (source != null)
