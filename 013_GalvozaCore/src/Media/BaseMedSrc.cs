@@ -579,7 +579,7 @@ namespace Galvoza.Core.Media
 				RefreshRxTimeout();
 
 				// Copy sink list (copies of boxed pointers!)
-				lock( m_sinks.SyncRoot )
+				lock( SyncRoot )
 				{
 					aSinks.AddRange( m_sinks );
 				}
