@@ -20,6 +20,10 @@ namespace Galvoza.Core.Media
 		#region Operators
         public static bool operator ==(CounterSample cs1, CounterSample cs2)
 		{
+			if (ReferenceEquals(cs1, cs2))
+				return true;
+			if (ReferenceEquals(cs1, null) || ReferenceEquals(cs2, null))
+				return false;
 			return cs1.nValue == cs2.nValue && cs1.sampleDate == cs2.sampleDate;
 		}
 
