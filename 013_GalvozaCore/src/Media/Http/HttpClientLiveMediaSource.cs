@@ -198,7 +198,7 @@ namespace Galvoza.Core.Media.Http
             lock(this.SyncRoot)
 			{
 				m_fActive = true;
-				m_reqThread = new Thread(new ThreadStart(ImageRequestThread));
+				m_reqThread = new Thread(new ThreadStart(RunImageRequestThread));
 				m_reqThread.Start();
 			}
 		}
@@ -212,10 +212,26 @@ namespace Galvoza.Core.Media.Http
 				// and exit before Join.
 				m_evImageRcv.Set();
 
-				if (m_reqThread != null)
+				// Waiting releases SyncRoot, so the request thread can finish a call that needs it.
+				while (m_reqThread != null)
 				{
-					m_reqThread.Join();
-					m_reqThread = null;
+					Monitor.Wait(this.SyncRoot);
+				}
+			}
+		}
+
+		private void RunImageRequestThread()
+		{
+			try
+			{
+				ImageRequestThread();
+			}
+			finally
+			{
+				lock (this.SyncRoot)
+				{
+					if (m_reqThread == Thread.CurrentThread) m_reqThread = null;
+					Monitor.PulseAll(this.SyncRoot);
 				}
 			}
 		}
@@ -274,6 +290,8 @@ namespace Galvoza.Core.Media.Http
 				catch(Exception e)
 				{
 					LOG.ERROR_SDK("ImageRequestThread: Failed to RequestImage! {0}", e.Message);
+					// No reply will come for a failed request, so the wait below must not block.
+					m_evImageRcv.Set();
 				}
 
 				TimeSpan ts = dtWatch - DateTime.UtcNow;
@@ -403,6 +421,9 @@ namespace Galvoza.Core.Media.Http
 				case TransportEvent.TE_NETWORK_ERROR:
 				{
 					LOG.ERROR_SDK("HttpClientLiveMediaSource: Network has error occurred!");
+
+					if (m_nTransferMode == HTTP_TRANSFER_MODE.CLIENT_PULL_THROTTLED && m_fRunning)
+						m_evImageRcv.Set();
 				}
 				break;
 			}
