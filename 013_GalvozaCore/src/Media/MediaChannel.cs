@@ -200,7 +200,7 @@ namespace Galvoza.Core.Media
 			}
 			// A "speed" parameter is passed to the clock as the play rate; without it the rate
 			// stays 1.0.
-			if (mPacket.MediaParameters["speed"] != null) {
+			if (mPacket.MediaParameters != null && mPacket.MediaParameters["speed"] != null) {
 				fPlayRate = (double)mPacket.MediaParameters["speed"];
 			}
 			try {
