@@ -244,7 +244,7 @@ namespace Galvoza.Core.Media
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return GetMediaTypeCode() ^ m_majorType.GetHashCode();
 		}
 	}
 }
