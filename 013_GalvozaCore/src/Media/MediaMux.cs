@@ -223,8 +223,11 @@ namespace Galvoza.Core.Media
 					{
 						LOG.WARN( "Failed to send media to sink - Removing sink", e );
 						// Remove the sink from the list
-						if(m_sinks != null && m_sinks.Contains(sinker))
-							m_sinks.Remove(sinker);
+						lock(SyncRoot)
+						{
+							if(m_sinks != null && m_sinks.Contains(sinker))
+								m_sinks.Remove(sinker);
+						}
 					}
 				}
 			}
