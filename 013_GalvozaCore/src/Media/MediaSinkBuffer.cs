@@ -353,7 +353,7 @@ namespace Galvoza.Core.Media
             m_evUnPaused.Reset();
             while (m_queue.Count > 0)
             {
-                object o = m_queue.Dequeue();
+                object o = m_queue.Dequeue(0);
                 if (o is QueueEntry)
                 {
                     QueueEntry entry = o as QueueEntry;
