@@ -225,18 +225,22 @@ namespace Galvoza.Core.Media
 					case STAT_COMPUTE_TYPE.STATS_LAST:		
 					case STAT_COMPUTE_TYPE.STATS_MAX:
 					case STAT_COMPUTE_TYPE.STATS_MIN:
-						// The first update creates a zero-valued sample. MIN therefore only moves
-						// for negative values, and MAX only for positive ones.
+						// The first update creates a sample that always takes the first value,
+						// whatever its sign.
+						bool bFirstSample = false;
 						if (aCounter.CounterSamples.Count == 0)
 						{
 							CounterSample aStat1 = new CounterSample();
 							aCounter.CounterSamples.Add(aStat1);
+							bFirstSample = true;
 						}
 
 						if (aCounter.CounterSamples.Count == 1) 
 						{
 							CounterSample aStat1 = aCounter.CounterSamples[0] as CounterSample;
 							if (
+								bFirstSample
+								||
 								aCounter.ComputeType == STAT_COMPUTE_TYPE.STATS_LAST
 								||
 								(aCounter.ComputeType == STAT_COMPUTE_TYPE.STATS_MAX && aStat1.nValue<nUpdateVal)
