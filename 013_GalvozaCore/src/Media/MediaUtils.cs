@@ -104,7 +104,7 @@ namespace Galvoza.Core.Media
             length = BitConverter.ToInt32(input, offset + LengthOffset);
 
             // make sure there's enough data for the entire block
-            if ((input.Length - offset) < length)
+            if (length < HeadLength || (input.Length - offset) < length)
             {
                 return (false);
             }
