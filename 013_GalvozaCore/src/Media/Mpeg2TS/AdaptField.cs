@@ -62,11 +62,11 @@ namespace Galvoza.Core.Media.Mpeg2TS {
          
             if ( this.SpliceFlag ) { 
                byte temp = this.ReadByte();
-               // The countdown is stored as a 7-bit magnitude with the top bit used as its sign.
+               // The countdown is stored as an 8-bit two's-complement value with the top bit as its sign.
                m_spliceCountDown = GetValue(0, 7, temp);
 
                if ( GetBoolValue(7, temp) ) { 
-                  m_spliceCountDown = -m_spliceCountDown;
+                  m_spliceCountDown -= 128;
                }
             }
 
