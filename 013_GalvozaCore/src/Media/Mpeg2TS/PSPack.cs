@@ -48,7 +48,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
             m_nSysClkExt = GetValue(1, 9, val);
             // The 33-bit SCR base is stored in three pieces split by marker bits, 15 + 15 + 3
             // bits, and is rebuilt here from low to high.
-            m_nSysClkBase = GetValue(11, 15, val) + (GetValue(27, 15, val) << 15) + (GetValue(33, 3, val) << 30);
+            m_nSysClkBase = GetValue(11, 15, val) + (GetValue(27, 15, val) << 15) + (GetValue(43, 3, val) << 30);
 
             m_nControl = ReadUInt32();
 
@@ -86,7 +86,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
         /// </summary>
         public uint ProgramMuxRate
         {
-            get { return GetValue(7, 22, m_nControl); }
+            get { return GetValue(10, 22, m_nControl); }
         }
 
         /// <summary>
