@@ -109,13 +109,12 @@ namespace Galvoza.Core.Media.Mpeg2TS
 					break;
 
 				default:
-					// Ids 0xE0-0xEF pass the video mask. Any id with bits 0x60 set also passes the
-					// audio mask, so the audio test is looser than IsMpegAudio.
+					// Ids 0xE0-0xEF pass the video mask. Ids 0xC0-0xDF pass the IsMpegAudio test.
 					if ((StreamID & VID_STREAM) == VID_STREAM)
 					{
 						packetOk = true;
 					}
-					else if ((StreamID & AUD_STREAM) == AUD_STREAM)
+					else if (IsMpegAudio)
 					{
 						packetOk = true;
 					}
@@ -189,7 +188,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
 
 				m_escrBase = GetValue (11, 15, fullEscr) +
 							(GetValue (27, 15, fullEscr) << 15) +
-							(GetValue (33, 3, fullEscr) << 30);
+							(GetValue (43, 3, fullEscr) << 30);
 			}
 
 			if (ESRateFlag)

@@ -65,5 +65,20 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal(93600ul, last.PresTimestamp);
 			Assert.Equal(es2, last.Payload);
 		}
+
+		[Fact]
+		public void AudioPesPacketKeepsItsPayload()
+		{
+			byte[] es = { 0xFF, 0xFD, 0x90, 0x04, 0x11, 0x22, 0x33, 0x44 };
+			TSPacket pkt = new TSPacket(new MemoryStream(
+				MpegStreamBuilder.TsPacket(0x0102, true, 0, MpegStreamBuilder.Pes(0xC0, 90000, es))));
+			ProgStream stream = new ProgStream(0x0102);
+			stream.AddTSPacket(pkt);
+			PesPacket pes = stream.GetLastTSPacket();
+
+			Assert.Equal(0xC0u, pes.StreamID);
+			Assert.Equal(90000ul, pes.PresTimestamp);
+			Assert.Equal(es, pes.Payload);
+		}
 	}
 }
