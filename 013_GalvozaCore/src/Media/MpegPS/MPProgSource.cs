@@ -48,7 +48,7 @@ namespace Galvoza.Core.Media.MpegPS
 				ProgStreamMap.ESStreamInfo esInfo = m_streamMap.GetStream(nIndex);
 
 				if (m_streams.ContainsKey(esInfo.ESStreamID))
-					break;
+					continue;
 
 				MediaDescription media = null;
 				switch(esInfo.StreamType)

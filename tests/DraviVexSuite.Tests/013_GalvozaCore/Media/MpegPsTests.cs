@@ -92,5 +92,43 @@ namespace DraviVexSuite.Tests.Core
 				rx.Close();
 			}
 		}
+
+		[Fact]
+		public void ResentMapAddsNewAudioStream()
+		{
+			SourceTable table = new SourceTable();
+			UdpConn rx = new UdpConn(new NetNode("127.0.0.1", 0), "test ps rx");
+			UdpConn tx = new UdpConn(new NetNode("127.0.0.1", 0), "test ps tx");
+			NetNode dest = new NetNode((IPEndPoint)rx.LocalAddr);
+			MPProgSource prog = new MPProgSource("/test/ps", new RefCounter(), rx, table, false, 0);
+			// The map sent again lists the known video stream 0xE0 first, then audio 0xC0 (type 3).
+			byte[] map2 = {
+				0x00, 0x00, 0x01, 0xBC, 0x00, 0x12, 0x80, 0x01, 0x00, 0x00, 0x00, 0x08,
+				0x02, 0xE0, 0x00, 0x00, 0x03, 0xC0, 0x00, 0x00, 0, 0, 0, 0 };
+			try
+			{
+				tx.SendTo(MpegStreamBuilder.Concat(MpegStreamBuilder.PackHeader(),
+					MpegStreamBuilder.ProgramStreamMap(0x02, 0xE0)), dest);
+				for (int i = 0; i < 100 && table.GetSource("/test/ps/video/source/0") == null; i++)
+					Thread.Sleep(50);
+				Assert.NotNull(table.GetSource("/test/ps/video/source/0"));
+
+				tx.SendTo(MpegStreamBuilder.Concat(MpegStreamBuilder.PackHeader(), map2), dest);
+				IMediaSource audio = null;
+				for (int i = 0; i < 100 && audio == null; i++)
+				{
+					Thread.Sleep(50);
+					audio = table.GetSource("/test/ps/audio/source/0");
+				}
+				Assert.NotNull(audio);
+				Assert.Equal(MediaMajorType.MMT_AUDIO, audio.Description.MajorType);
+			}
+			finally
+			{
+				prog.Dispose();
+				tx.Close();
+				rx.Close();
+			}
+		}
 	}
 }
