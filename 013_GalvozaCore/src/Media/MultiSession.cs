@@ -550,8 +550,12 @@ namespace Galvoza.Core.Media
         {
 			get
 			{
-                // This getter takes no lock and does not check the master's MediaControl for null.
+                // This getter takes no lock. A master without a MediaControl reports zero.
                 MediaChannel mcMasterCh = (MediaChannel)m_medSrcs[m_nMasterIndex];
+                if (mcMasterCh.MediaControl == null)
+                {
+                    return TimeSpan.Zero;
+                }
                 return mcMasterCh.MediaControl.AbsPosition;
 			}
 
@@ -649,7 +653,10 @@ namespace Galvoza.Core.Media
                     if (!value)
                     {
                         MediaChannel mcMasterCh = (MediaChannel)m_medSrcs[m_nMasterIndex];
-                        ((IMediaSourceControl)this).AbsPosition = mcMasterCh.MediaControl.AbsPosition;
+                        if (mcMasterCh.MediaControl != null)
+                        {
+                            ((IMediaSourceControl)this).AbsPosition = mcMasterCh.MediaControl.AbsPosition;
+                        }
                     }
 
                     for (int nCtr = 0; nCtr < m_medSrcs.Count; nCtr++)
