@@ -271,6 +271,8 @@ namespace Galvoza.Core.Media.RTP
                 m_fIsIFrame = ((nExtProfile & IFrameMask) == IFrameMask);
                 m_fIsStartOfFrame = ((nExtProfile & StartFrameMask) == StartFrameMask);
                 m_fIsOSDData = ((nExtProfile & OSDDataMask) == OSDDataMask);
+                m_abWaterMark = null;
+                m_fIsWaterMarked = false;
 
                 // Packets with fewer than two extension words get unknown media types.
                 if (m_ExtendedData.Count < 2)

@@ -295,6 +295,10 @@ namespace Galvoza.Core.Media.RTP
             byte[] arrData;
             int nPtr = 0;
 
+            // A reused instance starts from empty lists, so words of an earlier packet are not kept.
+            m_CSRCList.Clear();
+            m_ExtendedData.Clear();
+
             // ReadByte returns -1 at the end of the stream, and that value becomes an all-ones
             // vector.
             m_VPXCSRCCount = new BitVector32(arrBytes.ReadByte());
@@ -327,8 +331,6 @@ namespace Galvoza.Core.Media.RTP
 
                 for (int index = 0; index < (nReadLen / 4); index++)
                 {
-                    // New words are appended to the existing list, so deserialising the same
-                    // instance twice accumulates entries.
                     m_CSRCList.Add(BitConverter.ToUInt32(arrData, (nPtr -= 4)));
                 }
 
