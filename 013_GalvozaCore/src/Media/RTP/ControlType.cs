@@ -10,9 +10,9 @@ namespace Galvoza.Core.Media.RTP
 		/// <summary>Receiver report.</summary>
 		CTYPE_RR = 201,
 		/// <summary>Source description.</summary>
-		CTYPE_SDES = 203,
+		CTYPE_SDES = 202,
 		/// <summary>End of participation.</summary>
-		CTYPE_BYE = 202,
+		CTYPE_BYE = 203,
 		/// <summary>Application-defined.</summary>
 		CTYPE_APP = 204
 	};
