@@ -21,7 +21,7 @@ namespace Galvoza.Core.Media.RTP
 
         public override int MessageLength
         {
-            get { return Length; }
+            get { return TCPRTP_HEADER_LENGTH; }
         }
 
         public byte Version
