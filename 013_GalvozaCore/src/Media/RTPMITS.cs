@@ -337,7 +337,7 @@ namespace Galvoza.Core.Media
 			[MethodImplAttribute(MethodImplOptions.Synchronized)]
             get
             {
-                if((nIndex < 0) || (nIndex >= PacketLength))
+                if((nIndex < 0) || (nIndex >= m_nDataSize))
                 {
                     return m_aMediaData[PacketLength];
                 }
