@@ -490,7 +490,7 @@ namespace Galvoza.Core.Media.RTSP
 					(ushort)MapType.SAT_MEDIA, 
 					(ushort)SessionAttributeType.SAT_ATTRIBUTE_FRAMERATE);
 
-				strValue = String.Format(strTmp, strValue, m_FrameRate);
+				strValue = String.Format(System.Globalization.CultureInfo.InvariantCulture, strTmp, strValue, m_FrameRate);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
 			}
 
@@ -722,7 +722,7 @@ namespace Galvoza.Core.Media.RTSP
 
 							case "framerate":
 								ReadBuf.ReadToken("\r\n", ref strLHS, TMBFLAGS.IGNOREWS);
-								m_FrameRate = Convert.ToDouble(strLHS);
+								m_FrameRate = Convert.ToDouble(strLHS, System.Globalization.CultureInfo.InvariantCulture);
 								break;
 
 							case "orient":
@@ -872,15 +872,15 @@ namespace Galvoza.Core.Media.RTSP
 						string strMedia		= strLHS;
 
 						ReadBuf.ReadToken(" ", ref strLHS, TMBFLAGS.IGNOREWS);					
-                        // A port written as "a-b" is split at the dash: the part before goes to
-                        // the port count and the part after to the base port. A dash at index 0
-                        // falls through to a plain conversion.
-                        nSlash = strLHS.IndexOf('-');
+                        // A port written as "a/b" or "a-b" is split at the separator: the part before
+                        // goes to the base port and the part after to the port count. A separator at
+                        // index 0 falls through to a plain conversion.
+                        nSlash = strLHS.IndexOfAny(new char[] { '/', '-' });
 
                         if(nSlash > 0)
                         {
-                            m_nPortNbr = Convert.ToUInt16(strLHS.Substring(0, nSlash));
-                            m_nPort    = Convert.ToUInt16(strLHS.Substring(nSlash + 1, strLHS.Length - (nSlash + 1)));
+                            m_nPort    = Convert.ToUInt16(strLHS.Substring(0, nSlash));
+                            m_nPortNbr = Convert.ToUInt16(strLHS.Substring(nSlash + 1, strLHS.Length - (nSlash + 1)));
                         }
                         else
                         {

@@ -87,6 +87,17 @@ namespace DraviVexSuite.Tests.Core
 		}
 
 		[Fact]
+		public void MediaPortWithCountDecoded()
+		{
+			SessionDescription sd = Decode("v=0\r\no=- 1 1 IN IP4 h\r\ns=x\r\nt=0 0\r\nm=video 5000/2 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n");
+			MediaDesc md = (MediaDesc)sd.MediaDescriptions[0];
+			Assert.Equal((ushort)5000, md.BasePort);
+			Assert.Equal((ushort)2, md.PortNumber);
+
+			Assert.Contains("\r\nm=video 5000/2 RTP/AVP", Encode(sd));
+		}
+
+		[Fact]
 		public void UtcClockRangeAndTcpProfile()
 		{
 			SessionDescription sd = Decode(
