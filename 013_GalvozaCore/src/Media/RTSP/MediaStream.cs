@@ -484,6 +484,8 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="mPacket">The incoming media packet from the Media Source</param>
         public void SendMedia(MediaPacket mPacket)
         {
+            lock (this.SyncRoot)
+            {
             bool fWholeFrame = false;
             uint nNetBytes = 0;
 
@@ -683,7 +685,7 @@ namespace Galvoza.Core.Media.RTSP
                     break;
             }// End Switch 
             return;
-
+            }
         }
         #endregion
 
