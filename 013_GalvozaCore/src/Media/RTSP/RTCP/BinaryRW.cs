@@ -44,6 +44,20 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 			}
 		}
 
+		private static void ReadFully(Stream s, byte[] buffer, int count)
+		{
+			int read = 0;
+			while( read < count )
+			{
+				int n = s.Read(buffer, read, count - read);
+				if( n <= 0 )
+				{
+					throw new EndOfStreamException();
+				}
+				read += n;
+			}
+		}
+
 		#region Swapping
 		/// <summary>
 		/// Reverses the order of elements in the given buffer
@@ -106,9 +120,9 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static byte[] ReadRawBytes(Stream s ,int count)
 		{
 			byte[] result = new byte[count];
-			// The return value of Read is ignored, so a short read leaves the trailing bytes of
-			// the result as zero.
-			s.Read(result, 0, count);
+			// Reads until count bytes arrive; a stream that ends first throws
+			// EndOfStreamException.
+			ReadFully(s, result, count);
 			return result;
 		}
 
@@ -130,7 +144,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static byte[] ReadSwappedBytes(Stream s, int count, bool fromBigEndian)
 		{
 			byte[] result = new byte[count];
-			s.Read(result, 0, count);
+			ReadFully(s, result, count);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(result);
@@ -169,10 +183,10 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static short ReadInt16(Stream s, bool fromBigEndian)
 		{
 			byte[] bytes = new byte[2];
-			// A short read leaves zero bytes in the buffer instead of failing, so a truncated
-			// stream yields a partial value rather than an exception; the same holds for every
+			// Reads until all bytes arrive, so a truncated stream throws EndOfStreamException
+			// rather than yielding a partial value; the same holds for every
 			// stream reader below.
-			s.Read(bytes, 0, 2);
+			ReadFully(s, bytes, 2);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
@@ -193,7 +207,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static ushort ReadUInt16(Stream s, bool fromBigEndian)
 		{
 			byte[] bytes = new byte[2];
-			s.Read(bytes, 0, 2);
+			ReadFully(s, bytes, 2);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
@@ -214,7 +228,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static int ReadInt32(Stream s, bool fromBigEndian)
 		{
 			byte[] bytes = new byte[4];
-			s.Read(bytes, 0, 4);
+			ReadFully(s, bytes, 4);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
@@ -237,7 +251,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 			byte[] bytes = new byte[4];
 			// Example: bytes 00 00 01 02 read as big-endian on a little-endian machine are
 			// reversed to 02 01 00 00 and give 258.
-			s.Read(bytes, 0, 4);
+			ReadFully(s, bytes, 4);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
@@ -258,7 +272,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static long ReadInt64(Stream s, bool fromBigEndian)
 		{
 			byte[] bytes = new byte[8];
-			s.Read(bytes, 0, 8);
+			ReadFully(s, bytes, 8);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
@@ -279,7 +293,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 		public static ulong ReadUInt64(Stream s, bool fromBigEndian)
 		{
 			byte[] bytes = new byte[8];
-			s.Read(bytes, 0, 8);
+			ReadFully(s, bytes, 8);
 			if( BitConverter.IsLittleEndian == fromBigEndian )
 			{
 				Reverse(bytes);
