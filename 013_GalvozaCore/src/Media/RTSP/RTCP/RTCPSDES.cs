@@ -19,7 +19,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
             // 202 is the source description packet type; only this constructor sets it.
             SetPayloadType (202);
         }
-        public RTCPSDES (Stream strm)
+        public RTCPSDES (Stream strm) : base (strm)
         {
             // BlockCount here is whatever the base constructor produced; each chunk reads its own
             // bytes from the stream in order.
