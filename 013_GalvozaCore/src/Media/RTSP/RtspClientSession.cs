@@ -38,6 +38,7 @@ namespace Galvoza.Core.Media.RTSP
 		/// is RTP_PORT_ALLOC_RANGE. Slot n stands for ports 20000 + 2n and 20000 + 2n + 1.
 		/// </summary>
 		private static uint[] sg_awPortAllocs = new uint[16];
+		private static readonly object sg_portAllocLock = new object();
 
 		private readonly string BASE_STREAM_TARGET = "/mediastream/RTSP/{0}/{1}/{2}/source";
 		private byte[] START_SEQ = {0x00, 0x00, 0x01};
@@ -850,7 +851,10 @@ namespace Galvoza.Core.Media.RTSP
 		public void DeallocatePort(uint nPortA)
 		{
 			uint nPort = PortAllocated(nPortA);
-			sg_awPortAllocs[nPort >> 5] &= ~(uint)((uint)1 << ((byte)(nPort & 0x1f)));
+			lock (sg_portAllocLock)
+			{
+				sg_awPortAllocs[nPort >> 5] &= ~(uint)((uint)1 << ((byte)(nPort & 0x1f)));
+			}
 		}
 
 		#region Port allocation
@@ -889,33 +893,36 @@ namespace Galvoza.Core.Media.RTSP
 			int nPort = 0;
 			Random random = new Random(DateTime.Now.Second);
 
-			if (sg_nPortAllocPrev < 0)
+			lock (sg_portAllocLock)
 			{
-				// The random first slot is masked to 0..511 so it stays inside the bitmap.
-				sg_nPortAllocPrev = (random.Next() & RTP_PORT_ALLOC_MASK);
-			}
-
-			nPort = sg_nPortAllocPrev;
-
-			do
-			{
-				// Wraps the scan back to slot 0 after the last slot, 511.
-				if (++nPort >= RTP_PORT_ALLOC_RANGE)
+				if (sg_nPortAllocPrev < 0)
 				{
-					nPort = 0; //0
+					// The random first slot is masked to 0..511 so it stays inside the bitmap.
+					sg_nPortAllocPrev = (random.Next() & RTP_PORT_ALLOC_MASK);
 				}
-			} while (IsPortAllocated((uint)nPort) && (nPort != sg_nPortAllocPrev));
 
-			if (nPort != sg_nPortAllocPrev)
-			{
-				sg_nPortAllocPrev = nPort;
-				AllocatePort((uint)nPort);
-				// Marks the slot as used before returning, so the next call skips this pair.
-				return (RTP_PORT_MIN + (nPort << 1));
-			}
-			else
-			{
-				return (-1);
+				nPort = sg_nPortAllocPrev;
+
+				do
+				{
+					// Wraps the scan back to slot 0 after the last slot, 511.
+					if (++nPort >= RTP_PORT_ALLOC_RANGE)
+					{
+						nPort = 0; //0
+					}
+				} while (IsPortAllocated((uint)nPort) && (nPort != sg_nPortAllocPrev));
+
+				if (nPort != sg_nPortAllocPrev)
+				{
+					sg_nPortAllocPrev = nPort;
+					AllocatePort((uint)nPort);
+					// Marks the slot as used before returning, so the next call skips this pair.
+					return (RTP_PORT_MIN + (nPort << 1));
+				}
+				else
+				{
+					return (-1);
+				}
 			}
 		}
 
@@ -1457,9 +1464,13 @@ namespace Galvoza.Core.Media.RTSP
 									break;
 							}
 						}
-						else
+						else if (fmt.RTPMapping != null)
 						{
 							strEncodingName = fmt.RTPMapping.EncodingName;
+						}
+						if (strEncodingName == null)
+						{
+							strEncodingName = string.Empty;
 						}
 
 						switch (strEncodingName.ToUpper())
@@ -2225,6 +2236,10 @@ namespace Galvoza.Core.Media.RTSP
 					{
 						strRTPInfo = strInfo;
 						string strControlUrl = ExtractParamValue(Encoding.UTF8.GetBytes(strRTPInfo), "url");
+						if (strControlUrl == null)
+						{
+							continue;
+						}
 						if (strControlUrl.ToLower().StartsWith("rtsp"))
 						{
 							strControlUrl = strControlUrl.Substring(7);
@@ -2237,6 +2252,10 @@ namespace Galvoza.Core.Media.RTSP
 						}
 
 						ClientMediaSession cms = m_medSrcs[strControlUrl] as ClientMediaSession;
+						if (cms == null)
+						{
+							continue;
+						}
 						string strVal = ExtractParamValue(Encoding.UTF8.GetBytes(strRTPInfo), "seq");
 						if (strVal != null)
 						{
@@ -2252,7 +2271,7 @@ namespace Galvoza.Core.Media.RTSP
 				}
 				if (strSpeed != null)
 				{
-					double nSpeed = Convert.ToDouble(strSpeed);
+					double nSpeed = Convert.ToDouble(strSpeed, CultureInfo.InvariantCulture);
 					for (int n = 0; n < aSrcs.Length; n++)
 					{
 						ClientMediaSession cms = aSrcs[n];
@@ -2278,11 +2297,19 @@ namespace Galvoza.Core.Media.RTSP
 							{
 								// Listens on local port 554 for the remote endpoint's packets.
 								// Received data is passed to OnUDPListenerDataReceived.
+								if (udpListener != null)
+								{
+									udpListener.Close();
+								}
 								udpListener = new Galvoza.Core.DataConn.UDPListener(new NetNode(554), new NetNode(m_remoteEndPoint),
 									new RxDataHandler(OnUDPListenerDataReceived));
 							}
 							else
 							{
+								if (udpConn != null)
+								{
+									udpConn.Close();
+								}
 								udpConn = new Galvoza.Core.DataConn.UdpConn(
 									string.Format("COE live udp {0}", m_remoteEndPoint),
 									new NetNode(m_remoteEndPoint));
@@ -2669,7 +2696,7 @@ namespace Galvoza.Core.Media.RTSP
 											{
 												break;
 											}
-											double nSpeed = double.Parse(lstring[1]);
+											double nSpeed = double.Parse(lstring[1], CultureInfo.InvariantCulture);
 											ProcessSpeedRequest(nSpeed);
 											break;
 										case MediaSnkCtrl.SET_UTC_STARTTIME:
@@ -3001,7 +3028,7 @@ namespace Galvoza.Core.Media.RTSP
 										}
 										if (strSpeed != null)
 										{
-											((IMediaSourceControl)this).Speed = Convert.ToDouble(strSpeed);
+											((IMediaSourceControl)this).Speed = Convert.ToDouble(strSpeed, CultureInfo.InvariantCulture);
 										}
 									}
 								}

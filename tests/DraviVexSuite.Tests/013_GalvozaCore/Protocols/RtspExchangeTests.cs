@@ -291,5 +291,26 @@ namespace DraviVexSuite.Tests.Core
 				}
 			}
 		}
+
+		[Fact]
+		public void StaticPayloadTypeWithoutKnownNameStillDescribed()
+		{
+			using (FakeRtspCamera cam = new FakeRtspCamera())
+			{
+				// PCMA has static payload type 8, which the client has no name for.
+				cam.PayloadType = 8;
+				cam.RtpMap = "PCMA/8000";
+				RtspClientSession client = new RtspClientSession(ConnectionProtocol.TCP, cam.Address, "/live",
+					"/mediastream/RTSP/TCP/" + cam.Address + "/live", "/test", null, null, null, null, false);
+				try
+				{
+					Assert.Equal(1, ((IMediaContainer)client).Sources.Count);
+				}
+				finally
+				{
+					client.Dispose();
+				}
+			}
+		}
 	}
 }
