@@ -982,7 +982,7 @@ namespace Galvoza.Core.Media.RTSP
             
             string strAccept = (string)rtspMsg[WebMessage.WebHeaderType.WHT_ACCEPT];
             
-            int nIndex = strAccept.IndexOf("application/sdp");
+            int nIndex = (strAccept != null) ? strAccept.IndexOf("application/sdp") : 0;
             if(nIndex < 0)
             {
                 this.SendStatusResponse(rtspMsg, 503);
@@ -1118,6 +1118,7 @@ namespace Galvoza.Core.Media.RTSP
                             // We were asked a second/third/etc. time for a particular URL
                             // we already have an associated session for.  Don't attempt 
                             // to restart a stopped stream!
+                            this.SendStatusResponse(rtspMsg, 200);
                         }
                     }
                     else
@@ -1130,8 +1131,6 @@ namespace Galvoza.Core.Media.RTSP
 
                         try
                         {
-                            m_msgTransport.SendMessage(rsp, false);
-                            rsp.Dispose();
                             if(m_srvSession.StartMediaSession())
                             {
                                 this.ProcessSpeedHeader(rtspMsg);
@@ -1152,6 +1151,8 @@ namespace Galvoza.Core.Media.RTSP
                                         m_srvSession.TransportSource.SourceControl.Speed);
                                     tmb.Dispose();
                                 }
+                                m_msgTransport.SendMessage(rsp, false);
+                                rsp.Dispose();
                                 this.m_SessionState = RtspSessionState.PLAY;
                             }
                             else
@@ -1398,7 +1399,7 @@ namespace Galvoza.Core.Media.RTSP
             if(rtspMsg[WebMessage.WebHeaderType.WHT_SPEED] != null)
             {
                 strSpeed = (string)rtspMsg[WebMessage.WebHeaderType.WHT_SPEED];
-                double spd = Convert.ToDouble(strSpeed);
+                double spd = Convert.ToDouble(strSpeed, System.Globalization.CultureInfo.InvariantCulture);
 
                 m_srvSession.SetPlaybackSpeed(spd);
             }
