@@ -654,7 +654,7 @@ namespace Galvoza.Core.Media.RTSP
 				{
 					string strPhone = (string)m_PhoneList[ i ];
 
-					strValue = string.Format( (string)m_DescriptionTypes[ SessionDescriptionType.SD_PHONE_NUMBER ], strPhone );
+					strValue = "p=" + strPhone;
 					Buf.WriteText( strValue, Galvoza.Core.Utilities.TMBEOL.CRLF );
 				}
 

@@ -87,6 +87,15 @@ namespace DraviVexSuite.Tests.Core
 		}
 
 		[Fact]
+		public void PhoneNumberWrittenBack()
+		{
+			SessionDescription sd = Decode("v=0\r\no=- 1 1 IN IP4 h\r\ns=x\r\np=+44 1234 567890\r\nt=0 0\r\n");
+			Assert.Equal("+44 1234 567890", sd.PhoneList[0]);
+
+			Assert.Contains("\r\np=+44 1234 567890\r\n", Encode(sd));
+		}
+
+		[Fact]
 		public void MediaPortWithCountDecoded()
 		{
 			SessionDescription sd = Decode("v=0\r\no=- 1 1 IN IP4 h\r\ns=x\r\nt=0 0\r\nm=video 5000/2 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n");
