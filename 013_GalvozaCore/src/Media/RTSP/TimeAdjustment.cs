@@ -83,7 +83,8 @@ namespace Galvoza.Core.Media.RTSP
                 }
                 strValue += m_arrAdjTime[i];
                 strValue += " ";
-                strValue += m_arrOffset[i];
+                // Offsets are held as uint; a negative offset such as -3600 is written back signed.
+                strValue += unchecked((int)(uint)m_arrOffset[i]);
             }
 
             strLHS = String.Format(strLHS, strValue);
@@ -114,7 +115,7 @@ namespace Galvoza.Core.Media.RTSP
             for(int x = 0; x < strItems.Length; x+= 2)
             {
                 m_arrAdjTime.Add(Convert.ToUInt32(strItems[x]));
-                m_arrOffset.Add(Convert.ToUInt32(strItems[x+1]));
+                m_arrOffset.Add(unchecked((uint)Convert.ToInt64(strItems[x+1])));
             }
         }
     }
