@@ -90,13 +90,13 @@ namespace Galvoza.Core.Media.RTSP
             // The trailing space written here, together with the space put before each offset,
             // leaves two spaces between the duration and the first offset.
             strVal = strVal + " ";
-            Buf.WriteText(strVal, TMBEOL.NONE);
+            Buf.WriteText(strVal, (m_arrOffsets.Count == 0) ? TMBEOL.CRLF : TMBEOL.NONE);
 
             for(int x = 0; x < m_arrOffsets.Count; x++)
             {
                 Buf.WriteChar(' ', TMBEOL.NONE);
-                // Only the last offset ends the line, so with no offsets the repeat line is never
-                // closed.
+                // Only the last offset ends the line; with no offsets the repeat line is ended
+                // above.
                 Buf.WriteText(((uint)m_arrOffsets[x]).ToString(), (TMBEOL)((x == m_arrOffsets.Count - 1) ? TMBEOL.CRLF : TMBEOL.NONE));
             }
 
