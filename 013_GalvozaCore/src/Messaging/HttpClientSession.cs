@@ -381,6 +381,10 @@ namespace Galvoza.Core.Messaging
                             ret = null;
                         }
                     }
+                    else
+                    {
+                        m_sessionState = HttpSessionState.CONNECTED;
+                    }
                     if (ret != null)
                     {
                         // do cookies

@@ -194,6 +194,28 @@ namespace DraviVexSuite.Tests.Core
 		}
 
 		[Fact]
+		public void CloseAfterAnAcceptedLoginReachesTheHandler()
+		{
+			TcpListener server = Serve("HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nok");
+			ManualResetEvent closed = new ManualResetEvent(false);
+			HttpClientSession http = new HttpClientSession(new NetNode(IPAddress.Loopback, ((IPEndPoint)server.LocalEndpoint).Port), (trans, ev, msg) =>
+			{
+				if (ev == TransportEvent.TE_NETWORK_ERROR)
+					closed.Set();
+			}, true, "admin", "secret");
+			try
+			{
+				Assert.NotNull(http.GetResponse("/status"));
+				Assert.True(closed.WaitOne(5000));
+			}
+			finally
+			{
+				http.Dispose();
+				server.Stop();
+			}
+		}
+
+		[Fact]
 		public void PushPartsInTheReadOfTheHeadAreDelivered()
 		{
 			using (Camera cam = new Camera())
