@@ -17,10 +17,15 @@ namespace Galvoza.Core.Messaging {
 
         public byte[] CameraTitles {
             get {
-                return (m_abTitleData);
+                if (m_abTitleData == null) return (null);
+                byte[] abTitles = new byte[m_nDataLen];
+                System.Array.Copy(m_abTitleData, m_nOffset, abTitles, 0, m_nDataLen);
+                return (abTitles);
             }
             set {
                 m_abTitleData = value;
+                m_nOffset  = 0;
+                m_nDataLen = (value == null) ? 0 : value.Length;
             }
         }
   
