@@ -107,7 +107,7 @@ namespace Galvoza.Core.Messaging {
                     if (m_fTripleX) {
                         for (int day = 0; day < m_aWeekSearchMap.Length; day++) {
                             uint nMap = m_aWeekSearchMap[day];
-                            nMap &= 0xFFFFFF00;
+                            nMap &= 0x00FFFFFF;
                             writer.Write(Sys.HostToNetBytes(nMap));
                         }
                     }
