@@ -341,7 +341,7 @@ namespace Galvoza.Core.Messaging
 
 		protected void OnConnectionLost(object objState, EventArgs evArgs)
 		{
-			if(m_fKeepalive == false && m_Message != null)
+			if(m_fKeepalive == false && m_Message != null && m_receiveState == ReceiveState.RS_CLOSING)
 			{
 				// notify subscribers that we have received a complete message
 				// and then discard it. if the subscriber needs to reference
@@ -390,7 +390,7 @@ namespace Galvoza.Core.Messaging
 			}
 			else
 			{
-				while((long)m_nOffset < (size - boundary.Length))
+				while((long)m_nOffset <= (size - boundary.Length))
 				{
 					if(data[m_nOffset] == boundary[0] && CheckBoundary(data, size, boundary) == true)
 					{
@@ -471,23 +471,7 @@ namespace Galvoza.Core.Messaging
 							{
 								m_Message.Content.Write(abNetworkData, 0, nCount);
 								m_nContentSize = (int)m_Message.Content.Length;
-								if(m_Message.Content.Position != 0)
-								{
-									m_Message.Content.Position = 0;
-								}
 							}
-
-							try
-							{
-								m_transportUser.OnTransportMessage(this, m_Message);
-							}
-							catch
-							{
-							}
-
-							m_abContent = null;
-							m_nContentOffset = m_nContentSize = 0;
-							m_Message = null;
 						}	
 						break;
 					}
@@ -518,7 +502,7 @@ namespace Galvoza.Core.Messaging
 							}
 
 							// Try to find the remainder of this datagram
-							if(FindBoundaryOffset(abData, abData.Length, m_abBoundary))
+							if(FindBoundaryOffset(abData, m_nRemaining, m_abBoundary))
 							{
 								if(m_Message.Content == null)
 								{
@@ -551,6 +535,7 @@ namespace Galvoza.Core.Messaging
 								m_abContent = null;
 								m_nContentOffset = m_nContentSize = 0;
 
+								m_receiveState = ReceiveState.RS_HEADER;
 								m_Message = CreateMessage();
 
 								if(m_nRemaining > 0)
@@ -727,6 +712,7 @@ namespace Galvoza.Core.Messaging
 						if(m_nRemaining > 0)
 						{
 							m_abDataLeft = abData;
+							OnDataAvailable(new byte[0], 0, DateTime.Now);
 						}
 						break;
 					}

@@ -101,6 +101,46 @@ namespace DraviVexSuite.Tests.Core
 			}
 		}
 
+		/// <summary>
+		/// Answers one request with the given writes, 100 ms apart, then closes the connection.
+		/// </summary>
+		private static TcpListener Serve(params string[] writes)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						NetworkStream stream = client.GetStream();
+						string strHead = "";
+						while (!strHead.EndsWith("\r\n\r\n"))
+						{
+							int b = stream.ReadByte();
+							if (b < 0)
+								break;
+							strHead += (char)b;
+						}
+						foreach (string strWrite in writes)
+						{
+							byte[] ab = Encoding.ASCII.GetBytes(strWrite);
+							stream.Write(ab, 0, ab.Length);
+							stream.Flush();
+							Thread.Sleep(100);
+						}
+					}
+				}
+				catch (Exception)
+				{
+				}
+			});
+			thread.IsBackground = true;
+			thread.Start();
+			return listener;
+		}
+
 		private static string Param(string strAuth, string strName)
 		{
 			int n = strAuth.IndexOf(strName + "=\"");
@@ -190,6 +230,25 @@ namespace DraviVexSuite.Tests.Core
 				{
 					http.Dispose();
 				}
+			}
+		}
+
+		[Fact]
+		public void BodyInSeveralReadsIsDeliveredWhole()
+		{
+			// Without keep-alive the body runs to the close; here it comes in two reads.
+			TcpListener server = Serve("HTTP/1.1 200 OK\r\nContent-Length: 12\r\n\r\n", "first,", "second");
+			HttpClientSession http = new HttpClientSession(new NetNode(IPAddress.Loopback, ((IPEndPoint)server.LocalEndpoint).Port), null, false, null, null);
+			try
+			{
+				WebMsgResponse rsp = http.GetResponse("/status");
+				Assert.NotNull(rsp);
+				Assert.Equal("first,second", new StreamReader(rsp.WebResponse.Content).ReadToEnd());
+			}
+			finally
+			{
+				http.Dispose();
+				server.Stop();
 			}
 		}
 
