@@ -110,9 +110,9 @@ namespace Galvoza.Core.Messaging
                             continue;
 
                         case BinaryType.Object:
-                            // The custom layout check is on the array, not the entry, so entries
-                            // are written only when the array type implements it.
-                            ICustomLayout cusObject = obj as ICustomLayout;
+                            // The custom layout check is on the entry, so each entry that
+                            // implements it is written by itself.
+                            ICustomLayout cusObject = o as ICustomLayout;
                             if (cusObject != null)
                                 cusObject.SerliseObject (m_writer, obj, child, o);
                             continue;
@@ -208,9 +208,9 @@ namespace Galvoza.Core.Messaging
             {
                 for (int i = 0; i < arraySize; i ++)
                 {
-                    // Created even for Base, Enum and String entries, so element types need a
-                    // parameterless constructor; strings have none and would throw here.
-                    object newObj = Activator.CreateInstance (child.ElementType);
+                    // Created even for Base and Enum entries, so element types other than
+                    // string need a parameterless constructor.
+                    object newObj = child.ElementType == typeof (string) ? null : Activator.CreateInstance (child.ElementType);
                     switch (child.BinaryType)
                     {
                         case BinaryType.Complex:
@@ -235,7 +235,7 @@ namespace Galvoza.Core.Messaging
                             break;
 
                         case BinaryType.Object:
-                            ICustomLayout cusObject = obj as ICustomLayout;
+                            ICustomLayout cusObject = newObj as ICustomLayout;
                             if (cusObject != null)
                                 newObj = cusObject.DeserliseObject (m_reader, obj, child);
                             break;

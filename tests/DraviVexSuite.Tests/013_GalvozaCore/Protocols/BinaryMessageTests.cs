@@ -230,5 +230,37 @@ namespace DraviVexSuite.Tests.Core
 				device.Stop();
 			}
 		}
+
+		/// <summary>A count, then that many names, each after a one-byte length.</summary>
+		private sealed class NameList : BinaryMessage
+		{
+			private byte m_count;
+			[NetworkLayoutAttrib(typeof(string), "m_count")]
+			[StringLayoutAttrib(StringEncoding.ASCII, LengthEncodingFormat.OneByteEncoded, false)]
+			private string[] m_names;
+
+			public string[] Names
+			{
+				get { return m_names; }
+				set { m_names = value; m_count = (byte)value.Length; }
+			}
+
+			public override int GetMessageID()
+			{
+				return 1;
+			}
+		}
+
+		[Fact]
+		public void StringArrayReadsBack()
+		{
+			BinaryMessage.RegisterMessage(typeof(NameList));
+			NameList msg = new NameList();
+			msg.Names = new string[] { "cam1", "door" };
+			NameList copy = new NameList();
+			copy.Deserialise(new MemoryStream(msg.Serialise()));
+			Assert.Equal(new string[] { "cam1", "door" }, copy.Names);
+		}
+
 	}
 }
