@@ -183,13 +183,14 @@ namespace Galvoza.Core.Messaging
             StringEncoding SFormat;
             bool fByteLength = true;
             int nCLen = 0;
+            uint nFixedLength = 0;
 
             if ( strLayout != null )
             {
                 fNullTerminate = strLayout.NullTerminate;
                 LFormat = strLayout.LengthEncoding;
                 SFormat = strLayout.StringEncoding;
-                uint nFixedLength = strLayout.FixedLength;
+                nFixedLength = strLayout.FixedLength;
                 fByteLength = strLayout.IsByteLength;
             }
             else
@@ -279,6 +280,14 @@ namespace Galvoza.Core.Messaging
 		        // The length is written with the string's byte order and layout, so a big-endian
 		        // ushort length appears high byte first.
 		        this.Write(buf, LF, strLayout);
+	        }
+	        if (nFixedLength > 0 && LFormat == LengthEncodingFormat.NoEncoding)
+	        {
+		        // Fixed-width field, as the reader reads it: zero-padded or cut to exactly the
+		        // fixed length in bytes, before any terminator.
+		        byte[] fixedData = new byte[nFixedLength];
+		        Array.Copy(arrData, fixedData, Math.Min(arrData.Length, (int)nFixedLength));
+		        arrData = fixedData;
 	        }
 	        //the string bytes
 	        //null terminate the underlying string, if required

@@ -251,6 +251,25 @@ namespace DraviVexSuite.Tests.Core
 			}
 		}
 
+		/// <summary>A name in an 8-byte field, then one byte.</summary>
+		private sealed class FixedName : BinaryMessage
+		{
+			[StringLayoutAttrib(StringEncoding.ASCII, LengthEncodingFormat.NoEncoding, false, 8)]
+			private string m_name;
+			private byte m_tail;
+
+			public FixedName(string strName, byte nTail)
+			{
+				m_name = strName;
+				m_tail = nTail;
+			}
+
+			public override int GetMessageID()
+			{
+				return 2;
+			}
+		}
+
 		[Fact]
 		public void StringArrayReadsBack()
 		{
@@ -262,5 +281,11 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal(new string[] { "cam1", "door" }, copy.Names);
 		}
 
+		[Fact]
+		public void FixedLengthStringFillsItsField()
+		{
+			BinaryMessage.RegisterMessage(typeof(FixedName));
+			Assert.Equal(new byte[] { (byte)'c', (byte)'a', (byte)'m', 0, 0, 0, 0, 0, 7 }, new FixedName("cam", 7).Serialise());
+		}
 	}
 }
