@@ -86,7 +86,7 @@ namespace Galvoza.Core.Messaging
 			{
 				if(!m_fComplete)
 				{
-					fResult = Monitor.Wait(SyncRoot, nTimeOutMS);
+					fResult = Monitor.Wait(SyncRoot, nTimeOutMS) && ( m_webResponse != null );
 				}
 				else
 				{
