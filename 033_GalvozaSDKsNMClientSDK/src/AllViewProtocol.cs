@@ -286,8 +286,12 @@ namespace Galvoza.SDKs.NMClientSDK
 			lock (SyncRoot)
 			{
 
-				// The lock spans send and wait so no other request's reply can be taken; a reply
-				// already queued from earlier traffic would still be returned.
+				// The lock spans send and wait so no other request's reply can be taken; late replies
+				// and unsolicited packets left over from earlier traffic are dropped first.
+				while (m_messQueue.Dequeue(0) != null)
+				{
+				}
+
 				byte[] data = pkt.Serialise();
 				m_dataout.SendData(data, 0, data.Length);
 				// Waits up to 1000 ms; a timeout yields null.

@@ -366,6 +366,11 @@ namespace Galvoza.Core.Ptz
 
             using ( SyncRoot.Enter() )
             {
+                // Drop late replies and unsolicited packets left over from earlier traffic.
+                while ( m_messQueue.Dequeue( 0 ) != null )
+                {
+                }
+
                 stream = pkt.Serialise();
 
                 SendData( stream );

@@ -348,8 +348,7 @@ namespace Galvoza.Core.Ptz
 
 		/// <summary>
 		/// Returns the reply read from m_messQueue, or whatever Dequeue gives after its 1000 ms
-		/// timeout. Stale replies from earlier timeouts can stay queued and be matched to a later
-		/// header.
+		/// timeout. Stale replies from earlier timeouts are dropped before the header is sent.
 		/// </summary>
 		private ViconPacket SendHeader(ViconPacket pkt)
 		{
@@ -357,6 +356,11 @@ namespace Galvoza.Core.Ptz
 
 			lock (SyncRoot)
 			{
+				// Drop late replies left over from earlier commands.
+				while (m_messQueue.Dequeue(0) != null)
+				{
+				}
+
 				byte[] data = pkt.SerialiseHeader();
 				SendData(data);
 

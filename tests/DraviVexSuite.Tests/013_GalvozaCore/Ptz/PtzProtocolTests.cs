@@ -140,6 +140,26 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal(new double[] { pan, tilt, zoom }, pos);
 		}
 
+		// The dome answers the preset seek too (pan 9000); the position request then gets its own
+		// reply (pan 6000), not the one left over from the seek.
+		[Theory]
+		[InlineData("cdomev1")]
+		[InlineData("allviewv1")]
+		public void GetPosition_TakesItsOwnReplyNotAnEarlierOne(string protocol)
+		{
+			SerialLink link = new SerialLink();
+			IMediaSourceControl ctrl = Open(link, protocol, 0x123);
+			Queue<string> replies = new Queue<string>(new string[] {
+				"C1-E5-55-21-23-40-0F-23-28-07-D0-05-C8-75-1B-00",
+				"C1-E5-55-21-23-40-0F-17-70-07-D0-05-C8-39-1B-00" });
+			link.Reply = frame => Array.ConvertAll(replies.Dequeue().Split('-'), h => Convert.ToByte(h, 16));
+
+			Assert.True((bool)ctrl.Control(PtzCommands.PresetSeekPreset, 4));
+			double[] pos = (double[])ctrl.Control(PtzCommands.AbsoluteGetPosition, null);
+
+			Assert.Equal(new double[] { 60.0, 20.0, 2.0 }, pos);
+		}
+
 		[Fact]
 		public void SetProtocol_TakesOnlyTheNamesTheDeviceOffers()
 		{
