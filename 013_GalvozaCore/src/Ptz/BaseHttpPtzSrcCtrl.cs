@@ -123,8 +123,11 @@ namespace Galvoza.Core.Ptz
 		{
 			// A fresh HTTP session is built for every request; only the cookies carry over from
 			// the previous one.
-			CreateHTTPClient ();
-			m_httpConn.SendRequest (uri);
+			lock (SyncRoot)
+			{
+				CreateHTTPClient ();
+				m_httpConn.SendRequest (uri);
+			}
 		}//END SendRequest
 		
 		/// <summary>
@@ -135,8 +138,11 @@ namespace Galvoza.Core.Ptz
 		/// <param name="fields">HTTP header fields </param>
 		public void SendRequest(String uri, List<WebHeaderField> fields)
 		{
-			CreateHTTPClient ();
-			m_httpConn.SendRequest (uri, fields);
+			lock (SyncRoot)
+			{
+				CreateHTTPClient ();
+				m_httpConn.SendRequest (uri, fields);
+			}
 		}//END SendRequest
 
 		/// <summary>
@@ -148,8 +154,11 @@ namespace Galvoza.Core.Ptz
 		/// <returns>the response to that request</returns>
 		public WebMsgResponse GetResponse (String uri)
 		{
-			CreateHTTPClient ();
-			return m_httpConn.GetResponse (uri);
+			lock (SyncRoot)
+			{
+				CreateHTTPClient ();
+				return m_httpConn.GetResponse (uri);
+			}
 		}//END GetRequest
 
 		/// <summary>
@@ -163,8 +172,11 @@ namespace Galvoza.Core.Ptz
 		/// <returns>the response to that request</returns>
 		public WebMsgResponse GetResponse (String uri, List<WebHeaderField> fields)
 		{
-			CreateHTTPClient ();
-			return m_httpConn.GetResponse (uri, fields);
+			lock (SyncRoot)
+			{
+				CreateHTTPClient ();
+				return m_httpConn.GetResponse (uri, fields);
+			}
 		}//END GetRequest
 		#endregion
 
