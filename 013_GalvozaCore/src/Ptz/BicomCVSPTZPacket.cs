@@ -93,6 +93,9 @@ namespace Galvoza.Core.Ptz{
 
 		protected override int InternalDeserialise(byte[] data){
 			int i = base.InternalDeserialise(data);
+			m_panSpeed = data[i++];
+			m_tiltSpeed = data[i++];
+			m_zoomSpeed = data[i++];
 
 			return i;
 		}
