@@ -132,6 +132,7 @@ namespace Galvoza.Core.Ptz{
 			sm_messTypes[BicomPacket.CreateOperationID(PTZ_POSITION_TILT, MESS_GET)] = typeof(BicomGetUShortFromPosition);
 			sm_messTypes[BicomPacket.CreateOperationID(PTZ_POSITION_ZOOM, MESS_GET)] = typeof(BicomGetUShortFromPosition);
 			sm_messTypes[BicomPacket.CreateOperationID(PTZ_AUTOPANSCAN_MODE, MESS_SETGET)] = typeof(BicomPTZAutoPanScan);
+			sm_messTypes[BicomPacket.CreateOperationID(PTZ_AUTOPANSCAN_OBJ, MESS_SETGET)] = typeof(BicomPTZAutoPanScan);
 		}
 
 		public BicomPacket(){
