@@ -389,9 +389,9 @@ namespace Galvoza.SDKs.NMClientSDK
             }
 
             cdome *= sign;                  // Restore the sign
-            // Negative speeds become two's-complement bytes through the cast; for example, -10
-            // becomes 246.
-            return (byte)cdome;
+            // Negative speeds become two's-complement bytes through the cast to int first; for
+            // example, -10 becomes 246.
+            return unchecked((byte)(int)cdome);
         }
 
         #endregion CDOME_to_DEGREE_Conversions

@@ -443,9 +443,9 @@ namespace Galvoza.Core.Ptz {
 
       ret = ret * sign;
 
-      // For negative input the cast of a negative double to byte does not give a fixed, defined
-      // result here.
-      return (byte) ret;
+      // The value is truncated to int first, so a negative speed goes out as its two's-complement
+      // byte.
+      return unchecked((byte) (int) ret);
     }
 
     /// <summary>
