@@ -104,11 +104,11 @@ namespace Galvoza.Core.Ptz
             set { m_command = value; }
         }
 
-        private int m_sequenceNr = 1;
+        private static int sm_sequenceNr = 1;
         /// <summary>
         /// Each new packet takes the next sequence number into the low header bits. The counter is
-        /// a per-instance field that starts at 1, so every packet built with this constructor gets
-        /// 2.
+        /// shared by all packets and starts at 1, so successive packets get 2 through 7 and then
+        /// wrap to 1.
         /// </summary>
         public OverviewPacket()
         {
@@ -318,12 +318,12 @@ namespace Galvoza.Core.Ptz
         private int SequenceNr()
         {
             // We have 3 bits to play with, supports sequence numbers 1 -> 7
-            m_sequenceNr++;
-            if (m_sequenceNr > 7)
+            sm_sequenceNr++;
+            if (sm_sequenceNr > 7)
             {
-                m_sequenceNr = 1;
+                sm_sequenceNr = 1;
             }
-            return m_sequenceNr;
+            return sm_sequenceNr;
         }
     }
 
