@@ -181,6 +181,7 @@ namespace Galvoza.Core.Ptz {
                         throw new Exception("CDome Protocol - Invalid checksum");
                      return (byte[])list.ToArray(typeof(byte));
                   case STD_ESCAPE :
+                  case STD_ESCESC :
                      sum += STD_ESCAPE;
                      list.Add(STD_ESCAPE);
                      pos++;
@@ -205,8 +206,8 @@ namespace Galvoza.Core.Ptz {
             if (buff.Length > SIZE_OF_PACK)
                throw new Exception("CDome Data Overflow Error");
             newBuff[newPos++] = buff[oldPos];
-            // A literal 0x1B is followed by 0x03 when encoding, yet DecodePacket accepts only 0x1B
-            // 0x1B or 0x1B 0x00.
+            // A literal 0x1B is followed by 0x03 when encoding; DecodePacket accepts 0x1B 0x03,
+            // 0x1B 0x1B or 0x1B 0x00.
             if (buff[oldPos] == STD_ESCAPE)
                newBuff[newPos++] = STD_ESCESC;
             sum += buff[oldPos++];
