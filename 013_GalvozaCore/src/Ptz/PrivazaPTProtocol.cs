@@ -478,10 +478,8 @@ namespace Galvoza.Core.Ptz
 		[PtzControl("PTZ_AbsoluteGetPosition")]
 		private object AbsoluteGetPosition(string control, object args)
 		{
-			// Sends the same packet as InfraRedOn.
-			SendPacket(0x48, 3, 0);
-
-			return true;
+			// The position cannot be read back, because incoming data is ignored.
+			return false;
 		}
 
 		[PtzControl("PTZ_AbsoluteSeekPosition")]
