@@ -83,8 +83,6 @@ namespace Galvoza.Core.Ptz
                 SensorCommand command = new SensorCommand();
                 command.Command = SMCmd.ZOOM_STOP;
                 SendPacket(command);
-
-                allStop = false;
             }
 
             if (allStop) 

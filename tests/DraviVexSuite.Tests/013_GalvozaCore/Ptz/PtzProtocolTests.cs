@@ -162,6 +162,18 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal(new double[] { 60.0, 20.0, 2.0 }, pos);
 		}
 
+		// All three at zero: the zoom stop and then the all-stop for pan and tilt.
+		[Fact]
+		public void SensormaticStopSendsAllStop()
+		{
+			SerialLink link = new SerialLink();
+			IMediaSourceControl ctrl = Open(link, "sensormatic", 5);
+
+			Assert.True((bool)ctrl.Control(PtzCommands.SetDirection, new double[] { 0, 0, 0 }));
+
+			Assert.Equal("05-8C-6F | 05-93-68", Frames(link.Sent));
+		}
+
 		[Fact]
 		public void SetProtocol_TakesOnlyTheNamesTheDeviceOffers()
 		{
