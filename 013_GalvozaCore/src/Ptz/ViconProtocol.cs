@@ -335,14 +335,19 @@ namespace Galvoza.Core.Ptz
 
 
 		/// <summary>
-		/// Holds SyncRoot so the data packet is not interleaved with another thread's command.
+		/// Sends the data packet and releases the SyncRoot hold taken by SendHeader, so the header
+		/// and data are not interleaved with another thread's command.
 		/// </summary>
 		private void SendPacket(ViconPacket pkt)
 		{
-			lock (SyncRoot)
+			try
 			{
 				byte[] data = pkt.SerialiseData();
 				SendData(data);
+			}
+			finally
+			{
+				System.Threading.Monitor.Exit(SyncRoot);
 			}
 		}
 
@@ -354,7 +359,9 @@ namespace Galvoza.Core.Ptz
 		{
 			ViconPacket rx = null;
 
-			lock (SyncRoot)
+			// SyncRoot stays held after return; the following SendPacket releases it.
+			System.Threading.Monitor.Enter(SyncRoot);
+			try
 			{
 				// Drop late replies left over from earlier commands.
 				while (m_messQueue.Dequeue(0) != null)
@@ -365,6 +372,11 @@ namespace Galvoza.Core.Ptz
 				SendData(data);
 
 				rx = (ViconPacket)m_messQueue.Dequeue(1000);
+			}
+			catch
+			{
+				System.Threading.Monitor.Exit(SyncRoot);
+				throw;
 			}
 
 			return rx;
