@@ -118,6 +118,16 @@ namespace Galvoza.Core.SDK
 				if(resp.Message != "Cannot handle command" && !resp.Success)
 				{
 					LOG.ERROR_SDK("Command failed with message: {0}", resp.Message);
+					LOG.INFO_SDK("Sending stop command");
+					Access.AccRouter.GetInstance().SendCommand("stop", m_source.SourceName);
+					try
+					{
+						m_source.DetachMediaSink(m_sink);
+					}
+					catch(ObjectDisposedException)
+					{
+						LOG.INFO_SDK("Source already closed");
+					}
 					throw new ApplicationException(resp.Message);
 				}
 			}
