@@ -58,16 +58,20 @@ namespace Galvoza.Core.SDK {
       public void EndConnect(IAsyncResult result) {
          if (result == null)
             throw new ArgumentNullException("result");
+         ConnectHandler handler;
          lock (SyncRoot) {
             CheckDisposed();
-            try {
-               // A mismatched result is only logged, and the stored handler still ends it, so the
-               // pending slot is freed either way.
-               if (m_result != result)
-                  LOG.ERROR_SDK("Not the correct asynchronous result");
-               m_handler.EndInvoke(result);
-            }
-            finally {
+            // A mismatched result is only logged, and the stored handler still ends it, so the
+            // pending slot is freed either way.
+            if (m_result != result)
+               LOG.ERROR_SDK("Not the correct asynchronous result");
+            handler = m_handler;
+         }
+         try {
+            handler.EndInvoke(result);
+         }
+         finally {
+            lock (SyncRoot) {
                m_result = null;
                m_handler = null;
             }
