@@ -35,9 +35,8 @@ namespace Galvoza.Core.Utilities
         {
             lock (m_queue)
             {
-                // Blocks at queueLen - 1 items, so the real capacity is one less than queueLen. A
-                // queueLen of 1 lets every producer wait forever.
-                while (m_queue.Count == (s_maxBufferSize - 1))
+                // Blocks once queueLen items are held, so the capacity equals queueLen.
+                while (m_queue.Count == s_maxBufferSize)
                 {
                     // full ... must wait
                     m_producersWaiting++;
