@@ -153,6 +153,7 @@ namespace Galvoza.Core.Utilities
 				for (int i = 0; i < m_wsQueues.Length; i++) {
 					if (m_wsQueues[i] == null) {
 						m_wsQueues[i] = wsq;
+						break;
 					} else if (i == m_wsQueues.Length - 1) {
 						//
 						// no room left to add this element
@@ -163,6 +164,7 @@ namespace Galvoza.Core.Utilities
 						Array.Copy(m_wsQueues, queues, i + 1);
 						queues[i + 1] = wsq;
 						m_wsQueues = queues;						
+						break;
 					}
 				}
 			}
@@ -241,7 +243,7 @@ namespace Galvoza.Core.Utilities
 				    WorkStealingQueue<WorkItem>[] queues = m_wsQueues;
 				    int i;
 				    for (i = 0; i < queues.Length; i++) {
-				        if (queues[i] != wsq) {
+				        if (queues[i] != null && queues[i] != wsq) {
 					    if (queues[i].TrySteal(ref item, 0)) {
 					        break;
 					    }
