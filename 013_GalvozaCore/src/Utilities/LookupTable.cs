@@ -26,6 +26,14 @@ namespace Galvoza.Core.Utilities
                 Dispose();
 			}
 
+            public override Hashtable Table
+            {
+                get
+                {
+                    return LTable.Table;
+                }
+            }
+
             public override int EntryCount
             {
                 get
@@ -129,7 +137,7 @@ namespace Galvoza.Core.Utilities
             Entries = null;
         }
 
-        public Hashtable Table
+        public virtual Hashtable Table
         {
             get
             {
