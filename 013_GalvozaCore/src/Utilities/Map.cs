@@ -46,10 +46,10 @@ namespace Galvoza.Core.Utilities
                 
                 lock (m_StringTable)
                 {
-                    // Unknown text gives -1, and a stored code above 0x7FFF makes Convert.ToInt16
-                    // throw OverflowException.
+                    // Unknown text gives -1, and a stored code above 0x7FFF keeps its 16 bits
+                    // and comes back as a negative value.
                     if (m_StringTable[strKey] == null) return -1;
-                    return Convert.ToInt16( (UInt16) m_StringTable[strKey]);
+                    return unchecked((Int16) (UInt16) m_StringTable[strKey]);
                 }
             }
         }
