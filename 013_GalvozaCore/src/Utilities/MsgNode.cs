@@ -78,6 +78,7 @@ namespace Galvoza.Core.Utilities
 		/// </summary>
 		void StopThread()
 		{
+			bool fStopping = false;
 			lock(m_NodeSyncObject)
 			{
 				if(m_fNodeEnabled)
@@ -86,21 +87,28 @@ namespace Galvoza.Core.Utilities
 
 					m_CommandQ.Clear();
 					m_CommandQ.Enqueue(msg);
+					fStopping = true;
+				}
+			}
 
-					// see if thread terminates naturally
-					// by consuming the termination command
-					if(m_NodeMainThread.Join(JOIN_TIMEOUT) == false)
-					{
-						//
-						// Unsuccessful in terminating main
-						// thread within timeout, aborting
-						// worker thread.
-						//
-						LOG.WARN_EX("Aborting thread '{0}'", m_NodeMainThread.Name);
+			if(fStopping)
+			{
+				// see if thread terminates naturally
+				// by consuming the termination command
+				if(m_NodeMainThread.Join(JOIN_TIMEOUT) == false)
+				{
+					//
+					// Unsuccessful in terminating main
+					// thread within timeout, aborting
+					// worker thread.
+					//
+					LOG.WARN_EX("Aborting thread '{0}'", m_NodeMainThread.Name);
 
-						m_NodeMainThread.Abort();
-					}
+					m_NodeMainThread.Abort();
+				}
 
+				lock(m_NodeSyncObject)
+				{
 					m_fNodeEnabled = false;
 
 					//
