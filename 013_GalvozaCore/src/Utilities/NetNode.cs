@@ -414,11 +414,12 @@ using System.Collections.Generic;
 		}
 
 		/// <summary>
-		/// This sets Address and Port directly and skips Initialise, so IsLocal and IsMulticast
-		/// keep their prior values.
+		/// This reads Address and Port and then runs Initialise, so IsLocal and IsMulticast
+		/// are recomputed.
 		/// </summary>
 		public void ReadXml(System.Xml.XmlReader xr)
 		{
+			xr.ReadStartElement();
 			xr.ReadStartElement("NetNode");
 
 			xr.ReadStartElement("ipAddress");
@@ -430,6 +431,8 @@ using System.Collections.Generic;
 			xr.ReadEndElement();
 
 			xr.ReadEndElement();			
+			xr.ReadEndElement();
+			Initialise(this.Address, this.Port);
 		}
 		#endregion Serialization
 
