@@ -153,7 +153,13 @@ namespace Galvoza.Core.Utilities
         {
             STNode node = this[name];
             if(node != null) {
-                this.m_children.Remove(node.Name);
+                lock (this.SyncRoot)
+                {
+                    lock (m_children)
+                    {
+                        this.m_children.Remove(node.Name);
+                    }
+                }
                 // With dispose set, the detached subtree has its IDisposable values disposed and
                 // its children cleared. The subtree's root pointer still refers to this tree.
                 if(dispose) {node.Clear(true);}
@@ -204,11 +210,14 @@ namespace Galvoza.Core.Utilities
         {
 			STNode node = new STNode(name, this, this.m_root);
 			node.Value = value;
-			// Children are guarded by their own table lock, not by SyncRoot. A duplicate name
+			// Children are guarded by SyncRoot and by their own table lock. A duplicate name
 			// makes Hashtable.Add throw, and then no child is added.
-			lock (m_children)
+			lock (SyncRoot)
 			{
-				m_children.Add(name, node);
+				lock (m_children)
+				{
+					m_children.Add(name, node);
+				}
 			}
 			return node;
 		}
@@ -221,9 +230,12 @@ namespace Galvoza.Core.Utilities
         public STNode AddNode(string name)
         {
 			STNode node = new STNode(name, this, this.m_root);
-			lock (m_children)
+			lock (SyncRoot)
 			{
-				m_children.Add(name, node);
+				lock (m_children)
+				{
+					m_children.Add(name, node);
+				}
 			}
 			return node;
 		}
