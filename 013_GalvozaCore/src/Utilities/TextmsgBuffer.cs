@@ -311,7 +311,8 @@ namespace Galvoza.Core.Utilities
             uint nTokenSize = 0;
             long nStartPos = m_MemoryStream.Position;
 
-            nTokenSize = FindTokenSize (Delimiters, Flags);
+            if (m_MemoryStream.Position < m_MemoryStream.Length)
+                nTokenSize = FindTokenSize (Delimiters, Flags);
 
             // An empty token (end char at the current position) leaves strBuffer unchanged but
             // still moves past the delimiters.
