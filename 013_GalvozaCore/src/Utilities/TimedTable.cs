@@ -109,9 +109,9 @@ namespace Galvoza.Core.Utilities
 				for(n = 0; n < m_timelist.Count; n++)
 				{
 					value = (TimedObject) m_timelist[n];
-					// Keys are compared by reference, not by Equals. A boxed or rebuilt key that
-					// equals the stored one will not match, so its TimedObject stays in the list.
-					if (key == value.Key)
+					// Keys are compared with Equals, so a boxed or rebuilt key that equals the
+					// stored one matches and its TimedObject is taken out of the list.
+					if (Equals(key, value.Key))
 					{
 						m_timelist.Remove(value);
 						break;
@@ -195,7 +195,7 @@ namespace Galvoza.Core.Utilities
 				catch (Exception ex)
 				{
 					Logging.LOG.WARN("TimedTable has attempted to schedule a zero "
-						+ "interval!!! " + (string)first.Key, ex);
+						+ "interval!!! " + first.Key, ex);
 					m_timer.Interval = m_defTimeout;
 				}
 			}
@@ -216,7 +216,7 @@ namespace Galvoza.Core.Utilities
             object key = null;
 
 			// Need exclusive access to list to get away with this...
-			lock(this)
+			lock(SyncRoot)
 			{
 				// Should only have to loop at most twice, but just in case
 				while (i <= m_timelist.Count)
@@ -245,14 +245,14 @@ namespace Galvoza.Core.Utilities
                                 // The monitor is released while user code runs, so a PreRemoval or
                                 // PostRemoval that calls back into the table cannot deadlock.
                                 // Other threads may change the table during that window.
-                                System.Threading.Monitor.Exit(this);
+                                System.Threading.Monitor.Exit(SyncRoot);
                                 try
                                 {
                                     retVal = obj.PreRemoval();
                                 }
                                 catch (Exception)
                                 { }
-                                System.Threading.Monitor.Enter(this);
+                                System.Threading.Monitor.Enter(SyncRoot);
                             }
 
                             // PreRemoval returning a value of 0 or less removes the entry. A
@@ -264,14 +264,14 @@ namespace Galvoza.Core.Utilities
 
                                 if (obj != null)
                                 {
-                                    System.Threading.Monitor.Exit(this);
+                                    System.Threading.Monitor.Exit(SyncRoot);
                                     try
                                     {
                                         obj.PostRemoval();
                                     }
                                     catch (Exception)
                                     { }
-                                    System.Threading.Monitor.Enter(this);
+                                    System.Threading.Monitor.Enter(SyncRoot);
                                 }
                             }
                             else
