@@ -42,7 +42,7 @@ namespace Galvoza.Core.Utilities
 
 			// When there's no special conflict, just add at the tail
 			// because we're the only local thread
-			if (tail <= m_headIndex + m_mask)
+			if (tail < m_headIndex + m_mask)
 			{
 				m_array[tail & m_mask] = obj;
 				m_tailIndex = tail + 1;
