@@ -18,9 +18,9 @@ public class SafeWaitLock: SafeLock {
 #region Private members
 
 /// <summary>
-/// An auto-reset event releases one waiter for each Set.
+/// A semaphore releases one waiter for each Release.
 /// </summary>
-private AutoResetEvent m_waitEvent = new AutoResetEvent(false);
+private Semaphore m_waitEvent = new Semaphore(0, int.MaxValue);
 private Object m_waitLock = new Object();
 /// <summary>
 /// Counts the threads blocked in Wait, so that Pulse sets the event only when someone is waiting.
@@ -130,9 +130,9 @@ public void Pulse() {
     if (m_waitCount == 0)
       return;
 
-    // Set raises the event once, and the count is reduced only if Set succeeds.
-    if (m_waitEvent.Set())
-      m_waitCount--;
+    // Release frees one waiter, and the count is reduced with it.
+    m_waitEvent.Release();
+    m_waitCount--;
   }
 }
 
@@ -150,11 +150,11 @@ public void PulseAll() {
     throw new System.InvalidOperationException("Cannot Pulse a lock held by another thread");
 
   lock (m_waitLock) {
-    // The event has one Set state, so calls to Set made before any waiter wakes can merge;
+    // Each Release adds one permit, so releases made before any waiter wakes do not merge;
     // Sleep(0) gives a waiter a chance to run between them.
     for (count = m_waitCount; count > 0; count--) {
-      if (m_waitEvent.Set())
-        m_waitCount--;
+      m_waitEvent.Release();
+      m_waitCount--;
       // Give a chance for even a context switch
       Thread.Sleep(0);
     }
