@@ -31,9 +31,12 @@ namespace Galvoza.WebServer
 				if (! m_reqPending || m_processing)
 					return;
 				
+				//Keep the request pending until a video buffer arrives.
+				if (mPacket.ProfileInformation.Description.MajorType != MediaMajorType.MMT_VIDEO)
+					return;
+
 				m_processing = true;
-				// The request counts as served even if the packet is not video and nothing gets
-				// written.
+				// The request counts as served once a video packet is about to be written.
 				m_reqPending = false;
 			}
 
