@@ -53,10 +53,13 @@ namespace Galvoza.WebServer
 		
 		public void AddSink(IMediaSink sink)
 		{
-			if(!m_sinks.ContainsKey(sink.SinkName))
-      {
-				m_sinks.Add(sink.SinkName, sink);
-      }
+			lock(SyncRoot)
+			{
+				if(!m_sinks.ContainsKey(sink.SinkName))
+				{
+					m_sinks.Add(sink.SinkName, sink);
+				}
+			}
 		}
 
 		public void RemoveSink(string sinkName)
@@ -73,8 +76,11 @@ namespace Galvoza.WebServer
 		
 		public IMediaSink GetSink(string sinkName)
 		{
-			if(m_sinks.ContainsKey(sinkName)) return m_sinks[sinkName];
-			return null;
+			lock(SyncRoot)
+			{
+				if(m_sinks.ContainsKey(sinkName)) return m_sinks[sinkName];
+				return null;
+			}
 		}
 		
 		#region UTILITY METHODS
