@@ -71,9 +71,9 @@ namespace Galvoza.Raldetor
             ptzCmd.AddParam("password", m_strPassword);
             AccRouter ar = AccRouter.GetInstance();
             ar.SendCommand(ptzCmd);
-            // If the start fails, this may be null, and SendData then silently drops frames.
+            // If the start fails, this may be null, and the channel is then reported as not enabled.
             m_mChan = ar.GetMediaSource(strTarget);
-            return true;
+            return m_mChan != null;
         }
 
         protected override bool DisablePtzChannel()
