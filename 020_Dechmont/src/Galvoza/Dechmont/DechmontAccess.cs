@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 using Galvoza.Core;
@@ -123,7 +124,9 @@ namespace Galvoza.Dechmont
 					src = base.GetMediaSource(orgTarget);
 				}
 				else {
-					String	target = GetModifiedTarget(orgTarget);
+					String	target;
+					if (!m_h264Targets.TryGetValue(orgTarget, out target))
+						target = GetModifiedTarget(orgTarget);
 					
 					base.CheckDisposed();
 					src = base.Router.GetMediaSource(target);
@@ -161,6 +164,8 @@ namespace Galvoza.Dechmont
 			// Settings given here persist in fields and apply to later H.264 commands that omit
 			// them.
 			try {
+				String	target;
+				lock (base.SyncRoot) {
 				if (cmd.HasParam(DECHMONT_RESOLUTION, typeof(String)))
 					m_strH264Resolution = (String)cmd[DECHMONT_RESOLUTION];
 
@@ -170,7 +175,11 @@ namespace Galvoza.Dechmont
 				if (cmd.HasParam(DECHMONT_DOUBLESCAN, typeof(int)))		
 					m_nH264DoubleScan = (int)cmd[DECHMONT_DOUBLESCAN];
 					
-				String	target = GetModifiedTarget(cmd.AccessTarget);
+				if (cmd.Name == "start" || !m_h264Targets.TryGetValue(cmd.AccessTarget, out target)) {
+					target = GetModifiedTarget(cmd.AccessTarget);
+					m_h264Targets[cmd.AccessTarget] = target;
+				}
+				}
 				AccCmd	rtspCmd = new AccCmd(cmd.Name, target);
 				
 				rtspCmd.AddParam("srcType", "dechmontsrc");
@@ -191,6 +200,7 @@ namespace Galvoza.Dechmont
    	private			String	m_strH264Resolution	= "full";
    	private			int			m_nH264Quality	= 12;
    	private			int			m_nH264DoubleScan	= 0;
+   	private			Dictionary<String, String>	m_h264Targets	= new Dictionary<String, String>();
    
 	}
 }
