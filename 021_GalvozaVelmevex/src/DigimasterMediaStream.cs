@@ -61,7 +61,7 @@ namespace Galvoza.Velmevex
 				if (m_fVideo)
 				{
 					// Calculate timestamp for video packets
-					nConvTime = MediaTime.ConvertTime(dbm.TimeStampSeconds * 1000 + ((ulong)dbm.TimeStampSubseconds * 5), 1000, 90000);
+					nConvTime = MediaTime.ConvertTime((ulong)dbm.TimeStampSeconds * 1000 + ((ulong)dbm.TimeStampSubseconds * 5), 1000, 90000);
 					// Check for I frames intravideo MEDIA_PACKET_TYPE_START
 					switch (dbm.FrameType)
 					{

@@ -179,6 +179,7 @@ namespace DraviVexSuite.Tests.Velmevex
 				Assert.Equal(Data, packet.PayLoadDataCopy);		// camera 1's frame; camera 0 has no source
 				Assert.Equal(PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME, packet.Type);
 				Assert.Equal(dtFrame, packet.MediaParameters["absDateTime"]);
+				Assert.Equal((ulong)UnixSeconds(dtFrame) * 90000, packet.ProfileInformation.Timestamp);	// 90 kHz media time
 				Assert.Equal(704, packet.MediaParameters["StreamWidth"]);
 				Assert.Equal(480, packet.MediaParameters["StreamHeight"]);
 				Assert.Equal(MediaMinorType.MMT_VIDEO_DIGIMASTER, packet.ProfileInformation.Description.MinorType);
