@@ -108,6 +108,18 @@ namespace Galvoza.Velmevex
          {
             // Created stopped. It is armed only after login and the time-zone query succeed, so a
             // keep-alive ping never runs during negotiation.
+            if(m_timerKeepAlive != null)
+               m_timerKeepAlive.Dispose();
+            if(m_mediaStream != null)
+            {
+               m_mediaStream.Dispose();
+               m_mediaStream = null;
+            }
+            if(m_msgTransport != null)
+            {
+               m_msgTransport.Dispose();
+               m_msgTransport = null;
+            }
             m_timerKeepAlive = new Timer(OnKeepAliveTimeout, m_strName, Timeout.Infinite, Timeout.Infinite);
             // construct connection
             tcpConn = new TcpConn(m_strName+"_CONTROL");
@@ -622,8 +634,12 @@ namespace Galvoza.Velmevex
          // Packets are dropped while a seek is in progress, until StartVideoStream succeeds again.
          if(!m_fValid)
             return;
-         if(m_dictSources.ContainsKey(nCamNo))
-            m_dictSources[nCamNo].SendMediaPacket(mPacket, dtAbsTime);
+         VelmevexBaseSource src;
+         bool fFound;
+         lock(m_dictSources)
+            fFound = m_dictSources.TryGetValue(nCamNo, out src);
+         if(fFound)
+            src.SendMediaPacket(mPacket, dtAbsTime);
       }
 
       public void SendPTZMessage(byte nChannel, ILPTZCommand nPTZCommand, byte nParam1, byte nParam2)
@@ -674,25 +690,31 @@ namespace Galvoza.Velmevex
       /// </summary>
       public VelmevexBaseSource GetSource(string strTarget, int nCamNo)
       {
-         if(!m_dictSources.ContainsKey(nCamNo) || m_dictSources[nCamNo].IsDisposed || m_dictSources[nCamNo].IsDisposing)
+         lock(m_dictSources)
          {
-            if(m_sessionType == VelmevexSessionType.LIVE)
-               m_dictSources[nCamNo] =  new VelmevexLiveVideoSource(strTarget, nCamNo, m_remoteControlEndPoint, m_drAccess, this, m_strUserName, m_strPassword);
-            else
+            if(!m_dictSources.ContainsKey(nCamNo) || m_dictSources[nCamNo].IsDisposed || m_dictSources[nCamNo].IsDisposing)
             {
-               m_dictSources[nCamNo] =  new VelmevexRecordSource(strTarget, nCamNo, m_remoteControlEndPoint, m_drAccess, this, m_dtStartTime, m_dtEndTime, m_nFps, m_strUserName, m_strPassword, m_fThrottle);
-               m_dictSources[nCamNo].RxTimeout = Timeout.Infinite;
+               if(m_sessionType == VelmevexSessionType.LIVE)
+                  m_dictSources[nCamNo] =  new VelmevexLiveVideoSource(strTarget, nCamNo, m_remoteControlEndPoint, m_drAccess, this, m_strUserName, m_strPassword);
+               else
+               {
+                  m_dictSources[nCamNo] =  new VelmevexRecordSource(strTarget, nCamNo, m_remoteControlEndPoint, m_drAccess, this, m_dtStartTime, m_dtEndTime, m_nFps, m_strUserName, m_strPassword, m_fThrottle);
+                  m_dictSources[nCamNo].RxTimeout = Timeout.Infinite;
+               }
             }
+            return m_dictSources[nCamNo];
          }
-         return m_dictSources[nCamNo];
       }
       public void RemoveSource(int nCamNo)
       {
-         if(!m_dictSources.ContainsKey(nCamNo))
-            return;
-         m_dictSources.Remove(nCamNo);
-         if(m_dictSources.Keys.Count > 0)
-            return;
+         lock(m_dictSources)
+         {
+            if(!m_dictSources.ContainsKey(nCamNo))
+               return;
+            m_dictSources.Remove(nCamNo);
+            if(m_dictSources.Keys.Count > 0)
+               return;
+         }
          // When the last camera is removed, the stream is stopped and the whole session is torn
          // down.
          StopVideoStream();
