@@ -88,7 +88,7 @@ namespace Galvoza.Deerpark
 			// G.711 chunks are forwarded whole, so no stream is needed for them.
 			if(m_encFormat != EncoderFormat.G711)
 			{
-				fileStream = new MemoryStream(fileData, false);
+				fileStream = new MemoryStream(fileData, 0, count, false);
 			}
 
 			try
@@ -138,20 +138,16 @@ namespace Galvoza.Deerpark
 						else
 						{
 							// Out of sync
-							if(fileStream.Position >= 2*MPTS_PKTLEN)
-								fileStream.Position -= 2*MPTS_PKTLEN;
-							else
-								fileStream.Position = 0;
-
-							len = fileStream.Read(m_pkt, 0, MPTS_PKTLEN);
+							int avail = m_pktOffset + len;
+							m_pktOffset = 0;
 
 							// Sync the packet again
-							for(int i = 1; i < MPTS_PKTLEN; i++)
+							for(int i = 1; i < avail; i++)
 							{
 								if(m_pkt[i] == 0x47)
 								{
-									Array.Copy(m_pkt, i, m_pkt, 0, MPTS_PKTLEN - i);
-									m_pktOffset = MPTS_PKTLEN - i;
+									Array.Copy(m_pkt, i, m_pkt, 0, avail - i);
+									m_pktOffset = avail - i;
 									break;
 								}
 							}
