@@ -185,6 +185,58 @@ namespace DraviVexSuite.Tests.Deerpark
 		}
 
 		[Fact]
+		public void EncodedFileContainerKeepsAudioFramesOffItsVideoSource()
+		{
+			string file = "deerpark-" + Guid.NewGuid().ToString("N") + ".mp4";
+			File.WriteAllBytes(file, new byte[16]);
+			try
+			{
+				AccLayerBase acc = NewAccess();
+				string container = "/mp4/file/" + file + "/1";
+				Assert.True(acc.SendCommand(Cmd("start", container)).Success);
+				IMediaSource src = acc.GetMediaSource(container);
+
+				// The codec library's frame callback: a video frame, an audio frame, a video frame, file end.
+				MethodInfo onFrame = src.GetType().GetMethod("OnEncodedFrameRead", BindingFlags.Instance | BindingFlags.NonPublic);
+				byte[] video = { 0, 0, 1, 0xB6, 0x10, 0x20 };
+				byte[] audio = { 0xFF, 0x7F, 0x00, 0x80 };
+				Thread codec = new Thread(() =>
+				{
+					for (int n = 0; n < 3; n++)
+					{
+						bool fAudio = n == 1;
+						byte[] frame = fAudio ? audio : video;
+						onFrame.Invoke(src, new object[] { 0, null, 1000000UL * (ulong)(n + 1), 0UL, 25u, frame.Length, frame,
+							(int)(fAudio ? MediaMajorType.MMT_AUDIO : MediaMajorType.MMT_VIDEO),
+							(int)(fAudio ? MediaMinorType.MMT_AUDIO_G711_ULAW : MediaMinorType.MMT_VIDEO_MPEG4) });
+					}
+					onFrame.Invoke(src, new object[] { 0, null, 0UL, 0UL, 32u, 0, new byte[0], 0, 0 });
+				});
+				codec.IsBackground = true;
+				codec.Start();
+
+				Sink videoSink = new Sink();
+				Sink audioSink = new Sink();
+				foreach (var (path, sink) in new[] { ("/video/source/0", videoSink), ("/audio/source/0", audioSink) })
+				{
+					IMediaSource stream = null;
+					for (int n = 0; n < 100 && (stream = acc.GetMediaSource(container + path)) == null; n++)
+						Thread.Sleep(50);
+					Assert.NotNull(stream);
+					stream.AttachMediaSink(sink);
+				}
+				Assert.Equal(audio, audioSink.Next().data);
+				Assert.Equal(video, videoSink.Next().data);
+				Assert.Equal(video, videoSink.Next().data);
+				codec.Join();
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void TransportStreamTargetsGoToCalderThroughTheLicensedRouter()
 		{
 			AccLayerBase acc = NewAccess();

@@ -299,12 +299,14 @@ namespace Galvoza.Deerpark
 				}
 			}
 
-			// Every packet goes to every registered stream, audio and video alike, whatever its
-			// own type.
+			// Each packet goes only to the registered stream matching its own type.
 			for(int i = 0; i < m_medSrcs.Count; i++)
 			{
 				FileStreamSource	medSrc	= (FileStreamSource)m_medSrcs[i];
-				medSrc.SendMedia(medPacket);
+				if(medSrc == stream)
+				{
+					medSrc.SendMedia(medPacket);
+				}
 			}
 		}
 
