@@ -122,6 +122,7 @@ namespace Galvoza.Lorvalia
 					// Reschedule the timer
 					if(m_sched != null)
 						m_schedArgs = m_sched.Schedule(DateTime.UtcNow.AddMilliseconds(CONTROL_RECONNECT_TIME_MS), new CSScheduleCallback(OnControlReconnect), this);
+					return;
 				}
 
 				try
@@ -144,7 +145,14 @@ namespace Galvoza.Lorvalia
 			msg.NumericDescriptor = data[0];
 			msg.Write = true;
             msg.State = data[1] == 1;
-			m_ctrlConn.SendMessage(msg, false);
+			// Between a drop and the next reconnect, m_ctrlConn may be gone; the data is then dropped.
+			LorvaliaTcpConnection conn = m_ctrlConn;
+			if(conn == null)
+			{
+				LOG.WARN_SDK("No BIO connection for {0}, data dropped", m_dest.ToString());
+				return;
+			}
+			conn.SendMessage(msg, false);
 		}
 
 		// This is called whenever we create a stream and a reference is getting created

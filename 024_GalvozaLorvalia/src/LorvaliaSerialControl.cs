@@ -232,10 +232,9 @@ namespace Galvoza.Lorvalia
                         m_schedArgs = m_sched.Schedule(DateTime.UtcNow.AddMilliseconds(CONTROL_RECONNECT_TIME_MS),  
                                                                                                    OnControlReconnect, this);
                     }
+                    return;
                 }
 
-                // This runs even when the reconnect above threw, so a comms restored event is sent
-                // after a failed attempt as well.
                 try
                 {
                     AccRouter.GetInstance().SendEvent("devcommsrestored", m_source.SourceName,
