@@ -736,7 +736,7 @@ namespace Galvoza.Lorvalia
 
 				string address = (string)qResult["address"];
 				// A target without a port gets a port from the media range instead.
-				int port = (int)qResult["port"];
+				int port = Convert.ToInt32(qResult["port"]);
 				if (port == 0)
 				{
 					port = NewMediaPort;
