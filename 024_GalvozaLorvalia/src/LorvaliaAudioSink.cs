@@ -117,8 +117,10 @@ namespace Galvoza.Lorvalia
 				LorvaliaMessConnectPrimReply replyConnect = (LorvaliaMessConnectPrimReply)reqConnect.MessageResponse;
 				// Only UDP sessions take the media port from the device's reply; TCP keeps port
 				// 80.
-				if (replyConnect != null && replyConnect.Action == RCP_ACTION.REPLY &&
-					replyConnect.MediaDescriptions[0].Status == RCP_STATUS.SUCCESS && mdesc.Protocol == RCP_MEP.RTP_UDP)
+				if (replyConnect == null || replyConnect.Action != RCP_ACTION.REPLY ||
+					replyConnect.MediaDescriptions[0].Status != RCP_STATUS.SUCCESS)
+					throw new InvalidOperationException("LorvaliaAudioSink::Constructor - Device did not grant the audio session");
+				if (mdesc.Protocol == RCP_MEP.RTP_UDP)
 				{
 					// We only care about the MTAPort for UDP/RTP sessions
 					((IPEndPoint)mediaAddress).Port = replyConnect.MediaDescriptions[0].MTAPort;

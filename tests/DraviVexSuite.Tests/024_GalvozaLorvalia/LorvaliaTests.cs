@@ -390,6 +390,27 @@ namespace DraviVexSuite.Tests.Lorvalia
 		}
 
 		[Fact]
+		public void AudioSinkFailsWhenTheDeviceRefusesTheAudioSession()
+		{
+			using (RcpDevice dev = new RcpDevice())
+			using (LorvaliaAccess acc = new LorvaliaAccess())
+			{
+				dev.OnFrame = frame =>
+				{
+					if (RcpDevice.Tag(frame) != (ushort)RCP_MESS_TAG.CONNECT_PRIM)
+						return null;
+					RcpMediaDesc desc = new RcpMediaDesc();
+					desc.Status = (RCP_STATUS)1;
+					LorvaliaMessConnectPrimReply reply = new LorvaliaMessConnectPrimReply();
+					reply.SessionID = 9;
+					reply.MediaDescriptions = new RcpMediaDesc[] { desc };
+					return RcpDevice.Reply(frame, reply);
+				};
+				Assert.False(acc.SendCommand(Cmd("start", "/udp/" + dev.Address + "/audio/sink/g711/0")).Success);
+			}
+		}
+
+		[Fact]
 		public void AudioSinkToAnotherDevicesTargetAsksTheRouterWhichRefuses()
 		{
 			using (LorvaliaAccess acc = new LorvaliaAccess())
