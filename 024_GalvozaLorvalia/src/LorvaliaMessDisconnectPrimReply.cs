@@ -27,7 +27,7 @@ namespace Galvoza.Lorvalia
         public byte Status { get { return m_status; } set { m_status = value; } }
         public byte Reserved1 { get { return m_reserved1; } set { m_reserved1 = value; } }
         public UInt16 Reserved2 { get { return m_reserved2; } set { m_reserved2 = value; } }
-        public IPAddress RemoteHost { get { return new IPAddress(m_remotehost); } set { byte[] bytes = value.GetAddressBytes(); Array.Reverse(bytes); m_remotehost=BitConverter.ToUInt32(bytes,0); } }
+        public IPAddress RemoteHost { get { byte[] bytes = BitConverter.GetBytes(m_remotehost); Array.Reverse(bytes); return new IPAddress(bytes); } set { byte[] bytes = value.GetAddressBytes(); Array.Reverse(bytes); m_remotehost=BitConverter.ToUInt32(bytes,0); } }
         #endregion
 
         #region Constructor and Initialise

@@ -82,9 +82,7 @@ namespace Galvoza.Lorvalia {
     }
     public IPAddress MTAAddress
     {
-      // IPAddress(long) treats the stored value as an address in network order, so on a
-      // little-endian host the value built by the setter gives back the original dotted address.
-      get { return new IPAddress( m_mtaAddress ); }
+      get { byte[] b = BitConverter.GetBytes( m_mtaAddress ); Array.Reverse( b ); return new IPAddress( b ); }
       set 
       { 
         // Only IPv4 fits: an address with more than 4 bytes is reversed, and BitConverter then
@@ -111,7 +109,7 @@ namespace Galvoza.Lorvalia {
     }
     public IPAddress MCTAAddress
     {
-      get { return new IPAddress( m_mctaAddress ); }
+      get { byte[] b = BitConverter.GetBytes( m_mctaAddress ); Array.Reverse( b ); return new IPAddress( b ); }
       set 
       { 
         // This is the same IPv4-only conversion used for MTAAddress.
