@@ -399,6 +399,7 @@ namespace Galvoza.Lorvalia
             DataType = RCP_DATA_TYPE.P_OCTET;
             // An empty array, so that CommitMessage can take its length before any tags are set.
             m_eventtags = new RCP_MESS_TAG[0];
+            Password = String.Empty;
         }
 
         /// <summary>
@@ -544,6 +545,7 @@ namespace Galvoza.Lorvalia
 		{
             base.Initialise();
             m_tag = RCP_MESS_TAG.SOFTWARE_VER;
+            Write = false;
 		}
 
         override public void CommitMessage()
@@ -625,6 +627,7 @@ namespace Galvoza.Lorvalia
             base.Initialise();
             // The misspelled tag name is the enum member as defined and must be kept.
             m_tag = RCP_MESS_TAG.HADRWARE_VER;
+            Write = false;
 		}
 
         override public void CommitMessage()
@@ -703,6 +706,7 @@ namespace Galvoza.Lorvalia
 		{
             base.Initialise();
             m_tag = RCP_MESS_TAG.UNIT_NAME;
+            Write = false;
 		}
 
         override public void CommitMessage()
@@ -781,6 +785,7 @@ namespace Galvoza.Lorvalia
 		{
             base.Initialise();
             m_tag = RCP_MESS_TAG.UNIT_ID;
+            Write = false;
 		}
 
         override public void CommitMessage()
@@ -859,6 +864,7 @@ namespace Galvoza.Lorvalia
 		{
             base.Initialise();
             m_tag = RCP_MESS_TAG.PASSWORD;
+            Write = false;
 		}
 
         override public void CommitMessage()
@@ -937,6 +943,7 @@ namespace Galvoza.Lorvalia
 		{
             base.Initialise();
             m_tag = RCP_MESS_TAG.MONITOR_NAME;
+            Write = false;
 		}
 
         override public void CommitMessage()
