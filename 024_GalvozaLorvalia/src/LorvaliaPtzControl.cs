@@ -273,11 +273,12 @@ namespace Galvoza.Lorvalia
 					// The connection failed, schedule another attempt
 					if(m_sched != null)
 						m_schedArgs	= m_sched.Schedule(DateTime.UtcNow.AddMilliseconds(CONTROL_RECONNECT_TIME_MS), new CSScheduleCallback(OnControlReconnect), this);
+					return;
 				}
 
 				try
 				{
-					// This event is sent even when the reconnect just failed.
+					// This event is sent only when the reconnect succeeded.
 					Galvoza.Core.Access.AccRouter.GetInstance().SendEvent("devcommsrestored", m_source.SourceName, this);
 				}
 				catch(Exception e)
@@ -397,9 +398,14 @@ namespace Galvoza.Lorvalia
 			reqPCMsg.DataType			= RCP_DATA_TYPE.P_OCTET;
 			reqPCMsg.Write				= true;
 			reqPCMsg.Data				= abData;
-			// This assumes a live connection; between a drop and the next reconnect, m_ctrlConn
-			// may be gone or disposed.
-			m_ctrlConn.SendMessage(reqPCMsg, false);
+			// Between a drop and the next reconnect, m_ctrlConn may be gone; the data is then dropped.
+			LorvaliaTcpConnection conn = m_ctrlConn;
+			if(conn == null)
+			{
+				LOG.WARN_SDK("No PTZ connection for {0}, data dropped", m_dest.ToString());
+				return;
+			}
+			conn.SendMessage(reqPCMsg, false);
 		}
 
 		// IMessageHanlder members
