@@ -44,6 +44,7 @@ namespace Galvoza.Lorvalia
         private CSScheduleArgs m_schedArgs;
         private NetNode m_dest;
         private bool m_disposed;
+        private bool m_enabled;
         private string m_username, m_password;
 
         internal LorvaliaPtzSrcCtrl(KeyframeRequestHandler handler, CSScheduler sched, NetNode device, string username, string password)
@@ -91,7 +92,7 @@ namespace Galvoza.Lorvalia
             LOG.INFO_SDK("PTZ connection for {0} has been lost!", m_dest);
             using (SyncRoot.Enter())
             {
-                if (!m_disposed)
+                if (!m_disposed && m_enabled)
                 {
                     LOG.INFO_SDK("PTZ connection for {0} has been lost! Retry in {1} ms", m_dest, CONTROL_RECONNECT_TIME_MS);
                     try
@@ -110,8 +111,8 @@ namespace Galvoza.Lorvalia
         }
 
         /// <summary>
-        /// Scheduled reconnect. A failed connect schedules another attempt, but comms restored is
-        /// sent in either case, even when the connect threw.
+        /// Scheduled reconnect. A failed connect schedules another attempt, and comms restored is
+        /// sent only when the connect succeeded.
         /// </summary>
         private void OnControlReconnect(CSScheduleArgs schedArgs)
         {
@@ -119,7 +120,7 @@ namespace Galvoza.Lorvalia
             {
                 // Disposal may have run between scheduling and firing; creating a connection now
                 // would leak it.
-                if (m_disposed)
+                if (m_disposed || !m_enabled)
                 {
                     return;
                 }
@@ -136,6 +137,7 @@ namespace Galvoza.Lorvalia
                     {
                         m_schedArgs = m_sched.Schedule(DateTime.UtcNow.AddMilliseconds(CONTROL_RECONNECT_TIME_MS), OnControlReconnect, this);
                     }
+                    return;
                 }
                 try
                 {
@@ -199,6 +201,7 @@ namespace Galvoza.Lorvalia
                 // A fresh message info is created on each enable; it names the messaging module
                 // after the destination.
                 m_msgInfo = new LorvaliaMessageInfo("Lorvalia PTZ control for " + m_dest);
+                m_enabled = true;
                 CreateNewConnection();
             }
             catch (Exception err) { throw err; }
@@ -208,16 +211,25 @@ namespace Galvoza.Lorvalia
         /// <summary>The controller is being disabled</summary>
         protected override bool DisablePtzChannel() 
         {
-            // The lock is not taken and m_disposed is not set here, so a lost-link callback can
-            // still schedule a reconnect after the channel is disabled.
-            if (m_ctrlConn != null)
+            // The lock is taken and the channel marked disabled, so a lost-link callback cannot
+            // schedule a reconnect after the channel is disabled.
+            using (SyncRoot.Enter())
             {
-                try
+                m_enabled = false;
+                if (m_schedArgs != null)
                 {
-                    LOG.INFO_SDK("Closing control connection to PTZ {0}", m_dest);
-                    m_ctrlConn.Dispose();
+                    m_sched.Cancel(m_schedArgs);
+                    m_schedArgs = null;
                 }
-                finally { m_ctrlConn = null; }
+                if (m_ctrlConn != null)
+                {
+                    try
+                    {
+                        LOG.INFO_SDK("Closing control connection to PTZ {0}", m_dest);
+                        m_ctrlConn.Dispose();
+                    }
+                    finally { m_ctrlConn = null; }
+                }
             }
             return false;
         }
@@ -225,6 +237,12 @@ namespace Galvoza.Lorvalia
         /// <summary>Callback for transmitting PTZ data</summary>
         protected override void OnSendPtzData(object sender, byte[] buffer)
         {
+            // Between a drop and the next reconnect, m_ctrlConn may be gone; the data is then dropped.
+            if (m_ctrlConn == null)
+            {
+                LOG.WARN_SDK("No PTZ connection for {0}, data dropped", m_dest);
+                return;
+            }
             // The "bicomip" protocol sends PTZ bytes as a Bicom request. Every other protocol,
             // "direct" included, wraps them in a transparent data write to the serial port.
             if (Protocol == "bicomip")
