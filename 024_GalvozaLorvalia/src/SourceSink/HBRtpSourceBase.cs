@@ -461,6 +461,7 @@ namespace Galvoza.Lorvalia.SourceSink
         if (IsDisposed || IsDisposing)
           return;
 
+        bool restored = false;
         // Try to re-start the control connection
         try
         {
@@ -477,6 +478,7 @@ namespace Galvoza.Lorvalia.SourceSink
           StartStream();
 
           m_schedArgs = null;
+          restored = true;
         }
         catch
         {
@@ -486,9 +488,10 @@ namespace Galvoza.Lorvalia.SourceSink
               new CSScheduleCallback(OnControlReconnect), this);
         }
 
+        if (restored)
         try
         {
-          // The restored event is sent even when the reconnect attempt failed and was rescheduled.
+          // The restored event is sent only when the reconnect attempt succeeded.
           AccRouter.GetInstance().SendEvent("devcommsrestored", SourceName, this);
         }
         catch (Exception x)
