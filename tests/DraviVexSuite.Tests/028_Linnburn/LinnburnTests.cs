@@ -113,5 +113,36 @@ namespace DraviVexSuite.Tests.Linnburn
 				}
 			}
 		}
+
+		[Fact]
+		public void LiveSource_StreamClosedByTheCamera_ReconnectsOnTheNextStart()
+		{
+			using (PushCamera cam = new PushCamera())
+			{
+				LBAccess access = new LBAccess();
+				string strTarget = "/" + cam.Address + "/video/source/mjpeg/0";
+				Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
+				Sink sink = new Sink();
+				IMediaSource src = access.GetMediaSource(strTarget);
+				src.AttachMediaSink(sink);
+				try
+				{
+					// the camera sends its 20 frames and closes the connection
+					Thread thread = null;
+					for (int i = 0; i < 200 && thread == null; i++, Thread.Sleep(50))
+						thread = (Thread)src.GetType().GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(src);
+					Assert.True(thread.Join(TimeSpan.FromSeconds(20)));
+					Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
+					for (int i = 0; i < 100 && cam.Requests.Length < 2; i++)
+						Thread.Sleep(50);
+					Assert.Equal(2, cam.Requests.Length);
+				}
+				finally
+				{
+					src.DetachMediaSink(sink);
+					((IDisposable)src).Dispose();
+				}
+			}
+		}
 	}
 }

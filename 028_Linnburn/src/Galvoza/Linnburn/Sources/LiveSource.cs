@@ -23,12 +23,13 @@ namespace Galvoza.Linnburn.Sources {
         /// closes the connection.
         /// </summary>
         private void VideoStreamProc() {
+            HttpWebResponse rsp = this.m_rsp;
             try {
                 // get the stream and the boundary bytes
 
                 // read MP boundary
                 Stream str;
-                byte[] boundaryBytes = ReadHeaderAndBoundary(this.m_rsp, out str);
+                byte[] boundaryBytes = ReadHeaderAndBoundary(rsp, out str);
                 if(boundaryBytes == null) {
                     LOG.WARN_SDK("Linnburn: Failed to read header and boundary");
                     return;
@@ -54,6 +55,10 @@ namespace Galvoza.Linnburn.Sources {
                 LOG.WARN_SDK("Linnburn: Exception in image parsing thread: {0}", ex.Message);
             } finally {
                 LOG.INFO_SDK("Linnburn: Image parsing thread is exiting");
+                lock(SyncRoot) {
+                    this.m_running = false;
+                }
+                rsp.Close();
             }
         }
 
