@@ -144,7 +144,7 @@ namespace Galvoza.Taldazo
                 // command code. The entry is removed whether or not it matched. For a missing key
                 // Hashtable returns null and Remove does nothing, so a second response with the
                 // same command is disposed.
-                if (IsResponse(ctrlMsg))
+                if (null != ctrlMsg && IsResponse(ctrlMsg))
                 {
                     // Is this a response for an outstanding request?
                     msgResp = m_PendingRequests[ctrlMsg.CCCommand] as LGRMsgResponse;
