@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Collections;
+using System.Threading;
 using Galvoza.Core.Logging;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Messaging;
@@ -145,6 +146,11 @@ namespace Galvoza.Taldazo
             }
             catch (Exception e)
             {
+                if (m_msgTransport != null)
+                {
+                    m_msgTransport.Dispose();
+                    m_msgTransport = null;
+                }
                 throw e;
             }
 
@@ -297,7 +303,13 @@ namespace Galvoza.Taldazo
                             {
                                 // The stop must be sent while the transport still exists; the
                                 // transport is disposed only after the stop attempt.
-                                StopStream();
+                                try
+                                {
+                                    StopStream();
+                                }
+                                catch (Exception)
+                                {
+                                }
 
                                 m_msgTransport.Dispose();
                                 m_msgTransport = null;
@@ -555,10 +567,19 @@ namespace Galvoza.Taldazo
                                 case (uint)CCDM_COMMAND.CCDM_COMMAND_PLAY:
                                     if (ldgCtrlMsg.ResultCode == Convert.ToUInt32(CMS_RESULTS.OK))
                                     {
-                                        // A PLAY result received while paused triggers a stop from
-                                        // this callback thread. StopStream then waits for its own
-                                        // reply, which has to arrive on the transport.
-                                        this.StopStream();
+                                        // A PLAY result received while paused triggers a stop.
+                                        // StopStream waits for its own reply, which has to arrive
+                                        // on the transport, so it runs off this callback thread.
+                                        ThreadPool.QueueUserWorkItem(delegate(object state)
+                                        {
+                                            try
+                                            {
+                                                this.StopStream();
+                                            }
+                                            catch (Exception)
+                                            {
+                                            }
+                                        });
                                     }
                                     break;
                                 case (uint)CCDM_COMMAND.CCDM_COMMAND_SETDIRECTION:
