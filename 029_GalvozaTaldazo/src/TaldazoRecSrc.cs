@@ -321,19 +321,22 @@ namespace Galvoza.Taldazo
                     DateTime recStart, recEnd;
                     GetRecordingPeriod(m_nCameraNumber, out recStart, out recEnd);
                     // If no recording end was found (GetRecordingPeriod still holds MinValue for
-                    // it), this branch does not run. The check only matches an end at MaxValue,
-                    // which is treated as recording up to now.
-                    if (DateTimeUtil.IsMaxDateTime(recEnd))
+                    // it), the known length is kept as it is. An end at MaxValue is treated as
+                    // recording up to now.
+                    if (recEnd != DateTime.MinValue)
                     {
-                        m_recLength = DateTime.UtcNow - m_startTimeUTC;
+                        if (DateTimeUtil.IsMaxDateTime(recEnd))
+                        {
+                            m_recLength = DateTime.UtcNow - m_startTimeUTC;
+                        }
+                        else
+                        {
+                            m_recLength = recEnd - m_startTimeUTC;
+                        }
+                        // Two minutes are taken off the end. For example, a recording that ends 60 min
+                        // after start reports 58 min.
+                        m_recLength = m_recLength.Subtract(TimeSpan.FromMinutes(2));
                     }
-                    else
-                    {
-                        m_recLength = recEnd - m_startTimeUTC;
-                    }
-                    // Two minutes are taken off the end. For example, a recording that ends 60 min
-                    // after start reports 58 min.
-                    m_recLength = m_recLength.Subtract(TimeSpan.FromMinutes(2));
                     m_lastPeriodUpdate = DateTime.Now.Add(TimeSpan.FromSeconds(5));
                 }
             }

@@ -291,6 +291,27 @@ namespace DraviVexSuite.Tests.Taldazo
 		}
 
 		[Fact]
+		public void PlaybackWithNoRecordingOnTheTimelineStillDeliversFrames()
+		{
+			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 8, 9);
+			using (LgrUnit unit = new LgrUnit(req => req.Code == START ? Concat(Response(req), Image(dtBegin.AddSeconds(5), 3)) :
+				req.Code == 0xFB ? Response(req, 0, new byte[24 + 35]) : Reply(req, dtBegin.AddHours(1))))
+			{
+				TaldazoAccess acc = new TaldazoAccess();
+				string target = "/127.0.0.1/video/source/mjpeg/1/" + dtBegin.Ticks + "/rec1";
+				Assert.True(acc.SendCommand(new AccCmd("start", target)).Success);
+				Sink sink = new Sink();
+				IMediaSource src = acc.GetMediaSource(target);
+				src.AttachMediaSink(sink);
+				IMediaSourceControl ctrl = src.SourceControl;
+				ctrl.Start();
+				Assert.Equal(Concat(BitConverter.GetBytes(3u), TestMedia.Jpeg), Take(sink).PayLoadDataCopy);
+				Assert.True(ctrl.TotalLength >= TimeSpan.Zero);
+				src.DetachMediaSink(sink);
+			}
+		}
+
+		[Fact]
 		public void PauseSeekReverseAndSeekAreSentAsStopStepStartAndGoto()
 		{
 			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 8, 9);
