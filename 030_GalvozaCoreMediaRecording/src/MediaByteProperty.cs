@@ -165,7 +165,7 @@ namespace Galvoza.Core.Media.Recording
 		{
 			MediaByteInfo [] pNewArray = new MediaByteInfo[newSize];
 			lock (SyncRoot) {
-				Array.Copy (m_PropertyValues, 0, pNewArray, 0, Math.Min (m_nElementCount, newSize));
+				Array.Copy (m_PropertyValues, 0, pNewArray, 0, Math.Min (m_PropertyValues.Length, newSize));
 				m_PropertyValues = pNewArray;
 			}
 		}
