@@ -91,9 +91,8 @@ namespace Galvoza.Core.Media.Recording
             {
                 lock (this.SyncRoot)
                 {
-                    // The value passed in is ignored: any assignment sets the flag to true, so
-                    // this setter can never clear it.
-                    this.m_fForceNewSegment = true;
+                    // The value passed in is stored, so this setter can both set and clear the flag.
+                    this.m_fForceNewSegment = value;
                 }
             }
         }
@@ -651,6 +650,7 @@ namespace Galvoza.Core.Media.Recording
         {
             byte[] arrBytes;
             long nLen;
+            bool fSerialised = false;
             lock (this.SyncRoot)
             {
                 if (fWriteMeta)
@@ -670,6 +670,7 @@ namespace Galvoza.Core.Media.Recording
                         // itself.
                         EnableMemoryBuffer(null);
                         FinishWrite();
+                        fSerialised = true;
                     }
                     finally
                     {
@@ -677,7 +678,7 @@ namespace Galvoza.Core.Media.Recording
                         nLen = -1;
                         // This runs in finally so that the memory buffer is always switched off
                         // even when FinishWrite throws. Otherwise later I/O would keep going to
-                        // memory. The bytes produced up to that point are still written.
+                        // memory. Nothing is written to disk unless FinishWrite completed.
                         nLen = DisableMemoryBuffer(out arrBytes);
                         if (this.m_DiskWriter == null)
                             this.m_DiskWriter = new DataDiskWriter(this.WriteToDisk);
@@ -686,9 +687,9 @@ namespace Galvoza.Core.Media.Recording
                         // the next SaveFile collects it with EndInvoke. On stop it runs inline, so
                         // the file is complete once this returns.
                         this.m_sampleFile.Flush();
-                        if (!fStopRecording)
+                        if (fSerialised && !fStopRecording)
                             this.m_DiskWriteOp = this.m_DiskWriter.BeginInvoke(arrBytes, nLen, null, this);
-                        else
+                        else if (fSerialised)
                             this.WriteToDisk(arrBytes, nLen);
                     }
                 }
@@ -1082,6 +1083,7 @@ namespace Galvoza.Core.Media.Recording
         {
             lock (this.SyncRoot)
             {
+                this.Flush();
                 ((MediaTrack)m_tracks[FindTrackIndex(trackId)]).WriteSample(
                             arrBytes,
                             numBytes,
@@ -1871,13 +1873,12 @@ namespace Galvoza.Core.Media.Recording
                     {
                         throw new ArgumentOutOfRangeException("StringLayout: string length exceeds2 byte capacity");
                     }
-                    // This passes null and not s, which still resolves to the same stream through
-                    // SelectStream only when no explicit stream was supplied.
-                    this.WriteU16((ushort)nStrLen, null);
+                    // This passes s so the prefix goes to the same stream as the string bytes.
+                    this.WriteU16((ushort)nStrLen, s);
                     break;
 
                 case LengthEncodingFormat.FourByteEncoded:
-                    this.WriteU32(nStrLen, null);
+                    this.WriteU32(nStrLen, s);
                     break;
 
                 case LengthEncodingFormat.NoEncoding:
