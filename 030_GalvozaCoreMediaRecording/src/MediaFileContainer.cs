@@ -1067,6 +1067,12 @@ namespace Galvoza.Core.Media.Recording
 				// file is not rewritten.
 				if (m_fSavedMeta)
 				{
+					if (m_DiskWriteOp != null)
+					{
+						m_DiskWriter.EndInvoke(m_DiskWriteOp);
+						m_DiskWriteOp = null;
+					}
+
 					m_FileContainerStream.Position = (long) childAtom.StartPosition;
 
 					childAtom.WriteAtom();
@@ -1486,7 +1492,7 @@ namespace Galvoza.Core.Media.Recording
 								// This a the last table. Get number of samples of the track to update 
 								// track information
 								UpdateTrackSampleCount(nMetaTrackId, 
-									m_trackSampleNumber.GetValue(), false);
+									m_trackSampleNumber.GetValue(GetTrackIDIndex(nMetaTrackId)), false);
 							}
 							else
 							{
@@ -2370,10 +2376,10 @@ namespace Galvoza.Core.Media.Recording
 								// Don't forget to convert this from 90000 to 10000000 (time scales are different!)
 
 								// time = time - duration
-								nRemovedDuration = MediaTime.ConvertTime(nRemovedDuration, 90000, 10000000);
+								ulong nRemovedTicks = MediaTime.ConvertTime(nRemovedDuration, 90000, 10000000);
 
 								// The gap start is its end minus the removed span.
-								gapEvt.GapStartTime = gapEvt.GapEndTime.Subtract(System.TimeSpan.FromTicks((long) nRemovedDuration));
+								gapEvt.GapStartTime = gapEvt.GapEndTime.Subtract(System.TimeSpan.FromTicks((long) nRemovedTicks));
 
 								// Serizalize and send this event
 								string strDetails = null;
@@ -3585,6 +3591,10 @@ namespace Galvoza.Core.Media.Recording
 					}
 
 					// Can't go any previous, return with the same sample ID
+					pbFiles.CurrentPlaybackFile = GetMediaFile(strMetaName, nFtblIndex);
+
+					pbFiles.CurrentFileIndex = nFtblIndex;
+
 					return pbFiles.CurrentPlaybackFile.GetFirstTrackSampleID(trackId);
 				}
 			}
