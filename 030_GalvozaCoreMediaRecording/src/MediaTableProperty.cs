@@ -69,7 +69,9 @@ namespace Galvoza.Core.Media.Recording
 			lock(SyncRoot)
 			{
 				// Remove unused elements
-				m_PropertyValues.RemoveRange((int)nIndex,(int)nCount);
+				for (int i = 0 ; i < m_PropertyValues.Count ; i++)
+					((MediaAtomProperty)m_PropertyValues[i]).Erase(nIndex,nCount) ;
+				this.Count = this.Count - nCount ;
 			}
 		}
 
