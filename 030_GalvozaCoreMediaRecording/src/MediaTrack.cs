@@ -922,6 +922,8 @@ namespace Galvoza.Core.Media.Recording
 			
 			lock(SyncRoot)
 			{
+				FlushSampleBuffer();
+
 				if (m_currentSampleFile != null)
 				{
 					m_currentSampleFile.Close();
@@ -1218,6 +1220,7 @@ namespace Galvoza.Core.Media.Recording
 			catch (Exception exception) 
 			{
 				LOG.ERROR(exception.ToString());
+				throw new System.IO.IOException("MediaTrack::GetSampleFileOffset - unable to compute sample offset.", exception);
 			}
 
 			return 0;
@@ -1806,7 +1809,7 @@ namespace Galvoza.Core.Media.Recording
 									((chunkId - firstChunk) * samplesPerChunk);
 
 			uint	chunkSize	= 0;
-			for (uint i = m_StscFirstSampleProperty.Offset;
+			for (uint i = 0;
 					i < samplesPerChunk; i++)
 			{
 				chunkSize += GetSampleSize(sampleId + i);
