@@ -68,7 +68,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			lock (SyncRoot)
 			{
-				if (IsDisposed) return;
+				if (IsDisposed || m_fIsDisposing) return;
 				//-----------
 				if (m_rxPollTimer != null)
 				{
@@ -613,10 +613,13 @@ namespace Galvoza.SDKs.NMAccessSDK
 				case MediaSnkCtrl.STOPPED:
 					// The receive timer stops while the source is paused or ended, so no timeout
 					// fires during that gap; the next packet recreates it.
-					if (m_rxPollTimer != null)
+					lock (SyncRoot)
 					{
-						m_rxPollTimer.Dispose();
-						m_rxPollTimer = null;
+						if (m_rxPollTimer != null)
+						{
+							m_rxPollTimer.Dispose();
+							m_rxPollTimer = null;
+						}
 					}
 					break;
 				case MediaSnkCtrl.UNPAUSED:
