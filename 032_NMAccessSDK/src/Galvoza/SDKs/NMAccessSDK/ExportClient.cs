@@ -367,24 +367,31 @@ namespace Galvoza.SDKs.NMAccessSDK
 			lock( SyncRoot ) 
 			{
 				CheckDisposed();
-				if ( !IsConnected ) 
-				{
-					return; 
-				}
+				// Only the client calls depend on the connection; the sink is released either way.
+				bool fWasConnected = IsConnected;
 				try 
 				{
 					try 
 					{
-						m_client.Disconnect();
+						if ( fWasConnected )
+						{
+							m_client.Disconnect();
+						}
 					}
 					finally 
 					{
 						// Remove sink before client is disposed to avoid null
 						// ref exceptions in ConnectClient
-						m_client.RemoveSink(m_fileSink);
+						if ( m_fileSink!=null )
+						{
+							m_client.RemoveSink(m_fileSink);
+						}
 						// The client is disposed here, so after one disconnect this object cannot
 						// connect again.
-						m_client.Dispose();
+						if ( fWasConnected )
+						{
+							m_client.Dispose();
+						}
 					}
 				}
 				finally 
@@ -431,10 +438,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						{
 							// A failed disconnect must not stop disposal; its exception is
 							// discarded.
-							if ( IsConnected ) 
-							{
-								Disconnect();
-							}
+							Disconnect();
 						}
 						catch 
 						{
