@@ -247,6 +247,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 
                 // All controls will have been disposed
                 l.Clear();
+                sm_medCtrls.Clear();
 
                 // Shutdown the Access Layer
                 LOG.INFO_SDK("Shutting down access layer");
@@ -259,7 +260,7 @@ namespace Galvoza.SDKs.NMAccessSDK
                 CodecManager.Shutdown();
 
                 LOG.INFO_SDK("Library shutdown is complete");
-                // sm_medCtrls itself is never cleared here, so entries from before shutdown stay
+                // sm_medCtrls was cleared above, so no entries from before shutdown remain
                 // in the list after a later Initialise.
                 sm_init = false;
                 sm_closing = false;
