@@ -134,6 +134,29 @@ namespace DraviVexSuite.Tests.AccessSdk
 		}
 
 		[Fact]
+		public void RawExportGoesOnInTheSameFileWhenTheSourceRegistersAgain()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "raw-export-" + Guid.NewGuid().ToString("N") + ".raw");
+			var (exp, src, sink) = RawExport(file, DateTime.Now, TimeSpan.FromMinutes(5));
+			try
+			{
+				src.Push(H264, 0, PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME, "a");
+				src.DetachMediaSink(sink);
+				src.AttachMediaSink(sink);
+				src.Push(H264, 90000, PacketType.PKT_WHOLEFRAME | PacketType.PKT_KEYFRAME, "b");
+				src.DetachMediaSink(sink);
+				((IDisposable)sink).Dispose();
+				Assert.Equal("ab", File.ReadAllText(file));
+			}
+			finally
+			{
+				src.Dispose();
+				exp.Dispose();
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void StreamClientHandsOnVideoFramesOnly()
 		{
 			using (StreamClient client = new StreamClient(null, false))

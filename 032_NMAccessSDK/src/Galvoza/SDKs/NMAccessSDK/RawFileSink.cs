@@ -148,7 +148,10 @@ namespace Galvoza.SDKs.NMAccessSDK
 				// FileMode.Create truncates an existing file. The file is opened only once a
 				// source registers, so ProcessMedia fails on a null stream if packets arrive
 				// before that.
-				m_file = new FileStream(m_strFileName, FileMode.Create);
+				if ( m_file==null ) 
+				{
+					m_file = new FileStream(m_strFileName, FileMode.Create);
+				}
 			}
 		}
 		void IMediaSink.UnregisterSource( IMediaSource src ) 
