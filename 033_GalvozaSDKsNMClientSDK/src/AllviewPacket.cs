@@ -232,8 +232,9 @@ namespace Galvoza.SDKs.NMClientSDK
 			
 							throw new Exception("AllView Protocol - Invalid checksum");
 
-						// This case pairs 0x1B with 0x1B, while EncodePacket writes 0x1B followed
-						// by 0x03.
+						// A 0x1B data byte is sent as 0x1B followed by 0x03, as EncodePacket
+						// writes; 0x1B 0x1B is also read as one 0x1B.
+						case 0x03:
 						case 0x1B:
 							nCheckSum += (0x1B);
 							data.Add((byte)0x1B);

@@ -129,6 +129,7 @@ namespace DraviVexSuite.Tests.Core
 		[InlineData("cdomev1", "C1-E5-55-21-23-40-0F-23-28-07-D0-05-C8-76-1B-00", 0.0, 0.0, 0.0)]
 		// Pan 7000 holds the escape byte, sent as 1B 03 as the encoders write it.
 		[InlineData("cdomev1", "C1-E5-55-21-23-40-0F-1B-03-58-07-D0-05-C8-4D-1B-00", 70.0, 20.0, 2.0)]
+		[InlineData("allviewv1", "C1-E5-55-21-23-40-0F-1B-03-58-07-D0-05-C8-4D-1B-00", 70.0, 20.0, 2.0)]
 		public void GetPosition_ParsesTheDomesReply(string protocol, string reply, double pan, double tilt, double zoom)
 		{
 			SerialLink link = new SerialLink();
