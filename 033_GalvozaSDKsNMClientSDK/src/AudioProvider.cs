@@ -69,6 +69,7 @@ namespace Galvoza.SDKs.NMClientSDK
 							m_sender = null;
 						}
 					}
+					base.Dispose(disposing);
 				}
 			}
 		}
@@ -138,7 +139,12 @@ namespace Galvoza.SDKs.NMClientSDK
 				{
 					LOG.ERROR_SDK("Failed to start audio",e.Message);
 					
-					m_source.Dispose();
+					if (m_source.SinkCount == 0)
+					{
+						m_sender.UnsetSource(m_source);
+						m_source.Dispose();
+						m_source=null;
+					}
 				
 					throw;
 				}
@@ -205,6 +211,7 @@ namespace Galvoza.SDKs.NMClientSDK
 				if (m_source.SinkCount == 0)
 				{
 					LOG.INFO_SDK("Disposing our audio source");
+					m_sender.UnsetSource(m_source);
 					m_source.Dispose();
 					m_source=null;
 				}			
