@@ -60,7 +60,11 @@ namespace Galvoza.SDKs.NMClientSDK
 		
 		protected override int InternalDeserialise(byte[] data)
 		{
-			return base.InternalDeserialise (data);
+			int offset = base.InternalDeserialise (data);
+			m_panSpeed = data[offset++];
+			m_tiltSpeed = data[offset++];
+			m_zoomSpeed = data[offset++];
+			return offset;
 		}
 		
 		protected override byte[] InternalSerialise()
