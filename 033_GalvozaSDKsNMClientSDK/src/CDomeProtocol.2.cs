@@ -290,7 +290,7 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             // Convert data into packet
             ArrayList outBytes = new ArrayList();
-            // Byte 27 is the escape byte. 27 followed by 27 stands for a literal 27, and 27
+            // Byte 27 is the escape byte. 27 followed by 27 or 3 stands for a literal 27, and 27
             // followed by 0 ends the frame. Any other byte after 27 is an error.
             bool bEscape = false;
             int i = 0;
@@ -317,7 +317,9 @@ namespace Galvoza.SDKs.NMClientSDK
                     switch (buff[i])
                     {
                         case 27:
-                            // 27 embedded in data packet
+                        case 3:
+                            // 27 embedded in data packet, as 27,27 or as the 27,3 that
+                            // EncodePacket writes
                             checkSum += 27;
                             outBytes.Add((byte)27);
                             i++;
@@ -366,8 +368,8 @@ namespace Galvoza.SDKs.NMClientSDK
             while (i < buff.Length)
             {
                 outBytes[j++] = buff[i];
-                // A data 27 is written as 27,3 here. DecodePacket only accepts 27,27 as an escaped
-                // 27, so the two routines do not match on this byte.
+                // A data 27 is written as 27,3 here, which DecodePacket accepts as an escaped 27,
+                // as well as 27,27.
                 if (buff[i] == 27) outBytes[j++] = 3;
                 checkSum += buff[i++];
             }

@@ -182,6 +182,21 @@ namespace DraviVexSuite.Tests.ClientSdk
 		}
 
 		[Fact]
+		public void CDomePositionWithAnEscapedByteIsRead()
+		{
+			FakeChannel ch = new FakeChannel();
+			// Pan 70.00 deg (0x1B58): the escape byte goes out as 1B 03, as EncodePacket writes it.
+			List<byte> reply = Frame(0xC1, 0xE5, 0x55, 0x20, 0x01, 0x40, 0x0F, 0x1B, 0x58, 0x00, 0x64, 0x05, 0xC8).ToList();
+			reply.Insert(8, 0x03);
+			ch.Reply = sent => reply.ToArray();
+			IPTZProvider prov = Create("cdomev1", ch);
+
+			double[] pos = (double[])prov.Control("PTZ_AbsoluteGetPosition", null);
+
+			Assert.Equal(new double[] { 70.0, 1.0, 2.0 }, pos);
+		}
+
+		[Fact]
 		public void IpProxyControlReturnsTheProxysAnswer()
 		{
 			FakeChannel ch = new FakeChannel();
