@@ -338,6 +338,11 @@ namespace Galvoza.SDKs.NMClientSDK
             // request and keeps other packets from being interleaved with it.
             lock (SyncRoot)
             {
+                // Drop packets left over from earlier requests before sending this one.
+                while (m_messQueue.Dequeue(0) != null)
+                {
+                }
+
                 byte[] bytes = pkt.Serialise();
                 m_dataout.SendData(bytes, 0, bytes.Length);
 

@@ -399,6 +399,10 @@ namespace Galvoza.Core.Ptz {
       byte[] serialised;
       CDomePacket retPkt = null;
       lock (SyncRoot) {
+        // Drop packets left over from earlier requests before sending this one.
+        while (m_messQueue.Dequeue(0) != null) {
+        }
+
         serialised = pkt.Serialise();
         SendData(serialised);
         retPkt = (CDomePacket) m_messQueue.Dequeue(1000);

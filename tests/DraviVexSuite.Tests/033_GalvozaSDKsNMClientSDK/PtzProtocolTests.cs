@@ -197,6 +197,24 @@ namespace DraviVexSuite.Tests.ClientSdk
 		}
 
 		[Fact]
+		public void CDomePositionIsTheRequestsOwnReply()
+		{
+			FakeChannel ch = new FakeChannel();
+			// The dome answers the preset seek too (pan 12.34 deg); the position request then
+			// gets its own reply (pan 60.00 deg).
+			Queue<byte[]> replies = new Queue<byte[]>(new byte[][] {
+				Frame(0xC1, 0xE5, 0x55, 0x20, 0x01, 0x40, 0x0F, 0x04, 0xD2, 0x00, 0x64, 0x05, 0xC8),
+				Frame(0xC1, 0xE5, 0x55, 0x20, 0x01, 0x40, 0x0F, 0x17, 0x70, 0x00, 0x64, 0x05, 0xC8) });
+			ch.Reply = sent => replies.Dequeue();
+			IPTZProvider prov = Create("cdomev1", ch);
+
+			prov.Control("PTZ_PresetSeekPreset", 2);
+			double[] pos = (double[])prov.Control("PTZ_AbsoluteGetPosition", null);
+
+			Assert.Equal(new double[] { 60.0, 1.0, 2.0 }, pos);
+		}
+
+		[Fact]
 		public void IpProxyControlReturnsTheProxysAnswer()
 		{
 			FakeChannel ch = new FakeChannel();
