@@ -58,7 +58,7 @@ namespace Galvoza.SDKs.NMClientSDK
                 byte[] retVal;
                 lock (SyncRoot)
                 {
-                    retVal = Encoding.ASCII.GetBytes(m_strCmdSequence);
+                    retVal = Encoding.ASCII.GetBytes(m_strCmdSequence ?? string.Empty);
                 }
                 return retVal;
             }
