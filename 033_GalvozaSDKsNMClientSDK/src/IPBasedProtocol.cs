@@ -129,6 +129,11 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             lock (SyncRoot)
             {
+                // drop replies left over from earlier commands
+                while (m_messQueue.Dequeue(0) != null)
+                {
+                }
+
                 // get command as bytes
                 byte[] bytes = cmd.Serialise();
 

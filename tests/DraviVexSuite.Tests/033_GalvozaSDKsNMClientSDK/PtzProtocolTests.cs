@@ -232,5 +232,25 @@ namespace DraviVexSuite.Tests.ClientSdk
 			Assert.Equal(16, prov.Control("PTZ_PresetGetCount", null));
 			Assert.Equal("PTZ_PresetGetCount", PTZXMLCommand.Deserialise(ch.Sent[0]).Control);
 		}
+
+		[Fact]
+		public void IpProxyControlIsNotAnsweredByAnEarlierReply()
+		{
+			FakeChannel ch = new FakeChannel();
+			// The proxy answers every command, the move included.
+			ch.Reply = sent =>
+			{
+				PTZXMLCommand answer = new PTZXMLCommand();
+				answer.Command = PTZXMLType.Control;
+				answer.Control = PTZXMLCommand.Deserialise(sent).Control;
+				answer.Args = answer.Control == "PTZ_PresetGetCount" ? 16 : 0;
+				return answer.Serialise();
+			};
+			IPTZProvider prov = Create("ipproxy", ch);
+
+			Assert.True(prov.SetDirection(10, 0, 0));
+
+			Assert.Equal(16, prov.Control("PTZ_PresetGetCount", null));
+		}
 	}
 }
