@@ -197,6 +197,7 @@ namespace Galvoza.SDKs.NMClientSDK
 						(obj as IDisposable).Dispose();
 				}
 				cList.Clear();
+				sm_medCtrls.Clear();
 				
 				//shut down previously Initialised stuff
 				LOG.INFO_SDK("Shutting down access layer");
