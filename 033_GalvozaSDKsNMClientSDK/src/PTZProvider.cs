@@ -59,10 +59,14 @@ namespace Galvoza.SDKs.NMClientSDK
 				{
 					if (disposing && m_do != null)
 					{
-						// Only the data provider is released here; the data client is left to the
-						// container it was created with.
+						// The data provider and the data client are both released here.
 						m_do.Dispose();
 						m_do = null;
+					}
+					if (disposing && m_di != null)
+					{
+						m_di.Dispose();
+						m_di = null;
 					}
 				}
 			}
