@@ -1148,11 +1148,11 @@ namespace Galvoza.SDKs.NMClientSDK
           InputStats iStats = stats as InputStats;
           // m_inputStats is created lazily and reused, so callers keep one instance that is
           // updated in place on every read. It stays null until an input stat handler exists.
-          if (m_inputStats == null)
+          if (m_inputStats == null ||
+              (iStats.HandlerContext == STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK) != (m_inputStats is NetReceiveStatistics))
           {
-            // The concrete statistics type is chosen once, from the handler context seen on the
-            // first read. A later source with a different context still uses that first type, so
-            // the cast in the branch below can yield null.
+            // The concrete statistics type follows the current handler context. A later source
+            // with a different context gets a new instance of the matching type.
             if (iStats.HandlerContext == STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK)
               m_inputStats = new NetReceiveStatistics();
             else m_inputStats = new ReadStatistics();
