@@ -792,6 +792,11 @@ namespace Galvoza.SDKs.NMClientSDK
                             return false;
                         }
                     }
+                    else
+                    {
+                        LOG.WARN("Failed to create the decoder");
+                        return false;
+                    }
                 }
                 catch
                 { 
@@ -1176,6 +1181,8 @@ namespace Galvoza.SDKs.NMClientSDK
                         out statsRender,
                         out statsDecode);
                 }
+
+                this.UpdateDecodeStats(statsRender, statsDecode);
             }
         }
 
