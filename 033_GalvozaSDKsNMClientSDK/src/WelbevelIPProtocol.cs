@@ -360,11 +360,11 @@ namespace Galvoza.SDKs.NMClientSDK
             int nSign = Math.Sign(nDeg);
 
             nDeg = Math.Abs(nDeg);
-            if (nDeg > 90.0)
-                nDeg = 90.0;
+            if (nDeg > 48.0)
+                nDeg = 48.0;
 
-            // Clamps to 90 first, then one speed step per 6 deg/s, rounded up. For example, 10
-            // deg/s gives ceil(1.67), which is 2, and 90 or more gives 15. Any non-zero input
+            // Clamps to 48 first, then one speed step per 6 deg/s, rounded up. For example, 10
+            // deg/s gives ceil(1.67), which is 2, and 48 or more gives 8. Any non-zero input
             // gives at least 1.
             double nSpeed = Math.Ceiling(nDeg / 6.0);
 

@@ -215,6 +215,17 @@ namespace DraviVexSuite.Tests.ClientSdk
 		}
 
 		[Fact]
+		public void WelbevelPanSpeedStopsAtTheTopStep()
+		{
+			FakeChannel ch = new FakeChannel();
+			IPTZProvider prov = Create("welbevel", ch);
+
+			Assert.True(prov.SetDirection(90, 0, 0));
+
+			Assert.Equal(Hex("31 08 39"), ch.Sent[0].Skip(8).ToArray());	// START_RIGHT at speed 8
+		}
+
+		[Fact]
 		public void IpProxyControlReturnsTheProxysAnswer()
 		{
 			FakeChannel ch = new FakeChannel();
