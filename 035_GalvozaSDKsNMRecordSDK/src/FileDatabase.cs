@@ -159,7 +159,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				try
 				{
 					// ReadXml merges into the existing set. A file that fails to load leaves the
-					// set empty or partly filled, and only a log entry records it.
+					// set empty or partly filled, so a copy of that file is kept beside it.
 					m_recs.ReadXml(m_dbPath);
 					// Rows loaded from disk are marked unchanged so HasChanges does not force a
 					// rewrite right after startup.
@@ -169,6 +169,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 				{
 					LOG.ERROR("Got exception ", X);
 					LOG.WARN_SDK("Failed to load database from file");
+					string keptPath = m_dbPath + "-unreadable-" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".xml";
+					File.Copy(m_dbPath, keptPath, false);
+					LOG.WARN_SDK("Kept copy of unreadable database file as '{0}'", keptPath);
 				}
 
 			}

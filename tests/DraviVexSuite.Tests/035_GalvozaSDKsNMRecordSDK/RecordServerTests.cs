@@ -161,6 +161,27 @@ namespace DraviVexSuite.Tests.RecordServer
 		}
 
 		[Fact]
+		public void FileDatabaseKeepsACopyOfAFileItCannotReadBeforeSavingOverIt()
+		{
+			IRecDbInternal db = NewFileDatabase(new PropertyTable());
+			string id = Guid.NewGuid().ToString("N");
+			db.CreateRecording(id, "created", Path.Combine(m_dir, id + ".rec"), "/cam/video/source/1", null);
+			db.Dispose();
+
+			// a file cut short, as a power cut during a copy leaves it
+			string file = Path.Combine(m_dir, "nmrdbx.xml");
+			string text = File.ReadAllText(file);
+			string cut = text.Substring(0, text.IndexOf(id) + id.Length);
+			File.WriteAllText(file, cut);
+
+			NewFileDatabase(new PropertyTable()).Dispose();
+
+			string[] kept = Directory.GetFiles(m_dir, "nmrdbx.xml-unreadable-*");
+			Assert.Single(kept);
+			Assert.Equal(cut, File.ReadAllText(kept[0]));
+		}
+
+		[Fact]
 		public void RecDbConvertMapsRecordingsBetweenClientAndStorageRows()
 		{
 			NmrRecSet rs = new NmrRecSet();
