@@ -141,6 +141,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 					m_nWidth, m_nHeight, null, 0, transInfo, (uint)nCurrentInfo, true, m_pfnEncodedFrame, 4096);
 			}
 
+			for(int i=0; i<nCurrentInfo; i++)
+				Marshal.FreeHGlobal(transInfo[i].abData);
+
 
 			if(m_transHandle < 0)
 			{
@@ -176,11 +179,8 @@ namespace Galvoza.SDKs.NMRecordSDK
 		#region helpers
 		private void AddEncoderParamValue(EncoderInfo[] arrEncInfo, int nPos, string strName, int nValue)
 		{
-			GCHandle gchValue = GCHandle.Alloc( BitConverter.GetBytes(nValue), 
-				GCHandleType.Pinned);
-			IntPtr pByteValue = gchValue.AddrOfPinnedObject();
-			if(gchValue.IsAllocated)
-				gchValue.Free();
+			IntPtr pByteValue = Marshal.AllocHGlobal(4);
+			Marshal.WriteInt32(pByteValue, nValue);
 			
 
 			arrEncInfo[nPos] = new EncoderInfo();
@@ -356,7 +356,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                     memStream.Close();
                 }
 
-                m_nextFrameTime = m_nextFrameTime.Add(m_timeInterval);
+                m_nextFrameTime = m_nextFrameTime.Add(TimeSpan.FromTicks(m_timeInterval.Ticks * totalframes));
             }
 
             // tsDuration has already been reduced by each interval emitted in the loop, so the
