@@ -306,12 +306,17 @@ namespace Galvoza.SDKs.NMRecordSDK
             }
 
             ArrayList sourceList = new ArrayList();
+            ArrayList createdIds = new ArrayList();
 
+            try
+            {
             for (int i = 0; i < srcParams.Length; i++)
             {
+                string srcPlayId = Guid.NewGuid().ToString("N");
                 IMediaSource playbacksource = ((IPlayerInternal)this).CreatePlaybackSource(srcParams[i].MediaTarget,
-                                                       Guid.NewGuid().ToString("N"),
+                                                       srcPlayId,
                                                        srcParams[i].Params);
+                createdIds.Add(srcPlayId);
                 KeyValuePair<string, IMediaSource> oPair = new KeyValuePair<string, IMediaSource>(srcParams[i].StreamID, playbacksource);
                 sourceList.Add(oPair);
             }
@@ -339,6 +344,15 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                     return mserv;
                 }
+            }
+            }
+            catch
+            {
+                foreach (string createdId in createdIds)
+                {
+                    ((INmrPlayer)this).DeleteSession(createdId);
+                }
+                throw;
             }
         }
 
