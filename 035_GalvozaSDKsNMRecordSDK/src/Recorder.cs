@@ -1559,6 +1559,19 @@ namespace Galvoza.SDKs.NMRecordSDK
             }
             catch (Exception)
             {
+                // Close encoded file
+                if (sink != null)
+                {
+                    try
+                    {
+                        Router.SendCommand(new AccCmd("stop", sinkTarget));
+                    }
+                    catch (Exception e)
+                    {
+                        LOG.WARN("Failed to stop the file export sink", e);
+                    }
+                }
+
                 if (multiSrc != null)
                 {
                     try
@@ -1570,6 +1583,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         multiSrc = null;
                     }
                 }
+                throw;
             }
 
             if (multiSrc != null)
@@ -1878,21 +1892,24 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Start streaming to the sink
 				src.StartStreaming();
-
-				// Close encoded file
-				startCmd = new AccCmd("stop", sinkTarget);
-
-				try
-				{
-					Router.SendCommand(startCmd);
-				}
-				catch (Exception e)
-				{
-					LOG.WARN("Failed to stop the file export sink", e);
-				}
 			}
 			finally
 			{
+				// Close encoded file
+				if (sinkTarget != null)
+				{
+					AccCmd stopCmd = new AccCmd("stop", sinkTarget);
+
+					try
+					{
+						Router.SendCommand(stopCmd);
+					}
+					catch (Exception e)
+					{
+						LOG.WARN("Failed to stop the file export sink", e);
+					}
+				}
+
                 try
                 {
                     // Remove the new transcoding (cancelable) session
