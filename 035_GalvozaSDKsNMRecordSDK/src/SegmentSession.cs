@@ -286,6 +286,8 @@ namespace Galvoza.SDKs.NMRecordSDK
                                 if (this.m_mediaFile.Mode == FileAccess.Read)
                                     break;  //Something bad is going on.  For opelike reads, this means we have reached the live edge
 
+                                if (wLastSampleID != nCurSampleID)
+                                    retries = 0;
                                 if (wLastSampleID == nCurSampleID)
                                     if (++retries > 4)
                                     {
