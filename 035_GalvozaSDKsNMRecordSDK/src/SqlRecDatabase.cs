@@ -204,12 +204,11 @@ namespace Galvoza.SDKs.NMRecordSDK
 			catch (Exception ex)
 			{
 				// Any connection or query failure is wrapped as an ArgumentException on
-				// connectStr. The message includes the full connection string.
+				// connectStr. The message does not include the connection string.
 				ArgumentException rex =
 					new ArgumentException("Unable to connect to the database.\n" +
 					ex.Message +
-					"\nPlease check your connection string:\n" +
-					connectStr,
+					"\nPlease check your connection string.",
 					"connectStr", ex);
 				LOG.ERROR_SDK(rex.Message);
 				throw rex;
@@ -1379,12 +1378,11 @@ namespace Galvoza.SDKs.NMRecordSDK
 					sourceNameRow.Value = sourceTarget;
 					dataSet.RecordParams.AddRecordParamsRow(sourceNameRow);
 
-					// The param is inserted when absent and updated only when its stored value is
-					// null. An existing non-null Source.string is left unchanged, even if
-					// sourceTarget differs.
+					// The param is inserted when absent and updated when its stored value
+					// differs from sourceTarget.
 					if( !oldSourceExists )
 						this.InsertParams(sqlTrans.Connection, sqlTrans, dataSet.RecordParams);
-					else if( sourceParamValue == null )
+					else if( sourceParamValue != sourceTarget )
 						this.UpdateParams(sqlTrans.Connection, sqlTrans, dataSet.RecordParams, ValueAlias);
 
 					sqlTrans.Commit();
@@ -1467,6 +1465,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					if( sqlTrans != null )
 						sqlTrans.Rollback();
 					LOG.ERROR_EX("Unable to complete recording with ID {0}: {1}",id, ex.Message);
+					throw;
 				}
 				finally
 				{
