@@ -159,7 +159,7 @@ namespace Galvoza.Welvara
 						mPacket.Type |= PacketType.PKT_PFRAME;
 						break;
 					// PFrame
-					case 0x10:
+					case 2:
 						mPacket.Type |= PacketType.PFrame;
 						break;
 					default:
