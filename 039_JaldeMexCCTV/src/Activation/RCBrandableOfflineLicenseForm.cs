@@ -335,7 +335,7 @@ namespace JaldeMex.CCTV.Activation
             dlgSave.Title = Resources.OfflineLicFormSaveDataLocMsg;
             // The dialog starts from the folder and name currently in the text box, so a typed
             // path is honoured.
-            dlgSave.InitialDirectory = Path.GetDirectoryName(m_textDataLocation.Text);
+            dlgSave.InitialDirectory = String.IsNullOrEmpty(m_textDataLocation.Text) ? String.Empty : Path.GetDirectoryName(m_textDataLocation.Text);
             dlgSave.FileName = Path.GetFileName(m_textDataLocation.Text);
             if (dlgSave.ShowDialog(this) == DialogResult.OK)
             {
@@ -353,7 +353,7 @@ namespace JaldeMex.CCTV.Activation
             dlgLICFile.DefaultExt = ".ral";
             dlgLICFile.Filter = String.Format(Resources.OfflineLicFormLicFileFilter, "*.ral", "*.*");
             dlgLICFile.Title = Resources.OfflineLicFormCopyLicFileMsg;
-            dlgLICFile.InitialDirectory = Path.GetDirectoryName(m_licenseCopyFrom.Text);
+            dlgLICFile.InitialDirectory = String.IsNullOrEmpty(m_licenseCopyFrom.Text) ? String.Empty : Path.GetDirectoryName(m_licenseCopyFrom.Text);
             // Selecting a file only updates the text box. Nothing is read until the license is
             // saved.
             dlgLICFile.FileName = Path.GetFileName(m_licenseCopyFrom.Text);
