@@ -861,7 +861,7 @@ namespace JaldeMex.CCTV.Client
             {
                 foreach (String srcFile in sourcefiles)
                 {
-                    File.Copy(srcFile, Path.Combine(destFolder, Path.GetFileName(srcFile)));
+                    File.Copy(srcFile, Path.Combine(destFolder, Path.GetFileName(srcFile)), true);
                 }
             }
         }
@@ -953,8 +953,8 @@ namespace JaldeMex.CCTV.Client
         }
 
         /// <summary>
-        /// Throws when the key is absent; ExportRecording calls this in finally even when
-        /// AddActiveExport failed, so that path always logs a removal error.
+        /// Throws when the key is absent; ExportRecording calls this in finally only when
+        /// AddActiveExport succeeded.
         /// </summary>
         private void RemoveActiveExport(RCDevRecExportRequest request)
         {
@@ -1036,10 +1036,12 @@ namespace JaldeMex.CCTV.Client
             if (exportInfo.ExportURI != null)
                 exportParams.Add(new RCParam("PelviVel.Export.Param.ExportTarget.String", exportInfo.ExportURI));
 
+            bool bAdded = false;
             try
             {
                 //Add the new export to the list of active exports
                 AddActiveExport(request, recExport);
+                bAdded = true;
 
                 exportStatus = recExport.ExportRecordingClip(request, exportInfo, progressHandler, progUsrParam, exportParams.ToArray());
 
@@ -1055,14 +1057,13 @@ namespace JaldeMex.CCTV.Client
                 {
                     exportStatus = ExportStatus.Busy;
                 }
-                // request.Device is dereferenced here even though the lines above allow it to be
-                // null; a null device would throw from inside the catch.
-                String strErrMsg = String.Format("Failed to start export for: {0}:{1}", request.Device.FullName, e.Message);
+                // request.Device may be null here, so the device name is used in that case.
+                String strErrMsg = String.Format("Failed to start export for: {0}:{1}", request.Device == null ? request.DeviceName : request.Device.FullName, e.Message);
                 LOG.ERROR(true, strErrMsg);
             }
             catch (Exception exp)
             {
-                String strErrMsg = String.Format("Failed to export for: {0}:{1}", request.Device.FullName, exp.Message);
+                String strErrMsg = String.Format("Failed to export for: {0}:{1}", request.Device == null ? request.DeviceName : request.Device.FullName, exp.Message);
                 LOG.ERROR(true, strErrMsg);
             }
             finally
@@ -1070,7 +1071,8 @@ namespace JaldeMex.CCTV.Client
                 try
                 {
                     //Remove the active export from the list
-                    RemoveActiveExport(request);
+                    if (bAdded)
+                        RemoveActiveExport(request);
                 }
                 catch (Exception exp)
                 {
@@ -1571,7 +1573,7 @@ namespace JaldeMex.CCTV.Client
                     {
                         bRet = true;
                         // Wakes StartExporting, which is blocked in Monitor.Wait on the same lock;
-                        // this is the only place that releases it, so any path that leaves a
+                        // this method is the only one that releases it, so any path that leaves a
                         // request stranded outside all three lists would hang the package export.
                         Monitor.Pulse(m_listLock);
                     }
@@ -1587,8 +1589,8 @@ namespace JaldeMex.CCTV.Client
                                 {
                                     // Each handler must return a progress handler because
                                     // ExportRecording rejects a null one; with no subscriber this
-                                    // call throws, the exception is swallowed below and the
-                                    // request is dropped from every list.
+                                    // call throws, and the request is logged and completed as
+                                    // Crashed below.
                                     RCProgressHandler progressHandler = m_OnBeforeExportRequest(request);
                                     AsyncCallback callback = new AsyncCallback(this.OnExportRecordingComplete);
 
@@ -1614,6 +1616,9 @@ namespace JaldeMex.CCTV.Client
                                 catch (Exception exp)
                                 {
                                     String exceptionMessage = exp.Message;
+                                    LOG.ERROR(true, "Failed to start export of recording {0}: {1}", request.RecID, exceptionMessage);
+                                    request.ExportStatus = ExportStatus.Crashed;
+                                    m_complete.Add(request);
                                 }
                             }
                             else
@@ -1625,6 +1630,11 @@ namespace JaldeMex.CCTV.Client
                         // Requests that were started or failed to start are dropped here; only the
                         // held-back Busy ones remain queued.
                         this.m_toStart = exportReqList;
+                        if (m_toStart.Count == 0 && m_active.Count == 0)
+                        {
+                            bRet = true;
+                            Monitor.Pulse(m_listLock);
+                        }
 
                         // When everything left is waiting and nothing is running, no completion
                         // callback will trigger another pass, so the timer is armed to retry after
@@ -1667,10 +1677,11 @@ namespace JaldeMex.CCTV.Client
                 lock (m_listLock)
                 {
                     //Process the export list
-                    ProcessExportList();
+                    bool bDone = ProcessExportList();
 
                     //Wait till all the exports are complete
-                    Monitor.Wait(m_listLock);
+                    if (!bDone)
+                        Monitor.Wait(m_listLock);
                 }
 
                 //Mark the status as crashed if any of the export was crashed

@@ -344,5 +344,36 @@ namespace DraviVexSuite.Tests.Client
 					Directory.Delete(dir, true);
 			}
 		}
+
+		[Fact]
+		public void ExportRecordingPackage_ReturnsCrashedForARequestWithNoBeforeExportHandler()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "cctv-package-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				using (Session s = new Session())
+				{
+					s.Login();
+					RCDeviceClient devices = s.Service<RCDeviceClient>(typeof(IRCDeviceManager));
+					RCDevice camera = new RCDevice("cam1", RCDevConst.Types.Camera, "target", "Camera 1", "", null, null);
+					RCDevRecExportRequest request = new RCDevRecExportRequest("rec1", RCDevRecExportRequest.ExportTypeRaw,
+						null, camera, "Camera 1", "Site A", null);
+					RCExportPackageRequest package = new RCExportPackageRequest("package", "", dir, new[] { request });
+
+					ExportStatus? status = null;
+					Thread t = new Thread(() => status = devices.ExportRecordingPackage(package, null, null, null, null, null));
+					t.IsBackground = true;
+					t.Start();
+
+					Assert.True(t.Join(10000), "package export did not return");
+					Assert.Equal(ExportStatus.Crashed, status);
+				}
+			}
+			finally
+			{
+				if (Directory.Exists(dir))
+					Directory.Delete(dir, true);
+			}
+		}
 	}
 }
