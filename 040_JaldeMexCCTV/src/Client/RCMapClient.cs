@@ -234,12 +234,12 @@ namespace JaldeMex.CCTV.Client
 		public IAsyncResult BeginDownloadMapset(string mapsetID, string filename, AsyncCallback callback, object asyncState)
 		{ return this.BeginInvoke("DownloadMapset", new object[] { mapsetID, filename }, callback, asyncState); }
 		/// <summary>
-		/// OpenWrite does not truncate, so a longer existing file keeps its old trailing bytes past
-		/// the downloaded data.
+		/// Create truncates an existing file, so no old trailing bytes remain past the downloaded
+		/// data.
 		/// </summary>
 		public void DownloadMapset(string mapsetID, string filename)
 		{
-			using(FileStream fs = File.OpenWrite(filename))
+			using(FileStream fs = File.Create(filename))
 			{
 				// The whole mapset arrives as one array held in memory before writing.
 				byte[] info =  this.Service.DownloadMapset(Token, mapsetID);
