@@ -483,14 +483,14 @@ namespace JaldeMex.CCTV.Client
            {
               // Aims two seconds before expiry, so the renewal reaches the server before the lease
               // ends. For example, expiry at 12:00:10 UTC with a 3 s offset gives a time of
-              // 12:00:08 − 3 s = 12:00:05.
+              // 12:00:08 + 3 s = 12:00:11.
               DateTime schedTime = lease.ExpiryUtc.AddSeconds(-2);
               
               // Server time is not synchronous with the client ( by reason of
               // syncronisation ) and networking delays.  To temper that effect 
               // we adjust the schedule time by the difference in the last
               // polling known on the server and the client
-              schedTime = schedTime.Subtract(this.m_serverTimeOffset);
+              schedTime = schedTime.Add(this.m_serverTimeOffset);
 
               // Leases that do not expire are never scheduled, so they are kept until they are
               // dropped or the client logs out.
@@ -885,6 +885,9 @@ namespace JaldeMex.CCTV.Client
                   // initial event poll before we start the timer
                   OnPollTimer(null);
 
+                  if (!IsLoggedIn)
+                      throw new InvalidOperationException("Initial poll of the server failed");
+
                   m_pollTimer = new System.Threading.Timer(OnPollTimer, null, 
                       TimeSpan.FromSeconds(PollSeconds),
                       TimeSpan.FromSeconds(PollSeconds));
@@ -944,8 +947,8 @@ namespace JaldeMex.CCTV.Client
         }
 
         /// <summary>
-        /// Lease holders are told of loss, but the leases are not dropped on the server, and
-        /// m_leases and any scheduled renewals are not cleared. Shutdown is only called on clients
+        /// Lease holders are told of loss, but the leases are not dropped on the server. m_leases
+        /// is cleared, so any scheduled renewals find nothing. Shutdown is only called on clients
         /// held in the client-type table. The tables are cleared before the server logout, and the
         /// user state is cleared whether or not that logout succeeds.
         /// </summary>
@@ -963,7 +966,8 @@ namespace JaldeMex.CCTV.Client
 
                 // Disposing the timer does not wait for a callback that is already running. A poll
                 // in flight may still go ahead, but it sees IsLoggedIn false on the next tick.
-                m_pollTimer.Dispose();
+                if (m_pollTimer != null)
+                    m_pollTimer.Dispose();
                 m_pollTimer = null;
 
                 foreach (LeaseInfo i in m_leases.Values)
@@ -977,6 +981,7 @@ namespace JaldeMex.CCTV.Client
                         LOG.WARN(true, "Failed to drop lease: {0}", e);
                     }
                 }
+                m_leases.Clear();
 
                 foreach (var service in m_clientsByClientType.Values)
                 {

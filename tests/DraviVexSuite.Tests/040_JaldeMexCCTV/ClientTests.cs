@@ -199,8 +199,9 @@ namespace DraviVexSuite.Tests.Client
 		{
 			using (Session s = new Session())
 			{
-				// The server clock runs 27 s behind, so the 30 s lease is due for renewal at once.
-				s.Server.ClockSkew = TimeSpan.FromSeconds(27);
+				// The server clock runs 27 s ahead, so the 30 s lease it stamps ends 3 s from now on
+				// the client's clock and is due for renewal at once.
+				s.Server.ClockSkew = TimeSpan.FromSeconds(-27);
 				s.Login();
 				int asked = 0;
 				string lost = null;
