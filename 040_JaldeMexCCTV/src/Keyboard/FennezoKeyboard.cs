@@ -420,8 +420,9 @@ namespace JaldeMex.CCTV.Keyboard
 
         private void ReadData(byte[] buf, ref int offset, int count)
         {
-            if (m_serial.IsOpen)
-                offset += m_serial.Read(buf, offset, count);
+            int end = offset + count;
+            while (m_serial.IsOpen && offset < end)
+                offset += m_serial.Read(buf, offset, end - offset);
         }
 
         private void PurgeData()
@@ -478,8 +479,8 @@ namespace JaldeMex.CCTV.Keyboard
                 switch (cmd)
                 {
                     case KeyCode.SW_VER:
-                        // The follow-up reads are single calls, so a short read leaves the
-                        // checksum running over fewer bytes than it should.
+                        // The follow-up reads wait for every requested byte, so the checksum
+                        // runs over the whole message.
                         ReadData(buf, ref offset, 2);
                         Checksum(buf, 0, offset);
                         break;
@@ -495,9 +496,8 @@ namespace JaldeMex.CCTV.Keyboard
                         // bits, so 0x2B means screen 5, key 3.
                         int screen  = buf[2] >> 3;
                         int key     = buf[2] & (int)0x07;
-                        // Key takes (screen, key), but the values are passed here as (key,
-                        // screen).
-                        OnKeyPressed(new Key(key, screen), isReleased);
+                        // Key takes (screen, key).
+                        OnKeyPressed(new Key(screen, key), isReleased);
                         break;
                     case KeyCode.NO_CHANGE:
                         ReadData(buf, ref offset, 1);
