@@ -78,9 +78,15 @@ namespace JaldeMex.CCTV
         /// <param name="asyncResult"></param>
         private void OnDeviceGot(IAsyncResult asyncResult)
         {
-            // DeviceClient is looked up again here. If the client logged out in the meantime, this
-            // call fails on a null reference.
-            RCDevice device = DeviceClient.EndGetDeviceInfo(asyncResult);
+            // DeviceClient is looked up again here. If the client logged out in the meantime, the
+            // result is dropped.
+            Client.RCDeviceClient client = DeviceClient;
+            if (client == null)
+            {
+                return;
+            }
+
+            RCDevice device = client.EndGetDeviceInfo(asyncResult);
             if (device == null)
             {
                 return;
