@@ -178,15 +178,7 @@ namespace Galvoza.Lorvalia
                             m_sched = null;
                             m_schedArgs = null;
                         }
-                        if (m_ctrlConn != null)
-                        {
-                            try
-                            {
-                                LOG.INFO_SDK("Closing control connection to PTZ {0}", m_dest);
-                                m_ctrlConn.Dispose();
-                            }
-                            finally { m_ctrlConn = null; }
-                        }
+                        CloseControlConnection();
                     }
                     m_disposed = true;
                 }
@@ -221,17 +213,23 @@ namespace Galvoza.Lorvalia
                     m_sched.Cancel(m_schedArgs);
                     m_schedArgs = null;
                 }
-                if (m_ctrlConn != null)
-                {
-                    try
-                    {
-                        LOG.INFO_SDK("Closing control connection to PTZ {0}", m_dest);
-                        m_ctrlConn.Dispose();
-                    }
-                    finally { m_ctrlConn = null; }
-                }
+                CloseControlConnection();
             }
             return false;
+        }
+
+        /// <summary>Disposes the control connection, if there is one</summary>
+        private void CloseControlConnection()
+        {
+            if (m_ctrlConn != null)
+            {
+                try
+                {
+                    LOG.INFO_SDK("Closing control connection to PTZ {0}", m_dest);
+                    m_ctrlConn.Dispose();
+                }
+                finally { m_ctrlConn = null; }
+            }
         }
 
         /// <summary>Callback for transmitting PTZ data</summary>

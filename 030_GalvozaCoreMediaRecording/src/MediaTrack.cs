@@ -1222,8 +1222,6 @@ namespace Galvoza.Core.Media.Recording
 				LOG.ERROR(exception.ToString());
 				throw new System.IO.IOException("MediaTrack::GetSampleFileOffset - unable to compute sample offset.", exception);
 			}
-
-			return 0;
 		}
 		
 		

@@ -87,7 +87,7 @@ namespace DraviVexSuite.Tests.Linnburn
 		}
 
 		[Fact]
-		public void LiveSource_StreamClosedByTheCamera_EndsItsParseThread()
+		public void LiveSource_StreamClosedByTheCamera_EndsItsParseThread_AndReconnectsOnTheNextStart()
 		{
 			using (PushCamera cam = new PushCamera())
 			{
@@ -105,33 +105,8 @@ namespace DraviVexSuite.Tests.Linnburn
 						thread = (Thread)src.GetType().GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(src);
 					Assert.NotNull(thread);
 					Assert.True(thread.Join(TimeSpan.FromSeconds(20)));
-				}
-				finally
-				{
-					src.DetachMediaSink(sink);
-					((IDisposable)src).Dispose();
-				}
-			}
-		}
 
-		[Fact]
-		public void LiveSource_StreamClosedByTheCamera_ReconnectsOnTheNextStart()
-		{
-			using (PushCamera cam = new PushCamera())
-			{
-				LBAccess access = new LBAccess();
-				string strTarget = "/" + cam.Address + "/video/source/mjpeg/0";
-				Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
-				Sink sink = new Sink();
-				IMediaSource src = access.GetMediaSource(strTarget);
-				src.AttachMediaSink(sink);
-				try
-				{
-					// the camera sends its 20 frames and closes the connection
-					Thread thread = null;
-					for (int i = 0; i < 200 && thread == null; i++, Thread.Sleep(50))
-						thread = (Thread)src.GetType().GetField("m_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(src);
-					Assert.True(thread.Join(TimeSpan.FromSeconds(20)));
+					// the next start connects to the camera again
 					Assert.True(access.SendCommand(new AccCmd("start", strTarget)).Success);
 					for (int i = 0; i < 100 && cam.Requests.Length < 2; i++)
 						Thread.Sleep(50);
