@@ -253,6 +253,8 @@ namespace JaldeMex.CCTV.Export
 			// Kept in an instance field and passed to every progress update. Exports running at
 			// the same time on one instance would share this value.
 			m_userParam = progUserParam;
+			m_expStatus = default(ExportStatus);
+			m_evComplete.Reset();
 
 			for (int i = 0; i < exportParams.Length; i++)
 			{
@@ -408,9 +410,9 @@ namespace JaldeMex.CCTV.Export
 			}
 			finally
 			{
-				// The client is disposed on every path, but m_expClient still refers to it
-				// afterwards.
+				// The client is disposed on every path, and m_expClient is cleared afterwards.
 				m_expClient.Dispose();
+				m_expClient = null;
 			}
 
 			return m_expStatus;
@@ -426,7 +428,9 @@ namespace JaldeMex.CCTV.Export
 			// The status is set before the event, so the thread released from WaitOne returns
 			// Cancelled.
 			m_expStatus = ExportStatus.ExportCancelled;
-			m_expClient.CancelExport();
+			ExportClient client = m_expClient;
+			if (client != null)
+				client.CancelExport();
 
 			m_evComplete.Set();
 			return m_expStatus;
