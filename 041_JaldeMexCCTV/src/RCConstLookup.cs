@@ -316,9 +316,11 @@ namespace JaldeMex.CCTV
 			{
 				input = constantValue;
 
-				// Only one suffix is stripped. "A.Count.String" falls back to "Count", but
-				// "A.Count.String.Plural" falls back to "String".
-				if (IsPlural(input) || IsParamName(input))
+				// The plural suffix and then a parameter-type suffix are stripped, so both
+				// "A.Count.String" and "A.Count.String.Plural" fall back to "Count".
+				if (IsPlural(input))
+					input = RemoveLastToken(input);
+				if (IsParamName(input))
 					input = RemoveLastToken(input);
 
 				temp = RCConstLookup.GetLastToken(input);
