@@ -1,6 +1,7 @@
 using System;
 using Galvoza.NetMedEx.Utility;
 using JaldeMex.CCTV.Discovery;
+using System.Globalization;
 using System.Net;
 using System.Threading;
 
@@ -249,9 +250,14 @@ namespace JaldeMex.CCTV.ServerPool
                     LOG.DEBUG(true, "Starting a new election");
                     StartElection();
                 }
-                // The vote text comes from double.ToString() on the sender and is parsed here with
-                // the current culture. Both ends are assumed to format decimals the same way.
-                double vote = Convert.ToDouble(cmd.CommandData);
+                // The vote text is formatted with the invariant culture on the sender and is parsed
+                // here the same way. A vote that is not a number is ignored.
+                double vote;
+                if(!double.TryParse(cmd.CommandData, NumberStyles.Float, CultureInfo.InvariantCulture, out vote))
+                {
+                    LOG.WARN(true, "Ignoring unreadable election vote: {0}", cmd.CommandData);
+                    return;
+                }
                 // On an exact tie, the first vote received is kept.
                 if(vote > m_highestVote)
                 {
@@ -331,7 +337,7 @@ namespace JaldeMex.CCTV.ServerPool
                 m_currentWinner = LocalAddress;
                 m_highestVote = m_weighting + m_random.NextDouble();
                 LOG.INFO(true, "Sending election vote: {0}", m_highestVote);
-                SendCommand(ElectionVote, m_highestVote.ToString(), null);
+                SendCommand(ElectionVote, m_highestVote.ToString("R", CultureInfo.InvariantCulture), null);
                 CallEventAsync(ElectionEvent);
             }
         }
