@@ -18,11 +18,11 @@ namespace JaldeMex.CCTV
         private const string RegexGroupIdParamFormat =
             "^(?<baseRoot>{0})\\.(?<groupId>[a-zA-Z0-9]*)\\.(?<type>String)$";
         /// <summary>
-        /// The type part matches exactly two characters (an uppercase letter plus one more), so a
-        /// longer type name such as "String" does not match.
+        /// The type part matches an uppercase letter followed by any letters or digits, so a
+        /// longer type name such as "String" matches.
         /// </summary>
         private const string RegexParamInGroupFormat =
-            "^(?<baseRoot>{0})\\.(?<groupId>{1})\\.(?<name>([a-zA-Z0-9]*\\.)*[a-zA-Z0-9]*)\\.(?<type>[A-Z][a-zA-Z0-9])$";
+            "^(?<baseRoot>{0})\\.(?<groupId>{1})\\.(?<name>([a-zA-Z0-9]*\\.)*[a-zA-Z0-9]*)\\.(?<type>[A-Z][a-zA-Z0-9]*)$";
 
         /// <summary>
         /// Gets if the completely qualified parameter name matches the specified group ID
