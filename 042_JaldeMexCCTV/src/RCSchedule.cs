@@ -398,7 +398,8 @@ namespace JaldeMex.CCTV
             {
                // The end bound is exclusive. Sunday has no upper bound, so periods starting up to
                // the seven-day limit are included.
-               if (StartDay == DayOfWeek.Sunday || m_periods[i].StartOffset < toEndDate)
+               if (StartDay == DayOfWeek.Sunday || EndDay == RCSchedule.EndOfWeek ||
+                   m_periods[i].StartOffset < toEndDate)
                {
                   // When false, each offset is rebased to StartDay's midnight. For example, a
                   // Tuesday 1.08:00 period becomes 08:00.
