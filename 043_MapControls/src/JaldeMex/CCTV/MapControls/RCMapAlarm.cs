@@ -100,6 +100,8 @@ namespace JaldeMex.CCTV.MapControls
                 // no image, while an empty one is still passed to LoadImage.
                 if (m_activeImage != null)
                 {
+                    if (m_pictureBox.Image == m_activeImage)
+                        m_pictureBox.Image = null;
                     m_activeImage.Dispose();
                     m_activeImage = null;
                 }
@@ -123,6 +125,8 @@ namespace JaldeMex.CCTV.MapControls
                 m_flashUrl = value;
                 if (m_flashImage != null)
                 {
+                    if (m_pictureBox.Image == m_flashImage)
+                        m_pictureBox.Image = null;
                     m_flashImage.Dispose();
                     m_flashImage = null;
                 }
@@ -145,6 +149,8 @@ namespace JaldeMex.CCTV.MapControls
                 m_inactiveUrl = value;
                 if (m_inactiveImage != null)
                 {
+                    if (m_pictureBox.Image == m_inactiveImage)
+                        m_pictureBox.Image = null;
                     m_inactiveImage.Dispose();
                     m_inactiveImage = null;
                 }
