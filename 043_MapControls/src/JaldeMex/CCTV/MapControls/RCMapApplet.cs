@@ -106,7 +106,8 @@ namespace JaldeMex.CCTV.MapControls
 
 			// BeginInvoke runs the listener on a thread-pool thread, not the UI thread. The
 			// delegate is passed as state so the callback can call EndInvoke on it.
-			click.BeginInvoke(OnInvoked, click);
+			foreach (MethodInvoker listener in click.GetInvocationList())
+				listener.BeginInvoke(OnInvoked, listener);
 		}
 
 		private void OnClick(object sender, EventArgs e)
@@ -114,7 +115,8 @@ namespace JaldeMex.CCTV.MapControls
 			var click = m_oClick;
 			if (click == null) return;
 
-			click.BeginInvoke(OnInvoked, click);
+			foreach (MethodInvoker listener in click.GetInvocationList())
+				listener.BeginInvoke(OnInvoked, listener);
 		}
 
 		private void OnInvoked(IAsyncResult asyncResult)
@@ -148,9 +150,8 @@ namespace JaldeMex.CCTV.MapControls
 			try
 			{
 				using (WebClient wc = new WebClient())
-				using (Stream stream = wc.OpenRead(GetResourceUrl(url)))
 				{
-					return Image.FromStream(stream);
+					return Image.FromStream(new MemoryStream(wc.DownloadData(GetResourceUrl(url))));
 				}
 			}
 			catch (Exception e)
