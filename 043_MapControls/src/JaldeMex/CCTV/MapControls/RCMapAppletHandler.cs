@@ -145,10 +145,9 @@ namespace JaldeMex.CCTV.MapControls
             {
                 foreach (RCMapAppletHandler h in sm_handlers.Values)
                 {
-                    // This is a substring match and the first hit wins, so an objID of "1" can
-                    // return the handler whose ID is "12". Dictionary order is unspecified, so
-                    // which handler wins is not fixed.
-                    if (h.ObjectID.Contains(objID))
+                    // This is an exact match and the first hit wins. Dictionary order is
+                    // unspecified, so if several handlers share an ID, which one wins is not fixed.
+                    if (string.Equals(h.ObjectID, objID))
                         return h;
                 }
             }
