@@ -82,11 +82,11 @@ namespace JaldeMex.CCTV.MapControls
 				// The rectangle is inset by half the width, so a width of 1 starts it at 0.5.
 				float offsetX = m_width / 2;
 				float offsetY = m_width / 2;
-				float width = Width - offsetX;
-				float height = Height - offsetY;
+				float width = img.Width - m_width;
+				float height = img.Height - m_width;
 
 				using (Graphics g = Graphics.FromImage(img))
-				using (Pen pen = new Pen(m_highlightColor, 4))
+				using (Pen pen = new Pen(m_highlightColor, m_width))
 					g.DrawRectangle(pen, offsetX, offsetY, width, height);
 
 				m_image = BackgroundImage;
@@ -131,7 +131,7 @@ namespace JaldeMex.CCTV.MapControls
 		{
 			// The alpha channel is dropped, so the outline is always opaque.
 			m_highlightColor = Color.FromArgb(color.R, color.G, color.B);
-			m_width = Math.Min(1, width);
+			m_width = Math.Max(1, width);
 			m_highlightReq = true;
 		}
 
