@@ -343,7 +343,9 @@ namespace JaldeMex.CCTV.Server
                 int pos = 0;
                 while ((pos = m_url.IndexOf(URLEncChar, pos)) != -1)
                 {
+                    int start = pos;
                     m_url = m_url.Substring(0, pos) + Uri.HexUnescape(m_url, ref pos) + m_url.Substring(pos);
+                    pos = start + 1;
                 }
 
                 m_protocol = tokens[2];
@@ -396,6 +398,7 @@ namespace JaldeMex.CCTV.Server
                 // Validation runs even when the stream ended before the blank line.
                 if (!m_server.ValidateHeaders (m_url, m_headers))
                 {
+                    WriteForbidden();
                     return false;
                 }
 
@@ -622,11 +625,21 @@ namespace JaldeMex.CCTV.Server
                     // Removed from the server's count first, so the load limits no longer include
                     // this connection even if the closes that follow throw.
                     m_server.ReqProcRemove(this);
-                    m_sr.Close();
-                    m_sw.Close();
-                    m_ns.Close();
-                    m_sock.Shutdown(SocketShutdown.Both);
-                    m_sock.Close();
+                    try
+                    {
+                        if (m_sr != null) m_sr.Close();
+                        if (m_sw != null) m_sw.Close();
+                        if (m_ns != null) m_ns.Close();
+                        m_sock.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception e)
+                    {
+                        LOG.WARN (false, "Exception caught while closing HTTP connection: {0}", e.Message);
+                    }
+                    finally
+                    {
+                        m_sock.Close();
+                    }
                 }
             }
         }

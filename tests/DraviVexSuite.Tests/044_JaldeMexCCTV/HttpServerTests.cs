@@ -79,6 +79,15 @@ namespace DraviVexSuite.Tests.Mapping
         }
 
         [Fact]
+        public void ServesPageWhoseNameHasEscapes()
+        {
+            File.WriteAllText(Path.Combine(m_docRoot, "site", "floor 1 plan.htm"), "floor");
+            byte[] body;
+            Assert.StartsWith("HTTP/1.0 200 OK", Get("GET /site/floor%201%20plan.htm HTTP/1.0", out body));
+            Assert.Equal("floor", Encoding.ASCII.GetString(body));
+        }
+
+        [Fact]
         public void RefusesWhatItDoesNotServe()
         {
             byte[] body;

@@ -85,9 +85,9 @@ namespace DraviVexSuite.Tests.Mapping
                     string response = Get(port, page, boss);
                     Assert.StartsWith("HTTP/1.0 200", response);
                     Assert.Contains("dev-cam-1", response);
-                    // A refused request gets no answer: the connection ends at the read timeout.
-                    Assert.Equal("", Get(port, page, op));
-                    Assert.Equal("", Get(port, page, null));
+                    // A refused request is answered with 403.
+                    Assert.StartsWith("HTTP/1.0 403", Get(port, page, op));
+                    Assert.StartsWith("HTTP/1.0 403", Get(port, page, null));
                 }
             }
             finally
