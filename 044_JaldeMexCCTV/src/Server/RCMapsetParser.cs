@@ -67,7 +67,7 @@ namespace JaldeMex.CCTV.Server
                         Directory.CreateDirectory(folder);
                     }
                     using (Stream instream = zipFile.GetInputStream(entry))
-                    using (FileStream outstream = File.OpenWrite(path))
+                    using (FileStream outstream = File.Create(path))
                     {
                         byte[] buffer = new byte[4096];
                         int read;
@@ -170,6 +170,11 @@ namespace JaldeMex.CCTV.Server
 				foreach (XmlNode node in items)
 				{
 					string objname = node.SelectNodes("@classid")[0].Value;
+					if (objname.Length <= MapControlDllName.Length)
+					{
+						LOG.WARN(true, "HTML object classid '{0}' has no type name. Skipping node.", objname);
+						continue;
+					}
 					objname = objname.Substring(MapControlDllName.Length + 1);
 					// Use "standard"/current Map control assembly namespace for icons in service messages
 					if (objname == MapAlarmTypeName)

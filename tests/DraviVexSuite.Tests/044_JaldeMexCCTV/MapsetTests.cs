@@ -166,5 +166,18 @@ namespace DraviVexSuite.Tests.Mapping
             Assert.Throws<ArgumentException>(() => RCMapsetParser.ExtractMapset(evil, folder));
             Assert.False(File.Exists(Path.Combine(m_dir, "escaped.htm")));
         }
+
+        [Fact]
+        public void Extract_OverAnEarlierMapset_LeavesNoOldBytes()
+        {
+            string folder = Path.Combine(m_dir, "upload");
+            string first = Path.Combine(m_dir, "a.mapset"), second = Path.Combine(m_dir, "b.mapset");
+            File.WriteAllBytes(first, MapsetFiles.Zip("index.htm", "a longer first page"));
+            File.WriteAllBytes(second, MapsetFiles.Zip("index.htm", "short"));
+
+            RCMapsetParser.ExtractMapset(first, folder);
+            RCMapsetParser.ExtractMapset(second, folder);
+            Assert.Equal("short", File.ReadAllText(Path.Combine(folder, "index.htm")));
+        }
     }
 }
