@@ -96,6 +96,12 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
 
 		protected override void Dispose(bool isDisposing)
 		{
+			if (isDisposing && m_timer != null)
+			{
+				m_timer.Stop();
+				m_timer.Elapsed -= new ElapsedEventHandler(OnTimerTick);
+				m_timer.Dispose();
+			}
 			if (isDisposing && m_logic != null)
 			{
 				m_logic.Dispose();
