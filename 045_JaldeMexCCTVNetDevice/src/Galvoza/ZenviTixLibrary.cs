@@ -180,9 +180,9 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
                 string nvrProgressID = GetNVRProgressID(progressID);
 
                 ZenviTixExportInfo exportInfo = NvrServer.CancelExport(nvrProgressID);
-                // The returned export is rebuilt from the recording the NVR reports for the
-                // cancelled export, not from the request.
-                RCDevRec rec = GetRecording(exportInfo.Recording.RecID);
+                // The returned export is rebuilt from the recording named in the request, using
+                // the file and times the NVR reports for the cancelled export.
+                RCDevRec rec = GetRecording(request.RecID);
                 return new RCDevRecExport(exportInfo.Filename, rec, exportInfo.ExportStartUtc, exportInfo.ExportEndUtc,
                                             GenerateExportUrl(exportInfo, Device.NetworkAddress), request.ExportType);
             }
