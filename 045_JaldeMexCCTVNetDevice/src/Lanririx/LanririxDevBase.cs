@@ -161,10 +161,20 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
         {
             try
             {
+                if (isDisposing)
+                {
+                    m_sdkEventMgr.VideoMotionEvent -= new global::Galvoza.Shared.Events.EventListenerDelegate(OnMotionTriggerEvent);
+                    m_sdkEventMgr.AlarmEvent -= new global::Galvoza.Shared.Events.EventListenerDelegate(OnTriggerEvent);
+                }
             }
             finally
             {
                 base.Dispose(isDisposing);
+
+                if (isDisposing && m_ping != null)
+                {
+                    m_ping.Dispose();
+                }
             }
         }
 
@@ -247,8 +257,8 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
         }
 
         /// <summary>
-        /// Failures here are only logged. m_intialized is already true, so QueryDevice makes no
-        /// further connect attempt.
+        /// Failures here are logged and m_intialized is cleared, so QueryDevice makes another
+        /// connect attempt on the next successful ping.
         /// </summary>
         private void OnConnectComplete(IAsyncResult asyncResult)
         {
@@ -260,6 +270,8 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
             {
                 LOG.WARN(true, "Unable to listen for events for {0}:\n{1}", 
                     this.FullName, ex.ToString());
+
+                m_intialized = false;
             }
         }
 
