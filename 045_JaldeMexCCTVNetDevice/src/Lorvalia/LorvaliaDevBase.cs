@@ -291,7 +291,7 @@ namespace JaldeMex.CCTV.NetDevice.Lorvalia
 		private void OnCommsEvent( object sender, EventListenerArgs args )
 		{
 			// is this a comms event for me?
-			if ( args.Source.Contains( NetworkAddress ) == false )
+			if ( IsCommsSourceForMe( args.Source ) == false )
 			{
 				return ;
 			}
@@ -320,6 +320,22 @@ namespace JaldeMex.CCTV.NetDevice.Lorvalia
 			}
 			m_stateSvc.SetState( "PelviVel.Devices.States.Connected", connected );
 			RaiseEvent( eventDevID, actualEvent );
+		}
+
+		/// <summary>
+		/// True when one path segment of the source is this device's address.
+		/// </summary>
+		private bool IsCommsSourceForMe( string source )
+		{
+			foreach ( string part in source.Split( '/' ) )
+			{
+				if ( part == NetworkAddress || part == FullNetworkAddress ||
+					part.StartsWith( NetworkAddress + ":" ) )
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>
