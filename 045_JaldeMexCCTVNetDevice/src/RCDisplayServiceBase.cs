@@ -76,7 +76,7 @@ namespace JaldeMex.CCTV.NetDevice
             catch (System.Reflection.TargetInvocationException e)
             {
                 // Rethrow anything that the base invoker decides to throw at us.
-                throw e;
+                throw e.InnerException;
             }
         }
         public IAsyncResult BeginGetCurrentLayout(AsyncCallback callback, Object asyncState)
