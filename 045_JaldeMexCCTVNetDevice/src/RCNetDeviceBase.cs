@@ -35,6 +35,7 @@ namespace JaldeMex.CCTV.NetDevice
 		//Simple count of how many NetDevice instances are in existence; used to determine when all instances have been destroyed,
 		//letting the static member variables be cleaned up properly.
 		static int sm_nInstanceCount = 0;
+		static readonly object sm_instanceLock = new object();
 
 		protected RCNetDeviceBase(RCDevice device)
 		{
@@ -58,9 +59,11 @@ namespace JaldeMex.CCTV.NetDevice
 			// The first live instance creates the shared scheduler, and Dispose of the last one
 			// shuts it down. The count is the only thing tying the scheduler's lifetime to the
 			// instances.
-			sm_nInstanceCount = Interlocked.Increment(ref sm_nInstanceCount);
-			if (sm_nInstanceCount == 1)
-				sm_netDevSched = new RCScheduler(SCHEDULE_CHECK_TIME); //Default interval.
+			lock (sm_instanceLock)
+			{
+				if (Interlocked.Increment(ref sm_nInstanceCount) == 1)
+					sm_netDevSched = new RCScheduler(SCHEDULE_CHECK_TIME); //Default interval.
+			}
 			
 			//Define Subtype as a param so it is stored with the device parameters and serialized to a DB
 			m_device.Add(new RCParam("PelviVel.Devices.Param.SubType.String",this.SubType));
@@ -776,14 +779,16 @@ namespace JaldeMex.CCTV.NetDevice
 					m_services.Clear();
 					
 					//Cleanup singleton support if this is the last instance
-					sm_nInstanceCount = Interlocked.Decrement(ref sm_nInstanceCount);
-					// When the last instance goes, the shared scheduler is shut down and released.
-					// The next constructed instance then creates a fresh one.
-					if (sm_nInstanceCount <= 0)
+					lock (sm_instanceLock)
 					{
-						sm_netDevSched.Shutdown();
-						sm_netDevSched = null;
-					}					
+						// When the last instance goes, the shared scheduler is shut down and released.
+						// The next constructed instance then creates a fresh one.
+						if (Interlocked.Decrement(ref sm_nInstanceCount) <= 0)
+						{
+							sm_netDevSched.Shutdown();
+							sm_netDevSched = null;
+						}
+					}
 				}
 			}
 			finally
