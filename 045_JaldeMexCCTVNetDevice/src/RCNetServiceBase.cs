@@ -291,9 +291,9 @@ namespace JaldeMex.CCTV.NetDevice
             }
 
             ParameterInfo[] expectedArgs = m.GetParameters();
-            // A null args array passes for any operation. A non-null array, even an empty one, is
-            // rejected for a parameterless operation.
-            if (expectedArgs.Length == 0 && args != null)
+            // A null or empty args array passes for a parameterless operation. A non-empty array
+            // is rejected for a parameterless operation.
+            if (expectedArgs.Length == 0 && args != null && args.Length > 0)
             {
                 throw new ArgumentException(String.Format("The operation {0} does not required parameters!", method));
             }
