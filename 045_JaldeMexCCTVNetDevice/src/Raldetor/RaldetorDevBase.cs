@@ -148,8 +148,8 @@ namespace JaldeMex.CCTV.NetDevice.Raldetor
 				m_stateSvc.SetState( "PelviVel.Devices.States.Connected", true );
 				RaiseEvent( DeviceID, "PelviVel.Devices.Event.CommsRestored" );
 
-				// The event connection is rebuilt only on the change to connected, so a device
-				// that stays up keeps its existing data client.
+				// The event connection is rebuilt on the change to connected; while the device
+				// stays up it is only rebuilt if it is not connected.
 				if (m_eventClient != null)
 				{
 					try
@@ -164,8 +164,18 @@ namespace JaldeMex.CCTV.NetDevice.Raldetor
 
 				try
 				{
-					// A failure to connect events is swallowed, so the device still shows as
-					// connected without trigger events.
+					// A failure to connect events is swallowed; the device still shows as
+					// connected, and the next check retries the event connection.
+					CreateEventConnection();
+				}
+				catch
+				{
+				}
+			}
+			else if ( m_eventClient == null || m_eventClient.IsConnected == false )
+			{
+				try
+				{
 					CreateEventConnection();
 				}
 				catch
