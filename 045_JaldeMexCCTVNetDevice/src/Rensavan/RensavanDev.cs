@@ -440,7 +440,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
 		#endregion
 
 		protected internal override bool DoDeviceReconnect() {
-			return CreateDeviceControlConnection();
+			return CreateDeviceControlConnection() && RegisterForEvents();
 		}
 
 
