@@ -76,9 +76,9 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
                         switch (detail[0].Trim().ToLower())
                         {
                             case "configmask":
-                                // A configmask of zero is read as motion detected; any other value
-                                // as none.
-                                IsMotionDetected = int.Parse(detail[1]) == 0;
+                                // A nonzero configmask is read as motion detected; zero as
+                                // none.
+                                IsMotionDetected = int.Parse(detail[1]) != 0;
                                 break;
                             case "ch":
                                 MotionOnChannelNo = int.Parse(detail[1]);

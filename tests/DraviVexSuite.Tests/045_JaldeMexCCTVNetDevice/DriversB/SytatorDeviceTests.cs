@@ -49,6 +49,35 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		[Fact]
+		public void NvcMotionNotice_WithARegionFlagged_RaisesMotionDetection()
+		{
+			using (FakeHttpCamera cam = new FakeHttpCamera())
+			{
+				cam.AddText("/nvc-cgi/admin/param.cgi", "brand=test");
+				using (DevKitB kit = new DevKitB(UdpNvcTypeID, "127.0.0.1:" + cam.Port,
+					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP")))
+				{
+					string strCam = kit.Enable(typeof(IRCLiveService), 0);
+					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.CommsRestored", kit.Device.DeviceID));
+					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Notify.multicast&port=30000", 20000));
+
+					// A nonzero configmask flags motion on a region.
+					byte[] abNotice = Encoding.ASCII.GetBytes("ip=127.0.0.1\ntype=md\ninfo=configmask=1&ch=0&streamNo=0\n");
+					RCEvent motion = null;
+					using (UdpClient udp = new UdpClient())
+					{
+						for (int i = 0; i < 20 && motion == null; i++)
+						{
+							udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
+							motion = kit.WaitFor("PelviVel.Devices.Event.MotionDetection", strCam, 1000);
+						}
+					}
+					Assert.NotNull(motion);
+				}
+			}
+		}
+
+		[Fact]
 		public void UdpTypes_AreCreatedByTheirDialogTypeIDs()
 		{
 			using (FakeHttpCamera cam = new FakeHttpCamera())
