@@ -142,8 +142,8 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 
         /// <summary>
         /// Disposes any existing client first, so each connection transition leaves a single
-        /// client. Failures are swallowed and not retried until the device is next seen lost and
-        /// then restored.
+        /// client. Failures are logged and leave the device marked disconnected, so the next
+        /// keepalive check retries.
         /// </summary>
         private void CreateEventConnection()
         {
@@ -178,8 +178,10 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
                     NetworkAddress), connParams.ToArray());
                 m_eventClient.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                LOG.INFO(true, "Event connection failed for device {0}: {1}", this.NetworkAddress, ex.Message);
+                m_stateSvc.SetState(RCConstLookup.StateNames.Connected, false);
             }
         }
 
@@ -272,13 +274,16 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
                 response.Close();
             }
             // State is set before the event connection is recreated, and CommsRestored is raised
-            // only after that.
+            // only after that, and only if the event connection succeeded.
             if (m_stateSvc.GetState(RCConstLookup.StateNames.Connected) == false)
             {
                
                 m_stateSvc.SetState(RCConstLookup.StateNames.Connected, true);
                 CreateEventConnection();
-                RaiseEvent(DeviceID, RCConstLookup.DeviceEventNames.CommsRestored);
+                if (m_stateSvc.GetState(RCConstLookup.StateNames.Connected))
+                {
+                    RaiseEvent(DeviceID, RCConstLookup.DeviceEventNames.CommsRestored);
+                }
             }
             return (true);
         }
