@@ -166,18 +166,29 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
                 //
                 // Register for events...
                 //
-                if(this.RegisterForEvents(
-                    CMS_ASK_FLAGS.CAM_STATUS |
-                    CMS_ASK_FLAGS.ARMIN_STATUS |
-                    CMS_ASK_FLAGS.ARMOUT_STATUS |
-                    CMS_ASK_FLAGS.EVENT_OCCUR
-                    ) == false) {
-                    // Unlike the login failures above, this exception is outside the try and
-                    // escapes the constructor.
-                    throw new System.InvalidOperationException(String.Format(
-                        "Failed to register for device events for {0} system information Address {1}",
-                        this.DeviceFriendlyName, m_remoteEndPoint
-                    ));
+                try {
+                    if(this.RegisterForEvents(
+                        CMS_ASK_FLAGS.CAM_STATUS |
+                        CMS_ASK_FLAGS.ARMIN_STATUS |
+                        CMS_ASK_FLAGS.ARMOUT_STATUS |
+                        CMS_ASK_FLAGS.EVENT_OCCUR
+                        ) == false) {
+                        // Unlike the login failures above, this exception escapes the
+                        // constructor, after the transport is disposed.
+                        throw new System.InvalidOperationException(String.Format(
+                            "Failed to register for device events for {0} system information Address {1}",
+                            this.DeviceFriendlyName, m_remoteEndPoint
+                        ));
+                    }
+                } catch {
+                    if(m_msgTransport != null) {
+                        try {
+                            m_msgTransport.Dispose();
+                        } catch {
+                        }
+                        m_msgTransport = null;
+                    }
+                    throw;
                 }
                 // The PTZ service gets one sink per camera reported by the device. On the empty
                 // path it is left null, and ConnectToDVR creates it on the first successful
