@@ -832,13 +832,6 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
         /// <returns>RCDevRec[]</returns>
         public override RCDevRec[] QueryRecordings(RCDevRecQuery query, string[] deviceIDs)
         {
-            // Every recording built here is exportable, yet the method returns nothing unless
-            // non-exportable recordings are also asked for.
-            if (!query.IncludeNonExportable)
-            {
-                return new RCDevRec[0];
-            }
-
             using (SyncRoot.Enter())
             {
                 if (deviceIDs != null)
@@ -860,8 +853,10 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
                     string id = GetEndpointID(i);
                     RCDevRec rec = GetRecording(id);
                     // Only recordings that overlap the query range are kept; a recording that
-                    // merely touches the range at one instant is left out.
-                    if (rec != null && rec.StartUtc < query.EndUtc && rec.EndUtc > query.StartUtc)
+                    // merely touches the range at one instant is left out. Non-exportable
+                    // recordings are kept only when the query asks for them.
+                    if (rec != null && (query.IncludeNonExportable || rec.IsExportable) &&
+                        rec.StartUtc < query.EndUtc && rec.EndUtc > query.StartUtc)
                     {
                         aRecs.Add(rec);
                     }
