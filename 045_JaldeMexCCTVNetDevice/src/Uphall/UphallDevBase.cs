@@ -207,6 +207,10 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                     // cleared, so the next keepalive reinitializes.
                     this.m_eventChannelSend.ConnectionLost += new EventHandler(this.OnEventChannelSendConnectionLost);
 
+                    // This is set before the request is sent, so a reply in OnSendEvent can still
+                    // clear it afterwards.
+                    this.m_eventChannelOpen = true;
+
                     byte[] packet = channelMsg.Serialise(false);
                     this.m_eventChannelSend.Send(packet, 0, packet.Length);
                     this.m_eventChannelSend.StartReceive(this.OnSendEvent);
@@ -239,10 +243,6 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 // GenerateRecvFields. Change both together.
                 this.m_eventChannelRecv.PostRequest("/cgi-bin/admin/ctrlevent.cgi", this.m_recvFields, System.Text.Encoding.ASCII.GetBytes("channel=0"), 32767); //Only upto 32767 on Uphall
             }
-
-            // This is set after both halves are started and outside the lock. The accept reply in
-            // OnSendEvent can still clear it afterwards.
-            this.m_eventChannelOpen = true;
         }
 
         private void OnEventChannelSendConnectionLost(object sender, EventArgs e)
@@ -746,7 +746,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
             while (!breakout && (message.Length > 0))
             {
                 startIdx = message.IndexOf(MessageOpen);
-                endIdx = message.IndexOf(MessageEnd);
+                endIdx = message.IndexOf(MessageEnd, Math.Max(startIdx, 0));
 
                 if ((startIdx >= 0) && (endIdx >= 0)) //both indexes were found
                 {
