@@ -178,6 +178,8 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
 
                     // NOTE - using TCP for media so session handling gets out of the way
                     // need to establish a media connection
+                    if (m_mediaConn is IDisposable)
+                        try { ((IDisposable)m_mediaConn).Dispose(); } catch { }
                     m_mediaConn = new TcpConn(null, "VELMEVEX_MEDIA", m_remoteEndPoint);
 
                     // next we send a Connect using TCP
@@ -817,6 +819,8 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             finally { m_timerKeepAlive = null; }
             try { if (m_msgTransport != null) m_msgTransport.Dispose(); }
             finally { m_msgTransport = null; }
+            try { if (m_mediaConn is IDisposable) ((IDisposable)m_mediaConn).Dispose(); }
+            finally { m_mediaConn = null; }
 
             base.Dispose(isDisposing);
         }
