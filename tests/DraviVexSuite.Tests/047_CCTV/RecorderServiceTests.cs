@@ -164,5 +164,25 @@ namespace DraviVexSuite.Tests.Recorder
                 Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
             }
         }
+
+        [Fact]
+        public void ExportClip_ThatFails_ThrowsToTheCaller()
+        {
+            using (RecordServerRig rig = new RecordServerRig())
+            using (HostedServer s = new HostedServer(new string[0], m_recorder))
+            {
+                Host(s);
+                HostedServer.Set(m_recorder, "m_recorder", rig.Recorder);
+                HostedServer.Set(m_recorder, "m_database", rig.Database);
+                string clip = rig.Record(30);
+                // A folder stands where the export file should go, so writing it fails.
+                string file = Path.Combine(rig.Dir, "exports", "clip.rex");
+                Directory.CreateDirectory(file);
+
+                IRCRecorder recorder = m_recorder;
+                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
+                Assert.ThrowsAny<Exception>(() => recorder.ExportClip(boss, clip, file, "export-1"));
+            }
+        }
     }
 }

@@ -855,6 +855,7 @@ namespace JaldeMex.CCTV.Server
                 catch (Exception e)
                 {
                     LOG.ERROR(true, "Failed to export clip '{0}': {1}", clipID, e.Message);
+                    throw;
                 }
                 finally
                 {
@@ -1218,6 +1219,7 @@ namespace JaldeMex.CCTV.Server
                 catch (Exception e)
                 {
                     LOG.ERROR(true, "Failed to export clip '{0}': {1}", clipID, e.Message);
+                    throw;
                 }
                 finally
                 {
