@@ -193,9 +193,8 @@ namespace JaldeMex.CCTV.Server
 			{
 			case "PelviVel.Alarms.Param.AlarmsToRaise.StringArray":
 				CheckHasPermission("PelviVel.Alarms.Permission.CanSetAlarmsToRaise");
-				// Copies into the array that AlarmsToRaise returns, which is a fresh copy, and the
-				// source must fit in its length or CopyTo throws.
-				param.AsStringArray.CopyTo(AlarmsToRaise, 0);
+				// Replaces the list as a whole; the reference assignment is atomic.
+				m_alarmsToRaise = new StringList(param.AsStringArray);
 				break;
 			}
 
