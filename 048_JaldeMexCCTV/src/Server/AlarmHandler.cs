@@ -5,15 +5,15 @@ using Galvoza.NetMedEx.Utility;
 namespace JaldeMex.CCTV.Server
 {
 	/// <summary>
-	/// Static registry of alarm filters keyed by event type plus resource ID, with one shared list
-	/// of hit times; every member takes sm_lock.
+	/// Static registry of alarm filters keyed by event type plus resource ID, with one list
+	/// of hit times per key; every member takes sm_lock.
 	/// </summary>
 	internal static class AlarmHandler
 	{
 		#region [private] methods
 
 		/// <summary>
-		/// Keeps sm_hits sorted ascending by walking back from the newest entry. A time equal to or
+		/// Keeps the key's hits sorted ascending by walking back from the newest entry. A time equal to or
 		/// older than every stored hit matches nothing in the loop and is not inserted; with stored
 		/// hits 10 and 20, a hit at 15 goes in at index 1, but a hit at 5 is dropped.
 		/// </summary>
@@ -21,17 +21,24 @@ namespace JaldeMex.CCTV.Server
 		{
 			lock( sm_lock )
 			{
-				if( sm_hits.Count == 0 )
+				List<DateTime> hits = null;
+				if( !sm_hits.TryGetValue( GetKey(evt), out hits ) )
 				{
-					sm_hits.Add( evt.Timestamp.UniversalTime );
+					hits = new List<DateTime>();
+					sm_hits.Add( GetKey(evt), hits );
+				}
+
+				if( hits.Count == 0 )
+				{
+					hits.Add( evt.Timestamp.UniversalTime );
 				}
 				else 
 				{
-					for( int i = sm_hits.Count - 1; i >= 0; i-- )
+					for( int i = hits.Count - 1; i >= 0; i-- )
 					{
-						if( sm_hits[i] < evt.Timestamp.UniversalTime )
+						if( hits[i] < evt.Timestamp.UniversalTime )
 						{
-							sm_hits.Insert( i+1, evt.Timestamp.UniversalTime );
+							hits.Insert( i+1, evt.Timestamp.UniversalTime );
 							break;
 						}
 					}
@@ -196,36 +203,48 @@ namespace JaldeMex.CCTV.Server
 				if( ! sm_hdrs.TryGetValue( key, out hdr ) ) return;
 
 				hdr.OnEvent( evt );
-				// Hits are recorded only for keys that have a handler, yet all keys share one
-				// list.
+				// Hits are recorded only for keys that have a handler.
 				AddHit( evt );
 			}
 		}
 
-		/// <summary>
-		/// Counts every shared hit at or after since, whatever its key. The key only sets the
-		/// pruning window: with a 60s limit, hits older than now minus 60s are trimmed, except the
-		/// last such hit, which is kept.
-		/// </summary>
 		public static int GetHitCount( DateTime since, RCEvent evt )
 		{
-			TimeSpan max = GetTimeLimit( GetKey(evt) );
+			return GetHitCount( since, GetKey(evt) );
+		}
+
+		internal static int GetHitCount( DateTime since, RCAlarmFilter.Condition cond )
+		{
+			return GetHitCount( since, GetKey(cond) );
+		}
+
+		/// <summary>
+		/// Counts the key's hits at or after since. The key also sets the pruning window: with a
+		/// 60s limit, hits older than now minus 60s are trimmed, except the last such hit, which is
+		/// kept.
+		/// </summary>
+		private static int GetHitCount( DateTime since, string key )
+		{
+			TimeSpan max = GetTimeLimit( key );
 			DateTime oldest = DateTime.UtcNow.Subtract( max );
 
 			int hits = 0;
 
 			lock( sm_lock )
 			{
+				List<DateTime> keyHits = null;
+				if( !sm_hits.TryGetValue( key, out keyHits ) ) return 0;
+
 				int oldestIndex = 0;
-				for( int i = 0; i < sm_hits.Count; ++i )
+				for( int i = 0; i < keyHits.Count; ++i )
 				{
 					// oldestIndex stops one short, so RemoveRange keeps the newest expired hit.
 					// When a zero limit makes every hit expired, all but the last are removed.
-					if( sm_hits[i] < oldest ) oldestIndex = i;
-					if( sm_hits[i] >= since ) hits += 1;
+					if( keyHits[i] < oldest ) oldestIndex = i;
+					if( keyHits[i] >= since ) hits += 1;
 				}
 
-				sm_hits.RemoveRange( 0, oldestIndex );
+				keyHits.RemoveRange( 0, oldestIndex );
 			}
 
 			return hits;
@@ -237,7 +256,7 @@ namespace JaldeMex.CCTV.Server
 
 		// stores
 		private static object						sm_lock = new object();
-		private static List<DateTime>				sm_hits = new List<DateTime>();
+		private static Dictionary<string,List<DateTime>>	sm_hits = new Dictionary<string,List<DateTime>>();	// key = event type + resource ID
 		private static Dictionary<string,FilterHandler>			sm_hdrs = new Dictionary<string,FilterHandler>();
 
 		// major data: map of (alarm filter keys) to (alarm filters...)

@@ -77,7 +77,7 @@ namespace JaldeMex.CCTV.Server
       // out of range stops the alarm.
       foreach (RCAlarmFilter.Condition cond in m_filter.Conditions)
       {
-        int hitCount = AlarmHandler.GetHitCount(afterTime, evt);
+        int hitCount = AlarmHandler.GetHitCount(afterTime, cond);
 
         if (hitCount < cond.MinCount || hitCount > cond.MaxCount)
           return;

@@ -75,5 +75,27 @@ namespace DraviVexSuite.Tests.Server
 
             Call("UnregisterFilter", filter);
         }
+
+        [Fact]
+        public void Filter_CountsEachConditionsOwnHits()
+        {
+            string cam = "cam-" + Guid.NewGuid().ToString("N"), door = "door-" + Guid.NewGuid().ToString("N");
+            RCAlarmFilter filter = new RCAlarmFilter(
+                new RCAlarmFilter.Condition[] { new RCAlarmFilter.Condition(cam, "Test.Event.Motion", 1, 9),
+                                                new RCAlarmFilter.Condition(door, "Test.Event.Motion", 1, 9) },
+                null, TimeSpan.FromMinutes(1), TimeSpan.Zero, "Test.Alarm.Intruder");
+            Call("RegisterFilter", filter);
+            string key = "Test.Event.Motion" + cam;
+
+            // The camera's hits do not count for the door's condition.
+            Call("HandleEvent", Motion(cam, 30));
+            Call("HandleEvent", Motion(cam, 20));
+            Assert.Equal(DateTime.MinValue, LastFired(key));
+            Call("HandleEvent", Motion(door, 10));
+            Call("HandleEvent", Motion(cam, 5));
+            Assert.NotEqual(DateTime.MinValue, LastFired(key));
+
+            Call("UnregisterFilter", filter);
+        }
     }
 }
