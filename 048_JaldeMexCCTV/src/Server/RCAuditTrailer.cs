@@ -67,7 +67,23 @@ namespace JaldeMex.CCTV.Server
 		private void InitDefaultProfiles()
 		{
 			RCParamGroup[] ps = ListProfiles();
-			if( ps.Length > 0 ) return;
+			if( ps.Length > 0 )
+			{
+				// Reload the stored current profile's event list.
+				RCParam cur = GetParam( "PelviVel.Audit.Param.CurrentProfile.String" );
+				if( cur != null )
+				{
+					RCParam evts = GetParam( RCParamGroup.MakeGroupParamName(
+						"PelviVel.Audit.Profiles", cur.AsString, "PelviVel.Audit.Param.EventsToAudit.StringArray" ) );
+					if( evts != null )
+					{
+						IList<String> stored = evts.AsStringArray;
+						m_eventsToAudit = new String[ stored.Count ];
+						stored.CopyTo( m_eventsToAudit, 0 );
+					}
+				}
+				return;
+			}
 
 
 			string[] lowEvts = new string[]{

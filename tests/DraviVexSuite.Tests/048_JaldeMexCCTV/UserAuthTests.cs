@@ -144,5 +144,31 @@ namespace DraviVexSuite.Tests.Server
                 Assert.Contains(RCUserConst.Events.SecurityFailure, filed);
             }
         }
+
+        [Fact]
+        public void AuditTrail_OnRestart_KeepsTheChosenProfilesEvents()
+        {
+            RCXmlAuditStore auditStore = new RCXmlAuditStore(Path.Combine(m_dir, "audit.xml"));
+            RCAuditTrailer first = HostedServer.Service<RCAuditTrailer>(auditStore);
+            RCAuditTrailer second = HostedServer.Service<RCAuditTrailer>(auditStore);
+            HostedServer.Set(first, "m_store", auditStore);
+            HostedServer.Set(second, "m_store", auditStore);
+            using (HostedServer s = new HostedServer(new string[0], first))
+            using (HostedServer restarted = new HostedServer(new string[0], second))
+            {
+                Assert.Null(s.Host());
+                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
+                IRCAuditTrail2 audit = first;
+                string low = RCConstLookup.GetLocalized("PelviVel.Audit.Profiles.Low");
+                audit.SetCurrentProfile(boss, Array.Find(audit.ListProfiles(boss), p => p.ParamGroupName == low).ParamGroupID);
+                string[] chosen = ((IRCServerEventSink)first).HandledEvents;
+                Assert.NotEmpty(chosen);
+
+                // The next start, over the profiles the first one stored.
+                HostedServer.Set(restarted.Server, "m_config", s.Config);
+                Assert.Null(restarted.Host());
+                Assert.Equal(chosen, ((IRCServerEventSink)second).HandledEvents);
+            }
+        }
     }
 }
