@@ -2592,6 +2592,7 @@ namespace JaldeMex.CCTV.Server
 				if (!schedDetails.CanBeDeleted)
 				{
 					LOG.ERROR(true, "Cannot delete this schedule");
+					return;
 				}
 
 				// Passthrough operation
