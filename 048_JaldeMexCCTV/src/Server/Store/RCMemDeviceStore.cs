@@ -75,9 +75,9 @@ namespace JaldeMex.CCTV.Server.Store {
 								queryMatches = false;
 								break;
 							}
-							// Values are compared by reference, not by Equals, so two boxed equal
-							// numbers or two separate equal strings count as a mismatch.
-							if((object)deviceParam.AsObject != (object)queryParam.AsObject) {
+							// Values are compared by Equals, not by reference, so two boxed equal
+							// numbers or two separate equal strings count as a match.
+							if(!object.Equals(deviceParam.AsObject, queryParam.AsObject)) {
 								queryMatches = false;
 								break;
 							}
