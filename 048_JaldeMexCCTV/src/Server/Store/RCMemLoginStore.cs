@@ -111,7 +111,7 @@ namespace JaldeMex.CCTV.Server.Store
 			{
 				TokenEntry entry = null;
 				// Both entries are removed together so the two indexes stay paired.
-				if( !m_sessions.TryGetValue( token, out entry ) ) return;
+				if( !m_sessions.TryGetValue( token, out entry ) || entry.Token != token ) return;
 
 				m_sessions.Remove( token );
 				m_sessions.Remove( MakeKey(entry.UserID, entry.SessionID) );
@@ -145,7 +145,7 @@ namespace JaldeMex.CCTV.Server.Store
 				sessionID = null;
 
 				TokenEntry entry = null;
-				if( ! m_sessions.TryGetValue( token, out entry ) ) return;
+				if( ! m_sessions.TryGetValue( token, out entry ) || entry.Token != token ) return;
 
 				userID = entry.UserID;
 				sessionID = entry.SessionID;
