@@ -241,6 +241,13 @@ namespace JaldeMex.CCTV.Server.Store {
 			using (this.SyncRoot.Enter()) {
 				RCUser existingUser = GetUser(user.UserID);
 
+				// Usernames must stay unique across users.
+				foreach (UserInfo info in m_users.Values) {
+					if (info.User.Username == user.Username && info.User.UserID != user.UserID) {
+						throw new InvalidOperationException("Already have user with this name");
+					}
+				}
+
 				// The user must exist, since a null existingUser would throw. UserID and primary
 				// group are kept from the stored user and only the name, full name and enabled
 				// flag are taken from the argument.
