@@ -165,6 +165,7 @@ namespace JaldeMex.CCTV.Server.Store
 			{
 				// Add the row
 				RCUserSet.UsersRow newRow = DB.Users.AddUsersRow(user.UserID, user.Username, user.FullName, user.Enabled, null);
+				newRow.PrimaryGroup = user.PrimaryGroupID;
 				foreach (RCParam usrParam in user)
 					DB.UserParams.AddUserParamsRow (newRow, usrParam.FullName, usrParam.SerializeValue());
 				// Save
@@ -577,7 +578,8 @@ namespace JaldeMex.CCTV.Server.Store
 				{
 					if (ugRow.UserID != userID) continue;
 					RCUserSet.GroupsRow gRow = DB.Groups.FindByGroupID(ugRow.GroupID);
-					if (gRow.Privilege > priv) priv = gRow.Privilege;
+					int gPriv = gRow.IsPrivilegeNull() ? 5000 : gRow.Privilege;
+					if (gPriv > priv) priv = gPriv;
 				}
 				return priv;
 			}
