@@ -568,12 +568,17 @@ namespace JaldeMex.CCTV.Server.Store
 
         // Look for instance specification
         int locServerName = dataSource.IndexOf(ServerInstanceSeparator, start);
+        if (locServerName < 0)
+        {
+          // No instance specified, so the whole data source is the machine name (default instance)
+          locServerName = dataSource.Length;
+        }
 
         // Extract the machine name from the connection string
         server = dataSource.Substring(start, locServerName-start);
 
         // Extract the Database Instance Name from the connection string
-        start = locServerName+1; // Skip past the separator
+        start = Math.Min(locServerName+1, dataSource.Length); // Skip past the separator
         int locServerInstance = dataSource.Length;
         serverInstance = dataSource.Substring(start, locServerInstance-start);
 
@@ -634,7 +639,8 @@ namespace JaldeMex.CCTV.Server.Store
         if (indexToSelect < 0)
         {
           // instance wasn't found in servers list, so add it
-          indexToSelect = m_cmbSQLServers.Items.Add(serverWanted + ServerInstanceSeparator + serverInstanceWanted);
+          indexToSelect = m_cmbSQLServers.Items.Add(String.IsNullOrEmpty(serverInstanceWanted) ? serverWanted :
+            serverWanted + ServerInstanceSeparator + serverInstanceWanted);
         }
         m_cmbSQLServers.SelectedIndex = indexToSelect;
       }
