@@ -520,12 +520,12 @@ namespace JaldeMex.CCTV.UI.Alarms
             {
                 // must have logic info
                 if ((m_logicTree != null) &&
-                         (m_logicTree.TopNode != null))
+                         (m_logicTree.Nodes.Count > 0))
                 {
                     try
                     {
-                        ValidateLogic(m_logicTree.TopNode);
-                        return ParseLogicTree(m_logicTree.TopNode);
+                        ValidateLogic(m_logicTree.Nodes[0]);
+                        return ParseLogicTree(m_logicTree.Nodes[0]);
                     }
                     catch (LogicTreeException ex)
                     {
