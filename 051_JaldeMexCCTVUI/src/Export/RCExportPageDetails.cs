@@ -114,7 +114,7 @@ namespace JaldeMex.CCTV.UI.Export
 
         /// <summary>
         /// This event occurs when the package name changes; if the name
-        /// is invalid the user is told and the last character is removed
+        /// is invalid the user is told and the first invalid character is removed
         /// </summary>
         private void OnPackageNameChanged( object sender, EventArgs e )
         {
@@ -135,13 +135,14 @@ namespace JaldeMex.CCTV.UI.Export
             else
             {
                 // a pity, invalid name
-                MessageBox.Show( string.Format( Properties.Resources.ExportPackageNameError + "{0}", m_tbPackageName.Text[ m_tbPackageName.Text.Length - 1 ] ),
+                int badIndex = m_tbPackageName.Text.IndexOfAny( System.IO.Path.GetInvalidFileNameChars() );
+                MessageBox.Show( string.Format( Properties.Resources.ExportPackageNameError + "{0}", m_tbPackageName.Text[ badIndex ] ),
                     Properties.Resources.ExportPackageNameErrorBox,
                     MessageBoxButtons.OK, MessageBoxIcon.Error );
 
                 // Removing the character raises TextChanged again, so this handler re-enters on
                 // the shorter text; e.g. "clip?" reports '?' and becomes "clip".
-                m_tbPackageName.Text = m_tbPackageName.Text.Remove( m_tbPackageName.Text.Length - 1 );
+                m_tbPackageName.Text = m_tbPackageName.Text.Remove( badIndex, 1 );
 
                 // Recomputed after the nested pass, because the shortened text may be empty or
                 // still invalid.
