@@ -205,8 +205,8 @@ namespace JaldeMex.CCTV.UI.Export
             }
             else
             {
-                // Every failed check throws from the click handler, so the dialog result is left
-                // unset.
+                // A failed time check shows a message and other failed checks throw from the click
+                // handler, so the dialog result is left unset.
                 if (RecordingID == null)
                 {
                     throw new ArgumentNullException("RecordingID", "Recording ID cannot be null");
@@ -221,7 +221,7 @@ namespace JaldeMex.CCTV.UI.Export
                 }
                 else
                 {
-                    throw new ArgumentException("Invalid Start/End time");
+                    MessageBox.Show(this, "Invalid Start/End time");
                 }
             }
         }
@@ -341,7 +341,7 @@ namespace JaldeMex.CCTV.UI.Export
             //
             // Restrict time boundaries 
             //
-            if ((m_dtpExportEnd.Value - MIN_EXPORT_CLIP_LENGTH) >= this.RecStartTimeUTC)
+            if ((m_dtpExportEnd.Value - MIN_EXPORT_CLIP_LENGTH) >= this.RecStartTimeUTC.ToLocalTime())
             {
                 // Example: an end of 12:10:01 caps the start at 12:09:01, and a start of 11:50:01
                 // floors the end at 11:51:01. The step is skipped when the end minus the minimum
@@ -731,7 +731,7 @@ namespace JaldeMex.CCTV.UI.Export
                 // nearest second is used to avoid unnecessarily overlapping recs
                 alarmTimeStamp = RoundDateTimeToNearestSecond(
                     true,
-                    m_alarm.Timestamp.UniversalTime).ToString();
+                    m_alarm.Timestamp.UniversalTime).ToLocalTime().ToString();
 
                 alarmType = FormatEventType(
                     m_alarm.EventType);
