@@ -100,7 +100,7 @@ namespace JaldeMex.CCTV.UI
                         {
 
                             // Jobs and partitions are matched by their display text, not by ID.
-                            if ( dstGroup.ToString() == part.ToString() )
+                            if ( dstGroup != null && dstGroup.ToString() == part.ToString() )
                             {
 
                                 m_cbPartitions.SelectedItem = part;

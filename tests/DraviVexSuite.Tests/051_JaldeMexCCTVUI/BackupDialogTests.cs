@@ -91,5 +91,22 @@ namespace DraviVexSuite.Tests.CCTVUI
 				job.Schedule.Periods.Select(p => p.StartOffset).ToArray());
 			Assert.Equal(2, answered.Count);
 		}
+
+		[Fact]
+		public void AJobSavedWithoutAPartition_StillOpensWithItsDays()
+		{
+			RCRecPartition[] parts = { new RCRecPartition("p1", "Disk 1", RCRecMode.Overwrite, "/data/1", 1000m, "Disk 1") };
+			RCDevSchedule existing = new RCDevSchedule(new RCSchedule(DateTime.MinValue, DateTime.MaxValue,
+				new RCSchedule.Period(TimeSpan.FromDays(1) + new TimeSpan(9, 0, 0), TimeSpan.FromMinutes(1))), TimeSpan.Zero, "nvr1");
+			RecordingProxy proxy = new RecordingProxy();
+			proxy.Jobs = new[] { new RCDevScheduleInfo("job1", "rec1", existing, true) };
+
+			using (NVRBackupConfigDlg dialog = new NVRBackupConfigDlg(parts, proxy, "nvr1"))
+			{
+				dialog.Show();
+				Application.DoEvents();
+				Assert.Equal(new[] { 1 }, Find<CheckedListBox>(dialog, "m_listDays").CheckedIndices.Cast<int>().ToArray());
+			}
+		}
 	}
 }
