@@ -211,6 +211,10 @@ namespace JaldeMex.CCTV.UI
 				{
 					AlarmClient.BeginGetAlarmsToRaise(new AsyncCallback(OnGotAlarmsToRaise), null);
 				}
+				else
+				{
+					UpdateList();
+				}
 			}
 			catch(Exception ex)
 			{
