@@ -714,9 +714,9 @@ namespace JaldeMex.CCTV.UI
             {
                 RCEvent auditEvent = item.Tag as RCEvent;
 
-                if ((!String.IsNullOrEmpty(auditEvent.EventType) && (auditEvent.EventType != query.EventType))
-                    || (!String.IsNullOrEmpty(auditEvent.ResourceID) && (auditEvent.ResourceID != query.ResourceID))
-                    || (!String.IsNullOrEmpty(auditEvent.Username) && (auditEvent.Username != query.Username))
+                if ((!String.IsNullOrEmpty(query.EventType) && (auditEvent.EventType != query.EventType))
+                    || (!String.IsNullOrEmpty(query.ResourceID) && (auditEvent.ResourceID != query.ResourceID))
+                    || (!String.IsNullOrEmpty(query.Username) && (auditEvent.Username != query.Username))
                     ||  (auditEvent.Timestamp.UniversalTime < query.StartUTC || auditEvent.Timestamp.UniversalTime > query.EndUTC))
                 {
                     m_listView.Items.Remove(item);
