@@ -33,7 +33,15 @@ namespace JaldeMex.CCTV.UI
 				return;
 			}
 
-			Recorder.EndDeleteClips(asyncResult);
+			try
+			{
+				Recorder.EndDeleteClips(asyncResult);
+			}
+			catch (Exception x)
+			{
+				LOG.ERROR(true, "Failed to delete clips: {0}", x.Message);
+				base.HandleException(x);
+			}
 			// the list will be automatically refreshed
 		}
 		#endregion
@@ -155,6 +163,7 @@ namespace JaldeMex.CCTV.UI
                 newQuery.IncludeActiveClips = m_query.IncludeActiveClips;
                 newQuery.IncludeFinishedClips = m_query.IncludeFinishedClips;
                 newQuery.IncludePlayingClips = m_query.IncludePlayingClips;
+                newQuery.IncludeNonPlayingClips = m_query.IncludeNonPlayingClips;
                 newQuery.SetPeriod(m_query.StartUTC, m_query.EndUTC);
                 
                 m_query = newQuery;
