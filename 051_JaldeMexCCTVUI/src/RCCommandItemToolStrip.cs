@@ -212,6 +212,7 @@ namespace JaldeMex.CCTV.UI {
         public void SetCheckedItemCommands(ToolStripButton item, string commandWhenChecked, string commandWhenUnchecked, bool isChecked) {
             // Checked is set before the tag check below, so an item without command arguments is
             // left checked and checkable when the ArgumentException is thrown.
+            item.CheckedChanged -= OnItemCheckedChanged;
             item.Checked = isChecked;
             item.CheckOnClick = true;
             ItemTag tag = item.Tag as ItemTag;
@@ -231,8 +232,7 @@ namespace JaldeMex.CCTV.UI {
                 SetCommandArgs(item, tag.CommandWhenChecked, tag.Args.Data);
             }
             // Attach the handler last so the Checked change made above raises no command event.
-            // Calling this method twice on one item attaches it twice, and each later toggle then
-            // fires twice.
+            // It is detached at the start, so calling this method twice on one item attaches it once.
             item.CheckedChanged += OnItemCheckedChanged;
         }
         #endregion
