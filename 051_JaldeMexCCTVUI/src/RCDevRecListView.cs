@@ -635,9 +635,9 @@ namespace JaldeMex.CCTV.UI
                 if ((value == null || value.Length == 0) && (RecQuery == null || RecQuery.RecorderIDs == null || RecQuery.RecorderIDs.Length == 0))
                     return;
 
-                RCDevRecQuery query = RecQuery.Clone() as RCDevRecQuery;
+                RCDevRecQuery query = (RecQuery == null) ? new RCDevRecQuery() : RecQuery.Clone() as RCDevRecQuery;
 
-                string[] previds = RecQuery.RecorderIDs;
+                string[] previds = (RecQuery == null) ? null : RecQuery.RecorderIDs;
 
                 // if prev and new are not empty and of equal size, check
                 if (value != null && previds != null && previds.Length == value.Length)
