@@ -715,9 +715,11 @@ namespace JaldeMex.CCTV.UI
         private void CommsLost(string deviceID, bool lost) {
             if ( string.IsNullOrEmpty(deviceID) ) return;
 
-            // GetDeviceInfo must return a device for this ID. Its result is dereferenced without a
-            // check.
-            string parentID = DeviceClient.GetDeviceInfo(deviceID).ContainerID;
+            // GetDeviceInfo returns null for a device the client does not know, and then nothing
+            // is updated.
+            RCDevice info = DeviceClient.GetDeviceInfo(deviceID);
+            if (info == null) return;
+            string parentID = info.ContainerID;
             if( string.IsNullOrEmpty(parentID)) {
                 parentID = deviceID;
             }
