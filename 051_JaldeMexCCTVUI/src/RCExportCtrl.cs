@@ -76,6 +76,8 @@ namespace JaldeMex.CCTV.UI
         {
             // Resets the write-once guard so that a new export can write files again.
             m_exportDone = false;
+            m_devices = null;
+            m_users = null;
             if (m_checkDevices.Checked == false && m_checkUsers.Checked == false)
             {
                 return;
@@ -311,10 +313,6 @@ namespace JaldeMex.CCTV.UI
             {
                 if (m_users == null)
                 {
-                    if (m_checkUsers.Checked)
-                    {
-                        GetUsersAndGroups();
-                    }
                     return;
                 }
             }
@@ -344,7 +342,11 @@ namespace JaldeMex.CCTV.UI
                 {
                     writer.Write(m_devices);
                 }
-                catch { }
+                catch
+                {
+                    writer.Close();
+                    throw;
+                }
                 writer.Close();
             }
 
@@ -355,7 +357,11 @@ namespace JaldeMex.CCTV.UI
                 {
                     writer.Write(m_users);
                 }
-                catch { }
+                catch
+                {
+                    writer.Close();
+                    throw;
+                }
                 writer.Close();
             }
 
