@@ -36,6 +36,8 @@ namespace JaldeMex.CCTV.UI {
     private Dictionary<string, int> m_devicesListIndex;
     private RCImportExportProgressDialog m_progressDlg;
     private Thread m_importThread;
+    private String m_devicesFile;
+    private String m_usersFile;
     private static RCImportCtrl m_self;
     private IContainer components;
     private Button m_buttonImport;
@@ -126,12 +128,14 @@ namespace JaldeMex.CCTV.UI {
       m_devicesFailed = false;
 
       this.UseWaitCursor = true;
-      m_importThread = new Thread(new ParameterizedThreadStart(StartImportThread));
-      m_importThread.Start(this);
+      m_devicesFile = m_textDevices.Enabled ? m_textDevices.Text : null;
+      m_usersFile = m_textUsers.Enabled ? m_textUsers.Text : null;
 
       m_progressDlg = new RCImportExportProgressDialog(10, Resources.ImpprtImportingMsg, Resources.ImpprtImportingMsg);
       m_progressDlg.SetButtonStyle(m_buttonImport.FlatStyle, m_buttonImport.FlatAppearance, m_buttonImport.Font);
       m_progressDlg.Closing += new CancelEventHandler(OnProgressDlgClosing);
+      m_importThread = new Thread(new ParameterizedThreadStart(StartImportThread));
+      m_importThread.Start(this);
       m_progressDlg.ShowDialog();
     }
 
@@ -179,36 +183,36 @@ namespace JaldeMex.CCTV.UI {
 
     void StartImportThread(object obj) {
       m_self = obj as RCImportCtrl;
-      RCDevice[] currentDevices = this.DeviceClient.QueryDevices(new RCDeviceQuery());
+      RCDevice[] currentDevices = this.DeviceClient != null ? this.DeviceClient.QueryDevices(new RCDeviceQuery()) : new RCDevice[0];
 
-      String devicesFile = m_textDevices.Text;
-      if((m_textDevices.Enabled) && (!String.IsNullOrEmpty(devicesFile))) {
+      String devicesFile = m_devicesFile;
+      if(!String.IsNullOrEmpty(devicesFile)) {
         Object devicesDeserialized = this.Deserialize(devicesFile, typeof(DeviceList));
         if(devicesDeserialized is DeviceList) {
           InsertDevices((DeviceList)devicesDeserialized, currentDevices);
           currentDevices = this.DeviceClient.QueryDevices(new RCDeviceQuery());
         } else {
-          this.UseWaitCursor = false;
+          Invoke((MethodInvoker)delegate { this.UseWaitCursor = false; });
           m_devicesFailed = true;
           ShowErrorDevices();
         }
       }
 
-      String usersFile = m_textUsers.Text;
-      if((m_textUsers.Enabled) && (!String.IsNullOrEmpty(usersFile))) {
+      String usersFile = m_usersFile;
+      if(!String.IsNullOrEmpty(usersFile)) {
         Object usersDeserialized = this.Deserialize(usersFile, typeof(UserList));
         if(usersDeserialized is UserList) {
           m_currentDevices = currentDevices;
           RetrieveUsers((UserList)usersDeserialized);
         } else {
-          this.UseWaitCursor = false;
+          Invoke((MethodInvoker)delegate { this.UseWaitCursor = false; });
           m_usersFailed = true;
           ShowErrorUsers();
         }
       }
 
       ShowImportReport();
-      this.UseWaitCursor = false;
+      Invoke((MethodInvoker)delegate { this.UseWaitCursor = false; });
       CallEventAsync(ImportDoneEvent);
    }
 
@@ -360,7 +364,7 @@ namespace JaldeMex.CCTV.UI {
         foreach(RCUser user in this.m_currentUsers) {
           if(user.Username == item.Name) {
             alreadyThere = true;
-            this.m_userSuccess.Add(item.Name, Resources.ImportSkippedHeader);
+            this.m_userSuccess[item.Name] = Resources.ImportSkippedHeader;
             ProgressUpdate(Resources.ImportUserSkippedBody + item.Name, true);
             break;
           }
@@ -383,10 +387,10 @@ namespace JaldeMex.CCTV.UI {
           RCUser user = this.UserClient.AddUser(pairs.Key, GetGroupID(pairs.Value.PrimaryGroupName));
           this.UserClient.SetUserPassword(user.UserID, null, user.Username);
           ProgressUpdate(Resources.ImportUserSuccesBody + pairs.Key.Username, true);
-          m_userSuccess.Add(pairs.Key.Username, Resources.ImportSuccessHeader);
+          m_userSuccess[pairs.Key.Username] = Resources.ImportSuccessHeader;
         } catch {
           this.m_userFailed = true;
-          this.m_userSuccess.Add(pairs.Key.Username, Resources.ImportFailureHeader);
+          this.m_userSuccess[pairs.Key.Username] = Resources.ImportFailureHeader;
           ProgressUpdate(Resources.ImportUserFailureBody + pairs.Key.Username, true);
         }
       }
@@ -487,7 +491,7 @@ namespace JaldeMex.CCTV.UI {
               newDevices.Devices[i].NetworkAddress,
               null,
               list.ToArray());
-            m_devicesListIndex.Add(newDevices.Devices[i].Name, i);
+            m_devicesListIndex[newDevices.Devices[i].Name] = i;
             RestoreChildDevices(DeviceClient.GetDeviceInfo(deviceId));
 
             this.m_deviceSuccess.Add(newDeviceName, Resources.ImportDeviceSuccesHeader);
