@@ -308,7 +308,7 @@ namespace JaldeMex.CCTV.UI {
           Properties.Resources.ExtrasMenuShowTooltip);
 
 
-        MenuButton(m_bmpFocusIn, 2, 4, "PTZ_FocusNear",
+        MenuButton(m_bmpFocusIn, 2, 5, "PTZ_FocusNear",
           Properties.Resources.ExtrasFocusNearTooltip);
 
         MenuButton(m_bmpArrowUp, 1, 1, "PTZ_MenuMoveUp",
@@ -359,7 +359,7 @@ namespace JaldeMex.CCTV.UI {
           Properties.Resources.ExtrasLightTooltip);
 
 
-        ToggleButton(m_bmpIR, 0, 1, "PTZ_InfraRedOn", "PTZ_InfraRedOff",
+        ToggleButton(m_bmpIR, 0, 2, "PTZ_InfraRedOn", "PTZ_InfraRedOff",
           Properties.Resources.ExtrasInfraRedTooltip);
       }
 
@@ -506,7 +506,7 @@ namespace JaldeMex.CCTV.UI {
     /// </summary>
     [Category("Behavior")]
     [Browsable(true)]
-    [DefaultValue(true)]
+    [DefaultValue(false)]
     public bool ShowTitle {
       get { return m_fShowTitle; }
       set { m_fShowTitle = value; }
