@@ -194,7 +194,7 @@ namespace JaldeMex.CCTV.UI
 			
 			m_itemPressed = null;
 			m_timer.Stop();
-			base.OnCommandItemMouseDown( args );
+			base.OnCommandItemMouseUp( args );
 		}
 
 		/// <summary> 
