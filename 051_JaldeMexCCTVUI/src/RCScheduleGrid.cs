@@ -1039,7 +1039,7 @@ namespace JaldeMex.CCTV.UI
                             // (e.g. rather than 9.23 to 9.23, this is 9.23 to 10.23).
                             // For all other periods, the next cell along after the 
                             // end of the period is unchecked and represents that hour.
-                            if (isLastControl)
+                            if (isLastControl && chk.Checked)
                                 periodDuration = periodDuration.Add(TimeSpan.FromHours(1));
 
                             // create the period and add it to the list of periods
