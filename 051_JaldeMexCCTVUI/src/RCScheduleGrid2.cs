@@ -460,6 +460,7 @@ namespace JaldeMex.CCTV.UI
             {
                 if (value >= MIN_BLOCK_HEIGHT && value <= MAX_BLOCK_HEIGHT)
                 {
+                    this.UpdateScheduleWithGridState();
                     this.m_minBlockHeight = value;
                     this.UpdateControlDimensions();
                 }
@@ -483,6 +484,7 @@ namespace JaldeMex.CCTV.UI
             {
                 if (value >= MIN_BLOCK_WIDTH && value <= MAX_BLOCK_WIDTH)
                 {
+                    this.UpdateScheduleWithGridState();
                     this.m_minBlockWidth = value;
                     this.UpdateControlDimensions();
                 }
@@ -510,6 +512,7 @@ namespace JaldeMex.CCTV.UI
             {
                 if (verifyGranularity(value))
                 {
+                    this.UpdateScheduleWithGridState();
                     this.m_granularity = value;
                     this.UpdateControlDimensions();
                 }
@@ -610,6 +613,7 @@ namespace JaldeMex.CCTV.UI
             }
             set
             {
+                UpdateScheduleWithGridState();
                 base.Font = value;
                 // Any font change remeasures labels and the header, so the whole layout is
                 // rebuilt.
@@ -774,12 +778,11 @@ namespace JaldeMex.CCTV.UI
         /// <returns></returns>
         private Point GetGridCoordinate(Point location, int colWidth, int rowHeight)
         {
-            // Integer division floors toward zero, so positions left of or above the grid origin
-            // by less than one block map to column or row 0. Positions further out produce
-            // negative or out-of-range indices. The grid-state accessors catch and log those
-            // rather than throwing.
-            int col = (location.X - this.m_gridOrigin.X) / colWidth;
-            int row = (location.Y - this.m_gridOrigin.Y) / rowHeight;
+            // The division is floored, so positions left of or above the grid origin produce
+            // negative indices, and positions past the grid produce out-of-range indices. The
+            // grid-state accessors catch and log those rather than throwing.
+            int col = (int)Math.Floor((double)(location.X - this.m_gridOrigin.X) / colWidth);
+            int row = (int)Math.Floor((double)(location.Y - this.m_gridOrigin.Y) / rowHeight);
             return new Point(col, row);
         }
 
@@ -1134,6 +1137,7 @@ namespace JaldeMex.CCTV.UI
                 strformat.FormatFlags = StringFormatFlags.DisplayFormatControl;
 
                 graph = Graphics.FromImage(bitmap);
+                graph.Clear(Color.Transparent);
 
                 graph.DrawString(this.Local_ScheduleLabel, font, brush, 0, 0, strformat);
                 if (HasSchedules())
