@@ -195,7 +195,7 @@ namespace JaldeMex.CCTV.UI
         }
 
         #region Display Formatting
-        bool m_localTime;
+        bool m_localTime = true;
         [Category("Appearance"),
         Browsable(true),
         DefaultValue(true)]
