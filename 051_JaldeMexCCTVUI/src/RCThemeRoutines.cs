@@ -38,7 +38,7 @@ namespace JaldeMex.CCTV.UI
 		public static extern void DrawThemeParentBackground(IntPtr hWnd, IntPtr hDC, ref RECT rect);
 
 		[DllImport ("uxtheme.dll")] 
-		public static extern void SetWindowTheme(IntPtr hWnd, string subAppName, string subIdList);
+		public static extern void SetWindowTheme(IntPtr hWnd, [MarshalAs(UnmanagedType.LPWStr)] string subAppName, [MarshalAs(UnmanagedType.LPWStr)] string subIdList);
 	}
 
     /// <summary>
