@@ -327,6 +327,7 @@ namespace JaldeMex.CCTV.UI {
 					}
 
 					m_fKeepMarkerInWindow = false;
+					DoRefreshTags();
 					Repaint();
 				}
 			}
@@ -419,13 +420,14 @@ namespace JaldeMex.CCTV.UI {
 			// draw drop area
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			g.FillRectangle(back, this.ClientRectangle);
-			Pen p = new Pen(new SolidBrush(m_foreColor), 1);
+			back.Dispose();
+			Pen p = new Pen(m_foreColor, 1);
 			g.DrawRectangle(p, this.ClientRectangle);
 			if (this.Enabled) {
-				p.Brush = new SolidBrush(m_textColor);
+				p.Color = m_textColor;
 				p.Width = 0.5f;
 			} else {
-				p.Brush = new SolidBrush(m_disableColor);
+				p.Color = m_disableColor;
 				p.Width = 0.5f;
 			}
 
@@ -464,11 +466,15 @@ namespace JaldeMex.CCTV.UI {
 					strTime = curDT.ToShortTimeString();
 				}
 				
-				g.DrawString(strTime, font, p.Brush, 1 + x, 1);
+				using (Brush tickBrush = new SolidBrush(p.Color)) {
+					g.DrawString(strTime, font, tickBrush, 1 + x, 1);
+				}
 				curDT = curDT.AddMinutes(nVInterval);
 			}
+			font.Dispose();
 
 			if (!this.Enabled || this.DesignMode) {
+				p.Dispose();
 				return;
 			}
 			// cross out the time which covers gaps.
@@ -575,7 +581,7 @@ namespace JaldeMex.CCTV.UI {
 			// draw the initial marker position
 			if (!m_isSettingPos && !m_draggingMarker) {
 				if (this.MarkerPositionImage == null) {
-					p.Brush = new SolidBrush(this.ForeColor);
+					p.Color = this.ForeColor;
 					p.Width = MARKER_THICKNESS;
 					g.DrawLine(p, markPosition, 0, markPosition, this.Height);
 				} else {
@@ -590,7 +596,7 @@ namespace JaldeMex.CCTV.UI {
 			if (m_draggingMarker) {
 				Int32 x = m_dragMarkerPos.X;
 				if (this.MarkerPositionImage == null) {
-					p.Brush = new SolidBrush(this.ForeColor);
+					p.Color = this.ForeColor;
 					p.Width = MARKER_THICKNESS;
 					g.DrawLine(p, x, 0, x, this.Height);
 				} else {
@@ -598,6 +604,7 @@ namespace JaldeMex.CCTV.UI {
 					g.DrawImage(this.MarkerPositionImage, x, 0, this.MarkerPositionImage.Height, Height);
 				}
 			}
+			p.Dispose();
 
 		}
 
@@ -1031,7 +1038,7 @@ namespace JaldeMex.CCTV.UI {
 
 					Graphics gr = Graphics.FromImage(m_trackLine);
 					gr.FillRectangle(m_recColor, 0, 0, m_trackLine.Width, m_trackLine.Height);
-				
+					gr.Dispose();
 				}
 				return m_trackLine;
 			}
@@ -1046,6 +1053,7 @@ namespace JaldeMex.CCTV.UI {
 					m_markRec = new Bitmap(8, m_trackHeight);
 					Graphics gr = Graphics.FromImage(m_markRec);
 					gr.FillRectangle(m_recColor, 0, 0, m_markRec.Width, m_markRec.Height);
+					gr.Dispose();
 				}
 				return m_markRec;
 			}
