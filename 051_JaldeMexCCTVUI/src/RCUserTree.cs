@@ -385,8 +385,11 @@ namespace JaldeMex.CCTV.UI
 
         protected override void OnUserDeleted(RCUserEventArgs args)
         {
-            // Only the cache entry is removed here; the tree nodes are not touched.
+            // The cache entry is removed, and so are the user's nodes under every group.
             m_users.Remove(args.UserIDs[0]);
+            foreach (TreeNode groupNode in m_rootNode.Nodes)
+                foreach (TreeNode userNode in groupNode.Nodes.Find(args.UserIDs[0], false))
+                    userNode.Remove();
             base.OnUserDeleted (args);
         }
 
