@@ -37,7 +37,7 @@ namespace JaldeMex.CCTV.UI
 
         public Rectangle ToRectangle()
         {
-            return new Rectangle(Left, Top, Right, Bottom - 1);
+            return new Rectangle(Left, Top, Right - Left, Bottom - Top);
         }
     }
 }
