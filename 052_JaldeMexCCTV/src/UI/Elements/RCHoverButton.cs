@@ -66,6 +66,7 @@ namespace JaldeMex.CCTV.UI.Elements
         {
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
+            this.EnabledChanged += OnEnabledChanged;
             UpdateImages();
         }
 
