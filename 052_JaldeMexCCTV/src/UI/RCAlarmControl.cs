@@ -148,11 +148,24 @@ namespace JaldeMex.CCTV.UI
 
         /// <summary>
         /// This is the async callback, so it may run off the UI thread. EndAckAlarm comes first so
-        /// that a server failure throws before any notification.
+        /// that a server failure ends the call before any notification.
         /// </summary>
         private void PrivOnAlarmAcked( IAsyncResult asyncResult )
         {
-            AlarmClient.EndAckAlarm( asyncResult );
+            if ( this.InvokeRequired )
+            {
+                this.BeginInvoke( new AsyncCallback( PrivOnAlarmAcked ), new object[] { asyncResult } );
+                return;
+            }
+
+            try
+            {
+                AlarmClient.EndAckAlarm( asyncResult );
+            }
+            catch ( Exception )
+            {
+                return;
+            }
 
             // AsyncState is either the single ID string or the ID array, depending on which
             // AckAlarm overload started the call.
@@ -177,7 +190,20 @@ namespace JaldeMex.CCTV.UI
         {
             // This mirrors PrivOnAlarmAcked. The state is either one ID or an ID array, and the
             // close is ended before notifying.
-            AlarmClient.EndCloseAlarm( asyncResult );
+            if ( this.InvokeRequired )
+            {
+                this.BeginInvoke( new AsyncCallback( PrivOnAlarmClosed ), new object[] { asyncResult } );
+                return;
+            }
+
+            try
+            {
+                AlarmClient.EndCloseAlarm( asyncResult );
+            }
+            catch ( Exception )
+            {
+                return;
+            }
 
             String[] alarmIDs = asyncResult.AsyncState as String[];
             if ( alarmIDs == null )
