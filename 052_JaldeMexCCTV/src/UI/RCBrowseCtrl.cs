@@ -63,8 +63,8 @@ namespace JaldeMex.CCTV.UI
         [Category("Misc"), Browsable(true)]
         public bool EditableText
         {
-            get { return this.value.ReadOnly; }
-            set { this.value.ReadOnly = value; }
+            get { return !this.value.ReadOnly; }
+            set { this.value.ReadOnly = !value; }
         }
 
         public RCBrowseCtrl()
