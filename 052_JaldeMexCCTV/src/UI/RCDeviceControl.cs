@@ -178,15 +178,23 @@ namespace JaldeMex.CCTV.UI
 			}
 
 			// query devices
-			if (query.WithRecordings == false)
+			try
 			{
-				// The query object is passed as the async state so the callback ends the call with
-				// the matching End method, even if DeviceQuery changes in the meantime.
-				DeviceClient.BeginQueryDevices(query, OnDevicesQueried, query);
+				if (query.WithRecordings == false)
+				{
+					// The query object is passed as the async state so the callback ends the call with
+					// the matching End method, even if DeviceQuery changes in the meantime.
+					DeviceClient.BeginQueryDevices(query, OnDevicesQueried, query);
+				}
+				else
+				{
+					DeviceClient.BeginQueryRecordings(query, new RCDevRecQuery(), OnDevicesQueried, query);
+				}
 			}
-			else
+			catch
 			{
-				DeviceClient.BeginQueryRecordings(query, new RCDevRecQuery(), OnDevicesQueried, query);
+				m_isQuerying = false;
+				throw;
 			}
 		}
 
