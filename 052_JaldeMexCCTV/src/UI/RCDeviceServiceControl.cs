@@ -54,7 +54,8 @@ namespace JaldeMex.CCTV.UI
             {
                 try
                 {
-                    DevServiceClient.BeginListDeviceServices(m_deviceID, new AsyncCallback(OnServicesListed), null);
+                    m_refreshing = true;
+                    DevServiceClient.BeginListDeviceServices(m_deviceID, new AsyncCallback(OnServicesListed), m_deviceID);
                 }
                 catch
                 {
@@ -105,8 +106,13 @@ namespace JaldeMex.CCTV.UI
             }
             finally
             {
-                // The flag is reset whether or not the listing succeeded.
+                // The flag is reset whether or not the listing succeeded, and a device ID set
+                // while the listing ran is listed now.
                 m_refreshing = false;
+                if (!String.Equals(result.AsyncState as String, m_deviceID))
+                {
+                    UpdateServices();
+                }
             }
         }
 
@@ -219,7 +225,7 @@ namespace JaldeMex.CCTV.UI
             set
             {
                 // Null or empty values are ignored, so the device ID cannot be cleared. Each
-                // accepted value starts a new request.
+                // accepted value is listed, once any listing in flight has ended.
                 if (String.IsNullOrEmpty(value) == false)
                 {
                     m_deviceID = value;
