@@ -87,6 +87,7 @@ namespace JaldeMex.CCTV.UI
         {
             m_callback_timer = new System.Timers.Timer();
             m_callback_timer.Interval = (double)DefaultCallbackTimeout;
+            m_callback_timer.AutoReset = false;
             // Elapsed is raised on a thread-pool thread, so the handler marshals itself onto the
             // UI thread.
             m_callback_timer.Elapsed += OnCallbackTimer;
@@ -382,22 +383,22 @@ namespace JaldeMex.CCTV.UI
                 catch (RCDisplayServiceBase.NetworkException ex)
                 {
                     m_image = m_bgImages.GetImage("error");
-                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc.FullName, ex.ToString());
+                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc != null ? m_mediaSrc.FullName : "ErrorNoName", ex.ToString());
                     m_connectionState = ConnectionState.Disconnected;
                     DisplayMessageBox(ex.Message);
                 }
                 catch (RCDisplayServiceBase.ServiceException ex)
                 {
                     m_image = m_bgImages.GetImage("error");
-                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc.FullName, ex.ToString());
+                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc != null ? m_mediaSrc.FullName : "ErrorNoName", ex.ToString());
                     m_connectionState = ConnectionState.Disconnected;
                     DisplayMessageBox(ex.Message);
                 }
                 catch (Exception ex)
                 {
                     m_image = m_bgImages.GetImage("error");
-                    // m_mediaSrc is the device that was dropped, so it is non-null here.
-                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc.FullName, ex.ToString());
+                    // m_mediaSrc is null here when the watchdog fired before the reply.
+                    LOG.ERROR(true, "Error attempting to connect to {0}: {1}", m_mediaSrc != null ? m_mediaSrc.FullName : "ErrorNoName", ex.ToString());
                     m_connectionState = ConnectionState.Disconnected;
                     DisplayMessageBox(Resources.DisplayPaneCannotConnect);
                 }
@@ -466,14 +467,14 @@ namespace JaldeMex.CCTV.UI
                 catch (RCDisplayServiceBase.NetworkException ex)
                 {
                     m_image = m_bgImages.GetImage("error");
-                    LOG.ERROR(true, "Error attempting to disconnect {0}: {1}", m_mediaSrc.FullName, ex.ToString());
+                    LOG.ERROR(true, "Error attempting to disconnect {0}: {1}", m_mediaSrc != null ? m_mediaSrc.FullName : "ErrorNoName", ex.ToString());
                     m_connectionState = ConnectionState.Connected;
                     DisplayMessageBox(ex.Message);
                 }
                 catch (RCDisplayServiceBase.ServiceException ex)
                 {
                     m_image = m_bgImages.GetImage("error");
-                    LOG.ERROR(true, "Error attempting to disconnect {0}: {1}", m_mediaSrc.FullName, ex.ToString());
+                    LOG.ERROR(true, "Error attempting to disconnect {0}: {1}", m_mediaSrc != null ? m_mediaSrc.FullName : "ErrorNoName", ex.ToString());
                     m_connectionState = ConnectionState.Connected;
                     DisplayMessageBox(ex.Message);
                 }
