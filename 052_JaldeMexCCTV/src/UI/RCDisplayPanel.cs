@@ -204,7 +204,17 @@ namespace JaldeMex.CCTV.UI
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new ConnectDisplayDelegate(ConnectDisplay), new object[] { parent, displayDev });
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    try
+                    {
+                        ConnectDisplay(parent, displayDev);
+                    }
+                    catch (System.Exception)
+                    {
+                        CallEventAsync(ConnectFailedEvent);
+                    }
+                }));
                 return;
             }
             try
@@ -714,7 +724,8 @@ namespace JaldeMex.CCTV.UI
         #region Timer Methods
         private void ClearTimer()
         {
-            m_refresh_timer.Interval = m_refresh_interval;
+            if (m_refresh_interval > 0)
+                m_refresh_timer.Interval = m_refresh_interval;
             // Interval is reapplied before stopping so that a RefreshTimer value changed since the
             // last start takes effect on the next ResetTimer; Enabled = false and Stop() both halt
             // the System.Timers.Timer.
@@ -723,11 +734,12 @@ namespace JaldeMex.CCTV.UI
         }
         private void ResetTimer()
         {
-            m_refresh_timer.Interval = m_refresh_interval;
-            m_refresh_timer.Enabled = true;
-            // An interval of zero leaves the timer without an explicit Start, so periodic layout
-            // polling is meant to be off when RefreshTimer is 0.
-            if (m_refresh_interval != 0)
+            if (m_refresh_interval > 0)
+                m_refresh_timer.Interval = m_refresh_interval;
+            m_refresh_timer.Enabled = m_refresh_interval > 0;
+            // An interval of zero leaves the timer stopped, so periodic layout polling is off
+            // when RefreshTimer is 0.
+            if (m_refresh_interval > 0)
             {
                 m_refresh_timer.Start();
             }
@@ -760,6 +772,7 @@ namespace JaldeMex.CCTV.UI
                 BeginInvoke(new OnRefreshTimerDelegate(OnRefreshTimer), new object[] { sender, e });
                 return;
             }
+            if (m_displayService == null) return;
             m_displayService.BeginGetCurrentLayout(new AsyncCallback(OnRefreshLayout), m_displayDevice);
         }
         #endregion
