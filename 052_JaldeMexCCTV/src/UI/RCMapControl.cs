@@ -87,9 +87,9 @@ namespace JaldeMex.CCTV.UI
 		}
 
 		/// <summary>
-		/// The results are added with Add, so an ID already in the table would throw and skip the
-		/// change notification. OnLoggedIn clears the table before the list request for this
-		/// reason.
+		/// The results are stored by indexer, so an ID already in the table is replaced rather than
+		/// skipping the change notification. OnLoggedIn clears the table before the list request so
+		/// that map sets from an earlier session do not remain.
 		/// </summary>
 		private void OnListMapsetsComplete(IAsyncResult asyncResult)
 		{
@@ -104,7 +104,7 @@ namespace JaldeMex.CCTV.UI
 				RCMapset[] mapsets = MapClient.EndListMapsets(asyncResult);
 				foreach (RCMapset mapset in mapsets)
 				{
-					m_mapsets.Add(mapset.MapsetID, mapset);
+					m_mapsets[mapset.MapsetID] = mapset;
 				}
 
 				OnMapsetsChanged(new EventArgs());
