@@ -106,11 +106,7 @@ namespace JaldeMex.CCTV.UI
 
 		public IRCView GetView(int index)
 		{
-			if (m_mode != RCViewPortMode.Static)
-			{
-				return ControlAt(index) as IRCView;
-			}
-			return null;
+			return ControlAt(index) as IRCView;
 		}
 
 		/// <summary>
