@@ -62,6 +62,14 @@ namespace JaldeMex.CCTV.UI
 				{
 					components.Dispose();
 				}
+				if (m_ptzModeTimer != null)
+				{
+					m_ptzModeTimer.Dispose();
+				}
+				if (IsConnected)
+				{
+					SyncDisconnect();
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -113,12 +121,13 @@ namespace JaldeMex.CCTV.UI
 		}
 
 		/// <summary>
-		/// This overload skips InitializeComponent and PtzTimerInit, so the timer stays null here.
+		/// This overload skips InitializeComponent but still creates the timer.
 		/// PTZTimeout and the Sync calls that reset the timer depend on it.
 		/// </summary>
 		public RCPtzUnit(IPTZControl ptzControl)
 		{
 			m_ptzProvider = new RCPtzTranslator(ptzControl);
+			PtzTimerInit();
 		}
 
 
@@ -224,6 +233,10 @@ namespace JaldeMex.CCTV.UI
 			set
 			{
 				m_ptzInterval = value * TIMEOUT_MILLISECONDS;
+				if (m_ptzInterval == 0)
+				{
+					PtzTimerStop();
+				}
 				PtzTimerStart(true);
 			}
 		}
