@@ -95,7 +95,7 @@ namespace JaldeMex.CCTV.UI
             // The source image is copied so it is left unchanged. The caller owns the returned
             // bitmap.
             Bitmap bmp = new Bitmap(srcBmp);
-            Graphics g = Graphics.FromImage(bmp);
+            using (Graphics g = Graphics.FromImage(bmp))
             //use the rects to paint the masked regions with the brush
             foreach (KeyValuePair<Point, Rectangle> pair in m_rect)
             {
