@@ -554,7 +554,12 @@ namespace JaldeMex.CCTV.UI
                     ///
                     /// Create a new view and track it.
                     ///
-                    VWrapper wrap = new VWrapper(CreateIRCView(type), true);
+                    IRCView created = CreateIRCView(type);
+                    if (created == null)
+                    {
+                        return null;
+                    }
+                    VWrapper wrap = new VWrapper(created, true);
                     m_views.Add(wrap.View.ViewID, wrap);
                     // New views join the highlight broadcast, selection, playback sync and
                     // authorisation wiring; Shutdown removes most of these hooks.
@@ -635,8 +640,8 @@ namespace JaldeMex.CCTV.UI
                             }
                         }
 
-                        // If no format matched, desc is null and this throws. A view is loaned on
-                        // every drag-enter and is not returned here.
+                        // If no format matched, desc is null and this throws. The view loaned for
+                        // the check is returned to the idle pool afterwards.
                         view = LoanView(desc.FriendlyType, true);
                         if (view.CanProcess((RCOperationEventArgs)ev, out replace) == true)
                         {
@@ -644,6 +649,7 @@ namespace JaldeMex.CCTV.UI
                             // processed on DragDrop.
                             ev.DragEventArgs.Effect = ev.DragEventArgs.AllowedEffect;
                         }
+                        ReturnView(view);
                     }
                     break;
 
@@ -1149,9 +1155,9 @@ namespace JaldeMex.CCTV.UI
                 {
                     IRCView view = ctrlViewPort.GetView(i);
                 
-                    // A null slot throws here. Returns the previous spot index, or -1 when nothing
+                    // Null slots are skipped. Returns the previous spot index, or -1 when nothing
                     // matches.
-                    if (view.Name == strViewName)
+                    if (view != null && view.Name == strViewName)
                     {
                         int result = ctrlViewPort.Spot;                        
                         ctrlViewPort.Spot = i;
@@ -1191,8 +1197,8 @@ namespace JaldeMex.CCTV.UI
             for (int i = 0; i < m_viewPorts[viewPort].ViewPort.ViewCount; i++)
             {
                 IRCView view = m_viewPorts[viewPort].ViewPort.Views[i];
-                // Only views in use that can play are stopped; a null slot throws.
-                if (!view.IsAvailable && view is IRCPlayer)
+                // Only views in use that can play are stopped; null slots are skipped.
+                if (view != null && !view.IsAvailable && view is IRCPlayer)
                     (view as IRCPlayer).Stop();
             }
         }
