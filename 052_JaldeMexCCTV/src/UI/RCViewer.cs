@@ -1183,12 +1183,12 @@ namespace JaldeMex.CCTV.UI
 
             if (m_playRButton != null)
             {
-                // Reverse play needs a player whose minimum speed goes down to normal speed or
-                // below. It stays clickable unless the player is already reversing unpaused.
+                // Reverse play needs a player whose minimum speed goes down to normal reverse speed
+                // or below. It stays clickable unless the player is already reversing unpaused.
                 m_playRButton.Enabled = (m_videoClient != null
                     && m_videoClient.IsConnected == true
                     && m_videoClient.CanStartAndStop == true
-                    && m_videoClient.MinSpeed <= NormalPlaySpeed
+                    && m_videoClient.MinSpeed <= -1 * NormalPlaySpeed
                     && (m_videoClient.IsStarted == false
                     || Speed >= 0
                     || m_videoClient.IsPaused == true));
