@@ -1471,7 +1471,7 @@ namespace JaldeMex.CCTV.ZenviTix
 		{
 			m_serverTime = DateTime.UtcNow;
 			TimeZone tz = TimeZone.CurrentTimeZone;
-			TimeSpan span = tz.GetUtcOffset( m_serverTime );
+			TimeSpan span = tz.GetUtcOffset( m_serverTime.ToLocalTime() );
 			m_utcOff = span.TotalHours;
 		}
 		#endregion
