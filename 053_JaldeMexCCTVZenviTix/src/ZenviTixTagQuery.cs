@@ -59,9 +59,10 @@ namespace JaldeMex.CCTV.ZenviTix
 			if(m_startUtc>m_endUtc)						throw new ArgumentException(Resources.ERR_Range_StartEndIncorrect);
 			try
 			{
-				// CategoryQuery is not optional here: a null pattern makes the Regex constructor
-				// throw, and that is reported as an invalid regex.
-				new Regex(m_category);
+				// CategoryQuery is optional: a null pattern is skipped, and any other pattern
+				// that the Regex constructor rejects is reported as an invalid regex.
+				if(m_category!=null)
+					new Regex(m_category);
 			}
 			catch(Exception e)
 			{
@@ -119,5 +120,12 @@ namespace JaldeMex.CCTV.ZenviTix
 		/// </summary>
 		DateTime		m_startUtc= DateTime.MinValue;
 		DateTime		m_endUtc = DateTime.MaxValue;
+
+		[OnDeserializing]
+		void OnDeserializing(StreamingContext context)
+		{
+			m_startUtc=DateTime.MinValue;
+			m_endUtc=DateTime.MaxValue;
+		}
 	}
 }

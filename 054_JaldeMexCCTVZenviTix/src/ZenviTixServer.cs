@@ -442,7 +442,7 @@ namespace JaldeMex.CCTV.ZenviTix
     ZenviTixTag[] IZenviTixServer.QueryTags(ZenviTixTagQuery query)
     {
       query.CheckIsValid();
-      Regex category = new Regex(query.CategoryQuery);
+      Regex category = new Regex(query.CategoryQuery ?? String.Empty);
       String[] recIDs = query.IsMultiRec ? query.RecIDs : m_recStore.List().Select(r => r.RecID).ToArray();
 
       List<ZenviTixTag> tags = new List<ZenviTixTag>();

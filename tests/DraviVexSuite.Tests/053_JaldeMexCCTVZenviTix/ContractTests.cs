@@ -144,7 +144,10 @@ namespace DraviVexSuite.Tests.ZenviTix
 
             new ZenviTixTagQuery { CategoryQuery = "^RecEvent$", RecIDs = new[] { "rec1" } }.CheckIsValid();
             Assert.ThrowsAny<ArgumentException>(() => new ZenviTixTagQuery { CategoryQuery = "(" }.CheckIsValid());
-            Assert.ThrowsAny<ArgumentException>(() => new ZenviTixTagQuery().CheckIsValid());
+            // CategoryQuery is optional, and a query sent without a range end stays unbounded.
+            new ZenviTixTagQuery().CheckIsValid();
+            string noEnd = System.Text.RegularExpressions.Regex.Replace(Write(new ZenviTixTagQuery()), "<RangeEndUtc>.*?</RangeEndUtc>", "");
+            Assert.Equal(DateTime.MaxValue, Read<ZenviTixTagQuery>(noEnd).RangeEndUtc);
             Assert.ThrowsAny<ArgumentException>(() => new ZenviTixTagQuery { CategoryQuery = ".*", RecIDs = new[] { "rec1", "" } }.CheckIsValid());
             Assert.ThrowsAny<ArgumentException>(() => new ZenviTixTagQuery { CategoryQuery = ".*", RangeStartUtc = sm_monday, RangeEndUtc = sm_monday.AddTicks(-1) }.CheckIsValid());
 
