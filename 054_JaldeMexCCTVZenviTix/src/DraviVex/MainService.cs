@@ -191,6 +191,7 @@ namespace JaldeMex.CCTV.ZenviTix.DraviVex
       {
         if (sc[i].ServiceName == this.ServiceName)
         {
+          sc[i].Stop();
           sc[i].Close();
         }
       }
