@@ -332,8 +332,10 @@ namespace Galvoza.Branding
 
             if (!string.IsNullOrEmpty(width) && !string.IsNullOrEmpty(height))
             {
-                int twidth = Convert.ToInt32(width);
-                int theight = Convert.ToInt32(height);
+                // The size comes from the query string, so each side is capped; scaling up stays allowed.
+                const int MaxWebImageSide = 2048;
+                int twidth = Math.Min(Convert.ToInt32(width), MaxWebImageSide);
+                int theight = Math.Min(Convert.ToInt32(height), MaxWebImageSide);
 
                 Bitmap bmp = new Bitmap(GetImage(name), twidth, theight);
                 img = bmp;
