@@ -137,6 +137,7 @@ namespace Galvoza.Branding
                     string[] files = System.IO.Directory.GetFiles(codebase, "*.dll");
 
                     List<string> candidates = new List<string>();
+                    List<string> fallbacks = new List<string>();
 
                     foreach (string f in files)
                     {
@@ -145,6 +146,8 @@ namespace Galvoza.Branding
                             Assembly assem = Assembly.ReflectionOnlyLoadFrom(f);
                             if (FindBrandType(assem) != null)
                                 candidates.Add(f);
+                            else if (FindAnyBrandType(assem) != null)
+                                fallbacks.Add(f);
                         }
                         catch (BadImageFormatException)
                         {
@@ -153,12 +156,18 @@ namespace Galvoza.Branding
                         catch {}
                     }
 
+                    if (candidates.Count == 0)
+                        candidates = fallbacks;
+
                     if (candidates.Count >= 1)
                     {
                         String path = candidates[0];
                         LOG.INFO("Creating brand from " + path);
                         Assembly assem = Assembly.LoadFrom(path);
-                        m_currentBrand = (Brand)Activator.CreateInstance(FindBrandType(assem));
+                        Type brandType = FindBrandType(assem);
+                        if (brandType == null)
+                            brandType = FindAnyBrandType(assem);
+                        m_currentBrand = (Brand)Activator.CreateInstance(brandType);
 
                     }
                 }
@@ -219,6 +228,17 @@ namespace Galvoza.Branding
                 BrandingManager m = sm_manager;
                 return (m == null) ? null : m.m_currentBrand;
             }
+        }
+
+        private Type FindAnyBrandType(Assembly assem)
+        {
+            foreach (Type t in assem.GetTypes())
+            {
+                if (t.BaseType != null && (t.BaseType.FullName == (typeof(Brand).FullName)))
+                    return t;
+            }
+
+            return null;
         }
 
         public Brand CurrentBrand
