@@ -115,22 +115,30 @@ namespace Galvoza.Uphall {
         }
 
         private void SendRequest(string uri) {
-            CreateHTTPClient();
-            m_httpConn.SendRequest(uri);
+            using(SyncRoot.Enter()) {
+                CreateHTTPClient();
+                m_httpConn.SendRequest(uri);
+            }
         }
 
         private void SendRequest(string uri, List<WebHeaderField> fields) {
-            CreateHTTPClient();
-            m_httpConn.SendRequest(uri, fields);
+            using(SyncRoot.Enter()) {
+                CreateHTTPClient();
+                m_httpConn.SendRequest(uri, fields);
+            }
         }
 
         private WebMsgResponse GetResponse(string uri) {
-            CreateHTTPClient();
-            return m_httpConn.GetResponse(uri);
+            using(SyncRoot.Enter()) {
+                CreateHTTPClient();
+                return m_httpConn.GetResponse(uri);
+            }
         }
         private WebMsgResponse GetResponse(string uri, List<WebHeaderField> fields) {
-            CreateHTTPClient();
-            return m_httpConn.GetResponse(uri, fields);
+            using(SyncRoot.Enter()) {
+                CreateHTTPClient();
+                return m_httpConn.GetResponse(uri, fields);
+            }
         }
 
         /// <summary>
