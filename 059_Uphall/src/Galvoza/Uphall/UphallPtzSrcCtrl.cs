@@ -55,7 +55,7 @@ namespace Galvoza.Uphall
 				// This takes the single character after "accept=". Anything other than "1" tears
 				// down the tunnel and reconnects it. If the tag is absent, IndexOf returns -1 and
 				// the substring starts at tag.Length - 1, which is inside "accept=" itself.
-				string replyCode = request.Substring((request.IndexOf(tag) + tag.Length), 1);
+				string replyCode = request.Substring((request.IndexOf(tag, StringComparison.OrdinalIgnoreCase) + tag.Length), 1);
 				if (replyCode != "1")
 				{
 					m_tunnel.Dispose();
