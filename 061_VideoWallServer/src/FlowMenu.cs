@@ -55,7 +55,12 @@ namespace VideoWall.Server {
 		private int m_selectedIndex	= -1;
 		
 		public SlidePanel SelectedPanel {
-			get { return m_flowTable.Controls[m_selectedIndex]  as SlidePanel; }
+			get {
+				if(m_selectedIndex < m_flowTable.Controls.Count && m_selectedIndex >= 0) {
+					return m_flowTable.Controls[m_selectedIndex]  as SlidePanel;
+				}
+				return null;
+			}
 		}
 
 		private System.ComponentModel.IContainer components = null;
