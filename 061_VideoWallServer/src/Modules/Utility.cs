@@ -278,6 +278,10 @@ namespace VideoWall.Server.Modules
                             m_vidState = ConnectStates.DISCONNECTED;
                         }				
                     }
+                    else
+                    {
+                        m_vidState = ConnectStates.DISCONNECTED;
+                    }
                 }
             }
             catch (Exception ex)
