@@ -101,7 +101,7 @@ namespace VideoWall.Server
                                     ipAddr = dhcpIP;
                                     subnet = (string)rkService.GetValue("DhcpSubnetMask");
                                     string[] gws = (string[])rkService.GetValue("DhcpDefaultGateway");
-                                    if (gws.Length > 0)
+                                    if ((gws != null) && (gws.Length > 0))
                                     {
                                         gateway = gws[0];
                                     }
@@ -147,7 +147,7 @@ namespace VideoWall.Server
                                 ipAddr = ipAddrs[0];
                                 subnet = subnetMasks[0];
 
-                                if (gws.Length < 1)
+                                if ((gws == null) || (gws.Length < 1))
                                 {
                                     gateway = string.Empty;
                                 }
@@ -159,7 +159,7 @@ namespace VideoWall.Server
                                 // get name server info ...
                                 isDhcp = false;
                                 string nameServer = (string)rkService.GetValue("NameServer");
-                                int k = nameServer.IndexOf(' ');
+                                int k = nameServer.IndexOfAny(new char[] { ' ', ',' });
                                 if (k > 0)
                                 {
                                     dnsServer = nameServer.Substring(0, k);
