@@ -311,7 +311,7 @@ namespace VideoWall.Web.Quorum
                 Label label;
 
                 label = new Label();
-                label.Text = dev.Name;
+                label.Text = HttpUtility.HtmlEncode(dev.Name);
                 label.CssClass = "device_name";
                 cell.Controls.Add(label);
 
@@ -322,7 +322,7 @@ namespace VideoWall.Web.Quorum
                 cell.Controls.Add(linebreak);
 
                 label = new Label();
-                label.Text = dev.Target;
+                label.Text = HttpUtility.HtmlEncode(dev.Target);
                 label.CssClass = "device_target";
                 cell.Controls.Add(label);
 
@@ -351,7 +351,7 @@ namespace VideoWall.Web.Quorum
                 }
 
                 label = new Label();
-                label.Text = devDesc;
+                label.Text = HttpUtility.HtmlEncode(devDesc);
                 label.CssClass = "device_desc";
                 cell.Controls.Add(label);
                 row.Cells.Add(cell);
