@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Win32;
 
@@ -60,7 +61,7 @@ namespace VideoWall.Web.Quorum
                         subnet = (string)serviceKey.GetValue("DhcpSubnetMask");
 
                         string[] dhcpGateways = (string[])serviceKey.GetValue("DhcpDefaultGateway");
-                        if (dhcpGateways.Length > 0)
+                        if (dhcpGateways != null && dhcpGateways.Length > 0)
                             gateway = dhcpGateways[0];
                         else
                             gateway = "";
@@ -86,7 +87,7 @@ namespace VideoWall.Web.Quorum
 
                     ipAddr = addresses[0];
                     subnet = masks[0];
-                    if (gateways.Length < 1)
+                    if (gateways == null || gateways.Length < 1)
                         gateway = string.Empty;
                     else
                         gateway = gateways[0];
@@ -112,6 +113,11 @@ namespace VideoWall.Web.Quorum
         public static string GetIPAddress()
         {
             IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
+            foreach (IPAddress address in host.AddressList)
+            {
+                if (address.AddressFamily == AddressFamily.InterNetwork)
+                    return address.ToString();
+            }
             return host.AddressList[0].ToString();
         }
 
