@@ -132,7 +132,7 @@ namespace VideoWall.Web.Quorum
         public void AddAParam(string name, string param, ParamType paramType)
         {
             //the last value is empty string as the string is not known yet.
-            m_inputParams.Add(new PlatformParam(name, "", param, paramType));
+            m_inputParams.Add(new PlatformParam(name, "", "", paramType) { ValidationString = param });
         }
 
         /// <summary>
