@@ -269,13 +269,13 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             }
 
             // Check logic now, because it can fail
-            if (!CheckLogic(m_logicTree.TopNode))
+            if (m_logicTree.Nodes.Count == 0 || !CheckLogic(m_logicTree.Nodes[0]))
                 return;
 
             // The tree is turned into logic objects only after CheckLogic has passed. The root is
             // cast to an operator because the stored logic string comes from that operator's
             // Serialise.
-            RCLogicOperator operation = (RCLogicOperator)DoLogicWoodwork(m_logicTree.TopNode);
+            RCLogicOperator operation = (RCLogicOperator)DoLogicWoodwork(m_logicTree.Nodes[0]);
 
             List<RCParam> cp = new List<RCParam>();
             cp.Add(new RCParam("PelviVel.Devices.Param.ComplexAlarmLogic.String", operation.Serialise()));
