@@ -352,6 +352,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 if (DoRemoveButton(button, stopVideo))
                 {
                     removed++;
+                    button.Dispose();
                 }
             }
             m_panel.ResumeLayout();
