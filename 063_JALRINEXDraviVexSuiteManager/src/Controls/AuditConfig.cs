@@ -176,12 +176,14 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         {
             SetStatus(Properties.Resources.AuditConfigStatusQueryComplete);
             EnableQueryControls(true);
+            m_cancelRequested = false;
         }
 
         void OnQueryFailure(object sender, RCErrorEventArgs e)
         {
             SetStatus(Properties.Resources.AuditConfigStatusQueryFailure);
             EnableQueryControls(true);
+            m_cancelRequested = false;
             RCLog.ERROR("AuditConfig", "Failed to query audit:\n{0}", e.Exception);
             MessageBox.Show(this, Properties.Resources.AuditConfigMsgQueryFailure, Properties.Resources.AuditConfigCaptionQueryFailure, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
@@ -190,12 +192,14 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
         {
             SetStatus(Properties.Resources.AuditConfigStatusClearComplete);
             EnableQueryControls(true);
+            m_cancelRequested = false;
         }
 
         void OnClearFailure(object sender, RCErrorEventArgs e)
         {
             SetStatus(Properties.Resources.AuditConfigStatusClearFailure);
             EnableQueryControls(true);
+            m_cancelRequested = false;
             RCLog.ERROR("AuditConfig", "Failed to clear audit trail:\n{0}", e.Exception);
             MessageBox.Show(this, Properties.Resources.AuditConfigMsgClearFailure, Properties.Resources.AuditConfigCaptionClearFailure, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
