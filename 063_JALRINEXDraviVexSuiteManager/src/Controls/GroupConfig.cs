@@ -565,6 +565,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
 			this.UseWaitCursor = false;
 
+			try {
 			RCMapset[] mapsets = MapClient.EndListMapsets(asyncResult);
 			m_mapsetCombo.Items.Clear();
 			m_mapsetCombo.DisplayMember = "Name";
@@ -578,6 +579,10 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 			m_mapsetCombo.Sorted = false;
 			m_mapsetCombo.Items.Insert(0, Resources.GroupConfigNoMapset);
 			m_mapsetCombo.Items.Insert(1, Resources.GroupConfigAllMapsets);
+			} catch (Exception ex) {
+				for(;ex.InnerException != null;ex = ex.InnerException) { ; }
+				RCLog.ERROR("GroupConfig", "Failed to list mapsets:\n{0}", ex);
+			}
 		}
 
 		void ShowMapset()
