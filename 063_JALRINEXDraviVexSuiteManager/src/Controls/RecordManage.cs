@@ -256,6 +256,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                     case Galvoza.Shared.ExportStatus.NODATA:
                     case Galvoza.Shared.ExportStatus.NOENCODER:
                     case Galvoza.Shared.ExportStatus.NOSPACE:
+                    default:
                         // These statuses are turned into an exception so the catch below logs them
                         // and resets the UI through the same ERROR path.
                         throw new Exception();
@@ -514,7 +515,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 {
                     if (!AllowedDevices.Contains(recording.Device.DeviceID))
                     {
-                        queryAuditQuery.SetPeriod(recording.StartUtc, DateTime.Now);
+                        queryAuditQuery.SetPeriod(recording.StartUtc, DateTime.UtcNow);
                         queryAuditQuery.ResourceID = recording.Device.DeviceID;
                         int result = Program.AuditClient.GetQueryCount(queryAuditQuery);
                         if (result > 0)
