@@ -113,7 +113,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls {
 		/// Missing IDs are ignored, so deletions for users never shown here are harmless.
 		/// </summary>
 		private void RemoveListUser(string userID) {
-			if (m_listView.Items.ContainsKey(userID)) {
+			while (m_listView.Items.ContainsKey(userID)) {
 				m_listView.Items[userID].Remove();
 			}
 		}
