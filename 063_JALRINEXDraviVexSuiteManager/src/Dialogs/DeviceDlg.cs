@@ -419,6 +419,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // 
             resources.ApplyResources(this.m_txtNetworkAddress, "m_txtNetworkAddress");
             this.m_txtNetworkAddress.Name = "m_txtNetworkAddress";
+            this.m_txtNetworkAddress.Validating += new System.ComponentModel.CancelEventHandler(this.OnNetworkAddressValidating);
             // 
             // m_comboDevType
             // 
@@ -1018,8 +1019,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                         else
                         {
                             outAssocCam = EnablePtz(true, outDev);
-                            // The address box is only checked for being non-empty, so non-numeric
-                            // text makes Convert.ToInt32 throw here.
+                            // The address box is validated as a number within the PTZ address
+                            // range before this runs.
                             paramsToSet.Add(new RCParam("PelviVel.Devices.Param.PtzAddress.Integer", (long)Convert.ToInt32(m_tbPtzAddress.Text)));
                             paramsToSet.Add(new RCParam("PelviVel.Devices.Param.PtzProtocol.String", m_comboAssocDev.SelectedValue));
                         }
@@ -1399,12 +1400,31 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
             // The address is required only while the box is enabled, that is, while a real
             // protocol is chosen.
+            int ptzAddress;
             if (m_tbPtzAddress.Enabled == true
-                && m_tbPtzAddress.Text == string.Empty)
+                && (!int.TryParse(m_tbPtzAddress.Text, out ptzAddress)
+                    || ptzAddress < MinPtzAddress || ptzAddress > MaxPtzAddress))
             {
                 m_errorProvider.SetError(m_lblPtzAddress, Properties.Resources.DeviceConfigMsgPtzAddressWrong);
                 e.Cancel = true;
+                return;
             }
+            m_errorProvider.SetError(m_lblPtzAddress, string.Empty);
+        }
+
+        private void OnNetworkAddressValidating(object sender, CancelEventArgs e)
+        {
+            if (m_doValidate == false)
+                return;
+            string reason = "";
+            string[] netSplit = m_txtNetworkAddress.Text.Split(':');
+            int port;
+            if (netSplit.Length > 1 && !int.TryParse(netSplit[1], out port))
+            {
+                reason = Properties.Resources.DeviceConfigNotValidNumber;
+                e.Cancel = true;
+            }
+            m_errorProvider.SetError(m_labelNetworkAddress, reason);
         }
 
         #endregion Validation
