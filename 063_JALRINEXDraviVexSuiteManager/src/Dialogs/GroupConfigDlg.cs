@@ -1174,7 +1174,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             this.m_comboMapsets.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             resources.ApplyResources(this.m_comboMapsets, "m_comboMapsets");
             this.m_comboMapsets.Name = "m_comboMapsets";
-            this.m_comboMapsets.Sorted = true;
+            this.m_comboMapsets.Sorted = false;
             this.m_comboMapsets.Validating += new System.ComponentModel.CancelEventHandler(this.ParamsComboValidating);
             this.m_comboMapsets.SelectionChangeCommitted += new System.EventHandler(this.OnMapsetSelected);
             // 
