@@ -256,6 +256,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 m_client.EndLogin(asyncResult);
                 // Set before anything else so Cancel knows a logout is needed.
                 m_isLoggedIn           = true;
+                if (m_progressTimer == null)
+                {
+                    // The dialog was cancelled while the login was pending, so end the session.
+                    m_client.BeginLogout(OnLoggedOut, false);
+                    return;
+                }
                 m_progressTimer.Stop();
                 m_progressBar.Value    = m_progressBar.Maximum;
 
@@ -286,6 +292,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 m_serverDropDown.Enabled = Program.IsDraviVexFull;
                 m_ctrlPassword.Clear();
 
+                // Cancel dropped the timer and closed the dialog, so nothing is left to report.
+                if (m_progressTimer == null)
+                    return;
                 m_progressTimer.Stop();
                 // Hiding the bar here and leaving the timer stopped lets the next click restart
                 // both from the minimum value.
