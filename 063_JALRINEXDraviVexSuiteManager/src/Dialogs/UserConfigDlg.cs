@@ -463,7 +463,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
 
         }
         /// <summary>
-        /// A non-numeric warning passes here. A numeric warning must be strictly below the expiry:
+        /// A non-numeric warning is rejected here. A numeric warning must be strictly below the expiry:
         /// with expiry 90, 89 is accepted and 90 rejected.
         /// </summary>
         private void PasswordWarningValidating(object sender, System.ComponentModel.CancelEventArgs e)
@@ -482,6 +482,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     error = Resources.UserConfigMsgWarningNumberMaxLength;
                     e.Cancel = true;
                 }
+            }
+            else
+            {
+              //  Password warning should be a number
+                error = "Password warning period should be a number";
+                e.Cancel = true;
             }
             errorProvider.SetError(m_ctrlPasswordWarning, error);
 
