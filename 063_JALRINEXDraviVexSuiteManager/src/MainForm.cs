@@ -1084,6 +1084,15 @@ namespace JALRINEX.DraviVexSuite.Manager {
 
         protected override void OnClosing(CancelEventArgs e)
         {
+            FormClosingEventArgs closingArgs = e as FormClosingEventArgs ?? new FormClosingEventArgs(CloseReason.None, e.Cancel);
+            OnFormClosing(this, closingArgs);
+            e.Cancel = closingArgs.Cancel;
+            if (e.Cancel)
+            {
+                base.OnClosing(e);
+                return;
+            }
+
             sm_instance = null;
 
             Settings.Default.MainFormLeftPanelWidth = m_splitDevTreeMainView.SplitterDistance;
@@ -1655,7 +1664,6 @@ namespace JALRINEX.DraviVexSuite.Manager {
             this.Controls.Add(this.m_statusStrip);
             this.Name = "MainForm";
             this.Activated += new System.EventHandler(this.OnActivated);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnFormClosing);
             this.m_splitDevTreeMainView.Panel1.ResumeLayout(false);
             this.m_splitDevTreeMainView.Panel2.ResumeLayout(false);
             this.m_splitDevTreeMainView.ResumeLayout(false);
