@@ -12,11 +12,13 @@ namespace JALRINEX.DraviVexSuite.Manager.Views {
 		private const string VIEW_TYPE = "PelviVel.Views.Type.Map";
 
 		private List<VideoForm> m_videoForms = new List<VideoForm>();
+		private RCAlarmClient m_alarmClient;
 
 		public MapView() {
 			InitializeComponent();
 
-			Program.AlarmClient.AlarmRaised += new RCAlarmClientHandler(OnAlarmRaised);
+			m_alarmClient = Program.AlarmClient;
+			m_alarmClient.AlarmRaised += new RCAlarmClientHandler(OnAlarmRaised);
 			m_mapsetViewer.MapAlarmClick += new RCMapAlarmClickHandler(OnMapAlarmClick);
 		}
 
@@ -27,6 +29,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Views {
 		}
 
 		protected override void Dispose(bool disposing) {
+			if (disposing && m_alarmClient != null) {
+				m_alarmClient.AlarmRaised -= new RCAlarmClientHandler(OnAlarmRaised);
+			}
 			if (disposing && components != null) {
 				components.Dispose();
 			}
