@@ -308,6 +308,10 @@ namespace Galvoza.Daldalia {
 						// Default to known video format
 						SetConfigParms( capGraph, capFilter, FRAMERATE, VIDEOWIDTH, VIDEOHEIGHT );
 
+						// Route frames to BufferCB on this path as well
+						hr = sampGrabber.SetCallback( this, 1 );
+						DsError.ThrowExceptionForHR( hr );
+
 						// Render the stream
 						hr = capGraph.RenderStream(
 							PinCategory.Capture,
