@@ -112,6 +112,7 @@ namespace Galvoza.Daldalia {
 				if (wwSrc != null ) {
 					if (force) {
 						wwSrc.Dispose();
+						RemoveSource( cmd.AccessTarget );
 					}
 				}
 				else {
@@ -187,6 +188,7 @@ namespace Galvoza.Daldalia {
 			lock ( this.SyncRoot ) {
 				if (this.ContainsSource( cmd.AccessTarget )) {
 					wwoodSource.Dispose();
+					return new AccResp(cmd);
 				} else {
 					AddSource( cmd.AccessTarget, wwoodSource );
 				}
@@ -197,6 +199,9 @@ namespace Galvoza.Daldalia {
 					return new AccResp(cmd, false, "Failed to start source");
 				}
 				finally {
+					lock ( this.SyncRoot ) {
+						RemoveSource( cmd.AccessTarget );
+					}
 					// Disposal errors are swallowed so the failure response still reaches the
 					// caller.
 					try {
