@@ -127,6 +127,7 @@ namespace Galvoza.Sytator
 				try
 				{
 					HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+					resp.Close();
 				}
 				catch(Exception e)
 				{
@@ -522,6 +523,7 @@ namespace Galvoza.Sytator
 			try
 			{
 				HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+				resp.Close();
 			}
 			catch(Exception e)
 			{
