@@ -63,9 +63,9 @@ namespace Galvoza.NetMedEx.Utility
 			{
 				using ( SyncRoot.Enter() )
 				{
-					// A save queued just before disposal can run after it. It must not touch a
-					// disposed store.
-					if ( IsDisposed )
+					// A save queued just before disposal can run after it, or while it is still
+					// in progress. It must not touch a disposed store.
+					if ( IsDisposed || IsDisposing )
 						return;
 					// Any temp file left by an earlier save is removed first.
 					if ( File.Exists( m_tempPath ) )
