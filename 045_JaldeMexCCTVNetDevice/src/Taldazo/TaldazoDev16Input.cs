@@ -136,13 +136,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
             } catch {
                 // Disposal errors are ignored so the original failure path still ends with a null
                 // transport and an empty service set.
-                if(m_msgTransport != null) {
-                    try {
-                        m_msgTransport.Dispose();
-                    } catch {
-                    }
-                    m_msgTransport = null;
-                }
+                DropTransport();
             }
             //
             // And finally register for the available event notifications
@@ -181,13 +175,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
                         ));
                     }
                 } catch {
-                    if(m_msgTransport != null) {
-                        try {
-                            m_msgTransport.Dispose();
-                        } catch {
-                        }
-                        m_msgTransport = null;
-                    }
+                    DropTransport();
                     throw;
                 }
                 // The PTZ service gets one sink per camera reported by the device. On the empty
@@ -372,6 +360,19 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
         /// Registers the PTZ service before Init so it is known to the device when its sinks are
         /// set up. The path template is filled with the device and camera.
         /// </summary>
+        /// <summary>
+        /// Disposes the message transport, ignoring disposal errors, and clears it.
+        /// </summary>
+        private void DropTransport() {
+            if(m_msgTransport != null) {
+                try {
+                    m_msgTransport.Dispose();
+                } catch {
+                }
+                m_msgTransport = null;
+            }
+        }
+
         private void ConstructPtzService(int inputs) {
             //
             // Create our simple PTZ service and start it up...

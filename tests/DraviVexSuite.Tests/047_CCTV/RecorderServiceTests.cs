@@ -145,7 +145,7 @@ namespace DraviVexSuite.Tests.Recorder
         }
 
         [Fact]
-        public void ExportClip_OfAWholeClip_ReachesTheCsrecSink()
+        public void ExportClip_OfAWholeClip_ReachesTheCsrecSink_AndAFailedOneThrows()
         {
             using (RecordServerRig rig = new RecordServerRig())
             using (HostedServer s = new HostedServer(new string[0], m_recorder))
@@ -158,30 +158,16 @@ namespace DraviVexSuite.Tests.Recorder
                 string file = Path.Combine(rig.Dir, "exports", "clip.rex");
 
                 IRCRecorder recorder = m_recorder;
+                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
                 // A progress ID, as the client passes its poller's.
-                recorder.ExportClip(HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token, clip, file, "export-1");
+                recorder.ExportClip(boss, clip, file, "export-1");
 
                 Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
-            }
-        }
 
-        [Fact]
-        public void ExportClip_ThatFails_ThrowsToTheCaller()
-        {
-            using (RecordServerRig rig = new RecordServerRig())
-            using (HostedServer s = new HostedServer(new string[0], m_recorder))
-            {
-                Host(s);
-                HostedServer.Set(m_recorder, "m_recorder", rig.Recorder);
-                HostedServer.Set(m_recorder, "m_database", rig.Database);
-                string clip = rig.Record(30);
-                // A folder stands where the export file should go, so writing it fails.
-                string file = Path.Combine(rig.Dir, "exports", "clip.rex");
-                Directory.CreateDirectory(file);
-
-                IRCRecorder recorder = m_recorder;
-                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
-                Assert.ThrowsAny<Exception>(() => recorder.ExportClip(boss, clip, file, "export-1"));
+                // A folder stands where the export file should go, so writing it fails, and the caller hears of it.
+                string blocked = Path.Combine(rig.Dir, "exports", "blocked.rex");
+                Directory.CreateDirectory(blocked);
+                Assert.ThrowsAny<Exception>(() => recorder.ExportClip(boss, clip, blocked, "export-2"));
             }
         }
     }

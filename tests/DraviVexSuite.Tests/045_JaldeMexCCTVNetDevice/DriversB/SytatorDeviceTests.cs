@@ -18,7 +18,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		private const string UdpNvcTypeID = "28F629F5A5C348e78F87905ED9A85814";
 
 		[Fact]
-		public void NvcDigitalInputNotice_RaisesTriggerAlarmForThatTrigger()
+		public void NvcNotices_RaiseTriggerAlarmForThatTrigger_AndMotionDetection()
 		{
 			using (FakeHttpCamera cam = new FakeHttpCamera())
 			{
@@ -27,54 +27,37 @@ namespace DraviVexSuite.Tests.NetDevice
 					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP")))
 				{
 					string strTrig = kit.Enable(typeof(IRCTriggerService), 0);
+					string strCam = kit.Enable(typeof(IRCLiveService), 0);
 					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.CommsRestored", kit.Device.DeviceID));
 					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.health", 20000));
 					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Notify.multicast&port=30000"));
 
-					byte[] abNotice = Encoding.ASCII.GetBytes("ip=127.0.0.1\ntype=di\ninfo=count=1&prevmask=0&currmask=1\n");
-					// The event port is the device's own: another run on this machine may hold it too
-					// and take a notice, so the notice is sent again until one arrives (bounded).
-					RCEvent alarm = null;
-					using (UdpClient udp = new UdpClient())
-					{
-						for (int i = 0; i < 20 && alarm == null; i++)
-						{
-							udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
-							alarm = kit.WaitFor("PelviVel.Devices.Event.TriggerAlarm", strTrig, 1000);
-						}
-					}
-					Assert.NotNull(alarm);
+					Assert.NotNull(SendUntilRaised(kit, "ip=127.0.0.1\ntype=di\ninfo=count=1&prevmask=0&currmask=1\n",
+						"PelviVel.Devices.Event.TriggerAlarm", strTrig));
+					// A nonzero configmask flags motion on a region.
+					Assert.NotNull(SendUntilRaised(kit, "ip=127.0.0.1\ntype=md\ninfo=configmask=1&ch=0&streamNo=0\n",
+						"PelviVel.Devices.Event.MotionDetection", strCam));
 				}
 			}
 		}
 
-		[Fact]
-		public void NvcMotionNotice_WithARegionFlagged_RaisesMotionDetection()
+		/// <summary>
+		/// The event port is the device's own: another run on this machine may hold it too and take
+		/// a notice, so the notice is sent again until the event arrives (bounded).
+		/// </summary>
+		private static RCEvent SendUntilRaised(DevKitB kit, string strNotice, string strEventType, string strResource)
 		{
-			using (FakeHttpCamera cam = new FakeHttpCamera())
+			byte[] abNotice = Encoding.ASCII.GetBytes(strNotice);
+			RCEvent evt = null;
+			using (UdpClient udp = new UdpClient())
 			{
-				cam.AddText("/nvc-cgi/admin/param.cgi", "brand=test");
-				using (DevKitB kit = new DevKitB(UdpNvcTypeID, "127.0.0.1:" + cam.Port,
-					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP")))
+				for (int i = 0; i < 20 && evt == null; i++)
 				{
-					string strCam = kit.Enable(typeof(IRCLiveService), 0);
-					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.CommsRestored", kit.Device.DeviceID));
-					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Notify.multicast&port=30000", 20000));
-
-					// A nonzero configmask flags motion on a region.
-					byte[] abNotice = Encoding.ASCII.GetBytes("ip=127.0.0.1\ntype=md\ninfo=configmask=1&ch=0&streamNo=0\n");
-					RCEvent motion = null;
-					using (UdpClient udp = new UdpClient())
-					{
-						for (int i = 0; i < 20 && motion == null; i++)
-						{
-							udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
-							motion = kit.WaitFor("PelviVel.Devices.Event.MotionDetection", strCam, 1000);
-						}
-					}
-					Assert.NotNull(motion);
+					udp.Send(abNotice, abNotice.Length, new IPEndPoint(IPAddress.Loopback, 30000));
+					evt = kit.WaitFor(strEventType, strResource, 1000);
 				}
 			}
+			return evt;
 		}
 
 		[Fact]
