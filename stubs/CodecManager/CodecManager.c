@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native codec library CodecManager.dll (and the codec/renderer DLLs it needs:
  * HikPlayM4, j2k-codec, avutil/avcodec/avformat, MediaLibrary, WestwoodDecoder/Encoder,
- * VideoRenderer) and for kernel32!LoadLibrary, as imported by 012_Codecs Wrappers.cs.
+ * VideoRenderer) and for kernel32!LoadLibrary, as imported by Galvoza.Core.Codecs Wrappers.cs.
  * The Windows libraries cannot be had here. This one answers as a codec library that holds no
  * codec: sessions get handles, calls succeed, but nothing is decoded, encoded or drawn, and every
  * out pointer comes back NULL/0, so the callers run their own "no output" paths. An encoded file
