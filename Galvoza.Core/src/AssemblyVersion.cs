@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Globalization;
 
-// The AllView PTZ packets and the other PTZ types that the client SDK (033) builds on are internal here.
+// The AllView PTZ packets and the other PTZ types that the client SDK (Galvoza.SDKs.NMClientSDK) builds on are internal here.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Galvoza.SDKs.NMClientSDK")]
 
 internal sealed class AssemblyVersion

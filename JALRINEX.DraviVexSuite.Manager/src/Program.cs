@@ -35,7 +35,7 @@ namespace JALRINEX.DraviVexSuite.Manager
         private const string ChannelLimitParam = "JALRINEX.DraviVexSuite.ChannelLimit.Integer";
 
         /// <summary>
-        /// The local server's Windows service (066), restarted after a licence upgrade.
+        /// The local server's Windows service (JALRINEX.DraviVexSuite.Service), restarted after a licence upgrade.
         /// </summary>
         private const string NVRServiceName = "DraviVexService";
         private static readonly TimeSpan ServiceTimeout = TimeSpan.FromSeconds(30);

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Globalization;
 
-// The UI library (051) uses UserTable and the net device library (045) uses StringTable.
+// The UI library (JaldeMex.CCTV.UI) uses UserTable and the net device library (JaldeMex.CCTV.NetDevice) uses StringTable.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("JaldeMex.CCTV.UI")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("JaldeMex.CCTV.NetDevice")]
 

@@ -6,7 +6,7 @@
  * codec: sessions get handles, calls succeed, but nothing is decoded, encoded or drawn, and every
  * out pointer comes back NULL/0, so the callers run their own "no output" paths. An encoded file
  * is written as the raw input data, so an export leaves a file.
- * Built as libCodecManager.so by 012's csproj; Galvoza.Core.Codecs.dll.config maps "kernel32" and
+ * Built as libCodecManager.so by Galvoza.Core.Codecs.csproj; Galvoza.Core.Codecs.dll.config maps "kernel32" and
  * "CodecManager.dll" to it.
  */
 #include <stdint.h>

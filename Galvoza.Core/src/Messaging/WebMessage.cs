@@ -19,7 +19,7 @@ namespace Galvoza.Core.Messaging
 		public const uint RTSP_CHANNEL_ID = 0x00010000;
 
 		/// <summary>
-		/// Request options of the HTTP sources (068). They go in the protocol version argument of
+		/// Request options of the HTTP sources (Galvoza.Sytator). They go in the protocol version argument of
 		/// the constructor, so KeepAlive | Post is written as HTTP/1.1.
 		/// </summary>
 		public enum Flags : uint

@@ -17,7 +17,7 @@ namespace Galvoza.Shared
         JPEG = FFMT_JPEG, MP4 = FFMT_MP4, VCD = FFMT_VCD, SVCD = FFMT_SVCD, DVD = FFMT_DVD, MOV = FFMT_QTMOV, ASF = FFMT_ASF, AVI = FFMT_AVI,
         RawRTP = FFMT_RAW, JaldeMex = FFMT_CSREC,
         /// <summary>
-        /// Caller spelling (047): the recorder's own segment format, exported as is.
+        /// Caller spelling (JaldeMex.CCTV.Server.Recording): the recorder's own segment format, exported as is.
         /// </summary>
         Proprietary = FFMT_CSREC };
 
@@ -27,11 +27,11 @@ namespace Galvoza.Shared
         /// </summary>
         AUTO = SIGFMT_NOT_USED,
         /// <summary>
-        /// Caller spelling (041): an export to any file, no signal format forced.
+        /// Caller spelling (JaldeMex.CCTV.Common): an export to any file, no signal format forced.
         /// </summary>
         AnyFile = SIGFMT_NOT_USED,
         /// <summary>
-        /// Caller spelling (047): a native video export, no signal format forced.
+        /// Caller spelling (JaldeMex.CCTV.Server.Recording): a native video export, no signal format forced.
         /// </summary>
         Video = SIGFMT_NOT_USED };
 
@@ -56,7 +56,7 @@ namespace Galvoza.Shared
         /// </summary>
         ALL = ulong.MaxValue,
         /// <summary>
-        /// Caller spellings (035): live notes are active, notes added after the end inactive,
+        /// Caller spellings (Galvoza.SDKs.NMRecordSDK.Server): live notes are active, notes added after the end inactive,
         /// re-start notes restart; the filter names take the bit of the same word.
         /// </summary>
         All = ALL, Persist = PERSIST, Persistent = PERSIST, LiveEvent = ACTIVE, AdminEvent = INACTIVE,
@@ -65,7 +65,7 @@ namespace Galvoza.Shared
         FlagPersistFlt = PERSIST, FlagRestartIntFlt = RESTART,
         FlagDbFlt = FROM_DATABASE, FlagPlayerFlt = FROM_PLAYER, FlagRecorderFlt = FROM_RECORDER,
         /// <summary>
-        /// Caller spelling (047): the note-type mask of its clip and tag queries, matching notes of
+        /// Caller spelling (JaldeMex.CCTV.Server.Recording): the note-type mask of its clip and tag queries, matching notes of
         /// every type (the databases keep a note when it shares a bit with the mask).
         /// </summary>
         WholeWord = ALL,

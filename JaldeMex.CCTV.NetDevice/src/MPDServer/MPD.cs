@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 namespace JaldeMex.CCTV.NetDevice.MPDServer {
 
     /// <summary>
-    /// SOAP client of the video wall web service MPD.asmx (062 VideoWall.Web.Quorum.MPD), with the
+    /// SOAP client of the video wall web service MPD.asmx (VideoWall.Web.Quorum.MPD), with the
     /// operations the VideoWall device uses.
     /// </summary>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.1433")]

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace JaldeMex.CCTV.NetDevice.ZenviTix {
 
-    // XmlSerializer images of the recorder's data contracts (053). The service reads the members of
+    // XmlSerializer images of the recorder's data contracts (JaldeMex.CCTV.ZenviTix). The service reads the members of
     // a request in data-contract order (alphabetical), so the members of the types sent to it keep
     // that order; a value-type member the contract does not require is sent only when its
     // ...Specified flag is set. Reply types hold only the members read here.

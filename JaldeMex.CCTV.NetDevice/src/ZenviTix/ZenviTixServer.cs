@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 namespace JaldeMex.CCTV.NetDevice.ZenviTix {
 
     /// <summary>
-    /// SOAP client of the ZenviTix recorder service (053 IZenviTixServer, served by the NvrService at
+    /// SOAP client of the ZenviTix recorder service (JaldeMex.CCTV.ZenviTix IZenviTixServer, served by the NvrService at
     /// http://&lt;addr&gt;:25775/zenvitix). Document/literal wrapped, as the service's basic HTTP endpoint
     /// expects; only the operations the ZenviTix device and its services call are declared.
     /// </summary>

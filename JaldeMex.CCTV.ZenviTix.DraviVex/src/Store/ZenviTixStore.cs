@@ -103,7 +103,7 @@ namespace JaldeMex.CCTV.ZenviTix.Store
       }
       else
       {
-        // SqlClient refuses the OLE DB Provider token that 050's setup writes for SQL-DMO.
+        // SqlClient refuses the OLE DB Provider token that JaldeMex.CCTV.Server.Store.Setup's setup writes for SQL-DMO.
         cnn = new SqlConnection(RCConnString.RemoveToken(m_cnnString, RCConnString.TokenProvider));
       }
       // Each statement stands alone, outside any ambient transaction. On Mono, opening a WCF

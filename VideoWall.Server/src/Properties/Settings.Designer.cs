@@ -14,7 +14,7 @@ namespace VideoWall.Server.Properties {
         }
         
         /// <summary>
-        /// The URI the MPD system is published under; 060's ServerWrapper asks for tcp://localhost:30213/mpdservice.
+        /// The URI the MPD system is published under; VideoWall.Interface's ServerWrapper asks for tcp://localhost:30213/mpdservice.
         /// </summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]

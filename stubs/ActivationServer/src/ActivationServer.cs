@@ -1,4 +1,4 @@
-// Stand-in for the vendor's activation web service (the SOAP service behind 039's RCActivationService proxy,
+// Stand-in for the vendor's activation web service (the SOAP service behind JaldeMex.CCTV.Activation's RCActivationService proxy,
 // method ActivateLicense(licenseInfo, activationID) in namespace http://tempuri.org/). The real server can't be
 // had: this one listens on 127.0.0.1:<port> and answers every request with a SOAP 1.1 fault, so every online
 // activation is refused. Point the setting PelviVel_Activation_RCActivation_RCActivation at

@@ -1,5 +1,5 @@
 // Stand-in for the sound card's capture buffer (the microphone), as
-// 033's AudioSource reads 16-bit samples from it. No sound card is had here: every read gives
+// Galvoza.SDKs.NMClientSDK's AudioSource reads 16-bit samples from it. No sound card is had here: every read gives
 // silence, after as long as the samples last, so the reader keeps real time.
 using System;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stand-in for the sound card's playback buffer, as 033's AudioSink
+// Stand-in for the sound card's playback buffer, as Galvoza.SDKs.NMClientSDK's AudioSink
 // plays 16-bit PCM to it. No sound card is had here: what is written is discarded; the volume is
 // kept so that it reads back as set.
 using System;

@@ -17,7 +17,7 @@ namespace DraviVexSuite.Tests.Activation
 {
 	/// <summary>
 	/// Runs the activation-server stand-in (out/ActivationServer.exe) on a port picked here, and an AppDomain
-	/// whose program's config points 039's activation URL setting at it.
+	/// whose program's config points JaldeMex.CCTV.Activation's activation URL setting at it.
 	/// </summary>
 	public sealed class RefusingServerFixture : IDisposable
 	{
@@ -59,7 +59,7 @@ namespace DraviVexSuite.Tests.Activation
 				Assert.True(up, "the activation server stand-in did not start");
 			}
 
-			// The program the domain runs: an empty Main beside its config, as 011/061/063 ship theirs. Mono's
+			// The program the domain runs: an empty Main beside its config, as JALRINEX.DraviVexSuite.ServerLicenseChecker, VideoWall.Server, JALRINEX.DraviVexSuite.Manager ship theirs. Mono's
 			// settings provider reads the entry program's config.
 			m_hostDir = Path.Combine(Path.GetTempPath(), "activation-host-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(m_hostDir);
@@ -135,7 +135,7 @@ namespace DraviVexSuite.Tests.Activation
 	}
 
 	/// <summary>
-	/// The jobs of 039, run inside the domain whose activation URL is the refusing stand-in.
+	/// The jobs of JaldeMex.CCTV.Activation, run inside the domain whose activation URL is the refusing stand-in.
 	/// </summary>
 	public sealed class ActivationProbe : MarshalByRefObject
 	{

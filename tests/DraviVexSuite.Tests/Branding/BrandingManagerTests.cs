@@ -10,7 +10,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Branding
 {
 	/// <summary>
-	/// BrandingManager scans beside the entry assembly (061's exe), or, where there is none (ASP.NET, 062),
+	/// BrandingManager scans beside the entry assembly (VideoWall.Server's exe), or, where there is none (ASP.NET, VideoWall.Web.Quorum),
 	/// beside Galvoza.Branding.dll itself. Each test runs a small program in its own process, its parts
 	/// taken from out/: Mono keeps the first-loaded copy of an assembly for every AppDomain of a process,
 	/// and a recursing BrandException overflows the stack and leaves Mono hung, so the run is bounded.
@@ -31,7 +31,7 @@ public class Probe : MarshalByRefObject
 }
 public static class Program
 {
-	// With a folder: read the brand in an AppDomain based there, as ASP.NET hosts 062; else as an exe.
+	// With a folder: read the brand in an AppDomain based there, as ASP.NET hosts VideoWall.Web.Quorum; else as an exe.
 	public static void Main(string[] args)
 	{
 		Probe p = args.Length == 0 ? new Probe() : (Probe)AppDomain.CreateDomain(""site"", null,

@@ -49,7 +49,7 @@ namespace DraviVexSuite.Tests.Cctv
         [Fact]
         public void SerializeValue_WritesInvariantText()
         {
-            // 052 writes Bool params as "true"/"false" and stores compare the texts.
+            // JaldeMex.CCTV.UIControls writes Bool params as "true"/"false" and stores compare the texts.
             Assert.Equal("false", RCParam.FromStringPair("A.B.Bool", "false").SerializeValue());
             Assert.True(RCParam.FromStringPair("A.B.Bool", "True").AsBoolean);
             Assert.Equal("42", new RCParam("A.B.Integer", 42).SerializeValue());
@@ -99,7 +99,7 @@ namespace DraviVexSuite.Tests.Cctv
             Assert.Equal(DateTimeKind.Utc, new RCParam("A.B.DateTime", local).AsDateTime.Kind);
             Assert.Equal(local.ToUniversalTime(), new RCParam("A.B.DateTime", local).AsDateTime);
 
-            // No value: an empty text for a non-string type (052's cleared box) and null.
+            // No value: an empty text for a non-string type (JaldeMex.CCTV.UIControls's cleared box) and null.
             RCParam empty = RCParam.FromStringPair("A.B.Integer", "");
             Assert.True(empty.IsNull);
             Assert.Equal("", empty.SerializeValue());

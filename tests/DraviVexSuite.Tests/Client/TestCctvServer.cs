@@ -17,7 +17,7 @@ using JaldeMex.CCTV.Export;
 namespace DraviVexSuite.Tests.Client
 {
 	/// <summary>
-	/// A small CCTV server for the client tests: the 042 server contracts the tested calls reach,
+	/// A small CCTV server for the client tests: the JaldeMex.CCTV server contracts the tested calls reach,
 	/// published over .NET Remoting (TCP on 127.0.0.1) from an application domain of its own, so
 	/// every value crosses the wire serialised. Members no test reaches throw.
 	/// </summary>

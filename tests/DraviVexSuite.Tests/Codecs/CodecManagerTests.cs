@@ -16,7 +16,7 @@ namespace DraviVexSuite.Tests.Codecs
 
 		public CodecLogFixture()
 		{
-			// As 032/033/035 start it: once, before any session.
+			// As Galvoza.SDKs.NMAccessSDK, Galvoza.SDKs.NMClientSDK, Galvoza.SDKs.NMRecordSDK.Server start it: once, before any session.
 			CodecManager.Initialise(this);
 		}
 

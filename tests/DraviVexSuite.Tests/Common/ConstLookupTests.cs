@@ -4,7 +4,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// RCConstLookup: display texts of the dot-path constants (052, 063 show device params and events).
+	/// RCConstLookup: display texts of the dot-path constants (JaldeMex.CCTV.UIControls, JALRINEX.DraviVexSuite.Manager show device params and events).
 	/// </summary>
 	public class ConstLookupTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// Discovery (063 LoginDlg finds servers, 065/066 start it) and the server pool over it.
+	/// Discovery (JALRINEX.DraviVexSuite.Manager LoginDlg finds servers, JALRINEX.DraviVexSuite.ServerConsole, JALRINEX.DraviVexSuite.Service start it) and the server pool over it.
 	/// </summary>
 	public class DiscoveryTests
 	{

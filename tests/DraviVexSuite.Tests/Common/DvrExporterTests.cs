@@ -10,7 +10,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// RCDvrExporter: 040 RCDeviceClient exports a DVR recording through the 032 export client, which
+	/// RCDvrExporter: JaldeMex.CCTV.Client RCDeviceClient exports a DVR recording through the Galvoza.SDKs.NMAccessSDK export client, which
 	/// the unlicensed access router refuses.
 	/// </summary>
 	public class DvrExporterTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// Viewer layouts (052, 060/061 video wall) and their thumbnails.
+	/// Viewer layouts (JaldeMex.CCTV.UIControls, VideoWall.Interface, VideoWall.Server video wall) and their thumbnails.
 	/// </summary>
 	public class LayoutTests
 	{

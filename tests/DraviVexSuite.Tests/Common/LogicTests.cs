@@ -7,7 +7,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// RCLogic alarm trees (045 AlarmDevice evaluates them, 051/063 build and store them as XML).
+	/// RCLogic alarm trees (JaldeMex.CCTV.NetDevice AlarmDevice evaluates them, JaldeMex.CCTV.UI, JALRINEX.DraviVexSuite.Manager build and store them as XML).
 	/// </summary>
 	public class LogicTests
 	{
@@ -99,7 +99,7 @@ namespace DraviVexSuite.Tests.Common
 			and.AddLogic(new RCLogicElement("cam1", RCDevConst.Events.MotionDetection));
 			not.AddLogic(new RCLogicTimedElement("cam2", RCDevConst.Events.VideoLost, TimeSpan.FromSeconds(7)));
 			and.AddLogic(not);
-			// 051 and 063 build timed inputs with the default latch.
+			// JaldeMex.CCTV.UI and JALRINEX.DraviVexSuite.Manager build timed inputs with the default latch.
 			buffer.AddLogic(new RCLogicTimedElement("cam3", RCDevConst.Events.TriggerAlarm));
 			root.AddLogic(and);
 			root.AddLogic(buffer);

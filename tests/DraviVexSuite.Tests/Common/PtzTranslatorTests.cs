@@ -7,7 +7,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// RCPtzTranslator: 052 RCPtzUnit drives a display's IPTZControl through IRCPtzProvider.
+	/// RCPtzTranslator: JaldeMex.CCTV.UIControls RCPtzUnit drives a display's IPTZControl through IRCPtzProvider.
 	/// </summary>
 	public class PtzTranslatorTests
 	{

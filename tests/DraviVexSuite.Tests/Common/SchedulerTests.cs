@@ -7,7 +7,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Common
 {
 	/// <summary>
-	/// RCScheduler: one-shot callbacks for 048 lease expiry, the watchdog and timed alarm logic.
+	/// RCScheduler: one-shot callbacks for JaldeMex.CCTV.Server lease expiry, the watchdog and timed alarm logic.
 	/// </summary>
 	public class SchedulerTests
 	{

@@ -28,7 +28,7 @@ namespace DraviVexSuite.Tests.Daldalia
 			Assert.Equal("/westwood", access.AccName);
 			Assert.Equal(0, access.CaptureCount);
 
-			// As 054 starts input 0; the source is built, finds no device and is dropped.
+			// As JaldeMex.CCTV.ZenviTix.DraviVex starts input 0; the source is built, finds no device and is dropped.
 			string strTarget = "/localhost/video/source/mpeg4/0";
 			AccResp resp = access.SendCommand(new AccCmd("start", strTarget));
 			Assert.False(resp.Success);
@@ -55,7 +55,7 @@ namespace DraviVexSuite.Tests.Daldalia
 				file.Close();
 
 				// The sink driven as the recorder's ExportSegment drives the one the router hands it, which
-				// hands the recording's information at the end, and as 032's ExportClient drives it, which
+				// hands the recording's information at the end, and as Galvoza.SDKs.NMAccessSDK's ExportClient drives it, which
 				// hands none; here for 0.5 s to 1.5 s of the recording.
 				WestwoodAccess access = new WestwoodAccess();
 				foreach (NmrRecSet handed in new NmrRecSet[] { rig.Database.GetRecordingInfo(recid, false, true), null })
@@ -72,7 +72,7 @@ namespace DraviVexSuite.Tests.Daldalia
 					((IDisposable)src).Dispose();
 					Assert.True(access.SendCommand(new AccCmd("stop", strTarget)).Success);
 
-					// Imported twice as 047's ImportClip imports a clip; the second import plays once the first is deleted.
+					// Imported twice as JaldeMex.CCTV.Server.Recording's ImportClip imports a clip; the second import plays once the first is deleted.
 					string first = rig.Recorder.ImportSession(strFile, importDir, null, null);
 					string newId = rig.Recorder.ImportSession(strFile, importDir, null, null);
 					rig.Recorder.DeleteSession(first);

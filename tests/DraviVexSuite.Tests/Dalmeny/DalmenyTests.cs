@@ -12,7 +12,7 @@ namespace DraviVexSuite.Tests.Dalmeny
 	/// <summary>
 	/// DalmenyAccess rewrites camera targets into /mediastream RTSP targets and forwards them
 	/// through the router, which refuses here; the rewritten target is then started on the
-	/// mediastream layer (031) against a fake RTSP camera, as the router would hand it on.
+	/// mediastream layer (Galvoza.MediaStream) against a fake RTSP camera, as the router would hand it on.
 	/// </summary>
 	public class DalmenyTests
 	{

@@ -1,4 +1,4 @@
-// Test helpers for the HTTP camera layers (020 023 025 036 057): a camera that closes the
+// Test helpers for the HTTP camera layers (Galvoza.Dechmont, Galvoza.Mivitro, Galvoza.Evroza, Galvoza.Cydaria, Galvoza.Fenbedex): a camera that closes the
 // connection after each reply, and a relay from a port the code fixes to a fake's picked port.
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,7 @@ namespace DraviVexSuite.Tests.Drarenex
 	/// DrarenexAccess: its own HTTP source (MPEG-4 parts from getstreammpeg4.cgi, u-law from
 	/// getstreamaudio.cgi) against a fake camera; RTSP video and MJPEG targets are rewritten and
 	/// forwarded through the router, which refuses here, and then started on the layers the router
-	/// would hand them to (031 mediastream, 007 valvitro).
+	/// would hand them to (Galvoza.MediaStream, Galvoza.Valvitro).
 	/// </summary>
 	public class DrarenexTests
 	{

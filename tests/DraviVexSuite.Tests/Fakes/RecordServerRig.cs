@@ -1,5 +1,5 @@
-// Test helper: the record server's recorder (035) over its file database in a temporary folder, as its Server
-// object builds them, and the access router holding the file export layers (067 /westwood for csrec, 008 /calder
+// Test helper: the record server's recorder (Galvoza.SDKs.NMRecordSDK.Server) over its file database in a temporary folder, as its Server
+// object builds them, and the access router holding the file export layers (Galvoza.Daldalia /westwood for csrec, Galvoza.Calder /calder
 // for the other formats). The router's licence is refused here, so the router is built past its constructor
 // (the check), with the fields its initialisers set, and is shut down again on Dispose. Its static members build,
 // call and feed the record server's internal parts for the tests that build them themselves.

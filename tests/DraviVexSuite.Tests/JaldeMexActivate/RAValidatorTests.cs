@@ -12,7 +12,7 @@ namespace DraviVexSuite.Tests.JaldeMexActivate
 		[Fact]
 		public void PlaceholderKeyRefusesEveryLicence()
 		{
-			// the start of 048 RCServerLib.PerformLicenseCheck and RCServerBase, with the caller's placeholder key
+			// the start of JaldeMex.CCTV.Server RCServerLib.PerformLicenseCheck and RCServerBase, with the caller's placeholder key
 			string dir = ActivateTestUtil.TempDir();
 			string path = Path.Combine(dir, "PelviVelLicense.ral");
 			RAValidator.Initialise("PUBLIC_LICENSE_KEY_PLACEHOLDER", typeof(RAValidatorTests).Assembly, "CUST", false);

@@ -12,7 +12,7 @@ namespace DraviVexSuite.Tests.Lorsavex
 	/// <summary>
 	/// LorsavexAccess rewrites camera targets into /mediastream RTSP multiplex targets and forwards
 	/// them through the router, which refuses here; the rewritten target is then started on the
-	/// mediastream layer (031) against a fake RTSP camera, as the router would hand it on.
+	/// mediastream layer (Galvoza.MediaStream) against a fake RTSP camera, as the router would hand it on.
 	/// </summary>
 	public class LorsavexTests
 	{
@@ -46,7 +46,7 @@ namespace DraviVexSuite.Tests.Lorsavex
 				Assert.Equal("/mediastream/RTSP/UDP/" + cam.Address + "/multiplex/source/video1", Rewrite(acc, target));
 				Assert.Equal("/mediastream/RTSP/multicast/10.0.0.5:7070/multiplex/source/video0", Rewrite(acc, "/multicast/10.0.0.5/video/source/mpeg4/0"));
 
-				// 031 opens the session on the multiplex root; its first video is this camera's stream
+				// Galvoza.MediaStream opens the session on the multiplex root; its first video is this camera's stream
 				string forwarded = Rewrite(acc, "/127.0.0.1:" + cam.Port + "/video/source/mjpeg/0").Substring("/mediastream".Length);
 				using (StreamAccess ms = new StreamAccess())
 				{

@@ -1,4 +1,4 @@
-// Test helper: the manager's session (Program.Client) with the 040 tests' CCTV server, published
+// Test helper: the manager's session (Program.Client) with the JaldeMex.CCTV.Client tests' CCTV server, published
 // from an application domain of its own on a loopback port the server picks, and the helpers that
 // drive the manager's windows on their own threads.
 using System;

@@ -11,7 +11,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.MapControls
 {
 	/// <summary>
-	/// Drives the map applets as 052's RCMapViewer does: CreateHandler per map object, then
+	/// Drives the map applets as JaldeMex.CCTV.UIControls's RCMapViewer does: CreateHandler per map object, then
 	/// SetMapAppletProxy when the page's applet control exists. The registry is static, so the tests
 	/// of this class run one after another and each uses its own keys.
 	/// </summary>
@@ -48,7 +48,7 @@ namespace DraviVexSuite.Tests.MapControls
 
 				Assert.True(clicked.WaitOne(5000));
 			}
-			// 052 casts the sender to IRCMapCamera and looks it up by its ObjectID.
+			// JaldeMex.CCTV.UIControls casts the sender to IRCMapCamera and looks it up by its ObjectID.
 			IRCMapCamera cam = Assert.IsAssignableFrom<IRCMapCamera>(sender);
 			Assert.Same(applet, RCMapAppletHandler.FindMapHandler(cam.ObjectID));
 		}
@@ -81,7 +81,7 @@ namespace DraviVexSuite.Tests.MapControls
 			IRCMapAlarm handler = (IRCMapAlarm)RCMapAppletHandler.CreateHandler("alarm-key", AlarmType, "alarm-1", "", "page.htm");
 			handler.Active = true;
 
-			// The map server (044) serves the alarm images; any PNG will do here.
+			// The map server (JaldeMex.CCTV.Server.Mapping) serves the alarm images; any PNG will do here.
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -131,7 +131,7 @@ namespace DraviVexSuite.Tests.MediaStream
 			{
 				using (StreamAccess access = new StreamAccess())
 				{
-					// As 048 builds it: site type, physical path (escaped), virtual path.
+					// As JaldeMex.CCTV.Server builds it: site type, physical path (escaped), virtual path.
 					string strTarget = "/HTTP/TCP/127.0.0.1:" + nPort + "/Server/HTML/" + Uri.EscapeDataString(strDir) + "/site";
 					AccResp resp = access.SendCommand(new AccCmd("listen", strTarget));
 					Assert.True(resp.Success, resp.Message);

@@ -6,7 +6,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetDeviceInterface
 {
 	/// <summary>
-	/// The [RCNetDevice] attribute that marks driver classes (read by 045 RCNetDevMgr and RCNetDeviceBase).
+	/// The [RCNetDevice] attribute that marks driver classes (read by JaldeMex.CCTV.NetDevice RCNetDevMgr and RCNetDeviceBase).
 	/// </summary>
 	public class NetDeviceAttributeTests
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// BaseAsyncControl (052 RCAsyncControl, 061 View, 063 pages): a method called by name off the GUI thread
+	/// BaseAsyncControl (JaldeMex.CCTV.UIControls RCAsyncControl, VideoWall.Server View, JALRINEX.DraviVexSuite.Manager pages): a method called by name off the GUI thread
 	/// hands its result back on the GUI thread; an async event is raised there too.
 	/// </summary>
 	public class AsyncControlTests

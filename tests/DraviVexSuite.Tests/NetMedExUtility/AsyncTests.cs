@@ -7,8 +7,8 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// BaseAsync (013 CSScheduler, 040 clients, 041, 045, 048) and BaseAsyncMarshalByRef (041 discovery, 045 proxy,
-	/// 048 RCServerBase): named events, calls by method name, one-way calls and the disposal rule.
+	/// BaseAsync (Galvoza.Core CSScheduler, JaldeMex.CCTV.Client clients, JaldeMex.CCTV.Common, JaldeMex.CCTV.NetDevice, JaldeMex.CCTV.Server) and BaseAsyncMarshalByRef (JaldeMex.CCTV.Common discovery, JaldeMex.CCTV.NetDevice proxy,
+	/// JaldeMex.CCTV.Server RCServerBase): named events, calls by method name, one-way calls and the disposal rule.
 	/// </summary>
 	public class AsyncTests
 	{

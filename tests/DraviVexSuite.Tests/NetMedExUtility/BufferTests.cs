@@ -8,7 +8,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// NativeBuffer/SwapBuffer (013 RTP and PTZ packets), DualString and TimeStamp.
+	/// NativeBuffer/SwapBuffer (Galvoza.Core RTP and PTZ packets), DualString and TimeStamp.
 	/// </summary>
 	public class BufferTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// DataSetPersist keeps a typed DataSet in an XML file (048/044 stores): saves go through temp and backup
+	/// DataSetPersist keeps a typed DataSet in an XML file (JaldeMex.CCTV.Server, JaldeMex.CCTV.Server.Mapping stores): saves go through temp and backup
 	/// files, and a missing main file is recovered from the backup.
 	/// </summary>
 	public class DataSetPersistTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// SafeLock (every SyncRoot), SafeWaitLock and SimpleMutex (DataSetPersist, 040/051/052 connect guards).
+	/// SafeLock (every SyncRoot), SafeWaitLock and SimpleMutex (DataSetPersist, JaldeMex.CCTV.Client, JaldeMex.CCTV.UI, JaldeMex.CCTV.UIControls connect guards).
 	/// </summary>
 	public class LockTests
 	{

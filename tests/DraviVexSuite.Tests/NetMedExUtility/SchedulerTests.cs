@@ -6,7 +6,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// Scheduler: 047 RCRecorder/RecJobEntry (timed and periodic events), 061 View (connection checks).
+	/// Scheduler: JaldeMex.CCTV.Server.Recording RCRecorder/RecJobEntry (timed and periodic events), VideoWall.Server View (connection checks).
 	/// </summary>
 	public class SchedulerTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetMedExUtility
 {
 	/// <summary>
-	/// Sys (bit fields and byte order of 013/033/045 packets), ParamCheck (argument checks in most parts) and
+	/// Sys (bit fields and byte order of Galvoza.Core, Galvoza.SDKs.NMClientSDK, JaldeMex.CCTV.NetDevice packets), ParamCheck (argument checks in most parts) and
 	/// LogController.GetLogger.
 	/// </summary>
 	public class SysParamCheckTests

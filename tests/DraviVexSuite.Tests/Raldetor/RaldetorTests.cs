@@ -16,7 +16,7 @@ namespace DraviVexSuite.Tests.Raldetor
 	/// <summary>
 	/// RaldetorAccess rewrites camera targets into /mediastream RTSP targets (video multicast,
 	/// data on a dedicated TCP connection) and forwards them through the router, which refuses
-	/// here; the rewritten targets are then started on the mediastream layer (031) against fake
+	/// here; the rewritten targets are then started on the mediastream layer (Galvoza.MediaStream) against fake
 	/// cameras, as the router would hand them on, and the PTZ control tunnels its serial frames
 	/// onto the data source.
 	/// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.RecordServer
 {
 	/// <summary>
-	/// The record server's play session (035) and its playback thread, driven through the player
+	/// The record server's play session (Galvoza.SDKs.NMRecordSDK.Server) and its playback thread, driven through the player
 	/// as in RecordServerTests.
 	/// </summary>
 	public class PlaySessionTests

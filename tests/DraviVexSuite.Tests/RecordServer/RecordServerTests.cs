@@ -18,7 +18,7 @@ using static DraviVexSuite.Tests.Fakes.RecordServerRig;
 namespace DraviVexSuite.Tests.RecordServer
 {
 	/// <summary>
-	/// The record server (035) behind NMRServerLib. Its start is refused by the licence check, so the
+	/// The record server (Galvoza.SDKs.NMRecordSDK.Server) behind NMRServerLib. Its start is refused by the licence check, so the
 	/// tests build the components the Server object would build (file database, recorder, player)
 	/// and drive them as the router's access layer would.
 	/// </summary>

@@ -7,8 +7,8 @@ using Xunit;
 namespace DraviVexSuite.Tests.Store
 {
     /// <summary>
-    /// 049's database settings file (written by 050's setup, read by 054 NvrService) and the
-    /// connection string helpers 050 and 054 build and read their strings with.
+    /// JaldeMex.CCTV.Server.Store's database settings file (written by JaldeMex.CCTV.Server.Store.Setup's setup, read by JaldeMex.CCTV.ZenviTix.DraviVex NvrService) and the
+    /// connection string helpers JaldeMex.CCTV.Server.Store.Setup and JaldeMex.CCTV.ZenviTix.DraviVex build and read their strings with.
     /// </summary>
     public class StoreSettingsTests
     {
@@ -20,7 +20,7 @@ namespace DraviVexSuite.Tests.Store
         [Fact]
         public void DbSettings_SavedAndLoadedByFileName()
         {
-            // 050 saves into an env folder that may not exist yet; 054 reads the same file name back.
+            // JaldeMex.CCTV.Server.Store.Setup saves into an env folder that may not exist yet; JaldeMex.CCTV.ZenviTix.DraviVex reads the same file name back.
             string dir = Path.Combine(NewDir(), "env");
             string path = Path.Combine(dir, RCDbSettings.ConfigName);
             try
@@ -66,7 +66,7 @@ namespace DraviVexSuite.Tests.Store
         [Fact]
         public void ConnString_IntegratedSecurityStringBuiltReadAndMadeSqlClientReady()
         {
-            // Built as 050's DatabaseManagerSqlDmo builds it.
+            // Built as JaldeMex.CCTV.Server.Store.Setup's DatabaseManagerSqlDmo builds it.
             string cnn = RCConnString.CreateToken(RCConnString.TokenDataSource, "srv\\SQLEXPRESS")
                 + RCConnString.CreateToken(RCConnString.TokenProvider, "SQLOLEDB")
                 + RCConnString.CreateToken(RCConnString.TokenIntegratedSec, "sspi")
@@ -75,7 +75,7 @@ namespace DraviVexSuite.Tests.Store
             Assert.Equal("Data Source=srv\\SQLEXPRESS;Provider=SQLOLEDB;Integrated Security=sspi;"
                 + "Persist Security Info=false;Database=DraviVex;", cnn);
 
-            // Read back as 050's RCDbSetupForm reads it; names match in any case.
+            // Read back as JaldeMex.CCTV.Server.Store.Setup's RCDbSetupForm reads it; names match in any case.
             Assert.Equal("DraviVex", RCConnString.ParseTokenValue(cnn, "Database"));
             Assert.Equal("srv\\SQLEXPRESS", RCConnString.ParseTokenValue(cnn, "data source"));
             Assert.Equal("sspi", RCConnString.ParseTokenValue(cnn, RCConnString.TokenIntegratedSec));

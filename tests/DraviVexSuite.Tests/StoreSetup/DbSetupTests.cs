@@ -11,7 +11,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.StoreSetup
 {
 	/// <summary>
-	/// 050's database setup through the SQL-DMO stand-in, which keeps each database as the file of the
+	/// JaldeMex.CCTV.Server.Store.Setup's database setup through the SQL-DMO stand-in, which keeps each database as the file of the
 	/// statements committed to it (SQLDMO/&lt;name&gt;.sql beside the assemblies, each statement followed by GO).
 	/// </summary>
 	public class DbSetupTests

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace DraviVexSuite.Tests.Suite
 {
-	/// <summary>The 040 test server, with its device query filtered by device type as a server's device store does.</summary>
+	/// <summary>The JaldeMex.CCTV.Client test server, with its device query filtered by device type as a server's device store does.</summary>
 	public class TypedDeviceServer : TestCctvServer
 	{
 		public TypedDeviceServer()
@@ -42,7 +42,7 @@ namespace DraviVexSuite.Tests.Suite
 	{
 		private const string OtherParam = "Test.Product.Param.Other.String";
 
-		/// <summary>A server domain and a logged-in device client, as 040's client tests make them.</summary>
+		/// <summary>A server domain and a logged-in device client, as JaldeMex.CCTV.Client's client tests make them.</summary>
 		private sealed class Session : IDisposable
 		{
 			private readonly AppDomain m_domain;

@@ -77,7 +77,7 @@ namespace DraviVexSuite.Tests.Sytator
 		[Fact]
 		public void NveMjpegWithoutTransportHopIsForwardedToTheHttpCameraLayer()
 		{
-			// As 045 addresses an NVE's MJPEG over HTTP: no transport hop.
+			// As JaldeMex.CCTV.NetDevice addresses an NVE's MJPEG over HTTP: no transport hop.
 			SytatorAccess access = new SytatorAccess();
 			AccCmd cmd = new AccCmd("start", "/NVE/127.0.0.1:8081/video/source/mjpeg/0");
 			AccResp resp = access.SendCommand(cmd);

@@ -10,7 +10,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.VideoWallInterface
 {
 	/// <summary>
-	/// The video wall contracts that 061 publishes and 062 reaches through ServerWrapper.
+	/// The video wall contracts that VideoWall.Server publishes and VideoWall.Web.Quorum reaches through ServerWrapper.
 	/// </summary>
 	public class VideoWallInterfaceTests
 	{
@@ -82,12 +82,12 @@ namespace DraviVexSuite.Tests.VideoWallInterface
 			public void SaveChanges() { }
 		}
 
-		/// <summary>Publishes a FakeSystem from its own AppDomain, as 061 does for 062's AppDomain.</summary>
+		/// <summary>Publishes a FakeSystem from its own AppDomain, as VideoWall.Server does for VideoWall.Web.Quorum's AppDomain.</summary>
 		private sealed class Publisher : MarshalByRefObject
 		{
 			public void Publish()
 			{
-				// ServerWrapper names a fixed local port and object URI (the one 061 publishes under).
+				// ServerWrapper names a fixed local port and object URI (the one VideoWall.Server publishes under).
 				Hashtable props = new Hashtable();
 				props["port"] = 30213;
 				props["bindTo"] = "127.0.0.1";

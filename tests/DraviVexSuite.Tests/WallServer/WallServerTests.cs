@@ -23,8 +23,8 @@ namespace DraviVexSuite.Tests.WallServer
 	/// The wall's system as Program.Main builds it behind its licence check (MPDSystem and the VIDOS and motion-event
 	/// modules; the wall form itself stays behind the client library's licence), published as MainForm.StartRemoting
 	/// publishes it: in an AppDomain configured by the deployed VideoWall.Server.exe.config, so on the fixed port
-	/// 30213 that 060's ServerWrapper asks for (bound here to 127.0.0.1; this fixture is the only user of that port
-	/// among these tests). 062's site is served by 016 from out/WebApp, as RCServerLib.CreateWebServer has 031 serve it.
+	/// 30213 that VideoWall.Interface's ServerWrapper asks for (bound here to 127.0.0.1; this fixture is the only user of that port
+	/// among these tests). VideoWall.Web.Quorum's site is served by Galvoza.WebServer from out/WebApp, as RCServerLib.CreateWebServer has Galvoza.MediaStream serve it.
 	/// </summary>
 	public sealed class WallFixture : IDisposable
 	{

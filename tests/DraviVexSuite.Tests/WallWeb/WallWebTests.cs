@@ -66,7 +66,7 @@ namespace DraviVexSuite.Tests.WallWeb
 	}
 
 	/// <summary>
-	/// The deployed out/WebApp served as the wall server serves it (016's ASPNET site on "/"), calling back
+	/// The deployed out/WebApp served as the wall server serves it (Galvoza.WebServer's ASPNET site on "/"), calling back
 	/// over remoting to a FakeSystem published from a second AppDomain on the fixed wall service address.
 	/// </summary>
 	public sealed class WallSite : IDisposable

@@ -55,7 +55,7 @@ namespace DraviVexSuite.Tests.ZenviTix
             string xml = Write(job);
             ZenviTixJob back = Read<ZenviTixJob>(xml);
 
-            // 045's proxy reads the partition mode by its name.
+            // JaldeMex.CCTV.NetDevice's proxy reads the partition mode by its name.
             Assert.Contains(">Protect</", xml);
             Assert.Equal(job.JobID, back.JobID);
             Assert.Equal("rec1", back.RecID);

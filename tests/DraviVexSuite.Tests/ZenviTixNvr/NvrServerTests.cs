@@ -168,7 +168,7 @@ namespace DraviVexSuite.Tests.ZenviTixNvr
             ZenviTixRec rec = new ZenviTixRec { RecID = "r1" };
             DateTime at = new DateTime(2024, 5, 1, 8, 30, 0, DateTimeKind.Utc);
 
-            // As 035's recorder writes a tag of a recording (IRecObserver.OnRecMeta).
+            // As Galvoza.SDKs.NMRecordSDK.Server's recorder writes a tag of a recording (IRecObserver.OnRecMeta).
             string meta = String.Format("[{0}][{1}][{2}][{3}]{4}", "ZenviTixTag", at.AddMinutes(5).Ticks, at.Ticks, "Door", "opened\n[twice]");
             ZenviTixTag tag = (ZenviTixTag)parse.Invoke(null, new object[] { meta, rec });
             Assert.Equal("Door", tag.Category);

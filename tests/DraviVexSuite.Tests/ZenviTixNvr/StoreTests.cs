@@ -107,7 +107,7 @@ namespace DraviVexSuite.Tests.ZenviTixNvr
         [Fact]
         public void Store_OpensTheSqlServerStringAs050Writes()
         {
-            // As 050's setup writes it (Provider=SQLOLEDB for SQL-DMO), naming a port where no SQL Server
+            // As JaldeMex.CCTV.Server.Store.Setup's setup writes it (Provider=SQLOLEDB for SQL-DMO), naming a port where no SQL Server
             // answers: the one connection is closed at once.
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

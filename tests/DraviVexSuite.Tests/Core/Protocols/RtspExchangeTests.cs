@@ -16,7 +16,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Core
 {
 	/// <summary>
-	/// RtspClientSession against RtspServer on 127.0.0.1, as 031 StreamAccess starts the server
+	/// RtspClientSession against RtspServer on 127.0.0.1, as Galvoza.MediaStream StreamAccess starts the server
 	/// and the RTSP layers open their sources, and against an H.264 camera.
 	/// </summary>
 	public class RtspExchangeTests

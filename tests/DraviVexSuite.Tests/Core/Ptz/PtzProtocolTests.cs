@@ -8,7 +8,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.Core
 {
 	/// <summary>
-	/// Serial PTZ through BasePtzSrcCtrl, as the layers (018, 021, 024, the HTTP cameras) and
+	/// Serial PTZ through BasePtzSrcCtrl, as the layers (Galvoza.Raldetor, Galvoza.Velmevex, Galvoza.Lorvalia, the HTTP cameras) and
 	/// VideoClient drive it: PTZ_SetProtocol picks the protocol by name, its frames leave through
 	/// OnSendPtzData, replies come back through PtzDataReceived.
 	/// </summary>

@@ -61,7 +61,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		/// <summary>
-		/// These drivers (and the 063 GUIDs of the 1- and 4-input Lorvalia models) are found by
+		/// These drivers (and the JALRINEX.DraviVexSuite.Manager GUIDs of the 1- and 4-input Lorvalia models) are found by
 		/// GUID, and their constructors stop at the router's licence check.
 		/// </summary>
 		[Theory]

@@ -8,7 +8,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetDevice
 {
 	/// <summary>
-	/// Creates drivers through RCNetDevMgr as 048 RCDeviceManager does, and collects the events
+	/// Creates drivers through RCNetDevMgr as JaldeMex.CCTV.Server RCDeviceManager does, and collects the events
 	/// they raise. Dispose unregisters (and so disposes) the device.
 	/// </summary>
 	internal sealed class DevKitB : IDisposable

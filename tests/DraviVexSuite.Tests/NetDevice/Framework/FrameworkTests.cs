@@ -6,7 +6,7 @@ using Xunit;
 namespace DraviVexSuite.Tests.NetDevice
 {
 	/// <summary>
-	/// The driver framework: the factory, the config schema 063 reads, late-bound service calls
+	/// The driver framework: the factory, the config schema JALRINEX.DraviVexSuite.Manager reads, late-bound service calls
 	/// and the complex alarm device.
 	/// </summary>
 	public class FrameworkTests
@@ -33,7 +33,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				RCNetDevMgr.Instance.CreateDevice(DriverBed.Record("00000000000000000000000000000000", "127.0.0.1")));
 			Assert.Equal("Cannot handle complex devices of this type", unknown.Message);
 
-			// The lookup is case-sensitive: 063 stores the GUIDs exactly as the drivers declare them.
+			// The lookup is case-sensitive: JALRINEX.DraviVexSuite.Manager stores the GUIDs exactly as the drivers declare them.
 			Assert.Throws<ArgumentException>(() =>
 				RCNetDevMgr.Instance.CreateDevice(DriverBed.Record(CaptureGuid.ToLower(), "127.0.0.1")));
 

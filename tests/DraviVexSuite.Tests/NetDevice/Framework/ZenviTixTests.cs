@@ -15,7 +15,7 @@ namespace DraviVexSuite.Tests.NetDevice
 {
 	/// <summary>
 	/// The ZenviTix recorder driver against a recorder stand-in: the recorder's own service contract
-	/// (053) hosted by WCF on 127.0.0.1, so the driver's SOAP client meets the serializer the
+	/// (JaldeMex.CCTV.ZenviTix) hosted by WCF on 127.0.0.1, so the driver's SOAP client meets the serializer the
 	/// recorder service uses.
 	/// </summary>
 	public class ZenviTixTests : IDisposable

@@ -14,7 +14,7 @@ using JaldeMex.CCTV.Server.Store;
 namespace JALRINEX.DraviVexSuite.Server
 {
 	/// <summary>
-	/// The DraviVex server that the console (065), the service (066) and the licence checker (011)
+	/// The DraviVex server that the console (JALRINEX.DraviVexSuite.ServerConsole), the service (JALRINEX.DraviVexSuite.Service) and the licence checker (JALRINEX.DraviVexSuite.ServerLicenseChecker)
 	/// start: the stores and services of the server core over files in the current directory, one
 	/// <see cref="RCServerBase"/> hosting them, announced to discovery and published over .NET
 	/// Remoting for the client applications.
@@ -24,7 +24,7 @@ namespace JALRINEX.DraviVexSuite.Server
 		#region Constants
 
 		/// <summary>
-		/// The customer ID the server licence is activated under (the one 011 activates).
+		/// The customer ID the server licence is activated under (the one JALRINEX.DraviVexSuite.ServerLicenseChecker activates).
 		/// </summary>
 		private const string CUSTOMER_ID = "f00c6a05-9ea9-4ddf-954b-b10e549831f1";
 
