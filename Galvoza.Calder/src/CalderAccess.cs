@@ -46,7 +46,7 @@ namespace Galvoza.Calder
 					return new AccResp(cmd, false, "Transport source already started");
 				}
 
-				source = new MPTSTransSource(realPath, local, remote, (ISourceTable)this);
+				source = new MPTSTransSource(realPath, local, remote, this);
 				AddSource(GetLocalName(realPath), source);
 			}
 			
@@ -89,7 +89,7 @@ namespace Galvoza.Calder
 					return new AccResp(cmd, false, "Transport source already started");
 				}
 
-				source = new MPTSTransSource(realPath, filePath, (ISourceTable)this);
+				source = new MPTSTransSource(realPath, filePath, this);
 				AddSource(GetLocalName(realPath), source);
 			}
 			

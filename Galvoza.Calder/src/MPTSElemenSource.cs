@@ -106,7 +106,7 @@ namespace Galvoza.Calder
                     if (m_fSeqFound == false)
                         return;
 
-                    PacketType nType = (PacketType)0;
+                    PacketType nType = 0;
                     if (fPictStart == true)
                     {
                         m_nCurTimestamp = (ulong)m_nPacketDTS;
@@ -244,7 +244,7 @@ namespace Galvoza.Calder
             if (m_fSeqFound == false)
                 return;
 
-            PacketType nType = (PacketType)0;
+            PacketType nType = 0;
             // Only the packet that starts a picture updates the timestamp and frame type.
             // Continuation packets reuse the values of the picture they belong to.
             if (fPictStart == true)

@@ -144,7 +144,7 @@ namespace Galvoza.Calder
 									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG4, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
 									break;
 							}
-							if(desc != (MediaDescription)null)
+							if(desc != null)
 							{
 								// Create Source
 								string strName = string.Format("{0}/{1}/source/{2}", base.SourceName, (desc.MajorType == MediaMajorType.Audio ? "audio": "video"), info.StreamPID);
@@ -189,11 +189,11 @@ namespace Galvoza.Calder
 				{
 					if(m_lastPcr > tsp.AdaptField.PCRBase)
 					{
-						m_timeStamp = m_timeStamp + 35 - (ulong)m_lastPcr + (ulong)tsp.AdaptField.PCRBase;
+						m_timeStamp = m_timeStamp + 35 - m_lastPcr + tsp.AdaptField.PCRBase;
 					}
 					else
 					{
-						m_timeStamp = m_timeStamp + (ulong)tsp.AdaptField.PCRBase - (ulong)m_lastPcr;
+						m_timeStamp = m_timeStamp + tsp.AdaptField.PCRBase - m_lastPcr;
 					}
 				}
 				m_firstTS = true;

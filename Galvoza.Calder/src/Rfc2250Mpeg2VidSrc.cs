@@ -72,12 +72,12 @@ namespace Galvoza.Calder
 				if(m_synSource < 0)
 				{ // FIRST TIME INTO THE LOOP
 					// look for all of these to the same if not then reset stream.
-					m_synSource = (long)rtpHeader.SSRC;
+					m_synSource = rtpHeader.SSRC;
 					PerformResync(rtpHeader.TimeStamp, rtpHeader.SequenceNumber);
 					LOG.WARN("ProcessData: New sync source detected\n");
 					return;
 				}
-				else if((long)rtpHeader.SSRC != m_synSource)
+				else if(rtpHeader.SSRC != m_synSource)
 				{//If the sync source is different skip over it.
 					LOG.WARN("ProcessData: Different sync source detected\n");
 					return;

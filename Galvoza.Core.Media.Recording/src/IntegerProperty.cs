@@ -92,7 +92,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize (m_PropertyValues.Length + (int) DEFAULT_GROW_SIZE);
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				// Make room for the inserted item.
 				for (i = m_nElementCount; i > nIndex; i--)
@@ -115,7 +115,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize (m_PropertyValues.Length + (int) DEFAULT_GROW_SIZE);
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				m_PropertyValues[m_nElementCount] = nVal;
 				m_nElementCount++;
@@ -332,7 +332,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize (m_PropertyValues.Length + (int) DEFAULT_GROW_SIZE);
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				// Make room for the inserted item.
 				for (i = m_nElementCount; i > nIndex; i--)
@@ -353,7 +353,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize ((int) (m_PropertyValues.Length + DEFAULT_GROW_SIZE));
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				m_PropertyValues[m_nElementCount] = nVal;
 				m_nElementCount++;
@@ -551,7 +551,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize (m_PropertyValues.Length + (int) DEFAULT_GROW_SIZE);
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				// Make room for the inserted item.
 				for (i = m_nElementCount; i > nIndex; i--)
@@ -572,7 +572,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize (m_PropertyValues.Length + (int) DEFAULT_GROW_SIZE);
+					Resize (m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				m_PropertyValues[m_nElementCount] = nVal;
 				m_nElementCount++;

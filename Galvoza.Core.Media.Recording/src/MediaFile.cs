@@ -320,7 +320,7 @@ namespace Galvoza.Core.Media.Recording
                     // The array is wrapped and not copied, so writes change the caller's array,
                     // and the stream cannot grow past its length. publiclyVisible is true so that
                     // GetBuffer works in DisableMemoryBuffer.
-                    this.m_memoryBuffer = new MemoryStream((byte[])arrBytes, 0, arrBytes.Length, true, true);
+                    this.m_memoryBuffer = new MemoryStream(arrBytes, 0, arrBytes.Length, true, true);
                 }
                 else
                 {
@@ -501,7 +501,7 @@ namespace Galvoza.Core.Media.Recording
                             }
                             else if (m_ChunkUnits == MediaUnits.SIZE_BYTES)
                             {
-                                objTrack.ByteSizeLimit = (uint)m_ChunkValue;
+                                objTrack.ByteSizeLimit = m_ChunkValue;
                             }
                             this.m_tracks.Add(objTrack);
                         }
@@ -606,7 +606,7 @@ namespace Galvoza.Core.Media.Recording
                     // This gives frames per second from a duration in milliseconds. For example,
                     // 250 samples over 10000 ms gives 25.0. A zero duration returns 0 so that no
                     // division by zero happens.
-                    fFrameRate = (float)((double)nSampleCount / (double)nMediaDuration * 1000);
+                    fFrameRate = (float)(nSampleCount / (double)nMediaDuration * 1000);
                 }
             }
             return fFrameRate;
@@ -817,7 +817,7 @@ namespace Galvoza.Core.Media.Recording
                 // Update the track id and media handler type
                 patom = null;
 
-                patom = (MediaAtom)ptrak;
+                patom = ptrak;
                 value = (MediaIntegerU32Property)patom.FindProperty("trak.tkhd.TrackID", ref nIndex);
 
                 value.SetValue(nTrackId);
@@ -854,7 +854,7 @@ namespace Galvoza.Core.Media.Recording
                 }
                 else if (m_ChunkUnits == MediaUnits.SIZE_BYTES)
                 {
-                    track.ByteSizeLimit = (uint)m_ChunkValue;
+                    track.ByteSizeLimit = m_ChunkValue;
                 }
 
                 this.m_tracks.Add(track);
@@ -1419,7 +1419,7 @@ namespace Galvoza.Core.Media.Recording
             MediaAtom childAtom = MediaAtom.CreateAtom(strChildName);
             lock (this.SyncRoot)
             {
-                parentAtom.InsertChildAtom((MediaAtom)childAtom, (int)index);
+                parentAtom.InsertChildAtom(childAtom, (int)index);
                 childAtom.Generate();
             }
             return childAtom;
@@ -1706,7 +1706,7 @@ namespace Galvoza.Core.Media.Recording
             // The declared length is checked against the remaining bytes so that a corrupt length
             // cannot allocate a huge array. For example, a length of 200 with 50 bytes left
             // throws.
-            if ((lengthEncoding != LengthEncodingFormat.NoEncoding) && s.CanSeek && ((long)nLength > s.Length - s.Position))
+            if ((lengthEncoding != LengthEncodingFormat.NoEncoding) && s.CanSeek && (nLength > s.Length - s.Position))
             {
                 throw new MediaFileException("String length exceeds remaining data", "ReadString");
             }
@@ -1775,7 +1775,7 @@ namespace Galvoza.Core.Media.Recording
                         break;
                 }
                 arrBytes = new byte[pList.Count];
-                pList.CopyTo(0, (byte[])arrBytes, 0, pList.Count);
+                pList.CopyTo(0, arrBytes, 0, pList.Count);
             }
 
             switch (stringEncoding)
@@ -1860,7 +1860,7 @@ namespace Galvoza.Core.Media.Recording
                 case LengthEncodingFormat.OneByteEncoded:
                     // Lengths are checked against the width of the prefix before anything is
                     // written. For example, 300 bytes cannot fit a one-byte prefix and throws.
-                    if (nStrLen > (int)Byte.MaxValue)
+                    if (nStrLen > byte.MaxValue)
                     {
                         throw new ArgumentOutOfRangeException("StringLayout: string length exceeds1 byte capacity");
                     }
@@ -1869,7 +1869,7 @@ namespace Galvoza.Core.Media.Recording
                     break;
 
                 case LengthEncodingFormat.TwoByteEncoded:
-                    if (nStrLen > (int)ushort.MaxValue)
+                    if (nStrLen > ushort.MaxValue)
                     {
                         throw new ArgumentOutOfRangeException("StringLayout: string length exceeds2 byte capacity");
                     }
@@ -1893,7 +1893,7 @@ namespace Galvoza.Core.Media.Recording
                     // one for the 8-bit encodings and two for UNICODE. The length prefix written
                     // above excludes it.
                     arrTemp = new byte[arrWordBytes.Length + nPaddingOffset];
-                    arrWordBytes.CopyTo((System.Array)arrTemp, 0);
+                    arrWordBytes.CopyTo(arrTemp, 0);
                     arrWordBytes = arrTemp;
                 }
                 this.WriteBytes(arrWordBytes, 0, arrWordBytes.Length, s);

@@ -404,7 +404,7 @@ namespace Galvoza.Core.Media.Recording
                         m_nPreAlarmSegLimit++;
 
                         // Convert into 90000 Timescale
-                        nMaxSegmentDuration = (uint) MediaTime.ConvertTime((ulong) nMaxSegmentDuration, (uint) 1, (uint) 90000);
+                        nMaxSegmentDuration = (uint) MediaTime.ConvertTime(nMaxSegmentDuration, 1, 90000);
                     }
                     else
                     {
@@ -412,12 +412,12 @@ namespace Galvoza.Core.Media.Recording
                         // to one minute
                         if (PreAlarmTime < PreAlarmLimits.ONE_MINUTE)
                         {
-                            nMaxSegmentDuration = (uint) MediaTime.ConvertTime((ulong) PreAlarmLimits.ONE_MINUTE, (uint) 1, (uint) 90000);
+                            nMaxSegmentDuration = (uint) MediaTime.ConvertTime(PreAlarmLimits.ONE_MINUTE, 1, 90000);
                         }
                         else
                         {
                             // Convert into 90000 Timescale
-                            nMaxSegmentDuration = (uint) MediaTime.ConvertTime((ulong) PreAlarmTime, (uint) 1, (uint) 90000);
+                            nMaxSegmentDuration = (uint) MediaTime.ConvertTime(PreAlarmTime, 1, 90000);
                         }
 
                         // For a pre-alarm window of one hour or less, a single segment spans the
@@ -435,7 +435,7 @@ namespace Galvoza.Core.Media.Recording
 
                         // long.MaxValue as the byte limit means no byte limit, so it is treated as
                         // 0 and the byte budget is not rescaled.
-                        ulong nSegLimit = (m_chunkPerSegmentBytes == (ulong) long.MaxValue) ? 0 : m_chunkPerSegmentBytes;
+                        ulong nSegLimit = (m_chunkPerSegmentBytes == long.MaxValue) ? 0 : m_chunkPerSegmentBytes;
 
                         // This is the total byte budget across all segments. It is spread again
                         // over the new segment count below.
@@ -933,7 +933,7 @@ namespace Galvoza.Core.Media.Recording
 
 			// This relies on m_arrTrakInfo holding exactly trackCount entries, in the same order
 			// as the track table.
-			for (int x = 0; x < (int) trackCount; x++)
+			for (int x = 0; x < trackCount; x++)
 			{
 				trkEntryCount.IncrementValue();
 				
@@ -1083,7 +1083,7 @@ namespace Galvoza.Core.Media.Recording
 
 					m_FileContainerStream.Position = m_movieDuration.FileOffset;
 					
-					m_movieDuration.Write((MediaFile) this);
+					m_movieDuration.Write(this);
 				}
 			}
 		}
@@ -1535,9 +1535,9 @@ namespace Galvoza.Core.Media.Recording
 					m_movieDuration.SetValue(nMaxDuration);
 					
 					// Remove dref and fileOffset properties
-					m_drefIndex.Erase(0, (uint) segmentPointer); 
+					m_drefIndex.Erase(0, segmentPointer); 
 
-					m_fileOffset.Erase(0, (uint) segmentPointer);
+					m_fileOffset.Erase(0, segmentPointer);
 
 					// Remove tkid tables as well *if* we are not doing a forward
 					// GOP search
@@ -1693,7 +1693,7 @@ namespace Galvoza.Core.Media.Recording
 			// keeping ftbl order chronological.
 			m_fileOffset.InsertValue((ulong)nFoffset, nFtblIndex + 1);
 
-			m_drefIndex.InsertValue((uint) m_drefIndex.GetValue(nFtblIndex), nFtblIndex + 1);
+			m_drefIndex.InsertValue(m_drefIndex.GetValue(nFtblIndex), nFtblIndex + 1);
 
 			ushort trackCount = m_trakCount.GetValue();
 
@@ -1712,7 +1712,7 @@ namespace Galvoza.Core.Media.Recording
 
             MediaIntegerU64Property duration = (MediaIntegerU64Property) trkTable["Duration"];
 
-			for (int x = 0; x < (int) trackCount; x++)
+			for (int x = 0; x < trackCount; x++)
 			{
 				trkEntryCount.IncrementValue();
 
@@ -1968,9 +1968,9 @@ namespace Galvoza.Core.Media.Recording
 				}
 					
 				// Remove dref and fileOffset properties
-				m_drefIndex.Erase(segmentPointer, (uint) (nCurrentPointer - segmentPointer)); 
+				m_drefIndex.Erase(segmentPointer, nCurrentPointer - segmentPointer); 
 
-				m_fileOffset.Erase(segmentPointer, (uint) (nCurrentPointer - segmentPointer));
+				m_fileOffset.Erase(segmentPointer, nCurrentPointer - segmentPointer);
 
                 // Remove tkid tables as well *if* we are not doing 
                 // a forward GOP search
@@ -2189,7 +2189,7 @@ namespace Galvoza.Core.Media.Recording
 					if (m_drefIndex.Count == 0)
 					{
 						// Start the segment count from 1
-						return (long) 1;
+						return 1;
 					}
 
 					for (uint nDref = 0; nDref < m_drefIndex.Count; nDref++)
@@ -2211,7 +2211,7 @@ namespace Galvoza.Core.Media.Recording
 						}
 					}
 
-					return (long) -1;
+					return -1;
 				}
 			}
 		}
@@ -2384,7 +2384,7 @@ namespace Galvoza.Core.Media.Recording
 								// Serizalize and send this event
 								string strDetails = null;
 
-								XmlSerializer serializer = new XmlSerializer(((ZenviTixTagDataBase) gapEvt).DerivedType);
+								XmlSerializer serializer = new XmlSerializer(gapEvt.DerivedType);
 
 								StringWriter sw = new StringWriter();
 
@@ -2737,7 +2737,7 @@ namespace Galvoza.Core.Media.Recording
 
 				m_ChunkValue = nChunkValue;
 
-				m_durationPerSegment = MediaTime.ConvertTime((ulong) segmentDurationLimit, 1, 90000);
+				m_durationPerSegment = MediaTime.ConvertTime(segmentDurationLimit, 1, 90000);
 
                 m_RecObserver = objObserver;
 
@@ -3560,7 +3560,7 @@ namespace Galvoza.Core.Media.Recording
 
 				// Depending upon the play direction get the next file to load
 				// and the first, last sample id respectively
-				if ((uint) playDir == 0)
+				if (playDir == 0)
 				{
 					// Get next file index
 					nFtblIndex++;
@@ -4145,7 +4145,7 @@ namespace Galvoza.Core.Media.Recording
 
 				m_ChunkValue = nChunkValue;
 
-				m_durationPerSegment = MediaTime.ConvertTime((ulong) segmentDurationLimit, 1, 90000);
+				m_durationPerSegment = MediaTime.ConvertTime(segmentDurationLimit, 1, 90000);
 
                 m_RecObserver = objObserver;
 
@@ -4358,16 +4358,16 @@ namespace Galvoza.Core.Media.Recording
 			// write the bit packet and truncate any excess container space
 			m_FileContainerStream.Write(abData, 0, ((int) nDataLen));
                             
-			if ((long) m_FileContainerStream.Length != nDataLen)
+			if (m_FileContainerStream.Length != nDataLen)
 			{
-				nLengthOffset = (long) m_FileContainerStream.Length - nDataLen;
+				nLengthOffset = m_FileContainerStream.Length - nDataLen;
 			}
 				
 			// If the new image is shorter than the file, the leftover tail from an earlier, larger
 			// image is cut off.
 			if (nLengthOffset > 0)
 			{
-				m_FileContainerStream.SetLength((long)nDataLen);
+				m_FileContainerStream.SetLength(nDataLen);
 			}
                             
 			if (m_FileContainerStream != null)

@@ -127,7 +127,7 @@ namespace Galvoza.Core.Media.Recording
                 }
 
                 byte[] lenData;
-                long totalLen = (long)mdiaPacket.PayLoadLength;
+                long totalLen = mdiaPacket.PayLoadLength;
                 long startOffset = 0;
 
                 long dLen = 0;
@@ -204,7 +204,7 @@ namespace Galvoza.Core.Media.Recording
                     throw new ArgumentException("Cannot store packets larger than Int32.MaxValue");
 
 
-                PktBlock.Code blockCode = (PktBlock.Code)0;
+                PktBlock.Code blockCode = 0;
                 if ((pkt.Type & PacketType.PKT_STARTOFFRAME) != 0)
                 {
                     blockCode = PktBlock.Code.MediaData;

@@ -176,7 +176,7 @@ namespace Galvoza.Core.Media.Recording
 
             try
             {
-                m_RecSession.Create(FileName, false, SegmentationType, SegmentByteLimit, SegmentDurationLimit, (UInt64)SegmentChunkLimit, SegmentLimit, nPreAlarmTime, (MediaUnits)ChunkUnits, ChunkValue, Observer, fInitialPreAlarmMode);
+                m_RecSession.Create(FileName, false, SegmentationType, SegmentByteLimit, SegmentDurationLimit, SegmentChunkLimit, SegmentLimit, nPreAlarmTime, ChunkUnits, ChunkValue, Observer, fInitialPreAlarmMode);
             }
             catch (Exception e)
             {
@@ -205,7 +205,7 @@ namespace Galvoza.Core.Media.Recording
 
             try
             {
-                m_RecSession.RestartRecording(FileName, SegmentByteLimit, SegmentDurationLimit, SegmentChunkLimit, SegmentLimit, nPreAlarmTime, (MediaUnits)ChunkUnits, ChunkValue, Observer, fReaping, fInitialPreAlarmMode);
+                m_RecSession.RestartRecording(FileName, SegmentByteLimit, SegmentDurationLimit, SegmentChunkLimit, SegmentLimit, nPreAlarmTime, ChunkUnits, ChunkValue, Observer, fReaping, fInitialPreAlarmMode);
             }
             catch (Exception e)
             {

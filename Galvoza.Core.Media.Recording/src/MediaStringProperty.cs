@@ -123,7 +123,7 @@ namespace Galvoza.Core.Media.Recording
 				if (m_nElementCount + 1U >= m_PropertyValues.Length)
 				{
 					// Heap more memory
-					Resize((int)(m_PropertyValues.Length + DEFAULT_GROW_SIZE));
+					Resize(m_PropertyValues.Length + DEFAULT_GROW_SIZE);
 				}
 				m_PropertyValues[m_nElementCount] = nVal;
 				m_nElementCount++;

@@ -285,7 +285,7 @@ namespace Galvoza.Core.Media.Recording
 					for (uint nSample = 1; nSample <= nSampleCount; nSample++)
 					{
 						uint	nSampleSize	= m_StszSampleSizeProperty.GetValue(nSample - 1);
-						nSampleTotal	+= (ulong)nSampleSize; 
+						nSampleTotal	+= nSampleSize; 
 					}
 					return nSampleTotal;
 				}
@@ -616,9 +616,9 @@ namespace Galvoza.Core.Media.Recording
 						arrBytes	= ResizeBuffer(arrBytes, nOffset, nDataSize + nOffset);
 					}
 					long nFileOffset = (long)GetSampleFileOffset(sampleId);
-					if((long)(nFileOffset + nDataSize) > (long)sampleFile.Length)
+					if(nFileOffset + nDataSize > sampleFile.Length)
 					{
-						if((long)m_segmentBytes > (long)sampleFile.Length)
+						if(m_segmentBytes > sampleFile.Length)
 						{
 							if(m_currentSampleFile != null)
 							{
@@ -630,7 +630,7 @@ namespace Galvoza.Core.Media.Recording
 							throw new EndOfStreamException("Cannot seek beyond the end of the stream");
 						}
 					}
-					sampleFile.Position = (long)nFileOffset;
+					sampleFile.Position = nFileOffset;
 					sampleFile.Read(arrBytes, (int)nOffset, (int)nDataSize);
 				}
 				else
@@ -1504,8 +1504,8 @@ namespace Galvoza.Core.Media.Recording
         {
             uint    index       = m_SttsCountProperty.GetValue();
 
-            ulong  linearTest	= (index != 0) ? m_SttsSampleDeltaProperty.GetValue(index-1) : (uint)0;
-            ulong  deltaValue	= (ulong)(duration - linearTest);
+            ulong  linearTest	= (index != 0) ? m_SttsSampleDeltaProperty.GetValue(index-1) : 0;
+            ulong  deltaValue	= duration - linearTest;
 
             if ((index != 0) && deltaValue == 0)
             {

@@ -37,7 +37,7 @@ namespace Galvoza.Core.Media.Recording
 				MediaTableProperty		samplePerChunk = (MediaTableProperty)m_PropertyTable["Entries"] ;
 				MediaIntegerU32Property	firstSample = (MediaIntegerU32Property)samplePerChunk[3];
 				MediaIntegerU32Property pStartId = (MediaIntegerU32Property)m_PropertyTable["StartId"];
-				pStartId.SetValue((uint)(firstSample.Count > 0 ? firstSample.GetValue() : 1));
+				pStartId.SetValue(firstSample.Count > 0 ? firstSample.GetValue() : 1);
 
 				// Dump the Atom
 				base.WriteAtom();

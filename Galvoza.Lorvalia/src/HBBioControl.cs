@@ -40,8 +40,8 @@ namespace Galvoza.Lorvalia
 			if(dest == null)
 				throw new ArgumentNullException();
 
-			if(((IPEndPoint)dest).Port == 0)
-				((IPEndPoint)dest).Port = 1756;
+			if(dest.Port == 0)
+                dest.Port = 1756;
 	
 			m_dest = dest;
 

@@ -74,25 +74,25 @@ namespace Galvoza.Lorvalia
 			{
 				case "tcp":
 					mdesc.Protocol = RCP_MEP.RTP_TCP;
-					((IPEndPoint)mediaAddress).Port = 80; // Fixed port for RTP/TCP
+                    mediaAddress.Port = 80; // Fixed port for RTP/TCP
 					break;
 				case "udp":
 					mdesc.Protocol = RCP_MEP.RTP_UDP;
 					break;
 				default:
 					mdesc.Protocol = RCP_MEP.RTP_TCP;
-					((IPEndPoint)mediaAddress).Port = 80; // Fixed port for RTP/TCP
+                    mediaAddress.Port = 80; // Fixed port for RTP/TCP
 					break;
 			}
 			mdesc.Flags = 0;
 			// For TCP the control port pair is 80 and 81, since the port was forced to 80 above;
 			// for UDP it is the caller's port and the next one.
-			mdesc.MTAPort = (ushort)((IPEndPoint)mediaAddress).Port;
+			mdesc.MTAPort = (ushort)mediaAddress.Port;
 			mdesc.MTAAddress = IPAddress.Any;
 			mdesc.Line = 1;
 			// We will always connect both sides fully
 
-			mdesc.MCTAPort = (ushort)(((IPEndPoint)mediaAddress).Port + 1);
+			mdesc.MCTAPort = (ushort)(mediaAddress.Port + 1);
 			mdesc.MCTAAddress = IPAddress.Any;
 
 			switch (strCodec)
@@ -106,7 +106,7 @@ namespace Galvoza.Lorvalia
 			}
 
 			reqConnect.MediaDescriptions = new RcpMediaDesc[] { mdesc };
-			reqConnect.DestinationEndPoint = (IPEndPoint)dest;
+			reqConnect.DestinationEndPoint = dest;
 
 			try
 			{
@@ -122,8 +122,8 @@ namespace Galvoza.Lorvalia
 					throw new InvalidOperationException("LorvaliaAudioSink::Constructor - Device did not grant the audio session");
 				if (mdesc.Protocol == RCP_MEP.RTP_UDP)
 				{
-					// We only care about the MTAPort for UDP/RTP sessions
-					((IPEndPoint)mediaAddress).Port = replyConnect.MediaDescriptions[0].MTAPort;
+                    // We only care about the MTAPort for UDP/RTP sessions
+                    mediaAddress.Port = replyConnect.MediaDescriptions[0].MTAPort;
 				}
 				m_nSessionID = replyConnect.SessionID;
 				m_rcpAudioCodec = mdesc.Encoding;
@@ -202,7 +202,7 @@ namespace Galvoza.Lorvalia
 				LOG.INFO_SDK("Telling device {0} sink {1} to terminate session {2}", m_devAddr, SinkName, m_nSessionID);
 				LorvaliaMessDisconnectPrimReq req = new LorvaliaMessDisconnectPrimReq();
 				req.SessionID = m_nSessionID;
-				req.DestinationEndPoint = (IPEndPoint)m_devAddr;
+				req.DestinationEndPoint = m_devAddr;
 				try
 				{
 					m_ctrlConn.SendMessage(req, false);
@@ -254,7 +254,7 @@ namespace Galvoza.Lorvalia
 				}
 			}
 			// Create a new tcp connection to the device control port and make a connection request
-			m_ctrlConn = new LorvaliaTcpConnection((IPEndPoint)m_devAddr, null, m_msgInfo,
+			m_ctrlConn = new LorvaliaTcpConnection(m_devAddr, null, m_msgInfo,
 				SOURCE_EVENTS, m_strUserName, m_strPassword);
 			// Attach an event handler to the connection
 			m_ctrlConn.ConnectionLost += new EventHandler(OnControlConnectionLost);
@@ -376,7 +376,7 @@ namespace Galvoza.Lorvalia
 			// Keeps only the low 32 bits of the packet timestamp, which is the width of an RTP
 			// timestamp.
 			m_rtpHeader.TimeStamp = (uint)(mPacket.ProfileInformation.Timestamp & 0xFFFFFFFF);
-			switch ((MediaMinorType)mPacket.ProfileInformation.Description.MinorType)
+			switch (mPacket.ProfileInformation.Description.MinorType)
 			{
 				case MediaMinorType.PCMU:
 					m_rtpHeader.PayLoadType = 0;
@@ -429,7 +429,7 @@ namespace Galvoza.Lorvalia
 					pck.Type = mPacket.Type;
 					pck.MediaData = m_rtpHeader.Serialise(pck.MediaData);
 					Array.Copy(mPacket.MediaData, mPacket.PayloadOffset, pck.MediaData, pck.PayloadOffset, mPacket.PayLoadLength);
-					m_msgTransport.SendData(pck.MediaData, 0, (uint)pck.MediaData.Length, (IPEndPoint)m_destAddress);
+					m_msgTransport.SendData(pck.MediaData, 0, (uint)pck.MediaData.Length, m_destAddress);
 					break;
 			}
 		}

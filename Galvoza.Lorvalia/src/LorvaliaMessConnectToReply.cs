@@ -73,7 +73,7 @@ namespace Galvoza.Lorvalia
             {
             // The reply has the same fixed 16-byte body as the request: 4+1+1+2, then 4 each for
             // output and input.
-            m_length += (ushort)(16);
+            m_length += 16;
 
             // Call base class to do all the work
 

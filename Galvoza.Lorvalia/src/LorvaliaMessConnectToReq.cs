@@ -74,7 +74,7 @@ namespace Galvoza.Lorvalia
             {
             // The fixed 16 bytes are 4 address, 1 reserved, 1 line and 2 flags, then 1+1+2 for
             // output and 1+1+2 for input.
-            m_length += (ushort)(16);
+            m_length += 16;
 
             // Call base class to do all the work
 

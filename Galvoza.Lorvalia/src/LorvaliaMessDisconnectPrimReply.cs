@@ -57,7 +57,7 @@ namespace Galvoza.Lorvalia
         public override void CommitMessage()
             {
             // The fixed body is 1+1+2+4 = 8 bytes.
-            m_length += (ushort)(8);
+            m_length += 8;
 
             // Call base class to do all the work
 

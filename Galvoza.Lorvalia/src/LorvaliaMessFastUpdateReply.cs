@@ -18,7 +18,7 @@ namespace Galvoza.Lorvalia
         /// <summary>
         /// Flag has no setter, so this stays 1 unless changed from inside the class.
         /// </summary>
-        byte m_flag = (byte)1;   //byte of 1
+        byte m_flag = 1;   //byte of 1
         #endregion
 
         #region Public interface

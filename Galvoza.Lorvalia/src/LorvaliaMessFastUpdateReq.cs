@@ -18,7 +18,7 @@ namespace Galvoza.Lorvalia
         /// <summary>
         /// Flag has only a getter, so this byte stays 1 unless set internally.
         /// </summary>
-        byte m_flag = (byte)1;   //byte of 1
+        byte m_flag = 1;   //byte of 1
         #endregion
 
         #region Public interface

@@ -95,7 +95,7 @@ namespace Galvoza.Lorvalia
                 return false;
             }
             // All good so update the output members
-            msgTypeKey = (RCP_MESS_TYPE)((uint)mstyp | (uint)(flags << 16) | mrver << 24);
+            msgTypeKey = (RCP_MESS_TYPE)(mstyp | (uint)(flags << 16) | mrver << 24);
             // The error bit overrides the rest of the key, so every error reply maps to
             // LorvaliaMessError whatever tag or flags it carries.
             if ( ((RCP_MESS_TYPE)msgTypeKey & RCP_MESS_TYPE.ERROR) == RCP_MESS_TYPE.ERROR )

@@ -22,7 +22,7 @@ namespace Galvoza.Lorvalia
 		private sealed class LorvaliaPtzSource : BaseMedSrc
 		{
 			public LorvaliaPtzSource(string strName, LorvaliaPtzControl ctrl) : base(strName,
-						new MediaDescription((MediaMajorType)MediaMajorType.Metadata, (MediaMinorType)MediaMinorType.MMT_UNKNOWN,
+						new MediaDescription(MediaMajorType.Metadata, MediaMinorType.MMT_UNKNOWN,
 											MediaFamilyType.MFT_LORVALIA, ProfileType.None))
 			{
 				m_control	= ctrl;
@@ -142,8 +142,8 @@ namespace Galvoza.Lorvalia
 			m_sched		= sched;
 			// A port of 0 means none was given, so the control link falls back to 1756. This
 			// changes the endpoint held in m_dest, and every later connection uses it.
-			if(((IPEndPoint)m_dest).Port == 0)
-				((IPEndPoint)m_dest).Port = 1756;
+			if(m_dest.Port == 0)
+                m_dest.Port = 1756;
 
 			try
 			{
@@ -213,7 +213,7 @@ namespace Galvoza.Lorvalia
 				}
 			}
 
-			m_ctrlConn = new LorvaliaTcpConnection((IPEndPoint)m_dest, this, m_msgInfo, CONTROL_EVENTS, m_username, m_password);
+			m_ctrlConn = new LorvaliaTcpConnection(m_dest, this, m_msgInfo, CONTROL_EVENTS, m_username, m_password);
 			m_ctrlConn.ConnectionLost += new EventHandler(OnControlConnectionLost);
 		}
 
@@ -392,7 +392,7 @@ namespace Galvoza.Lorvalia
 		{
 			// Form the Lorvalia Request Msg
 			LorvaliaMessBicomReq reqPCMsg= new LorvaliaMessBicomReq();
-			reqPCMsg.DestinationEndPoint= (IPEndPoint)m_dest;
+			reqPCMsg.DestinationEndPoint= m_dest;
 			reqPCMsg.NumericDescriptor	= 0;
 			reqPCMsg.Action				= RCP_ACTION.REQUEST;
 			reqPCMsg.DataType			= RCP_DATA_TYPE.P_OCTET;

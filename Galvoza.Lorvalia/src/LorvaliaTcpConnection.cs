@@ -99,7 +99,7 @@ namespace Galvoza.Lorvalia
 
 			LorvaliaMessRegisterReply reply = req.MessageResponse as LorvaliaMessRegisterReply;
 
-			if(reply == null || (byte)reply.Result == 0)
+			if(reply == null || reply.Result == 0)
 				throw new Exception("Unable to create a new lorvalia connection");
 
 			m_nClientID = reply.NewClientID;

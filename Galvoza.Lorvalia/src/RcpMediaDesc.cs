@@ -153,7 +153,7 @@ namespace Galvoza.Lorvalia {
     public override int GetMessageID()
     {
       // Unlike the keyed messages, this type always reports an ID of 0.
-      return (int)0;
+      return 0;
     }
 
 

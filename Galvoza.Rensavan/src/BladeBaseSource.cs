@@ -61,7 +61,7 @@ namespace Galvoza.Rensavan
 			m_srcTable = srcTable;
 			m_strID = strID;
 			m_session = session;
-			((IPEndPoint)m_remoteControlEndPoint).Port = DEF_COM_PORT;	
+            m_remoteControlEndPoint.Port = DEF_COM_PORT;	
 		}
 
 
@@ -105,11 +105,11 @@ namespace Galvoza.Rensavan
 					networkConn = new TcpConn(m_localMediaEndPoint, strName, null);
 					try
 					{
-						((TcpConn)networkConn).Connect(new NetNode(((IPEndPoint)m_remoteControlEndPoint).Address, DEF_MEDTCP_PORT));
+						((TcpConn)networkConn).Connect(new NetNode(m_remoteControlEndPoint.Address, DEF_MEDTCP_PORT));
 					}
 					catch
 					{
-						IDisposable connDisposable = networkConn as IDisposable;
+						IDisposable connDisposable = networkConn;
 						if (connDisposable != null)
 							connDisposable.Dispose();
 						throw;

@@ -387,7 +387,7 @@ namespace Galvoza.Rensavan
 			mPacket.MediaParameters["mediastarttime"] = m_startTime.ToUniversalTime();
 			TimeSpan offset=((IMediaSourceControl)this).AbsPosition;
 			// Converts the millisecond offset to 90 kHz units; 2000 ms gives 180000.
-			ulong absTime=(ulong)MediaTime.ConvertTime((ulong)offset.TotalMilliseconds,1000,90000);
+			ulong absTime= MediaTime.ConvertTime((ulong)offset.TotalMilliseconds, 1000, 90000);
 			mPacket.AddMediaParameter("absTime",absTime);
 			// mark blade playback streams as actually stopped. blade will continue to send data after stop command,
 			// so to keep things consistent we'll manually end the stream once past the end time - that way even if blade

@@ -90,7 +90,7 @@ namespace Galvoza.Rensavan
                 if (m_fRTP)
                 {
                     // Look for the recurring rtp start bytes 0x80 
-                    if (arrBytes[nOffset] != (byte)(0x80))
+                    if (arrBytes[nOffset] != 0x80)
                     {
                         fRealign = true;
                         return false;
@@ -382,7 +382,7 @@ namespace Galvoza.Rensavan
             if (m_fRTP)
             {
                 // Look for the recurring rtp start bytes 0x80 
-                if (arrBytes[nOffset] != (byte)(0x80))
+                if (arrBytes[nOffset] != 0x80)
                 {
                     fRealign = true;
                     return false;

@@ -107,7 +107,7 @@ namespace Galvoza.Rensavan
 				bool isok = false;
 				try
 				{
-					((BaseConn)m_msgTransport.ProtocolConnection).Send(abData,nOffset,nCount);
+                    m_msgTransport.ProtocolConnection.Send(abData,nOffset,nCount);
 
 					isok = true;
 				}catch (Exception ex)

@@ -104,7 +104,7 @@ namespace Galvoza.Rensavan
 					Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset,out streamTimeSec);
 					Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset+4,out streamTimeMS);
 					kaldtAbsTime = new WelbevelDateTime(streamTimeSec);
-					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds((double)streamTimeMS);
+					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds(streamTimeMS);
 					break;
 				}
 				case GEMsgType.GEST_FRAMEHEADERTWO:
@@ -116,7 +116,7 @@ namespace Galvoza.Rensavan
 					Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset,out streamTimeSec);
 					Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset+4,out streamTimeMS);
 					kaldtAbsTime = new WelbevelDateTime(streamTimeSec);
-					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds((double)streamTimeMS);
+					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds(streamTimeMS);
 					break;
 				}
 				case GEMsgType.GEST_ENDOFCHUNK:
@@ -127,7 +127,7 @@ namespace Galvoza.Rensavan
 				{
 					GEChunkHeader header = new GEChunkHeader(gemsg2.Content.GetBuffer(), msgTransport.ContentOffset,(int) gemsg2.Content.Length);
 					kaldtAbsTime = new WelbevelDateTime(header.TimeSeconds);
-					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds((double)header.TimeMS);
+					m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds(header.TimeMS);
 					gemsg2.Dispose();
 					break;
 				}
@@ -148,7 +148,7 @@ namespace Galvoza.Rensavan
 						Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset,out streamTimeSec);
 						Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset+4,out streamTimeMS);
 						kaldtAbsTime = new WelbevelDateTime(streamTimeSec);
-						m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds((double)streamTimeMS);
+						m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds(streamTimeMS);
 						offset = 512;
 					}
 					else if((GEMsgType)gemsg2.DataType==GEMsgType.GEST_CHUNKDATATHREE)
@@ -160,7 +160,7 @@ namespace Galvoza.Rensavan
 						Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset,out streamTimeSec);
 						Sys.NetBytesToHost(msgTransport.ContentData,msgTransport.ContentOffset+4,out streamTimeMS);
 						kaldtAbsTime = new WelbevelDateTime(streamTimeSec);
-						m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds((double)streamTimeMS);
+						m_dtStreamTime = kaldtAbsTime.ActualDateTime.AddMilliseconds(streamTimeMS);
 						offset = 52;
 					}
 					if(m_abDataBuffer!=null)
@@ -249,16 +249,16 @@ namespace Galvoza.Rensavan
 							}
 							switch (pes.StreamID)
 							{
-								case ((byte)0xBC): //program_stream_map
+								case 0xBC: //program_stream_map
 									m_streamMap = pes.SystemStream as ProgStreamMap; 
 									break;
-								case ((byte)0xBD): //private_stream_1
-								case ((byte)0xBE): //padding_stream
-								case ((byte)0xBF): //private_stream_2
-								case ((byte)0xF0): //ECM
-								case ((byte)0xF1): //EMM
-								case ((byte)0xF8): //ITU-T Rec. H.222.1 type E
-								case ((byte)0xFF): //program_stream_directory
+								case 0xBD: //private_stream_1
+								case 0xBE: //padding_stream
+								case 0xBF: //private_stream_2
+								case 0xF0: //ECM
+								case 0xF1: //EMM
+								case 0xF8: //ITU-T Rec. H.222.1 type E
+								case 0xFF: //program_stream_directory
 									// These stream types end processing of this whole chunk, and
 									// the remaining bytes are not parsed.
 									return;
@@ -384,7 +384,7 @@ namespace Galvoza.Rensavan
 					if (nIndex >= 0)
 					{
 						byte val = (byte)(pes.Payload[nIndex] >> 6);
-						int pic_type = (int)(val & 3);
+						int pic_type = val & 3;
 						switch (pic_type)
 						{
 							case 0: // I frame
@@ -455,7 +455,7 @@ namespace Galvoza.Rensavan
 
 			// Audio packets get no frame flags and reuse the current timestamp, which only the
 			// video path ever changes.
-			MediaPacket pac=new MediaPacket(new SrcProfInfo(m_desc, (ulong)m_nCurTimestamp, 0, (uint)0),pes.Payload,0,(uint)pes.Payload.Length);
+			MediaPacket pac=new MediaPacket(new SrcProfInfo(m_desc, m_nCurTimestamp, 0, 0),pes.Payload,0,(uint)pes.Payload.Length);
 			pac.Type = nPacketType;
 			
 			m_nLastTimeStamp = m_nCurTimestamp;

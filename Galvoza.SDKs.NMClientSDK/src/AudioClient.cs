@@ -218,7 +218,7 @@ namespace Galvoza.SDKs.NMClientSDK
 				LOG.ERROR_SDK("Failed to connect to target");
 				// On failure the sink is detached from the client before disposal, so the client
 				// stops using it. The exception is then rethrown unchanged.
-				m_client.UnsetSink((IMediaSink)m_sink);
+				m_client.UnsetSink(m_sink);
 				m_sink.Dispose();
 				m_sink = null;
 				throw;
@@ -269,7 +269,7 @@ namespace Galvoza.SDKs.NMClientSDK
 				catch
 				{
 					LOG.ERROR_SDK("Failed to connect to target");
-					m_client.UnsetSink((IMediaSink)m_sink);
+					m_client.UnsetSink(m_sink);
 					m_sink.Dispose();
 					m_sink = null;
 					throw;
@@ -305,7 +305,7 @@ namespace Galvoza.SDKs.NMClientSDK
 			{
 				m_client.Disconnect();
 				// UnsetSink runs even when m_sink is already null.
-				m_client.UnsetSink((IMediaSink)m_sink);
+				m_client.UnsetSink(m_sink);
 				if (m_sink != null)
 				{
 					m_sink.Dispose();

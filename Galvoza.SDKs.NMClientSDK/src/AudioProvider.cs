@@ -102,7 +102,7 @@ namespace Galvoza.SDKs.NMClientSDK
 		
 		public void Connect(string target)
 		{
-			Connect(target, (NamedValue[])null);
+			Connect(target, null);
 		}
 
 		

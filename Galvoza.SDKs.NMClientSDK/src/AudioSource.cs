@@ -31,8 +31,8 @@ namespace Galvoza.SDKs.NMClientSDK
 			new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE))
 		{
 			// As DataSource: a local source is never timed out and stays when its sinks leave.
-			RxTimeout = (int) Timeout.Infinite;
-			InitTimeout = (int) Timeout.Infinite;
+			RxTimeout = Timeout.Infinite;
+			InitTimeout = Timeout.Infinite;
 			CleanUp = false;
 			SetControlInterface(new BaseLiveSrcCtrl(null));
 		}

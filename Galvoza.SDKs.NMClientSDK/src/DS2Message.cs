@@ -104,7 +104,7 @@ namespace Galvoza.SDKs.NMClientSDK
                         // The speed is added to the character code of the base letter. For
                         // example, a pan speed of 3 turns "k" into "n".
                         char[] c = strCmd.ToCharArray();
-                        int tmp = (int)c[0];
+                        int tmp = c[0];
                         tmp += nArg;
                         c[0] = Convert.ToChar(tmp);
                         strCmd = new string(c);
@@ -124,8 +124,8 @@ namespace Galvoza.SDKs.NMClientSDK
                         // so an aux 1 on appears to be %2B11
                         // aux 2 off is %2B25
                         // etc
-                        int nColCmd = (int)((nArg >> 8) & 0xff);
-                        int nColData = (int)(nArg & 0xff);
+                        int nColCmd = (nArg >> 8) & 0xff;
+                        int nColData = nArg & 0xff;
 
                         if (nColCmd < 1 || nColCmd > 8 || (nColData != 5 && nColData != 0))
                         {

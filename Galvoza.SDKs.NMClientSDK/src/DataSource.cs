@@ -20,8 +20,8 @@ namespace Galvoza.SDKs.NMClientSDK
 		internal DataSource() : base("localDataSource/" + Interlocked.Increment(ref m_nDataSourceID) , new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_DATA_SERIAL, MediaFamilyType.MFT_UNKNOWN, ProfileType.None))
 		{
 			//initialise parameters
-			RxTimeout = (int) Timeout.Infinite; // Set default receive timout to infinite, data is not time variant
-	        InitTimeout = (int) Timeout.Infinite;	// Initialise must always happen
+			RxTimeout = Timeout.Infinite; // Set default receive timout to infinite, data is not time variant
+	        InitTimeout = Timeout.Infinite;	// Initialise must always happen
 			CleanUp = false; //cleanup happens after receive starts
 			//config and register control interfaces
 			SetControlInterface(new BaseLiveSrcCtrl(null));

@@ -488,8 +488,8 @@ namespace Galvoza.SDKs.NMClientSDK
           {
             components.Dispose();
           }
-         
-          ((InternalControl)m_client).Dispose();
+
+                    m_client.Dispose();
      
           if (m_vidWindow != null)
           {
@@ -734,7 +734,7 @@ namespace Galvoza.SDKs.NMClientSDK
     {
       // A zero height yields ratio 0. Through IsAspectRatioLandscape that counts as portrait.
       if (rec.Height != 0)
-        return (double)rec.Width / (double)rec.Height;
+        return rec.Width / (double)rec.Height;
       return 0;
     }
     public static bool IsAspectRatioLandscape(double aspectRatio) 
@@ -919,7 +919,7 @@ namespace Galvoza.SDKs.NMClientSDK
           // Adding the window to the new form reparents it, removing it from this control's
           // Controls.
           m_fs.Controls.Add(m_vidWindow);
-          m_fs.Bounds = Screen.FromControl(this as Control).Bounds;
+          m_fs.Bounds = Screen.FromControl(this).Bounds;
           m_fs.StartPosition = FormStartPosition.Manual;
           m_fs.Show();
           m_fs.TopLevel = true;

@@ -1202,15 +1202,15 @@ namespace Galvoza.SDKs.NMClientSDK
                 double statVal = 0;
                 if (m_decHandle >= 0 && pRenderStats != IntPtr.Zero && renderStats != null && pDecoderStats != IntPtr.Zero && decoderStats != null)
                 {
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_FOR_PROCESSING.ToString(),	(double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 0), out statVal);
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_DISCARDED.ToString(),	    (double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 8), out statVal);
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_PROCESSED.ToString(),	    (double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 16), out statVal);
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_REPAIRED.ToString(),	    (double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 24), out statVal);
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_BYTES_RECEIVED.ToString(),		(double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 32), out statVal);
-                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_BYTES_DISCARDED.ToString(),		(double)System.Runtime.InteropServices.Marshal.ReadInt64 (pDecoderStats, 40), out statVal);
-                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDER_FRAMES_READY.ToString(),	(double)System.Runtime.InteropServices.Marshal.ReadInt64 (pRenderStats, 0), out statVal);
-                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDER_FRAMES_DROPPED.ToString(),	(double)System.Runtime.InteropServices.Marshal.ReadInt64 (pRenderStats, 8), out statVal);
-                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDERED_FRAMES_PER_SECOND.ToString(), (double)System.Runtime.InteropServices.Marshal.ReadInt64 (pRenderStats, 16), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_FOR_PROCESSING.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 0), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_DISCARDED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 8), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_PROCESSED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 16), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_PACKETS_REPAIRED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 24), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_BYTES_RECEIVED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 32), out statVal);
+                    decoderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_BYTES_DISCARDED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pDecoderStats, 40), out statVal);
+                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDER_FRAMES_READY.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pRenderStats, 0), out statVal);
+                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDER_FRAMES_DROPPED.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pRenderStats, 8), out statVal);
+                    renderStats.UpdateStat(STAT_COUNTER_TYPE.STAT_RENDERED_FRAMES_PER_SECOND.ToString(), System.Runtime.InteropServices.Marshal.ReadInt64(pRenderStats, 16), out statVal);
 
                     // Counters are updated on every call but published only when STAT_UPDATE_TIME
                     // milliseconds have passed. m_lastUpdate starts at MinValue, so the first call

@@ -272,7 +272,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                 if (lDurationTicks > m_timeInterval.Ticks)
                 {
                     // handle segments that are larger than the interval we are looking for
-                    float x = (float)lDurationTicks / (float)m_timeInterval.Ticks;
+                    float x = lDurationTicks / (float)m_timeInterval.Ticks;
                     totalframes = (int)x;
                 }
 
@@ -310,7 +310,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                     TimeSpan tsDone = m_currentRecTime - m_startTime;
                     // Progress is the fraction of the start-to-end range that has been covered.
                     // For example, 30s done out of 120s gives 0.25.
-                    double dProgress = (double)tsDone.Ticks / (double)tsTotal.Ticks;
+                    double dProgress = tsDone.Ticks / (double)tsTotal.Ticks;
 
                     if (totalframes > 1)
                     {
@@ -426,7 +426,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
             bool fResult = CodecManager.TranscodeMediaData(m_transHandle,
                 mPacket.MediaData, (int)mPacket.PayloadOffset, (int)mPacket.PayLoadLength,
-                1, (ulong)mPacket.ProfileInformation.Timestamp, (uint)mPacket.Type, out pTransData,
+                1, mPacket.ProfileInformation.Timestamp, (uint)mPacket.Type, out pTransData,
                 out transLen, out nFlags, out nAbsTimestamp, out pEncoderInfo, out nEncInfoLen);
          
             if (!fResult)

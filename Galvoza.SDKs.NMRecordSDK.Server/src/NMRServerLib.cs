@@ -141,7 +141,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                 // continues without it and the reason goes to the console.
                 try
                 {
-                    IAccess pwestwood = (IAccess)new WestwoodAccess();
+                    IAccess pwestwood = new WestwoodAccess();
 
                     AccRouter.GetInstance().RegisterAccessLayer(pwestwood);
                 }
@@ -194,7 +194,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                 try
                 {
-                    IAccess pwestwood = (IAccess)new WestwoodAccess();
+                    IAccess pwestwood = new WestwoodAccess();
 
                     AccRouter.GetInstance().RegisterAccessLayer(pwestwood);
                 }

@@ -364,7 +364,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			{
 				// Convert 100 ns ticks to 90 kHz. For example, 1 s = 10,000,000 ticks becomes
 				// 90000.
-				m_nVideo90KHz = MediaTime.ConvertTime((ulong)pos.Ticks, (uint)10000000, RTP_CLOCK_FREQ);
+				m_nVideo90KHz = MediaTime.ConvertTime((ulong)pos.Ticks, 10000000, RTP_CLOCK_FREQ);
 		
 				// The position is aligned to a sync sample through the final argument.
 				// m_currentTime is set first so that AbsPosition reflects the request even if the
@@ -389,7 +389,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 				
 				m_nStartTime = MediaTime.GetTimestamp();
 				m_nAccDuration = 0;
@@ -509,7 +509,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			catch (IOException ex)
 			{
 				LOG.WARN_SDK("Failed to read sample from media file, pauing: {0}", ex.Message);
-				((IMediaSourceControl)m_iThis).Paused = true;
+                m_iThis.Paused = true;
 				m_errorState = true;
 
 				if (m_speed > 1.0)
@@ -892,7 +892,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			// Scale the frame delay by the absolute speed. For example, a 3600-tick duration at 90
 			// kHz is 40000 µs; at speed 2 or -2 it adds 20000 to the schedule. Zero speed counts
 			// as 1 so the division is always defined.
-			double iPktFrameDelay = (double)m_nFrameDelay / speed;
+			double iPktFrameDelay = m_nFrameDelay / speed;
 			m_nAccDuration += iPktFrameDelay;
 
 			// See if we should send this packet
@@ -1209,7 +1209,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					// Increment our sequence number before we create our packet.
 					nisPktInfo.SequenceNumber = m_nSeqSend = (ushort)((m_nSeqSend + 1 <= ushort.MaxValue) ? (m_nSeqSend + 1) : (m_nSeqSend - (ushort.MaxValue - 1)));
 
-					MediaPacket dmpPkt = new MediaPacket(nisPktInfo, arrData, 0, (uint)nDataLen);
+					MediaPacket dmpPkt = new MediaPacket(nisPktInfo, arrData, 0, nDataLen);
 
 					if (fSyncSample)
 						dmpPkt.Type = PacketType.SyncSample | PacketType.PayloadStart;
@@ -1337,7 +1337,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 					try
 					{
-						((IMediaSourceControl)m_iThis).Stop();
+                        m_iThis.Stop();
 					}
 					catch (Exception)
 					{}
@@ -1596,7 +1596,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 		void IMediaSourceControl.Start()
 		{
-			((IMediaSourceControl)m_iThis).Start(1);
+            m_iThis.Start(1);
 		}
 
 		Object IMediaSourceControl.GetParameter(String name)
@@ -1622,7 +1622,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		bool IMediaSourceControl.IsCapable(MedSrcCaps cap)
 		{
 			CheckDisposed();
-			return (((IMediaSourceControl)m_iThis).GetCapabilities() & cap) == cap;
+			return (m_iThis.GetCapabilities() & cap) == cap;
 		}
 
 		void IMediaSourceControl.KeyFrame()
@@ -1817,7 +1817,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							// Resync the NVS to the relative position
 							if (m_mux != null)
-								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 
 							// Make sure we are so sending normal frames
 							PlaybackMode nOldPlayMode = m_nPlayMode;
@@ -1860,7 +1860,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 							
 				if (OnPlayFrame() == false)
 					return;
@@ -1872,7 +1872,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				// Resync the NVS to the relative position
 				if (m_mux != null)
-					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+					m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 
 				if (OnPlayFrame() == false)
 					return;
@@ -1924,7 +1924,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					{
 						// Resync the NVS to the relative position
 						if (m_mux != null)
-							m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+							m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 
 						if (OnPlayFrame() == false)
 						{
@@ -1989,7 +1989,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							// Resync the NVS to the relative position
 							if (m_mux != null)
-								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, ((IMediaSourceControl)m_iThis).AbsPosition);
+								m_mux.ControlSinks(MediaSnkCtrl.RESYNC, m_iThis.AbsPosition);
 
 							// Make sure we are sending normal frames
 							PlaybackMode nOldPlayMode = m_nPlayMode;
@@ -2029,7 +2029,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			}
 
 			// Get the new position
-			return ((IMediaSourceControl)m_iThis).AbsPosition;
+			return m_iThis.AbsPosition;
 		}
 
 		private object PrivSkipFrame()
@@ -2068,7 +2068,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			uint nFilePlaybackId = 0;
 			bool fSyncSample = false;
 
-			m_nVideo90KHz = MediaTime.ConvertTime((ulong)tsPosition.Ticks, (uint)10000000, RTP_CLOCK_FREQ);
+			m_nVideo90KHz = MediaTime.ConvertTime((ulong)tsPosition.Ticks, 10000000, RTP_CLOCK_FREQ);
 		
 			nFilePlaybackId = m_mdiaFile.GetSampleIdFromTime(m_trackId, m_nVideo90KHz, true);
 
@@ -2100,7 +2100,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			uint nFilePlaybackId = 0;
 			bool fSyncSample = false;
 
-			m_nVideo90KHz = MediaTime.ConvertTime((ulong)tsPosition.Ticks, (uint)10000000, RTP_CLOCK_FREQ);
+			m_nVideo90KHz = MediaTime.ConvertTime((ulong)tsPosition.Ticks, 10000000, RTP_CLOCK_FREQ);
 		
 			nFilePlaybackId = m_mdiaFile.GetSampleIdFromTime(m_trackId, m_nVideo90KHz, true);
 
@@ -2115,7 +2115,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 			// Convert 90 kHz back to 100 ns ticks. For example, 90000 becomes 10,000,000, which is
 			// 1 s.
-			return new TimeSpan((long)MediaTime.ConvertTime(nStartTime, RTP_CLOCK_FREQ, (uint)10000000));
+			return new TimeSpan((long)MediaTime.ConvertTime(nStartTime, RTP_CLOCK_FREQ, 10000000));
 		}
 
 		/// <summary>
@@ -2133,7 +2133,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			((IMediaSourceControl)this).AbsPosition = tsPosition;
 
 			// Get the post thread pos in hundred ns
-			return ((IMediaSourceControl)m_iThis).AbsPosition;
+			return m_iThis.AbsPosition;
 		}
 
 		TimeSpan IMediaSourceControl.RelPosition
@@ -2144,7 +2144,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				{
 					CheckDisposed();
 
-					((IMediaSourceControl)m_iThis).AbsPosition = ((IMediaSourceControl)m_iThis).AbsPosition + value;
+                    m_iThis.AbsPosition = m_iThis.AbsPosition + value;
 				}
 			}
 		}
@@ -2292,7 +2292,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				else
 				{
 					// TotalLength is the file duration converted from 90 kHz to 100 ns ticks.
-					return new TimeSpan((long) MediaTime.ConvertTime(m_mdiaFile.Duration, RTP_CLOCK_FREQ, (uint)10000000));
+					return new TimeSpan((long) MediaTime.ConvertTime(m_mdiaFile.Duration, RTP_CLOCK_FREQ, 10000000));
 				}
 			}
 		}
@@ -2434,7 +2434,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						case SessionState.PBS_PLAYING:
 						case SessionState.PBS_PAUSED:
 						{
-							return new TimeSpan((long) MediaTime.ConvertTime(m_currentTime, RTP_CLOCK_FREQ, (uint)10000000));
+							return new TimeSpan((long) MediaTime.ConvertTime(m_currentTime, RTP_CLOCK_FREQ, 10000000));
 						}
 						default:
 						{

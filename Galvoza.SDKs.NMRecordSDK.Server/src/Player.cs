@@ -257,7 +257,7 @@ namespace Galvoza.SDKs.NMRecordSDK
             object oPlay = null;
             using (SyncRoot.Enter())
             {
-                oPlay = (object)m_plays[playId];
+                oPlay = m_plays[playId];
             }
 
             if (oPlay == null)
@@ -266,7 +266,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                 playId = resPath[2];
                 using (SyncRoot.Enter())
                 {
-                    oPlay = (object)m_multiplays[playId];
+                    oPlay = m_multiplays[playId];
                 }
                 if(oPlay != null)
                 {

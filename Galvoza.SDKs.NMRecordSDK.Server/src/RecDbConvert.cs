@@ -186,7 +186,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			DateTime recStartUTC,
 			DateTime recEndUTC)
 		{
-			NmrMetaFlags flags = (NmrMetaFlags)0;
+			NmrMetaFlags flags = 0;
 
 			if (persist)
 				flags |= NmrMetaFlags.FlagPersistFlt;
@@ -359,7 +359,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			{
 				rec = rs.Recs.NewRecsRow();
 
-				recIDString = ((Guid)dbRec.RecID).ToString("N");
+				recIDString = dbRec.RecID.ToString("N");
 				rec.RecID = recIDString;
 				rec.Location = dbRec.Location;
 				rec.CreationTime = tz.ToLocalTime(dbRec.CreateUTC);

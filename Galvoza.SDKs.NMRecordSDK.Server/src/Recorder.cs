@@ -155,7 +155,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 						LOG.INFO_SDK("Completing session. " + rec.RecID + " was not completed properly");
 
-						m_db.CompleteRecording(rec.RecID, dbFault, new DateTime((long)((MediaFile)mfc).EndTime), true);
+						m_db.CompleteRecording(rec.RecID, dbFault, new DateTime((long)mfc.EndTime), true);
 					}
 					catch (Exception e)
 					{
@@ -267,7 +267,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			if (set.Recs.Count > 1)
 				throw new ApplicationException("Received invalid response from database ( too many entries )");
 
-			rinf = (NmrRecSet.RecsRow)(set.Recs[0]);
+			rinf = set.Recs[0];
 
 			if (rinf.RecID != id)
 				throw new ApplicationException("Received invalid response from database( wrong id )");
@@ -435,9 +435,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 			{
 				WriteStats wstats = (WriteStats)handler;
 
-				((OutputStatistics)writeStats).nPackets = (ulong)wstats.WrittenPackets;
-				((OutputStatistics)writeStats).nBytes = (ulong)wstats.WrittenBytes;
-				((OutputStatistics)writeStats).nBlocks = (ulong)wstats.WrittenBlocks;
+                writeStats.nPackets = (ulong)wstats.WrittenPackets;
+                writeStats.nBytes = (ulong)wstats.WrittenBytes;
+                writeStats.nBlocks = (ulong)wstats.WrittenBlocks;
 				writeStats.nWriteThroughput = wstats.WriteBitrate / 8;
 				writeStats.nAvgBlockWriteTime = wstats.AverageWriteTime;
 			}
@@ -2082,7 +2082,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 							if (callback != null)
 							{
-								double progress = ((double)wcount / (double)totalSz);
+								double progress = (wcount / (double)totalSz);
 
 								if (callback(userParam, progress) == false)
 									throw new ApplicationException("Export aborted");
@@ -2262,7 +2262,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         {
                             long torw = Math.Min(
                                 thisFileSz - thisWriteCnt,
-                                (long)tmpbuff.Length);
+                                tmpbuff.Length);
 
                             int nread = stream.Read(tmpbuff, 0, (int)torw);
 
@@ -2282,7 +2282,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                             if (callback != null)
                             {
-                                double progress = ((double)NumOfRead / (double)totalSize);
+                                double progress = (NumOfRead / (double)totalSize);
 
                                 if (callback(userParam, progress) == false)
                                     throw new ApplicationException("Import has been cancelled");
@@ -2751,7 +2751,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					
 					if (endMeta != null)
 					{
-						((INmrDatabase)m_db).AddMetaData(recid, endMeta, false);
+                        m_db.AddMetaData(recid, endMeta, false);
 					}
 				}
 				catch {}
@@ -2793,7 +2793,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				String timeline = String.Format("[{0}][{1}][{2}][{3}]{4}",
 					"ZenviTixTag", DateTime.UtcNow.Ticks, timestampUtc.Ticks, category, data );
 
-				((INmrDatabase)m_db).AddMetaData(recID, timeline, false);
+                m_db.AddMetaData(recID, timeline, false);
 			}
 			catch( Exception e )
 			{

@@ -322,7 +322,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                                 90000,
                                 10000000);
 
-                            dStart = (double)ulSampleTime;
+                            dStart = ulSampleTime;
                             this.m_startTime = this.m_recStart.AddTicks((long)ulStartTime);
                             fStartFound = true;
                             try
@@ -598,7 +598,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                     // A packet that would run past the buffer is not sent, but the offset still
                     // moves on by its length.
-                    if ((long)buffer.LongLength >= offset + nHeaderLength)
+                    if (buffer.LongLength >= offset + nHeaderLength)
                     {
                         MediaPacket pVideoPacket = new MediaPacket(Info,
                             buffer, offset + this.m_headerLen,

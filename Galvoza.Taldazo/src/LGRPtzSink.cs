@@ -23,7 +23,7 @@ namespace Galvoza.Taldazo
         {
             // PTZ commands go to COM_PORT (12000) on the remote node.
             m_remoteAddress = remoteAddress;
-            ((IPEndPoint)m_remoteAddress).Port = COM_PORT;
+            m_remoteAddress.Port = COM_PORT;
 
             // This class has two different constructors to create message transport objects,
             // it is the responsibility of the transport user to marshal these objects between

@@ -122,7 +122,7 @@ namespace Galvoza.Taldazo
                 {
                     // Path segment 4 must parse as an integer, otherwise the catch returns a
                     // failure and no source is registered.
-                    ldgLiveSource = new TaldazoLiveSrc(cmd.CommandTarget, new NetNode(resPath[0]), Convert.ToInt32(resPath[4]), (string)strUser, (string)strPassword);
+                    ldgLiveSource = new TaldazoLiveSrc(cmd.CommandTarget, new NetNode(resPath[0]), Convert.ToInt32(resPath[4]), strUser, strPassword);
                 }
                 catch 
                 {

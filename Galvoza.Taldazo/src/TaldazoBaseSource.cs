@@ -73,7 +73,7 @@ namespace Galvoza.Taldazo
             m_remoteEndPoint    =   remoteAddress;
             // Stored as a byte, so camera numbers wrap modulo 256.
             m_nCameraNumber       =   (byte)nCameraNumber;
-            ((IPEndPoint)m_remoteEndPoint).Port = COM_PORT;
+            m_remoteEndPoint.Port = COM_PORT;
 
             m_strUserName       =   strUsername;
             m_strPassword       =   strPassword;
@@ -178,9 +178,9 @@ namespace Galvoza.Taldazo
                 msg.VersionMinor = 0;
                 msg.OemModel = 0x2; // OEMModel  : M
 
-                msg.ProjectType = (int)2;   /*PlatformType : PLATFORM_WEBSERVICE2*/
-                msg.EditionType = (int)2;   /*EditionType  : EDITION_FULL*/
-                msg.ApplicationType = (int)1;   /*ApplicationType  : APPLICATION_VIEWER*/
+                msg.ProjectType = 2;   /*PlatformType : PLATFORM_WEBSERVICE2*/
+                msg.EditionType = 2;   /*EditionType  : EDITION_FULL*/
+                msg.ApplicationType = 1;   /*ApplicationType  : APPLICATION_VIEWER*/
 
                 // Set before sending, so the state machine in OnTransportMessage treats the login
                 // response as moving AUTHENTICATING to AUTHENTICATED and stores the passport.

@@ -108,7 +108,7 @@ namespace Galvoza.Taldazo
         /// </summary>
         protected override void OnMedia(LGRImagePacket imgPkt)
         {
-            SrcProfInfo spi = new SrcProfInfo(Description, Get90KHzTimestamp(), (ushort)0, 0);
+            SrcProfInfo spi = new SrcProfInfo(Description, Get90KHzTimestamp(), 0, 0);
             MediaPacket mp = new MediaPacket(
                 spi,
                 imgPkt.Content.GetBuffer(),

@@ -250,7 +250,7 @@ namespace Galvoza.Taldazo
             // Convert the timestamp to 90 kHz
             ulong nTimeStamp90kHz = MediaTime.ConvertTime((ulong)m_nLastTimeStamp, 10000000, 90000);
 
-            SrcProfInfo spi = new SrcProfInfo(Description, nTimeStamp90kHz, (ushort)0, 0);
+            SrcProfInfo spi = new SrcProfInfo(Description, nTimeStamp90kHz, 0, 0);
             mp = new MediaPacket(
                 spi,
                 imgPkt.Content.GetBuffer(), 

@@ -49,7 +49,7 @@ namespace Galvoza.Velmevex
 			remote = new NetNode(arrHops[0]);// removed source id here for the moment
 			
 			// Stop only acknowledges; sources and sessions are not torn down here.
-			if (((AccBase)cmd).Name == "stop")
+			if (cmd.Name == "stop")
 			{
 				return new AccResp(cmd);
 			}
@@ -76,7 +76,7 @@ namespace Galvoza.Velmevex
 			//			/velmevex/video/source/tcp://192.168.1.121:80/0/
 			remote = new NetNode(arrHops[0]);	// removed source id here for the moment
 
-			if (((AccBase)cmd).Name == "stop")
+			if (cmd.Name == "stop")
 			{
 				return new AccResp(cmd);
 			}
@@ -117,16 +117,16 @@ namespace Galvoza.Velmevex
 				{
 					// The key is IP plus type, so all cameras on one recorder share a session of
 					// each type.
-					VelmevexSession dSession = GetSession(MakeSessionKey(((IPEndPoint)remote).Address.ToString(), nType));
+					VelmevexSession dSession = GetSession(MakeSessionKey(remote.Address.ToString(), nType));
 					if (dSession == null)
 					{
 						string strUsername = "";
 						string strPassword = "";
-						if (((AccBase)cmd).HasParam("username", typeof(string)))
+						if (cmd.HasParam("username", typeof(string)))
 						{
 							strUsername = (string)(((AccBase)cmd)["username"]);
 						}
-						if (((AccBase)cmd).HasParam("password", typeof(string)))
+						if (cmd.HasParam("password", typeof(string)))
 						{
 							strPassword = (string)(((AccBase)cmd)["password"]);
 						}
@@ -137,7 +137,7 @@ namespace Galvoza.Velmevex
 						else
 						{
 							double fps = 0.0;
-							if (((AccBase)cmd).HasParam("framerate"))
+							if (cmd.HasParam("framerate"))
 							{
 								fps = Convert.ToDouble((((AccBase)cmd)["framerate"]));
 							}
@@ -177,7 +177,7 @@ namespace Galvoza.Velmevex
 			VelmevexSession session = new VelmevexSession(strAccessTarget, remote, startTime, endTime, this, username, password, fps, fThrottle);
 			if (session != null)
 			{
-				m_dictSessions[MakeSessionKey(((IPEndPoint)remote).Address.ToString(), VelmevexSessionType.PLAYBACK)] = session;
+				m_dictSessions[MakeSessionKey(remote.Address.ToString(), VelmevexSessionType.PLAYBACK)] = session;
 			}
 			return session;
 		}
@@ -187,7 +187,7 @@ namespace Galvoza.Velmevex
 			VelmevexSession session = new VelmevexSession(strAccessTarget, remote, this, username, password);
 			if (session != null)
 			{
-				m_dictSessions[MakeSessionKey(((IPEndPoint)remote).Address.ToString(), VelmevexSessionType.LIVE)] = session;
+				m_dictSessions[MakeSessionKey(remote.Address.ToString(), VelmevexSessionType.LIVE)] = session;
 			}
 			return session;
 		}

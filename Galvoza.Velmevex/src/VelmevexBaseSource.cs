@@ -32,7 +32,7 @@ namespace Galvoza.Velmevex
          m_strPassword = strPassword;
          
          // Description
-         Description.AddFormatParameter("CreateOnMedia", (object)true);
+         Description.AddFormatParameter("CreateOnMedia", true);
       }
       protected virtual bool OpenVideoStream()
       {
@@ -118,7 +118,7 @@ namespace Galvoza.Velmevex
          // Every packet carries its absolute PC time under "absDateTime". The key is shared with
          // consumers.
          mPacket.MediaParameters["absDateTime"] = streamTime;
-         OnMedia((MediaPacket)mPacket);
+         OnMedia(mPacket);
       }
       //---------------------------------------------------------------------
       // dynamic fields

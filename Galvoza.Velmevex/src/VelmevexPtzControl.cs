@@ -59,7 +59,7 @@ namespace Galvoza.Velmevex
 		{
 			// Camera number and both parameters are cast to byte, so values above 255 wrap;
 			// presets stay within range because of the 0..255 check.
-			m_session.SendPTZMessage((byte)m_nCameraNbr, (ILPTZCommand)nPTZCmd, (byte)nParam1, (byte)nParam2);
+			m_session.SendPTZMessage((byte)m_nCameraNbr, nPTZCmd, (byte)nParam1, (byte)nParam2);
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace Galvoza.Velmevex
 			if (nDeg > 120.0)
 				nDeg = 120;
 			double nRet = Math.Ceiling((nDeg / 120) * 9);
-			nRet = nRet * (double)nSign;
+			nRet = nRet * nSign;
 			return (int)nRet;
 		}
 

@@ -64,21 +64,21 @@ namespace Galvoza.Velmevex {
             // With fps of zero or less the wait time stays 0. For example, 25 fps gives 1000 / 25
             // = 40 ms per frame.
             if (m_nFrameRate > 0) {
-                m_nWaitTimeMS = (int)(1000.0 / (double)m_nFrameRate);
+                m_nWaitTimeMS = (int)(1000.0 / m_nFrameRate);
             }
 
             Description.AddFormatParameter("StreamThrottle", true);
 
             // Registers this object as the control interface, so callers reach the explicit
             // IMediaSourceControl members through it.
-            SetControlInterface((IMediaSourceControl)this);
+            SetControlInterface(this);
 
             m_arrParameters.Add("absStartPositionUTC");
             // The dequeue thread starts here and runs until m_fIsDisposing is set. Dispose must
             // wake it with a queued item and then join it.
             m_threadDeQPackets = new Thread(new ThreadStart(DeQPackets));
-            m_threadDeQPackets.Name = string.Format("Velmevex Source {0} - input {1}", 
-                                                    ((IPEndPoint)m_remoteControlEndPoint).Address.ToString(), 
+            m_threadDeQPackets.Name = string.Format("Velmevex Source {0} - input {1}",
+                                                    m_remoteControlEndPoint.Address.ToString(), 
                                                     m_nCameraNumber);
             m_threadDeQPackets.Start();
         }
@@ -172,7 +172,7 @@ namespace Galvoza.Velmevex {
                         }
                     } finally {
                         // Notify sink
-                        ControlSinks(MediaSnkCtrl.SPEED_CHANGED, (object)m_nSpeed);
+                        ControlSinks(MediaSnkCtrl.SPEED_CHANGED, m_nSpeed);
                     }
                 }
             }

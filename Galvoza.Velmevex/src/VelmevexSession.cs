@@ -47,8 +47,8 @@ namespace Galvoza.Velmevex
          m_strName         = strSourceID;
          // Casts to IPEndPoint, so the endpoint passed in must be one. A port of zero is replaced
          // by the default control port before any connection is made.
-         if(((IPEndPoint)m_remoteControlEndPoint).Port == 0)
-            ((IPEndPoint)m_remoteControlEndPoint).Port = DEF_COM_PORT;
+         if(m_remoteControlEndPoint.Port == 0)
+                m_remoteControlEndPoint.Port = DEF_COM_PORT;
          
          // Connects and logs in inside the constructor. On failure the session is already disposed
          // and the exception reaches the caller, so no half-open session is returned.
@@ -73,8 +73,8 @@ namespace Galvoza.Velmevex
          m_strUserName     = strUserName;
          m_strPassword     = strPassword;
          m_strName         = strSourceID;
-         if(((IPEndPoint)m_remoteControlEndPoint).Port == 0)
-            ((IPEndPoint)m_remoteControlEndPoint).Port = DEF_COM_PORT;
+         if(m_remoteControlEndPoint.Port == 0)
+                m_remoteControlEndPoint.Port = DEF_COM_PORT;
          SetupDeviceComms();
       }
       public object SyncRoot
@@ -123,7 +123,7 @@ namespace Galvoza.Velmevex
             m_timerKeepAlive = new Timer(OnKeepAliveTimeout, m_strName, Timeout.Infinite, Timeout.Infinite);
             // construct connection
             tcpConn = new TcpConn(m_strName+"_CONTROL");
-            m_msgTransport = new MessageTransport(tcpConn as IpConn, this);
+            m_msgTransport = new MessageTransport(tcpConn, this);
 
             tcpConn.Connect(m_remoteControlEndPoint);
             m_msgTransport.IsEnabled = true;
@@ -163,12 +163,12 @@ namespace Galvoza.Velmevex
 
             // The media connection goes to the same endpoint as the control connection.
             tcpMediaConn = new TcpConn(null, m_strName+"_MEDIA", m_remoteControlEndPoint, 10);
-            ((SockConn)tcpMediaConn).RxMtuCount = 15;
+                tcpMediaConn.RxMtuCount = 15;
             // The media connection identifies itself by resending the connect request carrying the
             // key returned on the control connection. So the control connect must succeed first.
             msgConnect = new ILConnectionRequest(m_nControlKey);
             byte[] bytConnect = msgConnect.Serialise(true);
-            ((tcpMediaConn as TcpConn) as BaseConn).Send((byte[])(bytConnect), 0, bytConnect.Length);
+            (tcpMediaConn as TcpConn).Send(bytConnect, 0, bytConnect.Length);
             // Created before login, so media delivery is wired up before streams are started.
             m_mediaStream = new DigimasterMediaStream(tcpMediaConn, true, this);
             
@@ -239,7 +239,7 @@ namespace Galvoza.Velmevex
             throw new Exception("Velmevex Get TimeLine did not send a response");
          if (mult.ErrorCode == ILMsgError.NO_ERROR)
          {
-            for(int i=0;i<(long)mult.Count; i++)
+            for(int i=0;i< mult.Count; i++)
             {
                int nType = mult.TimelineElements[i].RecordType;
             }
@@ -360,7 +360,7 @@ namespace Galvoza.Velmevex
       /// </summary>
       private void RemoveAccessLayerSession(object objState)
       {
-         m_drAccess.RemoveSession(((IPEndPoint)m_remoteControlEndPoint).Address.ToString(), m_sessionType);
+         m_drAccess.RemoveSession(m_remoteControlEndPoint.Address.ToString(), m_sessionType);
       }
       
       /// <summary>
@@ -385,7 +385,7 @@ namespace Galvoza.Velmevex
 
                if(m_sessionType == VelmevexSessionType.LIVE)
                {
-                  ILStartLiveRequest msgStartVidReq = new ILStartLiveRequest(nMask, (ushort)0, true);
+                  ILStartLiveRequest msgStartVidReq = new ILStartLiveRequest(nMask, 0, true);
                   if(!SendControlMessage(msgStartVidReq, msgRspHandler))
                      return false;
                }
@@ -407,9 +407,9 @@ namespace Galvoza.Velmevex
                      // Forward plays from the seek point to the end. Reverse plays from the
                      // session start back to the seek point.
                      if(m_nDirection == ILDirection.FORWARD)
-                        msgStartPlayReq = new ILStartPlayRequest(PCTimeToDVRTime(m_dtGotoTime), PCTimeToDVRTime(dt), m_nDirection, 1, nMask, (UInt16)65535, true);
+                        msgStartPlayReq = new ILStartPlayRequest(PCTimeToDVRTime(m_dtGotoTime), PCTimeToDVRTime(dt), m_nDirection, 1, nMask, 65535, true);
                      else
-                        msgStartPlayReq = new ILStartPlayRequest(PCTimeToDVRTime(m_dtStartTime), PCTimeToDVRTime(m_dtGotoTime), m_nDirection, 1, nMask, (UInt16)65535, true);
+                        msgStartPlayReq = new ILStartPlayRequest(PCTimeToDVRTime(m_dtStartTime), PCTimeToDVRTime(m_dtGotoTime), m_nDirection, 1, nMask, 65535, true);
                      if(!SendControlMessage(msgStartPlayReq, msgRspHandler))
                         return false;
                      ILResponse msgReply = msgRspHandler.ResponseMessage as ILResponse;
@@ -570,7 +570,7 @@ namespace Galvoza.Velmevex
             // create typed message for response we are waiting on
             if (Msg.MessageError != ILMsgError.NO_ERROR || msgRspHandler.RequestMessage == null)
             {
-               msgRspHandler.ResponseMessage = (object)new ILResponse();
+               msgRspHandler.ResponseMessage = new ILResponse();
                (msgRspHandler.ResponseMessage as ILResponse).ErrorCode = Msg.MessageError;
             }
             else
@@ -611,7 +611,7 @@ namespace Galvoza.Velmevex
          }
          else // request
          {
-            ILMsgType msgType = (Msg as ILMessage).MessageType;
+            ILMsgType msgType = Msg.MessageType;
             // Alarm pushes are left unanswered while no camera is attached. Every other request is
             // acknowledged.
             if(msgType == ILMsgType.SENDEVENT && (m_dictSources.Count == 0))

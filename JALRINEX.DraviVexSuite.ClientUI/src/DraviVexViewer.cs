@@ -323,7 +323,7 @@ namespace JALRINEX.DraviVexSuite.ClientUI
             // 
             // m_ptzUnit
             // 
-            this.m_ptzUnit.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(128)))));
+            this.m_ptzUnit.BackColor = System.Drawing.Color.FromArgb(((byte)(255)), ((byte)(255)), ((byte)(128)));
             resources.ApplyResources(this.m_ptzUnit, "m_ptzUnit");
             this.m_ptzUnit.Name = "m_ptzUnit";
             this.m_ptzUnit.PTZTimeout = 0;

@@ -109,8 +109,8 @@ namespace JALRINEX.DraviVexSuite.ClientUI
 
 		private Image Image
 		{
-			get { return (this.m_image as PictureBox).BackgroundImage; }
-			set { (this.m_image as PictureBox).BackgroundImage = value; }
+			get { return m_image.BackgroundImage; }
+			set { m_image.BackgroundImage = value; }
 		}
 		#endregion
 		#region Utility Methods
@@ -119,16 +119,16 @@ namespace JALRINEX.DraviVexSuite.ClientUI
 			this.InitializeComponent();
 			// Does nothing here because no strip image has been set yet.
 			this.UpdateImages();
-			//Make sure our layout matches the grid image.
-			(this.m_image as PictureBox).BackgroundImageLayout = m_layout;
-			//Make sure our background image matches the gridImage
-			(this.m_image as PictureBox).BackgroundImage = m_norm;
-			//Connect up the mouse handlers.
-			(this.m_image as PictureBox).MouseDown += OnMouseDown;
-			(this.m_image as PictureBox).MouseEnter += OnMouseEnter;
-			(this.m_image as PictureBox).MouseUp += OnMouseUp;
-			(this.m_image as PictureBox).MouseLeave += OnMouseLeave;
-			(this.m_image as PictureBox).MouseClick += OnMouseClicked;
+            //Make sure our layout matches the grid image.
+            m_image.BackgroundImageLayout = m_layout;
+            //Make sure our background image matches the gridImage
+            m_image.BackgroundImage = m_norm;
+            //Connect up the mouse handlers.
+            m_image.MouseDown += OnMouseDown;
+            m_image.MouseEnter += OnMouseEnter;
+            m_image.MouseUp += OnMouseUp;
+            m_image.MouseLeave += OnMouseLeave;
+            m_image.MouseClick += OnMouseClicked;
 		}
 
 		/// <summary>

@@ -135,7 +135,7 @@ namespace JaldeMex.CCTV.NetDevice
             }
             else
             {
-                Type inter = typeof(IRCNetDevice) as Type;
+                Type inter = typeof(IRCNetDevice);
                 if (inter.IsAssignableFrom(type))
                 {
                     object[] attrs = type.GetCustomAttributes(typeof(RCNetDeviceAttribute), false);

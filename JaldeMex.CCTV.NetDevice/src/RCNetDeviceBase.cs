@@ -309,7 +309,7 @@ namespace JaldeMex.CCTV.NetDevice
 					IRCDeviceEventSource es = service as IRCDeviceEventSource;
 					if (es != null)
 					{
-						int index = ((IRCDeviceSource)es).GetDeviceIndex(deviceID);
+						int index = es.GetDeviceIndex(deviceID);
 						if (index >=0)
 						{
 							es.SetEventsToRaise(index,eventsToRaise);

@@ -221,7 +221,7 @@ namespace JaldeMex.CCTV.UI
                     // A null value is ignored and the current contents are kept. Any other value
                     // replaces the contents.
                     if (value == null) return;
-                    DeviceListItem[] array = (DeviceListItem[])value;
+                    DeviceListItem[] array = value;
                     m_deviceList.Clear();
                     foreach (DeviceListItem item in array)
                         m_deviceList.Add(item);
@@ -517,7 +517,7 @@ namespace JaldeMex.CCTV.UI
                 {
                     // A null value is ignored and the current users are kept.
                     if (value == null) return;
-                    UserListItem[] array = (UserListItem[])value;
+                    UserListItem[] array = value;
                     m_userList.Clear();
                     foreach (UserListItem item in array)
                         m_userList.Add(item);
@@ -537,7 +537,7 @@ namespace JaldeMex.CCTV.UI
                 {
                     // A null value is ignored and the current groups are kept.
                     if (value == null) return;
-                    GroupItem[] array = (GroupItem[])value;
+                    GroupItem[] array = value;
                     m_groupList.Clear();
                     foreach (GroupItem item in array)
                         m_groupList.Add(item);

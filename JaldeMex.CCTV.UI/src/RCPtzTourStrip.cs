@@ -125,7 +125,7 @@ namespace JaldeMex.CCTV.UI
 					base.ColumnCount = DefColumnCount;
 				}
 				// adjust rows to be right value
-				int newRows = (int)Math.Ceiling((double)m_numTours / (double)ColumnCount);
+				int newRows = (int)Math.Ceiling(m_numTours / (double)ColumnCount);
 				newRows += 1; // top label adds a row
 				RowCount = newRows;	// this will layout items
 				LayoutItems();

@@ -338,7 +338,7 @@ namespace JaldeMex.CCTV.UI
                     else
                     {
                         m_table.RowStyles[nRow].SizeType = SizeType.Absolute;
-                        m_table.RowStyles[nRow].Height = (float)m_nRowSize;
+                        m_table.RowStyles[nRow].Height = m_nRowSize;
                     }
                 }
 

@@ -481,7 +481,7 @@ namespace JaldeMex.CCTV.UI {
 			int nOverallHeight = this.Height - m_trackHeight / 4;
 
 			//now center the track & markers
-			int nCenterY = ((int)(nOverallHeight)) / 2;
+			int nCenterY = nOverallHeight / 2;
 			nCenterY += 3;
             //draw recording gap
             Brush bOldRecColor = MarkerRecColor;
@@ -720,7 +720,7 @@ namespace JaldeMex.CCTV.UI {
 
 		private void Repaint() {
 			if (this.InvokeRequired) {
-				this.BeginInvoke(new DoRepaint(Repaint), (object[])null);
+				this.BeginInvoke(new DoRepaint(Repaint), null);
 			} else {
 				this.Refresh();
 			}

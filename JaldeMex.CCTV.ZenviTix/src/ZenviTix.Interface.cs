@@ -203,7 +203,7 @@ namespace JaldeMex.CCTV.ZenviTix
 		{
 			get
 			{
-				return ( (decimal)( Size * 1024 * 1024 ) - GetFolderSize() );
+				return (Size * 1024 * 1024 - GetFolderSize() );
 			}
 		}
         #endregion

@@ -16,7 +16,7 @@ namespace JaldeMex.CCTV
 		/// <summary>
 		/// Initializes an 'all user' query, returning all users.
 		/// </summary>
-		public RCUserQuery() : this((string)null,false)
+		public RCUserQuery() : this(null, false)
 		{
 
 		}

@@ -1221,7 +1221,7 @@ namespace VideoWall.Server
             // m_warnLabel
             //
             m_warnLabel.Dock = DockStyle.Bottom;
-            m_warnLabel.Font = new Font("Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            m_warnLabel.Font = new Font("Microsoft Sans Serif", 13F, FontStyle.Regular, GraphicsUnit.Point, 0);
             m_warnLabel.ForeColor = Color.Red;
             m_warnLabel.Location = new Point(0, 12);
             m_warnLabel.Name = "m_warnLabel";

@@ -182,7 +182,7 @@ namespace VideoWall.Server
       // Setup the license and server SDKs
       RCUILib.Initialise(Properties.Settings.Default.CustProdID);
 
-      RCServerLib.Initialise(Properties.Settings.Default.CustProdID, (string[])null);
+      RCServerLib.Initialise(Properties.Settings.Default.CustProdID, null);
 
       RCParam param = RCUILib.GetLicenseParam("RapidVideoWall.MaxMonitors.Integer");
 

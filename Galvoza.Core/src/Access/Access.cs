@@ -150,25 +150,25 @@ namespace Galvoza.Core.Access {
       /// <summary>
       /// -4097. This is the only family stepping by 1.
       /// </summary>
-      GEN_BAD_PARAM = (long)GEN_ERROR - 1,
+      GEN_BAD_PARAM = GEN_ERROR - 1,
 
       RTE_ERROR = -(1L << 13),
       /// <summary>
       /// -8208. Router codes go down in steps of 16: -8208, -8224, -8240, -8256.
       /// </summary>
-      RTE_NOROUTE = (long)RTE_ERROR - 16,
-      RTE_NOTRG = (long)RTE_NOROUTE - 16,
-      RTE_BADTRG = (long)RTE_NOTRG - 16,
-      RTE_TMO = (long)RTE_BADTRG - 16,
+      RTE_NOROUTE = RTE_ERROR - 16,
+      RTE_NOTRG = RTE_NOROUTE - 16,
+      RTE_BADTRG = RTE_NOTRG - 16,
+      RTE_TMO = RTE_BADTRG - 16,
 
       /// <summary>
       /// -12288. Access codes follow at -12304, -12320, -12336, -12352.
       /// </summary>
       ACC_ERROR = -((1L << 13) + (1L << 12)),
-      ACC_NOHDLR = (long)ACC_ERROR - 16,
-      ACC_TMO = (long)ACC_NOHDLR - 16,
-      ACC_NODEV = (long)ACC_TMO - 16,
-      ACC_NOCHAN = (long)ACC_NODEV - 16,
+      ACC_NOHDLR = ACC_ERROR - 16,
+      ACC_TMO = ACC_NOHDLR - 16,
+      ACC_NODEV = ACC_TMO - 16,
+      ACC_NOCHAN = ACC_NODEV - 16,
 
       /// <summary>
       /// -(16384 + 16) = -16400.

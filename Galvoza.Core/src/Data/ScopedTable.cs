@@ -63,7 +63,7 @@ namespace Galvoza.Core.Data
 
         public void Add(NamedValue property)
         {
-            Add((object)property.Name, (object)property.Value);
+            Add(property.Name, property.Value);
         }
 
         public ICollection Names

@@ -167,7 +167,7 @@ namespace Galvoza.Core.DataConn
 				return;
 			}
 
-			EndPoint tmpRemoteEP = (EndPoint) new IPEndPoint(IPAddress.Any, 0);
+			EndPoint tmpRemoteEP = new IPEndPoint(IPAddress.Any, 0);
 			byte[] buf = new byte[m_mtuSize];
 
 			try

@@ -9,12 +9,12 @@ namespace Galvoza.Core.DataConn
 		private IAsyncResult m_pending;
 
 		public TcpConn(string connName)
-			: this((NetNode)null, connName, (NetNode)null, 50, true )
+			: this(null, connName, null, 50, true )
 		{
 		}
 
 		public TcpConn(string connName, NetNode remAddr)
-			: this( (NetNode) null, connName, remAddr, 50, true )
+			: this(null, connName, remAddr, 50, true )
 		{
 		}
 

@@ -106,7 +106,7 @@ namespace Galvoza.Core.Media
                 // Registering the same source again is allowed; only a different source is
                 // rejected. Casting to object forces a reference comparison.
                 if (m_source != null &&
-                    (object)m_source!=(object)src)
+                    m_source != src)
                     throw new InvalidOperationException("Sink has already been attached to a source");
 		        m_source = src;
 		        // Runs while SyncRoot is held, so overrides execute under the sink's lock.
@@ -124,7 +124,7 @@ namespace Galvoza.Core.Media
             {
                 CheckDisposed();
                 // Only the currently registered source, compared by reference, may detach.
-                if ((object)src != (object)m_source)
+                if (src != m_source)
                     throw new ArgumentException("Not the registered source");
                 m_source = null;
                 OnSourceUnregister();

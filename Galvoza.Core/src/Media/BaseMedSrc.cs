@@ -354,7 +354,7 @@ namespace Galvoza.Core.Media
 		// Handy reference to source interface, saves typing for private
 		// member functions.
 		//-----------------------------------------------------------------------
-		protected IMediaSource ISrcThis { get { return (IMediaSource)this; } }
+		protected IMediaSource ISrcThis { get { return this; } }
 
 		//-----------------------------------------------------------------------
 		// SyncRoot (property)

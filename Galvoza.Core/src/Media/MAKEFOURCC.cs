@@ -8,7 +8,7 @@ namespace Galvoza.Core.Media
 			// Packs four characters into a uint with the first character in the low byte; each
 			// character is cut to its low 8 bits.
 			return
-				((uint)(byte)(c1) |
+				((byte)(c1) |
 				((uint)(byte)(c2) << 8) |
 				((uint)(byte)(c3) << 16) |
 				((uint)(byte)(c4) << 24)) ;

@@ -220,7 +220,7 @@ namespace Galvoza.Core.Media
 		{
 			// Two nulls are equal; one null is never equal to an instance.
 			if (((object) a == null) || ((object) b == null))
-				return (object) a == (object) b;
+				return a == (object) b;
 			
 			return (a.m_majorType == b.m_majorType && a.m_minorType == b.m_minorType && a.m_profileType == b.m_profileType && a.m_mediaFamily == b.m_mediaFamily);
 		}

@@ -972,7 +972,7 @@ namespace Galvoza.Core.Media
 			}
 
 			//Receiver this time already in 90khz clock
-			sampleClock.AvgDecodeTime = (long)nDecodeTime;
+			sampleClock.AvgDecodeTime = nDecodeTime;
 		}
 
 		#region IDisposable Members

@@ -418,7 +418,7 @@ namespace Galvoza.Core.Media
                     ClearMediaData();
                     try
                     {
-                        ((IMediaSink)this).ControlSink(MediaSnkCtrl.RESYNC, null);
+                        this.ControlSink(MediaSnkCtrl.RESYNC, null);
                     }
                     catch (Exception ex)
                     {
@@ -497,7 +497,7 @@ namespace Galvoza.Core.Media
                     ClearMediaData();
                     try
                     {
-                        ((IMediaSink)this).ControlSink(MediaSnkCtrl.RESYNC, null);
+                        this.ControlSink(MediaSnkCtrl.RESYNC, null);
                     }
                     catch (Exception ex)
                     {

@@ -180,7 +180,7 @@ namespace Galvoza.Core.Media
 		/// </summary>
 		public static double UpdateAverage(double nAverage, double nNewValue)
 		{
-			return ((double)((nAverage * (MediaStatsHandler.AVERAGE_DAMP_FACTOR-1)) + nNewValue)/ (double)MediaStatsHandler.AVERAGE_DAMP_FACTOR);
+			return ((double)((nAverage * (MediaStatsHandler.AVERAGE_DAMP_FACTOR-1)) + nNewValue)/ AVERAGE_DAMP_FACTOR);
 		}
 
 		/// <summary>

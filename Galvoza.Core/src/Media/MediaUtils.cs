@@ -271,7 +271,7 @@ namespace Galvoza.Core.Media
             else
             {
                 // use floating point since the product could overflow
-                double dfactor = ((double)newTimeScale / (double)oldTimeScale);
+                double dfactor = (newTimeScale / (double)oldTimeScale);
                 // The floating-point path keeps about 53 bits of precision, so very large results
                 // may be off by a few units.
                 dfactor *= t;

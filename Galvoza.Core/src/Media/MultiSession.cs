@@ -305,7 +305,7 @@ namespace Galvoza.Core.Media
                 
                 for (int nCtr = 0; nCtr < aChannels.Length; nCtr++)
                 {
-                    MediaChannel mcChannel = (MediaChannel)aChannels[nCtr];
+                    MediaChannel mcChannel = aChannels[nCtr];
 
                     try { mcChannel.Dispose(); } catch { }
                 }

@@ -456,8 +456,8 @@ namespace Galvoza.Core.Media
                 // shrinking keeps the same array and only lowers the size.
                 if(m_nDataSize<value)
                 {
-                    byte[] aCopy = new byte[(uint)value + m_nPayloadOffset];
-                    ArrayHelper.Copy (m_aMediaData, 0, aCopy, 0, (uint)m_nDataSize + m_nPayloadOffset);
+                    byte[] aCopy = new byte[value + m_nPayloadOffset];
+                    ArrayHelper.Copy (m_aMediaData, 0, aCopy, 0, m_nDataSize + m_nPayloadOffset);
                     m_aMediaData = aCopy;
                     m_nDataSize = value;
                 }

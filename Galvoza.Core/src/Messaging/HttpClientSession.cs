@@ -204,12 +204,12 @@ namespace Galvoza.Core.Messaging
             try
             {
                 // The remote address is taken from m_endpoint; both local node arguments are null.
-                TcpConn tcpIP = new TcpConn((NetNode)null, m_endpoint.ToString(), (NetNode)null, 50, false);
+                TcpConn tcpIP = new TcpConn(null, m_endpoint.ToString(), null, 50, false);
                 tcpIP.LingerOn = true;
                 tcpIP.LingerTime = 2;
                 // The transport is created before Connect so that it is ready when connection
                 // events arrive.
-                m_msgTransport = new MessageTransport((IpConn)tcpIP, this, m_fKeepalive);
+                m_msgTransport = new MessageTransport(tcpIP, this, m_fKeepalive);
                 tcpIP.Connect(m_endpoint);
                 m_localEndPoint = (IPEndPoint)tcpIP.LocalAddr;
                 m_remoteEndPoint = (IPEndPoint)tcpIP.RemoteAddr;

@@ -277,7 +277,7 @@ namespace Galvoza.Core.Messaging
 
             ms.WriteByte((byte)m_nMsgDir);
             ms.WriteByte((byte)m_nMsgType);
-            ms.Write(Sys.HostToNetBytes(m_nDataLen), 0, (int)sizeof(ushort));
+            ms.Write(Sys.HostToNetBytes(m_nDataLen), 0, sizeof(ushort));
 
             if (fContent && m_abContent != null)
             {
@@ -301,7 +301,7 @@ namespace Galvoza.Core.Messaging
             nHeaderSize = (uint)MSG_HEADER_LENGTH;
 
             Array.Reverse(arrBytes, (int)nOffset, MSG_HEADER_LENGTH);
-            m_nDataLen = (ushort)BitConverter.ToUInt16(arrBytes, (int)nOffset);
+            m_nDataLen = BitConverter.ToUInt16(arrBytes, (int)nOffset);
             nContentSize = m_nDataLen;
 
             try

@@ -34,8 +34,8 @@ namespace Galvoza.Core.Messaging
             get { return Sys.GetBoolValue(0, m_nMask); }
             set
             {
-                if (value) Sys.SetValue(0, 1, (ushort)1, ref m_nMask);
-                else Sys.SetValue(0, 1, (ushort)0, ref m_nMask);
+                if (value) Sys.SetValue(0, 1, 1, ref m_nMask);
+                else Sys.SetValue(0, 1, 0, ref m_nMask);
             }
         }
 
@@ -47,8 +47,8 @@ namespace Galvoza.Core.Messaging
             get { return Sys.GetBoolValue(1, m_nMask); }
             set
             {
-                if (value) Sys.SetValue(1, 1, (ushort)1, ref m_nMask);
-                else Sys.SetValue(1, 1, (ushort)0, ref m_nMask);
+                if (value) Sys.SetValue(1, 1, 1, ref m_nMask);
+                else Sys.SetValue(1, 1, 0, ref m_nMask);
             }
         }
 
@@ -61,8 +61,8 @@ namespace Galvoza.Core.Messaging
             get { return Sys.GetBoolValue(2, m_nMask); }
             set
             {
-                if (value) Sys.SetValue(2, 1, (ushort)1, ref m_nMask);
-                else Sys.SetValue(2, 1, (ushort)0, ref m_nMask);
+                if (value) Sys.SetValue(2, 1, 1, ref m_nMask);
+                else Sys.SetValue(2, 1, 0, ref m_nMask);
             }
         }
 
@@ -74,8 +74,8 @@ namespace Galvoza.Core.Messaging
             get { return Sys.GetBoolValue(3, m_nMask); }
             set
             {
-                if (value) Sys.SetValue(3, 1, (ushort)1, ref m_nMask);
-                else Sys.SetValue(3, 1, (ushort)0, ref m_nMask);
+                if (value) Sys.SetValue(3, 1, 1, ref m_nMask);
+                else Sys.SetValue(3, 1, 0, ref m_nMask);
             }
         }
 

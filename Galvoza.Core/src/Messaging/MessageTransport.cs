@@ -332,7 +332,7 @@ namespace Galvoza.Core.Messaging
 					throw new InvalidOperationException("Transport has no data connection");
 				}
 
-				((SockConn)m_dataConnection).SendTo(abData, (int)nOffset, (int)nSize, remoteAddr);
+                m_dataConnection.SendTo(abData, (int)nOffset, (int)nSize, remoteAddr);
 				nBytesSent = nSize;
 			}
 
@@ -384,13 +384,13 @@ namespace Galvoza.Core.Messaging
 		/// </summary>
 		private bool FindBoundaryOffset(byte[] data, int size, byte[] boundary)
 		{
-			if((long)(size - m_nOffset) < boundary.Length)
+			if(size - m_nOffset < boundary.Length)
 			{
 				return false;
 			}
 			else
 			{
-				while((long)m_nOffset <= (size - boundary.Length))
+				while(m_nOffset <= (size - boundary.Length))
 				{
 					if(data[m_nOffset] == boundary[0] && CheckBoundary(data, size, boundary) == true)
 					{
@@ -747,7 +747,7 @@ namespace Galvoza.Core.Messaging
 						{
 							m_Message.ContentSize = nContentBytes;
 
-							if(m_nRemaining - (long)nHeaderBytes >= 0)
+							if(m_nRemaining - nHeaderBytes >= 0)
 							{
 								//
 								// at a minimum, we have received the entire message header
@@ -759,7 +759,7 @@ namespace Galvoza.Core.Messaging
 									m_receiveState = ReceiveState.RS_CONTENT;
 									m_nRemaining -= (int)nHeaderBytes;
 
-									if(nContentBytes > (uint)Int32.MaxValue)
+									if(nContentBytes > int.MaxValue)
 									{
 										throw new InvalidDataException("Content length exceeds the supported size");
 									}

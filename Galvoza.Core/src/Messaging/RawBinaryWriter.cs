@@ -258,10 +258,10 @@ namespace Galvoza.Core.Messaging
 			        // 10; exactly 255 gives 255, 0.
 			        while (nCbuffer >= 0xFF) //while we need to encode
 			        {
-				        this.Write((object)((byte)0xFF),LF); //send out until we hit less than less than or equal to
+				        this.Write((byte)0xFF, LF); //send out until we hit less than less than or equal to
 				        nCbuffer -= 0xFF;
 			        }
-			        this.Write((object)((byte)nCbuffer),LF);
+			        this.Write((byte)nCbuffer, LF);
 			        //skip it below
 			        fDoWrite = false;
 			        break;		
@@ -276,7 +276,7 @@ namespace Galvoza.Core.Messaging
 	        {
 				// FourByteEncoded has no range check, as any int array length fits a uint.
 				nCbuffer = fByteLength ? (uint)arrData.Length : (uint)nCLen; // pass it up an a convenient container.
-                 object buf = convert.Convert((object)nCbuffer,dataType);
+                 object buf = convert.Convert(nCbuffer, dataType);
 		        // The length is written with the string's byte order and layout, so a big-endian
 		        // ushort length appears high byte first.
 		        this.Write(buf, LF, strLayout);

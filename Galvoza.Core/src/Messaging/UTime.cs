@@ -58,7 +58,7 @@ namespace Galvoza.Core.Messaging
                 nTime = m_UTimeDT.ToLocalTime().ToFileTime();
                 // Shifts the local file time by the fixed offset, still in 100-nanosecond ticks,
                 // before it is reduced to whole milliseconds.
-                long nCur = (long)(nTime + FILETIME_TCKS);
+                long nCur = nTime + FILETIME_TCKS;
                 TimeSpan ts = TimeSpan.FromTicks(nCur);
 
                 // Fractional milliseconds are truncated by the cast, and the eight bytes follow

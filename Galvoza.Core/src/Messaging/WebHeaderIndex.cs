@@ -6,11 +6,11 @@ namespace Galvoza.Core.Messaging
 	/// </summary>
 	public enum WebHeaderIndex : uint
 	{
-		HI_Authorization	= (uint)FieldType.FT_AUTHORIZATION,
-		HI_Host				= (uint)FieldType.FT_HOST,
-		HI_UserAgent		= (uint)FieldType.FT_USER_AGENT,
-		HI_WWWAuthenticate	= (uint)FieldType.FT_WWW_AUTHENTICATE,
-		HI_SetCookie		= (uint)FieldType.FT_SET_COOKIE,
-		HI_Cookie			= (uint)FieldType.FT_COOKIE
-	}
+		HI_Authorization	= FieldType.FT_AUTHORIZATION,
+		HI_Host				= FieldType.FT_HOST,
+		HI_UserAgent		= FieldType.FT_USER_AGENT,
+		HI_WWWAuthenticate	= FieldType.FT_WWW_AUTHENTICATE,
+		HI_SetCookie		= FieldType.FT_SET_COOKIE,
+		HI_Cookie			= FieldType.FT_COOKIE
+    }
 }

@@ -491,7 +491,7 @@ namespace Galvoza.Core.Messaging
 				{
                     if (m_webHeaderCollection[nFieldID.ToString()] == null)
                     {
-						m_webHeaderCollection.Add(nFieldID.ToString(), (object)value);
+						m_webHeaderCollection.Add(nFieldID.ToString(), value);
 					}
 					else
 					{

@@ -5,7 +5,7 @@ namespace Galvoza.Core.Messaging
 	/// </summary>
 	public enum WebMsgServiceType : uint
 	{
-		WSERV_GET	= (uint)MethodType.MT_GET,
-		WSERV_POST	= (uint)MethodType.MT_POST
-	}
+		WSERV_GET	= MethodType.MT_GET,
+		WSERV_POST	= MethodType.MT_POST
+    }
 }

@@ -114,10 +114,10 @@ namespace Galvoza.Core.Ptz
         {
             int pos = base.InternalDeserialise(data);
 
-            m_focusCmd = (byte)data[pos++];
-            m_focusData = (byte)data[pos++];
-            m_irisCmd = (byte)data[pos++];
-            m_irisData = (byte)data[pos++];
+            m_focusCmd = data[pos++];
+            m_focusData = data[pos++];
+            m_irisCmd = data[pos++];
+            m_irisData = data[pos++];
             return pos;
         }
 

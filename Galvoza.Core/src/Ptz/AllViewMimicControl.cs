@@ -70,8 +70,8 @@ namespace Galvoza.Core.Ptz
         {
             int pos = base.InternalDeserialise(data);
 
-            m_mimicCmd = (byte)data[pos++];
-            m_mimicData = (byte)data[pos++];
+            m_mimicCmd = data[pos++];
+            m_mimicData = data[pos++];
             return pos;
         }
 

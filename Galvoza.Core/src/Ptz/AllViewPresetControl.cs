@@ -68,7 +68,7 @@ namespace Galvoza.Core.Ptz
         {
             int pos = base.InternalDeserialise(data);
 
-            m_presetCmd = (byte)data[pos++];
+            m_presetCmd = data[pos++];
             m_presetData = BitConverter.ToUInt16(Galvoza.NetMedEx.Utility.Sys.GetReverseBytes(data, pos, 2), 0); pos += 2;
             return pos;
         }

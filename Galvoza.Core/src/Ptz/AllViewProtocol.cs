@@ -15,12 +15,12 @@ namespace Galvoza.Core.Ptz
         private const double MenuDirectionOffset = 5.0;
 
         #region 'Constants'
-        private const sbyte DataZero   = ((sbyte)0x00);
+        private const sbyte DataZero   = 0x00;
         /// <summary>
         /// Plus and minus share magnitude 0x40, and minus also sets the top bit, so the byte is
         /// 0xC0, the same value SetDirection uses for negative zoom.
         /// </summary>
-        private const sbyte DataPlus   = ((sbyte)0x40);
+        private const sbyte DataPlus   = 0x40;
         private const sbyte DataMinus  = (unchecked((sbyte)(0x40 | 0x80)));
         #endregion
 
@@ -47,7 +47,7 @@ namespace Galvoza.Core.Ptz
             byte tiltValue = DegreesToAllView( tilt );
             // Zoom is sent only as a direction: any negative value is 0xC0, any positive value is
             // 0x40, and its size is ignored.
-            byte zoomValue = (byte)0x00;
+            byte zoomValue = 0x00;
             if (zoom < 0)
                 zoomValue = 0xC0;
             else if (zoom > 0)
@@ -302,7 +302,7 @@ namespace Galvoza.Core.Ptz
             // The iris command still has to be filled in; it is sent as a control with data 0 so
             // that only focus changes.
             lensControl.IrisCommand = AllViewLensFocusIris.FOCUS_CONTROL;
-            lensControl.IrisData = (byte)0;
+            lensControl.IrisData = 0;
             SendPacket( lensControl );
         }
 
@@ -314,9 +314,9 @@ namespace Galvoza.Core.Ptz
             lensControl.DestNodeAddress = m_destAddr;
             lensControl.ContentType = false;
             lensControl.FocusCommand = (auto ? AllViewLensFocusIris.FOCUS_AUTO : AllViewLensFocusIris.FOCUS_MANUAL);
-            lensControl.FocusData = (byte)0;
+            lensControl.FocusData = 0;
             lensControl.IrisCommand = AllViewLensFocusIris.FOCUS_CONTROL;
-            lensControl.IrisData = (byte)0;
+            lensControl.IrisData = 0;
             SendPacket( lensControl );
         }
 
@@ -328,7 +328,7 @@ namespace Galvoza.Core.Ptz
             lensControl.DestNodeAddress = m_destAddr;
             lensControl.ContentType = false;
             lensControl.FocusCommand = AllViewLensFocusIris.FOCUS_CONTROL;
-            lensControl.FocusData = (byte)0;
+            lensControl.FocusData = 0;
             lensControl.IrisCommand = AllViewLensFocusIris.FOCUS_CONTROL;
             lensControl.IrisData = (byte)iris;
             SendPacket( lensControl );
@@ -342,9 +342,9 @@ namespace Galvoza.Core.Ptz
             lensControl.DestNodeAddress = m_destAddr;
             lensControl.ContentType = false;
             lensControl.FocusCommand = AllViewLensFocusIris.FOCUS_CONTROL;
-            lensControl.FocusData = (byte)0;
+            lensControl.FocusData = 0;
             lensControl.IrisCommand = (auto ? AllViewLensFocusIris.IRIS_AUTO : AllViewLensFocusIris.IRIS_MANUAL);
-            lensControl.IrisData = (byte)0;
+            lensControl.IrisData = 0;
             SendPacket( lensControl );
         }
 

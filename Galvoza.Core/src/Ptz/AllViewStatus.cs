@@ -36,7 +36,7 @@ namespace Galvoza.Core.Ptz
             set
             {
                 // The value is masked into 3 bits, so anything above 7 cannot be stored here.
-                Galvoza.NetMedEx.Utility.Sys.SetValue(13, 3, (ushort)value, ref m_presetMimicTourInfo);
+                Galvoza.NetMedEx.Utility.Sys.SetValue(13, 3, value, ref m_presetMimicTourInfo);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Galvoza.Core.Ptz
             }
             set
             {
-                Galvoza.NetMedEx.Utility.Sys.SetValue(0, 12, (ushort)value, ref m_presetMimicTourInfo);
+                Galvoza.NetMedEx.Utility.Sys.SetValue(0, 12, value, ref m_presetMimicTourInfo);
             }
         }
 
@@ -248,9 +248,9 @@ namespace Galvoza.Core.Ptz
             // The wire order is big-endian, so the bytes are reversed before BitConverter reads
             // them on a little-endian host.
             m_presetMimicTourInfo = BitConverter.ToUInt16(Galvoza.NetMedEx.Utility.Sys.GetReverseBytes(data, pos, 2), 0); pos += 2;
-            m_tourMimicNumber = (byte)data[pos++];
-            m_sectorID = (byte)data[pos++];
-            m_camInfo = (byte)data[pos++];
+            m_tourMimicNumber = data[pos++];
+            m_sectorID = data[pos++];
+            m_camInfo = data[pos++];
             return pos;
         }
 

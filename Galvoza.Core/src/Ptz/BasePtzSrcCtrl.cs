@@ -210,7 +210,7 @@ namespace Galvoza.Core.Ptz
 			}
 
 			List<string> controls = new List<string>(sm_baseControls);
-			ICollection names = (prot != null) ? (ICollection)prot.ControlsSupported() : m_directHandlers.Keys;
+			ICollection names = (prot != null) ? prot.ControlsSupported() : m_directHandlers.Keys;
 			foreach (string name in names)
 			{
 				if (!controls.Contains(name))

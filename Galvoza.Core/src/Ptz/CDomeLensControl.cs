@@ -40,7 +40,7 @@ namespace Galvoza.Core.Ptz
 		
 		internal CDomeLensControl()
 		{
-			InternalContentCode = (ushort)PacketCode.LensControl;
+			InternalContentCode = PacketCode.LensControl;
 		}
 
 		public CDomeLensControl(byte[] buff) : base(buff){}

@@ -29,7 +29,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomeMimicControl()
 		{
-			InternalContentCode = (ushort)PacketCode.MimicControl;
+			InternalContentCode = PacketCode.MimicControl;
 		}
 
 		public CDomeMimicControl(byte[] buff) : base(buff){}

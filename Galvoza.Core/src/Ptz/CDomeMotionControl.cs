@@ -34,7 +34,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomeMotionControl()
 		{
-			InternalContentCode = (ushort)PacketCode.MotionControl;
+			InternalContentCode = PacketCode.MotionControl;
 		}
 
 		public CDomeMotionControl(byte[] buff) : base(buff){}

@@ -38,7 +38,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomePositionRequest()
 		{
-			InternalContentCode = (ushort)PacketCode.DomePositionRequest;
+			InternalContentCode = PacketCode.DomePositionRequest;
 		}
 
 		public CDomePositionRequest(byte[] buff) : base(buff){}

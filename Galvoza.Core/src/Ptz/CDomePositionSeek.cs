@@ -37,7 +37,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomePositionSeek()
 		{
-			InternalContentCode = (ushort)PacketCode.DomePositionSeek;
+			InternalContentCode = PacketCode.DomePositionSeek;
 		}
 
 		public CDomePositionSeek(byte[] buff) : base(buff){}

@@ -30,7 +30,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomePresetControl()
 		{
-			InternalContentCode = (ushort)PacketCode.PresetControl;
+			InternalContentCode = PacketCode.PresetControl;
 		}
 
 		public CDomePresetControl(byte[] buff) : base(buff){}

@@ -107,7 +107,7 @@ namespace Galvoza.Core.Ptz
 
 		internal CDomeStatus()
 		{
-			InternalContentCode = (ushort)PacketCode.DomeStatus;
+			InternalContentCode = PacketCode.DomeStatus;
 		}
 
 		public CDomeStatus(byte[] buff) : base(buff){}

@@ -45,15 +45,15 @@ namespace Galvoza.Core.Ptz
             {
                 // Only an all-zero request stops the camera; a pan request at speed 0 sends
                 // nothing.
-                SendPacket(LGRPTZCommand.PTZ_STOP, (uint)0);
+                SendPacket(LGRPTZCommand.PTZ_STOP, 0);
                 return true;
             }
             //we now know that we have some nonzero directional data
             //we have priority zoom
             if (zoom > 0.0)
-                SendPacket(LGRPTZCommand.PTZ_ZOOM_IN, (uint) 0);
+                SendPacket(LGRPTZCommand.PTZ_ZOOM_IN, 0);
             else if (zoom < 0.0)
-                SendPacket(LGRPTZCommand.PTZ_ZOOM_OUT, (uint)0);
+                SendPacket(LGRPTZCommand.PTZ_ZOOM_OUT, 0);
             else if (Math.Abs(pan) >= Math.Abs(tilt))
             {
                 //we have priority pan
@@ -70,7 +70,7 @@ namespace Galvoza.Core.Ptz
                 else
                 {
                     SendPacket(LGRPTZCommand.PTZ_STATUS_SPEED, (uint)Math.Abs(istep));
-                    SendPacket(LGRPTZCommand.PTZ_LEFT, (uint)0);
+                    SendPacket(LGRPTZCommand.PTZ_LEFT, 0);
                 }
             }
             else
@@ -86,7 +86,7 @@ namespace Galvoza.Core.Ptz
                 else
                 {
                     SendPacket(LGRPTZCommand.PTZ_STATUS_SPEED, (uint)Math.Abs(istep));
-                    SendPacket(LGRPTZCommand.PTZ_DOWN, (uint)0);
+                    SendPacket(LGRPTZCommand.PTZ_DOWN, 0);
                 }
             }
             return true;
@@ -96,45 +96,45 @@ namespace Galvoza.Core.Ptz
         [PtzControl("PTZ_IrisOpen")]
         private object IrisOpen(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, (uint)0);
-            SendPacket(LGRPTZCommand.PTZ_IRIS_OPEN, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, 0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_OPEN, 0);
             return null;
         }
 
         [PtzControl("PTZ_IrisClose")]
         private object IrisClose(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, (uint)0);
-            SendPacket(LGRPTZCommand.PTZ_IRIS_CLOSE, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, 0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_CLOSE, 0);
             return null;
         }
 
         [PtzControl("PTZ_IrisStop")]
         private object IrisStop(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_STOP, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_STOP, 0);
             return null;
         }
 
         [PtzControl("PTZ_FocusNear")]
         private object FocusNear(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_FOCUS_MANUAL,(uint)0);
-            SendPacket(LGRPTZCommand.PTZ_FOCUS_IN, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_FOCUS_MANUAL, 0);
+            SendPacket(LGRPTZCommand.PTZ_FOCUS_IN, 0);
             // Focus moves for a fixed 250 ms and is then stopped. The sleep does not hold the
             // lock, so other commands may be sent in between.
             Thread.Sleep(FOCUS_TIME);
-            SendPacket(LGRPTZCommand.PTZ_STOP, (uint)0);   
+            SendPacket(LGRPTZCommand.PTZ_STOP, 0);   
             return null;
         }
 
         [PtzControl("PTZ_FocusFar")]
         private object FocusFar(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_FOCUS_MANUAL,(uint)0);
-            SendPacket(LGRPTZCommand.PTZ_FOCUS_OUT,(uint)0);
+            SendPacket(LGRPTZCommand.PTZ_FOCUS_MANUAL, 0);
+            SendPacket(LGRPTZCommand.PTZ_FOCUS_OUT, 0);
             Thread.Sleep(FOCUS_TIME);
-            SendPacket(LGRPTZCommand.PTZ_STOP,(uint)0);
+            SendPacket(LGRPTZCommand.PTZ_STOP, 0);
             return null;
         }
 
@@ -203,7 +203,7 @@ namespace Galvoza.Core.Ptz
         [PtzControl("PTZ_MimicStopPlayback")]
         private object MimicPlaybackStop(string control, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_STOP, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_STOP, 0);
             return null;
         }
 
@@ -265,42 +265,42 @@ namespace Galvoza.Core.Ptz
         [PtzControl("PTZ_AutoIrisOn")]
         private object AutoIrisOn(string command, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_IRIS_AUTO, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_AUTO, 0);
             return null;
         }
 
         [PtzControl("PTZ_AutoIrisOff")]
         private object AutoIrisOff(string command, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_IRIS_MANUAL, 0);
             return null;
         }
 
         [PtzControl("PTZ_AutoFocusOn")]
         private object AutoFocusOn(string command, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_FOCUS_AUTO, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_FOCUS_AUTO, 0);
             return null;
         }
 
         [PtzControl("PTZ_AutoFocusOff")]
         private object AutoFocusOff(string command, object args)
         {
-            SendPacket( LGRPTZCommand.PTZ_FOCUS_MANUAL, (uint)0);
+            SendPacket( LGRPTZCommand.PTZ_FOCUS_MANUAL, 0);
             return null;
         }
 
         [PtzControl("PTZ_AutoPanOn")]
         private object AutoPanOn(string command, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_AUTOPAN, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_AUTOPAN, 0);
             return null;
         }
 
         [PtzControl("PTZ_AutoPanOff")]
         private object AutoPanOff(string command, object args)
         {
-            SendPacket(LGRPTZCommand.PTZ_AUTOPAN_STOP, (uint)0);
+            SendPacket(LGRPTZCommand.PTZ_AUTOPAN_STOP, 0);
             return null;
         }
 
@@ -332,7 +332,7 @@ namespace Galvoza.Core.Ptz
             if (nDeg > 120.0)
                 nDeg = 120.0;
             double dSpeed = Math.Ceiling(nDeg / 7.5);
-            dSpeed *= (double) nSign;
+            dSpeed *= nSign;
             return (int)dSpeed;
         }
     }

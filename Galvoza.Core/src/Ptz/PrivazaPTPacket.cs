@@ -170,8 +170,8 @@ namespace Galvoza.Core.Ptz
             m_transmitterID = txID;
             m_opCode = opCode;
             m_data = new byte[2];
-            m_data[0] = (byte)data1;
-            m_data[1] = (byte)data2;
+            m_data[0] = data1;
+            m_data[1] = data2;
         }
 
         public PrivazaPTPacket(byte[] buff)

@@ -39,7 +39,7 @@ namespace Galvoza.Core.Ptz {
         protected byte Cmd {
             get { return m_lsb; }
             // Setting the short command clears any extended high byte.
-            set { CmdExt = (byte)value; }
+            set { CmdExt = value; }
         }
 
         public byte[] Serialise ()

@@ -420,7 +420,7 @@ namespace Galvoza.Core.Ptz
 			}
 
 			// Form it
-			uint AUX = (uint)Math.Pow(2, (double)(AUX_MAX - aux));
+			uint AUX = (uint)Math.Pow(2, AUX_MAX - aux);
 			
 			SetDataVal(ref m_data3, AUX, val);
 		}
@@ -432,7 +432,7 @@ namespace Galvoza.Core.Ptz
 				return false;
 			}
 
-			uint AUX = (uint)Math.Pow(2, (double)(AUX_MAX - aux));
+			uint AUX = (uint)Math.Pow(2, AUX_MAX - aux);
 			return GetDataVal(m_data3, AUX);
 		}
 

@@ -279,7 +279,7 @@ using System.Collections.Generic;
 		}
 
 		public NetNode (string addrAndPort) :
-			this ((IPEndPoint)ParseAddressString (addrAndPort))
+			this (ParseAddressString(addrAndPort))
 		{
 		}
 

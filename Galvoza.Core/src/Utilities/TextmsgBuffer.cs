@@ -416,10 +416,10 @@ namespace Galvoza.Core.Utilities
             }
 
             // Return the size
-            nReturn = (uint)(m_MemoryStream.Position - (long) nStart);
+            nReturn = (uint)(m_MemoryStream.Position - nStart);
 
             // The position is always restored; only the size is reported.
-            m_MemoryStream.Position = (long) nStart;
+            m_MemoryStream.Position = nStart;
             return nReturn;
         }
 

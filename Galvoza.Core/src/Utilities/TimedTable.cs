@@ -182,7 +182,7 @@ namespace Galvoza.Core.Utilities
 			first = (TimedObject) m_timelist[0];
 			// dt is in ticks, and 10000 ticks make 1 ms. For example, an expiry 3 s away gives dt
 			// of 30,000,000 and an interval of 3000 ms.
-			dt = ((DateTime) first.Expires).Ticks - DateTime.Now.Ticks;
+			dt = first.Expires.Ticks - DateTime.Now.Ticks;
 
 			if (dt > 0)
 			{

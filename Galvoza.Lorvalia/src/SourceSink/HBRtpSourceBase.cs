@@ -194,7 +194,7 @@ namespace Galvoza.Lorvalia.SourceSink
       }
         
       // Check sequence number
-      int nDiff = (int)((int)hdr.SequenceNumber - (int)m_prevSeqNum);
+      int nDiff = hdr.SequenceNumber - m_prevSeqNum;
         
       // Only a wrap from 65535 to 0 (difference -65535) counts as in sequence; any other backward
       // step is treated as reordering and the packet is dropped.
@@ -546,7 +546,7 @@ namespace Galvoza.Lorvalia.SourceSink
       descriptor.MTAPort = (ushort)nPort;
       descriptor.MTAAddress = IPAddress.Any;
       // No TCP control connection PORT or IP (no such thing as RTCP over TCP)
-      descriptor.MCTAPort = (ushort)0;
+      descriptor.MCTAPort = 0;
       descriptor.MCTAAddress = IPAddress.Any;
 
       // Set up line and coder parameters based on the endpoint: remember these numbers are 1 based in Lorvalia

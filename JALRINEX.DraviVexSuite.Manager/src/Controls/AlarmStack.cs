@@ -690,7 +690,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // m_panel
             // 
             resources.ApplyResources(this.m_panel, "m_panel");
-            this.m_panel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.m_panel.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.m_panel.Name = "m_panel";
             // 
             // AlarmStack

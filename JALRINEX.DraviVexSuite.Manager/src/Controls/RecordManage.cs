@@ -103,7 +103,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
             //Check if groups has permission to export recordings
             RCGroupQuery query = new RCGroupQuery();
-            query.UserID = ((RCServiceClient)Program.UserClient).User.UserID;
+            query.UserID = Program.UserClient.User.UserID;
             // The first group returned for the current user supplies per-device permissions when
             // the client-wide permission is absent.
             RCGroup group = Program.UserClient.QueryGroups(query)[0]; //Shouldn't be null here, because user must be part of a group to log in

@@ -161,7 +161,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // UserConfig
             // 
             resources.ApplyResources(this, "$this");
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.Controls.Add(this.m_userList);
             this.Controls.Add(this.panel1);
             this.Name = "UserConfig";

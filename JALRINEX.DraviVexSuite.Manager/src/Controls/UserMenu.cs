@@ -101,7 +101,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(71)))), ((int)(((byte)(81)))), ((int)(((byte)(91)))));
+            this.BackColor = System.Drawing.Color.FromArgb(((byte)(71)), ((byte)(81)), ((byte)(91)));
             this.Controls.Add(this.rcHoverButton2);
             this.Controls.Add(this.rcHoverButton1);
             this.Name = "UserMenu";

@@ -278,7 +278,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             resources.ApplyResources(this.m_btnCancel, "m_btnCancel");
             this.m_btnCancel.CausesValidation = false;
             this.m_btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.m_btnCancel.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnCancel.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((byte)(64)), ((byte)(64)), ((byte)(64)));
             this.m_btnCancel.FlatAppearance.MouseOverBackColor = System.Drawing.Color.DarkGray;
             this.m_btnCancel.Name = "m_btnCancel";
             // 
@@ -286,7 +286,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // 
             resources.ApplyResources(this.m_btnOK, "m_btnOK");
             this.m_btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.m_btnOK.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnOK.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((byte)(64)), ((byte)(64)), ((byte)(64)));
             this.m_btnOK.FlatAppearance.MouseOverBackColor = System.Drawing.Color.DarkGray;
             this.m_btnOK.Image = global::JALRINEX.DraviVexSuite.Manager.Properties.Resources.devices_add;
             this.m_btnOK.Name = "m_btnOK";
@@ -448,7 +448,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // 
             // m_txtMonitorEvents
             // 
-            this.m_txtMonitorEvents.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.m_txtMonitorEvents.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.m_txtMonitorEvents.BorderStyle = System.Windows.Forms.BorderStyle.None;
             resources.ApplyResources(this.m_txtMonitorEvents, "m_txtMonitorEvents");
             this.m_txtMonitorEvents.Name = "m_txtMonitorEvents";
@@ -465,7 +465,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // m_txtSubDevices
             // 
             resources.ApplyResources(this.m_txtSubDevices, "m_txtSubDevices");
-            this.m_txtSubDevices.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.m_txtSubDevices.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.m_txtSubDevices.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.m_txtSubDevices.Name = "m_txtSubDevices";
             this.m_txtSubDevices.ReadOnly = true;
@@ -509,7 +509,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // DeviceDlg
             // 
             resources.ApplyResources(this, "$this");
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.Controls.Add(this.m_grpSubDevices);
             this.Controls.Add(this.m_grpEvents);
             this.Controls.Add(this.m_grpAssocDev);
@@ -1103,7 +1103,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             if (m_origDevice == null)
                 return;
 
-            protocol = m_origDevice.GetStringValue("PelviVel.Devices.Param.PtzProtocol.String", (string)null);
+            protocol = m_origDevice.GetStringValue("PelviVel.Devices.Param.PtzProtocol.String", null);
             ptzAddress = (int)m_origDevice.GetIntegerValue("PelviVel.Devices.Param.PtzAddress.Integer", BlankPtzAddress);
         }
 
@@ -1578,9 +1578,9 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     m_txtInputID.Visible = true;
                 }
 
-                string user = device.GetStringValue("PelviVel.Devices.Param.Username.String", (string)null);
+                string user = device.GetStringValue("PelviVel.Devices.Param.Username.String", null);
                 m_txtUsername.Text = user;
-                string pass = device.GetStringValue("PelviVel.Devices.Param.Password.String", (string)null);
+                string pass = device.GetStringValue("PelviVel.Devices.Param.Password.String", null);
                 m_txtPassword.Text = pass;
 
                 if (device.HasEvents == true)

@@ -1366,7 +1366,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // 
             this.AcceptButton = this.m_btnOK;
             resources.ApplyResources(this, "$this");
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.CancelButton = this.m_btnGroupCancel;
             this.Controls.Add(this.m_gbConfigPerms);
             this.Controls.Add(this.splitContainer1);

@@ -103,7 +103,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             resources.ApplyResources(this.m_btnCancelUser, "m_btnCancelUser");
             this.m_btnCancelUser.CausesValidation = false;
             this.m_btnCancelUser.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.m_btnCancelUser.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnCancelUser.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((byte)(64)), ((byte)(64)), ((byte)(64)));
             this.m_btnCancelUser.FlatAppearance.MouseOverBackColor = System.Drawing.Color.DarkGray;
             this.m_btnCancelUser.Name = "m_btnCancelUser";
             // 
@@ -111,7 +111,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // 
             resources.ApplyResources(this.m_btnOK, "m_btnOK");
             this.m_btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.m_btnOK.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnOK.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((byte)(64)), ((byte)(64)), ((byte)(64)));
             this.m_btnOK.FlatAppearance.MouseOverBackColor = System.Drawing.Color.DarkGray;
             this.m_btnOK.Image = global::JALRINEX.DraviVexSuite.Manager.Properties.Resources.user_add;
             this.m_btnOK.Name = "m_btnOK";
@@ -126,7 +126,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // m_btnChangePassword
             // 
             resources.ApplyResources(this.m_btnChangePassword, "m_btnChangePassword");
-            this.m_btnChangePassword.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(64)))), ((int)(((byte)(64)))), ((int)(((byte)(64)))));
+            this.m_btnChangePassword.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(((byte)(64)), ((byte)(64)), ((byte)(64)));
             this.m_btnChangePassword.FlatAppearance.MouseOverBackColor = System.Drawing.Color.DarkGray;
             this.m_btnChangePassword.Name = "m_btnChangePassword";
             this.m_btnChangePassword.Click += new System.EventHandler(this.m_btnChangePassword_Click);
@@ -163,7 +163,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
             // UserConfigDlg
             // 
             resources.ApplyResources(this, "$this");
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(173)))), ((int)(((byte)(183)))), ((int)(((byte)(194)))));
+            this.BackColor = System.Drawing.Color.FromArgb(((byte)(173)), ((byte)(183)), ((byte)(194)));
             this.Controls.Add(this.m_ctrlPasswordWarning);
             this.Controls.Add(this.label6);
             this.Controls.Add(this.m_ctrlPasswordExpiry);

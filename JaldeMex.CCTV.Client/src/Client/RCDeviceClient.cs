@@ -1867,7 +1867,7 @@ namespace JaldeMex.CCTV.Client
                         {
                             // Progress stays below 1 until the last tick so the completion flag
                             // passed to the handler is raised exactly once.
-                            prog = (double)((double)i / (double)ticks);
+                            prog = (double)(i / (double)ticks);
                         }
                         else
                         {

@@ -203,7 +203,7 @@ namespace JaldeMex.CCTV.Client
 					sha.TransformBlock(copy, 0, read, copy, 0);
 					// Progress is the share of the file sent; 8192 bytes sent of a 16384-byte file
 					// reports 0.5. An empty file sends no chunks and reports no progress here.
-					double progress = ((double)total) / ((double)file.Length);
+					double progress = total / ((double)file.Length);
 					handler(this, new RCProgressEventArgs(new RCProgress(progress), userparam));
 				}
 			}
@@ -212,7 +212,7 @@ namespace JaldeMex.CCTV.Client
 			sha.TransformFinalBlock(new byte[0], 0, 0);
 			// The poller reports server-side progress while the upload completes and is disposed
 			// whether completion succeeds or throws.
-			RCProgressPoller poller = new RCProgressPoller((IRCClientService)Service, handler, userparam, this);
+			RCProgressPoller poller = new RCProgressPoller(Service, handler, userparam, this);
 			try {return this.Service.CompleteMapsetUpload(Token, tracker, Convert.ToBase64String(sha.Hash), poller.ProgressID);}
 			finally {poller.Dispose();}
 		}

@@ -495,7 +495,7 @@ namespace JaldeMex.CCTV.Keyboard
                         // Byte 2 holds the screen in its upper 5 bits and the key in its lower 3
                         // bits, so 0x2B means screen 5, key 3.
                         int screen  = buf[2] >> 3;
-                        int key     = buf[2] & (int)0x07;
+                        int key     = buf[2] & 0x07;
                         // Key takes (screen, key).
                         OnKeyPressed(new Key(screen, key), isReleased);
                         break;

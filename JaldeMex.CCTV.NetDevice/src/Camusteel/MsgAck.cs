@@ -20,9 +20,9 @@ namespace JaldeMex.CCTV.NetDevice.Camusteel
 			if(serializedMessage.Length != 1)
 				throw new SerialMsgBase.MessageException("Malformed Message");
 
-			if(serializedMessage[0] == (char)DELIMITER_ACK)
+			if(serializedMessage[0] == DELIMITER_ACK)
 				return "ACK";
-			else if(serializedMessage[0] == (char)DELIMITER_NACK)
+			else if(serializedMessage[0] == DELIMITER_NACK)
 				return "NACK";
 			else
 				throw new SerialMsgBase.MessageException("Could not identify message type");

@@ -71,7 +71,7 @@ namespace JaldeMex.CCTV.NetDevice.Cydaria {
 	      } catch {
 	      }
 	      m_initialized = true;
-	      RaiseEvent(new RCEvent("PelviVel.Devices.Event.DeviceUpdated", this.DeviceFriendlyName, "UnknownLocation", "UnknownUsername", this.DeviceID, (RCParam[])null));
+	      RaiseEvent(new RCEvent("PelviVel.Devices.Event.DeviceUpdated", this.DeviceFriendlyName, "UnknownLocation", "UnknownUsername", this.DeviceID, null));
          } catch {
 	      LOG.WARN(true, "Initialization failed for axis device.");
          }

@@ -225,7 +225,7 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
             {
                 if (device.DeviceType == "PelviVel.Devices.Type.ComplexDevice")
                 {
-                    RCParam param = ((RCParamObject)device).GetParam("PelviVel.Devices.Param.ComplexType.String");
+                    RCParam param = device.GetParam("PelviVel.Devices.Param.ComplexType.String");
                     if (param != null && param.AsString == DevTypeID)
                     {
                         source = CreateSource(device);
@@ -827,7 +827,7 @@ namespace JaldeMex.CCTV.NetDevice.Galvoza
             {
                 List<ZenviTixParam> evtParams = new List<ZenviTixParam>();
                 // Every event parameter is sent by its full name and serialized value.
-                for (int i = 0; i < ((RCParamObject)evt).Count; ++i)
+                for (int i = 0; i < evt.Count; ++i)
                 {
                     ZenviTixParam newParam = new ZenviTixParam();
                     newParam.Name = ((RCParamObject)evt)[i].FullName;

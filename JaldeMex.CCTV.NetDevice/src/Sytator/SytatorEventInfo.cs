@@ -42,7 +42,7 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
             {
                 // Compared as long so that a length near uint.MaxValue cannot wrap the check. The
                 // payload is copied out of the receive buffer.
-                if ((long)m_nDataLen > (long)abData.Length - nOffset)
+                if (m_nDataLen > (long)abData.Length - nOffset)
                 {
                     throw new ArgumentException("Event data length exceeds the received buffer.", "abData");
                 }

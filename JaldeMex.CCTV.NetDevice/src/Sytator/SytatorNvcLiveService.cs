@@ -17,8 +17,8 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 		{
 			// Checks 1 <= inputs <= MaxInputCount and 1 <= encodersPerInput <= MaxEncoderCount,
 			// both 10 when these checks run.
-			ParamCheck.WithinRange((long)1, (long)inputs, (long)MaxInputCount);
-			ParamCheck.WithinRange((long)1, (long)encodersPerInput, (long)MaxEncoderCount);
+			ParamCheck.WithinRange(1, inputs, MaxInputCount);
+			ParamCheck.WithinRange(1, encodersPerInput, MaxEncoderCount);
 
 			m_inputs = inputs;
 			m_encsPerInput = encodersPerInput;
@@ -42,14 +42,14 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 		{
 			// The upper bound passed is the total count; the index is then mapped to an input by
 			// division, e.g. with 2 encoders per input, index 5 is input 2.
-			ParamCheck.WithinRange(0, (long)index, m_inputs * m_encsPerInput);
+			ParamCheck.WithinRange(0, index, m_inputs * m_encsPerInput);
 
 			return index / m_encsPerInput;
 		}
 
 		int GetEncoder(int index)
 		{
-			ParamCheck.WithinRange(0,(long)index, m_inputs * m_encsPerInput);
+			ParamCheck.WithinRange(0, index, m_inputs * m_encsPerInput);
 
 			// With 2 encoders per input, index 5 is encoder 1.
 			return index % m_encsPerInput;
@@ -57,8 +57,8 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
 
 		int GetIndex(int input, int encoder)
 		{
-			ParamCheck.WithinRange(0, (long)input, m_inputs);
-			ParamCheck.WithinRange(0, (long)encoder, m_encsPerInput);
+			ParamCheck.WithinRange(0, input, m_inputs);
+			ParamCheck.WithinRange(0, encoder, m_encsPerInput);
 
 			// Inverse of GetInput and GetEncoder: input 2, encoder 1 with 2 per input gives 5.
 			return input * m_encsPerInput + encoder;

@@ -648,13 +648,13 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
                 recordingTagArray = GetRecordingGaps(dtStartQuery, dtEndQuery, nCamIndex);
                 if (recordingTagArray != null && recordingTagArray.Length > 0)
                 {
-                    cameraTagList.AddRange((RCRecTag[])recordingTagArray);
+                    cameraTagList.AddRange(recordingTagArray);
                 }
 
                 recordingTagArray = GetRecordingEvents(dtStartQuery, dtEndQuery, nCamIndex);
                 if (recordingTagArray != null && recordingTagArray.Length > 0)
                 {
-                    cameraTagList.AddRange((RCRecTag[])recordingTagArray);
+                    cameraTagList.AddRange(recordingTagArray);
                 }
             }
             else
@@ -665,14 +665,14 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
                         recordingTagArray = GetRecordingGaps(dtStartQuery, dtEndQuery, nCamIndex);
                         if (recordingTagArray != null && recordingTagArray.Length > 0)
                         {
-                            cameraTagList.AddRange((RCRecTag[])recordingTagArray);
+                            cameraTagList.AddRange(recordingTagArray);
                         }
                         break;
                     case "RecEvent":
                         recordingTagArray = GetRecordingEvents(dtStartQuery, dtEndQuery, nCamIndex);
                         if (recordingTagArray != null && recordingTagArray.Length > 0)
                         {
-                            cameraTagList.AddRange((RCRecTag[])recordingTagArray);
+                            cameraTagList.AddRange(recordingTagArray);
                         }
                         break;
                 }
@@ -807,7 +807,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
                     TimeSpan lastUpdateTime = DateTime.UtcNow - rec.EndUtc;
                        
                     if (lastUpdateTime < TimeSpan.FromMinutes(2) &&
-                        m_aCamStates != null && m_aCamStates[nCamIndex] == (uint)0)
+                        m_aCamStates != null && m_aCamStates[nCamIndex] == 0)
                     {
                          // append the "fake" period of recording that estends from the last update 
                          // time until the present moment, indicating that any delay in the recorder file

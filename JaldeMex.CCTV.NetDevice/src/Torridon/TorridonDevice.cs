@@ -61,10 +61,10 @@ namespace JaldeMex.CCTV.NetDevice.Torridon
 				// 13121.
 				NetNode remoteNode = new NetNode(addr);
 				// Force the remote port to the correct port number if it's empty
-				if (((IPEndPoint)remoteNode).Port == 0)
+				if (remoteNode.Port == 0)
 				{
-					//<!--@@KLUDGE since there is no port-->
-					((IPEndPoint)remoteNode).Port = DEFAULT_REMOTE_PORT;
+                    //<!--@@KLUDGE since there is no port-->
+                    remoteNode.Port = DEFAULT_REMOTE_PORT;
 				}
 
 				// Create an endpoint for the local connection (0.0.0.0)
@@ -77,7 +77,7 @@ namespace JaldeMex.CCTV.NetDevice.Torridon
 				}
 				catch (Exception) // Assume we couldn't get the port..
 				{
-					localNode = new NetNode(((IPEndPoint)remoteNode).Port);
+					localNode = new NetNode(remoteNode.Port);
 				}
 
 				// Create our torridon class

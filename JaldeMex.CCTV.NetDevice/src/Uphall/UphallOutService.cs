@@ -72,7 +72,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
 		/// </summary>
 		public override void BeginSetOutput(string endpointID, bool state, AsyncCallback callback, object asyncState)
 		{
-			BeginInvoke("SetOutput", new object[] { (object)endpointID, (object)state }, callback, asyncState);
+			BeginInvoke("SetOutput", new object[] { endpointID, state }, callback, asyncState);
 		}
 
 		/// <summary>

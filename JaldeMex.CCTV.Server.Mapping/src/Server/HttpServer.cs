@@ -486,7 +486,7 @@ namespace JaldeMex.CCTV.Server
                             break;
 
                         m_ns.Write(m_buffer, 0, bytesRead);
-                        length -= (int)bytesRead;
+                        length -= bytesRead;
                     }
                     
                     m_ns.Flush();

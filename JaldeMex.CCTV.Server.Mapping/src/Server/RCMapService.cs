@@ -370,7 +370,7 @@ namespace JaldeMex.CCTV.Server
             // Iterate through the html pages looking for maps
             for (int page = 0; page < pages.Length; page++)
             {
-                UpdateProgressValue(progress, (double)page / (double)pages.Length);
+                UpdateProgressValue(progress, page / (double)pages.Length);
                 String doc = pages[page];
                 RCMapsetParser.GetPageTriggers(doc, folder, mobjTable);
                 RCMapsetParser.GetPageObjects(doc, folder, mobjTable);

@@ -9,12 +9,12 @@ namespace JaldeMex.CCTV.Server
 
 	internal sealed class NullAuth : IRCAuthentication, IDisposable, IRCAuthUser
 	{
-		public NullAuth() : this( (GetParamHandler)null, (SetParamHandler)null )
+		public NullAuth() : this(null, null)
 		{
 		}
 
 		public NullAuth(GetParamHandler handler ) :
-			this( handler, (SetParamHandler)null )
+			this( handler, null)
 		{
 		}
 

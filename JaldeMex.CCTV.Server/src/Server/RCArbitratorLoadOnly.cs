@@ -25,7 +25,7 @@ namespace JaldeMex.CCTV.Server {
 						return recorder.StartSpotRecording(device);
 					}
 					catch(Exception e) {
-						LOG.WARN(true, "Failed to spot record '{0}' on '{1}': {2}", device.FullName, ((IRCNetDevService)recorder).Device.FullName, e);
+						LOG.WARN(true, "Failed to spot record '{0}' on '{1}': {2}", device.FullName, recorder.Device.FullName, e);
 						// A failing recorder is skipped and the next least loaded one is tried.
 						// The exception is thrown only when every capable recorder fails or none
 						// can record the device.
@@ -60,7 +60,7 @@ namespace JaldeMex.CCTV.Server {
 							return recorder.ScheduleRecording(schedule);
 						}
 						catch(Exception e) {// not ideal, but we want to hide failures in a usable manner
-							LOG.WARN(true, "Failed to schedule recording on '{0}': {1}", ((IRCNetDevService)recorder).Device.FullName, e);
+							LOG.WARN(true, "Failed to schedule recording on '{0}': {1}", recorder.Device.FullName, e);
 							continue;
 						}
 					}

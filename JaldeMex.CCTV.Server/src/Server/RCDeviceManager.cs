@@ -1007,7 +1007,7 @@ namespace JaldeMex.CCTV.Server
 					{
 						outRec = result;
 						outLib = lib;
-						outRecSvc = (lib as IRCNetDevService).Device
+						outRecSvc = lib.Device
 							.GetService(typeof(IRCRecordService))
 							as IRCRecordService;
 					}

@@ -70,7 +70,7 @@ namespace JaldeMex.CCTV.Server
 		/// </summary>
 		private IRCDeviceServiceManager IThis
 		{
-			get{ return this as IRCDeviceServiceManager; }
+			get{ return this; }
 		}
 
 		#endregion

@@ -472,7 +472,7 @@ namespace JaldeMex.CCTV.UI
 		/// send the query to the server if it is in runtime.
 		/// </summary>
 		[Browsable(false)]
-		[DefaultValue( (string)null )]
+		[DefaultValue(null)]
 		protected RCDeviceQuery DeviceQuery
 		{
 			get

@@ -68,14 +68,14 @@ namespace JaldeMex.CCTV.UI
         /// </summary>
         private void ClearTimer()
         {
-            m_callback_timer.Interval = (double)DefaultCallbackTimeout;
+            m_callback_timer.Interval = DefaultCallbackTimeout;
             m_callback_timer.Enabled = false;
             m_callback_timer.Stop();
         }
 
         private void ResetTimer()
         {
-            m_callback_timer.Interval = (double)DefaultCallbackTimeout;
+            m_callback_timer.Interval = DefaultCallbackTimeout;
             m_callback_timer.Enabled = true;
             m_callback_timer.Start();
         }
@@ -86,7 +86,7 @@ namespace JaldeMex.CCTV.UI
         private void InitTimer()
         {
             m_callback_timer = new System.Timers.Timer();
-            m_callback_timer.Interval = (double)DefaultCallbackTimeout;
+            m_callback_timer.Interval = DefaultCallbackTimeout;
             m_callback_timer.AutoReset = false;
             // Elapsed is raised on a thread-pool thread, so the handler marshals itself onto the
             // UI thread.

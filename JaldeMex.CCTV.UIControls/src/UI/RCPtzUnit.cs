@@ -89,7 +89,7 @@ namespace JaldeMex.CCTV.UI
 			// 
 			resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(255)), ((System.Byte)(255)), ((System.Byte)(128)));
+			this.BackColor = System.Drawing.Color.FromArgb(255, 255, 128);
 			this.Controls.Add(this.label1);
 			this.Name = "RCPtzUnit";
 			this.ResumeLayout(false);

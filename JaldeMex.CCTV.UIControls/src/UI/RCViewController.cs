@@ -618,9 +618,9 @@ namespace JaldeMex.CCTV.UI
                             // description matches the content.
                             view = LoanView(desc.FriendlyType, true);
                             bool conHandle = false;
-                            if (view.CanProcess((RCOperationEventArgs)ev, out conHandle) == true)
+                            if (view.CanProcess(ev, out conHandle) == true)
                             {
-                                view.Process((RCOperationEventArgs)ev);
+                                view.Process(ev);
                             }
                         }
                     }
@@ -643,7 +643,7 @@ namespace JaldeMex.CCTV.UI
                         // If no format matched, desc is null and this throws. The view loaned for
                         // the check is returned to the idle pool afterwards.
                         view = LoanView(desc.FriendlyType, true);
-                        if (view.CanProcess((RCOperationEventArgs)ev, out replace) == true)
+                        if (view.CanProcess(ev, out replace) == true)
                         {
                             // Accepting the drop here only sets the visual effect; the content is
                             // processed on DragDrop.
@@ -666,9 +666,9 @@ namespace JaldeMex.CCTV.UI
                         }
 
                         view = LoanView(desc.FriendlyType, true);
-                        if (view.CanProcess((RCOperationEventArgs)ev, out replace) == true)
+                        if (view.CanProcess(ev, out replace) == true)
                         {
-                            view.Process((RCOperationEventArgs)ev);
+                            view.Process(ev);
                         }
                     }
                     break;
@@ -694,7 +694,7 @@ namespace JaldeMex.CCTV.UI
                 {
                     if (isDevice == true)
                     {
-                        if (vd.CanHandle( (d as RCDevice).DeviceType ) == false)
+                        if (vd.CanHandle( d.DeviceType ) == false)
                         {
                             continue;
                         }

@@ -2556,7 +2556,7 @@ namespace JaldeMex.CCTV.UI
                 // An open-ended clip ends now, so the end moves forward as recording goes on.
                 if (RCObject.IsMaxDateTime(Playback.Clip.EndUtc))
                     return DateTime.UtcNow;
-                return (DateTime)Playback.Clip.EndUtc;
+                return Playback.Clip.EndUtc;
             }
         }
 

@@ -95,7 +95,7 @@ namespace JaldeMex.CCTV.ZenviTix.Store
       rec.JobUserData = GetString(row, "JobUserData");
       rec.SourceUserData = GetString(row, "SourceUserData");
       rec.IsArchived = Convert.ToInt32(row["IsArchived"]) != 0;
-      rec.TimezoneID = (row["TimezoneID"] == DBNull.Value) ? (int?)null : Convert.ToInt32(row["TimezoneID"]);
+      rec.TimezoneID = (row["TimezoneID"] == DBNull.Value) ? null : Convert.ToInt32(row["TimezoneID"]);
       rec.Context = GetString(row, "Context");
       rec.ChunkCount = Convert.ToInt32(row["ChunkCount"]);
       rec.ChunkDuration = new TimeSpan(Convert.ToInt64(row["ChunkDuration"]));

@@ -27,11 +27,11 @@ namespace VideoWall.Server.Modules
             m_mpd.RegisterModuleType(typeof(IMPDVidosSupport), this);
 
             // We can only support matrix layouts
-            VidosLayout.CreateMatrixLayout((ushort) 1, 1);
-            VidosLayout.CreateMatrixLayout((ushort) 2, 2);
-            VidosLayout.CreateMatrixLayout((ushort) 3, 3);
-            VidosLayout.CreateMatrixLayout((ushort) 4, 4);
-            VidosLayout.CreateMatrixLayout((ushort) 5, 5);
+            VidosLayout.CreateMatrixLayout(1, 1);
+            VidosLayout.CreateMatrixLayout(2, 2);
+            VidosLayout.CreateMatrixLayout(3, 3);
+            VidosLayout.CreateMatrixLayout(4, 4);
+            VidosLayout.CreateMatrixLayout(5, 5);
 
             if (m_settings.GetValue(NAME, "stop") == "run")
             {

@@ -104,7 +104,7 @@ namespace DraviVexSuite.Tests.Cctv
             Assert.True(empty.IsNull);
             Assert.Equal("", empty.SerializeValue());
             Assert.Throws<InvalidOperationException>(() => empty.AsInt32);
-            Assert.True(new RCParam("A.B.String", (object)null).IsNull);
+            Assert.True(new RCParam("A.B.String", null).IsNull);
             Assert.Equal("", RCParam.FromStringPair("A.B.String", "").AsString);
 
             Assert.Throws<ArgumentException>(() => new RCParam("A.B.Unknown", 1));

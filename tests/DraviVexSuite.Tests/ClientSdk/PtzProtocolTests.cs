@@ -92,7 +92,7 @@ namespace DraviVexSuite.Tests.ClientSdk
 		/// </summary>
 		private static byte[] Frame(params byte[] body)
 		{
-			int sum = body.Length + 1 + body.Sum(b => (int)b);
+			int sum = body.Length + 1 + body.Sum(b => b);
 			return body.Concat(new byte[] { (byte)(-sum & 0xFF), 0x1B, 0x00 }).ToArray();
 		}
 

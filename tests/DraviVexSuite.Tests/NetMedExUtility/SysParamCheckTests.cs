@@ -22,14 +22,14 @@ namespace DraviVexSuite.Tests.NetMedExUtility
 			Assert.True(Sys.GetBoolValue(2, b));
 			Assert.False(Sys.GetBoolValue(3, b));
 
-			Sys.SetValue(3, 2, (byte)3, ref b);
+			Sys.SetValue(3, 2, 3, ref b);
 			Assert.Equal((byte)0xDD, b);
-			Sys.SetValue(6, 2, (byte)0, ref b);	// other bits untouched
+			Sys.SetValue(6, 2, 0, ref b);	// other bits untouched
 			Assert.Equal((byte)0x1D, b);
 
 			ushort w = 0;
-			Sys.SetValue(13, 3, (ushort)7, ref w);
-			Sys.SetValue(0, 12, (ushort)0xFFFF, ref w);	// value wider than the field is cut to it
+			Sys.SetValue(13, 3, 7, ref w);
+			Sys.SetValue(0, 12, 0xFFFF, ref w);	// value wider than the field is cut to it
 			Assert.Equal((ushort)0xEFFF, w);
 			uint u = 0;
 			Sys.SetValue(24, 8, 0xABu, ref u);
@@ -91,7 +91,7 @@ namespace DraviVexSuite.Tests.NetMedExUtility
 			Assert.Throws<ArgumentException>(() => ParamCheck.True(false));
 			Assert.Throws<ArgumentException>(() => ParamCheck.False(true));
 
-			ParamCheck.AreEqual(128, (ushort)128);	// numbers compare by value
+			ParamCheck.AreEqual(128, 128);	// numbers compare by value
 			Assert.Throws<ArgumentException>(() => ParamCheck.AreEqual("a", "b"));
 			Assert.Throws<ArgumentException>(() => ParamCheck.AreSame(new object(), new object()));
 

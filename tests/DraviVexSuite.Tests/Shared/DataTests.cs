@@ -108,7 +108,7 @@ namespace DraviVexSuite.Tests.Shared
             Assert.Equal("", XmlRoundTrip(address).Value);
 
             Assert.Throws<ArgumentException>(() => new NewNamedValue("d", typeof(decimal)));
-            Assert.Throws<ArgumentException>(() => new NewNamedValue("n", (object)null));
+            Assert.Throws<ArgumentException>(() => new NewNamedValue("n", null));
         }
 
         [Fact]

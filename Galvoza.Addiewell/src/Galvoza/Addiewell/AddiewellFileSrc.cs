@@ -305,15 +305,15 @@ namespace Galvoza.Addiewell
 			int index = 2;
 
 			// Verify this is really a JPEG
-			string subtype = System.Text.Encoding.ASCII.GetString(mp.MediaData, (int)(index + 4), 4);
+			string subtype = System.Text.Encoding.ASCII.GetString(mp.MediaData, index + 4, 4);
             if (subtype != "JFIF") return false;
 
 			while (true)
 			{
                 try
                 {
-                    index += (int)(2 + GetLength(mp.MediaData, (int)(index + 2)));
-                    subtype = System.Text.Encoding.ASCII.GetString(mp.MediaData, (int)(index + 4), 7);
+                    index += 2 + GetLength(mp.MediaData, index + 2);
+                    subtype = System.Text.Encoding.ASCII.GetString(mp.MediaData, index + 4, 7);
                     if (subtype.StartsWith("#:M1IMG"))
                     {
                         // this is the image block!
@@ -331,8 +331,8 @@ namespace Galvoza.Addiewell
 
                         if (index + 12 > mp.MediaData.Length) return false;
 
-                        int mcuWidth = (int)GetLength(mp.MediaData, (int)(index + 8), false);        // macroblocks aka mcus
-                        int mcuHeight = (int)GetLength(mp.MediaData, (int)(index + 10), false);
+                        int mcuWidth = GetLength(mp.MediaData, index + 8, false);        // macroblocks aka mcus
+                        int mcuHeight = GetLength(mp.MediaData, index + 10, false);
 
                         // make sure we've got the whole critter
                         int maskLength = (mcuWidth * mcuHeight) >> 3;

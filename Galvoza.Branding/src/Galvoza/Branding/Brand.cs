@@ -174,7 +174,7 @@ namespace Galvoza.Branding
         {
             try
             {
-                return (String)GetBrandString(Translate(name));
+                return GetBrandString(Translate(name));
             }
             catch
             {

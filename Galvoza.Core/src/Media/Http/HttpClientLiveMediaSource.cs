@@ -71,7 +71,7 @@ namespace Galvoza.Core.Media.Http
 			double nFPS,
 			string strUserName, string strPassword) : base(strName, medDesc)
 		{
-			this.InitTimeout = (int)System.Threading.Timeout.Infinite;
+			this.InitTimeout = Timeout.Infinite;
 			this.CleanUp = false;
 
 			if (remAddr == null) throw new ArgumentNullException();

@@ -90,7 +90,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
 		{
 			// Bits must stay below 32 here and below 64 in the ulong overload, because the shift
 			// count is masked and a full-width mask would come out as zero.
-			return (uint)((value >> offset) & ((1u << bits) - 1u)) ;
+			return (value >> offset) & ((1u << bits) - 1u);
 		}
 
 		public static ulong
@@ -99,7 +99,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
 			int bits,
 			ulong value)
 		{
-			return (ulong)((value >> offset) & ((1ul << bits) - 1ul)) ;
+			return (value >> offset) & ((1ul << bits) - 1ul);
 		}
 
 		public

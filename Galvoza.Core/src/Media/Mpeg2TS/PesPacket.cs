@@ -228,7 +228,7 @@ namespace Galvoza.Core.Media.Mpeg2TS
 				// The length counts everything after itself. The 3 bytes are the control word and
 				// the header-length byte, e.g. length 100 with header 10 leaves an 87-byte
 				// payload.
-				long payloadLen = (long)(m_len) - (m_headLen + 3);
+				long payloadLen = m_len - (m_headLen + 3);
 				if (payloadLen < 0)
 				{
 					Mp2tsBase.ReportLackOfBytes();

@@ -288,7 +288,7 @@ namespace Galvoza.Core.Media.MpegPS
                                 // coding type: 0 intra, 1 predictive, 2 bidirectional, and 3
                                 // leaves it unknown.
                                 byte bt = (byte)(pes.Payload[nproff] >> 6);
-                                int ncod = (int)(bt & 0x3);
+                                int ncod = bt & 0x3;
                                 switch (ncod)
                                 {
                                     case 0:

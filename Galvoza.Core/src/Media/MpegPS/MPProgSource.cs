@@ -23,7 +23,7 @@ namespace Galvoza.Core.Media.MpegPS
 		private readonly int m_nCustomHeaderLen = 0;
 
 		public MPProgSource(string strTarget, IRefCounter refCounter, IpConn netConn, ISourceTable srcTable, bool fRTPHeader, int nCustomHeaderLen) 
-			: base(strTarget, new MediaDescription(MediaMajorType.MMT_MULTIPLEXED, MediaMinorType.MMT_MULTI_MPEG_PS_PROG, MediaFamilyType.MFT_UNKNOWN, (ProfileType)(fRTPHeader ? ProfileType.PFL_RTP_AVP : ProfileType.PFL_NONE)))
+			: base(strTarget, new MediaDescription(MediaMajorType.MMT_MULTIPLEXED, MediaMinorType.MMT_MULTI_MPEG_PS_PROG, MediaFamilyType.MFT_UNKNOWN, fRTPHeader ? ProfileType.PFL_RTP_AVP : ProfileType.PFL_NONE))
 		{
 			m_fRTPHeader = fRTPHeader;
 			m_nCustomHeaderLen = nCustomHeaderLen;

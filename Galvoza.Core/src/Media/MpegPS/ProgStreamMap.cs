@@ -37,7 +37,7 @@ namespace Galvoza.Core.Media.MpegPS
             long l_nEnd = stream.Position + nLength - StreamInfoLength - 6;
             while (stream.Position < l_nEnd - 4)
             {
-                ESStreamInfo l_oInfo = new ESStreamInfo(ReadByte(), ReadByte(), ReadBytes((int)ReadUInt16()));
+                ESStreamInfo l_oInfo = new ESStreamInfo(ReadByte(), ReadByte(), ReadBytes(ReadUInt16()));
                 m_streams.Add(l_oInfo);
             }
 

@@ -180,8 +180,8 @@ namespace Galvoza.Core.Media.RTP
             // says. IsCSRTPHeader then decides whether its frame flags are used.
             rtpHeader = new CDSFRtpDataHeader(ms);
             SrcProfInfo spi = new SrcProfInfo(new MediaDescription(rtpHeader.MediaMajor, rtpHeader.MediaMinor, 
-                                            rtpHeader.MediaFamily, ProfileType.PFL_RTP_CDSF), 
-                                            (ulong)rtpHeader.TimeStamp,
+                                            rtpHeader.MediaFamily, ProfileType.PFL_RTP_CDSF),
+                                            rtpHeader.TimeStamp,
                                             rtpHeader.SequenceNumber, 0);
             // The packet keeps a reference to the whole network buffer, not a copy of the header
             // bytes.
@@ -230,7 +230,7 @@ namespace Galvoza.Core.Media.RTP
 
     protected int SendMediaData(byte[] abData, int nOffset, int nBytes, IPEndPoint remoteAddr)
     {
-        ((SockConn) m_dataConn).SendTo(abData, nOffset, nBytes, remoteAddr);
+            m_dataConn.SendTo(abData, nOffset, nBytes, remoteAddr);
         // The call above requires m_dataConn to be a SockConn. The value returned is nBytes as
         // passed in.
         return nBytes;
@@ -493,7 +493,7 @@ namespace Galvoza.Core.Media.RTP
                 rtpHeader.IsEndOfFrame = ((mPacket.Type & (PacketType.PKT_ENDOFFRAME | PacketType.PKT_WHOLEFRAME)) != 0);
         }
         //Increment Sequence
-                m_rtpHeader.SequenceNumber = (ushort)((m_nSeqSend + 1 <= 0xFFFF)?(m_nSeqSend = (ushort)(m_nSeqSend + 1)):(m_nSeqSend = (ushort)(m_nSeqSend - 0xFFFE)));
+                m_rtpHeader.SequenceNumber = (m_nSeqSend + 1 <= 0xFFFF) ? (m_nSeqSend = (ushort)(m_nSeqSend + 1)) : (m_nSeqSend = (ushort)(m_nSeqSend - 0xFFFE));
       }
     }
   #endregion

@@ -168,7 +168,7 @@ namespace Galvoza.Core.Media.RTP
             {
                 // Profile layout: bits 10-15 marker, bit 8 I-frame, bit 9 start of frame, bit 15
                 // OSD, low byte family type.
-                m_nExtendedProfile = (UInt16)(((UInt16)CSMarker) << 10);
+                m_nExtendedProfile = (UInt16)(CSMarker << 10);
                 if (m_fIsIFrame)
                     m_nExtendedProfile |= (UInt16)(IFrameMask << 8);
 
@@ -346,7 +346,7 @@ namespace Galvoza.Core.Media.RTP
                                 {
                                     // Trims the zero padding from the last word back to the
                                     // declared length.
-                                    stream.SetLength((long)uiStrLen);
+                                    stream.SetLength(uiStrLen);
                                 }
 
                                 m_abWaterMark = stream.ToArray();

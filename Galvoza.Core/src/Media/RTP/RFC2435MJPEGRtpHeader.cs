@@ -197,7 +197,7 @@ namespace Galvoza.Core.Media.RTP
             // The number of bytes consumed. For example, a first fragment of type 64 with 8-bit
             // in-band tables gives 8 + 4 + 4 + 128 = 144 bytes; a later fragment of type 0 gives 8
             // bytes.
-            m_nHeaderLength = nOffset - (int)nStartOffset;
+            m_nHeaderLength = nOffset - nStartOffset;
         }
     }
 }

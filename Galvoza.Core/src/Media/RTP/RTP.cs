@@ -248,11 +248,11 @@ namespace Galvoza.Core.Media.RTP
 
                 // Length is written before profile because the reversal swaps them, putting the
                 // profile first on the wire.
-                ArrayHelper.Copy(BitConverter.GetBytes((UInt16)m_nExtendedLength), 0, buff,
+                ArrayHelper.Copy(BitConverter.GetBytes(m_nExtendedLength), 0, buff,
                     MessageLength - nLen, 2);
                 nLen -= 2;
 
-                ArrayHelper.Copy(BitConverter.GetBytes((UInt16)m_nExtendedProfile), 0, buff,
+                ArrayHelper.Copy(BitConverter.GetBytes(m_nExtendedProfile), 0, buff,
                     MessageLength - nLen, 2);
                 nLen -= 2;
             }
@@ -268,7 +268,7 @@ namespace Galvoza.Core.Media.RTP
             ArrayHelper.Copy(BitConverter.GetBytes(m_nSSRC), 0, buff, MessageLength - nLen, 4);
             nLen -= 4;
 
-            ArrayHelper.Copy(BitConverter.GetBytes((UInt32)m_nTimeStamp), 0, buff, MessageLength - nLen, 4);
+            ArrayHelper.Copy(BitConverter.GetBytes(m_nTimeStamp), 0, buff, MessageLength - nLen, 4);
             nLen -= 4;
 
             ArrayHelper.Copy(BitConverter.GetBytes(m_nSequenceNumber), 0, buff, MessageLength - nLen, 2);

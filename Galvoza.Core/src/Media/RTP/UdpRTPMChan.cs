@@ -143,7 +143,7 @@ namespace Galvoza.Core.Media.RTP
 				if (m_fBuildHeader)
 				{
 					base.SendMedia(mPacket);
-					int nSize = (int)m_rtpHeader.MessageLength + (int)mPacket.PayLoadLength;
+					int nSize = m_rtpHeader.MessageLength + (int)mPacket.PayLoadLength;
 					byte[] outPacket = new byte[nSize];
 					outPacket = m_rtpHeader.Serialise(outPacket);
 					try

@@ -566,9 +566,9 @@ namespace Galvoza.Core.Media.RTSP
                 }
 
 				if (m_nLastSequnce == 0 || m_fValidatePacketInfo)
-					m_nLastSequnce = (int)mPacket.ProfileInformation.SequenceNumber;
+					m_nLastSequnce = mPacket.ProfileInformation.SequenceNumber;
 
-				int nDeltaSeq = (int)mPacket.ProfileInformation.SequenceNumber - m_nLastSequnce;
+				int nDeltaSeq = mPacket.ProfileInformation.SequenceNumber - m_nLastSequnce;
 
 				if (nDeltaSeq < 0 && nDeltaSeq == -65535)
 					nDeltaSeq += 65536; 
@@ -579,7 +579,7 @@ namespace Galvoza.Core.Media.RTSP
 					ControlSinks(MediaSnkCtrl.RESYNC, null);
 				}
 
-				m_nLastSequnce = (int)mPacket.ProfileInformation.SequenceNumber;
+				m_nLastSequnce = mPacket.ProfileInformation.SequenceNumber;
 
 				if (m_fIsGalvozaRTP == false && m_fIsStartOfFrame)
 				{
@@ -845,7 +845,7 @@ namespace Galvoza.Core.Media.RTSP
                 {
                     byte[] abConfigBuffer = new byte[40];
                     // copy data
-                    Array.Copy(mPacket.MediaData, (long)mPacket.PayloadOffset, abConfigBuffer, 0, 40);
+                    Array.Copy(mPacket.MediaData, mPacket.PayloadOffset, abConfigBuffer, 0, 40);
 
                     Description.AddFormatParameter("hikdecconfig", HexEncoding.ToString(abConfigBuffer));
                 }
@@ -855,7 +855,7 @@ namespace Galvoza.Core.Media.RTSP
                 if (m_frameBuffer != null)
                 {
                     PacketType pktType = PacketType.PKT_DEFAULT;
-                    MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, (long)(m_frameBuffer.Length),
+                    MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, m_frameBuffer.Length,
                         mPacket.ProfileInformation.Timestamp,
                         mPacket.ProfileInformation.SequenceNumber,
                         pktType);
@@ -1146,7 +1146,7 @@ namespace Galvoza.Core.Media.RTSP
 									{
 										PacketType pktType = mPacket.Type;
 
-										MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, (long)m_frameBuffer.Length, 
+										MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, m_frameBuffer.Length, 
 											mPacket.ProfileInformation.Timestamp, mPacket.ProfileInformation.SequenceNumber, 
 											pktType);
 
@@ -1281,7 +1281,7 @@ namespace Galvoza.Core.Media.RTSP
 							{
 								PacketType pktType = PacketType.PKT_DEFAULT;
 
-								MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, (long)m_frameBuffer.Length, 
+								MediaPacket mPacketFrame = CreateMediaPacket(m_frameBuffer.GetBuffer(), 0, m_frameBuffer.Length, 
 									mPacket.ProfileInformation.Timestamp, mPacket.ProfileInformation.SequenceNumber, 
 									pktType);
 
@@ -1357,7 +1357,7 @@ namespace Galvoza.Core.Media.RTSP
 				{
 					byte bCodingType = (byte)(mPacket.MediaData[nIndex] >> 6);
 
-					int nCodingType = (int)(bCodingType & 0x03);
+					int nCodingType = bCodingType & 0x03;
 
 					switch (nCodingType)
 					{

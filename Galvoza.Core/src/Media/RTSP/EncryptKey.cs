@@ -88,7 +88,7 @@ namespace Galvoza.Core.Media.RTSP
 			m_nKey=(SessionAttributeType)(ushort)SessionDescription.Mapper.StringToValue(1,strKeyType);
 			// The mapper returns zero for a name it does not know, so zero is treated as an
 			// unknown type.
-			if((ushort)m_nKey==0x00)
+			if(m_nKey == 0x00)
 				throw new ArgumentException("EncryptKey::Decode - Unkown encryption specified");
 
 			// For prompt no key text is read, and a Key left from earlier stays unchanged.

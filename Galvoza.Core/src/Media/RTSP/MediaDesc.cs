@@ -431,14 +431,14 @@ namespace Galvoza.Core.Media.RTSP
 			}
 
 			strTmp = String.Format(
-				(string)SessionDescription.DescriptionTypes[(object)SessionDescriptionType.SD_MEDIA], 
+				(string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_MEDIA], 
 				strMedia, strValue, strProto.ToUpper(), strFmtList);
 			Buf.WriteText(strTmp, TMBEOL.CRLF);
 
 			if(m_strMdiaDesc != null)
 			{
                 strValue = String.Format((string)SessionDescription.DescriptionTypes[
-                    (object)SessionDescriptionType.SD_INFORMATION],
+                    SessionDescriptionType.SD_INFORMATION],
                     m_strMdiaDesc);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
 			}
@@ -458,7 +458,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_nPacketTime != 0)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -471,7 +471,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_nQuality != 0)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -484,7 +484,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_FrameRate != 0)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -497,7 +497,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_strRtspControl != null)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -510,7 +510,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_strSdplang != null)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -523,7 +523,7 @@ namespace Galvoza.Core.Media.RTSP
 			if(m_strLang != null)
 			{
 				strTmp = (string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE];
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE];
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
@@ -548,7 +548,7 @@ namespace Galvoza.Core.Media.RTSP
 					(ushort)SessionAttributeType.SAT_ATTRIBUTE_RECVONLY);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE], strValue);
+                    SessionDescriptionType.SD_ATTRIBUTE], strValue);
 
 				Buf.WriteText(strValue, TMBEOL.CRLF);
 			}
@@ -560,7 +560,7 @@ namespace Galvoza.Core.Media.RTSP
 					(ushort)SessionAttributeType.SAT_ATTRIBUTE_SENDONLY);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE], strValue);
+                    SessionDescriptionType.SD_ATTRIBUTE], strValue);
 
 				Buf.WriteText(strValue, TMBEOL.CRLF);
 			}
@@ -572,7 +572,7 @@ namespace Galvoza.Core.Media.RTSP
 					(ushort)SessionAttributeType.SAT_ATTRIBUTE_SENDRECV);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE], strValue);
+                    SessionDescriptionType.SD_ATTRIBUTE], strValue);
 
 				Buf.WriteText(strValue, TMBEOL.CRLF);
 			}
@@ -586,7 +586,7 @@ namespace Galvoza.Core.Media.RTSP
 					(ushort)SessionAttributeType.SAT_ATTRIBUTE_ORIENT);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
-					(object)SessionDescriptionType.SD_ATTRIBUTE_VALUE], strValue,
+                    SessionDescriptionType.SD_ATTRIBUTE_VALUE], strValue,
 					SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, (ushort)m_nOrient));
 
@@ -637,7 +637,7 @@ namespace Galvoza.Core.Media.RTSP
                      * object.
                      */
 					case 'a':
-						if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+						if(ReadBuf.AdvanceTo('=', 0) == false)
 						{
 							throw new ArgumentException("MediaDesc::Decode - Failed to parse format information");
 						}
@@ -817,7 +817,7 @@ namespace Galvoza.Core.Media.RTSP
                      * of the data being transmitted.
                      */
 					case 'i':
-                        if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+                        if(ReadBuf.AdvanceTo('=', 0) == false)
                         {
                             throw new ArgumentException("MediaDesc::Decode - Failed to parse format information");
                         }
@@ -831,7 +831,7 @@ namespace Galvoza.Core.Media.RTSP
                      * using.
                      */
 					case 'm':
-						if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+						if(ReadBuf.AdvanceTo('=', 0) == false)
 						{
 							throw new ArgumentException("MediaDesc::Decode - Failed to parse format information");
 						}

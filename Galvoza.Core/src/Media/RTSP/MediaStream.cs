@@ -574,7 +574,7 @@ namespace Galvoza.Core.Media.RTSP
                         {
                             do
                             {
-                                this.m_csfHeader.SequenceNumber = (ushort)((m_nSeqSend + 1 > ushort.MaxValue) ? m_nSeqSend = (ushort)(m_nSeqSend - ushort.MaxValue + 1) : m_nSeqSend = (ushort)(m_nSeqSend + 1));
+                                this.m_csfHeader.SequenceNumber = (m_nSeqSend + 1 > ushort.MaxValue) ? m_nSeqSend = (ushort)(m_nSeqSend - ushort.MaxValue + 1) : m_nSeqSend = (ushort)(m_nSeqSend + 1);
 
                                 if ((nBytesLeft - RTSP_MAX_DATA <= 0) && (fWholeFrame == true))
                                 {
@@ -614,7 +614,7 @@ namespace Galvoza.Core.Media.RTSP
                                 ArrayHelper.Copy(Sys.HostToNetBytes(nMediaPacketSize), 0, rtpMediaInterleave, 2, 2);
                                 try
                                 {
-                                    m_controlChannel.RtspMessageTransport.ProtocolConnection.Send(rtpMediaInterleave, 0, ((int)RTSP_INTER_LEN));
+                                    m_controlChannel.RtspMessageTransport.ProtocolConnection.Send(rtpMediaInterleave, 0, RTSP_INTER_LEN);
                                     m_controlChannel.RtspMessageTransport.ProtocolConnection.Send(cdsRTPExt, 0, m_csfHeader.MessageLength);
                                     m_controlChannel.RtspMessageTransport.ProtocolConnection.Send(mPacket.MediaData, (int)(nNetBytes + nOffsetSize), (int)nSize);
                                 }
@@ -640,7 +640,7 @@ namespace Galvoza.Core.Media.RTSP
                         {
                             do
                             {
-                                this.m_csfHeader.SequenceNumber = (ushort)((m_nSeqSend + 1 > ushort.MaxValue) ? m_nSeqSend = (ushort)(m_nSeqSend - ushort.MaxValue + 1) : m_nSeqSend = (ushort)(m_nSeqSend + 1));
+                                this.m_csfHeader.SequenceNumber = (m_nSeqSend + 1 > ushort.MaxValue) ? m_nSeqSend = (ushort)(m_nSeqSend - ushort.MaxValue + 1) : m_nSeqSend = (ushort)(m_nSeqSend + 1);
                                 if ((nBytesLeft > MAX_PDU_SIZE))
                                 {
                                     nSize = MAX_PDU_SIZE;

@@ -70,7 +70,7 @@ namespace Galvoza.Core.Media.RTSP
 
 			// NPT is the only notation that writes "now-"; SMPTE and UTC always write the start
 			// value.
-			if((byte)m_rangeType==(byte)RangeType.RT_NPT)
+			if(m_rangeType == (byte)RangeType.RT_NPT)
 			{
 				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_RANGE_NPT);
 				// Write out the range start

@@ -126,7 +126,7 @@ namespace Galvoza.Core.Media.RTSP
 			m_strName = "Galvoza RTSP Client (" + AssemblyVersion.Version.ToString() + ")";
 			m_strRequestURI = strRequestURI;
 			m_strEndPoint = strEndPoint;
-			m_remoteEndPoint = (IPEndPoint)(new NetNode(strEndPoint));
+			m_remoteEndPoint = new NetNode(strEndPoint);
 			m_transport = protocol;
 			m_SrcCaps |= MedSrcCaps.CAN_USE_PARAMETERS | MedSrcCaps.CAN_USE_GENERIC_CONTROL;
 			//set some default parameters that we support (usually this is oerridden when the describe message is returned)
@@ -210,7 +210,7 @@ namespace Galvoza.Core.Media.RTSP
 			m_strName = "Galvoza RTSP Client (" + AssemblyVersion.Version.ToString() + ")";
 			m_strRequestURI = strRequestURI;
 			m_strEndPoint = strEndPoint;
-			m_remoteEndPoint = (IPEndPoint)(new NetNode(strEndPoint));
+			m_remoteEndPoint = new NetNode(strEndPoint);
 			m_transport = protocol;
 			//Initiate the connection
 			try
@@ -401,7 +401,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private WebMessage CreateOptionsMsg()
 		{
-			WebMessage msg = new WebMessage((uint)MethodType.MT_OPTIONS, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msg = new WebMessage((uint)MethodType.MT_OPTIONS, 1, m_remoteEndPoint.ToString(),
 				"*",
 				WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
@@ -473,7 +473,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private WebMessage CreateDescribeMsg()
 		{
-			WebMessage msg = new WebMessage((uint)MethodType.MT_DESCRIBE, (uint)1, m_remoteEndPoint.ToString(), m_strRequestURI,
+			WebMessage msg = new WebMessage((uint)MethodType.MT_DESCRIBE, 1, m_remoteEndPoint.ToString(), m_strRequestURI,
 				WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
 			msg.AddHeaderField(HeaderFieldType.HFT_ACCEPT, "application/sdp");
@@ -541,7 +541,7 @@ namespace Galvoza.Core.Media.RTSP
 			try
 			{
 				cms.TransportParameters = new MediaTransportParams();
-				WebMessage msgReq = new WebMessage((uint)MethodType.MT_SETUP, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+				WebMessage msgReq = new WebMessage((uint)MethodType.MT_SETUP, 1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 					cms.MediaControlURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 
 				string strTransport = null;
@@ -580,7 +580,7 @@ namespace Galvoza.Core.Media.RTSP
 							// 0x0D0C0B0A.
 							nIP = ((nIP >> 24) & 0xff) | ((nIP >> 8) & 0xff00) |
 								((nIP << 8) & 0xff0000) | ((nIP << 24) & 0xff000000);
-							addrMcast = new IPAddress((long)nIP);
+							addrMcast = new IPAddress(nIP);
 						}
 						strTransport += ";destination=" + addrMcast.ToString() +
 							";port=" + pp.StartPort.ToString() + "-" + pp.EndPort.ToString();
@@ -675,7 +675,7 @@ namespace Galvoza.Core.Media.RTSP
 				throw (new InvalidOperationException("RtspClientSession: PAUSE operation is not supported by server"));
 			}
 
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PAUSE, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PAUSE, 1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -711,7 +711,7 @@ namespace Galvoza.Core.Media.RTSP
 		private bool ResumePlay()
 		{
 			MsgRspHandler rspHandler = new MsgRspHandler();
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, 1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -749,7 +749,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				return (true);
 			}
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, 1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SPEED, multiplier);
@@ -786,7 +786,7 @@ namespace Galvoza.Core.Media.RTSP
 		{
 			MsgRspHandler rspHandler = new MsgRspHandler();
 
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, 1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			TimeSpan total = ((IMediaSourceControl)this).TotalLength;
@@ -853,7 +853,7 @@ namespace Galvoza.Core.Media.RTSP
 			uint nPort = PortAllocated(nPortA);
 			lock (sg_portAllocLock)
 			{
-				sg_awPortAllocs[nPort >> 5] &= ~(uint)((uint)1 << ((byte)(nPort & 0x1f)));
+				sg_awPortAllocs[nPort >> 5] &= ~((uint)1 << ((byte)(nPort & 0x1f)));
 			}
 		}
 
@@ -1146,7 +1146,7 @@ namespace Galvoza.Core.Media.RTSP
 				throw (new InvalidOperationException("RtspClientSession: SET_PARAMETER operation is not supported by server"));
 			}
 
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_SET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_SET_PARAMETER, 1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -1197,7 +1197,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				return (null);
 			}
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_GET_PARAMETER, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_GET_PARAMETER, 1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			if (m_SessionID != null)
 			{
@@ -1226,7 +1226,7 @@ namespace Galvoza.Core.Media.RTSP
 
 		private void KeepalivePlay()
 		{
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, (uint)1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_PLAY, 1, m_msgTransport.ProtocolConnection.RemoteAddr.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (m_strAuthorization != null)
@@ -1273,7 +1273,7 @@ namespace Galvoza.Core.Media.RTSP
 				return false;
 			}
 
-			WebMessage msgReq = new WebMessage((uint)MethodType.MT_TEARDOWN, (uint)1, m_remoteEndPoint.ToString(),
+			WebMessage msgReq = new WebMessage((uint)MethodType.MT_TEARDOWN, 1, m_remoteEndPoint.ToString(),
 				m_strRequestURI, WebMsgUrlType.RTSP.ToString(), WebMessage.RTSP_CHANNEL_ID);
 			msgReq.AddHeaderField(HeaderFieldType.HFT_SESSION_ID, m_SessionID);
 			if (fStop)
@@ -2780,7 +2780,7 @@ namespace Galvoza.Core.Media.RTSP
 			// be a start of frame so sinks have somewhere to begin decoding.
 			if (m_nLastSequnce == 0)
 			{
-				m_nLastSequnce = (int)rtpMsgHdr.SequenceNumber;
+				m_nLastSequnce = rtpMsgHdr.SequenceNumber;
 				if (!rtpMsgHdr.IsCSRTPHeader)
 				{
 					rtpMsgHdr.IsStartOfFrame = true;
@@ -2788,7 +2788,7 @@ namespace Galvoza.Core.Media.RTSP
 			}
 			else
 			{
-				m_nLastSequnce = (int)rtpMsgHdr.SequenceNumber;
+				m_nLastSequnce = rtpMsgHdr.SequenceNumber;
 			}
 
 

@@ -239,7 +239,7 @@ namespace Galvoza.Core.Media.RTSP
 					// Teardown removes the session from the table before disposing it. Exceptions
 					// from Dispose are swallowed so message handling continues.
 					case SessionEvent.SE_TEARDOWN:
-						objSess = this [(object)cast.SessionID] as RtspServerSession;
+						objSess = this [cast.SessionID] as RtspServerSession;
                         if (objSess != null)
                         {
                             RemoveSession(cast.SessionID);
@@ -256,7 +256,7 @@ namespace Galvoza.Core.Media.RTSP
 					// On stop, the session is disposed only if removing it throws. A successful
 					// removal leaves the session undisposed.
 					case SessionEvent.SE_STOP:
-						objSess = this [(object)cast.SessionID] as RtspServerSession;
+						objSess = this [cast.SessionID] as RtspServerSession;
 						if (objSess != null)
 						{
 							try
@@ -315,7 +315,7 @@ namespace Galvoza.Core.Media.RTSP
 		{
 			//Create a session in the table
 			RtspServerSession objSession =
-				new RtspServerSession ((IpConn)netConn, this);
+				new RtspServerSession (netConn, this);
 
 			// Runs on a thread-pool thread; AddSession takes the server lock itself.
 			AddSession (objSession);

@@ -999,7 +999,7 @@ namespace Galvoza.Core.Media.RTSP
                 resp.AddHeaderField(WebMessage.WebHeaderType.WHT_CACHE_CONTROL,
                     "max-age=0");
 
-                MedSrcCaps caps = (MedSrcCaps)((ms.SourceControl != null) ? ms.SourceControl.GetCapabilities() : 0);
+                MedSrcCaps caps = (ms.SourceControl != null) ? ms.SourceControl.GetCapabilities() : 0;
 
                 MediaDescription mediaDescObj = ms.Description;
                 
@@ -1592,7 +1592,7 @@ namespace Galvoza.Core.Media.RTSP
             string nmCntrl = "asyncstate";
             if(m_msgTransport != null)
             {
-                WebMessage essr = new WebMessage((uint)WebMessage.WebMsgMethodNames.WM_SET_PARAMETER,
+                WebMessage essr = new WebMessage(WebMessage.WebMsgMethodNames.WM_SET_PARAMETER,
                     1u, m_remoteEndPoint.ToString(),
                     this.m_strRequestURI,
                     WebMsgUrlType.RTSP.ToString(),

@@ -153,7 +153,7 @@ namespace Galvoza.Core.Media.RTSP
 
 			// A modifier that the mapper does not recognise maps to 0, and in that case the raw
 			// token is kept as UserBand.
-			if((ushort)m_nBandwidthModifier == 0){m_strUserBand = Value;}
+			if(m_nBandwidthModifier == 0){m_strUserBand = Value;}
 
 			ReadBuf.ReadToken("\r\n", ref Value, Galvoza.Core.Utilities.TMBFLAGS.IGNOREWS);
 			// The rate is in kilobits. Text that is not numeric throws here.

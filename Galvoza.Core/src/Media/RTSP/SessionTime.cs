@@ -89,7 +89,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="Buf">TMB that represents the current SDP messages</param>
         public void Encode(TextMsgBuffer Buf)
         {
-            string strLHS = (string)SessionDescription.DescriptionTypes[(object)SessionDescriptionType.SD_TIME];
+            string strLHS = (string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_TIME];
             string strVal = String.Format(strLHS, m_StartTime, m_EndTime);
             // Writes the time line first, so each repeat line and its adjustment follow in order.
             Buf.WriteString(strVal, TMBEOL.CRLF);
@@ -108,7 +108,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="ReadBuf">TMB that contains the text string to read</param>
         public void Decode(TextMsgBuffer ReadBuf)
         {
-            if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+            if(ReadBuf.AdvanceTo('=', 0) == false)
             {
                 throw new ArgumentException("SessionTime::Decode - Failed to parse format information");
             }

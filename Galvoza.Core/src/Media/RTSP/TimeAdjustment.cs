@@ -70,7 +70,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="Buf">TMB used to build the message</param>
         public void Encode(TextMsgBuffer Buf)
         {
-            string  strLHS      = (string)SessionDescription.DescriptionTypes[(object)SessionDescriptionType.SD_ADJUSTMENT_TIME];
+            string  strLHS      = (string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_ADJUSTMENT_TIME];
             string  strValue    = null;
 
             // Pairs are joined by spaces, so times 100 and 200 with offsets 5 and 6 give "100 5
@@ -100,7 +100,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="ReadBuf">TMB containing the adjustment information</param>
         public void Decode(TextMsgBuffer ReadBuf)
         {
-            if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+            if(ReadBuf.AdvanceTo('=', 0) == false)
             {
                 throw new ArgumentException("TimeAdjustment::Decode - Failed to parse format information");
             }

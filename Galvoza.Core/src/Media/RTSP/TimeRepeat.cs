@@ -84,7 +84,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="Buf">TMB containing the information to build session information</param>
         public void Encode(TextMsgBuffer Buf)
         {
-            string strLHS = (string)SessionDescription.DescriptionTypes[(object)SessionDescriptionType.SD_REPEAT_TIME];
+            string strLHS = (string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_REPEAT_TIME];
             string strVal = String.Format(strLHS, m_nRepeatInterval, m_nActiveDuration);
 
             // The trailing space written here, together with the space put before each offset,
@@ -97,7 +97,7 @@ namespace Galvoza.Core.Media.RTSP
                 Buf.WriteChar(' ', TMBEOL.NONE);
                 // Only the last offset ends the line; with no offsets the repeat line is ended
                 // above.
-                Buf.WriteText(((uint)m_arrOffsets[x]).ToString(), (TMBEOL)((x == m_arrOffsets.Count - 1) ? TMBEOL.CRLF : TMBEOL.NONE));
+                Buf.WriteText(((uint)m_arrOffsets[x]).ToString(), (x == m_arrOffsets.Count - 1) ? TMBEOL.CRLF : TMBEOL.NONE);
             }
 
             if(m_TimeAdjustment != null)
@@ -115,7 +115,7 @@ namespace Galvoza.Core.Media.RTSP
         /// <param name="ReadBuf">TMB containing the information to build session information</param>
         public void Decode(TextMsgBuffer ReadBuf)
         {
-            if(ReadBuf.AdvanceTo((char)'=', 0) == false)
+            if(ReadBuf.AdvanceTo('=', 0) == false)
             {
                 throw new ArgumentException("SessionTime::Decode - Failed to parse format information");
             }

@@ -269,7 +269,7 @@ namespace Galvoza.Cydaria
 								{
 									if (lenRead == m_buffer.Length)
 									{
-										byte[] grown = new byte[(int) Math.Min((long) m_buffer.Length * 2, (long) m_length)];
+										byte[] grown = new byte[(int) Math.Min((long) m_buffer.Length * 2, m_length)];
 										Buffer.BlockCopy(m_buffer, 0, grown, 0, lenRead);
 										m_buffer = grown;
 									}
@@ -546,7 +546,7 @@ namespace Galvoza.Cydaria
 		private void GetAPIVersion()
 		{
 			string parameter = "Properties.API.HTTP.Version";
-			string content = GetModel(string.Format("/axis-cgi/admin/param.cgi?action=list&group={0}", parameter), ((IPEndPoint) m_device).Address.ToString());
+			string content = GetModel(string.Format("/axis-cgi/admin/param.cgi?action=list&group={0}", parameter), m_device.Address.ToString());
 			if (!string.IsNullOrEmpty(content))
 			{
 				string[] vals = content.Split(new char[] {'='});

@@ -180,9 +180,9 @@ namespace Galvoza.Ixravel
             m_dest = device;
             // The cast assumes the node is an IPEndPoint. A port of zero means no port was given,
             // so the PTZ default port is used instead.
-            if(0 == ((IPEndPoint)m_dest).Port)
+            if(0 == m_dest.Port)
             {
-                ((IPEndPoint)m_dest).Port = COM_PORT;
+                m_dest.Port = COM_PORT;
             }
             try
             {
@@ -900,7 +900,7 @@ namespace Galvoza.Ixravel
                 }
                 m_nCurTimestamp += nTimeOffset;
                 MediaPacket mPacket = new MediaPacket(
-                    new SrcProfInfo(Description, m_nCurTimestamp, (ushort)0, 0), 
+                    new SrcProfInfo(Description, m_nCurTimestamp, 0, 0), 
                     massStorReply.BlockData, 
                     (uint)massStorReply.BlockDataOffset, 
                     (uint)massStorReply.BlockDataLen,

@@ -48,7 +48,7 @@ namespace Galvoza.Ixravel
                 {
                     // PTZ commands always go over the device's control session, never the live
                     // one. The cast requires remote to be an IPEndPoint.
-                    IxravelSession session = GetIxravelSession(((IPEndPoint)remote).Address.ToString(), CONTROL);
+                    IxravelSession session = GetIxravelSession(remote.Address.ToString(), CONTROL);
 
                     MediaDescription medDesc = new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.TypePtzControl, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
 
@@ -130,7 +130,7 @@ namespace Galvoza.Ixravel
 
                 try
                 {
-                    IxravelSession session = GetIxravelSession(((IPEndPoint)remote).Address.ToString(), sessionType);
+                    IxravelSession session = GetIxravelSession(remote.Address.ToString(), sessionType);
 
                     // Determine the MediaDescription
                     MediaDescription medDesc = null;
@@ -225,8 +225,8 @@ namespace Galvoza.Ixravel
         {
             ResPath resAccess = new ResPath(cmd.AccessTarget);
             NetNode remote = new NetNode(resAccess[0]);
-            string strCntrlToken = MakeSessionKey(((IPEndPoint)remote).Address.ToString(), CONTROL);
-            string strLiveToken = MakeSessionKey(((IPEndPoint)remote).Address.ToString(), LIVE);
+            string strCntrlToken = MakeSessionKey(remote.Address.ToString(), CONTROL);
+            string strLiveToken = MakeSessionKey(remote.Address.ToString(), LIVE);
 
             // Attempt to keep this transaction as an all or nothing property
             bool fSuccess = false;
@@ -448,7 +448,7 @@ namespace Galvoza.Ixravel
                 // Both names come from swapping the role word in the target. Replace changes every
                 // occurrence of it, so an address or ID that contains "source" or "sink" would be
                 // altered too.
-                IxravelPtzControl source = new IxravelPtzControl(cmd.CommandTarget.Replace(strType, "source"), cmd.CommandTarget.Replace(strType, "sink"), remote, (MessageTransport)null, nVID);
+                IxravelPtzControl source = new IxravelPtzControl(cmd.CommandTarget.Replace(strType, "source"), cmd.CommandTarget.Replace(strType, "sink"), remote, null, nVID);
 
                 // The source and sink are both registered no matter which of the two was
                 // requested.

@@ -264,14 +264,14 @@ namespace Galvoza.Ixravel {
                             pendingMessage.ResponseMessage =
                                 new KTCameraTitleRequestReply(ktMsg.Content.GetBuffer(),
                                                               m_msgTransport.ContentOffset,
-                                                              (int)m_msgTransport.ContentSize);
+                                                              m_msgTransport.ContentSize);
                             break;
 
                         case KTMsgType.CONNECTION_REQUEST: {
                             pendingMessage.ResponseMessage =
                                 new KTConnectionRequestReply(ktMsg.Content.GetBuffer(),
                                                              m_msgTransport.ContentOffset,
-                                                             (int)m_msgTransport.ContentSize);
+                                                             m_msgTransport.ContentSize);
                             break;
                         }
 
@@ -281,7 +281,7 @@ namespace Galvoza.Ixravel {
                                 new KTMultiVolume2MBExMessage(m_nUnitType,
                                                               ktMsg.Content.GetBuffer(),
                                                               m_msgTransport.ContentOffset,
-                                                              (int)m_msgTransport.ContentSize);
+                                                              m_msgTransport.ContentSize);
                             break;
                         }
 
@@ -289,7 +289,7 @@ namespace Galvoza.Ixravel {
                             pendingMessage.ResponseMessage =
                                 new KTMultiVolumeInformationReply(ktMsg.Content.GetBuffer(),
                                                                   m_msgTransport.ContentOffset,
-                                                                  (int)m_msgTransport.ContentSize);
+                                                                  m_msgTransport.ContentSize);
                             break;
                         }
 
@@ -297,7 +297,7 @@ namespace Galvoza.Ixravel {
                             pendingMessage.ResponseMessage =
                                 new KTMiniHeaderBlockDataReply(ktMsg.Content.GetBuffer(),
                                                                m_msgTransport.ContentOffset,
-                                                               (int)m_msgTransport.ContentSize);
+                                                               m_msgTransport.ContentSize);
                             break;
                         }
 
@@ -305,7 +305,7 @@ namespace Galvoza.Ixravel {
                             pendingMessage.ResponseMessage =
                                 new KTMultiVolume2MBMessage(ktMsg.Content.GetBuffer(),
                                                             m_msgTransport.ContentOffset,
-                                                            (int)m_msgTransport.ContentSize);
+                                                            m_msgTransport.ContentSize);
                             break;
                         }
                     }

@@ -143,7 +143,7 @@ namespace Galvoza.Lanririx
                         // Byte 35 of a JPEG frame is read as the alarm bitmask, so frames of 35
                         // bytes or fewer skip this check.
                         if (data.Length > offset + 35)
-                            CheckAlarms((int)data[offset + 35]);
+                            CheckAlarms(data[offset + 35]);
                         type = PacketType.MediaPacket | PacketType.MediaTime | PacketType.MediaSync;      // MJPEG packet type
                         mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
                     }

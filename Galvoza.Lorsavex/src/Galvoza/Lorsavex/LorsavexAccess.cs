@@ -90,11 +90,11 @@ namespace Galvoza.Lorsavex
             {
                 // The channel number shows up twice: once in the port offset and once as the
                 // suffix of the video source name.
-                return String.Format(@"/mediastream/RTSP/{0}/{1}/multiplex/source/video{2}", proto, (object)targetIP, port);
+                return String.Format(@"/mediastream/RTSP/{0}/{1}/multiplex/source/video{2}", proto, targetIP, port);
             }
             else
             {
-                return String.Format(@"/RTSP/{0}/{1}/multiplex/source/video{2}", proto, (object)targetIP, port);
+                return String.Format(@"/RTSP/{0}/{1}/multiplex/source/video{2}", proto, targetIP, port);
             }
         }
 

@@ -37,8 +37,8 @@ namespace Galvoza.Mivitro
             m_camera = camera;
 
             // An address without a port falls back to 80, the standard HTTP port.
-            if (((IPEndPoint)m_dest).Port == 0)
-                ((IPEndPoint)m_dest).Port = 80;
+            if (m_dest.Port == 0)
+                m_dest.Port = 80;
         }
 
         #region Private Methods

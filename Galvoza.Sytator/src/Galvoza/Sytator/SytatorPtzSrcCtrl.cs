@@ -12,7 +12,7 @@ namespace Galvoza.Sytator
     public class SytatorPtzSrcCtrl : BaseHttpPtzSrcCtrl
     {
         public SytatorPtzSrcCtrl(NetNode devAddr, string strUsername, string strPassword, string strCamera, WBProtocol protocol) :
-			base((KeyframeRequestHandler)null, devAddr, strUsername, strPassword, "sytator")
+			base(null, devAddr, strUsername, strPassword, "sytator")
 		{
 			SetKeyFrameRequestHandler(this.OnKeyframeRequest);
             m_devAddr = devAddr;

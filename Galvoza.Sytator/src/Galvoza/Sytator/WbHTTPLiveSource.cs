@@ -32,8 +32,8 @@ namespace Galvoza.Sytator
             m_srcTable = SrcTable;
             m_strUserName = strUserName;
             m_strPassword = strPassword;
-            if (((IPEndPoint)m_remoteEndPoint).Port == 0)
-             ((IPEndPoint)m_remoteEndPoint).Port = 80;
+            if (m_remoteEndPoint.Port == 0)
+                m_remoteEndPoint.Port = 80;
         }
 
         protected override bool IsStarted
@@ -102,11 +102,11 @@ namespace Galvoza.Sytator
                 nFlags |= ((uint)WebMessage.Flags.Post);
                 WebMessage outMessage = new WebMessage((uint)MethodType.MT_GET, 
                                         0,
-                                        ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString(), 
+                                        m_msgTransport.ProtocolConnection.RemoteAddr.ToString(), 
                                         "/nvc-cgi/viewer/avstream.cgi",
                                         WebMsgUrlType.HTTP.ToString(),
                                         nFlags);
-                outMessage.AddHeaderField((uint)FieldType.FT_FROM, ((SockConn)m_msgTransport.ProtocolConnection).RemoteAddr.ToString());
+                outMessage.AddHeaderField((uint)FieldType.FT_FROM, m_msgTransport.ProtocolConnection.RemoteAddr.ToString());
                 outMessage.AddHeaderField((uint)FieldType.FT_USER_AGENT, "CS HTTP Client (" + AssemblyVersion.Version.ToString() + ")");
                 outMessage.AddHeaderField((uint)FieldType.FT_CACHE_CONTROL, "no-cache");
               

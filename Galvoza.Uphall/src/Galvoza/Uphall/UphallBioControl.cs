@@ -214,7 +214,7 @@ namespace Galvoza.Uphall {
             http://192.168.0.17/cgi-bin/setdo.cgi?do=H
             http://192.168.0.17/cgi-bin/setdo.cgi?do=L
             */
-            int iPort = (int)data[0];
+            int iPort = data[0];
             bool bState = (data[1] == 1 ? true : false);
 
             StringBuilder uri = new StringBuilder("/cgi-bin");

@@ -250,14 +250,14 @@ namespace Galvoza.Uphall {
 
         private void TestPayload() {
             byte[] msg  = new byte[7];
-            msg[0]		= (byte)255;
-            msg[1]		= (byte)1;
-            msg[2]		= (byte)0;
-            msg[3]		= (byte)0;
-            msg[4]		= (byte)32;
-            msg[5]		= (byte)32;
+            msg[0]		= 255;
+            msg[1]		= 1;
+            msg[2]		= 0;
+            msg[3]		= 0;
+            msg[4]		= 32;
+            msg[5]		= 32;
             // Byte 6 is marked as a checksum over the preceding bytes.
-            msg[6]		= (byte)65;			//checksum
+            msg[6]		= 65;			//checksum
 
             string sData = System.Convert.ToBase64String(msg);
             m_sendSess.PostData(Encoding.ASCII.GetBytes(sData));

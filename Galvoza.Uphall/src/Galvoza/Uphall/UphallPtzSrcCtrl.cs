@@ -71,7 +71,7 @@ namespace Galvoza.Uphall
 		{
 			// The cast assumes the NetNode converts to IPEndPoint. The bare IP address becomes the
 			// Host header.
-			string str = GetModel("/cgi-bin/admin/getparam.cgi?system_modelname", ((IPEndPoint)m_device).Address.ToString());
+			string str = GetModel("/cgi-bin/admin/getparam.cgi?system_modelname", m_device.Address.ToString());
 			
 			if (string.IsNullOrEmpty(str))
 			{
@@ -161,7 +161,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 					
 					SendRequest(uri, extraFields);
 				}
@@ -311,7 +311,7 @@ namespace Galvoza.Uphall
 			{
 				string uri = builder.ToString();
 				List<WebHeaderField> extraFields = new List<WebHeaderField>();
-				extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+				extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 				extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 
 				SendRequest(uri, extraFields);
@@ -339,7 +339,7 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
@@ -366,7 +366,7 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
@@ -393,7 +393,7 @@ namespace Galvoza.Uphall
 						
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
@@ -420,7 +420,7 @@ namespace Galvoza.Uphall
 						
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
@@ -492,7 +492,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 					
 					GetResponse(uri, extraFields);
 				}
@@ -508,7 +508,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 					
 					SendRequest(uri, extraFields);
 				}
@@ -661,7 +661,7 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, ((IPEndPoint)m_device).Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
 			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);

@@ -274,7 +274,7 @@ namespace Galvoza.Welvara
 			// the camera is never given port 0.
 			if(m_localEndPoint.Port == 0)
 			{
-				m_localEndPoint.Port = (int)WelvaraAccess.NewMediaPort;
+				m_localEndPoint.Port = WelvaraAccess.NewMediaPort;
 			}
 
 			try 

@@ -38,7 +38,7 @@ namespace JaldeMex.CCTV
 				m_configParam = new RCDevConfParam(string.Empty, prompt, 
 					tabIndex,
 					required,
-					new RCParam(name, (object)null), optionSet);
+					new RCParam(name, null), optionSet);
 			}
 		}
 

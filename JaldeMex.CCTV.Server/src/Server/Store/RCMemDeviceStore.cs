@@ -67,7 +67,7 @@ namespace JaldeMex.CCTV.Server.Store {
 						bool queryMatches = true;
 						foreach(RCParam queryParam in query.QueryParams) {
 							RCParam deviceParam = ((RCParamObject)device)[queryParam.FullName];
-							if((object)deviceParam == null) {
+							if(deviceParam == null) {
 								queryMatches = false;
 								break;
 							}

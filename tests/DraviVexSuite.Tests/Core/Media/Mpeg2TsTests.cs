@@ -53,7 +53,7 @@ namespace DraviVexSuite.Tests.Core
 			}
 			PesPacket last = stream.GetLastTSPacket();
 
-			Assert.Equal((uint)PSISectBase.TABID_PROG_MAP, map.TableID);
+			Assert.Equal(PSISectBase.TABID_PROG_MAP, map.TableID);
 			Assert.True(map.CurNextFlag);
 			Assert.Equal(0x0101, map.PcrPID);
 			Assert.Equal(1, map.StreamCount);

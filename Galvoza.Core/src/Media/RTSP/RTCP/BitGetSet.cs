@@ -70,23 +70,23 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 			// create the mask for the value to be stored 
 			uint mask=(uint)((1<<bits)-1);
 			// mask off anything that shouldn't be there, and shift into place
-			value=(uint)((value&mask)<<offset);
+			value= (value & mask) << offset;
 			// reverse the bits in the mask
-			mask=(uint)~(mask<<offset);
+			mask= ~(mask << offset);
 			// clear out the previous value and OR in the supplied value
-			store=(uint)((store &mask)|value);
+			store= (store & mask) | value;
 		}
 
 		public static void SetValue(int offset, int bits, ref ulong store, ulong value)
 		{
 			// create the mask for the value to be stored 
-			ulong mask=(ulong)((1ul<<bits)-1);
+			ulong mask= (1ul << bits) - 1;
 			// mask off anything that shouldn't be there, and shift into place
-			value=(ulong)((value&mask)<<offset);
+			value= (value & mask) << offset;
 			// reverse the bits in the mask
-			mask=(ulong)~(mask<<offset);
+			mask= ~(mask << offset);
 			// clear out the previous value and OR in the supplied value
-			store=(ulong)((store &mask)|value);
+			store= (store & mask) | value;
 		}
 
 		public static bool GetBoolValue(int offset,ulong value)

@@ -77,7 +77,7 @@ namespace Galvoza.Core.Media.RTSP.RTCP
 			// The top 8 bits of the shared word hold the fraction lost; the low 24 bits hold the
 			// cumulative loss, so both properties edit the same field.
 			get { return (byte)BitGetSet.GetValue(24, 8, m_data); }
-			set { BitGetSet.SetValue(24, 8, ref m_data, (uint)value); }
+			set { BitGetSet.SetValue(24, 8, ref m_data, value); }
 		}
 
 		/// <summary>

@@ -51,7 +51,7 @@ namespace Galvoza.SDKs.LicenseSDK
 							finally
 							{
 								if (regItem != null)
-									((IDisposable)regItem).Dispose();
+                                    regItem.Dispose();
 							}
 						} // SigningHash
 					} // foreach				

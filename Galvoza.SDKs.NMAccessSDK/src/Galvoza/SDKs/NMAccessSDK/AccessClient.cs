@@ -547,7 +547,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 						(ulong)timeDiff,
 						(uint)mPacket.ProfileInformation.TimestampUnits,
 						1000);
-					m_tsPosition = m_tsPosition.Add(TimeSpan.FromMilliseconds((double)tonMilli));
+					m_tsPosition = m_tsPosition.Add(TimeSpan.FromMilliseconds(tonMilli));
 					m_nLastTime = (long)mPacket.ProfileInformation.Timestamp;
 				}
 

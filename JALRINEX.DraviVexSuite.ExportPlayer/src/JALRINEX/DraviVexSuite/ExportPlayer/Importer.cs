@@ -79,7 +79,7 @@ namespace JALRINEX.DraviVexSuite.ExportPlayer {
             // index 0 and the caller's own parameter at index 1. Any other shape makes this throw.
             object[] userParams = args.UserParam as object[];
             RCProgressHandler handler = userParams[0] as RCProgressHandler;
-            object realParams = userParams[1] as object;
+            object realParams = userParams[1];
 
             if (handler != null)
                 handler(this, new RCProgressEventArgs(args.Progress, realParams));

@@ -264,7 +264,7 @@ namespace JaldeMex.CCTV.Server
 			{
 				throw new InvalidOperationException("This recording job is already recording");
 			}
-			string source = ((IRCTarget)m_device).Target;
+			string source = m_device.Target;
 			NamedValue[] srcProp, recProp;
 			GetProps(out srcProp, out recProp);
 			m_currentClip = m_sdkRecorder.StartSession(source, srcProp, recProp);

@@ -60,7 +60,7 @@ namespace JaldeMex.CCTV.Server
         Hashtable m_jobs = new Hashtable();
 
         public RCRecorder()
-            : this((IRCRecJobStore)null)
+            : this(null)
         { }
 
         public RCRecorder(IRCRecJobStore recJobStore)
@@ -734,7 +734,7 @@ namespace JaldeMex.CCTV.Server
                     {
                         RCDevice device = GetDeviceChecked(query.DeviceIDs[i]);
 
-                        string deviceSource = ((IRCTarget)device).Target;
+                        string deviceSource = device.Target;
                         NmrRecSet res = m_database.GetSessionsByDateTime(
                             query.StartUTC, query.EndUTC, false, deviceSource,
                             null, NmrMetaFlags.WholeWord);
