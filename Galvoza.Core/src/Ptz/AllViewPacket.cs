@@ -189,9 +189,7 @@ namespace Galvoza.Core.Ptz
 				{
 					Type t = (Type)sm_messTypes[pkt.ContentCode];
 
-					AllViewPacket concreteClass = (AllViewPacket)Activator.CreateInstance(t, new object[]{data});
-
-					return concreteClass;
+					return (AllViewPacket)Activator.CreateInstance(t, new object[]{data});
 				}
 			}
 			catch(Exception e)
