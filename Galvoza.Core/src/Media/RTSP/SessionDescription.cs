@@ -99,9 +99,9 @@ namespace Galvoza.Core.Media.RTSP
 
 			//	Attribute lookup needs to be initialized once at the start.
 			m_StringMapper = new Galvoza.Core.Utilities.StringMapper();
-			// Map id 1 is the id that every ValueToString call in Encode passes. If this id is
-			// changed, those calls must change with it.
-			Galvoza.Core.Utilities.Map map1 = new Galvoza.Core.Utilities.Map( 1, "Galvoza.Core.Messaging.WebMsgFiles.SampleDescription.wmm" );
+			// The map is registered under MapType.SAT_MEDIA, the id that every ValueToString call
+			// in Encode passes.
+			Galvoza.Core.Utilities.Map map1 = new Galvoza.Core.Utilities.Map( (ushort)MapType.SAT_MEDIA, "Galvoza.Core.Messaging.WebMsgFiles.SampleDescription.wmm" );
 			m_StringMapper.AddMap( map1 );
 			m_StringMapper.LoadMapTables();
 		}
