@@ -367,7 +367,7 @@ namespace Galvoza.Core.Media.Http
 					}
 
 					// Any status other than 200 is treated as failure, including other 2xx codes.
-					if (respMsg.WebResponse.StatusCode != 200)
+					if (respMsg.WebResponse.StatusCode != (uint)WebStatusCodes.WSC_OK)
 					{
 						LOG.INFO_SDK("Invalid status code: {0}", respMsg.WebResponse.StatusCode);
 						throw (new ApplicationException("Error response received: " + respMsg.WebResponse.StatusCode));
