@@ -7,8 +7,8 @@ using Galvoza.NetMedEx.Utility;
 namespace Galvoza.Core.Ptz
 {
 	/// <summary>
-	/// Packet for a second protocol whose header is 5 or 7 bytes depending on the address mode in
-	/// the first byte.
+	/// Packet of the AllView dome protocol, whose header is 5 or 7 bytes depending on the address
+	/// mode in the first byte.
 	/// </summary>
 	internal class AllViewPacket
 	{
