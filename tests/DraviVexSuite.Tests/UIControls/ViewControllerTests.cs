@@ -42,7 +42,7 @@ namespace DraviVexSuite.Tests.UIControls
 			return true;
 		}
 
-		public void Select_() { Selected(this, EventArgs.Empty); }
+		public void RaiseSelected() { Selected(this, EventArgs.Empty); }
 		public void Pass(RCOperationEventArgs e) { UnhandledOperation(this, e); }
 	}
 
@@ -160,7 +160,7 @@ namespace DraviVexSuite.Tests.UIControls
 			RCViewController.GetInstance().ViewSelected += handler;
 			try
 			{
-				((SelectView)port.GetView(1)).Select_();
+				((SelectView)port.GetView(1)).RaiseSelected();
 			}
 			finally
 			{
