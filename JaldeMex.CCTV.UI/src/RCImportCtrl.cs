@@ -185,9 +185,8 @@ namespace JaldeMex.CCTV.UI {
       m_self = obj as RCImportCtrl;
       RCDevice[] currentDevices = this.DeviceClient != null ? this.DeviceClient.QueryDevices(new RCDeviceQuery()) : new RCDevice[0];
 
-      String devicesFile = m_devicesFile;
-      if(!String.IsNullOrEmpty(devicesFile)) {
-        Object devicesDeserialized = this.Deserialize(devicesFile, typeof(DeviceList));
+      if(!String.IsNullOrEmpty(m_devicesFile)) {
+        Object devicesDeserialized = this.Deserialize(m_devicesFile, typeof(DeviceList));
         if(devicesDeserialized is DeviceList) {
           InsertDevices((DeviceList)devicesDeserialized, currentDevices);
           currentDevices = this.DeviceClient.QueryDevices(new RCDeviceQuery());
@@ -198,9 +197,8 @@ namespace JaldeMex.CCTV.UI {
         }
       }
 
-      String usersFile = m_usersFile;
-      if(!String.IsNullOrEmpty(usersFile)) {
-        Object usersDeserialized = this.Deserialize(usersFile, typeof(UserList));
+      if(!String.IsNullOrEmpty(m_usersFile)) {
+        Object usersDeserialized = this.Deserialize(m_usersFile, typeof(UserList));
         if(usersDeserialized is UserList) {
           m_currentDevices = currentDevices;
           RetrieveUsers((UserList)usersDeserialized);
