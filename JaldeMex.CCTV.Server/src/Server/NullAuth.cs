@@ -81,7 +81,7 @@ namespace JaldeMex.CCTV.Server
 
 		public int GetUserPrivilege(string userID)
 		{
-			return 10000;
+			return RCGroup.MaxPrivilege;
 		}
 
 		public void Dispose()
@@ -126,7 +126,7 @@ namespace JaldeMex.CCTV.Server
 		{
 			get
 			{
-				return 10000;
+				return RCGroup.MaxPrivilege;
 			}
 		}
 

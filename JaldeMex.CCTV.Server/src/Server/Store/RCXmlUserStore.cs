@@ -60,7 +60,7 @@ namespace JaldeMex.CCTV.Server.Store
 			}
 
 			// This default applies only when the Privilege column is null.
-			int privilege = 5000;
+			int privilege = RCGroup.DefaultPrivilege;
 			if (!gRow.IsPrivilegeNull()) privilege = gRow.Privilege;
 
 			return new RCGroup (gRow.GroupID, gRow.GroupName, privilege, resources, permissions.ToArray ());
@@ -578,7 +578,7 @@ namespace JaldeMex.CCTV.Server.Store
 				{
 					if (ugRow.UserID != userID) continue;
 					RCUserSet.GroupsRow gRow = DB.Groups.FindByGroupID(ugRow.GroupID);
-					int gPriv = gRow.IsPrivilegeNull() ? 5000 : gRow.Privilege;
+					int gPriv = gRow.IsPrivilegeNull() ? RCGroup.DefaultPrivilege : gRow.Privilege;
 					if (gPriv > priv) priv = gPriv;
 				}
 				return priv;
