@@ -34,19 +34,19 @@ namespace JaldeMex.CCTV.Server.Store
 			// Events--
 			Xsd.RCDeviceSet.DeviceEventsRow[] er = e.GetDeviceEventsRows();
 			StringList raisable = new StringList(er.Length),
-						toget = new StringList(er.Length);
+						toRaise = new StringList(er.Length);
 
 			foreach(Xsd.RCDeviceSet.DeviceEventsRow r in er)
 			{
 				raisable.Add(r.EventType);
 				// RaisableEvents lists every event row, while EventsToRaise keeps only the rows
 				// flagged RaiseEvent.
-				if(r.RaiseEvent) {toget.Add(r.EventType);}
+				if(r.RaiseEvent) {toRaise.Add(r.EventType);}
 			}
 			// Events++
 
 			RCDevice d = new RCDevice(e.ID, e.Type, tr.Length > 0 ? tr[0].Target : null, e.FullName, e.Description, e.ContainerID, raisable.ToArray());
-			d.EventsToRaise = toget.ToArray();
+			d.EventsToRaise = toRaise.ToArray();
 
 			// Params--
 			Xsd.RCDeviceSet.ParamsRow[] rr = e.GetChildRows("DeviceParams") as Xsd.RCDeviceSet.ParamsRow[];
@@ -265,8 +265,8 @@ namespace JaldeMex.CCTV.Server.Store
 					StringList evts = new StringList(dev.EventsToRaise);
 					foreach(string e in dev.RaisableEvents)
 					{
-						bool toget = evts.Contains(e);
-						DB.DeviceEvents.AddDeviceEventsRow(d, e, toget);
+						bool toRaise = evts.Contains(e);
+						DB.DeviceEvents.AddDeviceEventsRow(d, e, toRaise);
 					}
 				}
 
