@@ -216,13 +216,13 @@ namespace Galvoza.Core.Codecs
 
             foreach (string lib in DLLS)
             {
-                string smkvencd = Path.Combine(sm_dir, lib);
-                INFO("Loading library {0} from {1}", lib, smkvencd);
+                string libPath = Path.Combine(sm_dir, lib);
+                INFO("Loading library {0} from {1}", lib, libPath);
                 try
                 {
                     // Loading by full path puts the module in the process, so later DllImports by
                     // bare name resolve to it.
-                    IntPtr lHandle = LoadLibrary(smkvencd);
+                    IntPtr lHandle = LoadLibrary(libPath);
                     if (lHandle == IntPtr.Zero)
                     {
                         FATAL("Failed to load native libraries {0}: 0x{1}", lib, Marshal.GetLastWin32Error().ToString("X"));
