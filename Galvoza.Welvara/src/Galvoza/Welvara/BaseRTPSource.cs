@@ -234,7 +234,7 @@ namespace Galvoza.Welvara
 		private StreamControl m_streamControl;
 		private CameraConfiguration m_cameraConfig;
 
-		private string m_currentSessionId1 = null;
+		private string m_currentSessionId = null;
 
 		private int  m_streamPos;
 		private bool m_streamPosSpefified;
@@ -284,8 +284,8 @@ namespace Galvoza.Welvara
 				// ServicePoint settings apply per scheme, host and port. Turning off the
 				// 100-continue handshake here therefore also covers the other control services on
 				// the same camera address.
-				ServicePoint mfr = ServicePointManager.FindServicePoint(new System.Uri(config.Url));
-				mfr.Expect100Continue = false;
+				ServicePoint configServicePoint = ServicePointManager.FindServicePoint(new System.Uri(config.Url));
+				configServicePoint.Expect100Continue = false;
 				m_modelName = config.GetModelName();
                 m_modelNumber = config.GetModelNumber();
                 LOG.INFO("Welvara model name : " + m_modelName);
@@ -293,8 +293,8 @@ namespace Galvoza.Welvara
 
 				m_videoOutput = new VideoOutput();
 				m_videoOutput.Url = "http://" + m_controlAddr.ToString() + "/control/VideoOutput-1";
-                ServicePoint vcf = ServicePointManager.FindServicePoint(new System.Uri(m_videoOutput.Url));
-                vcf.Expect100Continue = false;
+                ServicePoint videoOutputServicePoint = ServicePointManager.FindServicePoint(new System.Uri(m_videoOutput.Url));
+                videoOutputServicePoint.Expect100Continue = false;
 				StreamParameters parameters = new StreamParameters();
 				parameters.preAlarmDurationInManualRecord = 0;
 				parameters.streamSession = new StreamSession();
@@ -311,8 +311,8 @@ namespace Galvoza.Welvara
 
 				m_streamControl = new StreamControl();
 				m_streamControl.Url = "http://" + m_controlAddr.ToString() + "/control/StreamControl-1";
-				ServicePoint spp = ServicePointManager.FindServicePoint(new System.Uri(m_streamControl.Url));
-				spp.Expect100Continue = false;
+				ServicePoint streamControlServicePoint = ServicePointManager.FindServicePoint(new System.Uri(m_streamControl.Url));
+				streamControlServicePoint.Expect100Continue = false;
                 
                 // In active mode the camera is told to send RTP to the local endpoint. In passive
                 // mode transportURL keeps the catalog's value, and whatever Connect writes back is
@@ -324,7 +324,7 @@ namespace Galvoza.Welvara
 				m_videoOutput.Connect(ref parameters, ref m_asyncId, ref m_asyncIdSpecified);
 
 				string currentSessionId = parameters.streamSession.sessionId;
-				m_currentSessionId1 = currentSessionId;
+				m_currentSessionId = currentSessionId;
 
 				Match m = Regex.Match(parameters.streamSession.transportURL, @"rtp://(.*):(.*)");
 
@@ -363,8 +363,8 @@ namespace Galvoza.Welvara
 		{
 			m_cameraConfig = new CameraConfiguration();
 			m_cameraConfig.Url = "http://" + m_controlAddr.ToString() + "/control/CameraConfiguration-1";
-			ServicePoint cfgf = ServicePointManager.FindServicePoint(new System.Uri(m_cameraConfig.Url));
-			cfgf.Expect100Continue = false;
+			ServicePoint cameraConfigServicePoint = ServicePointManager.FindServicePoint(new System.Uri(m_cameraConfig.Url));
+			cameraConfigServicePoint.Expect100Continue = false;
 
 			CameraConfig a = new CameraConfig();
 			a.videopair = new VideoPair();
@@ -393,11 +393,11 @@ namespace Galvoza.Welvara
 				m_refreshTimer = null;
 			}
 
-			if ( m_currentSessionId1 != null )
+			if ( m_currentSessionId != null )
 			{
 				int num = 0;
 				bool flag = false;
-				m_vidOut.Disconnect( m_currentSessionId1, ref num, ref flag );
+				m_vidOut.Disconnect( m_currentSessionId, ref num, ref flag );
 			}
 		}
 
@@ -410,7 +410,7 @@ namespace Galvoza.Welvara
 			lock(SyncRoot)
 			{
 				// Re-claim welvara session
-				m_vidOut.RefreshSession(m_currentSessionId1, REFRESH_INTERVAL_SEC);
+				m_vidOut.RefreshSession(m_currentSessionId, REFRESH_INTERVAL_SEC);
 			}
 		}
 
@@ -419,8 +419,8 @@ namespace Galvoza.Welvara
 		{
 			try
 			{
-                m_streamControl.Pause(m_currentSessionId1);
-                m_streamControl.Play(m_currentSessionId1, 1, 52488, 0, false, ref m_asyncId, ref m_asyncIdSpecified, out m_streamPos, out m_streamPosSpefified);
+                m_streamControl.Pause(m_currentSessionId);
+                m_streamControl.Play(m_currentSessionId, 1, 52488, 0, false, ref m_asyncId, ref m_asyncIdSpecified, out m_streamPos, out m_streamPosSpefified);
 			}
 			catch(Exception exc)
 			{

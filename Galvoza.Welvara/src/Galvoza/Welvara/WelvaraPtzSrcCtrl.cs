@@ -33,8 +33,8 @@ namespace Galvoza.Welvara
 				{
 					m_positioning = new PositioningControl();
 					m_positioning.Url = "http://" + m_controlAddr.ToString() + "/control/PositioningControl-1";
-					ServicePoint spp = ServicePointManager.FindServicePoint(new System.Uri(m_positioning.Url));
-					spp.Expect100Continue = false;
+					ServicePoint servicePoint = ServicePointManager.FindServicePoint(new System.Uri(m_positioning.Url));
+					servicePoint.Expect100Continue = false;
 				}
 			}
 			return true;
