@@ -43,11 +43,11 @@ namespace Galvoza.WebServer
 		{
 			WebApp webApp;
 			// VIRTUAL FOLDER MAPS
-			foreach(VirtualFolder wbir in VirtualFolderMap.Values)
+			foreach(VirtualFolder folder in VirtualFolderMap.Values)
 			{
-				if( wbir is WebApp)
+				if( folder is WebApp)
 				{
-					webApp = ((WebApp)wbir);
+					webApp = ((WebApp)folder);
 			
 					webApp.Stop();
 				}
