@@ -765,23 +765,23 @@ namespace Galvoza.Lorvalia
 				}
 			}
 
-			LorvaliaAudioSink maiz = null;
+			LorvaliaAudioSink audioSink = null;
 			try
 			{
                 // we must provide the sink subpath here, since the sink is communicating with
                 // us threw this path, and it will use this path to inform about exceptions and
                 // similar events.
-				maiz = new LorvaliaAudioSink(m_sched, remoteAddr, localPath, connType, localAddr
+				audioSink = new LorvaliaAudioSink(m_sched, remoteAddr, localPath, connType, localAddr
 					, cmd.CommandTarget, username, password);
-				AddSink(cmd.AccessTarget, maiz);
+				AddSink(cmd.AccessTarget, audioSink);
 			}
 			catch 
 			{
-				if (maiz != null)
+				if (audioSink != null)
 				{
 					// If the sink was built but AddSink threw, it is disposed so its connection
 					// does not stay open.
-					maiz.Dispose();
+					audioSink.Dispose();
 				}
 
 				return new AccResp(cmd, false, "Start command failed.");
@@ -798,18 +798,18 @@ namespace Galvoza.Lorvalia
 		[AccHandler("stop", "/udp/*/audio/sink/*/*")]
 		private AccResp OnStopAudioSink(AccCmd cmd)
 		{
-			LorvaliaAudioSink maiz = null;
+			LorvaliaAudioSink audioSink = null;
 			if (!ContainsSink(cmd.AccessTarget))
 			{
 				return new AccResp(cmd, false, "Stop command failed.");
 			}
 
-			maiz = GetSink(cmd.AccessTarget) as LorvaliaAudioSink;
-			if (maiz != null)
+			audioSink = GetSink(cmd.AccessTarget) as LorvaliaAudioSink;
+			if (audioSink != null)
 			{
 				try
 				{
-					maiz.Dispose();
+					audioSink.Dispose();
 				}
 				catch { }        // will remove it from the list.
 			}
