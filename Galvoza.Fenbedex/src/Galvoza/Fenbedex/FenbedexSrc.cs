@@ -144,7 +144,7 @@ namespace Galvoza.Fenbedex
                 return new AccResp( cmd );
             }
 
-            BaseMedSrc neweDevSrc = null;
+            BaseMedSrc newDevSrc = null;
 
             lock ( SyncRoot )
             {
@@ -182,7 +182,7 @@ namespace Galvoza.Fenbedex
                 }
                 
                 // Pull from the device
-		        neweDevSrc = new FenbedexSrc(
+		        newDevSrc = new FenbedexSrc(
                     cmd.CommandTarget, 
                     HTTP_TRANSFER_MODE.PULL, 
                     false, 
@@ -192,11 +192,11 @@ namespace Galvoza.Fenbedex
                     password,
                     camNum );
 
-                AddSource( cmd.AccessTarget, neweDevSrc );
+                AddSource( cmd.AccessTarget, newDevSrc );
             }
         
 			// Start runs outside the lock, so the source is already registered while it starts.
-			if ( ! neweDevSrc.Start() )
+			if ( ! newDevSrc.Start() )
 			{
                 try
                 {
@@ -209,7 +209,7 @@ namespace Galvoza.Fenbedex
                 {
                     try
                     {
-                        neweDevSrc.Dispose();
+                        newDevSrc.Dispose();
                     }
                     catch
                     {
