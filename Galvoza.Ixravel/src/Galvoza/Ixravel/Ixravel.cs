@@ -256,7 +256,7 @@ namespace Galvoza.Ixravel
 
         bool ExtractTargetStrings(string targetString, ref string devTarget, ref string pxyTarget)
         {
-            bool retts = false;
+            bool fResult = false;
             devTarget = string.Empty;
             pxyTarget=string.Empty;
 
@@ -270,12 +270,12 @@ namespace Galvoza.Ixravel
                 string[] topDirList = rp.Split(nEscapeCount);
                 devTarget = topDirList[0]; 
                 pxyTarget = topDirList[1];
-                retts = true;
+                fResult = true;
             }
             catch (Exception) {
-                retts = false;
+                fResult = false;
              }  
-            return retts;
+            return fResult;
         }
 
         string CreatePtzProxyDeviceTarget(string pxyString, string devString)
@@ -359,9 +359,9 @@ namespace Galvoza.Ixravel
 
         bool SendControlMessage(KTMessage ctrlMsg, MsgRspHandler rspHandler, KTMsgType ctrlMsgID)
         {
-            bool retts = false;
-            retts = CtrlSessionSendCtrlMsg(ctrlMsg, rspHandler, ctrlMsgID);
-            return retts;
+            bool fResult = false;
+            fResult = CtrlSessionSendCtrlMsg(ctrlMsg, rspHandler, ctrlMsgID);
+            return fResult;
         }
 
         bool RequestConnection()
