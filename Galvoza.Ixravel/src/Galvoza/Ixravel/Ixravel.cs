@@ -359,9 +359,7 @@ namespace Galvoza.Ixravel
 
         bool SendControlMessage(KTMessage ctrlMsg, MsgRspHandler rspHandler, KTMsgType ctrlMsgID)
         {
-            bool fResult = false;
-            fResult = CtrlSessionSendCtrlMsg(ctrlMsg, rspHandler, ctrlMsgID);
-            return fResult;
+            return CtrlSessionSendCtrlMsg(ctrlMsg, rspHandler, ctrlMsgID);
         }
 
         bool RequestConnection()
