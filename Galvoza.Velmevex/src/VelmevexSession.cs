@@ -456,9 +456,7 @@ namespace Galvoza.Velmevex
       /// </summary>
       private uint NumToBitMask(int n)
       {
-         uint nMask;
-         nMask = (uint)(1 << n);
-         return nMask;
+         return (uint)(1 << n);
       }
 
       private void StopVideoStream()
