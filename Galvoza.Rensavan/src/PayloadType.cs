@@ -2,8 +2,8 @@ namespace TALRELINAcquire.PTMessaging
 {
 	/// <summary>
 	/// Control message IDs the Blade sources hand to RensavanSession.SendControlMessage; the
-	/// values are the reply codes of the requests they go with, like the 0x6900 the session
-	/// passes for its connection request.
+	/// values are the reply codes of the requests they go with, like the KTMsgType.CONNECTION_REQUEST_REPLY
+	/// the session passes for its connection request.
 	/// </summary>
 	public enum PayloadType : int
 	{

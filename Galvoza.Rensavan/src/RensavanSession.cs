@@ -419,7 +419,7 @@ namespace Galvoza.Rensavan
 				cControlConnReqMsg.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 				// An accepted reply sets the unit type. A failed send, a missing reply or a
 				// refusal all return false, and the transport is left open.
-				if( SendControlMessage(cControlConnReqMsg, rspHandler, 0x6900) == false )
+				if( SendControlMessage(cControlConnReqMsg, rspHandler, (int)KTMsgType.CONNECTION_REQUEST_REPLY) == false )
 				{
 					return false;
 				}
