@@ -681,7 +681,7 @@ namespace Galvoza.Ixravel
                 try
                 {
                     // The third argument is the message type the session waits for as the reply.
-                    if (!m_session.SendControlMessage(cntrlMsg, msgRsp, 28160))
+                    if (!m_session.SendControlMessage(cntrlMsg, msgRsp, (int)KTMsgType.MULTI_VOLUME_INFO_REPLY))
                     {
                         return false;
                     }
@@ -780,7 +780,7 @@ namespace Galvoza.Ixravel
                 MsgRspHandler msgRsp = new MsgRspHandler();
                 try
                 {
-                    if (!m_session.SendControlMessage(reqMsg, msgRsp, 25600))
+                    if (!m_session.SendControlMessage(reqMsg, msgRsp, (int)KTMsgType.MULTI_VOLUME_MINIHEADER_REPLY))
                     {
                         return false;
                     }
@@ -876,7 +876,7 @@ namespace Galvoza.Ixravel
                 // The pending request is stored so Dispose can complete it and unblock a thread
                 // that is waiting for the reply.
                 m_curBlockRequest = msgRsp;
-                if (!m_session.SendControlMessage(reqMsg, msgRsp, 25957))
+                if (!m_session.SendControlMessage(reqMsg, msgRsp, (int)KTMsgType.MULTI_VOLUME_DATA_2MB))
                 {
                     return false;
                 }
