@@ -129,7 +129,7 @@ namespace Galvoza.Ixravel {
 
             m_strSessionName  = strControlName;
             m_nSessionType = nSessionType;
-            m_nWaitTime    = (1 * 1000 / 6);
+            m_nWaitTime    = (1 * 1000 / MAX_FRAME_RATE);
         }
 
         //////////////////////////////////////////////////////////////////////
