@@ -80,7 +80,7 @@ namespace Galvoza.Rensavan
             if (m_msgType == GEMsgType.GEST_UNKNOWN)
             {
                 // They will keep this at this size I hope or this will track diff constants.
-                int nHdrLen = m_fRTP ? (GEMessage.RTP_HEADER_LENGTH + 14) : GEMessage.GE_HEADER_LENGTH;
+                int nHdrLen = m_fRTP ? (GEMessage.RTP_HEADER_LENGTH + GEMessage.GE_HEADER_LENGTH) : GEMessage.GE_HEADER_LENGTH;
                 if (nSize < nHdrLen)
                 {
                     return false;
@@ -303,7 +303,7 @@ namespace Galvoza.Rensavan
 
             //These may not be the same???.
             nContentSize = m_nPayloadLength;
-            nHeaderSize = (UInt32)(m_fRTP ? (GEBaseMsg.RTP_HEADER_LENGTH + 14) : GEBaseMsg.GEMSG_HEADER_LENGTH);
+            nHeaderSize = (UInt32)(m_fRTP ? (GEBaseMsg.RTP_HEADER_LENGTH + GEBaseMsg.GEMSG_HEADER_LENGTH) : GEBaseMsg.GEMSG_HEADER_LENGTH);
         }
 
         //dispose of the memory stream.
