@@ -108,11 +108,10 @@ namespace Galvoza.Uphall
 		}
 		private string GetModel (string uri, string address)
 		{
-			string uri1 = uri;
 			WebMsgResponse response;
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
 			extraFields.Add(new WebHeaderField(FieldType.Host, address));
-			response = GetResponse(uri1, extraFields);
+			response = GetResponse(uri, extraFields);
 			if (response != null && response.WebResponse.ContentType == "text/plain" && response.WebResponse.ContentSize > 0)
 			{
 				return Encoding.ASCII.GetString(response.WebResponse.Content.ToArray());
