@@ -41,7 +41,7 @@ namespace Galvoza.Lorvalia
 				throw new ArgumentNullException();
 
 			if(dest.Port == 0)
-                dest.Port = 1756;
+                dest.Port = LorvaliaAccess.RCP_WKP;
 	
 			m_dest = dest;
 

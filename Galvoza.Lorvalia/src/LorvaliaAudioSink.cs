@@ -74,14 +74,14 @@ namespace Galvoza.Lorvalia
 			{
 				case "tcp":
 					mdesc.Protocol = RCP_MEP.RTP_TCP;
-                    mediaAddress.Port = 80; // Fixed port for RTP/TCP
+                    mediaAddress.Port = LorvaliaAccess.RCPHTTP; // Fixed port for RTP/TCP
 					break;
 				case "udp":
 					mdesc.Protocol = RCP_MEP.RTP_UDP;
 					break;
 				default:
 					mdesc.Protocol = RCP_MEP.RTP_TCP;
-                    mediaAddress.Port = 80; // Fixed port for RTP/TCP
+                    mediaAddress.Port = LorvaliaAccess.RCPHTTP; // Fixed port for RTP/TCP
 					break;
 			}
 			mdesc.Flags = 0;

@@ -143,7 +143,7 @@ namespace Galvoza.Lorvalia
 			// A port of 0 means none was given, so the control link falls back to 1756. This
 			// changes the endpoint held in m_dest, and every later connection uses it.
 			if(m_dest.Port == 0)
-                m_dest.Port = 1756;
+                m_dest.Port = LorvaliaAccess.RCP_WKP;
 
 			try
 			{

@@ -57,7 +57,7 @@ namespace Galvoza.Lorvalia
             // changes the NetNode the caller passed in.
             if (m_dest.Port == 0)
             {
-                m_dest.Port = 1756;
+                m_dest.Port = LorvaliaAccess.RCP_WKP;
             }
         }
 

@@ -63,7 +63,7 @@ namespace Galvoza.Lorvalia
 			{
 				// Zero means no port was given, so the default 1756 is written back into the
 				// shared NetNode passed in by the caller.
-				m_dest.Port = 1756;
+				m_dest.Port = LorvaliaAccess.RCP_WKP;
 			}
 
 			try 

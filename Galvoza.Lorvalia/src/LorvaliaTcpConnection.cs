@@ -62,7 +62,7 @@ namespace Galvoza.Lorvalia
 		protected override void CompleteConnection(IPEndPoint ep)
 		{
 			// If it's an HTTP connection, send the Get request as is needed
-			if(ep.Port == 80)
+			if(ep.Port == LorvaliaAccess.RCPHTTP)
 			{
 				byte[] reqBytes = ASCIIEncoding.ASCII.GetBytes("GET /rcp_tunnel HTTP 1.0\r\n\r\n"); 
 				this.TCPConnection.Send(reqBytes);
