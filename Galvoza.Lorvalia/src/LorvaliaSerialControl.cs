@@ -344,7 +344,7 @@ namespace Galvoza.Lorvalia
             switch (dataType)
             {
                 // serial data
-                case MediaMinorType.CSFMT_83:
+                case MediaMinorType.MMT_DATA_SERIAL:
                    LorvaliaMessTransparentDataReq serialAck = new LorvaliaMessTransparentDataReq();
                    serialAck.DestinationEndPoint = m_dest;
                    // The serial port number goes in as a ushort, so values above 65535 wrap
@@ -476,8 +476,8 @@ namespace Galvoza.Lorvalia
             }
 
             public LorvaliaSerialSource(string strName, LorvaliaSerialControl ctrl)
-                : base(strName, new MediaDescription(MediaMajorType.CSFMT_UnInterpreted,
-                                                                    MediaMinorType.CSFMT_83,
+                : base(strName, new MediaDescription(MediaMajorType.MMT_DATA,
+                                                                    MediaMinorType.MMT_DATA_SERIAL,
                                                                     MediaFamilyType.MFT_LORVALIA,
                                                                     ProfileType.PFL_NONE))
             {
@@ -567,7 +567,7 @@ namespace Galvoza.Lorvalia
             {
                 // Only the major type is checked here. Minor types other than CSFMT_83 and
                 // CSFMT_84 are accepted but dropped in SendSerialData.
-                return (desc.MajorType == MediaMajorType.CSFMT_UnInterpreted);
+                return (desc.MajorType == MediaMajorType.MMT_DATA);
             }
 
             protected override void ImplControlSink(MediaSnkCtrl ctrl, object data)

@@ -17,7 +17,7 @@ namespace Galvoza.Rensavan
 		/// this source.
 		/// </summary>
 		public BladeLiveVideoSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV, ProfileType.Video))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
 		{		
 			#region control interface
 			// this source has a live base control interface, because it doesn't support extended functionality like hardware keyframe

@@ -72,7 +72,7 @@ namespace Galvoza.Rensavan
 		/// marks an export, bounded by the end time.
 		/// </summary>
 		internal BladeRecordSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, DateTime startTime, DateTime endTime, bool fThrottled, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG2v, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.Video))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
 		{
 			// if dateTime max, stream is open ended, else will bound throttling
 			if (DateTimeUtil.IsMaxDateTime(endTime))

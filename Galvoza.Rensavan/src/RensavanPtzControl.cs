@@ -34,7 +34,7 @@ namespace Galvoza.Rensavan
             }
 
 			public RensavanPtzSource(string strName, RensavanPtzControl ctrl)
-				: base (strName, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.Abstract, MediaFamilyType.MFT_RENSAVAN_RECORD))
+				: base (strName, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
 			{
 				m_control = ctrl;
 				RxTimeout = Timeout.Infinite;

@@ -18,7 +18,7 @@ namespace Galvoza.Rensavan
 		protected ISourceTable m_srcTable;
 
         public RensavanPtzSrc(string strSourceID, string ptzID, RensavanSession session, ISourceTable srcTable) : 
-			base(strSourceID, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.Abstract, MediaFamilyType.MFT_RENSAVAN_RECORD))
+			base(strSourceID, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
 		{
             InitTimeout = Timeout.Infinite;
             RxTimeout = Timeout.Infinite;
@@ -33,11 +33,11 @@ namespace Galvoza.Rensavan
         {
             // Advertises only Seek; almost every other control member throws
             // NotSupportedException.
-            return MedSrcCaps.Seek;
+            return MedSrcCaps.CAN_USE_GENERIC_CONTROL;
         }
         bool IMediaSourceControl.IsCapable(MedSrcCaps cap)
         {
-            return (((long)MedSrcCaps.Seek & (long)cap) != 0);
+            return (((long)MedSrcCaps.CAN_USE_GENERIC_CONTROL & (long)cap) != 0);
         }
         void IMediaSourceControl.Start()
         {

@@ -70,10 +70,10 @@ namespace Galvoza.Rensavan
 			m_fRTPHeader = fRTP;
 			if (fVideo)
 				m_desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, 
-					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.InvalidProf);
+					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.PFL_NONE);
 			else
 				m_desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_MPEG2, 
-					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.InvalidProf);
+					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.PFL_NONE);
 
 			m_msgTransport = new MessageTransport(netConn, this);
 			m_msgTransport.IsEnabled = true;

@@ -33,12 +33,11 @@ namespace Galvoza.Core.Media
         CAN_REQUEST_KEYFRAME = 0x4000, // can request a new key frame
         CAN_USE_PTZ_CONTROL = 0x8000, // can use source ptz controls
 
-        // Caller spellings; Seek and SourceCapabilityUserData are the generic control that PTZ
-        // sources take raw PTZ data through
+        // Caller spellings; SourceCapabilityUserData is the generic control that PTZ sources take
+        // raw PTZ data through
         Pause = CAN_PAUSE | CAN_UNPAUSE,
         Speed = CAN_SET_SPEED | CAN_GET_SPEED,
         Stop = CAN_STOP,
-        Seek = CAN_USE_GENERIC_CONTROL,
         SourceCapabilityUserData = CAN_USE_GENERIC_CONTROL,
         // Every CAN_* bit above
         All = 0xFFFF,

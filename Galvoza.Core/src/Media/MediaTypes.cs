@@ -21,15 +21,9 @@ namespace Galvoza.Core.Media
         /// Access-layer spellings of "no particular profile".
         /// </summary>
         DEFAULT = PFL_NONE,
-        InvalidProf = PFL_NONE,
-        LowQPD = PFL_NONE,
-        Main = PFL_NONE,
         None = PFL_NONE,
         ProfileUnSpecified = PFL_NONE,
         UNDEFINED = PFL_NONE,
-        Video = PFL_NONE,
-        psSingle = PFL_NONE,
-        valvitro = PFL_NONE
     }
 
     /// <summary>
@@ -57,11 +51,9 @@ namespace Galvoza.Core.Media
         MuxStream = MMT_MULTIPLEXED,
         Data = MMT_DATA,
         CONTROL = MMT_DATA,
-        CSFMT_UnInterpreted = MMT_DATA,
         MajorTypeControl = MMT_DATA,
         Metadata = MMT_DATA,
         PTZ = MMT_DATA,
-        sMT_Control = MMT_DATA,
         Unknown = MMT_UNKNOWN,
         /// <summary>
         /// The client SDK's video sinks take a video fragment as video.
@@ -126,25 +118,18 @@ namespace Galvoza.Core.Media
         MJPEG = MMT_VIDEO_MJPEG,
         /// <summary>
         /// Access-layer spellings of the codecs above, each set explicitly so no codec value moves.
-        /// MPEG2v is the MPEG-4 video of the PS streams the Rensavan layer reads (VOP start codes);
-        /// AVC is the JPEG of the Valvitro layer.
         /// </summary>
         None = MMT_UNKNOWN,
-        Abstract = MMT_UNKNOWN,
-        TypePtzControl = MMT_UNKNOWN,
         G711 = MMT_AUDIO_G711_ULAW,
         PCMU = MMT_AUDIO_G711_ULAW,
         ulaw = MMT_AUDIO_G711_ULAW,
         H263 = MMT_VIDEO_H263,
         H264 = MMT_VIDEO_H264,
         JPEG = MMT_VIDEO_JPEG,
-        AVC = MMT_VIDEO_JPEG,
         MPEG4 = MMT_VIDEO_MPEG4,
         Mpeg4 = MMT_VIDEO_MPEG4,
-        MPEG2v = MMT_VIDEO_MPEG4,
         Mpeg2 = MMT_VIDEO_MPEG2,
         Mpeg2TS = MMT_MULTI_MPEG_TS,
-        CSFMT_83 = MMT_DATA_SERIAL,
         BIO = MMT_DATA_BIO
     };
 

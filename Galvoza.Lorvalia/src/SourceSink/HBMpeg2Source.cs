@@ -39,7 +39,7 @@ namespace Galvoza.Lorvalia.SourceSink
 		public HBMpeg2Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol,
 								string username, string password)
 			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg2,
-												MediaFamilyType.MFT_LORVALIA, ProfileType.Main),
+												MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
 					sched, devAddr, endpoint, protocol, username, password)
 		{
 			if (endpoint != 0)

@@ -20,7 +20,7 @@ namespace Galvoza.Deerpark
 		static readonly MediaDescription sm_medDesc = new MediaDescription(MediaMajorType.MMT_MULTIPLEXED,
 			MediaMinorType.None,
 			MediaFamilyType.MFT_DEERPARK,
-			ProfileType.LowQPD);
+			ProfileType.PFL_NONE);
 
 		/// <summary>
 		/// Bit flags in wFlags from the frame callback; values must match what CodecManager
@@ -171,7 +171,7 @@ namespace Galvoza.Deerpark
 			MediaDescription	medDesc		= new MediaDescription((MediaMajorType)nMajorType,
 				(MediaMinorType)nMinorType,
 				MediaFamilyType.MFT_DEERPARK,
-				ProfileType.LowQPD);
+				ProfileType.PFL_NONE);
 
 			FileStreamSource	medSrc		= new FileStreamSource(strSrc, medDesc, new SinkDetached(this.SinkDetached), m_startTime);
 

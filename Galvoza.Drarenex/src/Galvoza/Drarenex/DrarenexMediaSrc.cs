@@ -31,7 +31,7 @@ namespace Galvoza.Drarenex
         public DrarenexMediaSrc(string strName, NetNode remAddr, int nCamera,
                                  double nFPS, string strUserName, string strPassword,
                                  MediaType type)
-            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro) : new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro),
+            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE) : new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE),
                    HTTP_TRANSFER_MODE.SERVER_PUSH,
                    true, remAddr, nCamera, nFPS, strUserName, strPassword)
         {
@@ -187,7 +187,7 @@ namespace Galvoza.Drarenex
             // audio, the video format is kept.
             if (m_isAudioSrc && format == null)
             {
-                format = new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.valvitro);
+                format = new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE);
             }
 
             ulong nCurTimestamp = base.Get90KHzTimestamp();

@@ -452,10 +452,10 @@ namespace Galvoza.Ixravel
         internal IxravelPtzControl PTZControl { get { return m_control; } }
 
         public IxravelPtzSource(string strName, IxravelPtzControl ctrl)
-            : base(strName, new MediaDescription(MediaMajorType.sMT_Control, 
+            : base(strName, new MediaDescription(MediaMajorType.MMT_DATA, 
                                                  MediaMinorType.MMT_UNKNOWN, 
                                                  MediaFamilyType.MFT_IXRAVEL, 
-                                                 ProfileType.psSingle))
+                                                 ProfileType.PFL_NONE))
         {
             m_control = ctrl;
             RxTimeout = -1;
@@ -513,7 +513,7 @@ namespace Galvoza.Ixravel
 
         protected override bool ImplCanHandle(MediaDescription desc)
         {
-            return (desc.MajorType == MediaMajorType.sMT_Control);
+            return (desc.MajorType == MediaMajorType.MMT_DATA);
         }
 
         protected override void ImplControlSink(MediaSnkCtrl ctrl, object data)
@@ -557,7 +557,7 @@ namespace Galvoza.Ixravel
             base(strSourceID, new MediaDescription(MediaMajorType.MMT_VIDEO, 
                                                    MediaMinorType.MMT_MULTI_MPEG_TS,
                                                    MediaFamilyType.MFT_IXRAVEL,
-                                                   ProfileType.psSingle))
+                                                   ProfileType.PFL_NONE))
         {
             InitTimeout = -1;
             CleanUp = false;

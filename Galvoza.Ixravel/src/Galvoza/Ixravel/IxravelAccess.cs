@@ -50,7 +50,7 @@ namespace Galvoza.Ixravel
                     // one. The cast requires remote to be an IPEndPoint.
                     IxravelSession session = GetIxravelSession(remote.Address.ToString(), CONTROL);
 
-                    MediaDescription medDesc = new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.TypePtzControl, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
+                    MediaDescription medDesc = new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
 
                     // A fresh GUID in "N" format, 32 hex digits with no dashes, gives each PTZ
                     // source a unique ID.

@@ -28,7 +28,7 @@ namespace Galvoza.Ixravel
         #endregion
 
         public IxravelPtzSrc(string strSourceID, string ptzID, IxravelSession session, ISourceTable srcTable)
-            : base(strSourceID, new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.TypePtzControl, 
+            : base(strSourceID, new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.MMT_UNKNOWN, 
                 MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified))
         {
             // A timeout of -1 is passed to the base class for both init and receive, as the

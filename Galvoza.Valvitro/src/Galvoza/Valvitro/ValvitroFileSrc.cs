@@ -42,7 +42,7 @@ namespace Galvoza.Valvitro
 									string		password,
 									string		filePath,
 									string		fileFilter)
-			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.AVC, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT))
+			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT))
 		{
 			m_filePath = filePath;
 			m_fileFilter = fileFilter;

@@ -22,7 +22,7 @@ namespace Galvoza.Valvitro
 			string				strUserName,
 			string				strPassword,
 			string				cgiString)
-			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.AVC, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT),  
+			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT),  
 			nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
 		{
 			m_cgiString = cgiString;

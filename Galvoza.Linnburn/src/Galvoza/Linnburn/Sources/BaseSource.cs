@@ -318,7 +318,7 @@ namespace Galvoza.Linnburn.Sources {
              MediaMajorType.Video, 
              MediaMinorType.MJPEG,
              MediaFamilyType.MFT_LINNBURN,
-             ProfileType.Main
+             ProfileType.PFL_NONE
           );
 
         private NetNode m_remAddr;
