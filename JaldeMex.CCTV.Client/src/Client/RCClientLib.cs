@@ -188,8 +188,7 @@ namespace JaldeMex.CCTV.Client
 					return null;
 				}
 
-				Type handle = sm_serviceHandlers[serviceType];
-				return handle;
+				return sm_serviceHandlers[serviceType];
 			}
 		}
 

@@ -1615,8 +1615,7 @@ namespace JaldeMex.CCTV.Client
                                 }
                                 catch (Exception exp)
                                 {
-                                    String exceptionMessage = exp.Message;
-                                    LOG.ERROR(true, "Failed to start export of recording {0}: {1}", request.RecID, exceptionMessage);
+                                    LOG.ERROR(true, "Failed to start export of recording {0}: {1}", request.RecID, exp.Message);
                                     request.ExportStatus = ExportStatus.Crashed;
                                     m_complete.Add(request);
                                 }
