@@ -89,7 +89,7 @@ namespace DraviVexSuite.Tests.Cctv
             Assert.Equal(2L, RCDevice.CompareLocations(null, "A/B"));
             Assert.Equal("Gate", RCDevice.GetFullName("Gate", null));
 
-            // Placeholders read the part's resources.
+            // Placeholders read the assembly's resources.
             RCDevice deleted = RCDevice.DeletedDevice("cam9");
             Assert.Equal("Deleted/Deleted", deleted.FullName);
             Assert.Equal("Device deleted", deleted.Description);

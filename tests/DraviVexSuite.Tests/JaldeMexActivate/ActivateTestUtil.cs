@@ -10,7 +10,7 @@ using JaldeMex.Activate.Xsd;
 
 namespace DraviVexSuite.Tests.JaldeMexActivate
 {
-	/// <summary>Reaches the part's internal classes and builds hand-made, unsigned licence files.</summary>
+	/// <summary>Reaches JaldeMex.Activate's internal classes and builds hand-made, unsigned licence files.</summary>
 	internal static class ActivateTestUtil
 	{
 		const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
