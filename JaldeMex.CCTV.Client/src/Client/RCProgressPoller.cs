@@ -20,10 +20,10 @@ namespace JaldeMex.CCTV.Client
 	{
 		#region Construction
 
-		public RCProgressPoller(IRCClientService svc, RCProgressHandler h, object userParam, object sender)
+		public RCProgressPoller(IRCClientService service, RCProgressHandler handler, object userParam, object sender)
 		{
-			m_service = svc;
-			m_handler = h;
+			m_service = service;
+			m_handler = handler;
 			m_userParam = userParam;
 			m_sender = sender;
 			m_progressID = RCObject.GetNewID();
