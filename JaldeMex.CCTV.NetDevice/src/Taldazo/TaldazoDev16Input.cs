@@ -357,10 +357,6 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
             return true;
         }
         /// <summary>
-        /// Registers the PTZ service before Init so it is known to the device when its sinks are
-        /// set up. The path template is filled with the device and camera.
-        /// </summary>
-        /// <summary>
         /// Disposes the message transport, ignoring disposal errors, and clears it.
         /// </summary>
         private void DropTransport() {
@@ -373,6 +369,10 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
             }
         }
 
+        /// <summary>
+        /// Registers the PTZ service before Init so it is known to the device when its sinks are
+        /// set up. The path template is filled with the device and camera.
+        /// </summary>
         private void ConstructPtzService(int inputs) {
             //
             // Create our simple PTZ service and start it up...
