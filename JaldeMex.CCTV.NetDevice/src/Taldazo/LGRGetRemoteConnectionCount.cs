@@ -21,7 +21,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
     /// a device; only the OK result code is used). nDataSize is not checked, as in the other
     /// decoders here.
     /// </summary>
-    class LGGetRemoteCountRespMessage
+    class LGRGetRemoteCountRespMessage
     {
         private uint m_nRemoteCount = 0;
 
@@ -31,7 +31,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo
             get { return m_nRemoteCount; }
         }
 
-        public LGGetRemoteCountRespMessage(byte[] abData, int nOffset, int nDataSize)
+        public LGRGetRemoteCountRespMessage(byte[] abData, int nOffset, int nDataSize)
         {
             m_nRemoteCount = BitConverter.ToUInt32(abData, nOffset);
         }

@@ -756,7 +756,7 @@ namespace JaldeMex.CCTV.NetDevice.Taldazo {
                                     break;
                                 case 201:
                                     if(ctrlMsg.ResultCode == Convert.ToUInt32(CMS_RESULTS.OK)) {
-                                        LGGetRemoteCountRespMessage countMsg = new LGGetRemoteCountRespMessage(
+                                        LGRGetRemoteCountRespMessage countMsg = new LGRGetRemoteCountRespMessage(
                                             ctrlMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize
                                         );
                                         respContext.MessageResponse.ContentMessage = countMsg;
