@@ -76,7 +76,7 @@ namespace JaldeMex.CCTV.NetDevice.Drabevex {
             {
                 // Setup
                 string remoteAddress = string.Format("{0}:{1}", this.NetworkAddress,
-                    NetworkPort != -1 ? NetworkPort : 554);
+                    NetworkPort != -1 ? NetworkPort : RCTransportConst.RTSP.DefaultPort);
                 string controlPath = "/mpeg4/media.amp";
 
                 // prefix with RTSP, name with IPAddress

@@ -108,7 +108,7 @@ namespace JaldeMex.CCTV.NetDevice.Raldetor
 				// A port of 0 means the address gave none, so the RTSP default 554 is used.
 				if ( node.Port == 0 )
 				{
-					node.Port = 554;
+					node.Port = RCTransportConst.RTSP.DefaultPort;
 				}
 				string suffix = "";
 				string rtspPathLeft = String.Format("/RTSP/UDP/{0}:{1}/video/source{2}", node.Address, node.Port, suffix);
