@@ -307,7 +307,7 @@ namespace JaldeMex.CCTV.ZenviTix
 			// so this becomes 10 chunks of 10 MB.
 			if ( nStandardChunkSizeBytes < MIN_CHUNK_SIZE_BYTES )
 			{
-				nStandardChunkSizeBytes = 10485760; // 10MB
+				nStandardChunkSizeBytes = (UInt64)MIN_CHUNK_SIZE_BYTES; // 10MB
 				nTotalChunks = (int)( nJobAllocationBytes / nStandardChunkSizeBytes );
 				// An allocation smaller than one 10 MB chunk still gets a single chunk, so the
 				// count is never zero.
@@ -445,7 +445,7 @@ namespace JaldeMex.CCTV.ZenviTix
 			}
 			else if ( ( OperationMode == Mode.Overwrite || OperationMode == Mode.Default ) && ( nLoop == 0 ) )
 			{
-				nLoop = 24.0f;	// assume 24 hrs if loop is unspecified.
+				nLoop = DEFAULT_LOOP_TIME_HRS;	// assume 24 hrs if loop is unspecified.
 				int nTotalChunks = ( int )( nLoop / DEFAULT_CHUNK_DURATION );
 				nTotalChunks += 1;
 				recProps.Add( "recChunkCount", nTotalChunks );
