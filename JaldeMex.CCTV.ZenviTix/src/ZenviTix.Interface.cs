@@ -266,15 +266,15 @@ namespace JaldeMex.CCTV.ZenviTix
 			lock ( m_jobs )
 				jobs = m_jobs.Values.ToArray();
 
-			double sec1 = 0.0;
+			double totalHours = 0.0;
 			foreach ( ZenviTixJob job in jobs )
 			{
 				if(job.JobSpec.IsLoopedJob)
-					sec1 += job.JobSpec.Schedule.LoopDuration;
+					totalHours += job.JobSpec.Schedule.LoopDuration;
 				else
-					sec1 += DEFAULT_LOOP_TIME_HRS;
+					totalHours += DEFAULT_LOOP_TIME_HRS;
 			}
-			return sec1;
+			return totalHours;
 		}
 
 		/// <summary>

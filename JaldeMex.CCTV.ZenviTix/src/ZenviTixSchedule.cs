@@ -190,15 +190,15 @@ namespace JaldeMex.CCTV.ZenviTix
 				var offset=GetOffsetFromStartOfWeek(startTime);
 				// This is the start of the week (Monday 00:00) that contains startTime. Every
 				// period is laid out from this point.
-				var uPast=startTime-offset;
+				var weekStartUtc=startTime-offset;
 				foreach(var period in m_periods)
 				{
 					period.CheckIsValid();
 					string msg;
 					var start=HoursToSeconds(period.StartHourUtc);
 					var end=start+HoursToSeconds(period.DurationHours);
-					var dtStart=uPast.AddSeconds(start);
-					var dtEnd=uPast.AddSeconds(end);
+					var dtStart=weekStartUtc.AddSeconds(start);
+					var dtEnd=weekStartUtc.AddSeconds(end);
 					// Each period, placed in that week, must fall inside StartUtc..EndUtc, or the
 					// whole schedule is rejected.
 					if(dtStart<m_startUtc||dtEnd>m_endUtc)
