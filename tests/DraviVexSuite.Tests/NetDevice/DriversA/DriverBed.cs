@@ -22,7 +22,7 @@ namespace DraviVexSuite.Tests.NetDevice
 			Device.Event += (sender, args) => Events.Add(args.Event);
 		}
 
-		/// <summary>The complex device record for a driver GUID; astrParams are name, value pairs.</summary>
+		/// <summary>The complex device record for a driver GUID; aParams are name, value pairs.</summary>
 		public static RCDevice Record(string strGuid, string strAddress, params object[] aParams)
 		{
 			RCDevice dev = new RCDevice("Test" + Guid.NewGuid().ToString("N"), RCDevConst.Types.ComplexDevice, null,
