@@ -55,7 +55,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				}
 				return (nLen, null);
 			}))
-			using (DevKitB kit = new DevKitB(TypeID, dvr.Address))
+			using (DeviceKit kit = new DeviceKit(TypeID, dvr.Address))
 			{
 				string strTrig = kit.Enable(typeof(IRCTriggerService), 2);
 				string strOther = kit.Enable(typeof(IRCTriggerService), 1);

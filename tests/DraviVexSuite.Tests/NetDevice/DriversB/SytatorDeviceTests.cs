@@ -23,7 +23,7 @@ namespace DraviVexSuite.Tests.NetDevice
 			using (FakeHttpCamera cam = new FakeHttpCamera())
 			{
 				cam.AddText("/nvc-cgi/admin/param.cgi", "brand=test");
-				using (DevKitB kit = new DevKitB(UdpNvcTypeID, "127.0.0.1:" + cam.Port,
+				using (DeviceKit kit = new DeviceKit(UdpNvcTypeID, "127.0.0.1:" + cam.Port,
 					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP")))
 				{
 					string strTrig = kit.Enable(typeof(IRCTriggerService), 0);
@@ -45,7 +45,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		/// The event port is the device's own: another run on this machine may hold it too and take
 		/// a notice, so the notice is sent again until the event arrives (bounded).
 		/// </summary>
-		private static RCEvent SendUntilRaised(DevKitB kit, string strNotice, string strEventType, string strResource)
+		private static RCEvent SendUntilRaised(DeviceKit kit, string strNotice, string strEventType, string strResource)
 		{
 			byte[] abNotice = Encoding.ASCII.GetBytes(strNotice);
 			RCEvent evt = null;
@@ -65,7 +65,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		{
 			using (FakeHttpCamera cam = new FakeHttpCamera())
 			{
-				using (DevKitB kit = new DevKitB("3F765D4A726E4b728EDBC362DB881F5F", "127.0.0.1:" + cam.Port,
+				using (DeviceKit kit = new DeviceKit("3F765D4A726E4b728EDBC362DB881F5F", "127.0.0.1:" + cam.Port,
 					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP"),
 					new RCParam("PelviVel.Devices.Param.Codec.String", "H264")))
 				{

@@ -92,7 +92,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				}
 				return (nLen, abReply);
 			}))
-			using (DevKitB kit = new DevKitB(TypeID, dvr.Address,
+			using (DeviceKit kit = new DeviceKit(TypeID, dvr.Address,
 				new RCParam("PelviVel.Devices.Param.Username.String", "admin"),
 				new RCParam("PelviVel.Devices.Param.Password.String", "pw")))
 			{

@@ -25,8 +25,8 @@ namespace DraviVexSuite.Tests.NetDevice
 			try
 			{
 				string strAddr = "127.0.0.1:" + ((IPEndPoint)bms.LocalEndpoint).Port;
-				DevKitB kit = new DevKitB(TypeID, strAddr,
-					new RCParam("PelviVel.Devices.Param.LocalPort.Integer", DevKitB.FreePort()),
+				DeviceKit kit = new DeviceKit(TypeID, strAddr,
+					new RCParam("PelviVel.Devices.Param.LocalPort.Integer", DeviceKit.FreePort()),
 					new RCParam("PelviVel.Devices.Param.Username.String", "op"),
 					new RCParam("PelviVel.Devices.Param.Password.String", "pw"));
 				Assert.True(bms.Server.Poll(20000000, SelectMode.SelectRead));

@@ -122,7 +122,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				cam.Replies["/cgi-bin/dido/getdi.cgi"] = "di0=1";
 				cam.Replies["/cgi-bin/dido/getdo.cgi"] = "do0=1";
 				cam.Replies["/cgi-bin/dido/setdo.cgi"] = "OK";
-				using (DevKitB kit = new DevKitB(TypeID, cam.Address,
+				using (DeviceKit kit = new DeviceKit(TypeID, cam.Address,
 					new RCParam("PelviVel.Devices.Param.Username.String", "root"),
 					new RCParam("PelviVel.Devices.Param.Password.String", "pw")))
 				{

@@ -14,7 +14,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		[Fact]
 		public void Valvitro_AnsweringPing_IsConnected_WithItsMjpegSource()
 		{
-			using (DevKitB kit = new DevKitB("E8311D543D284f4aAB22B4365D658C4F", "127.0.0.1"))
+			using (DeviceKit kit = new DeviceKit("E8311D543D284f4aAB22B4365D658C4F", "127.0.0.1"))
 			{
 				List<RCDevice> devs = new List<RCDevice>();
 				kit.Device.GetDeviceStructure(devs);
@@ -28,7 +28,7 @@ namespace DraviVexSuite.Tests.NetDevice
 		[Fact]
 		public void Raldetor_H264Multicast_HasItsH264SourceAndTwoTriggers()
 		{
-			using (DevKitB kit = new DevKitB("23FE06CDC8E3424895559F808C9DA80A", "127.0.0.1",
+			using (DeviceKit kit = new DeviceKit("23FE06CDC8E3424895559F808C9DA80A", "127.0.0.1",
 				new RCParam("PelviVel.Devices.Param.Transport.String", "Multicast"),
 				new RCParam("PelviVel.Devices.Param.Codec.String", "H264")))
 			{

@@ -69,7 +69,7 @@ namespace DraviVexSuite.Tests.NetDevice
 				}
 				return (nLen, null);
 			}))
-			using (DevKitB kit = new DevKitB(Dev04TypeID, dvr.Address,
+			using (DeviceKit kit = new DeviceKit(Dev04TypeID, dvr.Address,
 				new RCParam("PelviVel.Devices.Param.Username.String", "admin"),
 				new RCParam("PelviVel.Devices.Param.Password.String", "pw")))
 			{

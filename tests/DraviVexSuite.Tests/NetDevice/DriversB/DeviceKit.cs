@@ -11,12 +11,12 @@ namespace DraviVexSuite.Tests.NetDevice
 	/// Creates drivers through RCNetDevMgr as JaldeMex.CCTV.Server RCDeviceManager does, and collects the events
 	/// they raise. Dispose unregisters (and so disposes) the device.
 	/// </summary>
-	internal sealed class DevKitB : IDisposable
+	internal sealed class DeviceKit : IDisposable
 	{
 		private readonly List<RCEvent> m_events = new List<RCEvent>();
 		public readonly IRCNetDevice Device;
 
-		public DevKitB(string strTypeID, string strAddress, params RCParam[] aParams)
+		public DeviceKit(string strTypeID, string strAddress, params RCParam[] aParams)
 		{
 			RCDevice dev = new RCDevice(RCObject.GetNewID(), "PelviVel.Devices.Type.ComplexDevice", null,
 				"Test/Unit", "Test unit", null, null);
