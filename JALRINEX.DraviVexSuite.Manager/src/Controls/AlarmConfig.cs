@@ -224,12 +224,12 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
 
         private void OnDeleteClicked(object sender, EventArgs e)
         {
-            RCDevice die = m_alarmList.SelectedDevices[0];
-            if (die != null)
+            RCDevice dev = m_alarmList.SelectedDevices[0];
+            if (dev != null)
                 if (MessageBox.Show(this.ParentForm, JALRINEX.DraviVexSuite.Manager.Properties.Resources.AlarmConfigMsgConfirmDeleteAlarm, JALRINEX.DraviVexSuite.Manager.Properties.Resources.AlarmConfigCaptionDeleteAlarm, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                 {
                     // The editor is cleared at once; removal finishes in the background.
-                    m_alarmList.DeviceClient.BeginRemoveDevices(new string[] { die.DeviceID }, OnDeviceRemoved, null);
+                    m_alarmList.DeviceClient.BeginRemoveDevices(new string[] { dev.DeviceID }, OnDeviceRemoved, null);
                     m_logicTree.Nodes.Clear();
                     m_txtLocation.Clear();
                     m_txtName.Clear();
@@ -678,23 +678,23 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
             }
             else if (log is RCLogicScheduleElement)
             {
-                RCLogicScheduleElement sived = log as RCLogicScheduleElement;
+                RCLogicScheduleElement scheduleElement = log as RCLogicScheduleElement;
                 node.Name = m_dictInputNames[RCLogicType.SCHEDULE];
                 node.ImageIndex = node.SelectedImageIndex = (int)LogicIcon.SCHEDULE;
                 node.Text = JALRINEX.DraviVexSuite.Manager.Properties.Resources.AlarmConfigSchedule;
-                node.Tag = sived.Schedule ;
+                node.Tag = scheduleElement.Schedule ;
             }
             else // if log is RCLogicElement 
             {
-                RCLogicElement leled = log as RCLogicElement;
-                node.Name = MakeTreeDeviceKey(leled.DeviceID, leled.Event );
-                RCDevice dev = m_alarmList.DeviceClient.GetDeviceInfo(leled.DeviceID);
+                RCLogicElement element = log as RCLogicElement;
+                node.Name = MakeTreeDeviceKey(element.DeviceID, element.Event );
+                RCDevice dev = m_alarmList.DeviceClient.GetDeviceInfo(element.DeviceID);
                 // This placeholder is used when the referenced device is no longer known to the
                 // client.
                 string strName = "Deleted/Deleted";
                 if (dev != null)
                     strName = dev.FullName;
-                node.Text = MakeTreeSourceName(leled.Event, strName);
+                node.Text = MakeTreeSourceName(element.Event, strName);
                 node.ImageIndex = node.SelectedImageIndex = (int)LogicIcon.FLASH;
             }
             return node;
