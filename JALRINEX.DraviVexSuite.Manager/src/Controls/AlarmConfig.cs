@@ -730,8 +730,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 // and null is returned in place of a child.
                 if (node.Tag is RCSchedule)
                 {
-                    RCLogicScheduleElement rlse = new RCLogicScheduleElement(node.Tag as RCSchedule);
-                    return rlse;
+                    return new RCLogicScheduleElement(node.Tag as RCSchedule);
                 }
                 RCLog.ERROR("AlarmConfig", "RCLogicType.SCHEDULE tree item has no RCShedule");
                 return null;
