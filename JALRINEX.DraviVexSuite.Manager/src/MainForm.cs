@@ -482,16 +482,16 @@ namespace JALRINEX.DraviVexSuite.Manager {
                     break;
 
                 case View.Map:
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Map", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Map", m_layouts[(int)Layouts.OneUp]);
                     ShowTimeLine(true);
                     break;
 
                 case View.Config:
-                    m_viewCtrl.DockViewPortWithView(VPConfig, "PelviVel.Views.Type.Custom.Config", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPConfig, "PelviVel.Views.Type.Custom.Config", m_layouts[(int)Layouts.OneUp]);
                     ShowTimeLine(true);
                     break;
                 case View.Recordings:
-                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Custom.Recordings", m_layouts[0]);
+                    m_viewCtrl.DockViewPortWithView(VPSpot, "PelviVel.Views.Type.Custom.Recordings", m_layouts[(int)Layouts.OneUp]);
                     ShowTimeLine(false);
                     break;
             }
