@@ -29,7 +29,7 @@ namespace DraviVexSuite.Tests.WallServer
 	public sealed class WallFixture : IDisposable
 	{
 		private readonly AppDomain m_domain;
-		public readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "dvx061-" + Guid.NewGuid().ToString("N"));
+		public readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "videowall-" + Guid.NewGuid().ToString("N"));
 		public readonly WallHost Host;
 		public readonly IMPDSystem System;
 		public readonly CSWebServer Web;
@@ -334,7 +334,7 @@ namespace DraviVexSuite.Tests.WallServer
 
 	public class WallStoreTests : IDisposable
 	{
-		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "dvx061s-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "videowall-store-" + Guid.NewGuid().ToString("N"));
 
 		public void Dispose()
 		{
@@ -474,7 +474,7 @@ namespace DraviVexSuite.Tests.WallServer
 		[Fact]
 		public void Start_RefusedLicence_StopsAtLicenceForm()
 		{
-			string configDir = Path.Combine(Path.GetTempPath(), "dvx061l-" + Guid.NewGuid().ToString("N"));
+			string configDir = Path.Combine(Path.GetTempPath(), "videowall-start-" + Guid.NewGuid().ToString("N"));
 			AppDomain domain = AppDomain.CreateDomain("wall-start", null, new AppDomainSetup {
 				ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
 				ConfigurationFile = Path.Combine(WallFixture.OutDir(), "VideoWall.Server.exe.config") });
@@ -496,7 +496,7 @@ namespace DraviVexSuite.Tests.WallServer
 		[Fact]
 		public void Wall_WithoutTheClientLibraryLicence_HasNoTiles()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "dvx061w-" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(Path.GetTempPath(), "videowall-form-" + Guid.NewGuid().ToString("N"));
 			try
 			{
 				using (MPDSystem mpd = new MPDSystem(dir))
