@@ -402,10 +402,10 @@ namespace Galvoza.SDKs.NMRecordSDK
                 NmrRecSet.RecsRow rec = m_recs.Recs.AddRecsRow(id, file, DateTime.Now, 
                     DateTime.MinValue, DateTime.MaxValue, false, false, sourceTarget);
 
-				// The opening note is Information and Persistent, so later start-time resets never
+				// The opening note is START and PERSIST, so later start-time resets never
 				// remove it.
 				m_recs.MetaData.AddMetaDataRow(rec, rec.CreationTime, 
-                    NMRClientLib.ConvertMFlags(NmrMetaFlags.START | NmrMetaFlags.Persistent), meta);
+                    NMRClientLib.ConvertMFlags(NmrMetaFlags.START | NmrMetaFlags.PERSIST), meta);
 
                 if (extData != null)
                 {
@@ -591,8 +591,8 @@ namespace Galvoza.SDKs.NMRecordSDK
 				// sortable format.
 				string meta = "recVidLossMeta:" + rec.EndTime.ToString("u") + ":" + now.ToString("u");
 
-				AddMetaData(id, meta, NmrMetaFlags.OperationalEvent, now, false);
-				AddMetaData(id, "Recording session re-started", NmrMetaFlags.OperationalEvent, now, false);
+				AddMetaData(id, meta, NmrMetaFlags.RESTART, now, false);
+				AddMetaData(id, "Recording session re-started", NmrMetaFlags.RESTART, now, false);
 	
 				// Setting EndTime to MaxValue puts the recording back into the unfinished state.
 				rec.EndTime = DateTime.MaxValue;
@@ -620,14 +620,14 @@ namespace Galvoza.SDKs.NMRecordSDK
 				{
 					if (!rec.HasFinished)
 					{
-						flags |= NmrMetaFlags.LiveEvent;
-						flags &= ~NmrMetaFlags.AdminEvent;
+						flags |= NmrMetaFlags.ACTIVE;
+						flags &= ~NmrMetaFlags.INACTIVE;
 					}
 					else
 					{
-						flags |= NmrMetaFlags.AdminEvent;
-						flags &= ~NmrMetaFlags.LiveEvent;
-                        flags |= NmrMetaFlags.Persistent;
+						flags |= NmrMetaFlags.INACTIVE;
+						flags &= ~NmrMetaFlags.ACTIVE;
+                        flags |= NmrMetaFlags.PERSIST;
 					}
 				}
 
@@ -691,7 +691,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				if (fIncludeMeta) 
 				{
-					AddRecAndMeta(retVal, recid, DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.All);
+					AddRecAndMeta(retVal, recid, DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.ALL);
 				}
 				else 
 				{
@@ -708,7 +708,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			using (SyncRoot.Enter())
 			{
 				CheckDisposed();
-				retVal = (this as IRecDbInternal).GetSessionMetaData(recid, DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.All);
+				retVal = (this as IRecDbInternal).GetSessionMetaData(recid, DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.ALL);
 			}
 			return retVal;
 		}
@@ -720,7 +720,7 @@ namespace Galvoza.SDKs.NMRecordSDK
             NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 
             if (persistent)
-                flags |= NmrMetaFlags.Persistent;
+                flags |= NmrMetaFlags.PERSIST;
 
             (this as IRecDbInternal).AddMetaData(recid, metaData, flags);
 
@@ -742,7 +742,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 		NmrRecSet INmrDatabase.GetAllSessions()
 		{
-			return (this as IRecDbInternal).GetSessionsByState(true, true, null, null, null, NmrMetaFlags.All);
+			return (this as IRecDbInternal).GetSessionsByState(true, true, null, null, null, NmrMetaFlags.ALL);
 		
 		}
 

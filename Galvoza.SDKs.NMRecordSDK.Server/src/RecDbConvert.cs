@@ -84,14 +84,14 @@ namespace Galvoza.SDKs.NMRecordSDK
 			if (((long)flags & -1L) == -1L)
 				return meta;
 
-			if ((flags&NmrMetaFlags.FlagPersistFlt) == NmrMetaFlags.FlagPersistFlt)
+			if ((flags&NmrMetaFlags.PERSIST) == NmrMetaFlags.PERSIST)
 			{
 				meta.SearchOnPersist = true;
 				meta.Persist = true;
 			}
 			
-			bool active =(flags&NmrMetaFlags.FlagActiveFlt) == NmrMetaFlags.FlagActiveFlt;
-			bool inactive =(flags&NmrMetaFlags.FlagInactiveFlt) == NmrMetaFlags.FlagInactiveFlt;
+			bool active =(flags&NmrMetaFlags.ACTIVE) == NmrMetaFlags.ACTIVE;
+			bool inactive =(flags&NmrMetaFlags.INACTIVE) == NmrMetaFlags.INACTIVE;
 			// Both active and inactive set, or neither, means the active state is not filtered,
 			// since either way every event matches.
 			if (active==inactive)
@@ -113,13 +113,13 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 			arr = new ArrayList();
 
-			if ((flags&NmrMetaFlags.FlagStartFlt) == NmrMetaFlags.FlagStartFlt)
+			if ((flags&NmrMetaFlags.START) == NmrMetaFlags.START)
 				arr.Add("internal:start");
 
-			if ((flags&NmrMetaFlags.FlagEndFlt) == NmrMetaFlags.FlagEndFlt)
+			if ((flags&NmrMetaFlags.END) == NmrMetaFlags.END)
 				arr.Add("internal:end");
 
-			if ((flags&NmrMetaFlags.FlagRestartIntFlt) == NmrMetaFlags.FlagRestartIntFlt)
+			if ((flags&NmrMetaFlags.RESTART) == NmrMetaFlags.RESTART)
 				arr.Add("internal:restart");
 
 			if (arr.Count > 0)
@@ -130,13 +130,13 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 			arr = new ArrayList();
 
-			if ((flags&NmrMetaFlags.FlagDbFlt) == NmrMetaFlags.FlagDbFlt)
+			if ((flags&NmrMetaFlags.FROM_DATABASE) == NmrMetaFlags.FROM_DATABASE)
 				arr.Add("internal:db");
 
-			if ((flags&NmrMetaFlags.FlagPlayerFlt) == NmrMetaFlags.FlagPlayerFlt)
+			if ((flags&NmrMetaFlags.FROM_PLAYER) == NmrMetaFlags.FROM_PLAYER)
 				arr.Add("internal:player");
 
-			if ((flags&NmrMetaFlags.FlagRecorderFlt) == NmrMetaFlags.FlagRecorderFlt)
+			if ((flags&NmrMetaFlags.FROM_RECORDER) == NmrMetaFlags.FROM_RECORDER)
 				arr.Add("internal:recorder");
 
 			if (arr.Count > 0)
@@ -153,26 +153,26 @@ namespace Galvoza.SDKs.NMRecordSDK
 			out string category,
 			out string author)
 		{
-			persist = ((flags&NmrMetaFlags.FlagPersistFlt)  == NmrMetaFlags.FlagPersistFlt);
+			persist = ((flags&NmrMetaFlags.PERSIST)  == NmrMetaFlags.PERSIST);
 
 			// Only one category is stored. If several category flags are set, the first match in
 			// the order start, end, restart wins and the rest are dropped.
-			if ((flags&NmrMetaFlags.FlagStartFlt) == NmrMetaFlags.FlagStartFlt)
+			if ((flags&NmrMetaFlags.START) == NmrMetaFlags.START)
 				category = "internal:start";
-			else if ((flags&NmrMetaFlags.FlagEndFlt) == NmrMetaFlags.FlagEndFlt)
+			else if ((flags&NmrMetaFlags.END) == NmrMetaFlags.END)
 				category = "internal:end";
-			else if ((flags&NmrMetaFlags.FlagRestartIntFlt) == NmrMetaFlags.FlagRestartIntFlt)
+			else if ((flags&NmrMetaFlags.RESTART) == NmrMetaFlags.RESTART)
 				category = "internal:restart";
 			else
 				category = null;
 
 			// Only one author is stored, with the order db, player, recorder deciding when several
 			// author flags are set.
-			if ((flags&NmrMetaFlags.FlagDbFlt) == NmrMetaFlags.FlagDbFlt)
+			if ((flags&NmrMetaFlags.FROM_DATABASE) == NmrMetaFlags.FROM_DATABASE)
 				author = "internal:db";
-			else if ((flags&NmrMetaFlags.FlagPlayerFlt) == NmrMetaFlags.FlagPlayerFlt)
+			else if ((flags&NmrMetaFlags.FROM_PLAYER) == NmrMetaFlags.FROM_PLAYER)
 				author = "internal:player";
-			else if ((flags&NmrMetaFlags.FlagRecorderFlt) == NmrMetaFlags.FlagRecorderFlt)
+			else if ((flags&NmrMetaFlags.FROM_RECORDER) == NmrMetaFlags.FROM_RECORDER)
 				author = "internal:recorder";
 			else
 				author = null;
@@ -189,33 +189,33 @@ namespace Galvoza.SDKs.NMRecordSDK
 			NmrMetaFlags flags = 0;
 
 			if (persist)
-				flags |= NmrMetaFlags.FlagPersistFlt;
+				flags |= NmrMetaFlags.PERSIST;
 
 			// A category or author not among the internal names, or null, adds no flag, so that
 			// value is not represented in the flags.
 			switch (category)
 			{
 			case "internal:start":
-				flags |= NmrMetaFlags.FlagStartFlt;
+				flags |= NmrMetaFlags.START;
 				break;
 			case "internal:end":
-				flags |= NmrMetaFlags.FlagEndFlt;
+				flags |= NmrMetaFlags.END;
 				break;
 			case "internal:restart":
-				flags |= NmrMetaFlags.FlagRestartIntFlt;	
+				flags |= NmrMetaFlags.RESTART;	
 				break;
 			}
 			
 			switch (author)
 			{
 			case "internal:db":
-				flags |= NmrMetaFlags.FlagDbFlt;
+				flags |= NmrMetaFlags.FROM_DATABASE;
 				break;
 			case "internal:player":
-				flags |= NmrMetaFlags.FlagPlayerFlt;
+				flags |= NmrMetaFlags.FROM_PLAYER;
 				break;
 			case "internal:recorder":
-				flags |= NmrMetaFlags.FlagRecorderFlt;
+				flags |= NmrMetaFlags.FROM_RECORDER;
 				break;
 			}
 
@@ -228,11 +228,11 @@ namespace Galvoza.SDKs.NMRecordSDK
 				// Here, do not use !=, as it flags ranged will not match. 
 				// This filters does an AND filtering.
 			{
-				flags |= NmrMetaFlags.FlagActiveFlt;
+				flags |= NmrMetaFlags.ACTIVE;
 			}
 			else
 			{
-				flags |= NmrMetaFlags.FlagInactiveFlt;
+				flags |= NmrMetaFlags.INACTIVE;
 			}
 
 			return flags;

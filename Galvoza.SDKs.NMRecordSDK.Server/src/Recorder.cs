@@ -986,7 +986,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 
 			if (persistent)
-				flags |= NmrMetaFlags.Persistent;
+				flags |= NmrMetaFlags.PERSIST;
 
 			m_db.AddMetaData(recid, data, flags);
 		}
@@ -1347,7 +1347,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 					rinf.CreationTime.AddDays(-1), 
 					src.EndTime.AddDays(1), 
 					null,
-					NmrMetaFlags.Persistent);
+					NmrMetaFlags.PERSIST);
 
 
 				m_db.CompleteSegment(strID, src.StartTime, src.EndTime,

@@ -1277,8 +1277,8 @@ namespace Galvoza.SDKs.NMRecordSDK
                     // is cleared below, because it reads recs.EndUTC; on a row with a null EndUTC
                     // the typed accessor throws and the transaction is rolled back.
                     string metaString = "recVidLossMeta:" + recs.EndUTC.ToLocalTime().ToString("u") + ":" + currentTime.ToString("u");
-                    this.AddMetaData(id, metaString, NmrMetaFlags.DataGap, currentTime.ToUniversalTime(), false, sqlTrans);
-                    this.AddMetaData(id, "Recording session re-started", NmrMetaFlags.DataGap, currentTime.ToUniversalTime(), false, sqlTrans);
+                    this.AddMetaData(id, metaString, NmrMetaFlags.RESTART, currentTime.ToUniversalTime(), false, sqlTrans);
+                    this.AddMetaData(id, "Recording session re-started", NmrMetaFlags.RESTART, currentTime.ToUniversalTime(), false, sqlTrans);
 
                     // and update end time
                     recs.SetEndUTCNull();
@@ -1661,7 +1661,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 			// We may need to adjust the persistence flag if we have finished...
 			if( adjustFlags && recs.Finished )
-				flags |= NmrMetaFlags.Persist;
+				flags |= NmrMetaFlags.PERSIST;
 
 			// We try to convert the flags - which are lossy in both directions
 			bool persistent;
@@ -1787,7 +1787,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                                      System.DateTime.MinValue,
                                      System.DateTime.MaxValue,
                                      null,
-                                     NmrMetaFlags.All);
+                                     NmrMetaFlags.ALL);
         }
 		bool INmrDatabase.HasRecording(string id)
 		{
@@ -1808,7 +1808,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				if( fIncludeRecoredParams )
 					this.AddParamsToSet( returnSet, new Guid(recid ) );
 				if( fIncludeMeta )
-                    this.AddMetaDataToSet(returnSet, new Guid(recid), DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.All );	// All...
+                    this.AddMetaDataToSet(returnSet, new Guid(recid), DateTime.MinValue, DateTime.MaxValue, null, NmrMetaFlags.ALL );	// All...
 
 				// Convert and use the local tz
 				NmrRecSet recSet = RecDbConvert.ConvertRecSet(returnSet, System.TimeZone.CurrentTimeZone);
@@ -1835,7 +1835,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			// into place by the API are set to Active:
             NmrMetaFlags flags = NmrMetaFlags.ACTIVE;
 			if( persistent )
-				flags |= NmrMetaFlags.Persist;
+				flags |= NmrMetaFlags.PERSIST;
 
 			m_iThis.AddMetaData(recid, metaData, flags);
 		}
@@ -1868,7 +1868,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		NmrRecSet INmrDatabase.GetAllSessions()
 		{
 			return m_iThis.GetSessionsByState(true, true, null, null, null,
-									NmrMetaFlags.All);
+									NmrMetaFlags.ALL);
 		}
 
         NmrRecSet INmrDatabase.GetSessionsByState(bool active, bool inactive, string creatorID, string srcRgxStr, string metaRgx, NmrMetaFlags metaTypes)
