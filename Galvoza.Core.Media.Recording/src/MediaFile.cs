@@ -375,7 +375,7 @@ namespace Galvoza.Core.Media.Recording
                 // In this segmentation mode the samples share the base file, so the sample stream
                 // is the same object as the base stream and there is no separate URL. Close relies
                 // on that identity to avoid closing the stream twice.
-                if (this.m_SegmentationType == MediaSegmentationType.AV_SEGFILE_SEG)
+                if (this.m_SegmentationType == MediaSegmentationType.SELFREF)
                 {
                     this.m_sampleFile = this.m_BaseStream;
                     this.m_strCurrentSampleFileUrl = null;
@@ -491,7 +491,7 @@ namespace Galvoza.Core.Media.Recording
                             nStartSample = StartIdProperty.GetValue() - 1;
                             objTrack = new MediaTrack(this, ptrack, nStartSample, null, false);
                             
-                            if (m_ChunkUnits == MediaUnits.SAMPLE_COUNT)
+                            if (m_ChunkUnits == MediaUnits.SIZE_UNITNBR)
                             {
                                 objTrack.SamplesPerChunk = m_ChunkValue;
                             }
@@ -842,7 +842,7 @@ namespace Galvoza.Core.Media.Recording
 
                 track = new MediaTrack(this, ptrak, nSampleID, arrChunkBuffer, fImport);
 
-                if (m_ChunkUnits == MediaUnits.SAMPLE_COUNT)
+                if (m_ChunkUnits == MediaUnits.SIZE_UNITNBR)
                 {
                     track.SamplesPerChunk = m_ChunkValue;
                 }
@@ -858,7 +858,7 @@ namespace Galvoza.Core.Media.Recording
                 }
 
                 this.m_tracks.Add(track);
-                if (m_SegmentationType == MediaSegmentationType.AV_SEGFILE_SEG)
+                if (m_SegmentationType == MediaSegmentationType.SELFREF)
                 {
                     // Each track receives its own dref url entry that points at the current sample
                     // file. In this mode that URL is null after Open, which gives an empty url
@@ -1186,7 +1186,7 @@ namespace Galvoza.Core.Media.Recording
                 this.CacheProperties();
                 // In this mode an empty mdat is inserted as the first child of the root, ahead of
                 // the generated atoms. The segment limits are only kept for the other modes.
-                if (this.m_SegmentationType == MediaSegmentationType.AV_SEGFILE_SEG)
+                if (this.m_SegmentationType == MediaSegmentationType.SELFREF)
                 {
                     InsertChildAtom(this.m_RootAtom, "mdat", 0);
 
@@ -1235,7 +1235,7 @@ namespace Galvoza.Core.Media.Recording
                 this.m_RootAtom.CurrentMediaFile = this;
                 this.m_RootAtom.Generate();
                 this.CacheProperties();
-                if (this.m_SegmentationType == MediaSegmentationType.AV_SEGFILE_SEG)
+                if (this.m_SegmentationType == MediaSegmentationType.SELFREF)
                 {
                     InsertChildAtom(this.m_RootAtom, "mdat", 0);
                 }

@@ -1191,7 +1191,7 @@ namespace Galvoza.Core.Media.Recording
 
 			strFileName = CreateInMemoryMediaName(m_BaseStream.Name, (ulong) nFoffset);
 									
-			m_currentRecordFile.Create(m_BaseStream, (ulong) nFoffset, MediaSegmentationType.SEGT_TIME, 0, 0, 
+			m_currentRecordFile.Create(m_BaseStream, (ulong) nFoffset, MediaSegmentationType.EXTERNAL, 0, 0, 
 				0, 0, m_ChunkUnits, m_ChunkValue, strFileName);
 
             m_currentRecordFile.Timescale = Timescale;
@@ -1636,7 +1636,7 @@ namespace Galvoza.Core.Media.Recording
 			
 			string strFileName = CreateInMemoryMediaName(BaseStream.Name, (ulong) nFoffset);
 
-			mMediaFile.Create(BaseStream, (ulong) nFoffset, MediaSegmentationType.SEGT_TIME, 0, 0, 
+			mMediaFile.Create(BaseStream, (ulong) nFoffset, MediaSegmentationType.EXTERNAL, 0, 0, 
 				0, 0, m_ChunkUnits, m_ChunkValue, strFileName);
 
             mMediaFile.Timescale = Timescale;
@@ -2121,7 +2121,7 @@ namespace Galvoza.Core.Media.Recording
 
 			strFileName = CreateInMemoryMediaName(m_BaseStream.Name, (ulong) nFoffset);
 
-			m_currentRecordFile.Create(m_BaseStream, (ulong) nFoffset, MediaSegmentationType.SEGT_TIME, 0, 0, 
+			m_currentRecordFile.Create(m_BaseStream, (ulong) nFoffset, MediaSegmentationType.EXTERNAL, 0, 0, 
 				0, 0, m_ChunkUnits, m_ChunkValue, strFileName);
 
             m_currentRecordFile.Timescale = Timescale;

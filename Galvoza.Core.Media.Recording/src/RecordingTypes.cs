@@ -12,31 +12,26 @@ namespace Galvoza.Core.Media.Recording
 	public enum MediaPlayDir : uint
 	{
 		PLAY_FORWARD				= 0,
-		PLAY_BACKWARD				= 1,
-		Forward						= PLAY_FORWARD,
-		Reverse						= PLAY_BACKWARD
+		PLAY_BACKWARD				= 1
 	}
 
 	public enum MediaUnits : byte
 	{
 		SIZE_UNITNBR				= 0,
 		TIME_SECONDS				= 1,
-		SIZE_BYTES					= 2,
-		SAMPLE_COUNT				= SIZE_UNITNBR
+		SIZE_BYTES					= 2
 	}
 
 	public enum MediaSegmentationType : byte
 	{
-		SELFREF						= 0,
-		EXTERNAL					= 1,
 		/// <summary>
 		/// Samples sit in the file's own mdat.
 		/// </summary>
-		AV_SEGFILE_SEG				= SELFREF,
+		SELFREF						= 0,
 		/// <summary>
 		/// Samples go to separate segment files.
 		/// </summary>
-		SEGT_TIME					= EXTERNAL
+		EXTERNAL					= 1
 	}
 
 	/// <summary>

@@ -459,7 +459,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			try
 			{
 				m_nFileSampleId = m_mdiaFile.ReadSample(m_trackId, m_nCurrentPlaybackId, ref arrData, 0, 
-					m_nPlayMode == PlaybackMode.PLYBK_IFRAME_RWD ? MediaPlayDir.Reverse : MediaPlayDir.Forward, 
+					m_nPlayMode == PlaybackMode.PLYBK_IFRAME_RWD ? MediaPlayDir.PLAY_BACKWARD : MediaPlayDir.PLAY_FORWARD, 
 					out nDataLen, out nStartTime, out nDuration, out fSyncSample);
 
 				// ReadSample can return a different id when the requested one is not available.
@@ -1973,7 +1973,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 				{
 					try
 					{
-						nPlaybackId = m_mdiaFile.ReadSample(m_trackId, (uint)nPlaybackId, ref arrSampleData, 0, MediaPlayDir.Reverse, out nDataLen, out nStartTime, out nDuration, out fSyncSample);
+						nPlaybackId = m_mdiaFile.ReadSample(m_trackId, (uint)nPlaybackId, ref arrSampleData, 0, MediaPlayDir.PLAY_BACKWARD, out nDataLen, out nStartTime, out nDuration, out fSyncSample);
 					}
 					catch (ArgumentException) // Most likely reached the end
 					{

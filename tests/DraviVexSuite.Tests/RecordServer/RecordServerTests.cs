@@ -320,10 +320,10 @@ namespace DraviVexSuite.Tests.RecordServer
 				uint len;
 				ulong time, dur;
 				bool sync;
-				container.ReadSample(1, 1, ref ab, 0, MediaPlayDir.Forward, out len, out time, out dur, out sync);
+				container.ReadSample(1, 1, ref ab, 0, MediaPlayDir.PLAY_FORWARD, out len, out time, out dur, out sync);
 				Assert.True(sync);
 				Assert.Equal(10, BitConverter.ToInt32(ab, PktBlock.DataOffset));
-				container.ReadSample(1, count, ref ab, 0, MediaPlayDir.Forward, out len, out time, out dur, out sync);
+				container.ReadSample(1, count, ref ab, 0, MediaPlayDir.PLAY_FORWARD, out len, out time, out dur, out sync);
 				Assert.Equal(35, BitConverter.ToInt32(ab, PktBlock.DataOffset));
 				Assert.Equal(25 * FRAME_TICKS, time);
 			}

@@ -128,7 +128,7 @@ namespace DraviVexSuite.Tests.Recording
                 {
                     ulong start, dur;
                     bool fSync;
-                    int n = ReadFrameNumber(container, id, MediaPlayDir.Forward, out start, out dur, out fSync);
+                    int n = ReadFrameNumber(container, id, MediaPlayDir.PLAY_FORWARD, out start, out dur, out fSync);
                     Assert.Equal((int)id - 1, n);
                     Assert.Equal((ulong)n * FRAME_TICKS, start);
                     Assert.Equal(FRAME_TICKS, dur);
@@ -156,8 +156,8 @@ namespace DraviVexSuite.Tests.Recording
         private static string SyncWalk(MediaFileContainer container, uint first, uint last, MediaPlayDir dir)
         {
             string strKeys = "";
-            int step = dir == MediaPlayDir.Forward ? 1 : -1;
-            for (long id = dir == MediaPlayDir.Forward ? first : last; id >= first && id <= last; id += step)
+            int step = dir == MediaPlayDir.PLAY_FORWARD ? 1 : -1;
+            for (long id = dir == MediaPlayDir.PLAY_FORWARD ? first : last; id >= first && id <= last; id += step)
             {
                 ulong start, dur;
                 bool fSync;
@@ -185,8 +185,8 @@ namespace DraviVexSuite.Tests.Recording
             try
             {
                 Assert.Equal(60u, container.GetTrackNumberOfSamples(1));
-                Assert.Equal("0 5 10 15 20 25 30 35 40 45 50 55", SyncWalk(container, 1, 60, MediaPlayDir.Forward));
-                Assert.Equal("55 50 45 40 35 30 25 20 15 10 5 0", SyncWalk(container, 1, 60, MediaPlayDir.Reverse));
+                Assert.Equal("0 5 10 15 20 25 30 35 40 45 50 55", SyncWalk(container, 1, 60, MediaPlayDir.PLAY_FORWARD));
+                Assert.Equal("55 50 45 40 35 30 25 20 15 10 5 0", SyncWalk(container, 1, 60, MediaPlayDir.PLAY_BACKWARD));
 
                 // the second segment begins with frame 25
                 Assert.Equal(26u, container.GetSampleIdFromTime(1, 27 * FRAME_TICKS, true));
@@ -229,10 +229,10 @@ namespace DraviVexSuite.Tests.Recording
                 bool fSync;
                 uint first = container.GetSampleIdFromTime(1, 0, true);
                 Assert.Equal(26u, first);
-                Assert.Equal(25, ReadFrameNumber(container, first, MediaPlayDir.Forward, out start, out dur, out fSync));
+                Assert.Equal(25, ReadFrameNumber(container, first, MediaPlayDir.PLAY_FORWARD, out start, out dur, out fSync));
                 Assert.True(fSync);
                 Assert.Equal(0ul, start);
-                Assert.Equal(74, ReadFrameNumber(container, 75, MediaPlayDir.Forward, out start, out dur, out fSync));
+                Assert.Equal(74, ReadFrameNumber(container, 75, MediaPlayDir.PLAY_FORWARD, out start, out dur, out fSync));
                 Assert.Equal(49 * FRAME_TICKS, start);
             }
             finally
