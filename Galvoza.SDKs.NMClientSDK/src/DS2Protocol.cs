@@ -43,7 +43,7 @@ namespace Galvoza.SDKs.NMClientSDK
             // The last path hop must parse as an integer; Convert.ToInt32 throws on anything else,
             // so construction fails rather than addressing a wrong camera.
             m_nCameraNumber = Convert.ToInt32(path[path.HopCount - 1]);
-            // The path index counts from zero while the camera number sent in PTZ_CAMNO counts
+            // The path index counts from zero while the camera number sent in SELECT_CAMERA counts
             // from one, so index 0 addresses camera 1.
             m_nCameraNumber++;
         }
@@ -66,9 +66,9 @@ namespace Galvoza.SDKs.NMClientSDK
             if (DateTime.UtcNow.Subtract(m_lastCmdTime) > TimeSpan.FromSeconds(0.5))
             {
                 m_lastCmdTime = DateTime.UtcNow;
-                msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-                // Each packet starts with the camera number followed by a null operation.
-                msg.AddPTZOperation(DS2Command.PTZ_NULL);
+                msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+                // Each packet starts with the camera number followed by a null operation (STOP_ALL_MOTORS).
+                msg.AddPTZOperation(DS2Command.STOP_ALL_MOTORS);
 
                 // Are we stopping
 
@@ -76,7 +76,7 @@ namespace Galvoza.SDKs.NMClientSDK
                 {
                     // A stop sends a second null operation and no direction or speed, so the
                     // packet has the same shape as the throttled stop below.
-                    msg.AddPTZOperation(DS2Command.PTZ_NULL);
+                    msg.AddPTZOperation(DS2Command.STOP_ALL_MOTORS);
                 }
                 else
                 {
@@ -92,43 +92,43 @@ namespace Galvoza.SDKs.NMClientSDK
                         if (dirn > 0)
                         {
                             // Speed is sent zero-based, so the values 1-16 go out as 0-15.
-                            msg.AddPTZOperation(DS2Command.PTZ_UPSPEED, dirn - 1);
-                            msg.AddPTZOperation(DS2Command.PTZ_UP);
+                            msg.AddPTZOperation(DS2Command.TILT_SPEED, dirn - 1);
+                            msg.AddPTZOperation(DS2Command.TILT_UP_ONE);
                         }
                         else
                         {
-                            msg.AddPTZOperation(DS2Command.PTZ_UPSPEED, Math.Abs(dirn) - 1);
-                            msg.AddPTZOperation(DS2Command.PTZ_DN);
+                            msg.AddPTZOperation(DS2Command.TILT_SPEED, Math.Abs(dirn) - 1);
+                            msg.AddPTZOperation(DS2Command.TILT_DOWN_ONE);
                         }
                     }
 
                     // Do pan
                     if (pan != 0.0)
                     {
-                        // The same sign convention as tilt applies: a positive pan gives PTZ_LEFT
-                        // and a negative pan gives PTZ_RIGHT.
+                        // The same sign convention as tilt applies: a positive pan gives PAN_LEFT_ONE
+                        // and a negative pan gives PAN_RIGHT_ONE.
                         dirn = DegreesToDS2(pan);
 
                         // Convert sign to direction
 
                         if (dirn > 0)
                         {
-                            msg.AddPTZOperation(DS2Command.PTZ_PANSPEED, dirn - 1);
-                            msg.AddPTZOperation(DS2Command.PTZ_LEFT);
+                            msg.AddPTZOperation(DS2Command.PAN_SPEED, dirn - 1);
+                            msg.AddPTZOperation(DS2Command.PAN_LEFT_ONE);
                         }
                         else
                         {
-                            msg.AddPTZOperation(DS2Command.PTZ_PANSPEED, Math.Abs(dirn) - 1);
-                            msg.AddPTZOperation(DS2Command.PTZ_RIGHT);
+                            msg.AddPTZOperation(DS2Command.PAN_SPEED, Math.Abs(dirn) - 1);
+                            msg.AddPTZOperation(DS2Command.PAN_RIGHT_ONE);
                         }
                     }
 
                     // Do zoom
                     if (zoom != 0.0)
                     {
-                        // A positive zoom maps to WIDE and a negative zoom to TELE.
-                        if (zoom > 0.0) msg.AddPTZOperation(DS2Command.PTZ_WIDE);
-                        else msg.AddPTZOperation(DS2Command.PTZ_TELE);
+                        // A positive zoom maps to ZOOM_OUT (wide) and a negative zoom to ZOOM_IN (tele).
+                        if (zoom > 0.0) msg.AddPTZOperation(DS2Command.ZOOM_OUT);
+                        else msg.AddPTZOperation(DS2Command.ZOOM_IN);
                     }
                 }
 
@@ -139,9 +139,9 @@ namespace Galvoza.SDKs.NMClientSDK
             {
                 // A stop that falls inside the throttle window is still sent, so the camera is
                 // never left moving. It does not reset the throttle timestamp.
-                msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-                msg.AddPTZOperation(DS2Command.PTZ_NULL);
-                msg.AddPTZOperation(DS2Command.PTZ_NULL);
+                msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+                msg.AddPTZOperation(DS2Command.STOP_ALL_MOTORS);
+                msg.AddPTZOperation(DS2Command.STOP_ALL_MOTORS);
 
                 // Send message
                 SendPacket(msg);
@@ -168,8 +168,8 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_FOCUSNEAR);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.FOCUS_NEAR);
 
             // Send message
             SendPacket(msg);
@@ -185,8 +185,8 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_FOCUSFAR);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.FOCUS_FAR);
 
             // Send message
             SendPacket(msg);
@@ -203,8 +203,8 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_FOCUSSTOP);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.STOP_IRIS_AND_FOCUS);
 
             // Send message
             SendPacket(msg);
@@ -221,8 +221,8 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_IRISOPEN);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.IRIS_OPEN);
 
             // Send message
             SendPacket(msg);
@@ -239,8 +239,8 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_IRISCLOSE);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.IRIS_CLOSE);
 
             // Send message
             SendPacket(msg);
@@ -256,10 +256,10 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
             // IrisStop sends the focus-stop code, because DS2 uses one stop command for both iris
             // and focus.
-            msg.AddPTZOperation(DS2Command.PTZ_FOCUSSTOP);  // shared between IRIS and FOCUS
+            msg.AddPTZOperation(DS2Command.STOP_IRIS_AND_FOCUS);  // shared between IRIS and FOCUS
 
             // Send message
             SendPacket(msg);
@@ -293,10 +293,10 @@ namespace Galvoza.SDKs.NMClientSDK
 
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            // Defining a preset sends the number twice, once with SETPRESET and once with
-            // PRESETNO.
-            msg.AddPTZOperation(DS2Command.PTZ_SETPRESET, nIndex);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            // Defining a preset sends the number twice, once with STORE_PRESET and once with
+            // PTZ_PRESETNO.
+            msg.AddPTZOperation(DS2Command.STORE_PRESET, nIndex);
             msg.AddPTZOperation(DS2Command.PTZ_PRESETNO, nIndex);
 
             // Send message
@@ -318,8 +318,8 @@ namespace Galvoza.SDKs.NMClientSDK
 
             DS2Message msg = new DS2Message();
 
-            msg.AddPTZOperation(DS2Command.PTZ_CAMNO, m_nCameraNumber);
-            msg.AddPTZOperation(DS2Command.PTZ_RECALLPRESET, nIndex);
+            msg.AddPTZOperation(DS2Command.SELECT_CAMERA, m_nCameraNumber);
+            msg.AddPTZOperation(DS2Command.GOTO_PRESET_POSITION, nIndex);
 
             // Send message
             SendPacket(msg);

@@ -98,27 +98,9 @@ namespace Galvoza.SDKs.NMClientSDK {
 		CLEAR_PRESET = 0x17,
 
 		/// <summary>
-		/// DS2Protocol's spellings of the codes above. A null operation stops all motors, so a stop
-		/// is camera, null, null. PTZ_PRESETNO (the preset number sent again) has no code of its own
-		/// and is not in DS2Message's table, which skips it.
+		/// The preset number sent again after STORE_PRESET. It has no code of its own and is not in
+		/// DS2Message's table, which skips it.
 		/// </summary>
-		PTZ_CAMNO = SELECT_CAMERA,
-		PTZ_NULL = STOP_ALL_MOTORS,
-		PTZ_UP = TILT_UP_ONE,
-		PTZ_DN = TILT_DOWN_ONE,
-		PTZ_LEFT = PAN_LEFT_ONE,
-		PTZ_RIGHT = PAN_RIGHT_ONE,
-		PTZ_UPSPEED = TILT_SPEED,
-		PTZ_PANSPEED = PAN_SPEED,
-		PTZ_TELE = ZOOM_IN,
-		PTZ_WIDE = ZOOM_OUT,
-		PTZ_FOCUSNEAR = FOCUS_NEAR,
-		PTZ_FOCUSFAR = FOCUS_FAR,
-		PTZ_FOCUSSTOP = STOP_IRIS_AND_FOCUS,
-		PTZ_IRISOPEN = IRIS_OPEN,
-		PTZ_IRISCLOSE = IRIS_CLOSE,
-		PTZ_SETPRESET = STORE_PRESET,
-		PTZ_RECALLPRESET = GOTO_PRESET_POSITION,
 		PTZ_PRESETNO = 0xFF
 	}
 
