@@ -50,7 +50,7 @@ namespace Galvoza.SDKs.NMRecordSDK
             m_pfnFrameCallback = exportFrameCallback;
                      
 			// set default values ... this will be replaced by the setting on the device if specified
-			m_descOut = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_H263, 
+			m_descOut = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H263, 
 				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
 
 			foreach(DictionaryEntry entry in m_options)
@@ -388,7 +388,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 		protected override bool ImplCanHandle (MediaDescription desc)
 		{
 			// Currently only supports raw video 
-			if(desc.MajorType != MediaMajorType.Video)
+			if(desc.MajorType != MediaMajorType.MMT_VIDEO)
 				return false;
 
 			return true;

@@ -128,17 +128,17 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				switch (m_mediaDesc.MajorType)
 				{
-					case MediaMajorType.Video:
+					case MediaMajorType.MMT_VIDEO:
 						{
 							m_strMediaType = "video";
 							break;
 						}
-					case MediaMajorType.Audio:
+					case MediaMajorType.MMT_AUDIO:
 						{
 							m_strMediaType = "audio";
 							break;
 						}
-					case MediaMajorType.Data:
+					case MediaMajorType.MMT_DATA:
 						{
 							m_strMediaType = "data";
 							break;
@@ -997,7 +997,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 							int nLastIdx = m_arrPackets.Count - 1;
 							MediaPacket mdaPkt  = (MediaPacket)m_arrPackets[nLastIdx];
 							mdaPkt.Type |= PacketType.PKT_WATERMARKED;
-							mdaPkt.Type |= PacketType.Marker;
+							mdaPkt.Type |= PacketType.PKT_ENDOFFRAME;
 
 							mdaPkt.Watermark = pbWatermark.Data;
 						}
@@ -1025,24 +1025,24 @@ namespace Galvoza.SDKs.NMRecordSDK
 							MediaPacket dmpPkt = new MediaPacket(nisFrmInfo, pbFrame.Data, 0, (uint)pbFrame.DataLength, null);
 
 							if (fSyncSample)
-								dmpPkt.Type |= PacketType.SyncSample;
+								dmpPkt.Type |= PacketType.PKT_KEYFRAME;
 
 							if (m_fResync)
-								dmpPkt.Type |= PacketType.Resync;
+								dmpPkt.Type |= PacketType.PKT_RESYNC;
 
 							if (m_fIFrameWait)
-								dmpPkt.Type |= PacketType.SkipIFrame;
+								dmpPkt.Type |= PacketType.PKT_IFRAMEWAIT;
 
 							if (fFirst)
 							{
-								dmpPkt.Type |= PacketType.PayloadStart;
+								dmpPkt.Type |= PacketType.PKT_STARTOFFRAME;
 								fFirst = false;
 							}
 
 							// Is this an individual packet
 							if (eBlockType == PktBlock.Code.Frame)
 							{
-								dmpPkt.Type |= PacketType.EndOfSlice;
+								dmpPkt.Type |= PacketType.PKT_WHOLEFRAME;
 							}
 							else
 							{
@@ -1077,7 +1077,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						// Set the marker for the last packet so the RTP engine knows.
 						if (m_arrPackets.Count - 1 == i)
 						{
-							mdaPkt.Type |= PacketType.Marker;
+							mdaPkt.Type |= PacketType.PKT_ENDOFFRAME;
 						}
 
 						// For interlacing.
@@ -1145,17 +1145,17 @@ namespace Galvoza.SDKs.NMRecordSDK
 							MediaPacket dmpTpktPkt = new MediaPacket(nisPktInfo, arrData, offset + (uint)m_nHeaderLength, (wFlags - (uint)m_nHeaderLength), null);
 
 							if (fSyncSample)
-								dmpTpktPkt.Type |= PacketType.SyncSample;
+								dmpTpktPkt.Type |= PacketType.PKT_KEYFRAME;
 
 							if (m_fResync)
-								dmpTpktPkt.Type |= PacketType.Resync;
+								dmpTpktPkt.Type |= PacketType.PKT_RESYNC;
 
 							if (m_fIFrameWait)
-								dmpTpktPkt.Type |= PacketType.SkipIFrame;
+								dmpTpktPkt.Type |= PacketType.PKT_IFRAMEWAIT;
 
 							PacketType pktType = (PacketType)wNextFlags;
-							if ((pktType & PacketType.EndOfSlice) != 0)
-								dmpTpktPkt.Type |= PacketType.EndOfSlice;		// Need to reset the marker for the last packet
+							if ((pktType & PacketType.PKT_WHOLEFRAME) != 0)
+								dmpTpktPkt.Type |= PacketType.PKT_WHOLEFRAME;		// Need to reset the marker for the last packet
 
 							if (dmpTpktPkt.MediaParameters["mediastarttime"] == null)
 								dmpTpktPkt.AddMediaParameter("mediastarttime", new DateTime((long)m_mdiaFile.CreationTime));
@@ -1165,12 +1165,12 @@ namespace Galvoza.SDKs.NMRecordSDK
 							// The first chunk of the sample is the one at which no data has yet
 							// been consumed.
 							if ((dataLength) == nDataLen)
-								dmpTpktPkt.Type |= PacketType.PayloadStart;				// Need to reset the marker for the first packet
+								dmpTpktPkt.Type |= PacketType.PKT_STARTOFFRAME;				// Need to reset the marker for the first packet
 
 							// Mark the chunk that consumes the rest of the sample as the last one
 							// for the RTP engine.
 							if ((dataLength - wFlags) <= 0)
-								dmpTpktPkt.Type |= PacketType.Marker;					// Need to reset the marker for the last packet
+								dmpTpktPkt.Type |= PacketType.PKT_ENDOFFRAME;					// Need to reset the marker for the last packet
 
 							// Send the MediaPacket
 							try
@@ -1212,9 +1212,9 @@ namespace Galvoza.SDKs.NMRecordSDK
 					MediaPacket dmpPkt = new MediaPacket(nisPktInfo, arrData, 0, nDataLen);
 
 					if (fSyncSample)
-						dmpPkt.Type = PacketType.SyncSample | PacketType.PayloadStart;
+						dmpPkt.Type = PacketType.PKT_KEYFRAME | PacketType.PKT_STARTOFFRAME;
 					else
-						dmpPkt.Type |= PacketType.PayloadStart;
+						dmpPkt.Type |= PacketType.PKT_STARTOFFRAME;
 
 					m_mux.SendMediaToSinks(dmpPkt);
 					// Read the number back so any change the packet made to it carries into the
@@ -1261,7 +1261,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			// overwritten when a flags field is present.
 			if (arrData[nDataSize] == 255)
 			{
-				wFlags |= (uint)PacketType.EndOfSlice;
+				wFlags |= (uint)PacketType.PKT_WHOLEFRAME;
 			}
 
 			// The following values should actually maps to the packet block structure

@@ -1496,15 +1496,15 @@ namespace Galvoza.SDKs.NMRecordSDK
 
                 switch (fileFormat)
                 {
-                    case FileFormat.ASF:
+                    case FileFormat.FFMT_ASF:
                         strFileFormat = "asf";
                         break;
 
-                    case FileFormat.MP4:
+                    case FileFormat.FFMT_MP4:
                         strFileFormat = "mp4";
                         break;
 
-                    case FileFormat.AVI:
+                    case FileFormat.FFMT_AVI:
                         strFileFormat = "avi";
                         break;
 
@@ -1808,31 +1808,31 @@ namespace Galvoza.SDKs.NMRecordSDK
 
 				switch (fileFormat)
 				{
-                    case FileFormat.ASF:
+                    case FileFormat.FFMT_ASF:
 						strFileFormat = "asf";
 						break;
 
-					case FileFormat.JPEG:
+					case FileFormat.FFMT_JPEG:
 						strFileFormat = "jpeg";
 						break;
 
-					case FileFormat.MP4:
+					case FileFormat.FFMT_MP4:
 						strFileFormat = "mp4";
 						break;
 
-					case FileFormat.VCD:
+					case FileFormat.FFMT_VCD:
 						strFileFormat = "vcd";
 						break;
 
-					case FileFormat.SVCD:
+					case FileFormat.FFMT_SVCD:
 						strFileFormat = "svcd";
 						break;
 
-					case FileFormat.DVD:
+					case FileFormat.FFMT_DVD:
 						strFileFormat = "dvd";
 						break;
 
-					case FileFormat.MOV:
+					case FileFormat.FFMT_QTMOV:
 						strFileFormat = "mov";
 						break;
 
@@ -1840,7 +1840,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 						strFileFormat = "m4a";
 						break;
 
-					case FileFormat.AVI:
+					case FileFormat.FFMT_AVI:
 						strFileFormat = "avi";
 						break;
 

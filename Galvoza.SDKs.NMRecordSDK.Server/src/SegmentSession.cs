@@ -89,7 +89,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                 switch (m_mediaDesc.MinorType) 
                 {					
                     case MediaMinorType.Mpeg4Part10:	
-                    case MediaMinorType.JPEG:
+                    case MediaMinorType.MMT_VIDEO_JPEG:
                     case MediaMinorType.MMT_VIDEO_MJPEG:
                         break;
 
@@ -103,12 +103,12 @@ namespace Galvoza.SDKs.NMRecordSDK
                             "hikdecconfig", config);
                         break;
 
-                    case MediaMinorType.H264:
+                    case MediaMinorType.MMT_VIDEO_H264:
                         m_mediaDesc.AddFormatParameter(
                             "h264fmtp", config);
                         break;
 
-                    case MediaMinorType.Mpeg4:
+                    case MediaMinorType.MMT_VIDEO_MPEG4:
                     case MediaMinorType.MMT_AUDIO_AAC:
                         m_mediaDesc.AddFormatParameter(
                             "config", config);
@@ -504,7 +504,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         iOffset += watermark.BlockLength;
                         MediaPacket MP = pMediaPackets[pMediaPackets.Count - 1] as MediaPacket;
                         MP.Type |= PacketType.PKT_WATERMARKED;
-                        MP.Type |= PacketType.EndOfFrame;
+                        MP.Type |= PacketType.PKT_ENDOFFRAME;
                         MP.Watermark = watermark.Data;
                     }
                     else if (outCode == PktBlock.Code.InlineMetadata)
@@ -512,7 +512,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                         PktBlock inlineMeta = PktBlock.GetBlock(buffer, iOffset);
                         MediaPacket meta = new MediaPacket(startInfo,
                             inlineMeta.Data, 0, (uint)inlineMeta.DataLength);
-                        meta.Type = PacketType.MetaXml | PacketType.MarkerThisNTP | PacketType.FrameStart | PacketType.Idr | PacketType.EndOfFrame;
+                        meta.Type = PacketType.MetaXml | PacketType.MarkerThisNTP | PacketType.PKT_STARTOFFRAME | PacketType.PKT_KEYFRAME | PacketType.PKT_ENDOFFRAME;
                         pMediaPackets.Add(meta);
                         iOffset += inlineMeta.BlockLength;
                     }
@@ -526,11 +526,11 @@ namespace Galvoza.SDKs.NMRecordSDK
                             blockPayload.Data, 0,
                             (uint)blockPayload.DataLength, null);
                         if (keyFrame)
-                            pVideoPacket.Type |= PacketType.Idr;
+                            pVideoPacket.Type |= PacketType.PKT_KEYFRAME;
                         // Only the first payload block of a sample is marked as frame start.
                         if (fCompress == true)
                         {
-                            pVideoPacket.Type |= PacketType.FrameStart;
+                            pVideoPacket.Type |= PacketType.PKT_STARTOFFRAME;
                             fCompress = false;
                         }
                         if (outCode == PktBlock.Code.AudioPayload)
@@ -545,10 +545,10 @@ namespace Galvoza.SDKs.NMRecordSDK
                         // last sample it also marks end of media.
                         if (iOffset + blockPayload.BlockLength >= iTotalRemainingData)
                         {
-                            pVideoPacket.Type |= PacketType.EndOfFrame;
+                            pVideoPacket.Type |= PacketType.PKT_ENDOFFRAME;
                             if (IsLast)
                             {
-                                pVideoPacket.Type |= PacketType.EndOfMedia;
+                                pVideoPacket.Type |= PacketType.PKT_SEG_LAST;
                             }
                         }
                         pMediaPackets.Add(pVideoPacket);
@@ -604,7 +604,7 @@ namespace Galvoza.SDKs.NMRecordSDK
                             buffer, offset + this.m_headerLen,
                             nHeaderLength - this.m_headerLen, null);
                         if (keyFrame)
-                            pVideoPacket.Type |= PacketType.Idr;
+                            pVideoPacket.Type |= PacketType.PKT_KEYFRAME;
                         PacketType test = (PacketType)wFlags;
                         if ((test & PacketType.Audio) != 0)
                             pVideoPacket.Type |= PacketType.Audio;
@@ -616,16 +616,16 @@ namespace Galvoza.SDKs.NMRecordSDK
                         // sample.
                         if (iTotalRemainingData == dataLen)
                         {
-                            pVideoPacket.Type |= PacketType.FrameStart;
+                            pVideoPacket.Type |= PacketType.PKT_STARTOFFRAME;
                         }
                         // The packet that uses up the remaining data closes the frame, and on the
                         // last sample also the media.
                         if ((iTotalRemainingData - nHeaderLength) <= 0)
                         {
-                            pVideoPacket.Type |= PacketType.EndOfFrame;
+                            pVideoPacket.Type |= PacketType.PKT_ENDOFFRAME;
                             if (IsLast)
                             {
-                                pVideoPacket.Type |= PacketType.EndOfMedia;
+                                pVideoPacket.Type |= PacketType.PKT_SEG_LAST;
                             }
                         }
                         try
@@ -655,8 +655,8 @@ namespace Galvoza.SDKs.NMRecordSDK
                 MediaPacket pVideoPacket = new MediaPacket(Info,
                     buffer, 0, dataLen);
                 if (keyFrame)
-                    pVideoPacket.Type = PacketType.Idr;
-                pVideoPacket.Type |= PacketType.FrameStart;
+                    pVideoPacket.Type = PacketType.PKT_KEYFRAME;
+                pVideoPacket.Type |= PacketType.PKT_STARTOFFRAME;
 
                 m_sink.SendMedia(pVideoPacket);
                 this.m_nSeqSend = pVideoPacket.ProfileInformation.SequenceNumber;

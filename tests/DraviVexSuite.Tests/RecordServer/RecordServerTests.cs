@@ -342,7 +342,7 @@ namespace DraviVexSuite.Tests.RecordServer
 				NmrRecSet.RecsRow rec = rig.Database.GetSessionInfo(recid).Recs[0];
 
 				// csrec through /westwood, mp4 through /calder; each path is a folder of the user's choosing
-				foreach (FileFormat format in new[] { FileFormat.FFMT_CSREC, FileFormat.MP4 })
+				foreach (FileFormat format in new[] { FileFormat.FFMT_CSREC, FileFormat.FFMT_MP4 })
 				{
 					string file = Path.Combine(m_dir, "exports", "clip." + format);
 					Directory.CreateDirectory(Path.GetDirectoryName(file));
