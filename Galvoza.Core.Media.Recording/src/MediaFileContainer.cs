@@ -780,7 +780,7 @@ namespace Galvoza.Core.Media.Recording
 			{
 				// The track is registered in memory, in the cache, and in every tinf column. All
 				// columns must grow together to stay index-aligned.
-				TrackInformation trackInfo = new TrackInformation(timeScale, sampleDuration, MediaMajorType.MAJOR_TYPE_VIDEO, videoType, fIFrameOnly);
+				TrackInformation trackInfo = new TrackInformation(timeScale, sampleDuration, MediaMajorType.MMT_VIDEO, videoType, fIFrameOnly);
 
                 trackInfo.LastID = nStartSampleID;
 
@@ -857,7 +857,7 @@ namespace Galvoza.Core.Media.Recording
 			{
 				// This mirrors AddVideoTrack. The difference is that the meta atom is added before
 				// the track info is appended, which does not change the resulting layout.
-				TrackInformation trackInfo = new TrackInformation(timeScale, sampleDuration, MediaMajorType.MAJOR_TYPE_AUDIO, mediaType);
+				TrackInformation trackInfo = new TrackInformation(timeScale, sampleDuration, MediaMajorType.MMT_AUDIO, mediaType);
 
                 trackInfo.LastID = nStartSampleID;
 
@@ -1204,7 +1204,7 @@ namespace Galvoza.Core.Media.Recording
 								
 				switch(trInfo.MajorType)
 				{
-					case MediaMajorType.MAJOR_TYPE_VIDEO:
+					case MediaMajorType.MMT_VIDEO:
 						// Every chunk re-declares all tracks, starting from LastID so sample IDs
 						// run on across chunks. The record file assigns new IDs, which replace
 						// TrackID in m_arrTrakInfo.
@@ -1213,7 +1213,7 @@ namespace Galvoza.Core.Media.Recording
 					
 					break;
 
-					case MediaMajorType.MAJOR_TYPE_AUDIO:
+					case MediaMajorType.MMT_AUDIO:
 						nNewTrackId = m_currentRecordFile.AddAudioTrack(trInfo.Timescale, trInfo.SampleDuration, trInfo.MinorType, 
 							trInfo.LastID, trInfo.TrackChunkBuffer, m_strImportFileName != null);							
 					break;
@@ -1666,13 +1666,13 @@ namespace Galvoza.Core.Media.Recording
 
 				switch(trInfo.MajorType)
 				{
-					case MediaMajorType.MAJOR_TYPE_VIDEO:
+					case MediaMajorType.MMT_VIDEO:
 						nNewTrackId = mMediaFile.AddVideoTrack(trInfo.Timescale, trInfo.SampleDuration, trInfo.MinorType,
 							nLastSampleID, trInfo.TrackChunkBuffer, trInfo.IFrameOnly, m_strImportFileName != null);
 
 					break;
 
-					case MediaMajorType.MAJOR_TYPE_AUDIO:
+					case MediaMajorType.MMT_AUDIO:
 						nNewTrackId = mMediaFile.AddAudioTrack(trInfo.Timescale, trInfo.SampleDuration, trInfo.MinorType,
 							nLastSampleID, trInfo.TrackChunkBuffer, m_strImportFileName != null);
 						
@@ -2134,7 +2134,7 @@ namespace Galvoza.Core.Media.Recording
 
 				switch(trInfo.MajorType)
 				{
-					case MediaMajorType.MAJOR_TYPE_VIDEO:
+					case MediaMajorType.MMT_VIDEO:
 						// Tracks restart from LastID, as computed in RestartRecording, so sample
 						// IDs carry on from the previous run.
 						nNewTrackId = m_currentRecordFile.AddVideoTrack(trInfo.Timescale, trInfo.SampleDuration, trInfo.MinorType,
@@ -2142,7 +2142,7 @@ namespace Galvoza.Core.Media.Recording
 
 						break;
 
-					case MediaMajorType.MAJOR_TYPE_AUDIO:
+					case MediaMajorType.MMT_AUDIO:
 						nNewTrackId = m_currentRecordFile.AddAudioTrack(trInfo.Timescale, trInfo.SampleDuration, trInfo.MinorType,
 							trInfo.LastID, trInfo.TrackChunkBuffer, m_strImportFileName != null);
 						break;
@@ -2786,7 +2786,7 @@ namespace Galvoza.Core.Media.Recording
 
 					MediaDescription mediaDesc = new MediaDescription(GetTrackType(trackList.GetValue(Index)));
 
-					if (mediaDesc.MajorType == MediaMajorType.MAJOR_TYPE_AUDIO)
+					if (mediaDesc.MajorType == MediaMajorType.MMT_AUDIO)
 					{
 						// Audio
 						m_fIFrameOnly = true;
