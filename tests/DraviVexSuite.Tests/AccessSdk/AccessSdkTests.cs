@@ -52,7 +52,7 @@ namespace DraviVexSuite.Tests.AccessSdk
 			Assert.False(NMAccessLib.IsInitialised);
 			// Every format but RAW is written by a file-export sink the router hands out.
 			Assert.Throws<LicenseException>(() => new ExportClient("refused.mp4", FileFormat.FFMT_MP4,
-				SignalFormat.AUTO, DateTime.Now, TimeSpan.FromMinutes(1), null, null));
+				SignalFormat.SIGFMT_NOT_USED, DateTime.Now, TimeSpan.FromMinutes(1), null, null));
 		}
 
 		/// <summary>
@@ -61,7 +61,7 @@ namespace DraviVexSuite.Tests.AccessSdk
 		/// </summary>
 		private static (ExportClient exp, TestSource src, IMediaSink file) RawExport(string file, DateTime start, TimeSpan duration)
 		{
-			ExportClient exp = new ExportClient(file, FileFormat.FFMT_RAW, SignalFormat.AUTO, start, duration, null, null);
+			ExportClient exp = new ExportClient(file, FileFormat.FFMT_RAW, SignalFormat.SIGFMT_NOT_USED, start, duration, null, null);
 			TestSource src = new TestSource(H264);
 			src.AttachMediaSink(Field<IMediaSink>(exp, "m_client"));
 			IMediaSink sink = Field<IMediaSink>(exp, "m_fileSink");

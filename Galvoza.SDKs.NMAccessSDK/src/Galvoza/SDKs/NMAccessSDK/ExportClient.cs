@@ -176,10 +176,10 @@ namespace Galvoza.SDKs.NMAccessSDK
 			bool fUseInternalSink=false;
 			switch( m_nFormat ) 
 			{
-				case FileFormat.ASF:
+				case FileFormat.FFMT_ASF:
 					strSinkName="asf";
 					break;
-				case FileFormat.JPEG:
+				case FileFormat.FFMT_JPEG:
 					strSinkName="jpeg";
 					break;
 				case FileFormat.FFMT_MP4:
