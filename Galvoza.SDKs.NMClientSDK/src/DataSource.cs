@@ -17,7 +17,7 @@ namespace Galvoza.SDKs.NMClientSDK
 		/// <summary>
 		/// Constructs a local data source
 		/// </summary>
-		internal DataSource() : base("localDataSource/" + Interlocked.Increment(ref m_nDataSourceID) , new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_DATA_SERIAL, MediaFamilyType.MFT_UNKNOWN, ProfileType.None))
+		internal DataSource() : base("localDataSource/" + Interlocked.Increment(ref m_nDataSourceID) , new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_DATA_SERIAL, MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE))
 		{
 			//initialise parameters
 			RxTimeout = Timeout.Infinite; // Set default receive timout to infinite, data is not time variant

@@ -28,9 +28,9 @@ namespace Galvoza.SDKs.NMClientSDK
         private object m_decLock = new object();
         private IntPtr m_hWnd = IntPtr.Zero;
         
-        private MediaMinorType m_medMinor = MediaMinorType.None;
+        private MediaMinorType m_medMinor = MediaMinorType.MMT_UNKNOWN;
         private MediaFamilyType m_medFam = MediaFamilyType.MFT_UNKNOWN;
-        private ProfileType m_pktProfile = ProfileType.None;
+        private ProfileType m_pktProfile = ProfileType.PFL_NONE;
         private Bitmap m_bmpOSD = null;
         private Image m_imgOSD = null;
         private Rectangle m_zoomRectangle = new Rectangle(0, 0, 0, 0);
@@ -504,7 +504,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
         Boolean IMediaSink.CanHandle(MediaDescription desc)
         {
-            return ((desc.MajorType == MediaMajorType.Video) || (desc.MajorType == MediaMajorType.VideoFragment));
+            return (desc.MajorType == MediaMajorType.MMT_VIDEO);
         }
 
         IMediaSource IMediaSink.Source
@@ -651,7 +651,7 @@ namespace Galvoza.SDKs.NMClientSDK
         {
             lock (m_decLock)
             {
-                if (src.Description != null && src.Description.MajorType != MediaMajorType.Video && src.Description.MajorType != MediaMajorType.VideoFragment)
+                if (src.Description != null && src.Description.MajorType != MediaMajorType.MMT_VIDEO)
                 {
                     throw new ArgumentException("Cannot attach non-video data");
                 }
@@ -667,7 +667,7 @@ namespace Galvoza.SDKs.NMClientSDK
 
                 if ( m_mediaSource.Description != null )
                 {
-                    if (m_mediaSource.Description.MinorType == MediaMinorType.None)
+                    if (m_mediaSource.Description.MinorType == MediaMinorType.MMT_UNKNOWN)
                     {
                         // Don't know profile information here, we create the profile when the media data is being delivered
                         m_fCreateOnMedia = true;
@@ -874,7 +874,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     ThreadPool.QueueUserWorkItem(new WaitCallback(this.AsyncKillDecoder), m_decHandle);
 
                     m_decHandle = -1;
-                    m_medMinor  = MediaMinorType.None;
+                    m_medMinor  = MediaMinorType.MMT_UNKNOWN;
                     m_medFam    = MediaFamilyType.MFT_UNKNOWN;
                     m_fCreateOnMedia = false;
 
@@ -905,13 +905,13 @@ namespace Galvoza.SDKs.NMClientSDK
                     return true;
                 }
                  
-                if (medDes.MajorType != MediaMajorType.Video && medDes.MajorType != MediaMajorType.VideoFragment)
+                if (medDes.MajorType != MediaMajorType.MMT_VIDEO)
                 {
                     LOG.WARN("Cannot process non-video data");
                     return false;
                 }
 
-                if (medDes.MinorType == MediaMinorType.None)
+                if (medDes.MinorType == MediaMinorType.MMT_UNKNOWN)
                 {
                     LOG.WARN("VideoControl::CreateDecoder - Invalid or unkown media minor type specified !\n");                    
                     return false;
@@ -1067,7 +1067,7 @@ namespace Galvoza.SDKs.NMClientSDK
                         // dropped for lacking the Resync flag still ends the key-frame wait, and
                         // later packets are then filtered by the same resync check in the normal
                         // path.
-                        if ((mPacket.Type & PacketType.Key) != 0)
+                        if ((mPacket.Type & PacketType.PKT_KEYFRAME) != 0)
                         {
                             this.m_fWaitForIFrame = false;
                             this.m_nFrameSkipCount = 0;
@@ -1233,8 +1233,8 @@ namespace Galvoza.SDKs.NMClientSDK
         }
 
         /// <summary>
-        /// Packets are ignored after Dispose. Packets whose major type is not Video are dropped
-        /// here, even though registration also accepts VideoFragment.
+        /// Packets are ignored after Dispose. Packets whose major type is not MMT_VIDEO are dropped
+        /// here.
         /// </summary>
         void IMediaSink.SendMedia(MediaPacket mp)
         {
@@ -1246,7 +1246,7 @@ namespace Galvoza.SDKs.NMClientSDK
                     return;
                 }
 
-                if (mp.ProfileInformation.Description.MajorType != MediaMajorType.Video)
+                if (mp.ProfileInformation.Description.MajorType != MediaMajorType.MMT_VIDEO)
                 {
                     return;
                 }
