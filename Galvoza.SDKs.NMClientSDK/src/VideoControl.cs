@@ -1233,14 +1233,14 @@ namespace Galvoza.SDKs.NMClientSDK
         }
 
         /// <summary>
-        /// Packets are ignored after Dispose. Packets whose major type is not MMT_VIDEO are dropped
-        /// here.
+        /// Packets are ignored after Dispose. Packets marked PKT_DATALOSS and packets whose major
+        /// type is not MMT_VIDEO are dropped here.
         /// </summary>
         void IMediaSink.SendMedia(MediaPacket mp)
         {
             if (!this.m_disposed)
             {
-                if (0 != ((int)mp.Type & 0x2000))
+                if (0 != (mp.Type & PacketType.PKT_DATALOSS))
                 {
                     // Don't care for now                    
                     return;
