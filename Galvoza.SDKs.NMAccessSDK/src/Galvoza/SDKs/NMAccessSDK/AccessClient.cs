@@ -194,8 +194,8 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				// Speed changes require both the AdjustTime and AdjustSpeed capability flags,
-				// while reading speed needs only AdjustSpeed.
+				// Speed changes require both CAN_SET_SPEED and CAN_GET_SPEED (MedSrcCaps.Speed),
+				// while reading speed needs only CAN_GET_SPEED.
 				return (GetCtrl(MedSrcCaps.Speed) != null);
 			}
 		}
@@ -212,7 +212,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.AdjustSpeed);
+				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_GET_SPEED);
 				if (ctrl == null)
 					return IsConnected ? 1 : 0;
 				return ctrl.MinSpeed;
@@ -223,7 +223,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.AdjustSpeed);
+				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_GET_SPEED);
 				if (ctrl == null)
 					return IsConnected ? 1 : 0;
 				return ctrl.MaxSpeed;
@@ -284,7 +284,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 		{
 			get
 			{
-				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.AdjustSpeed);
+				IMediaSourceControl ctrl = GetCtrl(MedSrcCaps.CAN_GET_SPEED);
 				if (ctrl == null)
 					return IsConnected ? 1 : 0;
 				return ctrl.Speed;
