@@ -96,7 +96,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			m_sinkName = sinkName;
 
 			if (m_keyFramePeriod > 0)
-				m_kfTimer = new Timer(new TimerCallback(OnKfTimer), null, m_keyFramePeriod, -1);
+				m_kfTimer = new Timer(new TimerCallback(OnKfTimer), null, m_keyFramePeriod, Timeout.Infinite);
 		}
 
 		#endregion
@@ -400,7 +400,7 @@ namespace Galvoza.SDKs.NMRecordSDK
 			{
 				if (m_keyFramePeriod > 0 && !m_disposed && m_kfTimer != null)
 				{
-					m_kfTimer.Change(m_keyFramePeriod, -1);
+					m_kfTimer.Change(m_keyFramePeriod, Timeout.Infinite);
 				}
 			}
 
