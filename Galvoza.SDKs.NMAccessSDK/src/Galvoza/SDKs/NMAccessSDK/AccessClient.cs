@@ -467,7 +467,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				{
 					// Restart it
 					if (m_rxPollTimer != null)
-						m_rxPollTimer.Change(m_rxTimeout, -1);
+						m_rxPollTimer.Change(m_rxTimeout, System.Threading.Timeout.Infinite);
 				}
 			}
 		}
@@ -486,7 +486,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				if (m_rxPollTimer == null)
 				{
 					if (m_rxTimeout != -1)
-						m_rxPollTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnRxPoll), null, m_rxTimeout, -1);
+						m_rxPollTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnRxPoll), null, m_rxTimeout, System.Threading.Timeout.Infinite);
 				}
 				else if (m_rxTimeout == -1)
 				{
@@ -498,7 +498,7 @@ namespace Galvoza.SDKs.NMAccessSDK
 				}
 				else
 				{
-					m_rxPollTimer.Change(m_rxTimeout, -1);
+					m_rxPollTimer.Change(m_rxTimeout, System.Threading.Timeout.Infinite);
 				}
 			}
 		}
