@@ -20,7 +20,7 @@ namespace Galvoza.Calder
 			// Live sources read from UDP; the file constructor swaps in a file receiver and marks
 			// the statistics context as FILE.
 			m_conn               = new UdpConn(localAddr, "cald:", remAddr);
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.LIVE;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK;
 
 			m_conn.ReceiveComplete    += new EventHandler( OnReceiveComplete );
 			

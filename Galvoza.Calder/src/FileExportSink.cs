@@ -258,7 +258,7 @@ namespace Galvoza.Calder
                     try
                     {
                         // Add Codec Specific Params First
-                        if(m_descIn.MajorType!=MediaMajorType.Audio)
+                        if(m_descIn.MajorType!=MediaMajorType.MMT_AUDIO)
                         {
                             sessionParms.AddEncodeParam("FrameRate",System.BitConverter.GetBytes(m_nFrameRate),4);
                             // When neither a quality nor a bitrate was given, quality defaults to
@@ -287,11 +287,11 @@ namespace Galvoza.Calder
                         // Add Media Specific Descriptor Information
                         sessionParms.AddMediaSpecificDecodeParams(m_descIn,m_descIn.FormatParameters);
                         // H264 input gets a larger decode buffer of 10240000 bytes.
-                        if(m_descIn.MinorType==MediaMinorType.H264)
+                        if(m_descIn.MinorType==MediaMinorType.MMT_VIDEO_H264)
                         {
                             sessionParms.AddDecodeParam("DecodeBufferLen",System.BitConverter.GetBytes(FileExportSink.HIK_EXPORT_BUF_LEN),4);
                         }
-                        if(m_descIn.MajorType==MediaMajorType.MuxStream)
+                        if(m_descIn.MajorType==MediaMajorType.MMT_MULTIPLEXED)
                         {
                             // MULTI_CLIP modes create no file here. The handle stays -1, and the
                             // check below then throws.
@@ -316,12 +316,12 @@ namespace Galvoza.Calder
                                     for(int csc=0;csc<mContainer.Sources.Count;csc++)
                                     {
                                         IMediaSource mSource=mContainer[csc];
-                                        if(mSource.Description.MajorType==MediaMajorType.Audio)
+                                        if(mSource.Description.MajorType==MediaMajorType.MMT_AUDIO)
                                         {
                                             nAudioID=System.Convert.ToInt32(mContainer.SourceNames[csc],10);
                                             audioDesc=mSource.Description;
                                         }
-                                        else if(mSource.Description.MajorType==MediaMajorType.Video)
+                                        else if(mSource.Description.MajorType==MediaMajorType.MMT_VIDEO)
                                         {
                                             nVideoID=System.Convert.ToInt32(mContainer.SourceNames[csc],10);
                                             videoDesc=mSource.Description;
@@ -464,7 +464,7 @@ namespace Galvoza.Calder
 				decodeParms.AddMediaDecodeParams(mPacket.ProfileInformation.Description.FormatParameters);
 				decodeParms.AddMediaDecodeParams(mPacket.MediaParameters);				
 				// Decode Data
-				if(m_descIn.MajorType==MediaMajorType.MuxStream)
+				if(m_descIn.MajorType==MediaMajorType.MMT_MULTIPLEXED)
 				{
 					IMediaContainer	mContainer=((IMediaSink)this).Source as IMediaContainer;
 					string			strID=mPacket.MediaParameters["streamid"] as string;

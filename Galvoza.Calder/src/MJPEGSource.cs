@@ -29,7 +29,7 @@ namespace Galvoza.Calder
 		/// than "yes" makes the stream plain (progressive) MJPEG.
 		/// </summary>
 		public MJPEGSource(string name, string filePath, ArrayList configInfo, ISourceTable srcTable)
-			: base(name, new MediaDescription(MediaMajorType.Video, GetMinorType(configInfo), MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED), filePath)
+			: base(name, new MediaDescription(MediaMajorType.MMT_VIDEO, GetMinorType(configInfo), MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE), filePath)
 		{
 			if(srcTable == null)
 			{

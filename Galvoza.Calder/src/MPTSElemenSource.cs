@@ -111,25 +111,25 @@ namespace Galvoza.Calder
                     {
                         m_nCurTimestamp = (ulong)m_nPacketDTS;
                         m_nLastFrameType = nFrameType;
-                        nType |= PacketType.FIRST_PICT_PKT;
+                        nType |= PacketType.PKT_STARTOFFRAME;
                     }
 
                     switch (m_nLastFrameType)
                     {
-                        case PictureCodingType.INTRA:
-                            nType |= PacketType.KEY_FRAME;
+                        case PictureCodingType.PCT_INTRA:
+                            nType |= PacketType.PKT_KEYFRAME;
                             break;
 
-                        case PictureCodingType.PREDICTIVE:
-                            nType |= PacketType.NON_KEY_FRAME;
+                        case PictureCodingType.PCT_PREDICTIVE:
+                            nType |= PacketType.PKT_PFRAME;
                             break;
 
-                        case PictureCodingType.BIDIRECTIONAL:
-                            nType |= PacketType.NON_REFERENCE_FRAME;
+                        case PictureCodingType.PCT_BIDIRECTIONALY_PREDICTIVE:
+                            nType |= PacketType.PKT_BFRAME;
                             break;
 
                         default:
-                            nType |= PacketType.KEY_FRAME;
+                            nType |= PacketType.PKT_KEYFRAME;
                             break;
                     }
                     MediaPacket mp = new MediaPacket(new SrcProfInfo(Description, m_nCurTimestamp, 0, 0),
@@ -251,26 +251,26 @@ namespace Galvoza.Calder
             {
                 m_nCurTimestamp = (ulong)m_nPacketDTS;
                 m_nLastFrameType = nFrameType;
-                nType |= PacketType.FIRST_PICT_PKT;
+                nType |= PacketType.PKT_STARTOFFRAME;
             }
 
             switch (m_nLastFrameType)
             {
-                case PictureCodingType.INTRA:
-                    nType |= PacketType.KEY_FRAME;
+                case PictureCodingType.PCT_INTRA:
+                    nType |= PacketType.PKT_KEYFRAME;
                     break;
 
-                case PictureCodingType.PREDICTIVE:
-                    nType |= PacketType.NON_KEY_FRAME;
+                case PictureCodingType.PCT_PREDICTIVE:
+                    nType |= PacketType.PKT_PFRAME;
                     break;
 
-                case PictureCodingType.BIDIRECTIONAL:
-                    nType |= PacketType.NON_REFERENCE_FRAME;
+                case PictureCodingType.PCT_BIDIRECTIONALY_PREDICTIVE:
+                    nType |= PacketType.PKT_BFRAME;
                     break;
 
                 // An unknown or not-yet-seen coding type is tagged as a key frame.
                 default:
-                    nType |= PacketType.KEY_FRAME;
+                    nType |= PacketType.PKT_KEYFRAME;
                     break;
             }
             MediaPacket mp = new MediaPacket(new SrcProfInfo(Description, m_nCurTimestamp, 0, 0),

@@ -28,7 +28,7 @@ namespace Galvoza.Calder
 		/// source, which is passed in as refCounter.
 		/// </summary>
 		internal MPTSProgSource(string name, ushort mapPID, ISourceTable srcTable, bool fFileSource, IRefCounter refCounter)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.MMT_MULTI_MPEG_TS_PROG, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED))
+			: base(name, new MediaDescription(MediaMajorType.MMT_MULTIPLEXED, MediaMinorType.MMT_MULTI_MPEG_TS_PROG, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE))
 		{
 			if(srcTable == null || refCounter == null)
 			{
@@ -129,25 +129,25 @@ namespace Galvoza.Calder
 							switch(info.StreamType)
 							{
 								case STREAM_TYPE_MPEG1_AUDIO:
-									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_MPEG1, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_MPEG1, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG2_AUDIO:
-									desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_AAC, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_AAC, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG1_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG1_ES, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG1_ES, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG2_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG2_ES, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG2_ES, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG4_VIDEO:
-									desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG4, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED);
+									desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 							}
 							if(desc != null)
 							{
 								// Create Source
-								string strName = string.Format("{0}/{1}/source/{2}", base.SourceName, (desc.MajorType == MediaMajorType.Audio ? "audio": "video"), info.StreamPID);
+								string strName = string.Format("{0}/{1}/source/{2}", base.SourceName, (desc.MajorType == MediaMajorType.MMT_AUDIO ? "audio": "video"), info.StreamPID);
 								lock(this.SyncRoot)
 								{
 									MPTSElemenSource tsSrc = new MPTSElemenSource(strName, desc, info.StreamPID, m_fFileConn, m_srcTable, m_refCounter);

@@ -29,7 +29,7 @@ namespace Galvoza.Calder
 		/// <param name="remAddr">The remote address</param>
 		/// <param name="srcTable">Source table to register the sources</param>
 		public MPTSTransSource(string name, NetNode localAddr, NetNode remAddr, ISourceTable srcTable)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED), localAddr, remAddr)
+			: base(name, new MediaDescription(MediaMajorType.MMT_MULTIPLEXED, MediaMinorType.MMT_MULTI_MPEG_TS, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE), localAddr, remAddr)
 		{
 			if(srcTable == null)
 			{
@@ -47,7 +47,7 @@ namespace Galvoza.Calder
 		/// <param name="filePath">Path to the file having the transport stream</param>
 		/// <param name="srcTable">Source table to register the sources</param>
 		public MPTSTransSource(string name, string filePath, ISourceTable srcTable)
-			: base(name, new MediaDescription(MediaMajorType.MuxStream, MediaMinorType.Mpeg2TS, MediaFamilyType.MFT_CALDER, ProfileType.UNDEFINED), filePath)
+			: base(name, new MediaDescription(MediaMajorType.MMT_MULTIPLEXED, MediaMinorType.MMT_MULTI_MPEG_TS, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE), filePath)
 		{
 			if(srcTable == null)
 			{

@@ -31,7 +31,7 @@ namespace Galvoza.Calder
 		private bool    m_fInitialGOPComplete = false;
 		
 		public Rfc2250Mpeg2VidSrc(string name, NetNode localAddr, NetNode remAddr) 
-			: base(name, new MediaDescription(MediaMajorType.VIDEO, 
+			: base(name, new MediaDescription(MediaMajorType.MMT_VIDEO, 
 											  MediaMinorType.MMT_VIDEO_MPEG2, 
 											  MediaFamilyType.MFT_CALDER,
 											  ProfileType.PFL_RTP_AVP), 
@@ -213,7 +213,7 @@ namespace Galvoza.Calder
 				}
 				if(rtpHeader.IsEndOfFrame)
 				{
-					mediaPacket.Type |= PacketType.END;
+					mediaPacket.Type |= PacketType.PKT_ENDOFFRAME;
 				}
 
 				// Nothing is forwarded until one whole group has been timed, because until then

@@ -12,7 +12,7 @@ namespace Galvoza.Lorvalia
 	// BIO control class
 	internal sealed class HBBioControl : IDisposable, IMessageHandler
 	{
-		private static readonly Galvoza.Core.Media.MediaDescription sm_desc = new MediaDescription(MediaMajorType.CONTROL, MediaMinorType.BIO, MediaFamilyType.MFT_LORVALIA, ProfileType.NONE);
+		private static readonly Galvoza.Core.Media.MediaDescription sm_desc = new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_DATA_BIO, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE);
 		private static readonly RCP_MESS_TAG[] CONTROL_EVENTS = new RCP_MESS_TAG[] { RCP_MESS_TAG.TIMEOUT_WARNING, RCP_MESS_TAG.ST_INPUT_PIN, RCP_MESS_TAG.ST_OUTPUT_RELAY };
 		private static readonly int CONTROL_RECONNECT_TIME_MS = 2000;
 
@@ -342,7 +342,7 @@ namespace Galvoza.Lorvalia
 				data[2] = (byte)(output ? 1 : 0);
 
 				ulong ts = this.Get90KHzTimestamp();
-				MediaDescription mDesc = new MediaDescription(MediaMajorType.CONTROL, MediaMinorType.BIO, MediaFamilyType.MFT_LORVALIA, ProfileType.NONE);
+				MediaDescription mDesc = new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_DATA_BIO, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE);
 				SrcProfInfo info = new SrcProfInfo(mDesc, ts);
 
 				MediaPacket mPacket = new MediaPacket(info, data);
@@ -368,7 +368,7 @@ namespace Galvoza.Lorvalia
 			override protected bool ImplCanHandle(MediaDescription desc)
 			{
 				// Indicate that we can handle any BIO stream
-				if(desc.MajorType == MediaMajorType.CONTROL)
+				if(desc.MajorType == MediaMajorType.MMT_DATA)
 					return true;
 
 				return false;

@@ -145,7 +145,7 @@ namespace Galvoza.Lorvalia
 				rand = new Random(rand.Next());
 				m_nSeqSend = (ushort)(rand.Next() & 0xFFFF);
 				m_rtpHeader.Version = 2;
-				m_medDesc = new MediaDescription(MediaMajorType.MMT_UNKNOWN, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_LORVALIA, ProfileType.DEFAULT);
+				m_medDesc = new MediaDescription(MediaMajorType.MMT_UNKNOWN, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE);
 
 				IpConn conn = null;
 				// Now that we have a connection, create the data connection
@@ -360,7 +360,7 @@ namespace Galvoza.Lorvalia
 		protected override bool ImplCanHandle(MediaDescription desc)
 		{
 			// We only want to handle audio 
-			return (desc.MajorType == MediaMajorType.AUDIO && desc.MinorType == MediaMinorType.PCMU);
+			return (desc.MajorType == MediaMajorType.MMT_AUDIO && desc.MinorType == MediaMinorType.MMT_AUDIO_G711_ULAW);
 		}
 
 		protected override void ImplControlSink(MediaSnkCtrl ctrl, object data)
@@ -378,7 +378,7 @@ namespace Galvoza.Lorvalia
 			m_rtpHeader.TimeStamp = (uint)(mPacket.ProfileInformation.Timestamp & 0xFFFFFFFF);
 			switch (mPacket.ProfileInformation.Description.MinorType)
 			{
-				case MediaMinorType.PCMU:
+				case MediaMinorType.MMT_AUDIO_G711_ULAW:
 					m_rtpHeader.PayLoadType = 0;
 					break;
 				case MediaMinorType.MMT_AUDIO_G711_ALAW:

@@ -22,8 +22,8 @@ namespace Galvoza.Lorvalia
 		private sealed class LorvaliaPtzSource : BaseMedSrc
 		{
 			public LorvaliaPtzSource(string strName, LorvaliaPtzControl ctrl) : base(strName,
-						new MediaDescription(MediaMajorType.Metadata, MediaMinorType.MMT_UNKNOWN,
-											MediaFamilyType.MFT_LORVALIA, ProfileType.None))
+						new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN,
+											MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE))
 			{
 				m_control	= ctrl;
 
@@ -105,7 +105,7 @@ namespace Galvoza.Lorvalia
 
 			protected override bool ImplCanHandle(MediaDescription desc)
 			{
-				return desc.MajorType == MediaMajorType.Metadata;
+				return desc.MajorType == MediaMajorType.MMT_DATA;
 			}
 
 			protected override void ImplControlSink(MediaSnkCtrl ctrl, object data)

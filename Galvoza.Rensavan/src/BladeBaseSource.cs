@@ -149,7 +149,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.OpenStreamResult != KTVideoStreamStatus.STREAM_OPENED)
+				if (rsp.OpenStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 
 				m_nStreamID = rsp.StreamID;
@@ -204,7 +204,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.ControlStreamResult != KTVideoStreamStatus.STREAM_OK)
+				if (rsp.ControlStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 			}
 			catch

@@ -41,7 +41,7 @@ namespace Galvoza.Rensavan
 		protected bool m_fActive = true;
 
 		public BladeExportSource(string strSourceID, string strExportID, RensavanSession session, DateTime startTime, DateTime endTime, int nInputNumber, ISourceTable srcTable)
-			: base(strSourceID, new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_G711_ALAW, MediaFamilyType.MFT_RENSAVAN_RECORD)) //placeholder - not used
+			: base(strSourceID, new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ALAW, MediaFamilyType.MFT_RENSAVAN_RECORD)) //placeholder - not used
 		{
 			// An infinite init timeout and disabled factory clean-up keep the source alive until
 			// the block thread finishes or the last sink detaches.

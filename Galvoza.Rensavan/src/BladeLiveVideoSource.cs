@@ -17,7 +17,7 @@ namespace Galvoza.Rensavan
 		/// this source.
 		/// </summary>
 		public BladeLiveVideoSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.LiveMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
 		{		
 			#region control interface
 			// this source has a live base control interface, because it doesn't support extended functionality like hardware keyframe
@@ -36,7 +36,7 @@ namespace Galvoza.Rensavan
 		
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= KTVideoControlCommand.KT_STREAM_PLAY_FORWARD;
+			kTStreamControl.VideoControlCommand	= KTVideoControlCommand.PLAY_FORWARD;
 			kTStreamControl.StreamID			= m_nStreamID;
 			kTStreamControl.CommandData			= 0;			// not used for live video
 			kTStreamControl.StartTime			= null;			// not used for live video
@@ -50,7 +50,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.ControlStreamResult != KTVideoStreamStatus.STREAM_OK)
+				if (rsp.ControlStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 
 				// remember that we are open

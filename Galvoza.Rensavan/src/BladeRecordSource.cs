@@ -40,14 +40,14 @@ namespace Galvoza.Rensavan
 		private bool		m_fForward = true;
 		private DateTime	m_currentPosition = DateTime.MinValue;
 		private static MedSrcCaps sm_caps = (MedSrcCaps.Pause |
-			MedSrcCaps.PlayBackwards |
-			MedSrcCaps.PlayForwards |
+			MedSrcCaps.CAN_SET_POS_REL |
+			MedSrcCaps.CAN_START |
 			MedSrcCaps.Position |
 			MedSrcCaps.Seeking |
-			MedSrcCaps.Skip |
+			MedSrcCaps.CAN_SET_POS_REL |
 			MedSrcCaps.Speed |
-			MedSrcCaps.Stop |
-			MedSrcCaps.Running);
+			MedSrcCaps.CAN_STOP |
+			MedSrcCaps.CAN_START);
 		/// <summary>
 		/// True until the first packet with a real timestamp; that packet fixes the start time and
 		/// raises SET_UTC_STARTTIME once.
@@ -72,7 +72,7 @@ namespace Galvoza.Rensavan
 		/// marks an export, bounded by the end time.
 		/// </summary>
 		internal BladeRecordSource(string strSourceID, string strID, int nCameraNumber, NetNode remoteControlAddress, NetNode mediaDestination, ConnectionProtocol mediaProtocol, ISourceTable srcTable, DateTime startTime, DateTime endTime, bool fThrottled, RensavanSession session)
-			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
+			: base(strSourceID, strID, nCameraNumber, remoteControlAddress, mediaDestination, mediaProtocol, srcTable, session, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.RecordMPEGV | MediaFamilyType.RawMPEGV, ProfileType.PFL_NONE))
 		{
 			// if dateTime max, stream is open ended, else will bound throttling
 			if (DateTimeUtil.IsMaxDateTime(endTime))
@@ -107,7 +107,7 @@ namespace Galvoza.Rensavan
 		protected override KTStreamType GetStreamType()
 		{				
 			if (m_mediaProtocol == ConnectionProtocol.TCP)
-				return KTStreamType.KT_PLAYBACK_VIDEO_TCP;
+				return KTStreamType.CUSTOM_MP4PS_TCP_PLAYBACK;
 
 			return KTStreamType.CUSTOM_MP4PS_UDP_PLAYBACK;
 		}
@@ -134,7 +134,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.ControlStreamResult != KTVideoStreamStatus.STREAM_OK)
+				if (rsp.ControlStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 			}
 			catch
@@ -210,7 +210,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.ControlStreamResult != KTVideoStreamStatus.STREAM_OK)
+				if (rsp.ControlStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 			}
 			catch
@@ -242,7 +242,7 @@ namespace Galvoza.Rensavan
 
 			rdir.CameraNumber = m_nCameraNumber;				
 			rdir.StreamID = m_nStreamID;
-			rdir.StreamType = KTStreamType.KT_PLAYBACK_VIDEO_TCP;
+			rdir.StreamType = KTStreamType.CUSTOM_MP4PS_TCP_PLAYBACK;
 
 			try
 			{
@@ -253,7 +253,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.StreamSelectResult != KTVideoStreamStatus.STREAM_OPENED)
+				if (rsp.StreamSelectResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 			}
 			catch
@@ -280,7 +280,7 @@ namespace Galvoza.Rensavan
 			
 			KTVideoStreamControl kTStreamControl = new KTVideoStreamControl();
 
-			kTStreamControl.VideoControlCommand	= fForward ? KTVideoControlCommand.KT_STREAM_PLAY_FORWARD : KTVideoControlCommand.PLAY_BACKWARD;
+			kTStreamControl.VideoControlCommand	= fForward ? KTVideoControlCommand.PLAY_FORWARD : KTVideoControlCommand.PLAY_BACKWARD;
 			kTStreamControl.StreamID			= m_nStreamID;
 
 			// use one as the offset value, to play at normal forward speed, don't have a negative
@@ -310,7 +310,7 @@ namespace Galvoza.Rensavan
 				if (rsp == null)
 					return false;	
 
-				if (rsp.ControlStreamResult != KTVideoStreamStatus.STREAM_OK)
+				if (rsp.ControlStreamResult != KTVideoStreamStatus.SUCCESS)
 					return false;
 			}
 			catch
@@ -349,7 +349,7 @@ namespace Galvoza.Rensavan
 				if (((mPacket.Type & PacketType.PKT_WHOLEFRAME) == 0) && ((mPacket.Type & PacketType.PKT_STARTOFFRAME) == 0))
 					return;
 
-				if ((mPacket.Type & PacketType.Key) == 0)
+				if ((mPacket.Type & PacketType.PKT_KEYFRAME) == 0)
 					return;
 
 				m_fFrameResync = false;

@@ -161,14 +161,14 @@ namespace Galvoza.Rensavan
                 {
                     var rensavanSession = GetRensavanSession(remote.Address.ToString(), CONTROL);
 
-                    var connProto = ConnectionProtocol.Udp;
+                    var connProto = ConnectionProtocol.UDP;
                     switch (path[1].ToLower())
                     {
                         case "tcp":
                             connProto = ConnectionProtocol.TCP;
                             break;
                         case "udp":
-                            connProto = ConnectionProtocol.Udp;
+                            connProto = ConnectionProtocol.UDP;
                             break;
                     }
 

@@ -34,7 +34,7 @@ namespace Galvoza.Rensavan
             }
 
 			public RensavanPtzSource(string strName, RensavanPtzControl ctrl)
-				: base (strName, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
+				: base (strName, new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
 			{
 				m_control = ctrl;
 				RxTimeout = Timeout.Infinite;
@@ -95,7 +95,7 @@ namespace Galvoza.Rensavan
 
 			protected override bool ImplCanHandle(MediaDescription desc)
 			{
-				return (desc.MajorType == MediaMajorType.PTZ);
+				return (desc.MajorType == MediaMajorType.MMT_DATA);
 			}
 
 			protected override void ImplControlSink(MediaSnkCtrl ctrl, Object data)

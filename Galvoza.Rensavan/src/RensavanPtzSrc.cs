@@ -18,7 +18,7 @@ namespace Galvoza.Rensavan
 		protected ISourceTable m_srcTable;
 
         public RensavanPtzSrc(string strSourceID, string ptzID, RensavanSession session, ISourceTable srcTable) : 
-			base(strSourceID, new MediaDescription(MediaMajorType.PTZ, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
+			base(strSourceID, new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_RENSAVAN_RECORD))
 		{
             InitTimeout = Timeout.Infinite;
             RxTimeout = Timeout.Infinite;

@@ -69,10 +69,10 @@ namespace Galvoza.Rensavan
 			m_SrcSink = mediaSrc;
 			m_fRTPHeader = fRTP;
 			if (fVideo)
-				m_desc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG4, 
+				m_desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, 
 					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.PFL_NONE);
 			else
-				m_desc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_MPEG2, 
+				m_desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_MPEG2, 
 					fRTP?MediaFamilyType.MFT_RENSAVAN_LIVE:MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.PFL_NONE);
 
 			m_msgTransport = new MessageTransport(netConn, this);
@@ -388,13 +388,13 @@ namespace Galvoza.Rensavan
 						switch (pic_type)
 						{
 							case 0: // I frame
-								nPicType = PictureCodingType.IFrame;
+								nPicType = PictureCodingType.PCT_INTRA;
 								break;
 							case 1: // P-frame
-								nPicType = PictureCodingType.PFrame;
+								nPicType = PictureCodingType.PCT_PREDICTIVE;
 								break;
 							case 2: // B-frame
-								nPicType = PictureCodingType.BFrame;
+								nPicType = PictureCodingType.PCT_BIDIRECTIONALY_PREDICTIVE;
 								break;
 						}
 					} // End: if (nIndex >= 0) 
@@ -403,7 +403,7 @@ namespace Galvoza.Rensavan
 					// begins at a frame that can be decoded on its own.
 					if(m_fInitial)
 					{
-						if((nPicType!=PictureCodingType.IFrame))
+						if((nPicType!=PictureCodingType.PCT_INTRA))
 							return;
 						m_fInitial =false;
 					}
@@ -421,7 +421,7 @@ namespace Galvoza.Rensavan
 					}
 					
 					m_nLastFrameType = nPicType;
-					nPacketType |= PacketType.StartOfFrame;
+					nPacketType |= PacketType.PKT_STARTOFFRAME;
 
 					m_fIsStartOfFrame = false;            // Start of frame done
 				} 
@@ -430,17 +430,17 @@ namespace Galvoza.Rensavan
 				// unknown type is reported as an I-frame.
 				switch(m_nLastFrameType) 
 				{
-					case PictureCodingType.IFrame:
-						nPacketType |= PacketType.IFrame;
+					case PictureCodingType.PCT_INTRA:
+						nPacketType |= PacketType.PKT_KEYFRAME;
 						break;
-					case PictureCodingType.PFrame:
-						nPacketType |= PacketType.PFrame;
+					case PictureCodingType.PCT_PREDICTIVE:
+						nPacketType |= PacketType.PKT_PFRAME;
 						break;
-					case PictureCodingType.BFrame:
+					case PictureCodingType.PCT_BIDIRECTIONALY_PREDICTIVE:
 						nPacketType |= PacketType.PKT_BFRAME;
 						break;
 					default:
-						nPacketType |= PacketType.IFrame;
+						nPacketType |= PacketType.PKT_KEYFRAME;
 						break;
 				}
 
@@ -449,7 +449,7 @@ namespace Galvoza.Rensavan
 				if(pes.RTPHeader!=null && pes.RTPHeader.IsEndOfFrame)
 				{
 					m_fIsStartOfFrame = true;
-					nPacketType |= PacketType.EndOfFrame;
+					nPacketType |= PacketType.PKT_ENDOFFRAME;
 				}
 			}
 

@@ -25,7 +25,7 @@ namespace Galvoza.Taldazo
             nCameraNumber,
             strUsername,
             strPassword,
-            new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_TALDAZO_LIVE, ProfileType.None),
+            new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_TALDAZO_LIVE, ProfileType.PFL_NONE),
             10)
         {
         }
@@ -117,7 +117,7 @@ namespace Galvoza.Taldazo
 
             if (imgPkt.MCUCount == 0)
             {
-                mp.Type |= PacketType.Key;
+                mp.Type |= PacketType.PKT_KEYFRAME;
             }
 
             SendMediaToSinks(mp);

@@ -21,7 +21,7 @@ namespace Galvoza.Taldazo
         /// Capabilities reported by IsCapable and GetCapabilities. A requested set counts as
         /// supported only when every flag in it is in this mask.
         /// </summary>
-        static MedSrcCaps sm_caps = MedSrcCaps.CAN_START | MedSrcCaps.Stop | MedSrcCaps.Speed |
+        static MedSrcCaps sm_caps = MedSrcCaps.CAN_START | MedSrcCaps.CAN_STOP | MedSrcCaps.Speed |
                                     MedSrcCaps.CAN_SET_POS_REL | 
                                     MedSrcCaps.CAN_SET_POS_ABS | MedSrcCaps.CAN_GET_POS_ABS | 
                                     MedSrcCaps.CAN_GET_LENGTH | MedSrcCaps.Pause;
@@ -42,7 +42,7 @@ namespace Galvoza.Taldazo
             nCameraNumber,
             strUsername,
             strPassword,
-            new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_TALDAZO_RECORD, ProfileType.None),
+            new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_TALDAZO_RECORD, ProfileType.PFL_NONE),
             10)
         {
             m_startTimeUTC = startTimeUTC;
@@ -263,7 +263,7 @@ namespace Galvoza.Taldazo
             // A frame with no MCUs is marked as a key frame.
             if (imgPkt.MCUCount == 0)
             {
-                mp.Type |= PacketType.Key;
+                mp.Type |= PacketType.PKT_KEYFRAME;
             }
 
             // After a seek or a step, only the next frame carries ResyncTime, and the flag is then

@@ -36,9 +36,9 @@ namespace Galvoza.Velmevex
 			m_fVideo = fVideo;
 			m_SrcSink = mediaSession;
 			if (fVideo)
-				m_desc = new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_DIGIMASTER, MediaFamilyType.MFT_VELMEVEX, ProfileType.NONE);
+				m_desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_DIGIMASTER, MediaFamilyType.MFT_VELMEVEX, ProfileType.PFL_NONE);
 			else
-				m_desc = new MediaDescription(MediaMajorType.AUDIO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_VELMEVEX, ProfileType.NONE);
+				m_desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_VELMEVEX, ProfileType.PFL_NONE);
 
 			// The transport is enabled last, so callbacks never see a half-built stream.
 			m_msgTransport = new MessageTransport(netConn, this);
@@ -66,7 +66,7 @@ namespace Galvoza.Velmevex
 					switch (dbm.FrameType)
 					{
 						case DigimasterFrameType.FRAME_TYPE_IFRAME:
-							nType |= PacketType.KEYFRAME;
+							nType |= PacketType.PKT_KEYFRAME;
 							break;
 						case DigimasterFrameType.FRAME_TYPE_RIFRAME:
 							nType |= PacketType.PKT_KEYFRAME;

@@ -16,7 +16,7 @@ namespace Galvoza.Velmevex
    {
       
       public VelmevexBaseSource(string strSourceID, int nCameraNumber, NetNode remoteControlAddress, ISourceTable SrcTable, VelmevexSession session, string strUserName, string strPassword)
-         :base(strSourceID, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_DIGIMASTER, MediaFamilyType.MFT_VELMEVEX, ProfileType.NONE))
+         :base(strSourceID, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_DIGIMASTER, MediaFamilyType.MFT_VELMEVEX, ProfileType.PFL_NONE))
       {
          InitTimeout                      = Timeout.Infinite;
          CleanUp                          = false;

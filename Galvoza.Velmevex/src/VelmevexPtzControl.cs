@@ -85,7 +85,7 @@ namespace Galvoza.Velmevex
 			// combining zoom and pan only zooms.
 			if (pan == 0 && tilt == 0 && zoom == 0)
 			{
-				SendMessage(ILPTZCommand.PTZ_STOP_ALL, 0);
+				SendMessage(ILPTZCommand.PTZ_STOP, 0);
 			}
 			else if (zoom > 0)
 			{
@@ -105,11 +105,11 @@ namespace Galvoza.Velmevex
 						int nSpeed = DegreesToSpeed(pan);
 						if (nSpeed > 0)
 						{
-							SendMessage(ILPTZCommand.PTZ_PAN_RIGHT, nSpeed);
+							SendMessage(ILPTZCommand.PTZ_RIGHT, nSpeed);
 						}
 						else
 						{
-							SendMessage(ILPTZCommand.PTZ_PAN_LEFT, Math.Abs(nSpeed));
+							SendMessage(ILPTZCommand.PTZ_LEFT, Math.Abs(nSpeed));
 						}
 					}
 				}
@@ -122,11 +122,11 @@ namespace Galvoza.Velmevex
 						{
 							// A positive tilt is sent as tilt down, and a negative tilt as tilt
 							// up.
-							SendMessage(ILPTZCommand.PTZ_TILT_DOWN, nSpeed);
+							SendMessage(ILPTZCommand.PTZ_DOWN, nSpeed);
 						}
 						else
 						{
-							SendMessage(ILPTZCommand.PTZ_TILT_UP, Math.Abs(nSpeed));
+							SendMessage(ILPTZCommand.PTZ_UP, Math.Abs(nSpeed));
 						}
 					}
 				}
@@ -166,7 +166,7 @@ namespace Galvoza.Velmevex
 		object IrisStop(string control, object args)
 		{
 			// There is no separate iris stop, so the stop-all command is sent.
-			SendMessage(ILPTZCommand.PTZ_STOP_ALL, 0);
+			SendMessage(ILPTZCommand.PTZ_STOP, 0);
 			return null;
 		}
 
@@ -230,13 +230,13 @@ namespace Galvoza.Velmevex
 			// short step. Up maps to tilt down, and down to tilt up.
 			switch (command)
 			{
-				case "PTZ_MenuMoveUp": SendMessage(ILPTZCommand.PTZ_TILT_DOWN, 1); break;
-				case "PTZ_MenuMoveDown": SendMessage(ILPTZCommand.PTZ_TILT_UP, 1); break;
-				case "PTZ_MenuMoveLeft": SendMessage(ILPTZCommand.PTZ_PAN_LEFT, 1); break;
-				case "PTZ_MenuMoveRight": SendMessage(ILPTZCommand.PTZ_PAN_RIGHT, 1); break;
+				case "PTZ_MenuMoveUp": SendMessage(ILPTZCommand.PTZ_DOWN, 1); break;
+				case "PTZ_MenuMoveDown": SendMessage(ILPTZCommand.PTZ_UP, 1); break;
+				case "PTZ_MenuMoveLeft": SendMessage(ILPTZCommand.PTZ_LEFT, 1); break;
+				case "PTZ_MenuMoveRight": SendMessage(ILPTZCommand.PTZ_RIGHT, 1); break;
 				default: return null;
 			}
-			SendMessage(ILPTZCommand.PTZ_STOP_ALL, 1);
+			SendMessage(ILPTZCommand.PTZ_STOP, 1);
 			return null;
 		}
 

@@ -148,7 +148,7 @@ namespace Galvoza.Velmevex
             ILResponse msgReply = msgRspHandler.ResponseMessage as ILResponse;
             if (msgReply == null)
                throw new Exception("Velmevex CONNECT did not send a response");
-            if (msgReply.ErrorCode != ILMsgError.NO_ERROR)
+            if (msgReply.ErrorCode != ILMsgError.NOERROR)
                throw new Exception("Velmevex CONNECT failed : "+msgReply.ErrorCode.ToString());
             m_nControlKey     = ((msgReply as ILConnectionRequestReply).ConnectionKey);
             m_nProductVersion = ((msgReply as ILConnectionRequestReply).ProductVersion);
@@ -180,7 +180,7 @@ namespace Galvoza.Velmevex
             msgReply = msgRspHandler.ResponseMessage as ILResponse;
             if (msgReply == null)
                throw new Exception("Velmevex LOGIN did not send a response");
-            if (msgReply.ErrorCode != ILMsgError.NO_ERROR)
+            if (msgReply.ErrorCode != ILMsgError.NOERROR)
             {
                LOG.ERROR(new Exception("Velmevex LOGIN failed : "+msgReply.ErrorCode.ToString()));
                throw new Exception("Login Failed : "+msgReply.ErrorCode.ToString());
@@ -198,7 +198,7 @@ namespace Galvoza.Velmevex
                throw new Exception("Velmevex Get Time Zone did not send a response");
             // A time-zone error reply is tolerated. The offset then stays zero and recorder times
             // are used as PC times unchanged.
-            if (msgGetTimezoneReply.ErrorCode == ILMsgError.NO_ERROR)
+            if (msgGetTimezoneReply.ErrorCode == ILMsgError.NOERROR)
                SetTimezoneOffset(msgGetTimezoneReply.Timezone, msgGetTimezoneReply.DST);
 
             // The ping fires every 60 s. Every incoming message pushes it back, so pings go out
@@ -237,7 +237,7 @@ namespace Galvoza.Velmevex
          ILGetTimeLineRequestReply mult = msgRspHandler.ResponseMessage as  ILGetTimeLineRequestReply;
          if (mult == null)
             throw new Exception("Velmevex Get TimeLine did not send a response");
-         if (mult.ErrorCode == ILMsgError.NO_ERROR)
+         if (mult.ErrorCode == ILMsgError.NOERROR)
          {
             for(int i=0;i< mult.Count; i++)
             {
@@ -418,7 +418,7 @@ namespace Galvoza.Velmevex
                         m_dtWaitForTime = DateTime.MinValue;
                         return false;
                      }
-                     if(msgReply.ErrorCode != ILMsgError.NO_ERROR)
+                     if(msgReply.ErrorCode != ILMsgError.NOERROR)
                      {
                         LOG.ERROR(new Exception("Velmevex StartVideoStream failed ("+SessionType.ToString()+") :"+msgReply.ErrorCode.ToString()));
                         if(msgReply.ErrorCode == ILMsgError.BUSY)
@@ -566,7 +566,7 @@ namespace Galvoza.Velmevex
             m_PendingRequest = null; // clear pending request
 
             // create typed message for response we are waiting on
-            if (Msg.MessageError != ILMsgError.NO_ERROR || msgRspHandler.RequestMessage == null)
+            if (Msg.MessageError != ILMsgError.NOERROR || msgRspHandler.RequestMessage == null)
             {
                msgRspHandler.ResponseMessage = new ILResponse();
                (msgRspHandler.ResponseMessage as ILResponse).ErrorCode = Msg.MessageError;

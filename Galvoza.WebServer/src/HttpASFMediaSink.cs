@@ -18,10 +18,10 @@ namespace Galvoza.WebServer
 				:base(site, conn, cleanUp)
 		{
 			SetMediaDescription(
-				new MediaDescription(MediaMajorType.VIDEO,
+				new MediaDescription(MediaMajorType.MMT_VIDEO,
 										MediaMinorType.ASF,
 										MediaFamilyType.MFT_STANDARD,
-										ProfileType.NONE));
+										ProfileType.PFL_NONE));
 		}
 		
 		protected override void ImplSendMedia(MediaPacket mPacket)

@@ -17,10 +17,10 @@ namespace Galvoza.WebServer
 				: base(site, conn, cleanUp)
 		{
 			SetMediaDescription(
-				new MediaDescription(MediaMajorType.VIDEO,
-										MediaMinorType.MJPEG,
+				new MediaDescription(MediaMajorType.MMT_VIDEO,
+										MediaMinorType.MMT_VIDEO_MJPEG,
 										MediaFamilyType.MFT_STANDARD,
-										ProfileType.NONE));
+										ProfileType.PFL_NONE));
 		}
 
 		protected override void ImplSendMedia(MediaPacket mPacket)

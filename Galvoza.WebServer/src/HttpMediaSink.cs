@@ -23,7 +23,7 @@ namespace Galvoza.WebServer
 					base(conn.ConnectionID)
 		{
 			m_desc = new Dictionary<MediaMinorType, MediaDescription>();
-			m_major = MediaMajorType.VIDEO;
+			m_major = MediaMajorType.MMT_VIDEO;
 			
 			m_site = site;
 

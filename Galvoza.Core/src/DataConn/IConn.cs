@@ -32,10 +32,6 @@ namespace Galvoza.Core.DataConn
 		/// </summary>
 		PassiveUDP = 4,
 
-		/// <summary>
-		/// Caller spelling of UDP
-		/// </summary>
-		Udp = UDP
 	};
 
 	/// <summary>

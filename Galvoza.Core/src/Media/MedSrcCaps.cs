@@ -33,24 +33,16 @@ namespace Galvoza.Core.Media
         CAN_REQUEST_KEYFRAME = 0x4000, // can request a new key frame
         CAN_USE_PTZ_CONTROL = 0x8000, // can use source ptz controls
 
-        // Caller spellings; SourceCapabilityUserData is the generic control that PTZ sources take
-        // raw PTZ data through
+        // Caller spellings of flag pairs
         Pause = CAN_PAUSE | CAN_UNPAUSE,
         Speed = CAN_SET_SPEED | CAN_GET_SPEED,
-        Stop = CAN_STOP,
-        SourceCapabilityUserData = CAN_USE_GENERIC_CONTROL,
         // Every CAN_* bit above
         All = 0xFFFF,
-        // Access SDK spellings (reading the speed needs only AdjustSpeed)
+        // Access SDK spellings
         StartStop = CAN_START | CAN_STOP,
         PlayPause = CAN_PAUSE | CAN_UNPAUSE,
         SetPosition = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
-        AdjustSpeed = CAN_GET_SPEED,
         // Rensavan record source spellings
-        PlayForwards = CAN_START,
-        Running = CAN_START,
-        PlayBackwards = CAN_SET_POS_REL,
-        Skip = CAN_SET_POS_REL,
         Position = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
         Seeking = CAN_SET_POS_ABS | CAN_GET_POS_ABS,
     }

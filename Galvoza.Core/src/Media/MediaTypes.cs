@@ -16,14 +16,6 @@ namespace Galvoza.Core.Media
         PFL_NONE = 0,
         PFL_RTP_AVP = 1,
         PFL_RTP_CDSF = 2,
-        NONE = PFL_NONE,
-        /// <summary>
-        /// Access-layer spellings of "no particular profile".
-        /// </summary>
-        DEFAULT = PFL_NONE,
-        None = PFL_NONE,
-        ProfileUnSpecified = PFL_NONE,
-        UNDEFINED = PFL_NONE,
     }
 
     /// <summary>
@@ -36,29 +28,6 @@ namespace Galvoza.Core.Media
         MMT_AUDIO,
         MMT_MULTIPLEXED,
         MMT_DATA,
-        VIDEO = MMT_VIDEO,
-        MAJOR_TYPE_VIDEO = MMT_VIDEO,
-        MAJOR_TYPE_AUDIO = MMT_AUDIO,
-        /// <summary>
-        /// Access-layer spellings of the types above; PTZ, serial, relay and other control
-        /// streams are data.
-        /// </summary>
-        Video = MMT_VIDEO,
-        MajorTypeVideo = MMT_VIDEO,
-        Audio = MMT_AUDIO,
-        AUDIO = MMT_AUDIO,
-        aud = MMT_AUDIO,
-        MuxStream = MMT_MULTIPLEXED,
-        Data = MMT_DATA,
-        CONTROL = MMT_DATA,
-        MajorTypeControl = MMT_DATA,
-        Metadata = MMT_DATA,
-        PTZ = MMT_DATA,
-        Unknown = MMT_UNKNOWN,
-        /// <summary>
-        /// The client SDK's video sinks take a video fragment as video.
-        /// </summary>
-        VideoFragment = MMT_VIDEO
     };
 
     /// <summary>
@@ -115,22 +84,6 @@ namespace Galvoza.Core.Media
         Mpeg4Part10,
         H264BaselinePSP,
         MPGTimestamp,
-        MJPEG = MMT_VIDEO_MJPEG,
-        /// <summary>
-        /// Access-layer spellings of the codecs above, each set explicitly so no codec value moves.
-        /// </summary>
-        None = MMT_UNKNOWN,
-        G711 = MMT_AUDIO_G711_ULAW,
-        PCMU = MMT_AUDIO_G711_ULAW,
-        ulaw = MMT_AUDIO_G711_ULAW,
-        H263 = MMT_VIDEO_H263,
-        H264 = MMT_VIDEO_H264,
-        JPEG = MMT_VIDEO_JPEG,
-        MPEG4 = MMT_VIDEO_MPEG4,
-        Mpeg4 = MMT_VIDEO_MPEG4,
-        Mpeg2 = MMT_VIDEO_MPEG2,
-        Mpeg2TS = MMT_MULTI_MPEG_TS,
-        BIO = MMT_DATA_BIO
     };
 
     /// <summary>
@@ -292,35 +245,16 @@ namespace Galvoza.Core.Media
         Begin = 0x80000,
         ForceDecode = 0x100000,
         /// <summary>
-        /// Access-layer spellings of the flags above. MediaPacket is a whole frame in one packet.
+        /// Access-layer spelling of a whole frame in one packet.
         /// </summary>
-        MEDIA_datATTR = PKT_DEFAULT,
-        MediaTime = PKT_DEFAULT,
-        Data = PKT_DEFAULT,
-        BLOCK_END = PKT_ENDOFFRAME,
-        END = PKT_ENDOFFRAME,
-        EndOfFrame = PKT_ENDOFFRAME,
-        MEDIA_iFRAME_datATTR = PKT_KEYFRAME,
-        MediaSync = PKT_KEYFRAME,
-        IFrame = PKT_KEYFRAME,
-        KEY = PKT_KEYFRAME,
-        Key = PKT_KEYFRAME,
-        KEYFRAME = PKT_KEYFRAME,
-        KEY_FRAME = PKT_KEYFRAME,
-        PFrame = PKT_PFRAME,
-        NON_KEY_FRAME = PKT_PFRAME,
-        NON_REFERENCE_FRAME = PKT_BFRAME,
-        BLOCK_START = PKT_STARTOFFRAME,
-        StartOfFrame = PKT_STARTOFFRAME,
-        FIRST_PICT_PKT = PKT_STARTOFFRAME,
         MediaPacket = PKT_STARTOFFRAME | PKT_ENDOFFRAME | PKT_WHOLEFRAME,
-        BOF = PKT_STARTOFFRAME,
-        EOF = PKT_ENDOFFRAME,
-        Independent = PKT_KEYFRAME,
         /// <summary>
         /// Access-layer spellings that set no flag of their own (the sources OR them in beside
         /// the frame flags).
         /// </summary>
+        MEDIA_datATTR = PKT_DEFAULT,
+        MediaTime = PKT_DEFAULT,
+        Data = PKT_DEFAULT,
         None = PKT_DEFAULT,
         Normal = PKT_DEFAULT,
         MediaHeader = PKT_DEFAULT,
@@ -332,19 +266,9 @@ namespace Galvoza.Core.Media
         SkipPacing = PKT_DEFAULT,
         UserDefinedData = PKT_DEFAULT,
         /// <summary>
-        /// Record server spellings (playback and segment sessions); Marker closes the frame for
-        /// the RTP engine, EndOfSlice is a packet holding a whole frame, EndOfMedia the segment's last.
-        /// MetaXml and MarkerThisNTP tag an inline XML metadata packet and its NTP time mark.
+        /// Record server flags (playback and segment sessions): MetaXml and MarkerThisNTP tag an
+        /// inline XML metadata packet and its NTP time mark.
         /// </summary>
-        Marker = PKT_ENDOFFRAME,
-        FrameStart = PKT_STARTOFFRAME,
-        PayloadStart = PKT_STARTOFFRAME,
-        Idr = PKT_KEYFRAME,
-        SyncSample = PKT_KEYFRAME,
-        Resync = PKT_RESYNC,
-        SkipIFrame = PKT_IFRAMEWAIT,
-        EndOfMedia = PKT_SEG_LAST,
-        EndOfSlice = PKT_WHOLEFRAME,
         MetaXml = 0x200000,
         MarkerThisNTP = 0x400000
     }
@@ -361,15 +285,6 @@ namespace Galvoza.Core.Media
         PCT_INTRA,					// I-frame
         PCT_PREDICTIVE,				// P-frame
         PCT_BIDIRECTIONALY_PREDICTIVE,// B-frame		
-        /// <summary>
-        /// Access-layer spellings of the I, P and B types.
-        /// </summary>
-        IFrame = PCT_INTRA,
-        INTRA = PCT_INTRA,
-        PFrame = PCT_PREDICTIVE,
-        PREDICTIVE = PCT_PREDICTIVE,
-        BFrame = PCT_BIDIRECTIONALY_PREDICTIVE,
-        BIDIRECTIONAL = PCT_BIDIRECTIONALY_PREDICTIVE
     }
 
     /// <summary>
@@ -479,10 +394,6 @@ namespace Galvoza.Core.Media
         STAT_CONTEXT_NETWORK = 0,
         STAT_CONTEXT_DISK = 1,
         STAT_CONTEXT_CAPTUREDEVICE = 2,
-        /// <summary>
-        /// Access-layer spelling of a network (live) context.
-        /// </summary>
-        LIVE = STAT_CONTEXT_NETWORK
     }
 
     public enum STAT_COMPUTE_TYPE

@@ -91,27 +91,5 @@ namespace Galvoza.Core.Messaging
 		/// </summary>
 		FT_COOKIE,
 		FT_XSESSIONCOOKIE,
-		/// <summary>
-		/// Caller spellings of the headers above.
-		/// </summary>
-		Host = FT_HOST,
-		ID_Host = FT_HOST,
-		Connection = FT_CONNECTION,
-		ID_Connection = FT_CONNECTION,
-		ID_CacheControl = FT_CACHE_CONTROL,
-		ID_ContentType = FT_CONTENT_TYPE,
-		ID_Pragma = FT_PRAGMA,
-		ID_SessionCookie = FT_XSESSIONCOOKIE,
-		ID_UserAgent = FT_USER_AGENT,
-		host = FT_HOST,
-		useragent = FT_USER_AGENT,
-		authorization = FT_AUTHORIZATION,
-		cookie = FT_COOKIE,
-		cachecontrol = FT_CACHE_CONTROL,
-		connection = FT_CONNECTION,
-		contentlength = FT_CONTENT_LENGTH,
-		contenttype = FT_CONTENT_TYPE,
-		expires = FT_EXPIRES,
-		pragma = FT_PRAGMA
 	};
 }

@@ -61,21 +61,6 @@ namespace Galvoza.Core.Messaging
 		CHANGENOVIDEOSTATUS	=0x6F,
 		CHANGEDATETIMEFORMAT	=0x70,
 
-		/// <summary>
-		/// Caller spellings (net-device drivers). SEND_HTR8x_STATUS_REQUEST, the recorder's
-		/// periodic status message, is taken as KEEPALIVE: unverified against a unit.
-		/// </summary>
-		CONNECT_DV_REQUEST		=CONNECT,
-		DVLOGIN_REQUEST			=LOGIN,
-		GET_DV_CURRENT_TIME_REQUEST	=GETCURRENTTIME,
-		GET_HTR8x_EVENT_LOG_REQUEST	=GETEVENTLOG,
-		GET_HTR8x_TIMEZONE_REQUEST	=GETTIMEZONE,
-		GET_HTR8x_TIMELINE_HTR16_REQUEST	=GETTIMELINE_HTR16,
-		GET_ALARM_STATUS_REQUEST	=GETALARMSTATUS,
-		SET_ALARM_STATUS_REQUEST	=SETALARMSTATUS,
-		SEND_HTR8x_EVENT_HTR16_REQUEST	=SENDEVENT,
-		ALARM_STATUS_CHANGED_REQUEST	=CHANGEALARM,
-		SEND_HTR8x_STATUS_REQUEST	=KEEPALIVE,
 	}
 	/// <summary>
 	/// In each of these HTR16 parameter enums, OFF is 0, ON is 1 and NR is 2.
@@ -115,11 +100,8 @@ namespace Galvoza.Core.Messaging
       LOG_VIDEO_MOTION_DETECTION_OFF = 0x08,
       LOG_VIDEO_MOTION_DETECTION_START = 0x10,
       /// <summary>
-      /// Caller spellings (net-device drivers); the record bits have no member above and take
-      /// the next free bits.
+      /// Used by the net-device drivers; the record bits take the next free bits.
       /// </summary>
-      MOTION_START = LOG_VIDEO_MOTION_DETECTION_ON,
-      MOTION_STOP = LOG_VIDEO_MOTION_DETECTION_OFF,
       RECORD_START = 0x20,
       RECORD_STOP = 0x40
 	}
@@ -133,11 +115,8 @@ namespace Galvoza.Core.Messaging
       LOG_ALARM_IN_START = 0x0004,
       LOG_ALARM_IN_STOP = 0x0008,
       /// <summary>
-      /// Caller spellings (net-device drivers); video loss and motion have no member above and
-      /// take the next free bits.
+      /// Used by the net-device drivers; video loss and motion take the next free bits.
       /// </summary>
-      SENSOR_IN = LOG_ALARM_IN_START,
-      SENSOR_OUT = LOG_ALARM_OUT_START,
       VIDEO_LOSS = 0x0010,
       MOTION_START = 0x0020,
       MOTION_STOP = 0x0040
@@ -181,11 +160,6 @@ namespace Galvoza.Core.Messaging
 		LOG_SYSTEM_PANIC_RECORD_START	= 0x00001000,
 		LOG_SYSTEM_PANIC_RECORD_STOP	= 0x00002000,
         LOG_SYSTEM_SCHEDULED_ARCHIVE    = 0x00004000,
-		/// <summary>
-		/// Caller spellings (net-device drivers).
-		/// </summary>
-		VIDEO_GOOD	= LOG_SYSTEM_VIDEO_SIGNAL_IN,
-		VIDEO_FAIL	= LOG_SYSTEM_VIDEO_SIGNAL_OUT
 	}
 	public enum ILEventLogRecordType
 	{
@@ -244,15 +218,8 @@ namespace Galvoza.Core.Messaging
 		RECORD_STOPPED    = 0x18,
 		NR              = 0x19,
 		/// <summary>
-		/// Caller spellings (net-device drivers). The three disk errors have no member above and
-		/// take the codes after NR.
+		/// Used by the net-device drivers; the three disk errors take the codes after NR.
 		/// </summary>
-		MONTION_DETECTION	= MOTION_DETECTION,
-		TRIGGER_ALARM_IN	= SENSOR_INPUT,
-		RECORD_START		= RECORD_STARTED,
-		RECORD_END			= RECORD_STOPPED,
-		POWER_ON			= SYSTEM_STARTED,
-		POWER_OFF			= SYSTEM_SHUTDOWN,
 		HDD_F_ERR			= 0x1A,
 		HDD_W_ERR			= 0x1B,
 		HDD_DELETE			= 0x1C
@@ -282,14 +249,6 @@ namespace Galvoza.Core.Messaging
 		PTZ_IRIS_CLOSE=0x11,
 		PTZ_AUTO_PEN=0x12,
        PTZ_SEQUENCE=0x13,
-		/// <summary>
-		/// Caller spellings of the moves and stop above.
-		/// </summary>
-		PTZ_PAN_LEFT	=PTZ_LEFT,
-		PTZ_PAN_RIGHT	=PTZ_RIGHT,
-		PTZ_TILT_UP		=PTZ_UP,
-		PTZ_TILT_DOWN	=PTZ_DOWN,
-		PTZ_STOP_ALL	=PTZ_STOP
 	}
 	public enum ILMsgError : byte
 	{
@@ -314,12 +273,9 @@ namespace Galvoza.Core.Messaging
 		ERROR_LOCAL_SETUP			=0x1D,
 		ERROR_NOT_ENOUGH_MEMORY		=0x1E,
 		/// <summary>
-		/// NO_ERROR is a caller spelling of NOERROR. The unit's code for BUSY is not known here, so
-		/// it takes the next unused code.
+		/// The unit's code for BUSY is not known here, so it takes the next unused code.
 		/// </summary>
-		NO_ERROR			=NOERROR,
 		BUSY				=0x1F,
-		DV_NO_ERROR			=NOERROR,
 	}
 	public enum ILProductVersion
 	{
@@ -351,16 +307,5 @@ namespace Galvoza.Core.Messaging
 		DIGEYE_M5_2	=0x1E,
 		DIGEYE_M7	=0x1F,
 		DIGEYE_M7_1	=0x20,
-		/// <summary>
-		/// Caller spellings (net-device drivers), by channel count; which suffix is which model
-		/// is unverified against a unit.
-		/// </summary>
-		HTR16	=HTR1648,
-		HTR8	=HTR0824,
-		HTL4E	=HTL0412,
-		HTL8E	=HTL0812,
-		HTL16c	=HTL1612,
-		HTL16D	=HTL1624,
-		HTL16E	=HTL1624
 	}
 }

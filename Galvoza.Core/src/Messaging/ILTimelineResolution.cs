@@ -10,12 +10,5 @@ namespace Galvoza.Core.Messaging {
         /// 3600 * 24 = 86400 seconds.
         /// </summary>
         SPLIT_DAY = 3600 * 24,
-        /// <summary>
-        /// Caller spellings (net-device drivers).
-        /// </summary>
-        SEC1 = SPLIT_SECOND,
-        MIN1 = SPLIT_MINUTE,
-        HR1 = SPLIT_HOUR,
-        DAY1 = SPLIT_DAY
     }
 }

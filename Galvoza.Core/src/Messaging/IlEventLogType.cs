@@ -11,15 +11,8 @@ namespace Galvoza.Core.Messaging {
         LOG_RECORD = 16,
         LOG_SCHEDULE = 32,
         /// <summary>
-        /// Caller spellings (net-device drivers). The last six have no member above and take
-        /// the next free bits.
+        /// Used by the net-device drivers; these six take the next free bits.
         /// </summary>
-        SYSTEM = LOG_SYSTEM,
-        HDD = LOG_HDD,
-        SENSOR = LOG_ALARM,
-        VIDEO = LOG_VIDEO,
-        RECORD = LOG_RECORD,
-        SCHEDULE = LOG_SCHEDULE,
         CAM_PTZ = 64,
         STATUS = 128,
         BEEP = 256,

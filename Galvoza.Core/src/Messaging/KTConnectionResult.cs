@@ -8,11 +8,5 @@ namespace Galvoza.Core.Messaging
         REJECTED = 0,
         ACCEPTED = 1,
         INVALID_PASSWORD = 2,
-        /// <summary>
-        /// Caller spelling of ACCEPTED.
-        /// </summary>
-        Success = ACCEPTED,
-        AC_ACCEPT = ACCEPTED,
-        KT_CONNECTION_ACCEPTED = ACCEPTED
     }
 }

@@ -21,12 +21,5 @@ namespace Galvoza.Core.Messaging {
         NORMAL_EVENT_TYPE_LOW_PRIORITY = 20,
         NORMAL_EVENT_TYPE_MEDIUM_PRIORITY = 21,
         NORMAL_EVENT_TYPE_HIGH_PRIORITY = 22,
-        /// <summary>
-        /// Caller spellings (net-device drivers). Neither has an exact counterpart; these are the
-        /// nearest types and are unverified against a unit: remote control as the high priority
-        /// normal type, event publishing as the alarm-reporting type.
-        /// </summary>
-        CT_REMOTE_CONTROL_PRIMARY = NORMAL_TYPE_HIGH_PRIORITY,
-        KT_PROTOCOL_TYPE_PUBLISH = NORMAL_TYPE_ALARM_REPORTING_PRIORITY
     }
 }

@@ -57,25 +57,6 @@ namespace Galvoza.Core.Messaging {
         SEND_BLOCK_REQUEST = 4099,
         BLOCK_REPLY = 29699,
         /// <summary>
-        /// Caller spelling of the connection reply code.
-        /// </summary>
-        ConnectionReply = CONNECTION_REQUEST_REPLY,
-        /// <summary>
-        /// Caller spellings (net-device drivers) of the codes above.
-        /// </summary>
-        KTIP_CONNECTION_REQUEST = CONNECTION_REQUEST,
-        KT_CONNECTION_REPLY = CONNECTION_REQUEST_REPLY,
-        KTIP_CAMERA_TITLE_REQ = CAMERA_TITLE_REQUEST,
-        KTIP_SET_ASYNC_MESSAGE_MASK = SET_ASYNC_MESSAGE_MASK,
-        KT_SET_ASYNC_MSG_MASK_REPLY = SET_ASYNC_MESSAGE_MASK_REPLY,
-        KTIP_ASYNC_VSR_MESSAGE = ASYNC_VSR_MESSAGE,
-        KT_ASYNC_VSR_NOTIFY = ASYNC_VSR_MESSAGE,
-        KTIP_REQ_MULTI_VOL_INFO = MULTI_VOLUME_INFO_REQ,
-        KT_MULTI_VOLUME_INFO_REPLY = MULTI_VOLUME_INFO_REPLY,
-        KTIP_GET_MINI_H_FOR_VOL_B = MULTI_VOLUME_MINIHEADER_REQ,
-        KT_MINIHEADERBLOCKDATA_REPLY = MULTI_VOLUME_MINIHEADER_REPLY,
-        KT_KEEPALIVE_REPLY = KEEPALIVE_REPLY,
-        /// <summary>
         /// Pseudo-messages a session handles itself; they are never sent, so their codes lie
         /// outside the unit's message codes.
         /// </summary>

@@ -14,9 +14,5 @@ namespace Galvoza.Core.Messaging {
         CUSTOM_MP4PS_TCP_LIVE = 40,
         CUSTOM_MP4PS_TCP_LIVE_REVERSE = 42,
         CUSTOM_MP4PS_TCP_SLOW_PLAY_REVERSE = 53,
-        /// <summary>
-        /// Caller spelling of the TCP playback stream.
-        /// </summary>
-        KT_PLAYBACK_VIDEO_TCP = CUSTOM_MP4PS_TCP_PLAYBACK
     }
 }

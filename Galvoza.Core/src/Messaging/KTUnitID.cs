@@ -25,9 +25,5 @@ namespace Galvoza.Core.Messaging
         VSR16 = 133,
         SYMSAFE = 135,
         BLADE = 137,
-        /// <summary>
-        /// Caller spelling of the J2K wavelet unit.
-        /// </summary>
-        Ixravel200 = J2K,
     }
 }

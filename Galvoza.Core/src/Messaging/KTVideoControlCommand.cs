@@ -10,9 +10,5 @@ namespace Galvoza.Core.Messaging {
         SINGLE_STEP_FORWARD = 4,
         SINGLE_STEP_BACKWARDS = 5,
         UNPAUSE = 6,
-        /// <summary>
-        /// Caller spelling of PLAY_FORWARD.
-        /// </summary>
-        KT_STREAM_PLAY_FORWARD = PLAY_FORWARD
     }
 }

@@ -8,10 +8,5 @@ namespace Galvoza.Core.Messaging {
         MAX_STREAMS_EXCEEDED = 2,
         NO_RECORDED_DATA = 3,
         SOCKET_FAILURE = 4,
-        /// <summary>
-        /// Caller spellings of SUCCESS.
-        /// </summary>
-        STREAM_OK = SUCCESS,
-        STREAM_OPENED = SUCCESS
     }
 }

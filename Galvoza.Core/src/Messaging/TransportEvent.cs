@@ -5,10 +5,5 @@ namespace Galvoza.Core.Messaging {
         /// </summary>
         TE_NETWORK_ERROR = 1,
         TE_MSG_DELIVERED = 2,
-        /// <summary>
-        /// Caller spellings: an error, and a delivered message after it.
-        /// </summary>
-        TransportCommError = TE_NETWORK_ERROR,
-        TransportCommRestored = TE_MSG_DELIVERED
     }
 }

@@ -23,7 +23,7 @@ namespace Galvoza.Lorvalia.SourceSink
       string protocol, string username, string password) : base(name, desc, sched, devAddr, endpoint, protocol, username, password)
     {
       // Accepts a null description, but any description given must be audio.
-      if (desc != null && (desc.MajorType != MediaMajorType.Audio))
+      if (desc != null && (desc.MajorType != MediaMajorType.MMT_AUDIO))
         throw new ArgumentException("Must supply an audio description");
 
       // Audio sources have no control interface of their own.

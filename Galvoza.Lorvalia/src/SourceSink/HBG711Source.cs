@@ -38,7 +38,7 @@ namespace Galvoza.Lorvalia.SourceSink
     }
 
     public HBG711Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol, string username, string password) : 
-      base (name, new MediaDescription(MediaMajorType.Audio, MediaMinorType.G711, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
+      base (name, new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
       sched, devAddr, endpoint, protocol, username, password)
     {
     }

@@ -38,7 +38,7 @@ namespace Galvoza.Lorvalia.SourceSink
 
 		public HBMpeg2Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol,
 								string username, string password)
-			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg2,
+			: base(name, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG2,
 												MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
 					sched, devAddr, endpoint, protocol, username, password)
 		{
@@ -181,7 +181,7 @@ namespace Galvoza.Lorvalia.SourceSink
 
 						if (rtpDataHeader.IsEndOfFrame)
 						{
-							mediaPacket.Type	|= PacketType.EndOfFrame;
+							mediaPacket.Type	|= PacketType.PKT_ENDOFFRAME;
 						}
 
 						// Only the first sink to receive a packet gets a start time; one already

@@ -29,7 +29,7 @@ namespace Galvoza.Lorvalia.SourceSink
     }
 
     public HBMpeg4Source(string name, CSScheduler sched, NetNode devAddr, int endpoint, string protocol, string username, string password) :
-      base (name, new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
+      base (name, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.MFT_LORVALIA, ProfileType.PFL_NONE),
       sched, devAddr, endpoint, protocol, username, password)
     {
     }

@@ -133,11 +133,11 @@ namespace Galvoza.Lorvalia.SourceSink
 
         switch (this.Description.MajorType)
         {
-          case MediaMajorType.Video:
+          case MediaMajorType.MMT_VIDEO:
             conn.Media = LorvaliaMediaType.Video;
             break;
 
-          case MediaMajorType.Audio:
+          case MediaMajorType.MMT_AUDIO:
             conn.Media = LorvaliaMediaType.Audio;
             break;
         }
@@ -608,7 +608,7 @@ namespace Galvoza.Lorvalia.SourceSink
 
       switch (this.Description.MajorType)
       {
-        case MediaMajorType.Video:
+        case MediaMajorType.MMT_VIDEO:
           descriptor.Resolution = RCP_MEDIA_RESOLUTION.RES_ANY;
           descriptor.Bandwidth = 1000;
           break;
@@ -618,23 +618,23 @@ namespace Galvoza.Lorvalia.SourceSink
       // coder 0.
       switch (this.Description.MinorType)
       {
-        case MediaMinorType.Mpeg2:
+        case MediaMinorType.MMT_VIDEO_MPEG2:
           descriptor.Coder = 0;
           descriptor.MediaType = RCP_MEDIA.VIDEO; 
           descriptor.Encoding = RCP_MEDIA_ENCODING.MPEG2V; 
           break;
 
-        case MediaMinorType.H263:
+        case MediaMinorType.MMT_VIDEO_H263:
           descriptor.MediaType = RCP_MEDIA.VIDEO; 
           descriptor.Encoding = RCP_MEDIA_ENCODING.H263; 
           break;
 
-        case MediaMinorType.Mpeg4:
+        case MediaMinorType.MMT_VIDEO_MPEG4:
           descriptor.MediaType = RCP_MEDIA.VIDEO; 
           descriptor.Encoding = RCP_MEDIA_ENCODING.MPEG4; 
           break;
 
-        case MediaMinorType.G711:
+        case MediaMinorType.MMT_AUDIO_G711_ULAW:
           descriptor.MediaType = RCP_MEDIA.AUDIO; 
           descriptor.Encoding = RCP_MEDIA_ENCODING.G711; 
           descriptor.Coder = 0;

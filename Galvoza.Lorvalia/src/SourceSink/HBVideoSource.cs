@@ -32,7 +32,7 @@ namespace Galvoza.Lorvalia.SourceSink
       string protocol, string username, string password) : base(name, desc, sched, devAddr, endpoint, protocol, username, password)
     {    
       // No descriptions for encapsulating classes	
-      if (desc != null && (desc.MajorType != MediaMajorType.Video))
+      if (desc != null && (desc.MajorType != MediaMajorType.MMT_VIDEO))
         throw new ArgumentException("Must supply a video description");
 
       // Create a key-frame request callback if we are using this class standalone

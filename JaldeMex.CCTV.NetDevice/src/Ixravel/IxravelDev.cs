@@ -125,7 +125,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 				KTConnectionRequest		ctrlMsg = new KTConnectionRequest();
 
 				// Set request type
-				ctrlMsg.ConnectionType = KTConnectionType.CT_REMOTE_CONTROL_PRIMARY;
+				ctrlMsg.ConnectionType = KTConnectionType.NORMAL_TYPE_HIGH_PRIORITY;
 
 				try
 				{
@@ -139,7 +139,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 						return false;
 
 					// Ensure respnse message is success/accept
-					if(ctrlRspMsg.ConnectionResult != KTConnectionResult.AC_ACCEPT)
+					if(ctrlRspMsg.ConnectionResult != KTConnectionResult.ACCEPTED)
 						return false;
 				}
 				finally
@@ -350,7 +350,7 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 			}
 
 			// Video Source Recording Event (incl motion alarms, trigger ins)
-			if(ktmsg.MessageType == KTMsgType.KTIP_ASYNC_VSR_MESSAGE)
+			if(ktmsg.MessageType == KTMsgType.ASYNC_VSR_MESSAGE)
 			{
 				KTAsyncVSRMessage vsr = new KTAsyncVSRMessage(ktmsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
 				if(vsr.AlarmData != null)

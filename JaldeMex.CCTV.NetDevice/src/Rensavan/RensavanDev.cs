@@ -142,12 +142,12 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
                 MsgRspHandler rspHandler = new MsgRspHandler();
                 KTConnectionRequest connRequest = new KTConnectionRequest();
 
-                connRequest.ConnectionType = KTConnectionType.KT_PROTOCOL_TYPE_PUBLISH;
+                connRequest.ConnectionType = KTConnectionType.NORMAL_TYPE_ALARM_REPORTING_PRIORITY;
 
                 try
                 {
                     // send the request, then block waiting for a reply
-                    if (!SendControlMessage(connRequest, rspHandler, KTMsgType.KT_CONNECTION_REPLY))
+                    if (!SendControlMessage(connRequest, rspHandler, KTMsgType.CONNECTION_REQUEST_REPLY))
                         return false;
 
                     // retrieve the response...
@@ -158,7 +158,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
                         return false;
 
                     // not accepted...
-                    if (connReply.ConnectionResult != KTConnectionResult.KT_CONNECTION_ACCEPTED)
+                    if (connReply.ConnectionResult != KTConnectionResult.ACCEPTED)
                         return false;
                 }
                 finally { rspHandler.Dispose(); }
@@ -310,7 +310,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
 			asyncMsgMask.RecordStatus = true;
 			
 			try { 
-				if (!SendControlMessage(asyncMsgMask, rspHandler, KTMsgType.KT_SET_ASYNC_MSG_MASK_REPLY)) return false;
+				if (!SendControlMessage(asyncMsgMask, rspHandler, KTMsgType.SET_ASYNC_MESSAGE_MASK_REPLY)) return false;
 
 				// retrieve the response...
 				KTSetAsyncMessageReply asyncSetReply = rspHandler.ResponseMessage as KTSetAsyncMessageReply;
@@ -351,25 +351,25 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
                 {
                     switch (ktMsg.MessageType)
                     {
-                        case KTMsgType.KT_MINIHEADERBLOCKDATA_REPLY:
+                        case KTMsgType.MULTI_VOLUME_MINIHEADER_REPLY:
                             KTBladeMiniHeaderBlockDataReply mhbDataReply = new KTBladeMiniHeaderBlockDataReply(
                                 ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             rspHandler.ResponseMessage = mhbDataReply;
                             break;
-                        case KTMsgType.KT_MULTI_VOLUME_INFO_REPLY:
+                        case KTMsgType.MULTI_VOLUME_INFO_REPLY:
                             KTMultiVolumeInformationReply multiVolReply = new KTMultiVolumeInformationReply(
                                 ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             rspHandler.ResponseMessage = multiVolReply;
                             break;
-                        case KTMsgType.KT_SET_ASYNC_MSG_MASK_REPLY:
+                        case KTMsgType.SET_ASYNC_MESSAGE_MASK_REPLY:
                             KTSetAsyncMessageReply asyncMaskReply = new KTSetAsyncMessageReply();
                             rspHandler.ResponseMessage = asyncMaskReply;
                             break;
-                        case KTMsgType.KT_KEEPALIVE_REPLY:
+                        case KTMsgType.KEEPALIVE_REPLY:
                             KTKeepaliveReply keepaliveReply = new KTKeepaliveReply();
                             rspHandler.ResponseMessage = keepaliveReply;
                             break;
-                        case KTMsgType.KT_CONNECTION_REPLY:
+                        case KTMsgType.CONNECTION_REQUEST_REPLY:
                             KTConnectionRequestReply connReply = new KTConnectionRequestReply(
                                 ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             rspHandler.ResponseMessage = connReply;
@@ -382,7 +382,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
                     rspHandler.Complete();
                 }
             } // if IsResponse
-            else if (ktMsg.MessageType == KTMsgType.KT_ASYNC_VSR_NOTIFY)
+            else if (ktMsg.MessageType == KTMsgType.ASYNC_VSR_MESSAGE)
             {
                 KTAsyncVSRMessage vsrAsync = new KTAsyncVSRMessage(
                     ktMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
@@ -454,7 +454,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
 
 				try {
 					// send the request, then block waiting for a reply
-					if (!SendControlMessage(keepalive, rspHandler, KTMsgType.KT_KEEPALIVE_REPLY)) return false;
+					if (!SendControlMessage(keepalive, rspHandler, KTMsgType.KEEPALIVE_REPLY)) return false;
 
 					// retrieve the response...
 					KTKeepaliveReply keepaliveReply = rspHandler.ResponseMessage as KTKeepaliveReply;
@@ -483,7 +483,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
 
 			try {
 				// send the request, then block waiting for a reply
-				if (!SendControlMessage(mhbRequest, rspHandler, KTMsgType.KT_MINIHEADERBLOCKDATA_REPLY)) return false;
+				if (!SendControlMessage(mhbRequest, rspHandler, KTMsgType.MULTI_VOLUME_MINIHEADER_REPLY)) return false;
 
 				// retrieve the response...
 				KTBladeMiniHeaderBlockDataReply mhbReply = rspHandler.ResponseMessage as KTBladeMiniHeaderBlockDataReply;
@@ -508,7 +508,7 @@ namespace JaldeMex.CCTV.NetDevice.Rensavan {
 
 			try {
 				// send the request, then block waiting for a reply
-				if (!SendControlMessage(multiVolRequest, rspHandler, KTMsgType.KT_MULTI_VOLUME_INFO_REPLY)) return false;
+				if (!SendControlMessage(multiVolRequest, rspHandler, KTMsgType.MULTI_VOLUME_INFO_REPLY)) return false;
 
 				// retrieve the response...
 				KTMultiVolumeInformationReply multiVolReply = rspHandler.ResponseMessage as KTMultiVolumeInformationReply;

@@ -120,7 +120,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
             using (HttpClientSession session = new HttpClientSession(this.m_node, this.OnHttpEvent, false, this.Username, this.Password))
             {
                 // The model name is requested with an explicit host header.
-                WebMsgResponse resp = session.GetResponse("/cgi-bin/admin/getparam.cgi?system_modelname", new List<WebHeaderField>() { new WebHeaderField(FieldType.host, base.NetworkAddress) });
+                WebMsgResponse resp = session.GetResponse("/cgi-bin/admin/getparam.cgi?system_modelname", new List<WebHeaderField>() { new WebHeaderField(FieldType.FT_HOST, base.NetworkAddress) });
 
                 string model = String.Empty;
                 // The reply is expected as key='value'. For example, system_modelname='ZN-PT304'
@@ -167,8 +167,8 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 tcpProtOptions |= 0x10000; //disable follow redirection
 
                 WebMessage channelMsg = new WebMessage((uint)MethodType.MT_POST, 0, this.m_node.ToString(), "/cgi-bin/admin/ctrlevent.cgi?channel=0", WebMsgUrlType.HTTP.ToString(), tcpProtOptions);
-                channelMsg.AddHeaderField((uint)FieldType.host, this.m_node.ToString());
-                channelMsg.AddHeaderField((uint)FieldType.useragent, "CS HTTP Client (" + AssemblyVersion.Version + ")");
+                channelMsg.AddHeaderField((uint)FieldType.FT_HOST, this.m_node.ToString());
+                channelMsg.AddHeaderField((uint)FieldType.FT_USER_AGENT, "CS HTTP Client (" + AssemblyVersion.Version + ")");
                 if (this.m_sendFields != null)
                 {
                     foreach (WebHeaderField whf in this.m_sendFields)
@@ -181,7 +181,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 if ((this.Username != null) && (this.Password != null))
                 {
                     string authString = WebMessage.GenerateAuthorisation(WebAuthentication.AUTH_BASIC, channelMsg.MethodName, null, "/cgi-bin/admin/ctrlevent.cgi?channel=0", null, null, this.Username, this.Password);
-                    channelMsg.AddHeaderField((uint)FieldType.authorization, authString);
+                    channelMsg.AddHeaderField((uint)FieldType.FT_AUTHORIZATION, authString);
                 }
 
                 try
@@ -429,7 +429,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                         // for the model name probe.
                         if (this.m_oldFirmware)
                         {
-                            resp = session.GetResponse("/cgi-bin/admin/getparam.cgi?system_modelname", new List<WebHeaderField>() { new WebHeaderField(FieldType.host, base.NetworkAddress) });
+                            resp = session.GetResponse("/cgi-bin/admin/getparam.cgi?system_modelname", new List<WebHeaderField>() { new WebHeaderField(FieldType.FT_HOST, base.NetworkAddress) });
                         }
                         else
                         {
@@ -608,7 +608,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 {
                     // m_hostFields is assigned only here, so it stays null unless the device is
                     // old firmware.
-                    this.m_hostFields = new List<WebHeaderField>() { new WebHeaderField(FieldType.host, this.NetworkAddress.ToString()) };
+                    this.m_hostFields = new List<WebHeaderField>() { new WebHeaderField(FieldType.FT_HOST, this.NetworkAddress.ToString()) };
                 }
 
                 this.m_initialized = true;
@@ -642,26 +642,26 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
 
         private void GenerateSendFields()
         {
-            this.m_sendFields = new List<WebHeaderField>(new WebHeaderField[] {   new WebHeaderField(FieldType.useragent, "TunnelClient"),
-                                                                                new WebHeaderField(FieldType.cookie, this.m_sessCookie),
-                                                                                new WebHeaderField(FieldType.contenttype, "application/x-vvtk-tunnelled"),
-                                                                                new WebHeaderField(FieldType.pragma, "no-cache"),
-                                                                                new WebHeaderField(FieldType.cachecontrol, "no-cache"),
-                                                                                new WebHeaderField(FieldType.connection, "Keep-Alive"),
-                                                                                new WebHeaderField(FieldType.host, this.NetworkAddress) });
+            this.m_sendFields = new List<WebHeaderField>(new WebHeaderField[] {   new WebHeaderField(FieldType.FT_USER_AGENT, "TunnelClient"),
+                                                                                new WebHeaderField(FieldType.FT_COOKIE, this.m_sessCookie),
+                                                                                new WebHeaderField(FieldType.FT_CONTENT_TYPE, "application/x-vvtk-tunnelled"),
+                                                                                new WebHeaderField(FieldType.FT_PRAGMA, "no-cache"),
+                                                                                new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"),
+                                                                                new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"),
+                                                                                new WebHeaderField(FieldType.FT_HOST, this.NetworkAddress) });
         }
 
         private void GenerateRecvFields()
         {
-            this.m_recvFields = new List<WebHeaderField>(new WebHeaderField[] {   new WebHeaderField(FieldType.expires, "sun, 9 Jan 1972 00:00:00 GMT"),
-                                                                                new WebHeaderField(FieldType.cookie, this.m_sessCookie),
-                                                                                new WebHeaderField(FieldType.contenttype, "application/x-vvtk-tunnelled"),
-                                                                                new WebHeaderField(FieldType.pragma, "no-cache"),
-                                                                                new WebHeaderField(FieldType.cachecontrol, "no-cache"),
-                                                                                new WebHeaderField(FieldType.useragent, "TunnelClient"),
-                                                                                new WebHeaderField(FieldType.contentlength, "32767"),
-                                                                                new WebHeaderField(FieldType.connection, "Keep-Alive"),
-                                                                                new WebHeaderField(FieldType.host, this.NetworkAddress) });
+            this.m_recvFields = new List<WebHeaderField>(new WebHeaderField[] {   new WebHeaderField(FieldType.FT_EXPIRES, "sun, 9 Jan 1972 00:00:00 GMT"),
+                                                                                new WebHeaderField(FieldType.FT_COOKIE, this.m_sessCookie),
+                                                                                new WebHeaderField(FieldType.FT_CONTENT_TYPE, "application/x-vvtk-tunnelled"),
+                                                                                new WebHeaderField(FieldType.FT_PRAGMA, "no-cache"),
+                                                                                new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"),
+                                                                                new WebHeaderField(FieldType.FT_USER_AGENT, "TunnelClient"),
+                                                                                new WebHeaderField(FieldType.FT_CONTENT_LENGTH, "32767"),
+                                                                                new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"),
+                                                                                new WebHeaderField(FieldType.FT_HOST, this.NetworkAddress) });
         }
 
         private string SubScribe()

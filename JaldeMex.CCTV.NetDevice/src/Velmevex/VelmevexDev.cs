@@ -165,7 +165,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                         return false;
 
                     ILConnectionRequestReply rspMsg = handler.ResponseMessage as ILConnectionRequestReply;
-                    if (rspMsg == null || rspMsg.ErrorCode != ILMsgError.DV_NO_ERROR)
+                    if (rspMsg == null || rspMsg.ErrorCode != ILMsgError.NOERROR)
                         return false;
 
                     m_nControlKey = rspMsg.ConnectionKey;
@@ -204,7 +204,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     {
                         throw new Exception("Velmevex LOGIN did not send a response");
                     }
-                    if (loginRsp.ErrorCode == ILMsgError.DV_NO_ERROR)
+                    if (loginRsp.ErrorCode == ILMsgError.NOERROR)
                         LOG.INFO(false, "Velmevex LOGIN success, Group code : " + (loginRsp as ILLoginRequestReply).UserGroup);
                     else
                     {
@@ -229,7 +229,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     }
                     // A timezone error code is not fatal. The offset then stays at its previous
                     // value, which is zero on first login.
-                    if (timezoneReply.ErrorCode == ILMsgError.DV_NO_ERROR)
+                    if (timezoneReply.ErrorCode == ILMsgError.NOERROR)
                         SetTimezoneOffset(timezoneReply.Timezone, timezoneReply.DST);
 
                     // After login the output states are polled once in the background, so the
@@ -258,7 +258,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             // The count includes both ends. For example, 1 March to 3 March gives 3 daily
             // elements. The value is truncated to ushort.
             ushort nElCount = (ushort)((dtEnd - dtStart).TotalDays + 1);
-            ILGetTimeLineHTR16Request findMsg = new ILGetTimeLineHTR16Request(dtStart, ILTimelineResolution.DAY1, nElCount, (byte)m_vidInputs, true, nChannelMask);
+            ILGetTimeLineHTR16Request findMsg = new ILGetTimeLineHTR16Request(dtStart, ILTimelineResolution.SPLIT_DAY, nElCount, (byte)m_vidInputs, true, nChannelMask);
             if (!SendControlMessage(findMsg, handler, 5000))
             {
                 throw new Exception("Failed to send " + findMsg.MessageType);
@@ -269,7 +269,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             {
                 throw new Exception("Velmevex Get TimeLine did not send a response");
             }
-            if (tlineReply.ErrorCode == ILMsgError.DV_NO_ERROR)
+            if (tlineReply.ErrorCode == ILMsgError.NOERROR)
             {
                 recMonthDays = tlineReply.TimelineElements;
                 return true;
@@ -289,10 +289,10 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             int nElCount = 0;
             switch (nResolution)
             {
-                case ILTimelineResolution.HR1: nElCount = 24; break;
-                case ILTimelineResolution.MIN1:
-                case ILTimelineResolution.SEC1: nElCount = 60; break;
-                case ILTimelineResolution.DAY1: nElCount = 31; break;
+                case ILTimelineResolution.SPLIT_HOUR: nElCount = 24; break;
+                case ILTimelineResolution.SPLIT_MINUTE:
+                case ILTimelineResolution.SPLIT_SECOND: nElCount = 60; break;
+                case ILTimelineResolution.SPLIT_DAY: nElCount = 31; break;
             }
             return GetRecordedElements(nResolution, dtRecDateTime, nElCount, out aRecEls);
         }
@@ -306,9 +306,9 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
         {
             switch (nResolution)
             {
-                case ILTimelineResolution.MIN1: dtRecDateTime = dtRecDateTime.Date.AddHours(dtRecDateTime.Hour); break;
-                case ILTimelineResolution.SEC1: dtRecDateTime = dtRecDateTime.AddSeconds(-dtRecDateTime.Second); break;
-                case ILTimelineResolution.HR1: dtRecDateTime = dtRecDateTime.Date; break;
+                case ILTimelineResolution.SPLIT_MINUTE: dtRecDateTime = dtRecDateTime.Date.AddHours(dtRecDateTime.Hour); break;
+                case ILTimelineResolution.SPLIT_SECOND: dtRecDateTime = dtRecDateTime.AddSeconds(-dtRecDateTime.Second); break;
+                case ILTimelineResolution.SPLIT_HOUR: dtRecDateTime = dtRecDateTime.Date; break;
             }
             MsgRspHandler handler = new MsgRspHandler();
             // The mask 0xffff requests all sixteen channels.
@@ -324,7 +324,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             {
                 throw new Exception("Velmevex Get TimeLine did not send a response");
             }
-            if (tlineReply.ErrorCode == ILMsgError.DV_NO_ERROR)
+            if (tlineReply.ErrorCode == ILMsgError.NOERROR)
             {
                 aRecEls = tlineReply.TimelineElements;
                 return true;
@@ -356,7 +356,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                 throw new Exception("Velmevex Get TimeLine did not send a response");
             }
 
-            if (tlineReply.ErrorCode == ILMsgError.DV_NO_ERROR)
+            if (tlineReply.ErrorCode == ILMsgError.NOERROR)
             {
                 aRecEls = tlineReply.Events;
                 return true;
@@ -464,7 +464,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
 
                 // receive message can flag an error and say its a response
                 // in "response" to a failed parse
-                if (ilMsg.MessageError != ILMsgError.DV_NO_ERROR || rspHandler.RequestMessage == null)
+                if (ilMsg.MessageError != ILMsgError.NOERROR || rspHandler.RequestMessage == null)
                 {
                     rspHandler.ResponseMessage = new ILResponse();
                     (rspHandler.ResponseMessage as ILResponse).ErrorCode = ilMsg.MessageError;
@@ -476,25 +476,25 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     // case here, or they get a bare ILResponse and their typed cast yields null.
                     switch ((rspHandler.RequestMessage as ILMessage).MessageType)
                     {
-                        case ILMsgType.CONNECT_DV_REQUEST:
+                        case ILMsgType.CONNECT:
                             rspHandler.ResponseMessage = new ILConnectionRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.DVLOGIN_REQUEST:
+                        case ILMsgType.LOGIN:
                             rspHandler.ResponseMessage = new ILLoginRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.GET_DV_CURRENT_TIME_REQUEST:
+                        case ILMsgType.GETCURRENTTIME:
                             rspHandler.ResponseMessage = new ILGetCurrentTimeRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.GET_HTR8x_EVENT_LOG_REQUEST:
+                        case ILMsgType.GETEVENTLOG:
                             rspHandler.ResponseMessage = new ILGetEventLogRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.GET_HTR8x_TIMEZONE_REQUEST:
+                        case ILMsgType.GETTIMEZONE:
                             rspHandler.ResponseMessage = new ILGetTimezoneRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.GET_HTR8x_TIMELINE_HTR16_REQUEST:
+                        case ILMsgType.GETTIMELINE_HTR16:
                             rspHandler.ResponseMessage = new ILGetTimeLineRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
-                        case ILMsgType.GET_ALARM_STATUS_REQUEST:
+                        case ILMsgType.GETALARMSTATUS:
                             rspHandler.ResponseMessage = new ILGetAlarmStatusRequestReply(ilMsg.Content.GetBuffer(), m_msgTransport.ContentOffset, m_msgTransport.ContentSize);
                             break;
                         default:
@@ -511,14 +511,14 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                 // handle incoming requests, then send a default response
                 switch (ilMsg.MessageType)
                 {
-                    case ILMsgType.SEND_HTR8x_EVENT_HTR16_REQUEST:
+                    case ILMsgType.SENDEVENT:
                         ProcessEvent(ilMsg);
                         break;
-                    case ILMsgType.ALARM_STATUS_CHANGED_REQUEST:
+                    case ILMsgType.CHANGEALARM:
                         LOG.DEBUG(false, "AlarmChanged: {0}", ilMsg.MessageType);
                         ThreadPool.QueueUserWorkItem(new WaitCallback(GetAlarmChanges));
                         break;
-                    case ILMsgType.SEND_HTR8x_STATUS_REQUEST:
+                    case ILMsgType.KEEPALIVE:
                         break;
                     default:
                         LOG.DEBUG(false, "ignoring message: {0}", ilMsg.MessageType);
@@ -552,7 +552,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     // events.
                     switch (velmevexEvent.Events[idx].EventType)
                     {
-                        case ILHTR16EventLogType.MONTION_DETECTION:
+                        case ILHTR16EventLogType.MOTION_DETECTION:
                             nCh = velmevexEvent.Events[idx].Param1;
                             // Param2 equal to 1 means the condition started, and any other value
                             // means it ended.
@@ -564,7 +564,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                                 if (m_liveSvc.CanRaiseEvent(nCh, profileID))
                                     RaiseEvent(m_liveSvc.GetDeviceID(nCh), profileID);
                             break;
-                        case ILHTR16EventLogType.TRIGGER_ALARM_IN:
+                        case ILHTR16EventLogType.SENSOR_INPUT:
                             nCh = velmevexEvent.Events[idx].Param1;
                             profileID = "PelviVel.Devices.Event.TriggerAlarm";
                             if (!String.IsNullOrEmpty(profileID))
@@ -587,10 +587,10 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                             break;
                         case ILHTR16EventLogType.HDD_DELETE:
                             break;
-                        case ILHTR16EventLogType.RECORD_START:
-                        case ILHTR16EventLogType.RECORD_END:
-                        case ILHTR16EventLogType.POWER_ON:
-                        case ILHTR16EventLogType.POWER_OFF:
+                        case ILHTR16EventLogType.RECORD_STARTED:
+                        case ILHTR16EventLogType.RECORD_STOPPED:
+                        case ILHTR16EventLogType.SYSTEM_STARTED:
+                        case ILHTR16EventLogType.SYSTEM_SHUTDOWN:
                             break;
                     }
                     LOG.DEBUG(false, "HTR16Event Received: {0} CH:{1} P1:{2} P2:{3}",
@@ -613,12 +613,12 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     string profileID = "";
                     switch (velmevexEvent.Events[idx].EventType)
                     {
-                        case IlEventLogType.SENSOR:
+                        case IlEventLogType.LOG_ALARM:
                             strParam1 = ((ILEventLogAlarmType)velmevexEvent.Events[idx].Param1).ToString();
                             switch ((ILEventLogAlarmType)velmevexEvent.Events[idx].Param1)
                             {
-                                case ILEventLogAlarmType.SENSOR_IN: profileID = "PelviVel.Devices.Event.TriggerAlarm"; break;
-                                case ILEventLogAlarmType.SENSOR_OUT:
+                                case ILEventLogAlarmType.LOG_ALARM_IN_START: profileID = "PelviVel.Devices.Event.TriggerAlarm"; break;
+                                case ILEventLogAlarmType.LOG_ALARM_OUT_START:
                                 case ILEventLogAlarmType.VIDEO_LOSS:
                                 case ILEventLogAlarmType.MOTION_START:
                                 case ILEventLogAlarmType.MOTION_STOP:
@@ -628,21 +628,21 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                                 if (m_trigSvc.CanRaiseEvent(nCh, profileID))
                                     RaiseEvent(m_trigSvc.GetDeviceID(nCh), profileID);
                             break;
-                        case IlEventLogType.HDD:
+                        case IlEventLogType.LOG_HDD:
                             strParam1 = ((ILEventLogHDDType)velmevexEvent.Events[idx].Param1).ToString();
                             break;
-                        case IlEventLogType.RECORD:
+                        case IlEventLogType.LOG_RECORD:
                             strParam1 = ((ILEventLogRecordType)velmevexEvent.Events[idx].Param1).ToString();
                             break;
-                        case IlEventLogType.SCHEDULE:
+                        case IlEventLogType.LOG_SCHEDULE:
                             strParam1 = ((ILEventLogScheduleType)velmevexEvent.Events[idx].Param1).ToString();
                             break;
-                        case IlEventLogType.SYSTEM:
+                        case IlEventLogType.LOG_SYSTEM:
                             strParam1 = ((ILEventLogSystemType)velmevexEvent.Events[idx].Param1).ToString();
                             switch ((ILEventLogSystemType)velmevexEvent.Events[idx].Param1)
                             {
-                                case ILEventLogSystemType.VIDEO_GOOD: profileID = "PelviVel.Devices.Event.VideoRestored"; break;
-                                case ILEventLogSystemType.VIDEO_FAIL: profileID = "PelviVel.Devices.Event.VideoLost"; break;
+                                case ILEventLogSystemType.LOG_SYSTEM_VIDEO_SIGNAL_IN: profileID = "PelviVel.Devices.Event.VideoRestored"; break;
+                                case ILEventLogSystemType.LOG_SYSTEM_VIDEO_SIGNAL_OUT: profileID = "PelviVel.Devices.Event.VideoLost"; break;
                                 // Any other system event skips the rest of this iteration,
                                 // including the debug log below, so those events are not logged.
                                 default: continue;
@@ -651,12 +651,12 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                                 if (m_liveSvc.CanRaiseEvent(nCh, profileID))
                                     RaiseEvent(m_liveSvc.GetDeviceID(nCh), profileID);
                             break;
-                        case IlEventLogType.VIDEO:
+                        case IlEventLogType.LOG_VIDEO:
                             strParam1 = ((ILEventLogVideoType)velmevexEvent.Events[idx].Param1).ToString();
                             switch ((ILEventLogVideoType)velmevexEvent.Events[idx].Param1)
                             {
-                                case ILEventLogVideoType.MOTION_START: profileID = "PelviVel.Devices.Event.MotionDetection"; break;
-                                case ILEventLogVideoType.MOTION_STOP: profileID = "PelviVel.Devices.Event.MotionStopped"; break;
+                                case ILEventLogVideoType.LOG_VIDEO_MOTION_DETECTION_ON: profileID = "PelviVel.Devices.Event.MotionDetection"; break;
+                                case ILEventLogVideoType.LOG_VIDEO_MOTION_DETECTION_OFF: profileID = "PelviVel.Devices.Event.MotionStopped"; break;
                                 case ILEventLogVideoType.RECORD_START:
                                 case ILEventLogVideoType.RECORD_STOP:
                                     break;
@@ -688,12 +688,12 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
             try
             {
                 if (!SendControlMessage(new ILGetAlarmStatusRequest(), handler))
-                    throw new Exception("Failed to send " + ILMsgType.GET_ALARM_STATUS_REQUEST);
+                    throw new Exception("Failed to send " + ILMsgType.GETALARMSTATUS);
 
                 ILResponse rspMsg = handler.ResponseMessage as ILResponse;
                 if (rspMsg == null)
                     throw new Exception("Velmevex GETALARMSTATUS did not send a response");
-                if (rspMsg.ErrorCode != ILMsgError.DV_NO_ERROR)
+                if (rspMsg.ErrorCode != ILMsgError.NOERROR)
                     throw new Exception("Velmevex GETALARMSTATUS failed : " + rspMsg.ErrorCode.ToString());
                 uint nAlarmState = (rspMsg as ILGetAlarmStatusRequestReply).AlarmStatus;
 
@@ -731,7 +731,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                     MsgRspHandler rspHandler = new MsgRspHandler();
                     if (!SendControlMessage(new ILSetAlarmStatusRequest(nAlarmState), rspHandler))
                     {
-                        throw new Exception("Failed to send " + ILMsgType.SET_ALARM_STATUS_REQUEST);
+                        throw new Exception("Failed to send " + ILMsgType.SETALARMSTATUS);
                     }
 
                     // validate the response
@@ -741,7 +741,7 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
                         throw new Exception("Velmevex GETALARMSTATUS did not send a response");
                     }
 
-                    if (rspAlarmState.ErrorCode != ILMsgError.DV_NO_ERROR)
+                    if (rspAlarmState.ErrorCode != ILMsgError.NOERROR)
                     {
                         throw new Exception("Velmevex GETALARMSTATUS failed : " + rspAlarmState.ErrorCode.ToString());
                     }
@@ -831,12 +831,12 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
         /// Callers compare against ProductVersion. It is valid only after a successful login, and
         /// before that it holds the enum's default value.
         /// </summary>
-        public bool IsHTR { get { return ProductVersion == ILProductVersion.HTR16 || ProductVersion == ILProductVersion.HTR8; } }
-        public bool IsHTL { get { return ProductVersion == ILProductVersion.HTL16c ||
-                ProductVersion == ILProductVersion.HTL16D ||
-                ProductVersion == ILProductVersion.HTL16E ||
-                ProductVersion == ILProductVersion.HTL4E ||
-                ProductVersion == ILProductVersion.HTL8E; } }
+        public bool IsHTR { get { return ProductVersion == ILProductVersion.HTR1648 || ProductVersion == ILProductVersion.HTR0824; } }
+        public bool IsHTL { get { return ProductVersion == ILProductVersion.HTL1612 ||
+                ProductVersion == ILProductVersion.HTL1624 ||
+                ProductVersion == ILProductVersion.HTL1624 ||
+                ProductVersion == ILProductVersion.HTL0412 ||
+                ProductVersion == ILProductVersion.HTL0812; } }
 		#endregion
     }
 }

@@ -152,7 +152,7 @@ namespace DraviVexSuite.Tests.Calder
 			{
 				Assert.True(acc.SendCommand(Cmd("start", target)).Success);
 				IMediaSink sink = acc.GetMediaSink(target);
-				PushSource src = new PushSource(new MediaDescription(MediaMajorType.Video, MediaMinorType.H264, MediaFamilyType.MFT_CALDER));
+				PushSource src = new PushSource(new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H264, MediaFamilyType.MFT_CALDER));
 				src.AttachMediaSink(sink);
 				Assert.True(File.Exists(file));
 

@@ -36,7 +36,7 @@ namespace Galvoza.Addiewell
 
 		private State m_state = State.FIND_START;
         
-        internal AddiewellFileSrc(string strName, ReadMode fileMode, double fps, string username, string password, string filePath, string fileFilter) : base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MJPEG, MediaFamilyType.MFT_ADDIEWELL))
+        internal AddiewellFileSrc(string strName, ReadMode fileMode, double fps, string username, string password, string filePath, string fileFilter) : base(strName, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MJPEG, MediaFamilyType.MFT_ADDIEWELL))
         {
             m_filePath = filePath;
             m_fileFilter = fileFilter;
@@ -317,7 +317,7 @@ namespace Galvoza.Addiewell
                     if (subtype.StartsWith("#:M1IMG"))
                     {
                         // this is the image block!
-                        mp.Type |= PacketType.MEDIA_iFRAME_datATTR;
+                        mp.Type |= PacketType.PKT_KEYFRAME;
                     }
                     else if (subtype.StartsWith("MXF"))
                     {
@@ -341,7 +341,7 @@ namespace Galvoza.Addiewell
                         // if mask is all ones, it's a full i-frame
                         if (IsFullMCUs(mp, index + 16, maskLength))
                         {
-                            mp.Type |= PacketType.MEDIA_iFRAME_datATTR;
+                            mp.Type |= PacketType.PKT_KEYFRAME;
                         }
                     }
                     else
@@ -445,7 +445,7 @@ namespace Galvoza.Addiewell
                 ulong tsMPEGTimestamp = MediaTime.ConvertTime((ulong)utcTimestamp.Ticks, (uint)TimeSpan.TicksPerSecond, 90000);
                 SrcProfInfo soInfo = new SrcProfInfo(Description, tsMPEGTimestamp, 0);
                 MediaPacket mp = new MediaPacket(soInfo, buffer, (uint)offset, (uint)count);
-                mp.Type = PacketType.BLOCK_START | PacketType.BLOCK_END | PacketType.MEDIA_datATTR;
+                mp.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.MEDIA_datATTR;
                 if (ProcessMxPEGPacket(mp))
                 {
                     //send media packet to sink

@@ -71,7 +71,7 @@ namespace Galvoza.Addiewell
         #region Constructor & Destructor
 
         public AddiewellMedSrc(string strName, HTTP_TRANSFER_MODE nSourceType, bool fChannelReuse, NetNode remAddr, int nCamera, double nFPS, int nQuality, string strUserName, string strPassword, CodecModes mode)
-            :base(strName, new MediaDescription(MediaMajorType.Video, MediaMinorType.MJPEG, MediaFamilyType.MFT_ADDIEWELL, ProfileType.PFL_NONE), nSourceType, fChannelReuse, remAddr, nCamera, nFPS, strUserName, strPassword)
+            :base(strName, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MJPEG, MediaFamilyType.MFT_ADDIEWELL, ProfileType.PFL_NONE), nSourceType, fChannelReuse, remAddr, nCamera, nFPS, strUserName, strPassword)
         {
             SetControlInterface(new BaseLiveSrcCtrl(new KeyframeRequestHandler(RequestKeyFrame)));
 
@@ -173,12 +173,12 @@ namespace Galvoza.Addiewell
 
             //Create MediaPacket for outgoing packets
             MediaPacket mp = new MediaPacket(soInfo, abJpegData, (uint)msgTrans.ContentOffset, (uint)msgTrans.ContentSize, null);
-            mp.Type = PacketType.BLOCK_START | PacketType.BLOCK_END | PacketType.MEDIA_datATTR;
+            mp.Type = PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.MEDIA_datATTR;
 
             switch (m_codecMode)
             {
                 case CodecModes.MODE_MJPEG:
-                    mp.Type |= PacketType.MEDIA_iFRAME_datATTR;
+                    mp.Type |= PacketType.PKT_KEYFRAME;
 
                     //send media packet to sink
                     SendMediaToSinks(mp);
@@ -247,7 +247,7 @@ namespace Galvoza.Addiewell
                 if (subtype.StartsWith("#:M1IMG"))
                 {
                     // this is the image block!
-                    mp.Type |= PacketType.MEDIA_iFRAME_datATTR;
+                    mp.Type |= PacketType.PKT_KEYFRAME;
 
                     if (m_keyFrameState == KeyFrameState.REQUESTING)
                     {
@@ -276,7 +276,7 @@ namespace Galvoza.Addiewell
                     // if mask is all ones, it's a full i-frame
                     if (IsFullMCUs(mp, index + 16, maskLength))
                     {
-                        mp.Type |= PacketType.MEDIA_iFRAME_datATTR;
+                        mp.Type |= PacketType.PKT_KEYFRAME;
 
                         if (m_keyFrameState == KeyFrameState.REQUESTING)
                         {

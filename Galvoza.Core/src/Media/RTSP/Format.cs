@@ -53,7 +53,7 @@ namespace Galvoza.Core.Media.RTSP
 				return;
 
 			string	strLine;
-			string	strAttribute=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_FMTPMAP);
+			string	strAttribute=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_ATTR_RTPMAP);
 			string	strValue=null;
 			string	strFmtMap=null;
 			if(m_mapRTP.EncodingName!=null)
@@ -68,7 +68,7 @@ namespace Galvoza.Core.Media.RTSP
 			}
 			if(m_strfmtParam!=null)
 			{
-				strAttribute=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_FMTP);
+				strAttribute=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_ATTR_FMTP);
 				strValue=string.Format("{0} {1}",m_nFormat,m_strfmtParam);
 				strFmtMap=string.Format((string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_ATTRIBUTE_VALUE],strAttribute,strValue);
 				Buf.WriteText(strFmtMap, TMBEOL.CRLF);

@@ -462,7 +462,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_PTIME);
+					(ushort)SessionAttributeType.SAT_ATTR_PACKET_TIME);
 
 				strValue = String.Format(strTmp, strValue, m_nPacketTime);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -475,7 +475,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_QUALITY);
+					(ushort)SessionAttributeType.SAT_ATTR_QUALITY);
 
 				strValue = String.Format(strTmp, strValue, m_nQuality);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -488,7 +488,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_FRAMERATE);
+					(ushort)SessionAttributeType.SAT_ATTR_FRAMERATE);
 
 				strValue = String.Format(System.Globalization.CultureInfo.InvariantCulture, strTmp, strValue, m_FrameRate);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -501,7 +501,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_CONTROL);
+					(ushort)SessionAttributeType.SAT_MEDIA_CONTROL);
 
 				strValue = String.Format(strTmp, strValue, m_strRtspControl);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -514,7 +514,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_SDPLANG);
+					(ushort)SessionAttributeType.SAT_ATTR_SDPLANG);
 
 				strValue = String.Format(strTmp, strValue, m_strSdplang);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -527,7 +527,7 @@ namespace Galvoza.Core.Media.RTSP
 
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_LANGUAGE);
+					(ushort)SessionAttributeType.SAT_ATTR_LANG);
 
 				strValue = String.Format(strTmp, strValue, m_strLang);
 				Buf.WriteText(strValue, TMBEOL.CRLF);
@@ -545,7 +545,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_RECVONLY);
+					(ushort)SessionAttributeType.SAT_ATTR_RECVONLY);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
                     SessionDescriptionType.SD_ATTRIBUTE], strValue);
@@ -557,7 +557,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_SENDONLY);
+					(ushort)SessionAttributeType.SAT_ATTR_SENDONLY);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
                     SessionDescriptionType.SD_ATTRIBUTE], strValue);
@@ -569,7 +569,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_SENDRECV);
+					(ushort)SessionAttributeType.SAT_ATTR_SENDRECV);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
                     SessionDescriptionType.SD_ATTRIBUTE], strValue);
@@ -583,7 +583,7 @@ namespace Galvoza.Core.Media.RTSP
 			{
 				strValue = SessionDescription.Mapper.ValueToString(
 					(ushort)MapType.SAT_MEDIA, 
-					(ushort)SessionAttributeType.SAT_ATTRIBUTE_ORIENT);
+					(ushort)SessionAttributeType.SAT_ATTR_ORIENT);
 
 				strValue = String.Format((string)SessionDescription.DescriptionTypes[
                     SessionDescriptionType.SD_ATTRIBUTE_VALUE], strValue,

@@ -72,7 +72,7 @@ namespace Galvoza.Core.Media.RTSP
 			// value.
 			if(m_rangeType == (byte)RangeType.RT_NPT)
 			{
-				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_RANGE_NPT);
+				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_ATTR_NPT);
 				// Write out the range start
 				if(!m_fRangeEndInfinite)
 					strRange=String.Format("{0}-{1}",m_dRangeStart,m_dRangeEnd);
@@ -87,7 +87,7 @@ namespace Galvoza.Core.Media.RTSP
 			else if(m_rangeType==RangeType.RT_SMPTE)
 			{
 				strValue=(string)SessionDescription.DescriptionTypes[SessionDescriptionType.SD_ATTRIBUTE_VALUE];
-				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_RANGE_SMPTE);
+				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_ATTR_SMPTE);
 			
 				// Plain 30 fps adds no suffix, so the units stay as the bare mapped name.
 				switch(m_rangeSmpteFps)
@@ -109,7 +109,7 @@ namespace Galvoza.Core.Media.RTSP
 			}
 			else if(m_rangeType==RangeType.RT_UTC)
 			{
-				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_RANGE_UTC);
+				strEncoding=SessionDescription.Mapper.ValueToString(1,(ushort)SessionAttributeType.SAT_ATTR_UTC);
 				if(!m_fRangeEndInfinite)
 					strRange=String.Format("{0}-{1}",m_dRangeStart,m_dRangeEnd);
 				else

@@ -328,7 +328,7 @@ namespace Galvoza.Cydaria
 		///Internal
 
 		internal OakBnkMedSrc(HttpWebResponse resp, string name)
-			: base(name, new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_CYDARIA, ProfileType.PFL_NONE))
+			: base(name, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_CYDARIA, ProfileType.PFL_NONE))
 		{
 			m_stream = new BufferedStream(resp.GetResponseStream());
 			SetControlInterface(new BaseLiveSrcCtrl(null));

@@ -157,19 +157,19 @@ namespace Galvoza.Daldalia {
 			switch ( resPath[3].ToLower() ) {
 				// The codec segment is matched case-insensitively; unknown names throw.
 				case "mjpeg":
-					mDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MJPEG, MediaFamilyType.MFT_WESTWOOD, ProfileType.None);
+					mDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MJPEG, MediaFamilyType.MFT_WESTWOOD, ProfileType.PFL_NONE);
 					break;
 				case "mpeg2":
-					mDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_MPEG2, MediaFamilyType.MFT_WESTWOOD, ProfileType.None);
+					mDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG2, MediaFamilyType.MFT_WESTWOOD, ProfileType.PFL_NONE);
 					break;
                 case "mpeg4":
-                    mDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MPEG4, MediaFamilyType.MFT_WESTWOOD, ProfileType.None);
+                    mDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.MFT_WESTWOOD, ProfileType.PFL_NONE);
 					break;
 				case "h263":
-					mDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.H263, MediaFamilyType.MFT_WESTWOOD, ProfileType.None);
+					mDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H263, MediaFamilyType.MFT_WESTWOOD, ProfileType.PFL_NONE);
 					break;
 				case "h261":
-					mDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_H261, MediaFamilyType.MFT_WESTWOOD, ProfileType.None);
+					mDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H261, MediaFamilyType.MFT_WESTWOOD, ProfileType.PFL_NONE);
 					break;
 				default:
 					throw new ArgumentException("Unsupported media type specified");

@@ -61,9 +61,9 @@ namespace Galvoza.Dechmont
 				if (cmd.HasParam("framerate", typeof(double)))
 					fFramerate = (double)cmd["framerate"];
 
-				if (resPath[3] == "mjpeg")	transferMode = HTTP_TRANSFER_MODE.MOTION_JPEG;
-				else if (fFramerate == -1)	transferMode = HTTP_TRANSFER_MODE.PARALLEL_JPEG;
-				else 																transferMode= HTTP_TRANSFER_MODE.SEQUENTIAL_JPEG;
+				if (resPath[3] == "mjpeg")	transferMode = HTTP_TRANSFER_MODE.SERVER_PUSH;
+				else if (fFramerate == -1)	transferMode = HTTP_TRANSFER_MODE.CLIENT_PULL;
+				else 																transferMode= HTTP_TRANSFER_MODE.CLIENT_PULL_THROTTLED;
 				
 				String	strUserName = null;
 				String	strPassword = null;
@@ -92,7 +92,7 @@ namespace Galvoza.Dechmont
 					nDoubleScan = (int)cmd[DECHMONT_DOUBLESCAN];
 				
 				// Only motion JPEG sets the channel reuse flag.
-				bool fMulticast = (transferMode == HTTP_TRANSFER_MODE.MOTION_JPEG);
+				bool fMulticast = (transferMode == HTTP_TRANSFER_MODE.SERVER_PUSH);
 				medSrc = new DechmontMedSrc(cmd.CommandTarget, transferMode, fMulticast,
 						                        			remAddr, nCameraID, fFramerate, nQuality,
 						                        			strResolution, nDoubleScan, strUserName, strPassword);

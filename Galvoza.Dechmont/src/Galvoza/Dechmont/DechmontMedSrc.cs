@@ -85,13 +85,13 @@ namespace Galvoza.Dechmont
 			switch (TransferMode) {
 				// Parallel mode requests a plain image with no resolution, quality or double scan
 				// settings.
-				case HTTP_TRANSFER_MODE.PARALLEL_JPEG :
+				case HTTP_TRANSFER_MODE.CLIENT_PULL :
 					cgiURI = "/img.jpg";
 					break;
-				case HTTP_TRANSFER_MODE.SEQUENTIAL_JPEG :
+				case HTTP_TRANSFER_MODE.CLIENT_PULL_THROTTLED :
 					cgiURI = "/image?res=" + m_strResolution + camPath + "&quality=" + m_nQuality + "&doublescan=" + doubleScan;
 				 	break;	
-				case HTTP_TRANSFER_MODE.MOTION_JPEG :
+				case HTTP_TRANSFER_MODE.SERVER_PUSH :
 					cgiURI = "/mjpeg?" + "res=" + m_strResolution + camPath + "&quality=" + m_nQuality + "&doublescan=" + doubleScan;
 					// A framerate is added only when one was given; for example 7.6 is sent as
 					// fps=8.

@@ -214,7 +214,7 @@ namespace Galvoza.Deerpark
                 }
 
                 fileSrc = new EncodedFileSrc(strSrc, filePath, (int)subType,
-                    MediaMajorType.VIDEO, 0, fiFREmulation, 0, this, recUtcStartTime);
+                    MediaMajorType.MMT_VIDEO, 0, fiFREmulation, 0, this, recUtcStartTime);
 
                 AddSource(GetLocalName(strSrc), fileSrc);
             }

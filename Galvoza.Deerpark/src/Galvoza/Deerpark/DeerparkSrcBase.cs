@@ -55,7 +55,7 @@ namespace Galvoza.Deerpark
 			m_dataReceiver.ReceiveComplete += new EventHandler(OnReceiveComplete);
 
 			//enable live stats support
-			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.LIVE;
+			m_inSTATS.HandlerContext = STAT_CONTEXT_TYPE.STAT_CONTEXT_NETWORK;
 
 			//enable control interface
 			SetControlInterface(new BaseLiveSrcCtrl(null));
@@ -159,7 +159,7 @@ namespace Galvoza.Deerpark
 						break;
 
 					case "vpenc" :
-						if (Description.MajorType == MediaMajorType.VIDEO)
+						if (Description.MajorType == MediaMajorType.MMT_VIDEO)
 						{
 							switch(pair[1])
 							{

@@ -18,7 +18,7 @@ namespace Galvoza.Deerpark
 	class EncodedFileSrc : BaseMedSrc , IMediaContainer
 	{
 		static readonly MediaDescription sm_medDesc = new MediaDescription(MediaMajorType.MMT_MULTIPLEXED,
-			MediaMinorType.None,
+			MediaMinorType.MMT_UNKNOWN,
 			MediaFamilyType.MFT_DEERPARK,
 			ProfileType.PFL_NONE);
 
@@ -147,11 +147,11 @@ namespace Galvoza.Deerpark
 
 			switch((MediaMajorType)nMajorType)
 			{
-				case MediaMajorType.Audio:
+				case MediaMajorType.MMT_AUDIO:
 					strAppend = "/audio/source/0";
 					break;
 
-				case MediaMajorType.Video:
+				case MediaMajorType.MMT_VIDEO:
 					strAppend = "/video/source/0";
 					break;
 			}
@@ -272,7 +272,7 @@ namespace Galvoza.Deerpark
 			// Frame types are exclusive with key first; END and START are added on top.
 			if((wFlags & PKT_FLAG_KEY) != 0)
 			{
-				medPacket.Type |= PacketType.KEY;
+				medPacket.Type |= PacketType.PKT_KEYFRAME;
 			}
 			else if((wFlags & PKT_FLAG_B) != 0)
 			{
@@ -285,7 +285,7 @@ namespace Galvoza.Deerpark
 
 			if((wFlags & PKT_FLAG_END) != 0)
 			{
-				medPacket.Type |= PacketType.END;
+				medPacket.Type |= PacketType.PKT_ENDOFFRAME;
 			}
 
 			if((wFlags & PKT_FLAG_START) != 0)

@@ -30,7 +30,7 @@ namespace Galvoza.Deerpark
 		/// </summary>
 		private static MediaDescription NewDescription()
 		{
-			return new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_MJPEG_INTERLACED, MediaFamilyType.MFT_DEERPARK, ProfileType.PFL_NONE);
+			return new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MJPEG_INTERLACED, MediaFamilyType.MFT_DEERPARK, ProfileType.PFL_NONE);
 		}
 
 		internal MJPEGSource(string name, NetNode localAddr, NetNode remAddr, ArrayList configInfo, ISourceTable srcTable)

@@ -31,7 +31,7 @@ namespace Galvoza.Drarenex
         public DrarenexMediaSrc(string strName, NetNode remAddr, int nCamera,
                                  double nFPS, string strUserName, string strPassword,
                                  MediaType type)
-            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE) : new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE),
+            : base(strName, type == MediaType.MPEG4 ? new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE) : new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE),
                    HTTP_TRANSFER_MODE.SERVER_PUSH,
                    true, remAddr, nCamera, nFPS, strUserName, strPassword)
         {
@@ -128,7 +128,7 @@ namespace Galvoza.Drarenex
                 Description.MinorType = MediaMinorType.MMT_VIDEO_MPEG4;
                 format = Description;
 
-                packetType |= PacketType.BOF | PacketType.EOF | PacketType.MPEG4I;
+                packetType |= PacketType.PKT_STARTOFFRAME | PacketType.PKT_ENDOFFRAME | PacketType.MPEG4I;
                 bool bIsBM4 = false;
                 foreach (HeaderField hf in httpMsg.HeaderList)
                 {
@@ -142,7 +142,7 @@ namespace Galvoza.Drarenex
                     {
                         if (hf.Value.Contains("mpeg4 I frame"))
                         {
-                            packetType |= PacketType.KEYFRAME;
+                            packetType |= PacketType.PKT_KEYFRAME;
                         }
                         else if (hf.Value.Contains("mpeg4 P frame"))
                         {
@@ -187,7 +187,7 @@ namespace Galvoza.Drarenex
             // audio, the video format is kept.
             if (m_isAudioSrc && format == null)
             {
-                format = new MediaDescription(MediaMajorType.aud, MediaMinorType.ulaw, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE);
+                format = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_DRARENEX, ProfileType.PFL_NONE);
             }
 
             ulong nCurTimestamp = base.Get90KHzTimestamp();

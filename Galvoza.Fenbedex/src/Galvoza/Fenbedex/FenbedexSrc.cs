@@ -184,7 +184,7 @@ namespace Galvoza.Fenbedex
                 // Pull from the device
 		        newDevSrc = new FenbedexSrc(
                     cmd.CommandTarget, 
-                    HTTP_TRANSFER_MODE.PULL, 
+                    HTTP_TRANSFER_MODE.CLIENT_PULL_THROTTLED, 
                     false, 
                     devAddr,                     
                     -1.0,
@@ -273,7 +273,7 @@ namespace Galvoza.Fenbedex
                 // Pull from the device
 		        devSrc = new FenbedexSrc(
                     cmd.CommandTarget, 
-                    HTTP_TRANSFER_MODE.PULL, 
+                    HTTP_TRANSFER_MODE.CLIENT_PULL_THROTTLED, 
                     false, 
                     devAddr,                     
                     -1.0,

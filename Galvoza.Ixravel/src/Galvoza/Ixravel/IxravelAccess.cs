@@ -50,7 +50,7 @@ namespace Galvoza.Ixravel
                     // one. The cast requires remote to be an IPEndPoint.
                     IxravelSession session = GetIxravelSession(remote.Address.ToString(), CONTROL);
 
-                    MediaDescription medDesc = new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
+                    MediaDescription medDesc = new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_IXRAVEL, ProfileType.PFL_NONE);
 
                     // A fresh GUID in "N" format, 32 hex digits with no dashes, gives each PTZ
                     // source a unique ID.
@@ -139,10 +139,10 @@ namespace Galvoza.Ixravel
                     switch (accessRes[3].ToLower())
                     {
                         case "adv601":
-                            medDesc = new MediaDescription(MediaMajorType.MajorTypeVideo, MediaMinorType.MMT_VIDEO_ADV601, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
+                            medDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_ADV601, MediaFamilyType.MFT_IXRAVEL, ProfileType.PFL_NONE);
                             break;
                         case "j2k":
-                            medDesc = new MediaDescription(MediaMajorType.MajorTypeVideo, MediaMinorType.MMT_VIDEO_JPEG2000, MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified);
+                            medDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG2000, MediaFamilyType.MFT_IXRAVEL, ProfileType.PFL_NONE);
                             break;
                     }                   
 

@@ -28,8 +28,8 @@ namespace Galvoza.Ixravel
         #endregion
 
         public IxravelPtzSrc(string strSourceID, string ptzID, IxravelSession session, ISourceTable srcTable)
-            : base(strSourceID, new MediaDescription(MediaMajorType.MajorTypeControl, MediaMinorType.MMT_UNKNOWN, 
-                MediaFamilyType.MFT_IXRAVEL, ProfileType.ProfileUnSpecified))
+            : base(strSourceID, new MediaDescription(MediaMajorType.MMT_DATA, MediaMinorType.MMT_UNKNOWN, 
+                MediaFamilyType.MFT_IXRAVEL, ProfileType.PFL_NONE))
         {
             // A timeout of -1 is passed to the base class for both init and receive, as the
             // recorder streams also do for receive; control traffic arrives only when a command is
@@ -52,14 +52,14 @@ namespace Galvoza.Ixravel
         /// <returns></returns>
         MedSrcCaps IMediaSourceControl.GetCapabilities()
         {
-            return MedSrcCaps.SourceCapabilityUserData;
+            return MedSrcCaps.CAN_USE_GENERIC_CONTROL;
         }
 
         bool IMediaSourceControl.IsCapable(MedSrcCaps cap)
         {
             // Reports true for any cap sharing a bit with SourceCapabilityUserData, so a combined
             // mask such as UserData plus another flag also returns true.
-            return (((long)MedSrcCaps.SourceCapabilityUserData & (long)cap) != 0) ?  true : false;
+            return (((long)MedSrcCaps.CAN_USE_GENERIC_CONTROL & (long)cap) != 0) ?  true : false;
         }
 
         void IMediaSourceControl.Start()

@@ -432,8 +432,8 @@ namespace Galvoza.Ixravel {
                                                  (uint)(imgMsg.BlockDataLen - unExtHeaderOffset),
                                                  null);
 
-            packet.Type |= PacketType.Independent | PacketType.EndOfFrame |
-                           PacketType.StartOfFrame| PacketType.Normal;
+            packet.Type |= PacketType.PKT_KEYFRAME | PacketType.PKT_ENDOFFRAME |
+                           PacketType.PKT_STARTOFFRAME| PacketType.Normal;
 
             packet.AddMediaParameter("sigformat", imgMsg.VideoStandard);
             packet.AddMediaParameter("mediastarttime", m_startTime.ToUniversalTime());
@@ -808,7 +808,7 @@ namespace Galvoza.Ixravel {
                         case 0:
                         case 1:
                         case 2: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 500;
                             }
                             else {
@@ -819,7 +819,7 @@ namespace Galvoza.Ixravel {
 
                         case 3:
                         case 4: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 125;
                             }
                             else {
@@ -830,7 +830,7 @@ namespace Galvoza.Ixravel {
 
                         case 5:
                         case 6: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 62;
                             }
                             else {
@@ -841,7 +841,7 @@ namespace Galvoza.Ixravel {
 
                         case 7:
                         case 8: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 41;
                             }
                             else {
@@ -852,7 +852,7 @@ namespace Galvoza.Ixravel {
 
                         case 9:
                         case 10: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 31;
                             }
                             else {
@@ -863,7 +863,7 @@ namespace Galvoza.Ixravel {
 
                         case 11:
                         case 12: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 25;
                             }
                             else {
@@ -874,7 +874,7 @@ namespace Galvoza.Ixravel {
 
                         case 13:
                         case 14: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 20;
                             }
                             else {
@@ -885,7 +885,7 @@ namespace Galvoza.Ixravel {
 
                         case 15:
                         case 16: {
-                            if (m_nUnitType == KTUnitID.Ixravel200) {
+                            if (m_nUnitType == KTUnitID.J2K) {
                                 m_nWaitTime = 17;
                             }
                             else {
@@ -921,7 +921,7 @@ namespace Galvoza.Ixravel {
             r0.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 
             try {
-                bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.ConnectionReply);
+                bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.CONNECTION_REQUEST_REPLY);
 
                 if (!fResult) {
                     return false;
@@ -935,7 +935,7 @@ namespace Galvoza.Ixravel {
 
                 KTConnectionResult enResult = rspConnection.ConnectionResult;
 
-                if (enResult != KTConnectionResult.Success) {
+                if (enResult != KTConnectionResult.ACCEPTED) {
                     return false;
                 }
 
@@ -955,7 +955,7 @@ namespace Galvoza.Ixravel {
             r0.ConnectionType = KTConnectionType.NORMAL_TYPE_MEDIUM_PRIORITY;
 
             try {
-                bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.ConnectionReply);
+                bool fResult = SendControlMessage(r0, msgRsp, (int)KTMsgType.CONNECTION_REQUEST_REPLY);
 
                 if (!fResult) {
                     return false;
@@ -969,7 +969,7 @@ namespace Galvoza.Ixravel {
 
                 KTConnectionResult enResult = rspConnection.ConnectionResult;
 
-                if (enResult != KTConnectionResult.Success) {
+                if (enResult != KTConnectionResult.ACCEPTED) {
                     return false;
                 }
 

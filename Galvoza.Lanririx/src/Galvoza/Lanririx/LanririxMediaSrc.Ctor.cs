@@ -34,11 +34,11 @@ namespace Galvoza.Lanririx
       switch (type)
       {
         case MediaType.MPEG4:
-          return new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+          return new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
         case MediaType.ULAW:
-          return new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+          return new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
         default:
-          return new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+          return new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
       }
     }
   }

@@ -144,8 +144,8 @@ namespace Galvoza.Lanririx
                         // bytes or fewer skip this check.
                         if (data.Length > offset + 35)
                             CheckAlarms(data[offset + 35]);
-                        type = PacketType.MediaPacket | PacketType.MediaTime | PacketType.MediaSync;      // MJPEG packet type
-                        mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+                        type = PacketType.MediaPacket | PacketType.MediaTime | PacketType.PKT_KEYFRAME;      // MJPEG packet type
+                        mediaDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
                     }
 
                     break;
@@ -176,13 +176,13 @@ namespace Galvoza.Lanririx
                         break;
                     }
 
-                    mediaDesc = new MediaDescription(MediaMajorType.Video, MediaMinorType.Mpeg4, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+                    mediaDesc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG4, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
                     type = type | PacketType.MediaType | PacketType.MediaTime | PacketType.MediaPacket;
 
                     switch (GetMP4CodingType(data, offset))
                     {
                         case MP4CodingType.IFrame:
-                            type = type | PacketType.MediaSync;
+                            type = type | PacketType.PKT_KEYFRAME;
                             break;
                         case MP4CodingType.Invalid:
                             // An out-of-range offset after the VOP start drops the packet
@@ -200,7 +200,7 @@ namespace Galvoza.Lanririx
         // With audio enabled, anything not already described as video is sent as u-law audio.
         if (m_isAudioSrc && mediaDesc == null)
         {
-            mediaDesc = new MediaDescription(MediaMajorType.Audio, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LANRIRIX, ProfileType.None);
+            mediaDesc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_G711_ULAW, MediaFamilyType.MFT_LANRIRIX, ProfileType.PFL_NONE);
         }
 
         // Timestamps come from arrival time, not from the device stream.
@@ -236,7 +236,7 @@ namespace Galvoza.Lanririx
         List<WebHeaderField> hList = new List<WebHeaderField>();
 
         hList.Add(new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"));
-        hList.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+        hList.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 
         SendURIRequest(target, hList);
     }

@@ -359,21 +359,21 @@ namespace Galvoza.MediaStream
 							{
 								ResPath path = new ResPath(strTarget);
 								string name = path[path.HopCount-1];
-								MediaMajorType type = MediaMajorType.Unknown;
+								MediaMajorType type = MediaMajorType.MMT_UNKNOWN;
 								if(name.StartsWith("audio"))
-									type = MediaMajorType.Audio;
+									type = MediaMajorType.MMT_AUDIO;
 								else if(name.StartsWith("video"))
-									type = MediaMajorType.Video;
+									type = MediaMajorType.MMT_VIDEO;
 								else if(name.StartsWith("data"))
-									type = MediaMajorType.Data;
+									type = MediaMajorType.MMT_DATA;
 
-								if(type != MediaMajorType.Unknown)
+								if(type != MediaMajorType.MMT_UNKNOWN)
 								{
 									// The digits after the type prefix pick the nth source of that
 									// major type, counted from zero, so "video1" is the second
 									// video source. A name with no digits or other trailing text
 									// makes int.Parse throw.
-									int occurance = int.Parse(name.Substring(type == MediaMajorType.Data ? 4 : 5));
+									int occurance = int.Parse(name.Substring(type == MediaMajorType.MMT_DATA ? 4 : 5));
 									foreach(IMediaSource s in (result as IMediaContainer).Sources)
 									{
 										if(s.Description.MajorType == type)
@@ -404,17 +404,17 @@ namespace Galvoza.MediaStream
 					//Try get the default media type, we do this by getting the last part of the target
 					ResPath path = new ResPath(strTarget);
 					string type = path[3];
-					MediaMajorType mediaType = MediaMajorType.Unknown;
+					MediaMajorType mediaType = MediaMajorType.MMT_UNKNOWN;
 					switch(type.ToLower())
 					{
 						case "video":
-							mediaType = MediaMajorType.Video;
+							mediaType = MediaMajorType.MMT_VIDEO;
 							break;
 						case "audio":
-							mediaType = MediaMajorType.Audio;
+							mediaType = MediaMajorType.MMT_AUDIO;
 							break;
 						case "data":
-							mediaType = MediaMajorType.Data;
+							mediaType = MediaMajorType.MMT_DATA;
 							break;
 						default:break;
 					}

@@ -28,7 +28,7 @@ namespace Galvoza.Mivitro
                                string strUserName, string strPassword,
                                string cgiString, string camera)
             : base(strName,
-                    new MediaDescription(MediaMajorType.Video, MediaMinorType.MMT_VIDEO_JPEG,
+                    new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG,
                                           MediaFamilyType.MFT_MIVITRO, ProfileType.PFL_NONE),
                     nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
         {

@@ -487,10 +487,10 @@ namespace Galvoza.Sytator
 			switch(rp[5].ToLower())
 			{
 				case "mjpeg":
-					mt = MediaMinorType.MJPEG;
+					mt = MediaMinorType.MMT_VIDEO_MJPEG;
 					break;
 				case "mpeg4":
-					mt = MediaMinorType.MPEG4;
+					mt = MediaMinorType.MMT_VIDEO_MPEG4;
 					break;
 				case "h264":
 					mt = MediaMinorType.MMT_VIDEO_H264;

@@ -81,10 +81,10 @@ namespace Galvoza.Sytator
                 string sstreamreq = null;
                 switch (Description.MajorType)
                 {
-                    case MediaMajorType.Video:
+                    case MediaMajorType.MMT_VIDEO:
                         sstreamreq = "video";
                         break;
-                    case MediaMajorType.Audio:
+                    case MediaMajorType.MMT_AUDIO:
                         sstreamreq = "audio";
                         break;
                     case MediaMajorType.MMT_MULTIPLEXED:

@@ -92,7 +92,7 @@ namespace Galvoza.Uphall {
             if(m_oldFirmware) {
                 string sUri1 = uri.ToString();
                 List<WebHeaderField> fields1 = new List<WebHeaderField>();
-                fields1.Add(new WebHeaderField(FieldType.ID_Host, m_dest.Address.ToString()));
+                fields1.Add(new WebHeaderField(FieldType.FT_HOST, m_dest.Address.ToString()));
                 rsp = GetResponse(sUri1, fields1);
             }else {
                 rsp = GetResponse(uri.ToString());
@@ -195,7 +195,7 @@ namespace Galvoza.Uphall {
             string sUri = uri;
             WebMsgResponse rsp;
             List<WebHeaderField> fields = new List<WebHeaderField>();
-            fields.Add(new WebHeaderField(FieldType.ID_Host, address));
+            fields.Add(new WebHeaderField(FieldType.FT_HOST, address));
             rsp = GetResponse(sUri, fields);
             if(rsp != null) {
                 if(rsp.WebResponse.ContentType == "text/plain" && rsp.WebResponse.ContentSize > 0) {
@@ -225,7 +225,7 @@ namespace Galvoza.Uphall {
 
                 string sUri = uri.ToString();
                 List<WebHeaderField> fields = new List<WebHeaderField>();
-                fields.Add(new WebHeaderField(FieldType.ID_Host, m_dest.Address.ToString()));
+                fields.Add(new WebHeaderField(FieldType.FT_HOST, m_dest.Address.ToString()));
 
                 SendRequest(sUri, fields);
             }else {
@@ -310,7 +310,7 @@ namespace Galvoza.Uphall {
 
         protected void OnConnectionEvent(MessageTransport msgTrans, TransportEvent transEv, WebMessage httpMsg) {
             switch(transEv) {
-                case TransportEvent.TransportCommError:
+                case TransportEvent.TE_NETWORK_ERROR:
                     LOG.INFO_SDK("Output connection for {0} has been lost!", m_dest);
                     try {
                         AccRouter.GetInstance().SendEvent("devcommslost", EventTarget, this);
@@ -323,7 +323,7 @@ namespace Galvoza.Uphall {
                     }
                     break;
 
-                case TransportEvent.TransportCommRestored:
+                case TransportEvent.TE_MSG_DELIVERED:
                     // Restored is reported only after a loss was seen, so a first successful
                     // connection raises no event.
                     if(m_connHasBeenLost==true) {

@@ -271,24 +271,24 @@ namespace Galvoza.Uphall {
         }
 
         private void GenerateSendFields() {
-            WebHeaderField[] fields = new WebHeaderField[]{ new WebHeaderField(FieldType.ID_UserAgent, "TunnelClient"),
-                                                            new WebHeaderField(FieldType.ID_SessionCookie, m_sessCookie),
-                                                            new WebHeaderField(FieldType.ID_ContentType, "application/x-vvtk-tunnelled"),
-                                                            new WebHeaderField(FieldType.ID_CacheControl, "no-cache"),
-                                                            new WebHeaderField(FieldType.ID_Pragma, "no-cache"),
-                                                            new WebHeaderField(FieldType.ID_Connection, "Keep-Alive")};
+            WebHeaderField[] fields = new WebHeaderField[]{ new WebHeaderField(FieldType.FT_USER_AGENT, "TunnelClient"),
+                                                            new WebHeaderField(FieldType.FT_XSESSIONCOOKIE, m_sessCookie),
+                                                            new WebHeaderField(FieldType.FT_CONTENT_TYPE, "application/x-vvtk-tunnelled"),
+                                                            new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"),
+                                                            new WebHeaderField(FieldType.FT_PRAGMA, "no-cache"),
+                                                            new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive")};
             m_sendFields = new List<WebHeaderField>(fields);
         }
         private void GenerateRecvFields() {
             // Both header sets carry the same session cookie and tunnelled content type, which
             // binds the GET and POST legs together.
             WebHeaderField[] fields = new WebHeaderField[]{ new WebHeaderField(FieldType.FT_IF_UNMODIFIED_SINCE, "sun, 9 Jan 1972 00:00:00 GMT"),
-				                                            new WebHeaderField(FieldType.ID_SessionCookie, m_sessCookie),
-				                                            new WebHeaderField(FieldType.ID_ContentType, "application/x-vvtk-tunnelled"),
-				                                            new WebHeaderField(FieldType.ID_CacheControl, "no-cache"),
-				                                            new WebHeaderField(FieldType.ID_Pragma, "no-cache"),
-				                                            new WebHeaderField(FieldType.ID_UserAgent, "TunnelClient"),
-				                                            new WebHeaderField(FieldType.ID_Connection, "Keep-Alive")};
+				                                            new WebHeaderField(FieldType.FT_XSESSIONCOOKIE, m_sessCookie),
+				                                            new WebHeaderField(FieldType.FT_CONTENT_TYPE, "application/x-vvtk-tunnelled"),
+				                                            new WebHeaderField(FieldType.FT_CACHE_CONTROL, "no-cache"),
+				                                            new WebHeaderField(FieldType.FT_PRAGMA, "no-cache"),
+				                                            new WebHeaderField(FieldType.FT_USER_AGENT, "TunnelClient"),
+				                                            new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive")};
             m_recvFields = new List<WebHeaderField>(fields);
         }
 
@@ -301,7 +301,7 @@ namespace Galvoza.Uphall {
 
         private void OnConnectionEvent(MessageTransport msgTrans, TransportEvent transEv, WebMessage httpMsg) {
             switch(transEv) {
-                case TransportEvent.TransportCommError:
+                case TransportEvent.TE_NETWORK_ERROR:
                     LOG.INFO_SDK("PTZ tunnel for {0} has been lost!", m_device);
                     try {
                         AccRouter.GetInstance().SendEvent("devcommslost", EventTarget, this);
@@ -312,7 +312,7 @@ namespace Galvoza.Uphall {
                     }
                     break;
 
-                case TransportEvent.TransportCommRestored:
+                case TransportEvent.TE_MSG_DELIVERED:
                     // Restored is announced only after a loss, so the first connection raises no
                     // restored event.
                     if(m_connHasBeenLost == true) {

@@ -110,7 +110,7 @@ namespace Galvoza.Uphall
 		{
 			WebMsgResponse response;
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, address));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, address));
 			response = GetResponse(uri, extraFields);
 			if (response != null && response.WebResponse.ContentType == "text/plain" && response.WebResponse.ContentSize > 0)
 			{
@@ -160,7 +160,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
 					
 					SendRequest(uri, extraFields);
 				}
@@ -310,8 +310,8 @@ namespace Galvoza.Uphall
 			{
 				string uri = builder.ToString();
 				List<WebHeaderField> extraFields = new List<WebHeaderField>();
-				extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-				extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+				extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+				extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 
 				SendRequest(uri, extraFields);
 			}
@@ -338,8 +338,8 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
 			
@@ -365,8 +365,8 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
 			
@@ -392,8 +392,8 @@ namespace Galvoza.Uphall
 						
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
 			
@@ -419,8 +419,8 @@ namespace Galvoza.Uphall
 						
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
 			
@@ -491,7 +491,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
 					
 					GetResponse(uri, extraFields);
 				}
@@ -507,7 +507,7 @@ namespace Galvoza.Uphall
 				{
 					string uri = builder.ToString();
 					List<WebHeaderField> extraFields = new List<WebHeaderField>();
-					extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
+					extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
 					
 					SendRequest(uri, extraFields);
 				}
@@ -660,8 +660,8 @@ namespace Galvoza.Uphall
 			
 			string uri = builder.ToString();
 			List<WebHeaderField> extraFields = new List<WebHeaderField>();
-			extraFields.Add(new WebHeaderField(FieldType.Host, m_device.Address.ToString()));
-			extraFields.Add(new WebHeaderField(FieldType.Connection, "Keep-Alive"));
+			extraFields.Add(new WebHeaderField(FieldType.FT_HOST, m_device.Address.ToString()));
+			extraFields.Add(new WebHeaderField(FieldType.FT_CONNECTION, "Keep-Alive"));
 			
 			SendRequest(uri, extraFields);
 			

@@ -42,7 +42,7 @@ namespace Galvoza.Valvitro
 									string		password,
 									string		filePath,
 									string		fileFilter)
-			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT))
+			: base(strName, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.PFL_NONE))
 		{
 			m_filePath = filePath;
 			m_fileFilter = fileFilter;
@@ -193,7 +193,7 @@ namespace Galvoza.Valvitro
 			ulong outputTime = MediaTime.ConvertTime((ulong)utcTimestamp.Ticks, 10000000u, 90000u);
 			SrcProfInfo proInfo = new SrcProfInfo(base.Description, outputTime, 0);
 			MediaPacket pktMedia = new MediaPacket(proInfo, m_image.GetBuffer(), 0, (uint)m_image.Length);
-			pktMedia.Type = PacketType.KEY;
+			pktMedia.Type = PacketType.PKT_KEYFRAME;
 
 			base.SendMediaToSinks(pktMedia);
 		}

@@ -22,7 +22,7 @@ namespace Galvoza.Valvitro
 			string				strUserName,
 			string				strPassword,
 			string				cgiString)
-			: base(strName, new MediaDescription(MediaMajorType.VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.DEFAULT),  
+			: base(strName, new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, MediaFamilyType.MFT_VALVITRO, ProfileType.PFL_NONE),  
 			nSourceType, fChannelReuse, remAddr, 0, nFPS, strUserName, strPassword)
 		{
 			m_cgiString = cgiString;
@@ -70,7 +70,7 @@ namespace Galvoza.Valvitro
 
 			SrcProfInfo proInfo = new SrcProfInfo(base.Description, outputTime, 0);
 			MediaPacket pktMedia = new MediaPacket(proInfo, rxData, (uint)msgTrans.ContentOffset, (uint)msgTrans.ContentSize, null);
-			pktMedia.Type = PacketType.KEY;
+			pktMedia.Type = PacketType.PKT_KEYFRAME;
 
 			base.SendMediaToSinks(pktMedia);
 		}

@@ -39,7 +39,7 @@ namespace Galvoza.Welvara
 		protected bool m_startEndMarker = true;
 
 		public BaseRTPSource(string strSourceID, NetNode localAddr, NetNode remoteAddr, ConnectionProtocol connType) :
-			base(strSourceID, new MediaDescription(MediaMajorType.Unknown, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_WELVARA))
+			base(strSourceID, new MediaDescription(MediaMajorType.MMT_UNKNOWN, MediaMinorType.MMT_UNKNOWN, MediaFamilyType.MFT_WELVARA))
 
 		{
 			m_localEndPoint = localAddr;
@@ -152,7 +152,7 @@ namespace Galvoza.Welvara
 				{
 					// Iframe
 					case 0:
-						mPacket.Type |= PacketType.IFrame;
+						mPacket.Type |= PacketType.PKT_KEYFRAME;
 						break;
 					// parameterset
 					case 1:
@@ -160,7 +160,7 @@ namespace Galvoza.Welvara
 						break;
 					// PFrame
 					case 2:
-						mPacket.Type |= PacketType.PFrame;
+						mPacket.Type |= PacketType.PKT_PFRAME;
 						break;
 					default:
 						break;
@@ -250,7 +250,7 @@ namespace Galvoza.Welvara
         public WelvaraSource(string sourceID, NetNode localAddr, NetNode controlAddr, ConnectionProtocol connType) :
             base(sourceID, localAddr, null, connType)
 		{
-			Description.MajorType = MediaMajorType.Video;
+			Description.MajorType = MediaMajorType.MMT_VIDEO;
 			Description.MinorType = MediaMinorType.MMT_VIDEO_MPEG4;
 			
 			m_vidOut = new VideoOutput();

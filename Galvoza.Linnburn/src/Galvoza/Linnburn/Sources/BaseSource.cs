@@ -315,8 +315,8 @@ namespace Galvoza.Linnburn.Sources {
 
         private static readonly MediaDescription sm_desc 
           = new MediaDescription(
-             MediaMajorType.Video, 
-             MediaMinorType.MJPEG,
+             MediaMajorType.MMT_VIDEO, 
+             MediaMinorType.MMT_VIDEO_MJPEG,
              MediaFamilyType.MFT_LINNBURN,
              ProfileType.PFL_NONE
           );
