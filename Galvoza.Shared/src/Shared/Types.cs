@@ -56,15 +56,6 @@ namespace Galvoza.Shared
         /// </summary>
         ALL = ulong.MaxValue,
         /// <summary>
-        /// Caller spellings (Galvoza.SDKs.NMRecordSDK.Server): live notes are active, notes added after the end inactive,
-        /// re-start notes restart; the filter names take the bit of the same word.
-        /// </summary>
-        All = ALL, Persist = PERSIST, Persistent = PERSIST, LiveEvent = ACTIVE, AdminEvent = INACTIVE,
-        DataGap = RESTART, OperationalEvent = RESTART,
-        FlagStartFlt = START, FlagEndFlt = END, FlagActiveFlt = ACTIVE, FlagInactiveFlt = INACTIVE,
-        FlagPersistFlt = PERSIST, FlagRestartIntFlt = RESTART,
-        FlagDbFlt = FROM_DATABASE, FlagPlayerFlt = FROM_PLAYER, FlagRecorderFlt = FROM_RECORDER,
-        /// <summary>
         /// Caller spelling (JaldeMex.CCTV.Server.Recording): the note-type mask of its clip and tag queries, matching notes of
         /// every type (the databases keep a note when it shares a bit with the mask).
         /// </summary>
