@@ -36,10 +36,6 @@ namespace Galvoza.Sytator
 	public enum WBProtocol : byte
 	{
 		NVC=0,
-		NVE=1,
-		/// <summary>
-		/// Caller spelling of NVC, the encoders reached over plain HTTP.
-		/// </summary>
-		HTTP_HTTP_PROT_HTTP=NVC
+		NVE=1
 	}
 }

@@ -31,7 +31,7 @@ namespace Galvoza.Sytator
         {
             string strKey = "Version.firmware";
             string strAnswer = GetFirewareVersion(
-                string.Format(m_nProto == WBProtocol.HTTP_HTTP_PROT_HTTP ? "/nvc-cgi/admin/param.cgi?action=list&group={0}" : 
+                string.Format(m_nProto == WBProtocol.NVC ? "/nvc-cgi/admin/param.cgi?action=list&group={0}" : 
                 "/enc-cgi/admin/param.cgi?action=list&group={0}", strKey));
             if (!string.IsNullOrEmpty(strAnswer))
             {
@@ -102,7 +102,7 @@ namespace Galvoza.Sytator
                 return false;
 
             StringBuilder url = new StringBuilder();
-            if (m_nProto == WBProtocol.HTTP_HTTP_PROT_HTTP)
+            if (m_nProto == WBProtocol.NVC)
                 url.Append("/nvc-cgi/ptz/ptz2.fcgi?");
             else
                 url.Append("/enc-cgi/ptz/ptz2.cgi?");
@@ -310,7 +310,7 @@ namespace Galvoza.Sytator
         private object SetSerial(byte[] abSerialData)
         {
             StringBuilder url = new StringBuilder();
-            if (m_nProto == WBProtocol.HTTP_HTTP_PROT_HTTP)
+            if (m_nProto == WBProtocol.NVC)
                 url.Append("nvc-cgi/ptz/serial2.fcgi?write=");
             else
                 url.Append("enc-cgi/ptz/serial2.cgi?write=");
@@ -326,7 +326,7 @@ namespace Galvoza.Sytator
             if (string.IsNullOrEmpty(strPtzCmd))
                 return false;
             StringBuilder url = new StringBuilder();
-            if (m_nProto == WBProtocol.HTTP_HTTP_PROT_HTTP)
+            if (m_nProto == WBProtocol.NVC)
                 url.Append("/nvc-cgi/ptz/ptz2.fcgi?ptzid=1&");
             else
                 url.Append("/enc-cgi/ptz/ptz2.cgi?ptzid=1&");
@@ -342,7 +342,7 @@ namespace Galvoza.Sytator
                 return false;
 
             StringBuilder url = new StringBuilder();
-            if (m_nProto == WBProtocol.HTTP_HTTP_PROT_HTTP)
+            if (m_nProto == WBProtocol.NVC)
                 url.Append("/nvc-cgi/ptz/ptz2.fcgi?ptzid=1&");
             else
                 url.Append("/enc-cgi/ptz/ptz2.cgi?ptzid=1&");
