@@ -823,9 +823,10 @@ namespace Galvoza.Core.Media.Recording
                 m_fInitial = false;
                 m_RecSession.SetTrackType(1, mPacket.ProfileInformation.Description.GetMediaTypeCode());
 
-                // The first frame is opened only on a key packet marked START or END, or on any
-                // JPEG family packet since every JPEG frame stands alone. Other first packets are
-                // dropped, and later packets go through the key frame wait below.
+                // The first frame is opened only on a key packet marked PKT_STARTOFFRAME or
+                // PKT_ENDOFFRAME, or on any JPEG family packet since every JPEG frame stands alone.
+                // Other first packets are dropped, and later packets go through the key frame wait
+                // below.
                 if ((mPacket.Type & PacketType.PKT_KEYFRAME) != 0)
                 {
                     if ((mPacket.Type & PacketType.PKT_STARTOFFRAME) != 0 || (mPacket.Type & PacketType.PKT_ENDOFFRAME) != 0)
@@ -852,8 +853,8 @@ namespace Galvoza.Core.Media.Recording
             }
             else
             {
-                // A frame is opened only at a frame boundary, meaning a new timestamp or a START
-                // or END flag. Packets that continue the first frame's timestamp are ignored.
+                // A frame is opened only at a frame boundary, meaning a new timestamp or a
+                // PKT_STARTOFFRAME or PKT_ENDOFFRAME flag. Packets that continue the first frame's timestamp are ignored.
                 if (StartTimestamp != mPacket.ProfileInformation.Timestamp || (mPacket.Type & PacketType.PKT_STARTOFFRAME) != 0 || (mPacket.Type & PacketType.PKT_ENDOFFRAME) != 0)
                 {
                     if (m_fWaitForIFrame == false)

@@ -565,8 +565,8 @@ namespace Galvoza.Lorvalia
 
             protected override bool ImplCanHandle(MediaDescription desc)
             {
-                // Only the major type is checked here. Minor types other than CSFMT_83 and
-                // CSFMT_84 are accepted but dropped in SendSerialData.
+                // Only the major type is checked here. Minor types other than MMT_DATA_SERIAL and
+                // MMT_DATA_BIO are accepted but dropped in SendSerialData.
                 return (desc.MajorType == MediaMajorType.MMT_DATA);
             }
 

@@ -298,9 +298,9 @@ namespace JaldeMex.CCTV.NetDevice.Velmevex
         }
 
         /// <summary>
-        /// The start time is aligned to the resolution. For MIN1 it moves to the top of the hour,
-        /// so 10:37:12 becomes 10:00:00. For SEC1 only the seconds are removed, giving 10:37:00.
-        /// For HR1 it moves to midnight. DAY1 is sent unchanged.
+        /// The start time is aligned to the resolution. For SPLIT_MINUTE it moves to the top of the
+        /// hour, so 10:37:12 becomes 10:00:00. For SPLIT_SECOND only the seconds are removed, giving
+        /// 10:37:00. For SPLIT_HOUR it moves to midnight. SPLIT_DAY is sent unchanged.
         /// </summary>
         internal bool GetRecordedElements(ILTimelineResolution nResolution, DateTime dtRecDateTime, int nElCount, out ILTimelineElement[] aRecEls)
         {
