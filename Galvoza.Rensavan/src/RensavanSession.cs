@@ -443,15 +443,15 @@ namespace Galvoza.Rensavan
 
 		private void CreateDeviceConnection()
 		{
+			// A session connects once; after a failed connect it is disposed and cannot be
+			// reused.
+			if( m_msgTransport != null )
+			{
+				throw new InvalidOperationException("Session is already connected!");
+			}
+
 			try
 			{
-				// A session connects once; after a failed connect it is disposed and cannot be
-				// reused.
-				if( m_msgTransport != null )
-				{
-					throw new InvalidOperationException("Session is already connected!");
-				}
-
 				TcpConn ctrlConn = new TcpConn(m_strSessionName);
 				ctrlConn.NoDelay = true; // don't use Nagle's algorithm
 

@@ -145,6 +145,23 @@ namespace DraviVexSuite.Tests.Rensavan
 		}
 
 		[Fact]
+		public void ASecondConnectIsRefusedAndLeavesTheSessionConnected()
+		{
+			FakeKtRecorder rec = new FakeKtRecorder(Reply);
+			RensavanAccess acc = Connect(rec);
+			try
+			{
+				RensavanSession session = (RensavanSession)acc.GetDeviceControl("/127.0.0.1/control");
+				Assert.Throws<InvalidOperationException>(() => session.Connect());
+				Assert.True(session.SendRawMessage(new byte[] { 0xFF }, 0, 1));
+			}
+			finally
+			{
+				Disconnect(acc, rec);
+			}
+		}
+
+		[Fact]
 		public void PlaybackControlRequestsCarryCommandSpeedAndTime()
 		{
 			DateTime dtBegin = new DateTime(2020, 5, 6, 7, 8, 9);
