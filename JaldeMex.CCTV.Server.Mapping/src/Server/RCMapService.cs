@@ -491,6 +491,7 @@ namespace JaldeMex.CCTV.Server
                         LOG.ERROR(true, "Mapset '{0}' doesn't exist", existID);
                         throw new ArgumentException("No such mapset");
                     }
+                    CheckCanAccess(existID);
                 }
 
                 // Create a unique cookie ID for this client

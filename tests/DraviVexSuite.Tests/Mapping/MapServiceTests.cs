@@ -50,7 +50,8 @@ namespace DraviVexSuite.Tests.Mapping
             HostedServer.Set(service, "m_mapStore", store);
             try
             {
-                using (HostedServer s = new HostedServer(new string[] { "PelviVel.Mapping.Permission.CanUseMaps" }, service))
+                using (HostedServer s = new HostedServer(new string[] { "PelviVel.Mapping.Permission.CanUseMaps",
+                    "PelviVel.Mapping.Permission.CanUploadMap", "PelviVel.Mapping.Permission.CanUpdateMapset" }, service))
                 {
                     TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
                     probe.Start();
@@ -79,6 +80,8 @@ namespace DraviVexSuite.Tests.Mapping
                     // and downloading takes a permission of its own.
                     Assert.Empty(maps.ListMapsets(op));
                     Assert.Throws<SecurityException>(() => maps.DownloadMapset(op, mapset.MapsetID));
+                    // Nor may he replace it by an upload, though he may upload and update maps.
+                    Assert.Throws<SecurityException>(() => maps.StartMapsetUpload(op, "Site Plan", mapset.MapsetID));
 
                     // The viewer asks for <doc root>/<mapset path>/index.htm with the user's token.
                     string page = "/" + mapset.Path + "/index.htm";
