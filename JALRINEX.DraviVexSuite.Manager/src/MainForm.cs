@@ -572,7 +572,7 @@ namespace JALRINEX.DraviVexSuite.Manager {
                     string[] pass = pwhistory.AsString.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string p in pass)
                     {
-                        if (p == dlg.NewPassword)
+                        if (p == RCPassHasher.HashPassword(RCPassHasher.SecureHash, dlg.NewPassword))
                         {
                             //new password can't be the same as any of the existing password history
                             MessageBox.Show(this, Resources.UserConfigMsgPasswordInHistory, Resources.UserConfigCaptionPasswordChangeFail, MessageBoxButtons.OK,
@@ -584,8 +584,9 @@ namespace JALRINEX.DraviVexSuite.Manager {
                     //grablong the history
                     pwHistory = pwhistory.AsString;
                 }
-                //update password history
-                users[0].SetParam("JALRINEX.DraviVexSuite2.Param.PasswordHistory.String", pwHistory + dlg.OldPassword + '\n');
+                //update password history with the old password's hash (none for an empty one, which the server refuses)
+                users[0].SetParam("JALRINEX.DraviVexSuite2.Param.PasswordHistory.String", pwHistory +
+                    (dlg.OldPassword.Length == 0 ? "" : RCPassHasher.HashPassword(RCPassHasher.SecureHash, dlg.OldPassword)) + '\n');
 
                 //begin executions
                 Program.UserClient.UpdateUser(users[0]);

@@ -127,7 +127,7 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                     PasswordHistoryArray = passHistory.Split(new Char [] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string passwordinHistoryString in PasswordHistoryArray)
                     {
-                        if (passwordinHistoryString == change.NewPassword)
+                        if (passwordinHistoryString == RCPassHasher.HashPassword(RCPassHasher.SecureHash, change.NewPassword))
                         {
                             MessageBox.Show(Properties.Resources.UserConfigMsgPasswordInHistory, 
                                             Properties.Resources.UserConfigCaptionPasswordChangeFail, 
@@ -159,8 +159,8 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                         {
                             newPasswordHistory = passwordHistory != null ? passwordHistory.AsString : "";
                         }
-                        // add current oldpassword to history
-                        newPasswordHistory += change.OldPassword + '\n';
+                        // add the hash of the current old password to history
+                        newPasswordHistory += RCPassHasher.HashPassword(RCPassHasher.SecureHash, change.OldPassword) + '\n';
                         users[0].SetParam("JALRINEX.DraviVexSuite2.Param.PasswordHistory.String", newPasswordHistory); 
                         UserClient(client).UpdateUser(users[0]);
                     }

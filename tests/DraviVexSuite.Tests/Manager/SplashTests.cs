@@ -41,7 +41,13 @@ namespace DraviVexSuite.Tests.Manager
 		}
 
 		private const string Old = TestCctvServer.Password;
-		private const string History = "first\nsecond\n";
+		// The history keeps the old passwords' hashes, not the passwords.
+		private static readonly string History = Hash("first") + "\n" + Hash("second") + "\n";
+
+		private static string Hash(string password)
+		{
+			return RCPassHasher.HashPassword(RCPassHasher.SecureHash, password);
+		}
 
 		/// <summary>
 		/// Logs in through the login dialog (Lite: the local server, as the session has it) and
@@ -110,7 +116,7 @@ namespace DraviVexSuite.Tests.Manager
 
 				Assert.Equal(TestCctvServer.UserID + "|" + Old + "|third", session.Server.UserManager.LastPassword);
 				RCUser stored = session.Server.UserManager.GetUser(TestCctvServer.UserID);
-				Assert.Equal(History + Old + "\n", stored[Const.Params.PasswordHistory].AsString);
+				Assert.Equal(History + Hash(Old) + "\n", stored[Const.Params.PasswordHistory].AsString);
 				Assert.False(RCObject.IsMinDateTime(stored[RCUserConst.Params.PasswordCreation].AsDateTime.ToUniversalTime()));
 			}
 		}
