@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using DraviVexSuite.Tests.Fakes;
@@ -104,6 +105,12 @@ namespace DraviVexSuite.Tests.Ixravel
 				Assert.Equal(MediaMinorType.MMT_VIDEO_JPEG2000, packet.ProfileInformation.Description.MinorType);
 				Assert.Equal(MediaFamilyType.MFT_IXRAVEL, packet.ProfileInformation.Description.MediaFamily);
 				Assert.Equal(dtImage, packet.MediaParameters["absDateTime"]);
+
+				// Connecting the streaming session again is refused, and it goes on streaming.
+				ISessionControl live = acc.GetDeviceControl("/127.0.0.1/live");
+				TargetInvocationException again = Assert.Throws<TargetInvocationException>(() => live.GetType().GetMethod("Connect").Invoke(live, null));
+				Assert.IsType<InvalidOperationException>(again.InnerException);
+				Assert.True((bool)live.GetType().GetProperty("IsStarted").GetValue(live));
 			}
 			finally
 			{

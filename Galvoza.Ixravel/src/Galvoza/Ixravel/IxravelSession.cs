@@ -984,11 +984,11 @@ namespace Galvoza.Ixravel {
 
         // Creates an initilizes the device connection.
         private void CreateDeviceConnection() {
-            try {
-                if (IsStarted) {
-                    throw new InvalidOperationException("Session is already connected!");
-                }
+            if (IsStarted) {
+                throw new InvalidOperationException("Session is already connected!");
+            }
 
+            try {
                 // Set up control connection.
                 TcpConn ctrlConn = new TcpConn(m_strSessionName);
                 ctrlConn.NoDelay = true;
