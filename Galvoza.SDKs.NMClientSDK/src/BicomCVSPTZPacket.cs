@@ -52,6 +52,7 @@ namespace Galvoza.SDKs.NMClientSDK
 			base.ObjectID	= BicomPacket.PTZ_POSITION_OBJ;
 			base.OperationCode	= BicomPacket.MESS_PTZ_MOVCONTVARSPEED;
 			base.ServerID	= BicomPacket.PTZ_SERVER_ID;
+			base.RequireReply = true;
 		}
 		
 		public BicomCVSPTZPacket(byte[] buff) : base(buff){}		

@@ -109,7 +109,7 @@ namespace DraviVexSuite.Tests.ClientSdk
 			yield return new object[] { "zrdhc1630", "PTZ_PresetSeekPreset", 4, Hex("02 00 00 00 91 01 00 00 05 00 00 00") };
 			yield return new object[] { "netvuv1", "PTZ_FocusNear", null, Encoding.ASCII.GetBytes("*203~~7") };
 			yield return new object[] { "pelcop", "PTZ_PresetSeekPreset", 2, Hex("A0 00 00 07 00 03 AF 0B") };
-			yield return new object[] { "bicomip", "SetDirection", new double[] { 10, 0, 0 }, Hex("80 00 06 01 10 85 81 00 00") };
+			yield return new object[] { "bicomip", "SetDirection", new double[] { 10, 0, 0 }, Hex("81 00 06 01 10 85 81 00 00") };
 			yield return new object[] { "ipproxy", "SetDirection", new double[] { 10, -5, 0 }, xml.Serialise() };
 			yield return new object[] { "welbevel", "PTZ_PresetSeekPreset", 3, Hex("FF FF 07 00 00 00 00 03 51 03 52") };
 		}
@@ -119,8 +119,8 @@ namespace DraviVexSuite.Tests.ClientSdk
 		public void EachProtocolPutsItsCommandOnTheLine(string protocol, string command, object arg, byte[] expected)
 		{
 			FakeChannel ch = new FakeChannel();
-			// The bicom head acknowledges each move by echoing it.
-			ch.Reply = sent => protocol == "bicomip" ? sent : null;
+			// The bicom head acknowledges a move that asks for a reply by echoing it.
+			ch.Reply = sent => protocol == "bicomip" && (sent[0] & 1) != 0 ? sent : null;
 			IPTZProvider prov = Create(protocol, ch);
 
 			if (command == "SetDirection")
