@@ -138,7 +138,8 @@ namespace Galvoza.SDKs.NMClientSDK
                     case DS2Command.STORE_PRESET:
                     case DS2Command.GOTO_PRESET_POSITION:
                     case DS2Command.CLEAR_PRESET:
-                        if (nArg < 0 || nArg > 31)
+                        // DS2 presets are one-based, 1 to 32.
+                        if (nArg < 1 || nArg > 32)
                         {
                             throw new System.ArgumentException("Invalid preset selection");
                         }

@@ -108,6 +108,7 @@ namespace DraviVexSuite.Tests.ClientSdk
 			yield return new object[] { "allviewv1", "SetDirection", new double[] { 5, 0, 1 }, Hex("41 20 01 40 02 1E 00 40 F5 1B 00") };
 			yield return new object[] { "zrdhc1630", "PTZ_PresetSeekPreset", 4, Hex("02 00 00 00 91 01 00 00 05 00 00 00") };
 			yield return new object[] { "netvuv1", "PTZ_FocusNear", null, Encoding.ASCII.GetBytes("*203~~7") };
+			yield return new object[] { "netvuv1", "PTZ_PresetSeekPreset", 31, Encoding.ASCII.GetBytes("*203~~*932") };
 			yield return new object[] { "pelcop", "PTZ_PresetSeekPreset", 2, Hex("A0 00 00 07 00 03 AF 0B") };
 			yield return new object[] { "bicomip", "SetDirection", new double[] { 10, 0, 0 }, Hex("81 00 06 01 10 85 81 00 00") };
 			yield return new object[] { "ipproxy", "SetDirection", new double[] { 10, -5, 0 }, xml.Serialise() };
