@@ -336,6 +336,14 @@ namespace JaldeMex.CCTV.Discovery
 
         public void SendCommand(IRCDiscoverable service, Guid recipient, long commandID, string commandData)
         {
+            SendCommand(service, recipient, commandID, commandData, null);
+        }
+
+        /// <summary>
+        /// Sends to host alone, or to the multicast group when host is null.
+        /// </summary>
+        public void SendCommand(IRCDiscoverable service, Guid recipient, long commandID, string commandData, IPEndPoint host)
+        {
             using (SyncRoot.Enter())
             {
                 if (!m_services.Contains(service))
@@ -347,7 +355,14 @@ namespace JaldeMex.CCTV.Discovery
                 CommandMsg msg = new CommandMsg(service.ServiceID, service.ServiceType, recipient, commandID, commandData);
                 byte[] array = msg.Serialise();
 
-                m_conn.Send(array);
+                if (host == null)
+                {
+                    m_conn.Send(array);
+                }
+                else
+                {
+                    m_conn.SendTo(array, new NetNode(host));
+                }
             }
         }
     }

@@ -77,7 +77,7 @@ namespace JaldeMex.CCTV.ServerPool
 					SendCommand(command, data, pep);
 				}
 			}
-			else SendCommand(this, PoolID, longCmd, data);
+			else SendCommand(this, PoolID, longCmd, data, host);
 		}
 		#endregion
 
@@ -137,7 +137,10 @@ namespace JaldeMex.CCTV.ServerPool
 		public void RemoveHost(IPAddress address)
 		{
 			IPEndPoint pep = new IPEndPoint(address, LocalAddress.Port);
-			if(m_hostList.Contains(pep)) m_hostList.Remove(pep);
+			using(SyncRoot.Enter())
+			{
+				if(m_hostList.Contains(pep)) m_hostList.Remove(pep);
+			}
 		}
 
 

@@ -109,7 +109,17 @@ namespace DraviVexSuite.Tests.Common
 
 				client = new RCPoolClient(pool, group, null, 1, "c");
 				client.MasterChanged += (s, e) => clientFound.Set();
-				client.FindMaster();
+				// A host added to the pool is sent the query itself, by unicast.
+				using (UdpClient added = new UdpClient(AddressFamily.InterNetwork))
+				{
+					added.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+					added.Client.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.2"), group.Port));
+					added.Client.ReceiveTimeout = 5000;
+					client.AddHost("127.0.0.2");
+					client.FindMaster();
+					IPEndPoint from = null;
+					Assert.NotEmpty(added.Receive(ref from));
+				}
 				Assert.True(clientFound.WaitOne(Wait), "client did not find the master");
 				Assert.True(client.HasMaster);
 				Assert.Equal("tcp://master:8085/Server", client.MasterInfo);
