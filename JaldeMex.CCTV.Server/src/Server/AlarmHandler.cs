@@ -94,11 +94,16 @@ namespace JaldeMex.CCTV.Server
 			lock( sm_lock )
 			{
 				string key = GetKey(cond);
-				// One handler per key, built from the first filter that registers the key; later
-				// filters on the same key only add to the list.
-				if( !sm_hdrs.ContainsKey(key) )
+				// One handler per filter on each key, so every filter on the key sees its events.
+				List<FilterHandler> hdrs = null;
+				if( !sm_hdrs.TryGetValue( key, out hdrs ) )
 				{
-					sm_hdrs.Add( key, new FilterHandler(cond.Filter) );
+					hdrs = new List<FilterHandler>();
+					sm_hdrs.Add( key, hdrs );
+				}
+				if( !hdrs.Exists( delegate( FilterHandler h ) { return h.Filter.FilterID == cond.Filter.FilterID; } ) )
+				{
+					hdrs.Add( new FilterHandler(cond.Filter) );
 				}
 
 				List<RCAlarmFilter>  ls = null;
@@ -128,8 +133,8 @@ namespace JaldeMex.CCTV.Server
 					return;
 				}
 
-				// Removes just the first entry with a matching FilterID. The handler in sm_hdrs
-				// and an emptied list both stay in place.
+				// Removes just the first entry with a matching FilterID, and the filter's handler
+				// on this key. An emptied list stays in place.
 				for( int i = 0; i < ls.Count; ++i )
 				{
 					if( ls[i].FilterID == cond.Filter.FilterID )
@@ -138,6 +143,7 @@ namespace JaldeMex.CCTV.Server
 						break;
 					}
 				}
+				sm_hdrs[key].RemoveAll( delegate( FilterHandler h ) { return h.Filter.FilterID == cond.Filter.FilterID; } );
 			}
 		}
 
@@ -199,11 +205,11 @@ namespace JaldeMex.CCTV.Server
 			lock( sm_lock )
 			{
 				string key = GetKey(evt);
-				FilterHandler hdr = null;
-				if( ! sm_hdrs.TryGetValue( key, out hdr ) ) return;
+				List<FilterHandler> hdrs = null;
+				if( ! sm_hdrs.TryGetValue( key, out hdrs ) ) return;
 
-				hdr.OnEvent( evt );
-				// Hits are recorded only for keys that have a handler.
+				foreach( FilterHandler hdr in hdrs ) hdr.OnEvent( evt );
+				// Hits are recorded only for keys that have had a filter.
 				AddHit( evt );
 			}
 		}
@@ -257,7 +263,7 @@ namespace JaldeMex.CCTV.Server
 		// stores
 		private static object						sm_lock = new object();
 		private static Dictionary<string,List<DateTime>>	sm_hits = new Dictionary<string,List<DateTime>>();	// key = event type + resource ID
-		private static Dictionary<string,FilterHandler>			sm_hdrs = new Dictionary<string,FilterHandler>();
+		private static Dictionary<string,List<FilterHandler>>	sm_hdrs = new Dictionary<string,List<FilterHandler>>();
 
 		// major data: map of (alarm filter keys) to (alarm filters...)
 		private static Dictionary<string,List<RCAlarmFilter>>	sm_filterMap		// key = condition event type + resource ID

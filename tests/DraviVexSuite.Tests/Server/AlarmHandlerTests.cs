@@ -30,11 +30,13 @@ namespace DraviVexSuite.Tests.Server
             }
         }
 
-        private static DateTime LastFired(string key)
+        private static DateTime LastFired(string key, RCAlarmFilter filter)
         {
             IDictionary handlers = (IDictionary)sm_handler.GetField("sm_hdrs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            object handler = handlers[key];
-            return (DateTime)handler.GetType().GetProperty("LastFiredUtc").GetValue(handler, null);
+            foreach (object handler in (IEnumerable)handlers[key])
+                if (handler.GetType().GetProperty("Filter").GetValue(handler, null) == filter)
+                    return (DateTime)handler.GetType().GetProperty("LastFiredUtc").GetValue(handler, null);
+            throw new InvalidOperationException("No handler for the filter");
         }
 
         private static RCEvent Motion(string resourceID, int secondsAgo)
@@ -57,19 +59,19 @@ namespace DraviVexSuite.Tests.Server
             // Hits are counted before the event's own hit is added.
             Call("HandleEvent", Motion(cam, 50));
             Call("HandleEvent", Motion(cam, 40));
-            Assert.Equal(DateTime.MinValue, LastFired(key));
+            Assert.Equal(DateTime.MinValue, LastFired(key, filter));
             Call("HandleEvent", Motion(cam, 30));
-            DateTime fired = LastFired(key);
+            DateTime fired = LastFired(key, filter);
             Assert.NotEqual(DateTime.MinValue, fired);
             Thread.Sleep(20);
             Call("HandleEvent", Motion(cam, 20));
-            Assert.True(LastFired(key) > fired);
-            fired = LastFired(key);
+            Assert.True(LastFired(key, filter) > fired);
+            fired = LastFired(key, filter);
 
             // Past the maximum it stays quiet; other resources have no handler and leave no hit.
             Thread.Sleep(20);
             Call("HandleEvent", Motion(cam, 10));
-            Assert.Equal(fired, LastFired(key));
+            Assert.Equal(fired, LastFired(key, filter));
             Call("HandleEvent", Motion("cam-other", 5));
             Assert.Equal(5, (int)Call("GetHitCount", DateTime.UtcNow.AddMinutes(-1), Motion(cam, 0)));
 
@@ -84,18 +86,25 @@ namespace DraviVexSuite.Tests.Server
                 new RCAlarmFilter.Condition[] { new RCAlarmFilter.Condition(cam, "Test.Event.Motion", 1, 9),
                                                 new RCAlarmFilter.Condition(door, "Test.Event.Motion", 1, 9) },
                 null, TimeSpan.FromMinutes(1), TimeSpan.Zero, "Test.Alarm.Intruder");
+            // A second filter on the camera alone gets the camera's events too.
+            RCAlarmFilter camOnly = new RCAlarmFilter(
+                new RCAlarmFilter.Condition[] { new RCAlarmFilter.Condition(cam, "Test.Event.Motion", 1, 9) },
+                null, TimeSpan.FromMinutes(1), TimeSpan.Zero, "Test.Alarm.Motion");
             Call("RegisterFilter", filter);
+            Call("RegisterFilter", camOnly);
             string key = "Test.Event.Motion" + cam;
 
             // The camera's hits do not count for the door's condition.
             Call("HandleEvent", Motion(cam, 30));
             Call("HandleEvent", Motion(cam, 20));
-            Assert.Equal(DateTime.MinValue, LastFired(key));
+            Assert.Equal(DateTime.MinValue, LastFired(key, filter));
+            Assert.NotEqual(DateTime.MinValue, LastFired(key, camOnly));
             Call("HandleEvent", Motion(door, 10));
             Call("HandleEvent", Motion(cam, 5));
-            Assert.NotEqual(DateTime.MinValue, LastFired(key));
+            Assert.NotEqual(DateTime.MinValue, LastFired(key, filter));
 
             Call("UnregisterFilter", filter);
+            Call("UnregisterFilter", camOnly);
         }
     }
 }
