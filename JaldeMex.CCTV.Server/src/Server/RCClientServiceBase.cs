@@ -25,10 +25,10 @@ namespace JaldeMex.CCTV.Server
         {
             try
             {
-                if (isDisposing)
+                if (isDisposing && IsHosted)
                 {
-                    // The shutdown event is raised only on explicit disposal, not from a
-                    // finalizer, and base disposal runs even if raising it throws.
+                    // The shutdown event is raised only on explicit disposal of a hosted service,
+                    // not from a finalizer, and base disposal runs even if raising it throws.
                     RaiseEvent("PelviVel.Event.ServiceShutdown", "UniversalResource");
                 }
             }

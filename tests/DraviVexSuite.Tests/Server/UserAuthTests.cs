@@ -146,6 +146,15 @@ namespace DraviVexSuite.Tests.Server
         }
 
         [Fact]
+        public void UserManager_NeverHosted_ShutsDown()
+        {
+            // As when the server's start fails before hosting its services.
+            RCUserManager users = HostedServer.Service<RCUserManager>(new RCMemUserStore(), new RCMemLoginStore());
+            users.Shutdown();
+            Assert.True(users.IsDisposed);
+        }
+
+        [Fact]
         public void AuditTrail_OnRestart_KeepsTheChosenProfilesEvents()
         {
             RCXmlAuditStore auditStore = new RCXmlAuditStore(Path.Combine(m_dir, "audit.xml"));
