@@ -78,6 +78,12 @@ namespace JaldeMex.CCTV.ZenviTix
 			get { return m_eventType;	}
 			set { m_eventType=value;	}
 		}
+		[DataMember(IsRequired=false)]
+		public ZenviTixParam[]	Params
+		{
+			get { return m_params;	}
+			set { m_params=value;	}
+		}
 
 		DateTime		m_utcTimestamp;
 		string			m_eventID;
@@ -85,9 +91,6 @@ namespace JaldeMex.CCTV.ZenviTix
 		string			m_resourceID;
 		string			m_strLocation;
 		string			m_strSource;
-		/// <summary>
-		/// The parameters have no DataMember property, so they are not serialized.
-		/// </summary>
 		ZenviTixParam[]	m_params;
 	}
 }

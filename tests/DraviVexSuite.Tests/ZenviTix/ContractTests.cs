@@ -93,8 +93,13 @@ namespace DraviVexSuite.Tests.ZenviTix
             // A server event flattened for PollEvents keeps its identity, where and what.
             RCEvent evt = new RCEvent(RCRecConst.Events.DiskSpaceCritical, "p1", "/data/rec", RCEvent.UnknownUsername, RCEvent.UniversalResource,
                 new RCParam(RCRecConst.EventParams.FreeDiskBytes, 1024L));
-            ZenviTixEvent ev = Read<ZenviTixEvent>(Write(new ZenviTixEvent(evt)));
+            string evXml = Write(new ZenviTixEvent(evt));
+            ZenviTixEvent ev = Read<ZenviTixEvent>(evXml);
             Assert.Equal(evt.EventID, ev.EventID);
+            Assert.Equal(RCRecConst.EventParams.FreeDiskBytes, ev.Params[0].Name);
+            Assert.Equal("1024", ev.Params[0].Value);
+            // An event sent without parameters still reads.
+            Assert.Equal(evt.EventID, Read<ZenviTixEvent>(System.Text.RegularExpressions.Regex.Replace(evXml, "<Params>.*?</Params>", "")).EventID);
             Assert.Equal(RCRecConst.Events.DiskSpaceCritical, ev.EventType);
             Assert.Equal("p1", ev.Source);
             Assert.Equal("/data/rec", ev.Location);
