@@ -481,6 +481,11 @@ namespace JaldeMex.CCTV.UI
 			{	// Use images for status.
 				m_sorter.SortOn = RCListViewSorter.SortOnItem.ImageIndex;
 			}
+			else if (e.Column == m_colTime.Index || e.Column == m_colInstances.Index)
+			{	// Time and count sort on the DateTime and count kept in the sub-item tag; their text
+				// would sort alphabetically.
+				m_sorter.SortOn = RCListViewSorter.SortOnItem.SubItemTag;
+			}
 			else
 			{	// Any other column use text
 				m_sorter.SortOn = RCListViewSorter.SortOnItem.Text;
@@ -555,6 +560,7 @@ namespace JaldeMex.CCTV.UI
 				item.SubItems[m_colAcked.Index].Text = FormatUsers(args.Alarm.UsersAcked);
 				item.SubItems[m_colClosed.Index].Text = FormatUsers(args.Alarm.UsersHandled);
 				item.SubItems[m_colInstances.Index].Text = args.Alarm.AlarmCount.ToString();
+				item.SubItems[m_colInstances.Index].Tag = args.Alarm.AlarmCount;
 			}
 			else
 			{
@@ -569,6 +575,8 @@ namespace JaldeMex.CCTV.UI
 					args.Alarm.AlarmCount.ToString()
 				};
 				item = new ListViewItem(subItemStrings);
+				item.SubItems[m_colTime.Index].Tag = args.Alarm.Event.Timestamp.UniversalTime;
+				item.SubItems[m_colInstances.Index].Tag = args.Alarm.AlarmCount;
 				m_alarmItems.Add(args.Alarm.AlarmID, item);
 			}
 			item.Tag = args.Alarm;
