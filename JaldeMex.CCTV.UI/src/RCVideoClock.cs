@@ -174,8 +174,8 @@ namespace JaldeMex.CCTV.UI
                             StopUpdateTimer();
                             break;
 
-                        // Every one of these actions can move the playback position, so the clock
-                        // keeps ticking to follow it.
+                        // Every one of these actions can move the playback position or change the
+                        // speed, so the clock keeps ticking to follow it.
                         case PlayAction.Connect:
                         case PlayAction.Play:
                         case PlayAction.Resume:
@@ -184,11 +184,12 @@ namespace JaldeMex.CCTV.UI
                         case PlayAction.PositionRelative:
                         case PlayAction.StepForward:
                         case PlayAction.StepBackward:
+                        case PlayAction.Speed:
                             StartUpdateTimer();
                             break;
 
-                        // Speed and any action not listed here stop the timer, so the label
-                        // keeps its last text until a listed action restarts it.
+                        // Any action not listed here stops the timer, so the label keeps its
+                        // last text until a listed action restarts it.
                         default:
                             StopUpdateTimer();
                             break;
