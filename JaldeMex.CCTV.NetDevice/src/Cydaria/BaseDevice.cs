@@ -59,12 +59,12 @@ namespace JaldeMex.CCTV.NetDevice.Cydaria {
          try {
 	      if (!TryGetDeviceInt(ParamNoSources, out m_sourceCount)) {
                  LOG.WARN(true, "Failed to find the number of sources for axis device");
+                 m_sourceCount = 1;
 	      }
-	      m_sourceCount = 1;
 	      if (!TryGetDeviceInt(MaxViewers, out m_maxViewers)) {
                  LOG.WARN(true, "Failed to find max viewers for axis device");
+                 m_maxViewers = 10;
 	      }
-	      m_maxViewers = 10;
 	      // A PTZ set-up failure is ignored so the device is still marked initialized.
 	      try {
                   AddPTZService();

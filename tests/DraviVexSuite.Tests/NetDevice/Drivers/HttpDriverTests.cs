@@ -49,21 +49,21 @@ namespace DraviVexSuite.Tests.NetDevice
 
 		/// <summary>
 		/// The first answer to the brand listing sets the camera up from its parameter listing (PTZ
-		/// when it reports one) and announces the update.
+		/// on each reported source when it reports one) and announces the update.
 		/// </summary>
 		[Fact]
 		public void Cydaria_FirstAnswer_AddsThePtzTheCameraReportsAndIsConnected()
 		{
 			using (FakeHttpCamera cam = new FakeHttpCamera())
 			{
-				cam.AddText("/axis-cgi/admin/param.cgi", "root.Brand.Brand=Test\nroot.Properties.Ptz.Ptz=yes\n");
+				cam.AddText("/axis-cgi/admin/param.cgi", "root.Brand.Brand=Test\nroot.Properties.Ptz.Ptz=yes\nroot.ImageSource.NbrOfSources=2\n");
 				using (DriverBed bed = DriverBed.Create("F255C2135E614646A4B1FA28898C8054", cam.Address))
 				{
 					Assert.Empty(bed.Structure().FindAll(d => d.DeviceType == RCDevConst.Types.PTZDevice));
 
 					Assert.NotNull(bed.WaitFor("PelviVel.Devices.Event.DeviceUpdated", bed.Device.DeviceID));
 					Assert.NotNull(bed.WaitFor(RCDevConst.Events.CommsRestored, bed.Device.DeviceID));
-					Assert.Single(bed.Structure().FindAll(d => d.DeviceType == RCDevConst.Types.PTZDevice));
+					Assert.Equal(2, bed.Structure().FindAll(d => d.DeviceType == RCDevConst.Types.PTZDevice).Count);
 					Assert.Equal("/cydaria/" + cam.Address + "/video/source/mjpeg/0", bed.Child(RCDevConst.Types.Camera).Target);
 					Assert.NotNull(cam.WaitForRequest("/axis-cgi/admin/param.cgi?action=list&group=Properties.Ptz.Ptz"));
 				}
