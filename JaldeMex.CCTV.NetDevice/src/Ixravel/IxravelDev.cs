@@ -371,6 +371,18 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 						}
 					}
 				}
+				if(vsr.MotionData != null)
+				{
+					MotionInfo motionInfo = vsr.MotionData;
+
+					// Check for motion on the video inputs
+					for(int i = 0;i < m_vidInputs;i++)
+					{
+						// Did this input motion state change?
+						if(motionInfo.HasMotionStateUpdated(i))
+							RaiseMDAlarm(new BBAlarm(DateTime.UtcNow, i, motionInfo.GetMotionState(i)));
+					}
+				}
 			}
 		}
 		public IMessage CreateMessage()

@@ -26,5 +26,16 @@ namespace JaldeMex.CCTV.NetDevice.Ixravel
 		{
 			get { return m_inputs; }
 		}
+
+		/// <summary>
+		/// The motion event that IxravelDev raises for an input from its async VSR messages.
+		/// </summary>
+		public override string[] GetRaisableEvents(int index)
+		{
+			return new string[]
+			{
+				"PelviVel.Devices.Event.MotionDetection"
+			};
+		}
 	}
 }

@@ -19,15 +19,15 @@ namespace DraviVexSuite.Tests.NetDevice
 	{
 		/// <summary>
 		/// A recorder that accepts the control connection and the async message mask; once armed, its
-		/// answer to the keep-alive (camera titles) is followed by an async VSR message: one alarm
-		/// chunk, alarm input 2 set and changed.
+		/// answer to the keep-alive (camera titles) is followed by an async VSR message: an alarm
+		/// chunk, alarm input 2 set and changed, and a motion chunk, video input 1 set and changed.
 		/// </summary>
 		[Fact]
-		public void Ixravel_AsyncAlarmChunk_RaisesTheTriggerOfThatInput()
+		public void Ixravel_AsyncAlarmAndMotionChunks_RaiseTheEventsOfTheirInputs()
 		{
 			List<int> requests = new List<int>();
 			bool fArmed = false;
-			byte[] abVsr = Frame(29796, 0, 1, 0, 1, 0, 8, 0, 0, 0, 4, 0, 0, 0, 4);
+			byte[] abVsr = Frame(29796, 0, 2, 0, 1, 0, 8, 0, 0, 0, 4, 0, 0, 0, 4, 0, 3, 0, 8, 0, 0, 0, 2, 0, 0, 0, 2);
 			using (FakeTcpDevice recorder = new FakeTcpDevice(ab =>
 			{
 				if (ab.Length < 8)
@@ -52,10 +52,13 @@ namespace DraviVexSuite.Tests.NetDevice
 					Assert.Equal(new[] { 1280, 4104 }, requests.ToArray());
 				Assert.Equal(4, bed.Structure().FindAll(d => d.DeviceType == RCDevConst.Types.Camera).Count);
 				RCDevice trigger = bed.Child(RCDevConst.Types.Trigger, 2);
+				RCDevice camera = bed.Child(RCDevConst.Types.Camera, 1);
 				bed.RaiseAll(trigger.DeviceID);
+				bed.RaiseAll(camera.DeviceID);
 				fArmed = true;
 
 				Assert.NotNull(bed.WaitFor(RCDevConst.Events.TriggerAlarm, trigger.DeviceID, 30000));
+				Assert.NotNull(bed.WaitFor(RCDevConst.Events.MotionDetection, camera.DeviceID));
 				Assert.Equal(1, bed.Count(RCDevConst.Events.TriggerAlarm));
 			}
 		}
