@@ -475,6 +475,11 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
                 if (m_progressTimer != null)
                     m_progressTimer.Stop();
 
+                // Drops the handler OnShown registered, so later announcements no longer reach
+                // this dialog.
+                if (RCDiscovery.IsInitialised)
+                    RCDiscovery.Instance.UnregisterHandler(OnDiscovery);
+
                 if (components != null)
                     components.Dispose();
             }

@@ -3,8 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using JaldeMex.CCTV;
+using JaldeMex.CCTV.Discovery;
 using JALRINEX.DraviVexSuite;
 using JALRINEX.DraviVexSuite.Manager;
 using JALRINEX.DraviVexSuite.Manager.Dialogs;
@@ -75,6 +80,54 @@ namespace DraviVexSuite.Tests.Manager
 				Assert.IsType<Icon>(JALRINEX.DraviVexSuite.Manager.Properties.Resources.icon_main);
 				Assert.IsType<Bitmap>(JALRINEX.DraviVexSuite.Manager.Properties.Resources.logo_splash);
 				Assert.Equal("Version 1.2.3", string.Format(JALRINEX.DraviVexSuite.Manager.Properties.Resources.SplashAppVersionPattern, 1, 2, 3));
+			}
+		}
+
+		private sealed class Announcer : IRCDiscoverable
+		{
+			private readonly Guid m_id = Guid.NewGuid();
+			private readonly string m_data;
+			public Announcer(string host)
+			{
+				RCDiscData data = new RCDiscData();
+				data.HostName = host;
+				data.ConnUrlPattern = "tcp://{0}:8085/Server";
+				m_data = data.Serialise();
+			}
+			public Guid ServiceType { get { return Const.DraviVexServerDiscoveryServiceType; } }
+			public Guid ServiceID { get { return m_id; } }
+			public string ServiceData { get { return m_data; } }
+			public void HandleCommand(RCDiscoveryCmd cmd) { }
+		}
+
+		[Fact]
+		public void LoginDlg_FullEdition_ListsDiscoveredServers_UntilClosed()
+		{
+			int port;
+			using (UdpClient c = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+				port = ((IPEndPoint)c.Client.LocalEndPoint).Port;
+			RCDiscovery.Initialise(RCDiscovery.DefaultMulticastAddress, port, 1);
+			Program.IsDraviVexFull = true;
+			try
+			{
+				RCDiscovery.Instance.RegisterDiscoverable(new Announcer("server1"));
+				using (LoginDlg dlg = new LoginDlg(null))
+				{
+					dlg.Show();
+					ComboBox servers = ManagerSession.Find<ComboBox>(dlg, "m_serverDropDown");
+					for (int i = 0; i < 200 && servers.Items.Count == 0; i++) { Application.DoEvents(); Thread.Sleep(50); }
+					Assert.Equal("server1", Assert.IsType<RCDiscData>(servers.Items.Cast<object>().Single()).HostName);
+					dlg.Close();
+					// Discovery calls no handler of the closed dialog any more.
+					IDictionary<Guid, IList<RCDiscoveryHandler>> handlers = (IDictionary<Guid, IList<RCDiscoveryHandler>>)typeof(RCDiscoveryBase)
+						.GetField("m_handlers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(RCDiscovery.Instance);
+					Assert.DoesNotContain(handlers.Values.SelectMany(l => l), h => h.Target == dlg);
+				}
+			}
+			finally
+			{
+				Program.IsDraviVexFull = false;
+				RCDiscovery.Shutdown();
 			}
 		}
 	}
