@@ -67,9 +67,9 @@ namespace JALRINEX.DraviVexSuite
             {
                 // The empty host name resolves the local machine's addresses. The break only
                 // leaves the inner loop, so a later matching client overwrites an earlier result,
-                // including with null.
+                // including with null. A client without an address matches none.
                 foreach(IPAddress ip in Dns.GetHostAddresses(""))
-                    if(client["PelviVel.Devices.Param.NetworkAddress.String"].AsString == ip.ToString())
+                    if(client["PelviVel.Devices.Param.NetworkAddress.String"] != null && client["PelviVel.Devices.Param.NetworkAddress.String"].AsString == ip.ToString())
                     {
                         setting = client[paramName];
                         break;

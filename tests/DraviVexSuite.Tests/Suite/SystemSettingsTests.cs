@@ -103,7 +103,8 @@ namespace DraviVexSuite.Tests.Suite
 			RCDevice otherClient = NewDevice("cli1", RCDevConst.Types.Client, "198.51.100.7");
 			otherClient.SetParam(Const.Params.InactivityTimeout, 30);
 
-			using (Session s = new Session(NewDevice("cam1", RCDevConst.Types.Camera, null), otherClient, server))
+			// A client device without an address is passed over.
+			using (Session s = new Session(NewDevice("cam1", RCDevConst.Types.Camera, null), NewDevice("cli2", RCDevConst.Types.Client, null), otherClient, server))
 			{
 				RCParam timeout = SystemSettings.GetSystemSetting(s.Devices, Const.Params.InactivityTimeout);
 				Assert.Equal(600L, Assert.IsType<long>(timeout.AsObject));
