@@ -336,6 +336,8 @@ namespace JaldeMex.CCTV.NetDevice.Lanririx
                     request.Headers.Add("Authorization", "basic " + encoded);
 
                     request.GetResponse().Close();
+
+                    m_outSvc.SetState(output, fState);
                 }
                 catch
                 {
