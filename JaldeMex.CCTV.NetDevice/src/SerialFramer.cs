@@ -169,6 +169,7 @@ namespace JaldeMex.CCTV.NetDevice
 		/// </summary>
 		private void AddToFrameFixedField(byte data, int fixedFieldLength, bool binaryField)
 		{
+			AddToFrame(data);
 			if(binaryField)
 				m_frameState = FrameState.COMPILING_FRAME_BINARY_FIELD;
 			else
@@ -176,7 +177,6 @@ namespace JaldeMex.CCTV.NetDevice
 			// A length of zero leaves the state in field mode until a token ends it, because the
 			// count never reaches zero.
 			m_remainingFixedBytesExpected = fixedFieldLength;
-			AddToFrame(data);
 		}
 
 		/// <summary>

@@ -49,6 +49,27 @@ namespace DraviVexSuite.Tests.NetDevice
 			Assert.Equal(32, only.Value.ID.Length);
 		}
 
+		/// <summary>
+		/// A binary field takes its whole length as data after its token, token bytes included.
+		/// </summary>
+		[Fact]
+		public void SerialFramer_BinaryField_TakesItsWholeLengthAsData()
+		{
+			Type type = typeof(MsgData).Assembly.GetType("JaldeMex.CCTV.NetDevice.SerialFramer");
+			object framer = Activator.CreateInstance(type, 64);
+			type.GetMethod("AddStartToken").Invoke(framer, new object[] { '*' });
+			type.GetMethod("AddStopToken").Invoke(framer, new object[] { '#' });
+			type.GetMethod("AddFixedField").Invoke(framer, new object[] { '!', 2, true });
+			List<string> frames = new List<string>();
+			Action<byte[]> add = ab => frames.Add(Encoding.ASCII.GetString(ab));
+			EventInfo received = type.GetEvent("FrameReceived");
+			received.AddEventHandler(framer, Delegate.CreateDelegate(received.EventHandlerType, add.Target, add.Method));
+
+			byte[] abIn = Encoding.ASCII.GetBytes("*A!#*B#");
+			type.GetMethod("ProcessRxBuffer").Invoke(framer, new object[] { abIn, abIn.Length });
+			Assert.Equal(new[] { "*A!#*B#" }, frames);
+		}
+
 		[Fact]
 		public void Coulags_RefusesEqualDelimitersAndAMissingPort()
 		{
