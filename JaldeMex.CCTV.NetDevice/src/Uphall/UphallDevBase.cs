@@ -873,7 +873,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                     // 0.
                     if (!m_liveSvc.GetMotionState(idx))
                     {
-                        m_trigSvc.SetState(0, true);
+                        m_liveSvc.SetMotionState(idx, true);
 
                         string eventMotType = "PelviVel.Devices.Event.MotionDetection";
                         if (this.m_liveSvc.CanRaiseEvent(idx, eventMotType))
@@ -889,7 +889,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 {
                     if (m_liveSvc.GetMotionState(idx))
                     {
-                        m_trigSvc.SetState(0, false);
+                        m_liveSvc.SetMotionState(idx, false);
 
                         string eventNormal = "PelviVel.Devices.Event.MotionStopped";
                         if (this.m_liveSvc.CanRaiseEvent(idx, eventNormal))
@@ -914,7 +914,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 {
                     if (!m_liveSvc.GetVideoState(idx))
                     {
-                        m_trigSvc.SetState(0, true);
+                        m_liveSvc.SetVideoState(idx, true);
 
                         string eventVideoLost = "PelviVel.Devices.Event.VideoLost";
                         if (this.m_liveSvc.CanRaiseEvent(idx, eventVideoLost))
@@ -930,7 +930,7 @@ namespace JaldeMex.CCTV.NetDevice.Uphall
                 {
                     if (m_liveSvc.GetVideoState(idx))
                     {
-                        m_trigSvc.SetState(0, false);
+                        m_liveSvc.SetVideoState(idx, false);
 
                         string eventVideoRestored = "PelviVel.Devices.Event.VideoRestored";
                         if (this.m_liveSvc.CanRaiseEvent(idx, eventVideoRestored))

@@ -141,5 +141,30 @@ namespace DraviVexSuite.Tests.NetDevice
 				}
 			}
 		}
+
+		/// <summary>
+		/// The dome camera's event tunnel delivers motion and video-loss triggers, each twice, then
+		/// their normals: each change is raised once.
+		/// </summary>
+		[Fact]
+		public void TunnelMotionAndVideoLoss_RaiseOnceOnTriggerAndOnceOnNormal()
+		{
+			using (CgiCamera cam = new CgiCamera())
+			{
+				cam.Replies["/cgi-bin/admin/getparam.cgi"] = "system_info_modelname='IP'";
+				cam.Replies["/cgi-bin/admin/ctrlevent.cgi"] = "<message><motion>trigger</motion></message><message><motion>trigger</motion></message>"
+					+ "<message><visignal>trigger</visignal></message><message><visignal>trigger</visignal></message>"
+					+ "<message><motion>normal</motion></message><message><visignal>normal</visignal></message>";
+				using (DeviceKit kit = new DeviceKit("67D2B65E8E2011DD8F30DBD355D89593", cam.Address))
+				{
+					string strLive = kit.Enable(typeof(IRCLiveService), 0);
+
+					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.VideoRestored", strLive, 15000));
+					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.MotionStopped", strLive, 1000));
+					foreach (string strType in new[] { "MotionDetection", "MotionStopped", "VideoLost", "VideoRestored" })
+						Assert.Single(kit.Events, ev => ev.EventType == "PelviVel.Devices.Event." + strType && ev.ResourceID == strLive);
+				}
+			}
+		}
 	}
 }
