@@ -49,6 +49,8 @@ namespace DraviVexSuite.Tests.Drarenex
 					: (n % 3 == 1 ? abIFrame : abPFrame, "video/mpeg4", new[] { "X-IP-CAM-MPEG4: 1", "Content-Description: mpeg4 " + (n % 3 == 1 ? "I" : "P") + " frame" }));
 				DrarenexAccess acc = new DrarenexAccess();
 				Assert.True(acc.SendCommand(new AccCmd("subscribe", "/" + cam.Address)).Success);
+				// A forwarded start for another stream of the layer leaves this source found.
+				acc.SendCommand(new AccCmd("start", "/UDP/" + cam.Address + "/video/source/mpeg4/1"));
 				IMediaSource src = acc.GetMediaSource("/" + cam.Address + "/video/source/mpeg4/0");
 				Sink sink = new Sink();
 				src.AttachMediaSink(sink);

@@ -36,8 +36,10 @@ namespace Galvoza.Drarenex
         {
             string strNewTarget;
             IMediaSource source;
-            // Get the modified target String
-            if (m_translate)
+            // Live-stream targets (MPEG-4 or u-law at hop 3) name this layer's own sources; every
+            // other target was forwarded by StartStopVideo or StartMediaStream, so it is translated.
+            string codec = new ResPath(orgTarget).GetIndexOrNull(3);
+            if (codec == null || (codec.ToLower() != "mpeg4" && codec.ToLower() != "ulaw"))
             {
                 // Disposal check, translation and router lookup happen under one lock so the layer
                 // cannot be disposed between them.
@@ -159,9 +161,6 @@ namespace Galvoza.Drarenex
         [AccHandler("stop", "/*/video/source/mjpeg/*")]
         AccResp StartStopVideo(AccCmd cmd)
         {
-            // Sets translation on, so later GetMediaSource calls go through GetModifiedTarget
-            // until a live-stream command turns it off.
-            m_translate = true;
 			try
 			{
 	            string modTarget = GetModifiedTarget(cmd.AccessTarget);
@@ -196,7 +195,6 @@ namespace Galvoza.Drarenex
         [AccHandler("startstream", "/UDP/*/video/source/mjpeg/*")]
         AccResp StartMediaStream(AccCmd cmd)
         {
-            m_translate = true;
 			try
 			{
 	            string modTarget = GetModifiedTarget( cmd.AccessTarget);
@@ -237,8 +235,6 @@ namespace Galvoza.Drarenex
         [AccHandler("subscribe", "/*")]
         AccResp HandleLiveStream(AccCmd cmd)
         {
-            // Live-stream commands use the wildcard source lookup in GetMediaSource from now on.
-            m_translate = false;
             string strTarget = cmd.AccessTarget;
             // stop only answers success and leaves the source running; only unsubscribe detaches
             // the shared null sink.
@@ -376,6 +372,5 @@ namespace Galvoza.Drarenex
             return target;
 
         }
-        bool m_translate = true;
     }
 }
