@@ -146,15 +146,14 @@ namespace Galvoza.Core.DataConn
             }//eof m
             finally
             {
-                // The queue is cleared and set to null here, so AddQueueEndMarker returns early
-                // from then on.
+                // The queue is cleared but kept for a later StartReceive; AddQueueEndMarker returns
+                // early until then, as the end has already been signalled.
                 m_rxCompleted = true;
 
                 // clear out the data queue
                 if (m_rxQueue != null)
                 {
                     m_rxQueue.Clear();
-                    m_rxQueue = null;
                 }//eof m
 
                 // spawn thread to fire receive complete event
@@ -462,6 +461,12 @@ namespace Galvoza.Core.DataConn
                 }//eof m
 
                 m_handler = handler;
+
+                // A receive started again after the loop ended needs its own end marker.
+                lock (m_rxQueueEndLock)
+                {
+                    m_rxQueueEndSignaled = false;
+                }//eof lock
 
                 m_rxThread = new Thread(QueueDataProc);
                 m_rxThread.Name = m_connName;

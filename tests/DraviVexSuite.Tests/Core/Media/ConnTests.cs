@@ -63,6 +63,11 @@ namespace DraviVexSuite.Tests.Core
 			{
 				QueueData(data, data.Length, null);
 			}
+
+			public void End()
+			{
+				AddQueueEndMarker(false);
+			}
 		}
 
 		/// <summary>A listener on 127.0.0.1 and a client connected to it; returns the accepted side.</summary>
@@ -220,6 +225,23 @@ namespace DraviVexSuite.Tests.Core
 			Rx rx = new Rx();
 			conn.StartReceive(rx.OnData);
 			Assert.Equal(chunk, rx.Take());
+			conn.Close();
+		}
+
+		[Fact]
+		public void ReceiveStartsAgainAfterTheStreamEnded()
+		{
+			SmallBufferConn conn = new SmallBufferConn();
+			ManualResetEvent done = new ManualResetEvent(false);
+			conn.ReceiveComplete += delegate { done.Set(); };
+			conn.StartReceive(new Rx().OnData);
+			conn.End();
+			Assert.True(done.WaitOne(Wait), "receive not completed");
+
+			Rx rx = new Rx();
+			conn.StartReceive(rx.OnData);
+			conn.Push(new byte[] { 1, 2, 3 });
+			Assert.Equal(new byte[] { 1, 2, 3 }, rx.Take());
 			conn.Close();
 		}
 
