@@ -924,7 +924,9 @@ namespace Galvoza.Core.Media.RTSP
 
 			if ((mPacket.Type & PacketType.PKT_STARTOFFRAME) > 0)
 			{
-				if (m_frameBuffer != null)
+				// A frame gathered before any quantization tables came cannot be built, so it is
+				// dropped and this start of frame is still taken in.
+				if (m_frameBuffer != null && m_abLQT != null && m_abCQT != null)
 				{
 					PacketType		pktType;
 
@@ -932,9 +934,6 @@ namespace Galvoza.Core.Media.RTSP
 
 					try
 					{
-						if (m_abLQT == null || m_abCQT == null)
-							return false;
-
 						MediaPacket mPacketFrame = CreateJFIFJPEGMediaPacket(m_frameBuffer.GetBuffer(), 0, m_frameBuffer.Length, mPacket.ProfileInformation.Timestamp, mPacket.ProfileInformation.SequenceNumber, pktType);
 						mPacketFrame.Type |= PacketType.PKT_ENDOFFRAME | PacketType.PKT_STARTOFFRAME;
 						mPacketFrame.Type |= PacketType.PKT_KEYFRAME;

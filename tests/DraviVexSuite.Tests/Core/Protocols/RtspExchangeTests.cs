@@ -293,6 +293,45 @@ namespace DraviVexSuite.Tests.Core
 		}
 
 		[Fact]
+		public void JpegFramesFollowAFirstFrameWithoutTables()
+		{
+			using (FakeRtspCamera cam = new FakeRtspCamera())
+			{
+				// Frame 0 announces in-band tables (Q 255) but sends none (length 0).
+				cam.FramePayloads = n =>
+				{
+					byte[][] aab = TestMedia.JpegRtpPayloads(TestMedia.Jpeg);
+					if (n == 0)
+					{
+						byte[] ab = new byte[aab[0].Length - 128];
+						Array.Copy(aab[0], ab, 10);
+						Array.Copy(aab[0], 140, ab, 12, ab.Length - 12);
+						aab[0] = ab;
+					}
+					return aab;
+				};
+				cam.FrameCount = 3;
+				RtspClientSession client = new RtspClientSession(ConnectionProtocol.TCP, cam.Address, "/live",
+					"/mediastream/RTSP/TCP/" + cam.Address + "/live", "/test", null, null, null, null, false);
+				try
+				{
+					CollectSink sink = new CollectSink();
+					((IMediaContainer)client)[0].AttachMediaSink(sink);
+					((IMediaSourceControl)client).Start();
+					Assert.True(sink.Received.WaitOne(5000), "no frame after one with tables");
+					lock (sink.Payloads)
+					{
+						Assert.Equal(0xD8, sink.Payloads[0][1]);
+					}
+				}
+				finally
+				{
+					client.Dispose();
+				}
+			}
+		}
+
+		[Fact]
 		public void StaticPayloadTypeWithoutKnownNameStillDescribed()
 		{
 			using (FakeRtspCamera cam = new FakeRtspCamera())
