@@ -14,8 +14,8 @@ namespace JaldeMex.CCTV.Server
 
 		/// <summary>
 		/// Keeps the key's hits sorted ascending by walking back from the newest entry. A time equal to or
-		/// older than every stored hit matches nothing in the loop and is not inserted; with stored
-		/// hits 10 and 20, a hit at 15 goes in at index 1, but a hit at 5 is dropped.
+		/// older than every stored hit goes in at the front; with stored hits 10 and 20, a hit at 15
+		/// goes in at index 1 and a hit at 5 at index 0.
 		/// </summary>
 		private static void AddHit( RCEvent evt )
 		{
@@ -34,9 +34,9 @@ namespace JaldeMex.CCTV.Server
 				}
 				else 
 				{
-					for( int i = hits.Count - 1; i >= 0; i-- )
+					for( int i = hits.Count - 1; i >= -1; i-- )
 					{
-						if( hits[i] < evt.Timestamp.UniversalTime )
+						if( i < 0 || hits[i] < evt.Timestamp.UniversalTime )
 						{
 							hits.Insert( i+1, evt.Timestamp.UniversalTime );
 							break;

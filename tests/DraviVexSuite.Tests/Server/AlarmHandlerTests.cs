@@ -73,7 +73,9 @@ namespace DraviVexSuite.Tests.Server
             Call("HandleEvent", Motion(cam, 10));
             Assert.Equal(fired, LastFired(key, filter));
             Call("HandleEvent", Motion("cam-other", 5));
-            Assert.Equal(5, (int)Call("GetHitCount", DateTime.UtcNow.AddMinutes(-1), Motion(cam, 0)));
+            // A late event, older than every stored hit but within the limit, is counted too.
+            Call("HandleEvent", Motion(cam, 55));
+            Assert.Equal(6, (int)Call("GetHitCount", DateTime.UtcNow.AddMinutes(-1), Motion(cam, 0)));
 
             Call("UnregisterFilter", filter);
         }
