@@ -899,13 +899,14 @@ namespace JaldeMex.CCTV.Server
 
                                     LOG.DEBUG( true, "Found user to bump for lease" );
                                     bumpInfo = info;
-                                    // Every qualifying lease in the loop is reserved and notified,
-                                    // and the last one becomes bumpInfo. A reserved lease can no
-                                    // longer be renewed by its holder.
+                                    // Only the first qualifying lease is reserved and notified, as
+                                    // only one is awaited. A reserved lease can no longer be renewed
+                                    // by its holder.
                                     bumpInfo.Request( CurrentUserSessionID );
 
                                     RaiseEvent( "PelviVel.Event.LeaseLost", "RapidCCTV", CurrentUserName, "UniversalResource",
                                                 new RCParam( "PelviVel.Event.Param.LeaseID.String", bumpInfo.Lease.LeaseID ) );
+                                    break;
                                 }
                             }
                         }

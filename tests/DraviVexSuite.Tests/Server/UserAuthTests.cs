@@ -154,6 +154,33 @@ namespace DraviVexSuite.Tests.Server
             Assert.True(users.IsDisposed);
         }
 
+        private sealed class OneResource : IRCResContainer
+        {
+            private readonly IRCResource m_res;
+            public OneResource(IRCResource res) { m_res = res; }
+            public IRCResource GetResourceInfo(string resourceID) { return resourceID == m_res.ResourceID ? m_res : null; }
+        }
+
+        [Fact]
+        public void Lease_HigherPrivilegeBumpsOneLowerHolder()
+        {
+            using (HostedServer s = new HostedServer(new string[] { "PelviVel.Permission.CanLeaseResources" }, HostedServer.Service<RCAlarmManager>()))
+            {
+                RCDevice cam = new RCDevice("cam1", "Test.Type.Camera", null, "site1/cam", null, null, null);
+                cam.SetParam(RCConst.CoreParams.MaxLeaseCount, 2);
+                ((IList<IRCResContainer>)HostedServer.Get(s.Server, "m_resContainers")).Add(new OneResource(cam));
+                IRCServer server = s.Server;
+                string op = HostedServer.Login(s.Server, "op", HostedServer.OpPassword).Token;
+                string boss = HostedServer.Login(s.Server, "boss", HostedServer.BossPassword).Token;
+                RCLease first = server.GetResourceLease(op, "cam1"), second = server.GetResourceLease(op, "cam1");
+
+                // The holder does not drop within the wait; only the one lease awaited is reserved.
+                Assert.Null(server.GetResourceLease(boss, "cam1"));
+                Assert.Null(server.RenewLease(op, first.LeaseID));
+                Assert.NotNull(server.RenewLease(op, second.LeaseID));
+            }
+        }
+
         [Fact]
         public void AuditTrail_OnRestart_KeepsTheChosenProfilesEvents()
         {
