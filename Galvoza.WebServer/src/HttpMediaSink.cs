@@ -49,7 +49,7 @@ namespace Galvoza.WebServer
 			{}
 		}
 
-		protected virtual void ReplaceConnection(HttpConnection conn)
+		protected internal virtual void ReplaceConnection(HttpConnection conn)
 		{
 			// Reusing the same connection only re-arms the pending request. A different one closes
 			// the old connection and moves the close handler over.

@@ -239,6 +239,11 @@ namespace Galvoza.WebServer
               wbms.AttachMediaSink(sink);
             }
           }
+          else
+          {
+            // A further request on the same keep-alive connection re-arms the sink's pending request.
+            ((HttpMediaSink)sink).ReplaceConnection(req.Connection);
+          }
         }
         else if (req.HasQuery(PRM_SESSIONID))
         {
@@ -253,6 +258,11 @@ namespace Galvoza.WebServer
               sink = new HttpJPEGMediaSink(this, req.Connection, true);
               wbms.AttachMediaSink(sink);
             }
+          }
+          else
+          {
+            // A further request on the same keep-alive connection re-arms the sink's pending request.
+            ((HttpMediaSink)sink).ReplaceConnection(req.Connection);
           }
         }
         return true;
