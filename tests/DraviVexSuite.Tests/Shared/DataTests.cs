@@ -119,6 +119,11 @@ namespace DraviVexSuite.Tests.Shared
             list.Add(key);
             Assert.NotSame(key, list[0]);
             Assert.Equal(key, (byte[])list[0]);
+            Assert.True(list.Contains(key));
+            Assert.Equal(0, list.IndexOf(key));
+            list.Remove(new byte[] { 9, 8, 7 });
+            Assert.Equal(0, list.Count);
+            list.Add(key);
             Assert.Throws<ArgumentException>(() => list.Add("text"));
             Assert.Throws<ArgumentNullException>(() => list.Add(null));
             Assert.Throws<InvalidOperationException>(() => list.Name = "other");

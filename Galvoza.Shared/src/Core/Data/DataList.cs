@@ -163,9 +163,13 @@ namespace Galvoza.Core.Data
         /// <param name="value">The object to remove from the list.</param>
         public void Remove(object value)
         {
-            // The search key is round-tripped as well, so a caller's value matches a stored copy
-            // by equality even when the stored object is a new instance.
-            m_list.Remove(RoundTrip(value));
+            // The search goes through IndexOf, so a caller's value matches a stored copy by
+            // equality, and a byte array by content, even when the stored object is a new instance.
+            int index = IndexOf(value);
+            if (index >= 0)
+            {
+                m_list.RemoveAt(index);
+            }
         }
         /// <summary>
         /// Determines whether the list contains an exact copy of the specified object.
@@ -174,10 +178,8 @@ namespace Galvoza.Core.Data
         /// <returns>>True if an exactly matching item is present in the list.</returns>
         public bool Contains(object value)
         {
-            // ArrayList.Contains compares with Equals, so a byte array found here must be the same
-            // instance; round-tripped arrays are new instances, so arrays are not found by
-            // content.
-            return m_list.Contains(RoundTrip(value));
+            // Round-tripped arrays are new instances, so IndexOf finds byte arrays by content.
+            return IndexOf(value) >= 0;
         }
         /// <summary>
         /// Removes all items from the list.
@@ -193,8 +195,21 @@ namespace Galvoza.Core.Data
         /// <returns>The index of value if found in the list; otherwise, -1.</returns>
         public int IndexOf(object value)
         {
-            // This returns -1 when the item is not present, as ArrayList.IndexOf does.
-            return m_list.IndexOf(RoundTrip(value));
+            // This returns -1 when the item is not present, as ArrayList.IndexOf does. Stored byte
+            // arrays are new instances, so an array is compared by its serialised content.
+            object key = RoundTrip(value);
+            if (key is byte[])
+            {
+                for (int loop=0; loop<m_list.Count; loop++)
+                {
+                    if (DataValue.Serialise(m_list[loop]) == DataValue.Serialise(key))
+                    {
+                        return loop;
+                    }
+                }
+                return -1;
+            }
+            return m_list.IndexOf(key);
         }
         /// <summary>
         /// Adds an item to the list.
