@@ -380,9 +380,16 @@ namespace Galvoza.Lorvalia
                    return;
             }
 
+			// Between a drop and the next reconnect, m_ctrlConn may be gone; the data is then dropped.
+			LorvaliaTcpConnection conn = m_ctrlConn;
+			if (conn == null)
+			{
+				LOG.WARN_SDK("No SERIAL connection for {0}, data dropped", m_dest.ToString());
+				return;
+			}
 			// The second argument is false; the shown code never takes a reply for these requests
 			// (see the TRANSDATA reply case).
-			m_ctrlConn.SendMessage(msg, false);
+			conn.SendMessage(msg, false);
 		}
 		#endregion
 

@@ -318,6 +318,11 @@ namespace DraviVexSuite.Tests.Lorvalia
 				mess.Data = new byte[] { 0x55, 0x66 };
 				dev.Push(RcpDevice.Bytes(mess, 2));
 				Assert.Equal(new byte[] { 0x55, 0x66 }, sink.Next().PayLoadDataCopy);
+
+				// With the device gone the reconnect 2 s later fails; data sent then is dropped, not thrown.
+				dev.Dispose();
+				System.Threading.Thread.Sleep(3000);
+				acc.GetMediaSink(sinkPath).SendMedia(new MediaPacket(new SrcProfInfo(serial, 0), new byte[] { 0xA0, 0x02 }));
 			}
 		}
 
