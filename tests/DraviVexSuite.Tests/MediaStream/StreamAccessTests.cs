@@ -110,6 +110,7 @@ namespace DraviVexSuite.Tests.MediaStream
 				Assert.Equal("RTSP/1.0 200 OK", Options(nPort, true));
 
 				Assert.True(access.SendCommand(new AccCmd("stop", strTarget)).Success);
+				Assert.Equal("No such sink", access.SendCommand(new AccCmd("stop", "/RTP/UDP/127.0.0.1:5004/video/sink/0")).Message);
 				string strAnswer = "";
 				for (int n = 0; n < 50 && strAnswer != null; n++)
 				{

@@ -587,9 +587,9 @@ namespace Galvoza.MediaStream
 			ResPath path = new ResPath(cmd.AccessTarget);
 			lock (this.SyncRoot)
 			{
-				// The fourth segment tells a sink from a source. A registered object that is not a
-				// BaseRTPMChan makes the cast throw.
-				if(path[3] == "sink")
+				// The fifth segment (after RTP and three more) tells a sink from a source. A
+				// registered object that is not a BaseRTPMChan makes the cast throw.
+				if(path[4] == "sink")
 				{
 					rtpMChan = (BaseRTPMChan)(object)this.GetSink(cmd.AccessTarget);
 					if(rtpMChan != null)
