@@ -1292,7 +1292,7 @@ namespace Galvoza.Core.Messaging
 		//		PASS2  = MD5(method ":" uri)
 		//		RESULT = MD5(PASS1 ":" nonce ":" PASS2)
 		//
-		// The returned string holds username, realm, nonce, uri and response and is
+		// The returned string holds username, realm, nonce, uri, response and any opaque and is
 		// appended as is to the "Authorization" header of the message being sent.
 		//
 		private static string CalculateDigest(string realm, string method,string uri, string nonce, string opaque, string username, string password) {
@@ -1315,10 +1315,11 @@ namespace Galvoza.Core.Messaging
 
 			string strResult = HexEncoding.ToString(mdHelper.ComputeHash(Encoding.ASCII.GetBytes(RESULT))).ToLower();
 
-			//Now finally build and return the Authorization string
+			//Now finally build and return the Authorization string; a server's opaque value is echoed back
 			return
 				String.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"",
-					username, realm, nonce, uri, strResult);
+					username, realm, nonce, uri, strResult)
+				+ (String.IsNullOrEmpty(opaque) ? "" : String.Format(", opaque=\"{0}\"", opaque));
 		}
 		#endregion Method CalculateDigest
     }

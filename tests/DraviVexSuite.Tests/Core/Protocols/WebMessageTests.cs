@@ -104,6 +104,10 @@ namespace DraviVexSuite.Tests.Core
 			string strAuth = (string)rsp[(uint)WebHeaderIndex.HI_WWWAuthenticate];
 			Assert.Equal("cam", WebMessage.ExtractParamValue(strAuth, "realm", true));
 			Assert.Equal("abc", WebMessage.ExtractParamValue(strAuth, "nonce", true));
+			// The server's opaque value is sent back with the digest answer.
+			string strAnswer = WebMessage.GenerateAuthorisation("DESCRIBE", strAuth + ", opaque=\"xyz\"", "rtsp://cam/1", "u", "p");
+			Assert.StartsWith("Digest username=\"u\", realm=\"cam\", nonce=\"abc\"", strAnswer);
+			Assert.EndsWith(", opaque=\"xyz\"", strAnswer);
 			// Unknown names are kept only in the header list.
 			Assert.Contains(rsp.HeaderList, h => h.Name == "X-Vendor" && h.Value == "1");
 			Assert.Equal(3, rsp.HeaderList.Count);
