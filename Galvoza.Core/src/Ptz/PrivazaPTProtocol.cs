@@ -448,7 +448,9 @@ namespace Galvoza.Core.Ptz
         {
             int aux = System.Convert.ToInt32(args);
 
-            if (aux < 0 || aux > 7)
+            // Aux 0 is not queried: 0x48 with Data1 = 2 and aux 0 is the infrared command
+            // (INFRARED_AUTO has the value of AUX_READ), so the query would switch the infrared.
+            if (aux < 1 || aux > 7)
             {
                 return false;
             }

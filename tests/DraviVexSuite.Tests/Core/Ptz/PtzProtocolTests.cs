@@ -175,6 +175,20 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal("05-8C-6F | 05-93-68", Frames(link.Sent));
 		}
 
+		// Privaza reads aux 1 with 0x48/2; the same packet for aux 0 is the infrared command, so aux
+		// 0 is not queried.
+		[Fact]
+		public void PrivazaAuxZeroQueryLeavesTheInfraredAlone()
+		{
+			SerialLink link = new SerialLink();
+			IMediaSourceControl ctrl = Open(link, "ganzptv32", 5);
+
+			Assert.False((bool)ctrl.Control(PtzCommands.AuxGetValue, 0));
+			Assert.True((bool)ctrl.Control(PtzCommands.AuxGetValue, 1));
+
+			Assert.Equal("05-00-48-02-01-4E", Frames(link.Sent));
+		}
+
 		[Fact]
 		public void SetProtocol_TakesOnlyTheNamesTheDeviceOffers()
 		{
