@@ -155,6 +155,13 @@ namespace Galvoza.Core.Utilities
 
             ArrayList al = new ArrayList();
 
+            // A relative path's first hop has no separator before it, so the start of the string
+            // is recorded in its place.
+            if ( IsRelative )
+            {
+                al.Add( 0 );
+            }
+
             // loop until no more seperators are found
             while ( true )
             {
@@ -280,9 +287,8 @@ namespace Galvoza.Core.Utilities
             get
             {
                 // Example: "/a/b" has 2 separators and 2 hops; "/a/b/" has 3 separators, minus the
-                // trailing one, so 2; "a/b" has 1 separator plus 1 for the leading unmarked hop,
-                // so 2.
-                return m_sepIndex.Length - ( IsNode ? 1 : 0 ) + ( IsRelative ? 1 : 0 );
+                // trailing one, so 2; "a/b" has 1 separator plus the start recorded for the first hop, so 2.
+                return m_sepIndex.Length - ( IsNode ? 1 : 0 );
             }
         }
 
@@ -323,8 +329,8 @@ namespace Galvoza.Core.Utilities
             }
 
             // Start and end index separators directly, so results begin with the separator: on
-            // "/a/b/", SubPath(0,1) is "/a". On a relative path, separator 0 comes after the first
-            // token, so the hop numbers are shifted by one.
+            // "/a/b/", SubPath(0,1) is "/a". On a relative path, hop 0 starts at the start of the
+            // string, so on "a/b/" SubPath(0,1) is "a".
             return m_path.Substring( m_sepIndex[ start ], ( m_sepIndex[ end ] - m_sepIndex[ start ] ) );
         }
 

@@ -6,7 +6,8 @@ using Xunit;
 namespace DraviVexSuite.Tests.Core
 {
 	/// <summary>
-	/// CSScheduler keeps its entries in a sorted list and fires them by due time.
+	/// CSScheduler keeps its entries in a sorted list and fires them by due time; ResPath splits
+	/// access targets into hops.
 	/// </summary>
 	public class SchedulingTests
 	{
@@ -36,6 +37,19 @@ namespace DraviVexSuite.Tests.Core
 			{
 				sched.Shutdown();
 			}
+		}
+
+		// A relative path's first hop has no separator before it.
+		[Theory]
+		[InlineData("/a/b/c", "a", "c")]
+		[InlineData("a/b/c", "a", "c")]
+		[InlineData("a/b/", "a", "b")]
+		[InlineData("a", "a", "a")]
+		public void ResPathGivesFirstAndLastToken(string strPath, string strFirst, string strLast)
+		{
+			ResPath path = new ResPath(strPath);
+			Assert.Equal(strFirst, path[0]);
+			Assert.Equal(strLast, path.IsLeaf ? path.Leaf : path.Node);
 		}
 	}
 }
