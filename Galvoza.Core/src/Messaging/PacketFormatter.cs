@@ -48,7 +48,7 @@ namespace Galvoza.Core.Messaging
                         continue;
 
                     case BinaryType.Array:
-                        SerialiseArray (child, (Array)child.Base.GetValue (obj));
+                        SerialiseArray (child, (Array)child.Base.GetValue (obj), obj);
                         continue;
 
                     case BinaryType.Null:
@@ -72,7 +72,7 @@ namespace Galvoza.Core.Messaging
                         continue;
 
                     case BinaryType.Array:
-                        SerialiseArray (child, (Array)child.Base.GetValue (obj));
+                        SerialiseArray (child, (Array)child.Base.GetValue (obj), obj);
                         continue;
 
                     case BinaryType.Null:
@@ -87,9 +87,10 @@ namespace Galvoza.Core.Messaging
 
         /// <summary>
         /// Each child element is written once per array entry, so for two children the array is
-        /// written child by child, not entry by entry.
+        /// written child by child, not entry by entry. A string length field is read from owner,
+        /// the object that holds the array.
         /// </summary>
-        private void SerialiseArray (BinaryElement elem, Array obj)
+        private void SerialiseArray (BinaryElement elem, Array obj, object owner)
         {
             foreach (BinaryElement child in elem.Children)
             {
@@ -123,7 +124,7 @@ namespace Galvoza.Core.Messaging
 
                         case BinaryType.String:
                             if (child.Count != null)
-                                child.StringLayout.FixedLength = Convert.ToUInt32 (child.Count.GetValue(obj));
+                                child.StringLayout.FixedLength = Convert.ToUInt32 (child.Count.GetValue(owner));
                             m_writer.Write (o, child.Endiness, child.StringLayout);
                             continue;
 
@@ -185,7 +186,7 @@ namespace Galvoza.Core.Messaging
                         else if (child.CountValue != 0)
                             count = child.CountValue;
                         Array newarray = Array.CreateInstance (child.ElementType, count);
-                        DeserialiseArray (child, newarray);
+                        DeserialiseArray (child, newarray, obj);
                         child.Base.SetValue (obj, newarray);
                         continue;
 
@@ -199,7 +200,7 @@ namespace Galvoza.Core.Messaging
             }
         }
 
-        private void DeserialiseArray (BinaryElement elem, Array obj)
+        private void DeserialiseArray (BinaryElement elem, Array obj, object owner)
         {
             // Entries are created once per child and per index, so with several children later
             // ones overwrite earlier values.
@@ -230,7 +231,7 @@ namespace Galvoza.Core.Messaging
 
                         case BinaryType.String:
                             if (child.Count != null)
-                                child.StringLayout.FixedLength = Convert.ToUInt32 (child.Count.GetValue(obj));
+                                child.StringLayout.FixedLength = Convert.ToUInt32 (child.Count.GetValue(owner));
                             newObj = m_reader.Read (child.ElementType, child.Endiness, child.StringLayout);
                             break;
 
@@ -269,7 +270,7 @@ namespace Galvoza.Core.Messaging
                         else if (child.CountValue != 0)
                             count = child.CountValue;
                         Array newarray = Array.CreateInstance (child.ElementType, count);
-                        DeserialiseArray (child, newarray);
+                        DeserialiseArray (child, newarray, obj);
                         child.Base.SetValue (obj, newarray);
                         continue;
 

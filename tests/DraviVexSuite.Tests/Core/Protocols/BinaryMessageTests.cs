@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
@@ -251,6 +252,22 @@ namespace DraviVexSuite.Tests.Core
 			}
 		}
 
+		/// <summary>A width, then two names each in a field of that width.</summary>
+		private sealed class WidthNames : BinaryMessage
+		{
+			private byte m_width = 4;
+			[NetworkLayoutAttrib(typeof(string), 2u)]
+			[StringLayoutAttrib(StringEncoding.ASCII, LengthEncodingFormat.NoEncoding, false, "m_width")]
+			private string[] m_names = { "cam1", "door" };
+
+			public string[] Names { get { return m_names; } }
+
+			public override int GetMessageID()
+			{
+				return 3;
+			}
+		}
+
 		/// <summary>A name in an 8-byte field, then one byte.</summary>
 		private sealed class FixedName : BinaryMessage
 		{
@@ -279,6 +296,14 @@ namespace DraviVexSuite.Tests.Core
 			NameList copy = new NameList();
 			copy.Deserialise(new MemoryStream(msg.Serialise()));
 			Assert.Equal(new string[] { "cam1", "door" }, copy.Names);
+
+			// Each name's width comes from the message's own field.
+			BinaryMessage.RegisterMessage(typeof(WidthNames));
+			byte[] abWide = new WidthNames().Serialise();
+			Assert.Equal(Encoding.ASCII.GetBytes("\u0004cam1door"), abWide);
+			WidthNames wide = new WidthNames();
+			wide.Deserialise(new MemoryStream(abWide));
+			Assert.Equal(new string[] { "cam1", "door" }, wide.Names);
 		}
 
 		[Fact]
