@@ -40,19 +40,12 @@ namespace Galvoza.SDKs.NMClientSDK
 		/// <param name="cli"></param>
 		private static void CliDispose(Control cli)
 		{
-			// When called off the UI thread, this posts itself back to the control's own thread
-			// and returns at once. Disposal therefore happens later and asynchronously, and the
-			// caller does not block waiting on it.
+			// When called off the UI thread, this runs itself on the control's own thread and
+			// waits for it, so the control is disposed before Shutdown goes on to shut down the
+			// access layer and the codecs it uses.
 			if (cli.InvokeRequired)
 			{
-				//bit of a hack
-				//we need to call off to something outside of the driver anyway
-				//and hence marshalling means  that we are probably still within a timeout (within media proc control)
-				//so if we allow the waitforone to hit the "cli" the app will be blocked waiting for  
-				// a listener to return, which won't happen as we are blocked here
-				//so we instead call off to another thread, who will then asynchronously call the dispose method,
-				//works well for htoolbar and ctoll, but not tested elsewhere
-				cli.BeginInvoke(new CliDisposeDlg(NMClientLib.CliDispose), new object[] { cli });
+				cli.Invoke(new CliDisposeDlg(NMClientLib.CliDispose), new object[] { cli });
 				return;
 			}
 			else

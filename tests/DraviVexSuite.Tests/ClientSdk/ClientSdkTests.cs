@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Galvoza.Core.Media;
 using Galvoza.SDKs.NMClientSDK;
 using Galvoza.Shared;
@@ -59,6 +60,34 @@ namespace DraviVexSuite.Tests.ClientSdk
 			Assert.Throws<LicenseException>(() => NMClientLib.Initialise());
 			Assert.False(NMClientLib.IsInitialised);
 			Assert.Throws<InvalidOperationException>(() => NMClientLib.CreateLightweightClient());
+		}
+
+		[Fact]
+		public void ShutdownOffTheUiThreadDisposesTheControlsBeforeItReturns()
+		{
+			Control ctl = null;
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Thread ui = new Thread(() =>
+			{
+				ctl = new Control();
+				IntPtr h = ctl.Handle;
+				ctl.Disposed += (s, e) => Application.ExitThread();
+				ready.Set();
+				Application.Run();
+			});
+			ui.Start();
+			Assert.True(ready.WaitOne(10000));
+
+			// As Initialise leaves the library (its licence is refused here), with a control the application left behind.
+			BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+			typeof(NMClientLib).GetField("sm_init", flags).SetValue(null, true);
+			((System.Collections.ArrayList)typeof(NMClientLib).GetField("sm_medCtrls", flags).GetValue(null)).Add(ctl);
+			NMClientLib.Shutdown();
+			bool disposed = ctl.IsDisposed;
+			Assert.False(NMClientLib.IsInitialised);
+
+			Assert.True(ui.Join(10000));
+			Assert.True(disposed);
 		}
 
 		[Fact]
