@@ -49,8 +49,8 @@ namespace Galvoza.SDKs.NMRecordSDK
             m_nHeight = resolution.Height;
             m_pfnFrameCallback = exportFrameCallback;
                      
-			// set default values ... this will be replaced by the setting on the device if specified
-			m_descOut = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_H263, 
+			// Frames are transcoded to JPEG stills, which OnEncodedMediaData reads as images
+			m_descOut = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_JPEG, 
 				MediaFamilyType.MFT_UNKNOWN, ProfileType.PFL_NONE);
 
 			foreach(DictionaryEntry entry in m_options)
