@@ -2385,9 +2385,11 @@ namespace Galvoza.SDKs.NMRecordSDK
                             LOG.WARN_SDK("Failed to clean up failed import: {0}", e3.Message);
                         }
                     }
-
-                    throw;
                 }
+
+                // The files kept (deleteOnFail false, or a .bin chunk cut short) stay, and any recording made of
+                // them was handed to the session callback, but the import has still failed
+                throw;
             }
 
             return newRecordingId;

@@ -356,5 +356,26 @@ namespace DraviVexSuite.Tests.RecordServer
 				}
 			}
 		}
+
+		[Fact]
+		public void AnImportThatFailsThrowsAlsoWhenItsFilesAreKept()
+		{
+			using (RecordServerRig rig = new RecordServerRig())
+			{
+				string recid = rig.Record(30);
+				MemoryStream export = new MemoryStream();
+				rig.Recorder.ExportSessionToStream(recid, export, null, null);
+				byte[] ab = export.ToArray();
+				string dir = Path.Combine(m_dir, "imported");
+				Directory.CreateDirectory(dir);
+
+				// the stream ends inside its last file, a .bin chunk (whose part is kept)
+				Assert.Throws<EndOfStreamException>(() => rig.Recorder.ImportSessionFromStream(
+					new MemoryStream(ab, 0, ab.Length - 14), dir, null, null, null, true));
+				// no export at all, its files to be kept
+				Assert.Throws<ArgumentException>(() => rig.Recorder.ImportSessionFromStream(
+					new MemoryStream(new byte[64]), dir, null, null, null, false));
+			}
+		}
 	}
 }
