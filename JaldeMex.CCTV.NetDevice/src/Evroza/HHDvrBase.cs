@@ -51,10 +51,10 @@ namespace JaldeMex.CCTV.NetDevice.Evroza
         private int m_triggerCount;     // How many trigger alarms the camera has
         private DateTime m_lastPollUtc = DateTime.UtcNow;
         /// <summary>
-        /// Starts at long.MaxValue until the first non-empty batch of events replaces it with the
-        /// newest event's timestamp.
+        /// Starts at the construction time, so the first poll asks for the events since then, until
+        /// the first non-empty batch of events replaces it with the newest event's timestamp.
         /// </summary>
-        private long m_lastTimestamp = long.MaxValue;
+        private long m_lastTimestamp = RCTimestamp.ToPosixTime(DateTime.UtcNow);
 
         /// <summary>
         /// Starts at -1 so that an event with ID 0 or higher is treated as new on the first poll.

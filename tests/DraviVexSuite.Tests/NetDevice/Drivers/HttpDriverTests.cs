@@ -90,6 +90,8 @@ namespace DraviVexSuite.Tests.NetDevice
 					RCDevice trigger = bed.Child(RCDevConst.Types.Trigger, 1);
 					bed.RaiseAll(camera.DeviceID);
 					bed.RaiseAll(trigger.DeviceID);
+					// The first poll asks for the events from the driver's start on, not for none (after the end of time).
+					Assert.InRange(long.Parse(cam.WaitForRequest("/events.cgi").Query.Split('=')[3]), 0L, RCTimestamp.ToPosixTime(DateTime.UtcNow));
 
 					cam.AddText("/events.cgi",
 						"u1,1,VMD,1700000000,0,2023-11-14 22:13:20,x,7,10\n" +
