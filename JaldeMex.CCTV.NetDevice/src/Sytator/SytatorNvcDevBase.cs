@@ -139,15 +139,16 @@ namespace JaldeMex.CCTV.NetDevice.Sytator
                                 strEvent = "PelviVel.Devices.Event.VideoLost";
                             }
 
-                            if( !m_liveSvc.CanRaiseEvent( i, strEvent ) )
+                            // Video events are raised on the first encoder of input i
+                            if( !m_liveSvc.CanRaiseEvent( i * m_nEncodersPerInput, strEvent ) )
                             {
                                 LOG.INFO( true, "Ignoring video event for device {0}",
                                     this.NetworkAddress );
-                                return;
+                                continue;
                             }
 
 
-                            RaiseEvent( strEvent, i );
+                            RaiseEvent( strEvent, i * m_nEncodersPerInput );
                         }
                     }
                     break;

@@ -42,6 +42,32 @@ namespace DraviVexSuite.Tests.NetDevice
 		}
 
 		/// <summary>
+		/// Video signal notices on a two-input encoder (two encoders an input) go to the first encoder of
+		/// the changed input, and a change on an input whose events are off does not hide the others'.
+		/// </summary>
+		[Fact]
+		public void NvcVideoSignalNotices_RaiseOnTheInputsFirstEncoder()
+		{
+			using (FakeHttpCamera cam = new FakeHttpCamera())
+			{
+				cam.AddText("/nvc-cgi/admin/param.cgi", "brand=test");
+				using (DeviceKit kit = new DeviceKit("781F7D7D5C904184857511F6E03DA401", "127.0.0.1:" + cam.Port,
+					new RCParam("PelviVel.Devices.Param.Transport.String", "UDP")))
+				{
+					string strCam = kit.Enable(typeof(IRCLiveService), 2);
+					Assert.NotNull(kit.WaitFor("PelviVel.Devices.Event.CommsRestored", kit.Device.DeviceID));
+					Assert.NotNull(cam.WaitForRequest("/nvc-cgi/admin/param.cgi?action=update&group=Event.Rule.health", 20000));
+
+					Assert.NotNull(SendUntilRaised(kit, "ip=127.0.0.1\ntype=vsignal\ninfo=count=2&prevmask=3&currmask=1\n",
+						"PelviVel.Devices.Event.VideoLost", strCam));
+					// Input 1's signal is back as input 0's (events off) goes.
+					Assert.NotNull(SendUntilRaised(kit, "ip=127.0.0.1\ntype=vsignal\ninfo=count=2&prevmask=1&currmask=2\n",
+						"PelviVel.Devices.Event.VideoRestored", strCam));
+				}
+			}
+		}
+
+		/// <summary>
 		/// The event port is the device's own: another run on this machine may hold it too and take
 		/// a notice, so the notice is sent again until the event arrives (bounded).
 		/// </summary>
