@@ -23,9 +23,11 @@ namespace VideoWall.Web.Quorum
                 // First -- query for the current layout
                 layout = MPDServer.Layout.GetLayout();
             }
-            catch
+            catch (Exception err)
             {
-                // Ignore - Be swift
+                // Shown on the page, which has no layouts to draw then.
+                LayoutError.Text = err.Message;
+                return;
             }
 
             // On a postback the posted values stay, for the Save buttons to read.
@@ -143,13 +145,13 @@ namespace VideoWall.Web.Quorum
             {
                 cur = MPDServer.Layout.GetLayout();
             }
-            catch
+            catch (Exception err)
             {
-                // Ignore - Be swift
+                LayoutError.Text = err.Message;
+                return;
             }
 
-            // The setting is stored per layout name. If GetLayout failed, cur is null here and
-            // this line throws.
+            // The setting is stored per layout name.
             string keepAspect = "ControlLayoutAspectRatio:" + cur.Name;
             system.SetValue(keepAspect, AspectRatioEnabled.Checked.ToString());
         }

@@ -169,6 +169,19 @@ namespace DraviVexSuite.Tests.WallWeb
 		}
 
 		[Fact]
+		public void LayoutPage_AndItsSaveButton_ShowAFailedLayoutCall()
+		{
+			// The fake wall's GetLayout fails: the page shows why instead of failing, on load and on Save.
+			WallServer.SiteSession site = new WallServer.SiteSession(m_site.Server.Port);
+			string page = site.Send("/Layout.aspx");
+			Assert.Contains("not implemented", page);
+			Dictionary<string, string> aspect = WallServer.SiteSession.Input(page, "_AspectRatioEnabled\""), auto = WallServer.SiteSession.Input(page, "_AutoLayoutEnabled\"");
+			page = site.PostBack("/Layout.aspx", page, aspect["name"], aspect["value"], auto["name"], auto["value"],
+				WallServer.SiteSession.Input(page, "_SaveAspect\"")["name"], "Save");
+			Assert.Contains("not implemented", page);
+		}
+
+		[Fact]
 		public void ResHandler_ServesBrandImagesAndIcons()
 		{
 			byte[] content;
