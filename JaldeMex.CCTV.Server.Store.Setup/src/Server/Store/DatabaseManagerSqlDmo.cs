@@ -285,7 +285,7 @@ namespace JaldeMex.CCTV.Server.Store
 						column.DataType = typeof(int);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_MONEY:
-						column.DataType = typeof(int);
+						column.DataType = typeof(float);
 						break;
 					case SQLDMO_QUERY_DATATYPE.SQLDMOType_NTEXT:
 						column.DataType = typeof(string);
@@ -343,7 +343,6 @@ namespace JaldeMex.CCTV.Server.Store
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_TINYINT:
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_SMALLINT:
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_INT:
-						case SQLDMO_QUERY_DATATYPE.SQLDMOType_MONEY:
 							dataRow[columnName] = queryResults.GetColumnLong(row, col);
 							break;
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_NTEXT:
@@ -353,6 +352,7 @@ namespace JaldeMex.CCTV.Server.Store
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_NVARCHAR:
 							dataRow[columnName] = queryResults.GetColumnString(row, col);
 							break;
+						case SQLDMO_QUERY_DATATYPE.SQLDMOType_MONEY:
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_REAL:
 						case SQLDMO_QUERY_DATATYPE.SQLDMOType_FLOAT:
 							dataRow[columnName] = queryResults.GetColumnFloat(row, col);
