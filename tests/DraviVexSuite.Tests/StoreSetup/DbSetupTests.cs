@@ -41,18 +41,23 @@ namespace DraviVexSuite.Tests.StoreSetup
 				"\\SQLEXPRESS;Provider=SQLOLEDB;Integrated Security=sspi;Persist Security Info=false;";
 		}
 
-		[Fact]
-		public void Install_OkOnForm_CreatesDatabaseTablesAndSavesConnection()
+		[Theory]
+		[InlineData(null)]
+		// SQL Server authentication: the login goes into the saved connection.
+		[InlineData("sa")]
+		public void Install_OkOnForm_CreatesDatabaseTablesAndSavesConnection(string login)
 		{
 			string name = "Test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
 			File.Delete(sm_settingsPath);
 			List<string> shown = new List<string>();
 			RCDbSetup setup = new RCDbSetup();
 			setup.DatabaseName = name;
+			string connection = login == null ? ConnectionOf(name) :
+				ConnectionOf(name).Replace("Integrated Security=sspi;", "User ID=" + login + ";Password=" + login + "-pw;");
 			Dictionary<string, string> state = new Dictionary<string, string>();
 			try
 			{
-				using (Timer user = ActAsUser(shown, true))
+				using (Timer user = ActAsUser(shown, true, login))
 				{
 					setup.Install(state);
 				}
@@ -62,9 +67,9 @@ namespace DraviVexSuite.Tests.StoreSetup
 				Assert.Equal(Batch(Sql("Sql_CreateAllTables")) + Batch(Sql("Sql_SetVersion")),
 					File.ReadAllText(Record(name)));
 				RCDbSettings saved = RCDbSettings.FromFile(sm_settingsPath);
-				Assert.Equal(ConnectionOf(name), saved.ConnectionString);
+				Assert.Equal(connection, saved.ConnectionString);
 				Assert.Equal(name, saved.DatabaseName);
-				Assert.Equal(ConnectionOf(name), state[RCDbSetup.ConnectionKey]);
+				Assert.Equal(connection, state[RCDbSetup.ConnectionKey]);
 			}
 			finally
 			{
@@ -166,11 +171,12 @@ namespace DraviVexSuite.Tests.StoreSetup
 
 		/// <summary>
 		/// Acts as the user: closes any message box, noting its caption; presses OK on the setup form once it
-		/// shows (Cancel unless pressOk), and, if the form is still open 10 s later, notes that and cancels it.
+		/// shows (Cancel unless pressOk; with a login, SQL Server authentication as that user with password
+		/// "&lt;login&gt;-pw"), and, if the form is still open 10 s later, notes that and cancels it.
 		/// The buttons are pressed after the tick, since Mono fires no tick while one runs (a message box opened
 		/// by the press would block it).
 		/// </summary>
-		private static Timer ActAsUser(List<string> shown, bool pressOk)
+		private static Timer ActAsUser(List<string> shown, bool pressOk, string login = null)
 		{
 			Timer timer = new Timer();
 			int ticks = 0;
@@ -187,7 +193,15 @@ namespace DraviVexSuite.Tests.StoreSetup
 						f.Close();
 					}
 					else if (++ticks == 1 && pressOk)
+					{
+						if (login != null)
+						{
+							((CheckBox)f.Controls.Find("chkWindowsAuth", true)[0]).Checked = false;
+							f.Controls.Find("txtUserName", true)[0].Text = login;
+							f.Controls.Find("txtPassword", true)[0].Text = login + "-pw";
+						}
 						f.BeginInvoke(new MethodInvoker(f.AcceptButton.PerformClick));
+					}
 					else if (ticks == 1)
 						f.BeginInvoke(new MethodInvoker(f.CancelButton.PerformClick));
 					else if (ticks == 200)

@@ -138,9 +138,8 @@ namespace JaldeMex.CCTV.Server.Store
 				if (m_sqlServer.VerifyConnection(SQLDMO.SQLDMO_VERIFYCONN_TYPE.SQLDMOConn_CurrentState)) 
 				{
 					result = true; 
-					// The server string always asks for integrated security, whatever login mode
-					// was used to connect.
-					m_serverConnect = ServerConnectString(server);
+					// The server string carries the login mode used to connect.
+					m_serverConnect = ServerConnectString(server, useWindowsAuth, user, pass);
 				}
 			}
 			catch (Exception e)
@@ -380,15 +379,21 @@ namespace JaldeMex.CCTV.Server.Store
 		/// Creates a string for use as a connection string for connecting to a server.
 		/// </summary>
 		/// <param name="server">The name of the server.</param>
+		/// <param name="useWindowsAuth">true for integrated security, false for the user and password.</param>
+		/// <param name="user">The user for SQL Server authentication.</param>
+		/// <param name="pass">The password for SQL Server authentication.</param>
 		/// <returns>Connection string.</returns>
-		private string ServerConnectString(string server)
+		private string ServerConnectString(string server, bool useWindowsAuth, string user, string pass)
 		{
 			string result = String.Empty;
 			// The tokens are simply joined in order; each one is formatted by
 			// RCConnString.CreateToken.
 			result += RCConnString.CreateToken("Data Source", server);
 			result += RCConnString.CreateToken("Provider", "SQLOLEDB");
-			result += RCConnString.CreateToken("Integrated Security", "sspi");
+			if (useWindowsAuth)
+				result += RCConnString.CreateToken("Integrated Security", "sspi");
+			else
+				result += RCConnString.CreateToken("User ID", user) + RCConnString.CreateToken("Password", pass);
 			result += RCConnString.CreateToken("Persist Security Info", "false");
 			return result;
 		}
@@ -405,8 +410,8 @@ namespace JaldeMex.CCTV.Server.Store
 			// token seems to appear first in the connection string....
 			string dbConnectString = RCConnString.CreateToken("Database", dbName);
 			// Database goes first, then the server tokens, e.g. the Database token for dbName
-			// followed by the Data Source, Provider, Integrated Security and Persist Security Info
-			// tokens.
+			// followed by the Data Source, Provider, Integrated Security (or User ID and Password)
+			// and Persist Security Info tokens.
 			dbConnectString += serverConnectStr;
 			return dbConnectString;
 		}
