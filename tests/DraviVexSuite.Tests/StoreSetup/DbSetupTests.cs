@@ -42,16 +42,21 @@ namespace DraviVexSuite.Tests.StoreSetup
 		}
 
 		[Theory]
-		[InlineData(null)]
+		[InlineData(false, null)]
+		// The name only in the given connection string, which names no server.
+		[InlineData(true, null)]
 		// SQL Server authentication: the login goes into the saved connection.
-		[InlineData("sa")]
-		public void Install_OkOnForm_CreatesDatabaseTablesAndSavesConnection(string login)
+		[InlineData(false, "sa")]
+		public void Install_OkOnForm_CreatesDatabaseTablesAndSavesConnection(bool nameInConnection, string login)
 		{
 			string name = "Test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
 			File.Delete(sm_settingsPath);
 			List<string> shown = new List<string>();
 			RCDbSetup setup = new RCDbSetup();
-			setup.DatabaseName = name;
+			if (nameInConnection)
+				setup.Connection = "Database=" + name + ";";
+			else
+				setup.DatabaseName = name;
 			string connection = login == null ? ConnectionOf(name) :
 				ConnectionOf(name).Replace("Integrated Security=sspi;", "User ID=" + login + ";Password=" + login + "-pw;");
 			Dictionary<string, string> state = new Dictionary<string, string>();

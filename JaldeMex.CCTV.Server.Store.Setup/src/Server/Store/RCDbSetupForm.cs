@@ -561,7 +561,8 @@ namespace JaldeMex.CCTV.Server.Store
       try
       {
         String connectionString = ConnectionString;
-        dbName = RCConnString.ParseTokenValue(connectionString, "Database");
+        // Without a Database token the name already in the field is kept.
+        dbName = RCConnString.ParseTokenValue(connectionString, "Database") ?? DatabaseName;
         String dataSource = RCConnString.ParseTokenValue(connectionString, "Data Source");
 
         int start = 0;
@@ -592,8 +593,9 @@ namespace JaldeMex.CCTV.Server.Store
         // Fall back to default instance name
         serverInstance = DefaultServerInstance;
 
-        // Fall back through previously used / previous version names on error
-        dbName = DatabaseName;
+        // Keep a database name parsed before the error; otherwise fall back through previously
+        // used / previous version names
+        dbName = RCConnString.ParseTokenValue(ConnectionString, "Database") ?? DatabaseName;
         return(false);
       }
     }
