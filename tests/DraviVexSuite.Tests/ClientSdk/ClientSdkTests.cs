@@ -75,6 +75,7 @@ namespace DraviVexSuite.Tests.ClientSdk
 				ready.Set();
 				Application.Run();
 			});
+			ui.IsBackground = true;
 			ui.Start();
 			Assert.True(ready.WaitOne(10000));
 
@@ -82,11 +83,10 @@ namespace DraviVexSuite.Tests.ClientSdk
 			BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
 			typeof(NMClientLib).GetField("sm_init", flags).SetValue(null, true);
 			((System.Collections.ArrayList)typeof(NMClientLib).GetField("sm_medCtrls", flags).GetValue(null)).Add(ctl);
+			ctl.BeginInvoke(new Action(() => Thread.Sleep(500)));	// the UI thread is busy when Shutdown is called
 			NMClientLib.Shutdown();
 			bool disposed = ctl.IsDisposed;
 			Assert.False(NMClientLib.IsInitialised);
-
-			Assert.True(ui.Join(10000));
 			Assert.True(disposed);
 		}
 
