@@ -200,9 +200,10 @@ namespace Galvoza.Core.Data
             object key = RoundTrip(value);
             if (key is byte[])
             {
+                string content = DataValue.Serialise(key);
                 for (int loop=0; loop<m_list.Count; loop++)
                 {
-                    if (DataValue.Serialise(m_list[loop]) == DataValue.Serialise(key))
+                    if (DataValue.Serialise(m_list[loop]) == content)
                     {
                         return loop;
                     }
