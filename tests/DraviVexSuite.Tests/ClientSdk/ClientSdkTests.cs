@@ -71,9 +71,14 @@ namespace DraviVexSuite.Tests.ClientSdk
 			{
 				ctl = new Control();
 				IntPtr h = ctl.Handle;
-				ctl.Disposed += (s, e) => Application.ExitThread();
 				ready.Set();
-				Application.Run();
+				// Pumps until the control is disposed: under Mono, Application.ExitThread in a loop without a form
+				// posts its quit to the thread that first used Windows Forms, ending that thread's next dialog.
+				while (!ctl.IsDisposed)
+				{
+					Application.DoEvents();
+					Thread.Sleep(10);
+				}
 			});
 			ui.IsBackground = true;
 			ui.Start();
@@ -88,6 +93,7 @@ namespace DraviVexSuite.Tests.ClientSdk
 			bool disposed = ctl.IsDisposed;
 			Assert.False(NMClientLib.IsInitialised);
 			Assert.True(disposed);
+			Assert.True(ui.Join(10000));
 		}
 
 		[Fact]
