@@ -592,7 +592,15 @@ namespace Galvoza.Core.Messaging
 
 			abContent = m_abContent.ToArray();
 
-			WriteBuf.WriteText(System.Text.Encoding.UTF8.GetString(abContent, 0, abContent.Length), (m_fContentText ? TMBEOL.CRLF : TMBEOL.NONE));
+			// Binary content is written as it is; only text goes through the line-end handling.
+			if (m_fContentText)
+			{
+				WriteBuf.WriteText(System.Text.Encoding.UTF8.GetString(abContent, 0, abContent.Length), TMBEOL.CRLF);
+			}
+			else
+			{
+				WriteBuf.TextWriter.Write(abContent);
+			}
 		}
 
 		public void WriteNumericHeaderLine(TextMsgBuffer WriteBuf, string strFieldName, int nValue)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Galvoza.Core.Messaging;
 using Xunit;
@@ -62,6 +63,15 @@ namespace DraviVexSuite.Tests.Core
 			Assert.Equal("application/sdp", back.ContentType);
 			Assert.Equal(5u, nContent);
 			Assert.Equal("v=0\r\n", Encoding.ASCII.GetString(abRsp, (int)nHeader, (int)nContent));
+
+			// Binary content goes out byte for byte.
+			WebMessage bin = new WebMessage(req, 200u, "TestServer");
+			bin.IsContentText = false;
+			byte[] abBin = { 0x00, 0xFF, 0x80, 0x0A };
+			bin.Content.Write(abBin, 0, abBin.Length);
+			abRsp = bin.Serialise(true);
+			Parse(abRsp, out nHeader, out nContent);
+			Assert.Equal(abBin, abRsp.Skip((int)nHeader));
 		}
 
 		[Fact]
