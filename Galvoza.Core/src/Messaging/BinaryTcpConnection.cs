@@ -109,6 +109,7 @@ namespace Galvoza.Core.Messaging
                 // Adoption takes ownership: CleanUp on this object will close the adopted
                 // connection.
                 m_conn = conn;
+                m_endPoint = conn.RemoteIPAddr;
 
                 // assign event
                 m_conn.ConnectionLost += new EventHandler(this.OnConnectionLost);

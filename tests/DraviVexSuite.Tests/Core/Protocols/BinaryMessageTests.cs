@@ -232,6 +232,60 @@ namespace DraviVexSuite.Tests.Core
 			}
 		}
 
+		/// <summary>A BinaryTcpConnection over a connection made elsewhere, as LorvaliaTcpConnection adopts an accepted one.</summary>
+		private sealed class Adopted : BinaryTcpConnection
+		{
+			private sealed class Info : IBinaryMessageInfo
+			{
+				public bool DecodeMessageHeader(byte[] abHeader, out int nMsgLength, out object msgTypeKey)
+				{
+					nMsgLength = 0;
+					msgTypeKey = null;
+					return false;
+				}
+
+				public string GetMessagingModuleName()
+				{
+					return "adopted";
+				}
+
+				public int GetDefaultHeaderSize()
+				{
+					return 4;
+				}
+			}
+
+			public Adopted(TcpConn conn) : base(null, new Info())
+			{
+				AdoptConnection(conn, true);
+			}
+
+			public override void OnMessage(BinaryMessage msg)
+			{
+			}
+		}
+
+		[Fact]
+		public void AdoptedConnectionHasItsEndPoint()
+		{
+			TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+			device.Start();
+			TcpConn conn = new TcpConn("adopted");
+			conn.Connect(new NetNode(IPAddress.Loopback, ((IPEndPoint)device.LocalEndpoint).Port));
+			TcpClient deviceSide = device.AcceptTcpClient();
+			Adopted adopted = new Adopted(conn);
+			try
+			{
+				Assert.Equal(device.LocalEndpoint, adopted.ConnectionEndPoint);
+			}
+			finally
+			{
+				adopted.Dispose();
+				deviceSide.Close();
+				device.Stop();
+			}
+		}
+
 		/// <summary>A count, then that many names, each after a one-byte length.</summary>
 		private sealed class NameList : BinaryMessage
 		{
