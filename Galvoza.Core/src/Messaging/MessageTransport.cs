@@ -149,7 +149,12 @@ namespace Galvoza.Core.Messaging
 							}
 
 							m_fEnabled = true;
-							m_dataConnection.StartReceive(m_rxDataHandler);
+
+							// A connection keeps receiving after a disable, so it is started only once.
+							if(!m_dataConnection.IsReceiving)
+							{
+								m_dataConnection.StartReceive(m_rxDataHandler);
+							}
 						}
 					}
 					else
@@ -428,7 +433,8 @@ namespace Galvoza.Core.Messaging
 		{
 			try
 			{
-				if(m_fIsDisposed)
+				// Data that arrives while the transport is disabled is dropped.
+				if(m_fIsDisposed || !m_fEnabled)
 				{
 					return;
 				}

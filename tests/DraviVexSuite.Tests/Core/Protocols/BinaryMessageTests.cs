@@ -223,6 +223,15 @@ namespace DraviVexSuite.Tests.Core
 				Assert.Equal(0x0A0B0C0Du, reply.ConnectionKey);
 				Assert.Equal(ILProductVersion.HTL0812, reply.ProductVersion);
 				Assert.Equal((ushort)2, reply.ProtocolVersion);
+
+				// A disabled transport delivers nothing; enabled again, it reads the next reply.
+				transport.IsEnabled = false;
+				stream.Write(abReply, 0, abReply.Length);
+				Thread.Sleep(300);
+				Assert.Single(session.Received);
+				transport.IsEnabled = true;
+				stream.Write(abReply, 0, abReply.Length);
+				session.WaitFor(2);
 			}
 			finally
 			{
