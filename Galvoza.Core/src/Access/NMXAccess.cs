@@ -379,23 +379,23 @@ namespace Galvoza.Core.Access
             {
                 CheckDisposed();
 
-                // With no event subscribers, the layers are not notified either.
+                if (caller is IAccess)
+                {
+                    evt.UpdateSource(((IAccess)caller).AccName);
+                }
+
+                // The layers are notified even when there are no event subscribers.
                 if (m_event != null)
                 {
-                    if (caller is IAccess)
-                    {
-                        evt.UpdateSource(((IAccess)caller).AccName);
-                    }
-
                     // fire off to thread-pool
                     ThreadPool.QueueUserWorkItem(new WaitCallback(FireEventAsync), evt);
+                }
 
-                    foreach (IAccess layer in m_layers.Values)
-                    {
-                        // fire off to thread-pool
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(SendEvent2AccLayer), 
-                            new object[] {layer, evt});
-                    }
+                foreach (IAccess layer in m_layers.Values)
+                {
+                    // fire off to thread-pool
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(SendEvent2AccLayer), 
+                        new object[] {layer, evt});
                 }
             }
         }
