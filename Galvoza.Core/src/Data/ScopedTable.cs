@@ -31,15 +31,19 @@ namespace Galvoza.Core.Data
         Hashtable GetEntries()
         {
             Hashtable entries = new Hashtable();
-            foreach (DictionaryEntry entry in m_table)
+            // The table's writers lock its SyncRoot, so the walk holds it too.
+            lock (m_table.SyncRoot)
             {
-                if (entry.Key is string)
+                foreach (DictionaryEntry entry in m_table)
                 {
-                    string key = entry.Key as string;
-                    if (key.StartsWith(m_scope))
+                    if (entry.Key is string)
                     {
-                        key = key.Substring(m_scope.Length);
-                        entries.Add(key, entry.Value);
+                        string key = entry.Key as string;
+                        if (key.StartsWith(m_scope))
+                        {
+                            key = key.Substring(m_scope.Length);
+                            entries.Add(key, entry.Value);
+                        }
                     }
                 }
             }
