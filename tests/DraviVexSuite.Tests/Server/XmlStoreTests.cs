@@ -54,6 +54,11 @@ namespace DraviVexSuite.Tests.Server
                 Assert.Equal(4000, users.GetUserPrivilege("u1"));
                 Assert.Single(users.QueryUsers(new RCUserQuery("g1", true)));
 
+                // An update stores the user as sent: a parameter it no longer carries goes.
+                read.RemoveParam("Test.Param.Layout.String");
+                users.UpdateUser(read);
+                Assert.Null(users.GetUser("u1")["Test.Param.Layout.String"]);
+
                 // A primary group cannot go; deleting the user takes its password and membership along.
                 Assert.Throws<InvalidOperationException>(() => users.DeleteGroup("g1"));
                 users.DeleteUser("u1");

@@ -287,8 +287,10 @@ namespace JaldeMex.CCTV.Server.Store
 				urRow.Username = user.Username;
 				urRow.FullName = user.FullName;
 				urRow.IsEnabled = user.Enabled;
-				// Only the parameters carried by the user are replaced. Stored parameters that the
-				// user object lacks are kept.
+				// The parameters are stored as the user carries them: stored parameters that the
+				// user object lacks are removed, and the others replaced.
+				foreach (RCUserSet.UserParamsRow rawParam in urRow.GetUserParamsRows())
+					if (user[rawParam.Name] == null) DB.UserParams.RemoveUserParamsRow(rawParam);
 				foreach (RCParam usrParam in user)
 				{
 					RCUserSet.UserParamsRow rawParam = DB.UserParams.FindByUserIDName (user.UserID, usrParam.FullName);
