@@ -265,14 +265,19 @@ namespace JALRINEX.DraviVexSuite.Manager.Controls
                 dlg.ShowDialog();
                 if (dlg.DialogResult == DialogResult.OK)
                 {
-                    // On edit only the two periods are set, so creation time and history are left
-                    // as copied from selUser.
+                    // On edit only the two periods are set or, as for a new user, removed when
+                    // either is zero, so creation time and history are left as copied from selUser.
                     RCUser updatedUser = new RCUser(selUser, dlg.UserName, dlg.FullName, true);
 
                     if (dlg.PasswordExpiryPeriod > TimeSpan.Zero && dlg.PasswordWarningPeriod > TimeSpan.Zero)
                     {
                         updatedUser.SetParam("PelviVel.Users.Param.PasswordExpiry.TimeSpan", dlg.PasswordExpiryPeriod);
                         updatedUser.SetParam("PelviVel.Users.Param.PasswordWarning.TimeSpan", dlg.PasswordWarningPeriod);
+                    }
+                    else
+                    {
+                        updatedUser.RemoveParam("PelviVel.Users.Param.PasswordExpiry.TimeSpan");
+                        updatedUser.RemoveParam("PelviVel.Users.Param.PasswordWarning.TimeSpan");
                     }
                     // Passes both the old and the new group so the user can be moved from one
                     // group to the other.
