@@ -607,15 +607,13 @@ namespace JaldeMex.CCTV.UI
 
                         // If we found a valid view type for this content, but the sender can't handle it
                         // we need to start looking for a new type of view to handle the content.
-                        if (desc.ViewType == sender.GetType())
+                        if (desc == null || desc.ViewType == sender.GetType())
                         {
                             throw new InvalidOperationException("No IRCView handler found for this operation!");
                         }
                         // It's possible that the control is host to a content view but it simply can't handle this type.
                         else
                         {
-                            // This also throws NullReferenceException when no registered
-                            // description matches the content.
                             view = LoanView(desc.FriendlyType, true);
                             bool conHandle = false;
                             if (view.CanProcess(ev, out conHandle) == true)
@@ -640,8 +638,12 @@ namespace JaldeMex.CCTV.UI
                             }
                         }
 
-                        // If no format matched, desc is null and this throws. The view loaned for
-                        // the check is returned to the idle pool afterwards.
+                        // If no format matched, no view takes the drag. The view loaned for the
+                        // check is returned to the idle pool afterwards.
+                        if (desc == null)
+                        {
+                            break;
+                        }
                         view = LoanView(desc.FriendlyType, true);
                         if (view.CanProcess(ev, out replace) == true)
                         {
@@ -665,6 +667,10 @@ namespace JaldeMex.CCTV.UI
                             }
                         }
 
+                        if (desc == null)
+                        {
+                            break;
+                        }
                         view = LoanView(desc.FriendlyType, true);
                         if (view.CanProcess(ev, out replace) == true)
                         {

@@ -209,6 +209,15 @@ namespace DraviVexSuite.Tests.UIControls
 			Assert.Equal(2, VersionView.Made.Count);
 			Assert.Equal(new RCOperationEventArgs[] { control }, VersionView.Made[0].Processed.ToArray());
 			Assert.Equal(new RCOperationEventArgs[] { drop }, VersionView.Made[1].Processed.ToArray());
+
+			// Content that no view type handles: the control operation is refused as having no
+			// handler, and a drag of it is not taken.
+			Assert.Throws<InvalidOperationException>(() => source.Pass(new RCOperationControlEventArgs(RCOperation.Control, TimeSpan.Zero)));
+			DragEventArgs enter = new DragEventArgs(new DataObject(TimeSpan.Zero), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+			source.Pass(new RCOperationDragEnterEventArgs(RCOperation.DragEnter, enter));
+			Assert.Equal(DragDropEffects.None, enter.Effect);
+			source.Pass(new RCOperationDragDropEventArgs(RCOperation.DragDrop, enter));
+			Assert.Equal(2, VersionView.Made.Count);
 		}
 
 		[Fact]
