@@ -323,10 +323,16 @@ namespace JaldeMex.CCTV.UI
 
         /// <summary>
         /// Writes each checked list to its file in the chosen folder. A StreamWriter opened on a
-        /// path replaces any existing file of that name.
+        /// path replaces any existing file of that name. Query callbacks run off the UI thread, so
+        /// this re-enters itself through Invoke before touching the cursor.
         /// </summary>
         private void ExportToFile()
         {
+            if (this.InvokeRequired)
+            {
+                Invoke(new MethodInvoker(ExportToFile));
+                return;
+            }
             // The flag is cleared at the start of each click, so the files are written at most
             // once per export, even if both serialization paths reach this point.
             if (m_exportDone == true)
