@@ -429,11 +429,19 @@ namespace Galvoza.Core.Media.RTSP
 						
 						if (m_MediaTransportParams != null)
 						{
-							if (m_MediaTransportParams.NetworkProtocol == ConnectionProtocol.DEDICATED_TCP && m_MediaTransportParams.ClientPorts != null)
+							if (m_MediaTransportParams.ClientPorts != null)
 							{
 								try
 								{
 									m_controlChannel.DeallocatePort(m_MediaTransportParams.ClientPorts.StartPort);
+								}
+								catch{}
+							}
+							if (m_MediaTransportParams.NetworkProtocol == ConnectionProtocol.UDPM && m_MediaTransportParams.MulticastPorts != null)
+							{
+								try
+								{
+									m_controlChannel.DeallocatePort(m_MediaTransportParams.MulticastPorts.StartPort);
 								}
 								catch{}
 							}

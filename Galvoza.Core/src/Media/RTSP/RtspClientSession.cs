@@ -597,7 +597,9 @@ namespace Galvoza.Core.Media.RTSP
 						break;
 					default: //TCP
 						// Each TCP stream takes the next two interleaved channels. The first
-						// stream uses 0-1, the second 2-3.
+						// stream uses 0-1, the second 2-3. The port pair is kept so the SETUP answer
+						// releases it.
+						cms.TransportParameters.ClientPorts = pp;
 						cms.TransportParameters.DataChannelID = (uint)m_nPortPair++;
 						cms.TransportParameters.ControlChannelID = (uint)m_nPortPair++;
 						strTransport = String.Format("RTP/AVP/TCP;interleaved={0}-{1}",

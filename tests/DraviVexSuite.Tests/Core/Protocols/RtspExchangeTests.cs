@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using DraviVexSuite.Tests.Fakes;
 using Galvoza.Core.Access;
@@ -328,6 +329,43 @@ namespace DraviVexSuite.Tests.Core
 				{
 					client.Dispose();
 				}
+			}
+		}
+
+		/// <summary>Port pairs taken in the clients' shared allocation bitmap.</summary>
+		private static int PortPairsTaken()
+		{
+			uint[] awAllocs = (uint[])typeof(RtspClientSession).GetField("sg_awPortAllocs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			int nCount = 0;
+			foreach (uint w in awAllocs)
+			{
+				for (uint b = w; b != 0; b &= b - 1)
+				{
+					nCount++;
+				}
+			}
+			return nCount;
+		}
+
+		[Theory]
+		[InlineData(ConnectionProtocol.TCP)]
+		[InlineData(ConnectionProtocol.UDP)]
+		public void SetupPortPairIsFreeAgainAfterTheSession(ConnectionProtocol protocol)
+		{
+			using (FakeRtspCamera cam = new FakeRtspCamera())
+			{
+				int nTaken = PortPairsTaken();
+				RtspClientSession client = new RtspClientSession(protocol, cam.Address, "/live",
+					"/mediastream/RTSP/" + protocol + "/" + cam.Address + "/live", "/test", null, null, null, null, false);
+				try
+				{
+					((IMediaSourceControl)client).Start();
+				}
+				finally
+				{
+					client.Dispose();
+				}
+				Assert.Equal(nTaken, PortPairsTaken());
 			}
 		}
 
