@@ -30,12 +30,13 @@ namespace Galvoza.Core.Media.RTP
 
         public Rfc2250VidHeader(byte[] buffer, int offset)
         {
-            // The buffer is byte-swapped in place, so the caller's array is changed and reading
-            // the same offset twice gives a swapped value.
+            // The 4 bytes are swapped in a copy, so the caller's buffer is left as it was.
+            byte[] data = new byte[4];
+            Array.Copy(buffer, offset, data, 0, 4);
             if (BitConverter.IsLittleEndian)
-                Array.Reverse(buffer, offset, 4);
+                Array.Reverse(data);
 
-            m_data = BitConverter.ToUInt32(buffer, offset);
+            m_data = BitConverter.ToUInt32(data, 0);
         }
 
         public Rfc2250VidHeader()

@@ -71,5 +71,18 @@ namespace DraviVexSuite.Tests.Core
 			Assert.True(rx.IsWaterMarked);
 			Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, rx.CSWaterMark);
 		}
+
+		[Fact]
+		public void Rfc2250VideoHeaderReadFromPacketBytes()
+		{
+			// After a 2-byte prefix: T=1, TR=0x155, S=1, B=1, E=1, picture type 1.
+			byte[] abPkt = { 0xAA, 0xBB, 0x05, 0x55, 0x39, 0x00 };
+			Rfc2250VidHeader hdr = new Rfc2250VidHeader(abPkt, 2);
+			Assert.Equal(0x05553900u, hdr.Value);
+			Assert.Equal(0x155u, hdr.TR);
+			// The packet is left as it was, so it reads the same again.
+			Assert.Equal(new byte[] { 0xAA, 0xBB, 0x05, 0x55, 0x39, 0x00 }, abPkt);
+			Assert.Equal(hdr.Value, new Rfc2250VidHeader(abPkt, 2).Value);
+		}
 	}
 }
