@@ -452,9 +452,13 @@ namespace Galvoza.Rensavan
 					nPacketType |= PacketType.PKT_ENDOFFRAME;
 				}
 			}
+			else if(pes.PresTimestampFlag)
+			{
+				// An audio packet with a PTS takes it as its timestamp, in 90 kHz ticks.
+				m_nCurTimestamp = pes.PresTimestamp;
+			}
 
-			// Audio packets get no frame flags and reuse the current timestamp, which only the
-			// video path ever changes.
+			// Audio packets get no frame flags; one without a PTS keeps the last timestamp.
 			MediaPacket pac=new MediaPacket(new SrcProfInfo(m_desc, m_nCurTimestamp, 0, 0),pes.Payload,0,(uint)pes.Payload.Length);
 			pac.Type = nPacketType;
 			

@@ -10,8 +10,11 @@ using System.Threading;
 using DraviVexSuite.Tests.Fakes;
 using static DraviVexSuite.Tests.Fakes.FakeKtRecorder;
 using Galvoza.Core.Access;
+using Galvoza.Core.DataConn;
 using Galvoza.Core.Media;
+using Galvoza.Core.Media.Mpeg2TS;
 using Galvoza.Core.Messaging;
+using Galvoza.Core.Utilities;
 using Galvoza.Rensavan;
 using Xunit;
 
@@ -31,6 +34,17 @@ namespace DraviVexSuite.Tests.Rensavan
 			protected override bool ImplCanHandle(MediaDescription desc) { return true; }
 			protected override void ImplControlSink(MediaSnkCtrl ctrl, object data) { }
 			protected override void ImplSendMedia(MediaPacket mPacket) { Packets.Add(mPacket); }
+		}
+
+		/// <summary>A recorder source that keeps the packets a media stream hands it.</summary>
+		private sealed class KeepSource : BladeBaseSource
+		{
+			public readonly List<MediaPacket> Packets = new List<MediaPacket>();
+			public KeepSource(MediaDescription desc)
+				: base("/test/rensavan/source", "s", 1, new NetNode(IPAddress.Loopback, 0), null, ConnectionProtocol.UDP, null, null, desc) { }
+			protected override bool LiveSource { get { return false; } }
+			protected override KTStreamType GetStreamType() { return KTStreamType.CUSTOM_MP4PS_UDP_LIVE; }
+			protected override void OnMedia(MediaPacket mPacket) { Packets.Add(mPacket); }
 		}
 
 		/// <summary>Default replies: login accepted by a Blade, stream 7 opened, controls acknowledged.</summary>
@@ -125,6 +139,25 @@ namespace DraviVexSuite.Tests.Rensavan
 			finally
 			{
 				Disconnect(acc, rec);
+			}
+		}
+
+		[Fact]
+		public void AudioStreamPacketsTakeTheirPesPresentationTime()
+		{
+			KeepSource src = new KeepSource(new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_MPEG2,
+				MediaFamilyType.MFT_RENSAVAN_RECORD, ProfileType.PFL_NONE));
+			TALRELINMediaStream stream = new TALRELINMediaStream(new UdpConn(new NetNode(IPAddress.Loopback, 0), "audio"), false, src, false);
+			try
+			{
+				// An MPEG audio PES (stream 0xC0) with PTS 90000.
+				byte[] abPes = { 0x00, 0x00, 0x01, 0xC0, 0x00, 12, 0x84, 0x80, 0x05, 0x21, 0x00, 0x05, 0xBF, 0x21, 0xFF, 0xFD, 0x90, 0x00 };
+				stream.SendPacket(new PesPacket(new MemoryStream(abPes)));
+				Assert.Equal(90000UL, src.Packets[0].ProfileInformation.Timestamp);
+			}
+			finally
+			{
+				stream.Dispose();
 			}
 		}
 
