@@ -132,7 +132,7 @@ namespace Galvoza.Calder
 									desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_MPEG1, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG2_AUDIO:
-									desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_AAC, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
+									desc = new MediaDescription(MediaMajorType.MMT_AUDIO, MediaMinorType.MMT_AUDIO_MPEG2, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);
 									break;
 								case STREAM_TYPE_MPEG1_VIDEO:
 									desc = new MediaDescription(MediaMajorType.MMT_VIDEO, MediaMinorType.MMT_VIDEO_MPEG1_ES, MediaFamilyType.MFT_CALDER, ProfileType.PFL_NONE);

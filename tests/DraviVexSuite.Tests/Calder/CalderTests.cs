@@ -75,9 +75,11 @@ namespace DraviVexSuite.Tests.Calder
 			return ab;
 		}
 
-		/// <summary>PAT: program 1 on PMT PID 0x100. PMT: PCR and MPEG-2 video (type 2) on PID 0x101.</summary>
+		/// <summary>PAT: program 1 on PMT PID 0x100. PMT: PCR and MPEG-2 video (type 2) on PID 0x101,
+		/// MPEG-2 audio (type 4) on PID 0x102.</summary>
 		private static readonly byte[] Pat = Ts(0, true, 0, 0, 0x00, 0xB0, 13, 0, 1, 0xC1, 0, 0, 0, 1, 0xE1, 0x00, 0, 0, 0, 0);
-		private static readonly byte[] Pmt = Ts(0x100, true, 0, 0, 0x02, 0xB0, 18, 0, 1, 0xC1, 0, 0, 0xE1, 0x01, 0xF0, 0, 0x02, 0xE1, 0x01, 0xF0, 0, 0, 0, 0, 0);
+		private static readonly byte[] Pmt = Ts(0x100, true, 0, 0, 0x02, 0xB0, 23, 0, 1, 0xC1, 0, 0, 0xE1, 0x01, 0xF0, 0, 0x02, 0xE1, 0x01, 0xF0, 0,
+			0x04, 0xE1, 0x02, 0xF0, 0, 0, 0, 0, 0);
 
 		/// <summary>One PES in one TS packet: an I picture (00 00 01 00, coding type 1) with PTS pts.</summary>
 		private static byte[] VideoPes(int cc, long pts)
@@ -133,6 +135,7 @@ namespace DraviVexSuite.Tests.Calder
 				Assert.Equal(170, first.data.Length);
 				Assert.Equal(PacketType.PKT_KEYFRAME | PacketType.PKT_STARTOFFRAME, first.type);
 				Assert.Equal(3600UL, second.ts - first.ts);
+				Assert.Equal(MediaMinorType.MMT_AUDIO_MPEG2, acc.GetMediaSource(target.Replace("video/source/257", "audio/source/258")).Description.MinorType);
 				src.DetachMediaSink(sink);
 			}
 			finally
