@@ -222,17 +222,17 @@ namespace JALRINEX.DraviVexSuite.Manager.Dialogs
         }
 
         /// <summary>
-        /// Parses with the current culture and throws on empty text, which ShowUserDetails sets
-        /// when the user has no expiry parameter. Example: "90" gives 90 days.
+        /// Parses with the current culture; empty text, which ShowUserDetails sets when the user
+        /// has no expiry parameter, gives zero (no expiry). Example: "90" gives 90 days.
         /// </summary>
         public TimeSpan PasswordExpiryPeriod
         {
-            get { return TimeSpan.FromDays( Double.Parse(m_ctrlPasswordExpiry.Text)); }
+            get { return m_ctrlPasswordExpiry.Text.Length == 0 ? TimeSpan.Zero : TimeSpan.FromDays( Double.Parse(m_ctrlPasswordExpiry.Text)); }
         }
 
         public TimeSpan PasswordWarningPeriod
         {
-            get { return TimeSpan.FromDays( Double.Parse(m_ctrlPasswordWarning.Text)); }
+            get { return m_ctrlPasswordWarning.Text.Length == 0 ? TimeSpan.Zero : TimeSpan.FromDays( Double.Parse(m_ctrlPasswordWarning.Text)); }
         }
         #endregion //Properties
 

@@ -68,6 +68,12 @@ namespace DraviVexSuite.Tests.Manager
 						Assert.True(form.IsHandleCreated, type.Name);
 						if (form.FormBorderStyle != FormBorderStyle.None || form is LoginDlg)
 							Assert.False(string.IsNullOrEmpty(form.Text), type.Name + " has no title");
+						// A user without password expiry can be edited: the blank periods read as zero.
+						if (form is UserConfigDlg)
+						{
+							((UserConfigDlg)form).ShowUserDetails(new RCUser("jo", "Jo"), "g1");
+							Assert.Equal(TimeSpan.Zero, ((UserConfigDlg)form).PasswordExpiryPeriod + ((UserConfigDlg)form).PasswordWarningPeriod);
+						}
 						form.Close();
 					}
 					opened.Add(type.Name);
