@@ -481,8 +481,8 @@ namespace Galvoza.Core.Media.Recording
 
                         objTrack = null;                        
                         // Any failure while building this track, such as a missing stsc StartId,
-                        // skips the track but still records its id in m_trakIds. After that,
-                        // FindTrackIndex (id - 1) and the m_tracks positions can stop lining up.
+                        // skips the track but still records its id in m_trakIds. FindTrackIndex
+                        // finds the other tracks by their own ids, so they still line up.
                         try
                         {
                             StartIdProperty = (MediaIntegerU32Property)ptrack.FindProperty("trak.mdia.minf.stbl.stsc.StartId", ref nTrakIdIndex);
@@ -810,8 +810,8 @@ namespace Galvoza.Core.Media.Recording
                 MediaTrack track;
 
 
-                // The id must be allocated and recorded before the track is created, because later
-                // lookups use id - 1 as the m_tracks index.
+                // The id must be allocated and written to tkhd before the track is created, because
+                // the track reads it back from there and later lookups find the track by it.
                 nTrackId = AllocTrackId();
                 m_trakIds.Add(nTrackId);
                 // Update the track id and media handler type
@@ -1473,10 +1473,15 @@ namespace Galvoza.Core.Media.Recording
         }
         public int FindTrackIndex(uint trackId)
         {
-            // Track ids are allocated from 1 upward and tracks are appended to m_tracks in the
-            // same order, so the list index is the id minus one. An id of 0 maps to -1, and an id
-            // that was never allocated maps past the end; both make the ArrayList indexer throw.
-            return (int)trackId - 1;
+            // The track is found by the id it carries, not by id - 1, since a track that failed to
+            // build in GenerateTracks leaves no entry in m_tracks. An unknown id maps to -1, which
+            // makes the ArrayList indexer throw.
+            for (int i = 0; i < m_tracks.Count; i++)
+            {
+                if (((MediaTrack)m_tracks[i]).TrackID == trackId)
+                    return i;
+            }
+            return -1;
         }
 
         public MediaAtom FindAtom(string strName)

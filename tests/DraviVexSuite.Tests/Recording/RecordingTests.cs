@@ -290,6 +290,49 @@ namespace DraviVexSuite.Tests.Recording
             }
         }
 
+        /// <summary>A read file whose tracks are built again after a trak has lost its stsc atom.</summary>
+        private class StscLostFile : MediaFile
+        {
+            public void RebuildTracksWithoutStsc(string strTrak)
+            {
+                m_RootAtom.FindAtom(strTrak + ".mdia.minf.stbl").DeleteChildRange("stsc", 1);
+                m_tracks.Clear();
+                m_trakIds.Clear();
+                GenerateTracks();
+            }
+        }
+
+        [Fact]
+        public void TrackThatFailsToBuildLeavesTheOthersFoundByTheirIds()
+        {
+            // a meta chunk with a video track 1 and an audio track 2, written as the recorder does
+            string strCsm = Path.Combine(m_dir, "two-tracks.csm");
+            using (FileStream csm = new FileStream(strCsm, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (FileStream bin = new FileStream(Path.Combine(m_dir, "two-tracks.bin"), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                MediaFile file = new MediaFile();
+                file.Create(csm, 0, MediaSegmentationType.EXTERNAL, 0, 0, 0, 0, MediaUnits.SIZE_UNITNBR, 1, "written-" + Guid.NewGuid().ToString("N"));
+                Assert.Equal(1u, file.AddVideoTrack(90000, FRAME_TICKS, MediaMinorType.MMT_VIDEO_H264, false));
+                Assert.Equal(2u, file.AddAudioTrack(8000, 160, MediaMinorType.MMT_AUDIO_G711_ULAW));
+                file.AddNewSampleFileInformation(bin, "file://two-tracks.bin");
+                file.SaveFile(true, true);
+            }
+
+            StscLostFile read = new StscLostFile();
+            read.Read(new FileStream(strCsm, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), 0, 0, "read-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                read.RebuildTracksWithoutStsc("moov.trak[0]");
+                Assert.Equal(1u, read.GetNumberOfTracks());
+                Assert.Equal(2u, read.GetTrack(2).TrackID);
+                Assert.Throws<ArgumentOutOfRangeException>(() => read.GetTrack(1));
+            }
+            finally
+            {
+                read.Close();
+            }
+        }
+
         [Fact]
         public void AtomTreeIsWrittenAndReadBackAndChecked()
         {
