@@ -99,6 +99,9 @@ namespace DraviVexSuite.Tests.Common
 				b.ElectedSlave += (s, e) => slave.Set();
 				Assert.True(elected.WaitOne(TimeSpan.FromSeconds(15)), "no master elected");
 				Assert.True(slave.WaitOne(Wait), "the other member did not become slave");
+				// A loaded test machine can stall the master's one-second pings past the two-second
+				// minimum, and the slave's new election would clear what the client is to find.
+				b.PingTimeout = TimeSpan.FromSeconds(10);
 
 				// The master hears its own info back; that must not start a new election.
 				a.Election += (s, e) => Interlocked.Increment(ref reElections);
